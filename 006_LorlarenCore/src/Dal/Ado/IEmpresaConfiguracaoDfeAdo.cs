@@ -1,0 +1,14 @@
+using Lorlaren.Core.Model;
+
+namespace Lorlaren.Core.Dal.Ado
+{
+    interface IEmpresaConfiguracaoDfeAdo
+    {
+        /// <summary>
+        /// Saved and loaded per company, and this interface offers no delete.
+        /// </summary>
+        void Salvar(EmpresaConfiguracaoDfe dadoscertificado);
+
+        EmpresaConfiguracaoDfe Carregar(Empresa empresa);
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Lorlaren.Core.Model;
+using Lorlaren.Core.Tools;
+
+namespace Lorlaren.Core.Dal.Ado
+{
+    /// <summary>
+    /// Header contract; its items go through ITabelaFiscalItemAdo, listed by this parent table.
+    /// </summary>
+    internal interface ITabelaFiscalAdo
+    {
+        void Salvar(TabelaFiscal tabela);
+        void Excluir(int id);
+        TabelaFiscal Carregar(int id);
+        List<TabelaFiscal> Listar(string nome);
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using Lorlaren.Core.Model;
+using Lorlaren.Core.Tools;
+
+namespace Lorlaren.Core.Dal.Ado
+{
+    internal interface IVendaFaturaAdo
+    {
+        void Salvar(VendaFatura fatura);
+        /// <summary>
+        /// Attaches a Fatura to an existing row given only its long id.
+        /// </summary>
+        void LinkarFatura(long id, Fatura fatura);
+        void Excluir(long id);
+        VendaFatura Carregar(long id);
+        List<VendaFatura> Listar(Venda venda, Fatura fatura, CargaBusca carga);
+    }
+}

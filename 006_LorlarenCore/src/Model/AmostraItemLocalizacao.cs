@@ -1,0 +1,235 @@
+namespace Lorlaren.Core.Model {
+  using System;
+
+  /// <summary>
+  /// Records where a sample item is held: company, user and time, with IsAtual marking whether the
+  /// item is still at that place.
+  /// </summary>
+  public sealed class AmostraItemLocalizacao : ModelBase {
+    private long id;
+
+    private Guid uuid;
+
+    private AmostraItem item;
+
+    private Empresa empresa;
+
+    private Usuario usuario;
+
+    private DateTimeOffset dataHora;
+
+    private bool isAtual;
+
+    private string observacao;
+
+    public long Id {
+      get {
+        return this.id;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (this.id == value) {
+          return;
+        }
+
+        this.id = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        return;
+      }
+    }
+
+    public Guid Uuid {
+      get {
+        return this.uuid;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (this.uuid == value) {
+          return;
+        }
+
+        this.uuid = value;
+        // UuidCurtoProxy is computed from Uuid, so bindings to it are refreshed whenever Uuid
+        // changes.
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.UuidCurtoProxy);
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Uuid);
+        return;
+      }
+    }
+
+    public AmostraItem Item {
+      get {
+        return this.item;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (object.Equals((object)this.item, (object)value)) {
+          return;
+        }
+
+        this.item = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Item);
+        return;
+      }
+    }
+
+    public Empresa Empresa {
+      get {
+        return this.empresa;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (object.Equals((object)this.empresa, (object)value)) {
+          return;
+        }
+
+        this.empresa = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Empresa);
+        return;
+      }
+    }
+
+    public Usuario Usuario {
+      get {
+        return this.usuario;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (object.Equals((object)this.usuario, (object)value)) {
+          return;
+        }
+
+        this.usuario = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Usuario);
+        return;
+      }
+    }
+
+    public DateTimeOffset DataHora {
+      get {
+        return this.dataHora;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (DateTimeOffset.Equals(this.dataHora, value)) {
+          return;
+        }
+
+        this.dataHora = value;
+        // DataHoraProxy is computed from DataHora, so it is refreshed along with it.
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraProxy);
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHora);
+        return;
+      }
+    }
+
+    public bool IsAtual {
+      get {
+        return this.isAtual;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (this.isAtual == value) {
+          return;
+        }
+
+        this.isAtual = value;
+        // SituacaoProxy turns IsAtual into display text, so it is refreshed along with it.
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.SituacaoProxy);
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.IsAtual);
+        return;
+      }
+    }
+
+    public string Observacao {
+      get {
+        return this.observacao;
+      }
+      set {
+        AmostraItemLocalizacao model = this;
+
+        if (string.Equals(this.observacao, value, StringComparison.Ordinal)) {
+          return;
+        }
+
+        this.observacao = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Observacao);
+        return;
+      }
+    }
+
+    public DateTime DataHoraProxy {
+      get {
+        return this.DataHora.DateTime;
+      }
+
+      set {
+        AmostraItemLocalizacao model = this;
+
+        // Compares only the clock part, because DataHoraProxy drops the offset. A value with Kind
+        // Local or Unspecified gets the local offset on conversion, and a UTC value gets offset
+        // zero.
+        if (DateTime.Equals(this.DataHoraProxy, value)) {
+          return;
+        }
+
+        this.DataHora = (DateTimeOffset)value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraProxy);
+        return;
+      }
+    }
+
+    public string UuidCurtoProxy {
+      get {
+        // First eight hex digits in upper case, e.g. 3f2504e0-4f89-... gives "3F2504E0".
+        return this.Uuid.ToString().Substring(0, 8).ToUpper();
+      }
+    }
+
+    public string SituacaoProxy {
+      get {
+        if (!this.IsAtual) {
+          return "Saiu";
+        }
+
+        return "Está aqui";
+      }
+    }
+
+    /// <summary>
+    /// A new instance gets a fresh random Uuid and the local current time, and counts as current
+    /// until IsAtual is cleared.
+    /// </summary>
+    public AmostraItemLocalizacao() {
+      this.Id = (long)0;
+      this.Uuid = Guid.NewGuid();
+      this.Item = null;
+      this.Empresa = null;
+      this.Usuario = null;
+      this.DataHora = (DateTimeOffset)DateTime.Now;
+      this.IsAtual = true;
+      this.Observacao = null;
+    }
+
+    /// <summary>
+    /// Shallow copy: Item, Empresa and Usuario stay shared with the source instance.
+    /// </summary>
+    public AmostraItemLocalizacao(AmostraItemLocalizacao localizacao) {
+      this.Id = localizacao.Id;
+      this.Uuid = localizacao.Uuid;
+      this.Item = localizacao.Item;
+      this.Empresa = localizacao.Empresa;
+      this.Usuario = localizacao.Usuario;
+      this.DataHora = localizacao.DataHora;
+      this.IsAtual = localizacao.IsAtual;
+      this.Observacao = localizacao.Observacao;
+    }
+  }
+}

@@ -1,0 +1,52 @@
+namespace Lorlaren.Core.Model {
+  using System;
+
+  /// <summary>
+  /// A named cost center. ChequeCentroCusto refers to it when a cheque's value is split.
+  /// </summary>
+  public sealed class CentroCusto : ModelBase {
+    private int id;
+
+    private string nome;
+
+    public int Id {
+      get {
+        return this.id;
+      }
+      set {
+        CentroCusto model = this;
+
+        if (this.id == value) {
+          return;
+        }
+
+        this.id = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        return;
+      }
+    }
+
+    public string Nome {
+      get {
+        return this.nome;
+      }
+      set {
+        CentroCusto model = this;
+
+        if (string.Equals(this.nome, value, StringComparison.Ordinal)) {
+          return;
+        }
+
+        this.nome = value;
+        model.OnPropertyChanged(PropertyChangedEventArgsCache.Nome);
+        return;
+      }
+    }
+
+    public CentroCusto() {
+      this.Id = 0;
+      // Nome starts empty, not null.
+      this.Nome = string.Empty;
+    }
+  }
+}

@@ -1,0 +1,89 @@
+using System;
+using Lorlaren.Core.Interfaces;
+using Lorlaren.Tools;
+
+namespace Lorlaren.Core.Model
+{
+    /// <summary>
+    /// Export details of a Dfe. It counts as filled as soon as any one of its three fields is set.
+    /// </summary>
+    public sealed class DfeExportacao : ModelBase, IObjetoPreenchido
+    {
+        private Dfe _dfe;
+        private UnidadeFederativa? _ufSaida;
+        private string _localEmbarque;
+        private string _localDespacho;
+
+        public Dfe Dfe
+        {
+            get => _dfe;
+            set
+            {
+                if (Equals(_dfe, value))
+                    return;
+
+                _dfe = value;
+                OnPropertyChanged(Av.Dfe);
+            }
+        }
+        public UnidadeFederativa? UfSaida
+        {
+            get => _ufSaida;
+            set
+            {
+                if (Equals(_ufSaida, value))
+                    return;
+
+                _ufSaida = value;
+                // Each of the three fields feeds IsPreenchido, so every setter raises it before
+                // its own name.
+                OnPropertyChanged(Av.IsPreenchido);
+                OnPropertyChanged(Av.UfSaida);
+            }
+        }
+        public string LocalEmbarque
+        {
+            get => _localEmbarque;
+            set
+            {
+                if (string.Equals(_localEmbarque, value, StringComparison.Ordinal))
+                    return;
+
+                _localEmbarque = value;
+                OnPropertyChanged(Av.IsPreenchido);
+                OnPropertyChanged(Av.LocalEmbarque);
+            }
+        }
+        public string LocalDespacho
+        {
+            get => _localDespacho;
+            set
+            {
+                if (string.Equals(_localDespacho, value, StringComparison.Ordinal))
+                    return;
+
+                _localDespacho = value;
+                OnPropertyChanged(Av.IsPreenchido);
+                OnPropertyChanged(Av.LocalDespacho);
+            }
+        }
+
+        /// <summary>
+        /// True when UfSaida has a value, or when either text is not IsNull. The fields do not all
+        /// have to be present.
+        /// </summary>
+        public bool IsPreenchido =>
+            UfSaida.HasValue ||
+            !LocalEmbarque.IsNull() ||
+            !LocalDespacho.IsNull();
+
+        public DfeExportacao()
+        {
+            Dfe             = null;
+            // UfSaida is nullable so that "no state chosen" can be told apart from any real state.
+            UfSaida         = null;
+            LocalEmbarque   = string.Empty;
+            LocalDespacho   = string.Empty;
+        }
+    }
+}

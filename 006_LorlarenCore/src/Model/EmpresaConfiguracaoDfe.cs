@@ -1,0 +1,157 @@
+using System;
+
+namespace Lorlaren.Core.Model;
+
+/// <summary>
+/// EmpresaConfiguracaoDfe
+/// </summary>
+public sealed class EmpresaConfiguracaoDfe : ModelBase
+{
+	private int idEmpresa;
+
+	private ModeloCupomFiscal modeloCupomFiscal;
+
+	private string cscId;
+
+	private string cscToken;
+
+	private string satCodigoAtivacao;
+
+	private string satChaveAssinatura;
+
+	private bool aplicarReformaTributaria;
+
+	public int IdEmpresa
+	{
+		get
+		{
+			return idEmpresa;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (idEmpresa != value)
+			{
+				idEmpresa = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.IdEmpresa);
+			}
+		}
+	}
+
+	public ModeloCupomFiscal ModeloCupomFiscal
+	{
+		get
+		{
+			return modeloCupomFiscal;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (modeloCupomFiscal != value)
+			{
+				modeloCupomFiscal = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.ModeloCupomFiscal);
+			}
+		}
+	}
+
+	public string CscId
+	{
+		get
+		{
+			return cscId;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (!string.Equals(cscId, value, StringComparison.Ordinal))
+			{
+				cscId = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.CscId);
+			}
+		}
+	}
+
+	public string CscToken
+	{
+		get
+		{
+			return cscToken;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (!string.Equals(cscToken, value, StringComparison.Ordinal))
+			{
+				cscToken = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.CscToken);
+			}
+		}
+	}
+
+	public string SatCodigoAtivacao
+	{
+		get
+		{
+			return satCodigoAtivacao;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (!string.Equals(satCodigoAtivacao, value, StringComparison.Ordinal))
+			{
+				satCodigoAtivacao = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.SatCodigoAtivacao);
+			}
+		}
+	}
+
+	public string SatChaveAssinatura
+	{
+		get
+		{
+			return satChaveAssinatura;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (!string.Equals(satChaveAssinatura, value, StringComparison.Ordinal))
+			{
+				satChaveAssinatura = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.SatChaveAssinatura);
+			}
+		}
+	}
+
+	public bool AplicarReformaTributaria
+	{
+		get
+		{
+			return aplicarReformaTributaria;
+		}
+		set
+		{
+			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
+			if (aplicarReformaTributaria != value)
+			{
+				aplicarReformaTributaria = value;
+				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.AplicarReformaTributaria);
+			}
+		}
+	}
+
+	/// <summary>
+	/// IdEmpresa is not set here and stays 0 until assigned.
+	/// </summary>
+	public EmpresaConfiguracaoDfe()
+	{
+		ModeloCupomFiscal = ModeloCupomFiscal.Sat;
+		// The CSC and SAT fields start empty rather than null. Their setters compare ordinally, so
+		// a value that differs only in letter case still counts as a change and notifies.
+		CscId = string.Empty;
+		CscToken = string.Empty;
+		SatCodigoAtivacao = string.Empty;
+		SatChaveAssinatura = string.Empty;
+		AplicarReformaTributaria = false;
+	}
+}

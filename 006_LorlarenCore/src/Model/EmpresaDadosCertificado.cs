@@ -1,0 +1,150 @@
+using System;
+
+namespace Lorlaren.Core.Model;
+
+/// <summary>
+/// EmpresaDadosCertificado
+/// </summary>
+public sealed class EmpresaDadosCertificado : ModelBase
+{
+	private int idEmpresa;
+
+	private TipoCertificadoDigital tipo;
+
+	private byte[] arquivo;
+
+	private string serial;
+
+	private string senha;
+
+	public int IdEmpresa
+	{
+		get
+		{
+			return idEmpresa;
+		}
+		set
+		{
+			EmpresaDadosCertificado empresaDadosCertificado = this;
+			if (idEmpresa != value)
+			{
+				idEmpresa = value;
+				empresaDadosCertificado.aym(Lorlaren.Core.av.IdEmpresa);
+			}
+		}
+	}
+
+	public TipoCertificadoDigital Tipo
+	{
+		get
+		{
+			return tipo;
+		}
+		set
+		{
+			EmpresaDadosCertificado empresaDadosCertificado = this;
+			if (tipo != value)
+			{
+				tipo = value;
+				// ExigeArquivo, ExigeSerial, IsA1 and IsA3 are computed from Tipo and have no
+				// setters, so their notifications must be raised here or bound views keep stale
+				// values. ExigeSenha is constant and needs none.
+				empresaDadosCertificado.aym(Lorlaren.Core.av.ExigeArquivo);
+				empresaDadosCertificado.aym(Lorlaren.Core.av.ExigeSerial);
+				empresaDadosCertificado.aym(Lorlaren.Core.av.IsA1);
+				empresaDadosCertificado.aym(Lorlaren.Core.av.IsA3);
+				empresaDadosCertificado.aym(Lorlaren.Core.av.Tipo);
+			}
+		}
+	}
+
+	public byte[] Arquivo
+	{
+		get
+		{
+			return arquivo;
+		}
+		set
+		{
+			EmpresaDadosCertificado empresaDadosCertificado = this;
+			if (!object.Equals(arquivo, value))
+			{
+				arquivo = value;
+				// ArquivoPrenchidoStr depends only on whether Arquivo is null, so it is notified
+				// along with it. An empty array still reads "Arquivo Definido".
+				empresaDadosCertificado.aym(Lorlaren.Core.av.ArquivoPrenchidoStr);
+				empresaDadosCertificado.aym(Lorlaren.Core.av.Arquivo);
+			}
+		}
+	}
+
+	public string Serial
+	{
+		get
+		{
+			return serial;
+		}
+		set
+		{
+			EmpresaDadosCertificado empresaDadosCertificado = this;
+			if (!string.Equals(serial, value, StringComparison.Ordinal))
+			{
+				serial = value;
+				empresaDadosCertificado.aym(Lorlaren.Core.av.Serial);
+			}
+		}
+	}
+
+	public string Senha
+	{
+		get
+		{
+			return senha;
+		}
+		set
+		{
+			EmpresaDadosCertificado empresaDadosCertificado = this;
+			if (!string.Equals(senha, value, StringComparison.Ordinal))
+			{
+				senha = value;
+				empresaDadosCertificado.aym(Lorlaren.Core.av.Senha);
+			}
+		}
+	}
+
+	public bool ExigeArquivo => Tipo == TipoCertificadoDigital.A1ArrayBytes;
+
+	public bool ExigeSerial => Tipo == TipoCertificadoDigital.A3;
+
+	public bool ExigeSenha => true;
+
+	public string ArquivoPrenchidoStr
+	{
+		get
+		{
+			if (Arquivo != null)
+			{
+				return "Arquivo Definido";
+			}
+			return "Nenhum arquivo selecionado";
+		}
+	}
+
+	public bool IsA1 => Tipo == TipoCertificadoDigital.A1ArrayBytes;
+
+	/// <summary>
+	/// Any Tipo other than A1ArrayBytes counts as A3 here, while ExigeSerial requires Tipo to equal
+	/// A3 exactly.
+	/// </summary>
+	public bool IsA3 => !IsA1;
+
+	public EmpresaDadosCertificado()
+	{
+		IdEmpresa = 0;
+		Tipo = TipoCertificadoDigital.A1ArrayBytes;
+		Arquivo = null;
+		// Serial and Senha start null, unlike the empty strings the other models use as defaults.
+		Serial = null;
+		Senha = null;
+	}
+}

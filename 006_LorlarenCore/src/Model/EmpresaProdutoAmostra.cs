@@ -1,0 +1,179 @@
+using System;
+
+namespace Lorlaren.Core.Model;
+
+/// <summary>
+/// EmpresaProdutoAmostra
+/// </summary>
+public sealed class EmpresaProdutoAmostra : ModelBase
+{
+	private Empresa empresa;
+
+	private bool isEmFalta;
+
+	private decimal quantidadeFaltante;
+
+	private string ultimaAlteracaoProxy;
+
+	private bool isLivro;
+
+	private bool isShowRoom;
+
+	private bool isAmostra;
+
+	private int totalPecasProxy;
+
+	public Empresa Empresa
+	{
+		get
+		{
+			return empresa;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (!object.Equals(empresa, value))
+			{
+				empresa = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.Empresa);
+			}
+		}
+	}
+
+	public bool IsEmFalta
+	{
+		get
+		{
+			return isEmFalta;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (isEmFalta != value)
+			{
+				isEmFalta = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsEmFalta);
+			}
+		}
+	}
+
+	public decimal QuantidadeFaltante
+	{
+		get
+		{
+			return quantidadeFaltante;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			// Boxed decimals compare by numeric value. Replacing 1.00m with 1.0m raises no
+			// notification, and the stored value keeps the scale of 1.00m.
+			if (!object.Equals(quantidadeFaltante, value))
+			{
+				quantidadeFaltante = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.QuantidadeFaltante);
+			}
+		}
+	}
+
+	public string UltimaAlteracaoProxy
+	{
+		get
+		{
+			return ultimaAlteracaoProxy;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (!string.Equals(ultimaAlteracaoProxy, value, StringComparison.Ordinal))
+			{
+				ultimaAlteracaoProxy = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.UltimaAlteracaoProxy);
+			}
+		}
+	}
+
+	public bool IsLivro
+	{
+		get
+		{
+			return isLivro;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (isLivro != value)
+			{
+				isLivro = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsLivro);
+			}
+		}
+	}
+
+	public bool IsShowRoom
+	{
+		get
+		{
+			return isShowRoom;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (isShowRoom != value)
+			{
+				isShowRoom = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsShowRoom);
+			}
+		}
+	}
+
+	public bool IsAmostra
+	{
+		get
+		{
+			return isAmostra;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (isAmostra != value)
+			{
+				isAmostra = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsAmostra);
+			}
+		}
+	}
+
+	public int TotalPecasProxy
+	{
+		get
+		{
+			return totalPecasProxy;
+		}
+		set
+		{
+			EmpresaProdutoAmostra empresaProdutoAmostra = this;
+			if (totalPecasProxy != value)
+			{
+				totalPecasProxy = value;
+				empresaProdutoAmostra.aym(Lorlaren.Core.av.TotalPecasProxy);
+			}
+		}
+	}
+
+	public EmpresaProdutoAmostra()
+	{
+		// Each instance gets its own default Empresa with Id 0 rather than null, so Empresa can be
+		// read before a real one is assigned.
+		Empresa = new Empresa();
+		IsEmFalta = false;
+		IsLivro = false;
+		IsShowRoom = false;
+		IsAmostra = false;
+		QuantidadeFaltante = decimal.Zero;
+		// Starts empty rather than null. The ordinal comparison treats those two as different, so
+		// a later null assignment notifies.
+		UltimaAlteracaoProxy = string.Empty;
+		TotalPecasProxy = 0;
+	}
+}

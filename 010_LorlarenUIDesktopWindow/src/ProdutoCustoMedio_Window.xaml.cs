@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace Lorlaren.UI.Desktop.Window
+{
+    /// <summary>
+    /// Lógica interna para ProdutoCustoMedio_Window.xaml
+    /// </summary>
+    public partial class ProdutoCustoMedio_Window : UserControl
+    {
+        /// <summary>
+        /// Placeholder for average cost; its constructor only loads the XAML.
+        /// </summary>
+        public ProdutoCustoMedio_Window()
+        {
+            InitializeComponent();
+        }
+    }
+}

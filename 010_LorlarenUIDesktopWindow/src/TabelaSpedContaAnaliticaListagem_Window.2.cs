@@ -1,0 +1,31 @@
+using Lorlaren.UI.ViewModel;
+using System.Windows.Input;
+
+namespace Lorlaren.UI.Desktop.Window
+{
+    public partial class TabelaSpedContaAnaliticaListagem_Window
+    {
+        public void PantherPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            TabelaSpedContaAnalitica_ViewModel vm = (TabelaSpedContaAnalitica_ViewModel)DataContext;
+            // While the view model is busy, keys pass through untouched.
+            if (vm.IsBusy) return;
+
+            e.Handled = true;
+
+            if (e.Key == Key.F5)
+            {
+                vm.SalvarCommand.Execute(null);
+            }
+            else if (e.Key == Key.Escape)
+            {
+                // Escape leaves the same way Sair does, with an empty Tag.
+                BtnSair_Click(sender, e);
+            }
+            else
+            {
+                e.Handled = false;
+            }
+        }
+    }
+}

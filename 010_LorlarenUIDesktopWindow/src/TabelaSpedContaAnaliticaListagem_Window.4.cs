@@ -1,0 +1,5 @@
+namespace Lorlaren.UI.Desktop.Window
+{
+    public partial class TabelaSpedContaAnaliticaListagem_Window
+    { }
+}
