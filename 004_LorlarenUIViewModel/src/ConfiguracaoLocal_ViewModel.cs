@@ -153,7 +153,7 @@ namespace Lorlaren.UI.ViewModel
                         Log log = new Log()
                         {
                             Origem = "Configurações Locais",
-                            Operacao = TipoOperacaoLog.Alterar,
+                            Operacao = TipoOperacaoLog.Alteracao,
                             Descricao = "[Antes]" + Environment.NewLine + JsonConvert.SerializeObject(ConfiguracaoLocal.Current, Formatting.Indented)
                               + Environment.NewLine + "[Depois]" + Environment.NewLine + JsonConvert.SerializeObject(ConfiguracaoAtual, Formatting.Indented)
                         };

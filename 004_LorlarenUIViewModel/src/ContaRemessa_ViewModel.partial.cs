@@ -302,7 +302,7 @@ namespace Lorlaren.UI.ViewModel
                         // Gera uma remessa para os boletos agrupados
                         var nova = BoletoBll.GerarRemessa(selecionadas.First().Conta, faturas, conn);
                         // Grava log
-                        var log = new Log { Origem = "Remessa Bancária", Operacao = TipoOperacaoLog.Edicao, Codigo = 0, Descricao = $"Usuário excluiu as remessas {string.Join(", ", selecionadas.Select(rem => rem.Id))} e gerou a remessa {nova.Id} via agrupamento de remessas" };
+                        var log = new Log { Origem = "Remessa Bancária", Operacao = TipoOperacaoLog.Alteracao, Codigo = 0, Descricao = $"Usuário excluiu as remessas {string.Join(", ", selecionadas.Select(rem => rem.Id))} e gerou a remessa {nova.Id} via agrupamento de remessas" };
                         // The log is saved in the merge transaction, so it commits or fails with
                         // it. If remessas 12 and 15 are merged into 20, the text reads "excluiu as
                         // remessas 12, 15 e gerou a remessa 20".

@@ -372,7 +372,7 @@ namespace Lorlaren.UI.ViewModel
                     var log = new Log()
                     {
                         Origem = $"Enviar e-mail - {Assunto}",
-                        Operacao = TipoOperacaoLog.Enviar_email,
+                        Operacao = TipoOperacaoLog.EnviarEmail,
                         Descricao = "[Assunto]" + Environment.NewLine +
                               Assunto + Environment.NewLine +
                               "[Mensagem]" + Environment.NewLine +

@@ -667,7 +667,7 @@ namespace Lorlaren.Business
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
-                Modalidade = DfeModalidadeFrete.SemFrete
+                Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
             foreach (var venda in vendas)
             {
@@ -750,7 +750,7 @@ namespace Lorlaren.Business
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
-                Modalidade = DfeModalidadeFrete.SemFrete
+                Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
             // Items are loaded from storage, replacing any items on the transferencia passed in.
             transferencia.Itens = new EstoqueTransferenciaItemDal(conexao).Listar(transferencia, null, null, CargaBusca.Pai_e_Filhos);
@@ -810,7 +810,7 @@ namespace Lorlaren.Business
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
-                Modalidade = DfeModalidadeFrete.SemFrete
+                Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
             foreach (DevolucaoItem item in new DevolucaoItemDal(conexao).Listar(devolucao))
             {
@@ -947,7 +947,7 @@ namespace Lorlaren.Business
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
-                Modalidade = DfeModalidadeFrete.SemFrete
+                Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
             // Agrupa por produto e valor unitário
             var itens = devolucao.Itens
@@ -1174,7 +1174,7 @@ namespace Lorlaren.Business
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
-                Modalidade = DfeModalidadeFrete.SemFrete
+                Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
             bonificacao.Itens = new BonificacaoItemDal(conexao).Listar(bonificacao, null, null, CargaBusca.Pai_e_Filhos);
             foreach (BonificacaoItem item in bonificacao.Itens)

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IAcessoAdo = new AcessoAdoPg(_Conexao);
                     break;
                 default:

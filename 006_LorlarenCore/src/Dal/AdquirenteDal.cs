@@ -14,7 +14,7 @@ namespace Lorlaren.Core.Dal
 
         public AdquirenteDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IAdquirenteAdo = new AdquirenteAdoPg(_Conexao);
             else
                 throw new NotImplementedException();
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = adqOld == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = adqOld == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = adquirente.Id,
                     Descricao = txtlog
                 };

@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Dal
 
         public AdquirenteMovimentacaoCentroCustoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IAdquirenteMovimentacaoCentroCustoAdo = new AdquirenteMovimentacaoCentroCustoAdoPg(_Conexao);
             else
                 throw new ArgumentException();
@@ -59,7 +59,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = adquirnentecentroOld == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = adquirnentecentroOld == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = adquirentecentro.Movimentacao.Id,
                     Descricao = txt
                 };

@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IAdquirenteMovimentacaoAdo = new AdquirenteMovimentacaoAdoPg(_Conexao);
                     break;
                 default:
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = movOld == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = movOld == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = movimentacao.Id,
                     Descricao = txt
                 };
@@ -99,8 +99,8 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// A movimentacao with a positive Id is logged as Conciliacao. A null one, or one with no
-        /// positive Id, is logged as Desconciliacao.
+        /// A movimentacao with a positive Id is logged as LinkarMovimentacao. A null one, or one with no
+        /// positive Id, is logged as DeslinkarMovimentacao.
         /// </summary>
         public void LinkarMovimentacao(Int64 id, ContaMovimentacao movimentacao)
         {
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = movimentacao?.Id > 0 ? TipoOperacaoLog.Conciliacao : TipoOperacaoLog.Desconciliacao,
+                    Operacao = movimentacao?.Id > 0 ? TipoOperacaoLog.LinkarMovimentacao : TipoOperacaoLog.DeslinkarMovimentacao,
                     Codigo = mov.Id,
                     Descricao = $"{(movimentacao?.Id > 0 ? "Conciliou" : "Desconcilicou")} a movimentação " +
                                 $"ID: {mov.Id} ligando à movimentação de conta/caixa Id: {movimentacao?.Id}"

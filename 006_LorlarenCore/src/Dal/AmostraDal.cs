@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
             // Every database model, including unknown ones, uses the Postgres implementation.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Modelo.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                 default:
                     _IAmostraAdo = new AmostraAdoPg(_Conexao);
                     break;

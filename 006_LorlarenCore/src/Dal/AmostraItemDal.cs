@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Modelo.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                 default:
                     _IAmostraItemAdo = new AmostraItemAdoPg(_Conexao);
                     break;

@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Modelo.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                 default:
                     _IAmostraItemLocalizacaoAdo = new AmostraItemLocalizacaoAdoPg(_Conexao);
                     break;

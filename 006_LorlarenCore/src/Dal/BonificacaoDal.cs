@@ -20,7 +20,7 @@ public sealed class BonificacaoDal : ClasseDal
         switch (_Conexao.Configuracao.ModeloDatabase)
         {
 
-            case Modelo.PostgreSQL:
+            case ModeloDatabase.AdoPostgreSQL:
                 _IBonificacaoAdo = new Ado.Postgresql.BonificacaoAdoPg(_Conexao);
                 break;
 

@@ -17,7 +17,7 @@ public sealed class BonificacaoItemDal : ClasseDal
         switch (_Conexao.Configuracao.ModeloDatabase)
         {
 
-            case Modelo.PostgreSQL:
+            case ModeloDatabase.AdoPostgreSQL:
                 _IBonificacaoItemAdo = new Ado.Postgresql.BonificacaoItemAdoPg(_Conexao);
                 break;
 

@@ -17,7 +17,7 @@ public sealed class CentroCustoDal : ClasseDal
         switch (_Conexao.Configuracao.ModeloDatabase)
         {
 
-            case Modelo.PostgreSQL:
+            case ModeloDatabase.AdoPostgreSQL:
                 _ICentroCustoAdo = new Ado.Postgresql.CentroCustoAdoPg(_Conexao);
                 break;
 

@@ -17,7 +17,7 @@ public sealed class ChequeCentroCustoDal : ClasseDal
         switch (_Conexao.Configuracao.ModeloDatabase)
         {
 
-            case Modelo.PostgreSQL:
+            case ModeloDatabase.AdoPostgreSQL:
                 _IChequeCentroCustoAdo = new Ado.Postgresql.ChequeCentroCustoAdoPg(_Conexao);
                 break;
 

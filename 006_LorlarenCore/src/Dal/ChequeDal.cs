@@ -18,7 +18,7 @@ public sealed class ChequeDal : ClasseDal
         switch (_Conexao.Configuracao.ModeloDatabase)
         {
 
-            case Modelo.PostgreSQL:
+            case ModeloDatabase.AdoPostgreSQL:
                 _IChequeAdo = new Ado.Postgresql.ChequeAdoPg(_Conexao);
                 break;
 

@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Dal
         public CidadeDal(Conexao conexao) : base(conexao){
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ICidadeAdo = new CidadeAdoPg(conexao);
                     break;
                 default:
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,   
-                    Operacao = antes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = antes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = cidade.Id,
                     Descricao = descr
                 };

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ICompraPedidoAdo = new CompraPedidoAdoPg(_Conexao);
                     break;
                 default:
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = antes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = antes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = pedido.Id,
                     Descricao = descr
                 };

@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ICompraPedidoFaturaAdo = new CompraPedidoFaturaAdoPg(_Conexao);
                     break;
                 default:
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = antes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = antes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = fatura.Pedido.Id,
                     Codigo2 = fatura.Id,
                     Descricao = descr

@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ICondicaoPagamentoAdo = new CondicaoPagamentoAdoPg(_Conexao);
                     break;
                 default:
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = antes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = antes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = condicaoPagamento.Id,
                     Descricao = descr
                 };

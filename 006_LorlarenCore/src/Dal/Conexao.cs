@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Dal
                 // Postgres connections.
                 switch (Configuracao.ModeloDatabase)
                 {
-                    case ModeloDatabase.Postgres:
+                    case ModeloDatabase.AdoPostgreSQL:
                         return TransacaoPG != null;
                     default:
                         throw new NotImplementedException();
@@ -179,7 +179,7 @@ namespace Lorlaren.Core.Dal
             {
                 switch (Configuracao.ModeloDatabase)
                 {
-                    case ModeloDatabase.Postgres:
+                    case ModeloDatabase.AdoPostgreSQL:
                         ConexaoPG = new NpgsqlConnection(StrConnectionPG);
                         // Only transient NpgsqlExceptions are retried, with no delay, for up to
                         // TentativasConexao attempts. With the default of 3, Open is called at
@@ -228,7 +228,7 @@ namespace Lorlaren.Core.Dal
             {
                 switch (Configuracao.ModeloDatabase)
                 {
-                    case ModeloDatabase.Postgres:
+                    case ModeloDatabase.AdoPostgreSQL:
                         // The reference is dropped without calling Rollback. Uncommitted work is
                         // discarded when the connection closes.
                         if (TransacaoPG != null)
@@ -269,7 +269,7 @@ namespace Lorlaren.Core.Dal
                 return;
             switch (Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     // A nested StartTransaction reuses the open transaction. The first Commit or
                     // RollBack ends it for every caller sharing this connection.
                     if (TransacaoPG == null)
@@ -289,7 +289,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     if (TransacaoPG != null)
                         TransacaoPG.Commit();
                     // This is only reached if Commit returned. If Commit throws, TransacaoPG stays
@@ -307,7 +307,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     // Rollback is skipped when the transaction no longer has a connection. The
                     // reference is cleared either way.
                     if (TransacaoPG != null && TransacaoPG.Connection != null)
@@ -329,7 +329,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     using (NpgsqlCommand cmd = new Ado.Postgresql.ConexaoAdoPg(this).GetCommand(query))
                     {
                         new Ado.Postgresql.ConexaoAdoPg(this).Execute(cmd);
@@ -347,7 +347,7 @@ namespace Lorlaren.Core.Dal
             DbDataReader result;
             switch (Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     // The command is disposed here, but the reader stays open. The caller owns it
                     // and must dispose it before running another command on this connection.
                     using (NpgsqlCommand cmd = new Ado.Postgresql.ConexaoAdoPg(this).GetCommand(query))
@@ -367,7 +367,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (modelo)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     // This empties every Npgsql pool in the process, not just the pools for this
                     // configuration. The counter is then reset to 0 regardless of connections
                     // still held.
@@ -386,7 +386,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     return Ado.Postgresql.ConexaoAdoPg.Backup(_Configuracao, pathDestino, ref retorno);
                 default:
                     throw new NotImplementedException();
@@ -399,7 +399,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     Ado.Postgresql.ConexaoAdoPg.Restore(_Configuracao, pathBackup);
                     break;
                 default:
@@ -416,7 +416,7 @@ namespace Lorlaren.Core.Dal
             // Backup and Restore throw instead.
             switch (_configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     Ado.Postgresql.ConexaoAdoPg.CreateDatabase(_configuracao);
                     break;
             }

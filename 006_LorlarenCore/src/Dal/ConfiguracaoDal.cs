@@ -15,7 +15,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IConfiguracaoAdo = new Core.Dal.Ado.Postgresql.ConfiguracaoAdoPg(_Conexao);
                     break;
                 default:

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IConhecimentoTransporteAdo = new Core.Dal.Ado.Postgresql.ConhecimentoTransporteAdoPg(_Conexao);
                     break;
                 default:
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log logCriarOuAlterar = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = ConhecimentoAntigo == null ? Model.TipoOperacaoLog.Criacao : Model.TipoOperacaoLog.Alteracao,
+                    Operacao = ConhecimentoAntigo == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
                     Codigo = conhecimento.Id,
                     Descricao = descricao
                 };
@@ -143,7 +143,7 @@ namespace Lorlaren.Core.Dal
             if (carga == Model.CargaBusca.Completa && retorno != null)
             {
                 retorno.Emitente = new Dal.PessoaDal(_Conexao).Carregar(retorno.Emitente.Id, Model.CargaBusca.Grade);
-                retorno.DfesProxy = new Dal.DfeConhecimentoTransporteDal(_Conexao).Listar(cte: retorno, carga: Model.CargaBusca.Simples);
+                retorno.DfesProxy = new Dal.DfeConhecimentoTransporteDal(_Conexao).Listar(conhecimento: retorno, carga: Model.CargaBusca.Simples);
                 if (retorno.CidadeOrigem?.Id > 0)
                 {
                     retorno.CidadeOrigem = new CidadeDal(_Conexao).Carregar(retorno.CidadeOrigem.Id);
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Dal
                 foreach (var c in retorno)
                 {
                     c.Emitente = new Dal.PessoaDal(_Conexao).Carregar(c.Emitente.Id, Model.CargaBusca.Grade);
-                    c.DfesProxy = new Dal.DfeConhecimentoTransporteDal(_Conexao).Listar(cte: c, carga: Model.CargaBusca.Simples);
+                    c.DfesProxy = new Dal.DfeConhecimentoTransporteDal(_Conexao).Listar(conhecimento: c, carga: Model.CargaBusca.Simples);
                     if (c.CidadeOrigem?.Id > 0)
                     {
                         c.CidadeOrigem = new CidadeDal(_Conexao).Carregar(c.CidadeOrigem.Id);

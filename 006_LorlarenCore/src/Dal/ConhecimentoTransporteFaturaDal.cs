@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IConhecimentoTransporteFaturaAdo = new Core.Dal.Ado.Postgresql.ConhecimentoTransporteFaturaAdoPg(_Conexao);
                     break;
                 default:

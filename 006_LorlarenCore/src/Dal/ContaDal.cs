@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgres:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IContaAdo = new Core.Dal.Ado.Postgresql.ContaAdoPg(_Conexao);
                     break;
                 default:
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log logCriarOuAlterar = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = ContaAntiga == null ? Model.TipoOperacaoLog.Criacao : Model.TipoOperacaoLog.Alteracao,
+                    Operacao = ContaAntiga == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
                     Codigo = conta.Id,
                     Descricao = descricao
                 };

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
                 //Montando a persistencia postgresql
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IContaFechamentoAdo = new ContaFechamentoAdoPg(_Conexao);
                     break;
 

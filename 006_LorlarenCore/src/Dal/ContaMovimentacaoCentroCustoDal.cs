@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IContaMovimentacaoCentroCustoAdo = new ContaMovimentacaoCentroCustoAdoPg(_Conexao);
                     break;
 

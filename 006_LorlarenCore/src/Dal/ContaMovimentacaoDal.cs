@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IContaMovimentacaoAdo = new ContaMovimentacaoAdoPg(_Conexao);
                     break;
 
@@ -145,7 +145,7 @@ namespace Lorlaren.Core.Dal
                         Log log = new Log
                         {
                             Origem = TabelaOrigem,
-                            Operacao = cheque?.Id > 0 ? TipoOperacaoLog.LinkouCheque : TipoOperacaoLog.DeslinkouCheque,
+                            Operacao = cheque?.Id > 0 ? TipoOperacaoLog.LinkarChequeMovimentacao : TipoOperacaoLog.DeslinkarChequeMovimentacao,
                             Codigo = mov.Id,
                             Descricao = $"{(cheque?.Id > 0 ? "Linkou" : "Deslinkou")} cheque Id {cheque?.Id} à movimentação Id {id}"
                         };

@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IContaRemessaAdo = new ContaRemessaAdoPg(_Conexao);
                     break;
 

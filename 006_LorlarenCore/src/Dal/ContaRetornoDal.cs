@@ -30,7 +30,7 @@ namespace Lorlaren.Core.Dal
             // throws here, when the Dal is built, not on first use.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Conexao.Modelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IContaRetornoAdo = new ContaRetornoAdoPg(_Conexao);
                     break;
                 default:

@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Dal
             // throws here, at construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Conexao.Modelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ICrmAdo = new CrmAdoPg(_Conexao);
                     break;
                 default:
@@ -255,7 +255,7 @@ namespace Lorlaren.Core.Dal
             // Tipo must be non-null. A null Sucesso prints as empty, and true and false print as
             // Sim and Não. Null Responsavel, Cliente or Obra print as empty.
             return $"Id: {crm.Id} Empresa: {crm.IdEmpresa} Tipo: {crm.Tipo.Id} Data e Hora: {crm.Data:dd/MM/yyyy HH:mm:ss}{Environment.NewLine}" +
-                $"Responsavel: {crm.Responsavel?.Id} Cliente: {crm.Cliente?.Id} Status: {P::Funcoes.GetEnumDescription(crm.Status)} " +
+                $"Responsavel: {crm.Responsavel?.Id} Cliente: {crm.Cliente?.Id} Status: {(P::Funcoes.GetEnumDescription(crm.Status))} " +
                 $"Sucesso: {(crm.Sucesso != null ? crm.Sucesso.Value ? "Sim" : "Não" : null)}{Environment.NewLine}" +
                 $"Descrição: {crm.Descricao} Obra: {crm.Obra?.Id}";
         }

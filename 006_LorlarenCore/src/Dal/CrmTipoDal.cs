@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Dal
             // throws here, at construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Conexao.Modelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ICrmTipoAdo = new CrmTipoAdoPg(_Conexao);
                     break;
                 default:

@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
             // throws here, at construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Conexao.Modelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDashboardAdo = new DashboardAdoPg(_Conexao);
                     break;
                 default:

@@ -16,7 +16,7 @@ namespace Lorlaren.Core.Dal
 			// constructor throw NotImplementedException.
 			switch (_Conexao.Configuracao.ModeloDatabase)
 			{
-				case ModeloDatabase.Postgresql:
+				case ModeloDatabase.AdoPostgreSQL:
 					_IDepositoAdo = new Ado.Postgresql.DepositoAdoPg(_Conexao);
 					break;
 				default:
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Dal
 
 				// A null previous record, including an Id that was not found, is logged as an
 				// insertion.
-				var log = new Log { Origem = TabelaOrigem, Operacao = registroanterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Atualizacao, Codigo = deposito.Id, Descricao = descricao };
+				var log = new Log { Origem = TabelaOrigem, Operacao = registroanterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao, Codigo = deposito.Id, Descricao = descricao };
 				new LogDal(_Conexao).Salvar(log);
 			}
 

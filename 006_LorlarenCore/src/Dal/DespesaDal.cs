@@ -14,7 +14,7 @@ namespace Lorlaren.Core.Dal
 		{
 			switch (_Conexao.Configuracao.ModeloDatabase)
 			{
-				case ModeloDatabase.Postgresql:
+				case ModeloDatabase.AdoPostgreSQL:
 					_IDespesaAdo = new Ado.Postgresql.DespesaAdoPg(_Conexao);
 					break;
 				default:
@@ -44,7 +44,7 @@ namespace Lorlaren.Core.Dal
 					 "[Antes]" + Environment.NewLine + LogString(registroanterior) + Environment.NewLine +
 					 "[Depois]" + Environment.NewLine + LogString(despesa);
 
-				var log = new Log { Origem = TabelaOrigem, Operacao = registroanterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Atualizacao, Codigo = despesa.Id, Descricao = descricao };
+				var log = new Log { Origem = TabelaOrigem, Operacao = registroanterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao, Codigo = despesa.Id, Descricao = descricao };
 				new LogDal(_Conexao).Salvar(log);
 			}
 

@@ -15,7 +15,7 @@ namespace Lorlaren.Core.Dal
 		{
 			switch (_Conexao.Configuracao.ModeloDatabase)
 			{
-				case ModeloDatabase.Postgresql:
+				case ModeloDatabase.AdoPostgreSQL:
 					_IDevolucaoAdo = new Ado.Postgresql.DevolucaoAdoPg(_Conexao);
 					break;
 				default:
@@ -43,7 +43,7 @@ namespace Lorlaren.Core.Dal
 					"[Antes]" + Environment.NewLine + LogString(registroanterior) + Environment.NewLine +
 					"[Depois]" + Environment.NewLine + LogString(devolucao);
 
-				var log = new Log { Origem = TabelaOrigem, Operacao = registroanterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Atualizacao, Codigo = devolucao.Id, Descricao = descricao };
+				var log = new Log { Origem = TabelaOrigem, Operacao = registroanterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao, Codigo = devolucao.Id, Descricao = descricao };
 				new LogDal(_Conexao).Salvar(log);
 			}
 

@@ -16,7 +16,7 @@ namespace Lorlaren.Core.Dal
 		{
 			switch (_Conexao.Configuracao.ModeloDatabase)
 			{
-				case ModeloDatabase.Postgresql:
+				case ModeloDatabase.AdoPostgreSQL:
 					_IDevolucaoFornecedorAdo = new Ado.Postgresql.DevolucaoFornecedorAdoPg(_Conexao);
 					break;
 				default:
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Dal
 					 "[Antes]" + Environment.NewLine + LogString(anterior) + Environment.NewLine +
 					 "[Depois]" + Environment.NewLine + LogString(devolucao);
 
-				var log = new Log { Origem = TabelaOrigem, Operacao = anterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Atualizacao, Codigo = devolucao.Id, Descricao = descricao };
+				var log = new Log { Origem = TabelaOrigem, Operacao = anterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao, Codigo = devolucao.Id, Descricao = descricao };
 				new LogDal(_Conexao).Salvar(log);
 			}
 

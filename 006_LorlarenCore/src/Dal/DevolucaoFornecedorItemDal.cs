@@ -30,7 +30,7 @@ public sealed class DevolucaoFornecedorItemDal : ClasseDal
     {
         // Only the PostgreSQL model has an ADO implementation. Any other model fails here at
         // construction rather than on first use.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDevolucaoFornecedorItemAdo = new DevolucaoFornecedorItemAdoPg(_Conexao);
         else
             throw new NotImplementedException();
@@ -76,7 +76,7 @@ public sealed class DevolucaoFornecedorItemDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = itemAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                Operacao = itemAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                 Codigo = item.Id,
                 Codigo2 = item.DevolucaoFornecedor.Id,
                 Descricao = origemDados

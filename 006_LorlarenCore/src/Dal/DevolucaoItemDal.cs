@@ -29,7 +29,7 @@ public sealed class DevolucaoItemDal : ClasseDal
     public DevolucaoItemDal(Conexao conexao) : base(conexao)
     {
         // Only PostgreSQL is supported. Other models throw ArgumentException at construction.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDevolucaoItemAdo = new DevolucaoItemAdoPg(_Conexao);
         else
             throw new ArgumentException();
@@ -71,7 +71,7 @@ public sealed class DevolucaoItemDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = itemAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                Operacao = itemAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                 Codigo = item.Devolucao.Id,
                 Codigo2 = item.Id,
                 Descricao = origemDados

@@ -31,7 +31,7 @@ public sealed class DfeCanaDal : ClasseDal
     public DfeCanaDal(Conexao conexao) : base(conexao)
     {
         // Only the PostgreSQL model has an ADO implementation. Other models fail at construction.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDfeCanaAdo = new DfeCanaAdoPg(_Conexao);
         else
             throw new NotImplementedException();
@@ -69,7 +69,7 @@ public sealed class DfeCanaDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = canaAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                Operacao = canaAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                 Codigo = cana.Dfe.Id,
                 Descricao = origemDados
             };

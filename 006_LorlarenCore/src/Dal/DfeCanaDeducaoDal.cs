@@ -28,7 +28,7 @@ public sealed class DfeCanaDeducaoDal : ClasseDal
     public DfeCanaDeducaoDal(Conexao conexao) : base(conexao)
     {
         // Only the PostgreSQL model has an ADO implementation. Other models fail at construction.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDfeCanaDeducaoAdo = new DfeCanaDeducaoAdoPg(_Conexao);
         else
             throw new NotImplementedException();
@@ -70,7 +70,7 @@ public sealed class DfeCanaDeducaoDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = deducaoAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                Operacao = deducaoAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                 Codigo = deducao.Id,
                 Descricao = origemDados
             };

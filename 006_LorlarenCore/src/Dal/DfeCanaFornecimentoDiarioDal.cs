@@ -29,7 +29,7 @@ public sealed class DfeCanaFornecimentoDiarioDal : ClasseDal
     public DfeCanaFornecimentoDiarioDal(Conexao conexao) : base(conexao)
     {
         // Only the PostgreSQL model has an ADO implementation. Other models fail at construction.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDfeCanaFornecimentoDiarioAdo = new DfeCanaFornecimentoDiarioAdoPg(_Conexao);
         else
             throw new NotImplementedException();
@@ -74,7 +74,7 @@ public sealed class DfeCanaFornecimentoDiarioDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = (fornecimentoAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+                Operacao = (fornecimentoAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
                 Codigo = fornecimento.Dfe.Id,
                 Descricao = origemDados
             };

@@ -27,7 +27,7 @@ public sealed class DfeCobrancaDal : ClasseDal
     public DfeCobrancaDal(Conexao conexao) : base(conexao)
     {
         // Only the PostgreSQL model has an ADO implementation. Other models fail at construction.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDfeCobrancaAdo = new DfeCobrancaAdoPg(_Conexao);
         else
             throw new NotImplementedException();
@@ -69,7 +69,7 @@ public sealed class DfeCobrancaDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = cobrancaAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                Operacao = cobrancaAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                 Codigo = cobranca.Dfe.Id,
                 Descricao = origemDados
             };

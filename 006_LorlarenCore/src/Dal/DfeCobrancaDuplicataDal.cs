@@ -28,7 +28,7 @@ public sealed class DfeCobrancaDuplicataDal : ClasseDal
     public DfeCobrancaDuplicataDal(Conexao conexao) : base(conexao)
     {
         // Only the PostgreSQL model has an ADO implementation. Other models fail at construction.
-        if (_Conexao.Configuracao.ModeloDatabase == EnumModeloDatabase.Postgresql)
+        if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             _IDfeCobrancaDuplicataAdo = new DfeCobrancaDuplicataAdoPg(_Conexao);
         else
             throw new NotImplementedException();
@@ -71,7 +71,7 @@ public sealed class DfeCobrancaDuplicataDal : ClasseDal
             var log = new Log
             {
                 Origem = TabelaOrigem,
-                Operacao = duplicataAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                Operacao = duplicataAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                 Codigo = duplicata.Id,
                 Descricao = origemDados
             };

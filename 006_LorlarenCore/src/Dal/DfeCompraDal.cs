@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is mapped. Any other database model fails here, at construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case BancoDadosModelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeCompraAdo = new Ado.Postgresql.DfeCompraAdoPg(_Conexao);
                     break;
                 default:
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Dal
                     descricao = $"Alterou a compra no DFe Id: {dfeCompraOld.Dfe.Id}." + Environment.NewLine + "[Antes]" + Environment.NewLine + LogString(dfeCompraOld) + Environment.NewLine + "[Depois]" + Environment.NewLine + LogString(compra);
                 }
 				Log logBanco = new Log(){Origem = TabelaOrigem
-					,Operacao = dfeCompraOld == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao
+					,Operacao = dfeCompraOld == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao
 					,Codigo = compra.Dfe.Id
 					,Descricao = descricao};
 				new LogDal(_Conexao).Salvar(logBanco);

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case BancoDadosModelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeConhecimentoTransporteAdo = new Ado.Postgresql.DfeConhecimentoTransporteAdoPg(_Conexao);
                     break;
                 default:
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Dal
                         $"[Depois]{Environment.NewLine}Valor: {dfeconhecimento.Valor:C2}";
                 }
 				Log logBanco = new Log(){Origem = TabelaOrigem
-					,Operacao = dfeConhecimentoOld == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao
+					,Operacao = dfeConhecimentoOld == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao
 					,Codigo = dfeconhecimento.Dfe.Id
 					,Codigo2 = dfeconhecimento.Conhecimento.Id
 					,Descricao = descricao};

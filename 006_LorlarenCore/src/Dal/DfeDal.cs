@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case BancoDadosModelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeAdo = new Ado.Postgresql.DfeAdoPg(_Conexao);
                     break;
                 default:
@@ -55,7 +55,7 @@ namespace Lorlaren.Core.Dal
                         "[Depois]" + Environment.NewLine + LogString(dfe);
                 }
 				Log logBanco = new Log(){Origem = TabelaOrigem
-					,Operacao = dfeOld == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao
+					,Operacao = dfeOld == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao
 					,Codigo = dfe.Id
 					,Codigo2 = dfe.Numero
 					,Descricao = descricao};

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado implementation here. Any other database model fails in
             // the constructor, so an instance always has a backend.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.PostgreSQL)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IDfeDoctoReferenciadoAdo = new DfeDoctoReferenciadoAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

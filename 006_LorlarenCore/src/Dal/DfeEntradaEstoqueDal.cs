@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
         {
             // Any database model other than PostgreSQL throws ArgumentException when the Dal is
             // built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.PostgreSQL)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IDfeEntradaEstoqueAdo = new DfeEntradaEstoqueAdoPg(_Conexao);
             else
                 throw new ArgumentException();

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
             : base(conexao)
         {
             // Only PostgreSQL is supported. Other models throw in the constructor.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.PostgreSQL)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IDfeFaturaAdo = new DfeFaturaAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
             : base(conexao)
         {
             // Only PostgreSQL is supported. Other models throw in the constructor.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.PostgreSQL)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IDfeItemCofinsAdo = new DfeItemCofinsAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

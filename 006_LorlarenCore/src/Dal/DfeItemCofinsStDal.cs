@@ -29,7 +29,7 @@ namespace Lorlaren.Core.Dal
             // the DAL is built, before any data is touched.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Database.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeItemCofinsStAdo = new Lorlaren.Core.Dal.Ado.Postgresql.DfeItemCofinsStAdoPg(_Conexao);
                     break;
 

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported. Any other model throws here, when the DAL is built.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Database.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeItemCombustivelAdo = new Lorlaren.Core.Dal.Ado.Postgresql.DfeItemCombustivelAdoPg(_Conexao);
                     break;
 

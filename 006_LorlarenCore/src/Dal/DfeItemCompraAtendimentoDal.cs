@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Database.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeItemCompraAtendimentoAdo = new Lorlaren.Core.Dal.Ado.Postgresql.DfeItemCompraAtendimentoAdoPg(_Conexao);
                     break;
 

@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported. Any other model throws when the DAL is built.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Database.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeItemCompraAdo = new Lorlaren.Core.Dal.Ado.Postgresql.DfeItemCompraAdoPg(_Conexao);
                     break;
 

@@ -29,7 +29,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Database.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeItemAdo = new Lorlaren.Core.Dal.Ado.Postgresql.DfeItemAdoPg(_Conexao);
                     break;
 

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado implementation here. Any other database model fails when
             // the DAL is constructed, not on first use.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemEstoqueAdo = new Ado.Postgresql.DfeItemEstoqueAdoPg(conexao);
             }
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = logAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = logAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = itemestoque.Id,
                     Descricao = logDescricao
                 };

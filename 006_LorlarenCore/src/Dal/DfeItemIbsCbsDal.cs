@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado implementation here. Any other database model fails at
             // construction.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemIbsCbsAdo = new Ado.Postgresql.DfeItemIbsCbsAdoPg(_Conexao);
             }
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = ibscbsAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = ibscbsAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = ibscbs.DfeItem.Id,
                     Descricao = ibscbsAntes == null ?
                         $"Incluiu o IBSCBS do item do DFe Id: {ibscbs.DfeItem.Id})" +

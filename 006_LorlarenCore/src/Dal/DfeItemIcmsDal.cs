@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado implementation here. Any other database model fails at
             // construction.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemIcmsAdo = new Ado.Postgresql.DfeItemIcmsAdoPg(_Conexao);
             }
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = logAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = logAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = icms.DfeItem.Id,
                     Descricao = logDescricao
                 };

@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado implementation here. Any other database model fails at
             // construction.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemIiAdo = new Ado.Postgresql.DfeItemIiAdoPg(_Conexao);
             }
@@ -72,7 +72,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = logAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = logAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = ii.DfeItem.Id,
                     Descricao = logDescricao
                 };

@@ -30,7 +30,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado here. Any other ModeloDatabase throws at construction, so
             // no instance of this Dal exists for another database.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemImportacaoAdicaoAdo = new Ado.Postgresql.DfeItemImportacaoAdicaoAdoPg(_Conexao);
             }

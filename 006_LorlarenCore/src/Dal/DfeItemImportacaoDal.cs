@@ -30,7 +30,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL is supported. Any other ModeloDatabase throws
             // NotImplementedException when the Dal is built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemImportacaoAdo = new Ado.Postgresql.DfeItemImportacaoAdoPg(_Conexao);
             }

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
             : base(conexao)
         {
             // Only PostgreSQL has an Ado. Other database models throw when the Dal is built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemImpostoDevolAdo = new Ado.Postgresql.DfeItemImpostoDevolAdoPg(_Conexao);
             }

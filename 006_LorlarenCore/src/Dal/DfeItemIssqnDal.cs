@@ -29,7 +29,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado. Any other ModeloDatabase throws NotImplementedException
             // at construction.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemIssqnAdo = new Ado.Postgresql.DfeItemIssqnAdoPg(_Conexao);
             }

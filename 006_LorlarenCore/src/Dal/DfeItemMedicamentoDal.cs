@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Dal
             : base(conexao)
         {
             // Only PostgreSQL is supported. Other database models throw when the Dal is built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemMedicamentoAdo = new Ado.Postgresql.DfeItemMedicamentoAdoPg(_Conexao);
             }

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
             : base(conexao)
         {
             // Only PostgreSQL has an Ado. Any other ModeloDatabase throws at construction.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemPisAdo = new Ado.Postgresql.DfeItemPisAdoPg(_Conexao);
             }

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
             : base(conexao)
         {
             // Only PostgreSQL is supported. Any other ModeloDatabase throws when the Dal is built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeItemPisStAdo = new Ado.Postgresql.DfeItemPisStAdoPg(_Conexao);
             }

@@ -21,10 +21,9 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.TipoModeloDatabase.PostgreSql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeItemRastroAdo = new Dal.Ado.Postgresql.DfeItemRastroAdoPg(_Conexao);
                     break;
-                case Model.TipoModeloDatabase.SqlServer:
                 default:
                     throw new NotImplementedException();
             }

@@ -17,10 +17,9 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.TipoModeloDatabase.PostgreSql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeNumeracaoAdo = new Dal.Ado.Postgresql.DfeNumeracaoAdoPg(_Conexao);
                     break;
-                case Model.TipoModeloDatabase.SqlServer:
                 default:
                     throw new NotImplementedException();
             }

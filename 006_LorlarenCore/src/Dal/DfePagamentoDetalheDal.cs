@@ -19,10 +19,9 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.TipoModeloDatabase.PostgreSql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfePagamentoDetalheAdo = new Dal.Ado.Postgresql.DfePagamentoDetalheAdoPg(_Conexao);
                     break;
-                case Model.TipoModeloDatabase.SqlServer:
                 default:
                     throw new NotImplementedException();
             }

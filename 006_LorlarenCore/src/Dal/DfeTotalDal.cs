@@ -19,10 +19,9 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.TipoModeloDatabase.PostgreSql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IDfeTotalAdo = new Dal.Ado.Postgresql.DfeTotalAdoPg(_Conexao);
                     break;
-                case Model.TipoModeloDatabase.SqlServer:
                 default:
                     throw new NotImplementedException();
             }

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado here; any other ModeloDatabase fails at construction,
             // before any query is issued.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeTransporteAdo = new DfeTransporteAdoPg(_Conexao);
             }
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = carregado == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = carregado == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = transporte.Dfe.Id,
                     Descricao = descricao
                 };

@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado here; any other ModeloDatabase throws when the object is
             // built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeTransporteVolumeAdo = new DfeTransporteVolumeAdoPg(_Conexao);
             }
@@ -72,7 +72,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = carregado == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = carregado == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = volume.Id,
                     Descricao = descricao
                 };

@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has an Ado here; any other ModeloDatabase throws when the object is
             // built.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IDfeXmlAdo = new DfeXmlAdoPg(_Conexao);
             }

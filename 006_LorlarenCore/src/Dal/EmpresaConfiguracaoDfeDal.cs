@@ -15,7 +15,7 @@ namespace Lorlaren.Core.Dal
 
         public EmpresaConfiguracaoDfeDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IEmpresaConfiguracaoDfeAdo = new EmpresaConfiguracaoDfeAdoPg(conexao);
             }
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = carregado == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = carregado == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = configuracao.IdEmpresa,
                     Descricao = descricao
                 };

@@ -15,7 +15,7 @@ namespace Lorlaren.Core.Dal
 
         public EmpresaDadosCertificadoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IEmpresaDadosCertificadoAdo = new EmpresaDadosCertificadoAdoPg(conexao);
             }
@@ -62,7 +62,7 @@ namespace Lorlaren.Core.Dal
                     Log log = new Log()
                     {
                         Origem = TabelaOrigem,
-                        Operacao = carregado == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                        Operacao = carregado == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                         Codigo = dadoscertificado.IdEmpresa,
                         Descricao = descricao
                     };

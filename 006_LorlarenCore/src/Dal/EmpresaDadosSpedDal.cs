@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Dal
 
         public EmpresaDadosSpedDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IEmpresaDadosSpedAdo = new EmpresaDadosSpedAdoPg(conexao);
             }
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = carregado == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = carregado == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = dadossped.IdEmpresa,
                     Descricao = descricao
                 };

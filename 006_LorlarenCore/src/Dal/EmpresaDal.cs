@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Dal
         {
             // Only PostgreSQL has Ado classes here. All five share this connection, so the logo is
             // saved in the same transaction as the main row.
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
             {
                 _IEmpresaAdo = new EmpresaAdoPg(_Conexao);
                 _IEmpresaLogotipoAdo = new EmpresaLogotipoAdoPg(_Conexao);
@@ -74,7 +74,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = carregado == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = carregado == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = empresa.Id,
                     Descricao = descricao
                 };

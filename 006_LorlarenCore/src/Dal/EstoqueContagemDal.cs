@@ -29,7 +29,7 @@ namespace Lorlaren.Core.Dal
             // method below goes through it.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabaseENUM.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IEstoqueContagemAdo = new Dal.Ado.Postgresql.EstoqueContagemAdoPg(_Conexao);
                     break;
 

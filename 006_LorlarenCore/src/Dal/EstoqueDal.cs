@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
             // here.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabaseENUM.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IEstoqueAdo = new Dal.Ado.Postgresql.EstoqueAdoPg(_Conexao);
                     break;
 

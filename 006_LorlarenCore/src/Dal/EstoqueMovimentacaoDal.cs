@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabaseENUM.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     // The ADO receives the constructor argument conexao rather than the field
                     // _Conexao.
                     _IEstoqueMovimentacaoAdo = new Dal.Ado.Postgresql.EstoqueMovimentacaoAdoPg(conexao);

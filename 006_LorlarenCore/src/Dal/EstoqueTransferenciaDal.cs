@@ -29,7 +29,7 @@ namespace Lorlaren.Core.Dal
             // without an ADO.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabaseENUM.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IEstoqueTransferenciaAdo = new Dal.Ado.Postgresql.EstoqueTransferenciaAdoPg(_Conexao);
                     break;
 

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal
             // without an ADO.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabaseENUM.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IEstoqueTransferenciaItemAdo = new Dal.Ado.Postgresql.EstoqueTransferenciaItemAdoPg(_Conexao);
                     break;
 

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
             // object is built, rather than on first use.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     this._IFaturaBaixaAdo = new Ado.Postgresql.FaturaBaixaAdoPg(this._Conexao);
                     break;
                 default:
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (baixaAntes == null) ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = (baixaAntes == null) ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = baixa.Fatura.Id,
                     Codigo2 = baixa.Id,
                     Descricao = LogDescricao

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     this._IFaturaBoletoAdo = new Ado.Postgresql.FaturaBoletoAdoPg(this._Conexao);
                     break;
                 default:
@@ -96,7 +96,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (boletoAntes == null) ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = (boletoAntes == null) ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = boleto.Fatura.Id,
                     Codigo2 = boleto.ContaBoletoProxy.Id,
                     Descricao = LogDescricao

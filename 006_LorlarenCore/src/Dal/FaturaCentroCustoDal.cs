@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     this._IFaturaCentroCustoAdo = new Ado.Postgresql.FaturaCentroCustoAdoPg(this._Conexao);
                     break;
                 default:
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (faturacentroAntes == null) ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = (faturacentroAntes == null) ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = faturacentro.Fatura.Id,
                     Codigo2 = faturacentro.CentroCusto.Id,
                     Descricao = LogDescricao

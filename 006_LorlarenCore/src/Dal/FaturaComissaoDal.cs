@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     this._IFaturaComissaoAdo = new Ado.Postgresql.FaturaComissaoAdoPg(this._Conexao);
                     break;
                 default:
@@ -63,7 +63,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log log = new Model.Log()
                 {
                     Origem = this.TabelaOrigem,
-                    Operacao = (comissaoAntes == null) ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = (comissaoAntes == null) ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = comissao.Fatura.Id,
                     Codigo2 = comissao.Pessoa.Id,
                     Descricao = LogDescricao

@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Dal
             // NotImplementedException.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IFaturaAdo = new FaturaAdoPg(_Conexao);
                     break;
                 default:
@@ -286,7 +286,7 @@ namespace Lorlaren.Core.Dal
                    " Pago: " + fatura.ValorBaixado.ToString("C2") +
                    "Baixado: " + (fatura.Baixado ? "Sim" : "Não") +
                    " Data da Baixa: " + (fatura.Baixa != null ? fatura.Baixa.Value.ToString("dd/MM/yyyy HH:mm:ss") : string.Empty) + Environment.NewLine +
-                   (fatura.Tipo == FaturaTipo.Receber ? "Boleto emitido: " + (fatura.BoletoEmitido ? "Sim" : "Não") + Environment.NewLine : string.Empty) +
+                   (fatura.Tipo == FaturaTipo.ContasReceber ? "Boleto emitido: " + (fatura.BoletoEmitido ? "Sim" : "Não") + Environment.NewLine : string.Empty) +
                    "Boleto descontado: " + (fatura.IsDescontado ? "Sim" : "Não") + Environment.NewLine +
                    "Descrição: " + fatura.Descricao;
         }
@@ -388,7 +388,7 @@ namespace Lorlaren.Core.Dal
                 fatura.FormaCobranca = new FormaCobrancaDal(_Conexao).Carregar(fatura.FormaCobranca.Id);
                 fatura.PlanoConta = new PlanoContaDal(_Conexao).Carregar(fatura.PlanoConta.Id);
                 fatura.CentrosCusto = new FaturaCentroCustoDal(_Conexao).Listar(fatura,CargaBusca.Grade);
-                if (fatura.Tipo == FaturaTipo.Receber)
+                if (fatura.Tipo == FaturaTipo.ContasReceber)
                 {
                     fatura.Comissoes = new FaturaComissaoDal(_Conexao).Listar(fatura);
                     fatura.Boleto = new FaturaBoletoDal(_Conexao).Carregar(fatura);
@@ -438,7 +438,7 @@ namespace Lorlaren.Core.Dal
                     fatura.FormaCobranca = new FormaCobrancaDal(_Conexao).Carregar(fatura.FormaCobranca.Id);
                     fatura.PlanoConta = new PlanoContaDal(_Conexao).Carregar(fatura.PlanoConta.Id);
                     fatura.CentrosCusto = new FaturaCentroCustoDal(_Conexao).Listar(fatura, CargaBusca.Grade);
-                    if (fatura.Tipo == FaturaTipo.Receber)
+                    if (fatura.Tipo == FaturaTipo.ContasReceber)
                     {
                         fatura.Comissoes = new FaturaComissaoDal(_Conexao).Listar(fatura);
                         fatura.Boleto = new FaturaBoletoDal(_Conexao).Carregar(fatura);

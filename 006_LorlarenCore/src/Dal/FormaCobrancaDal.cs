@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
             // construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IFormaCobrancaAdo = new FormaCobrancaAdoPg(_Conexao);
                     break;
                 default:

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
             // construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IGrupoDespesaAdo = new GrupoDespesaAdoPg(_Conexao);
                     break;
                 default:

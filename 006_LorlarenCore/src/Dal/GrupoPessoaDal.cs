@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
             // construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IGrupoPessoaAdo = new GrupoPessoaAdoPg(_Conexao);
                     break;
                 default:

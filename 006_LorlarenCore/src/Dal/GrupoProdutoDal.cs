@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
             // construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IGrupoProdutoAdo = new GrupoProdutoAdoPg(_Conexao);
                     break;
                 default:

@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Dal
 
         public LogDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _ILogAdo = new Ado.Postgresql.LogAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

@@ -13,7 +13,7 @@ namespace Lorlaren.Core.Dal
 
         public MarcaDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IMarcaAdo = new Ado.Postgresql.MarcaAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

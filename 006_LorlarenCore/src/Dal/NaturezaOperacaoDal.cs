@@ -13,7 +13,7 @@ namespace Lorlaren.Core.Dal
 
         public NaturezaOperacaoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _INaturezaOperacaoAdo = new Ado.Postgresql.NaturezaOperacaoAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

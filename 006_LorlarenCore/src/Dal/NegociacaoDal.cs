@@ -15,7 +15,7 @@ namespace Lorlaren.Core.Dal
 
         public NegociacaoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _INegociacaoAdo = new Ado.Postgresql.NegociacaoAdoPg(_Conexao);
             else
                 throw new NotImplementedException();
@@ -136,7 +136,7 @@ namespace Lorlaren.Core.Dal
 
         public NegociacaoFaturaDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _INegociacaoFaturaAdo = new Ado.Postgresql.NegociacaoFaturaAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Dal
 
         public NivelAcessoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IUsuarioNivelAcessoAdo = new Ado.Postgresql.UsuarioNivelAcessoAdoPg(_Conexao);
             else
                 throw new NotFiniteNumberException();

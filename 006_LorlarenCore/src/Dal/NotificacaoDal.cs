@@ -16,7 +16,7 @@ namespace Lorlaren.Core.Dal
 
         public NotificacaoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgresql)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _INotificacaoAdo = new Ado.Postgresql.NotificacaoAdoPg(_Conexao);
             else
                 throw new NotImplementedException();

@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal
             // construction, not on first use.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _INotificacaoHistoricoAdo = new NotificacaoHistoricoAdoPg(_Conexao);
                     break;
 
@@ -82,7 +82,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = oldNotificacaoHistorico == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = oldNotificacaoHistorico == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = notificacaoHistorico.Notificacao.Id,
                     Codigo2 = notificacaoHistorico.Id,
                     Descricao = description

@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal
             // constructed.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IObraAdo = new ObraAdoPg(_Conexao);
                     break;
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = oldObra == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = oldObra == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = obra.Id,
                     Descricao = description
                 };

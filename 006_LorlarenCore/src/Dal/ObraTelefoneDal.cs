@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported. Other models throw at construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IObraTelefoneAdo = new ObraTelefoneAdoPg(_Conexao);
                     break;
 
@@ -76,7 +76,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = oldTelefone == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = oldTelefone == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = telefone.Id,
                     Descricao = description
                 };

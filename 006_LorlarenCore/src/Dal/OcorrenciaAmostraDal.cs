@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is implemented. Other database models throw at construction.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IOcorrenciaAmostraAdo = new OcorrenciaAmostraAdoPg(_Conexao);
                     break;
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = oldOcorrencia == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = oldOcorrencia == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = ocorrencia.Id,
                     Codigo2 = ocorrencia.Amostra.Id,
                     Descricao = description

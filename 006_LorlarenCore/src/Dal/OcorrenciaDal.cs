@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
             // ArgumentException.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IOcorrenciaAdo = new OcorrenciaAdoPg(_Conexao);
                     break;
                 default: throw new ArgumentException();

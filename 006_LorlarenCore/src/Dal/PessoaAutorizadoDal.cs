@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaAutorizadoAdo = new PessoaAutorizadoAdoPg(_Conexao);
                     break;
                 // Any database model other than PostgreSQL throws NotSupportedException.

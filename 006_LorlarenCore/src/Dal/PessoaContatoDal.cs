@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaContatoAdo = new PessoaContatoAdoPg(_Conexao);
                     break;
                 // Any database model other than PostgreSQL throws NotSupportedException.

@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaCreditoCentroCustoAdo = new PessoaCreditoCentroCustoAdoPg(_Conexao);
                     break;
                 // Any database model other than PostgreSQL throws ArgumentException.
@@ -109,7 +109,7 @@ namespace Lorlaren.Core.Dal
             return _IPessoaCreditoCentroCustoAdo.Carregar(pessoacentro);
         }
 
-        public List<PessoaCreditoCentroCusto> Listar(PessoaCredito pessoacredito, CargaBusca carga)
+        public List<PessoaCreditoCentroCusto> Listar(PessoaCredito pessoacredito, CargaBusca carga = CargaBusca.Grade)
         {
             return _IPessoaCreditoCentroCustoAdo.Listar(pessoacredito, carga);
         }

@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Dal
             // before any method can be called.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Enumeradores.ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaCreditoAdo = new PessoaCreditoAdoPg(_Conexao);
                     break;
                 default:

@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Enumeradores.ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaAdo = new PessoaAdoPg(_Conexao);
                     break;
                 default:

@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Enumeradores.ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaEnderecoAdo = new PessoaEnderecoAdoPg(_Conexao);
                     break;
                 default:

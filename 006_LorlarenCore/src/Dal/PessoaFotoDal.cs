@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported, and any other model throws NotImplementedException.
             _IPessoaFotoAdo = _Conexao.Configuracao.ModeloDatabase switch
             {
-                Enumeradores.ModeloDatabase.Postgresql => new PessoaFotoAdoPg(_Conexao),
+                ModeloDatabase.AdoPostgreSQL => new PessoaFotoAdoPg(_Conexao),
                 _ => throw new NotImplementedException(),
             };
         }

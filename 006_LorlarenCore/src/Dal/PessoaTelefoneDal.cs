@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Enumeradores.ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPessoaTelefoneAdo = new PessoaTelefoneAdoPg(_Conexao);
                     break;
                 default:

@@ -21,8 +21,8 @@ namespace Lorlaren.Core.Dal
             // is handled; any other model throws when the object is built.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.ModelosConexaoDatabase.PostgreSql:
-                    _IPlanoContaAdo = new Postgresql.PlanoContaAdoPg(_Conexao);
+                case ModeloDatabase.AdoPostgreSQL:
+                    _IPlanoContaAdo = new Ado.Postgresql.PlanoContaAdoPg(_Conexao);
                     break;
                 default:
                     throw new System.NotImplementedException();
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = planoAntes == null ? Model.TipoOperacaoLog.Insercao : Model.TipoOperacaoLog.Alteracao,
+                    Operacao = planoAntes == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
                     Codigo = plano.Id,
                     Descricao = descricao
                 };

@@ -20,8 +20,8 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.ModelosConexaoDatabase.PostgreSql:
-                    _IProdutoAmostraEmpresaAdo = new Postgresql.ProdutoAmostraEmpresaAdoPg(conexao);
+                case ModeloDatabase.AdoPostgreSQL:
+                    _IProdutoAmostraEmpresaAdo = new Ado.Postgresql.ProdutoAmostraEmpresaAdoPg(conexao);
                     break;
                 default:
                     throw new System.NotImplementedException();
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = relacionamentoAntes == null ? Model.TipoOperacaoLog.Insercao : Model.TipoOperacaoLog.Alteracao,
+                    Operacao = relacionamentoAntes == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
                     Codigo = produto.Id,
                     Codigo2 = empresaamostra.Empresa.Id,
                     Descricao = descricao

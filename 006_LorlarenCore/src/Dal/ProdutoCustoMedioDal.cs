@@ -18,8 +18,8 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case Model.ModelosConexaoDatabase.PostgreSql:
-                    _IProdutoCustoMedioAdo = new Postgresql.ProdutoCustoMedioAdoPg(_Conexao);
+                case ModeloDatabase.AdoPostgreSQL:
+                    _IProdutoCustoMedioAdo = new Ado.Postgresql.ProdutoCustoMedioAdoPg(_Conexao);
                     break;
                 default:
                     // Any model other than PostgreSQL throws ArgumentException at construction.
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = consumoAntes == null ? Model.TipoOperacaoLog.Insercao : Model.TipoOperacaoLog.Alteracao,
+                    Operacao = consumoAntes == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
                     Codigo = custo.Id,
                     Descricao = descricao
                 };

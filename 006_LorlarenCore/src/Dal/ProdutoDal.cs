@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
 		{
 			// Only Postgres has an implementation; any other ModeloDatabase fails as soon as the
 			// object is built.
-			if(_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgres)
+			if(_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
 				_IProdutoAdo = new ProdutoAdoPg(_Conexao);
 			else	
 				throw new NotImplementedException();
@@ -63,7 +63,7 @@ namespace Lorlaren.Core.Dal
 				Log log = new Log()
 				{
 					Origem = TabelaOrigem,
-					Operacao = (pProduto == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+					Operacao = (pProduto == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
 					Codigo = produto.Id,
 					Descricao = descricao
 				};

@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Dal
 		IProdutoFornecedorAdo _IProdutoFornecedorAdo;
 		public ProdutoFornecedorDal(Conexao conexao) : base(conexao)
 		{
-			if(_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgres)
+			if(_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
 				_IProdutoFornecedorAdo = new ProdutoFornecedorAdoPg(_Conexao);
 			else	
 				throw new NotImplementedException();
@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Dal
 				Log log = new Log()
 				{
 					Origem = TabelaOrigem,
-					Operacao = (pProdForn == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+					Operacao = (pProdForn == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
 					Codigo = prodforn.Produto.Id,
 					Codigo2 = prodforn.Fornecedor.Id,
 					Descricao = descricao

@@ -16,7 +16,7 @@ namespace Lorlaren.Core.Dal
         IProdutoFotoAdo _IProdutoFotoAdo;
         public ProdutoFotoDal(Conexao conexao) : base(conexao)
         {
-            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgres)
+            if (_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
                 _IProdutoFotoAdo = new ProdutoFotoAdoPg(_Conexao);
             else
                 throw new NotImplementedException();
@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (fotoAtual == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+                    Operacao = (fotoAtual == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
                     Codigo = foto.ProdutoId,
                     Codigo2 = foto.Id,
                     Descricao = fotoAtual == null

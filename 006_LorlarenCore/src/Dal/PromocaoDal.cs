@@ -16,7 +16,7 @@ namespace Lorlaren.Core.Dal
 		IPromocaoAdo _IPromocaoAdo;
 		public PromocaoDal(Conexao conexao) : base (conexao)
 		{
-			if(_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.Postgres)
+			if(_Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
 				_IPromocaoAdo = new PromocaoAdoPg(_Conexao);
 			else	
 				throw new NotImplementedException();
@@ -50,7 +50,7 @@ namespace Lorlaren.Core.Dal
 				Log log = new Log()
 				{
 					Origem = TabelaOrigem,
-					Operacao = (pPromocao == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+					Operacao = (pPromocao == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
 					Codigo = promocao.Id,
 					Descricao = descricao
 				};

@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Dal
             // NotImplementedException when the object is built rather than at first use.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.BancoDadosPostgreSql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IPromocaoItemAdo = new PromocaoItemAdoPg(_Conexao);
                     break;
                 default:
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Dal
                 Log objetoLog = new Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = itemAnterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = itemAnterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = item.Promocao.Id,
                     Codigo2 = item.Produto.Id,
                     Descricao = log,

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
             get { return _id; }
             // Equals on arrays compares references, so assigning a new array with the same
             // contents still counts as a change.
-            set { if (Equals(_id, value)) return; this._id = value; this.OnPropertyChanged(NomesPropriedades.Id); }
+            set { if (Equals(_id, value)) return; this._id = value; this.Lorlaren_NotifyPropertyChanged(nameof(Id)); }
         }
 
         string _nome;
@@ -30,7 +30,7 @@ namespace Lorlaren.Core.Dal
         {
             get { return _nome; }
             // The comparison is ordinal, so a name that differs only in case counts as a change.
-            set { if (String.Equals(_nome, value, StringComparison.Ordinal)) return; this._nome = value; this.OnPropertyChanged(NomesPropriedades.Nome); }
+            set { if (String.Equals(_nome, value, StringComparison.Ordinal)) return; this._nome = value; this.Lorlaren_NotifyPropertyChanged(nameof(Nome)); }
         }
 
         decimal _quantidadeOperacao;
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Dal
         public decimal QuantidadeOperacao
         {
             get { return _quantidadeOperacao; }
-            set { if (Decimal.Equals(_quantidadeOperacao, value)) return; this._quantidadeOperacao = value; this.OnPropertyChanged(NomesPropriedades.QuantidadeOperacao); }
+            set { if (Decimal.Equals(_quantidadeOperacao, value)) return; this._quantidadeOperacao = value; this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeOperacao)); }
         }
 
         decimal _quantidadeItem;
@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Dal
         public decimal QuantidadeItem
         {
             get { return _quantidadeItem; }
-            set { if (Decimal.Equals(_quantidadeItem, value)) return; this._quantidadeItem = value; this.OnPropertyChanged(NomesPropriedades.QuantidadeItem); }
+            set { if (Decimal.Equals(_quantidadeItem, value)) return; this._quantidadeItem = value; this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeItem)); }
         }
 
         decimal _bruto;
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Dal
             get { return _bruto; }
             // Bruto feeds TotalProdutos, Total and TotalGeral, so each of them is notified. A new
             // computed property that reads Bruto needs its notification added here.
-            set { if (Decimal.Equals(_bruto, value)) return; this._bruto = value; this.OnPropertyChanged(NomesPropriedades.TotalProdutos); this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.Bruto); }
+            set { if (Decimal.Equals(_bruto, value)) return; this._bruto = value; this.Lorlaren_NotifyPropertyChanged(nameof(TotalProdutos)); this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(Bruto)); }
         }
 
         decimal _desconto;
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Dal
         public decimal Desconto
         {
             get { return _desconto; }
-            set { if (Decimal.Equals(_desconto, value)) return; this._desconto = value; this.OnPropertyChanged(NomesPropriedades.TotalProdutos); this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.Desconto); }
+            set { if (Decimal.Equals(_desconto, value)) return; this._desconto = value; this.Lorlaren_NotifyPropertyChanged(nameof(TotalProdutos)); this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(Desconto)); }
         }
 
         public decimal TotalProdutos
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Dal
         public decimal Frete
         {
             get { return _frete; }
-            set { if (Decimal.Equals(_frete, value)) return; this._frete = value; this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.TotalOutros); this.OnPropertyChanged(NomesPropriedades.Frete); }
+            set { if (Decimal.Equals(_frete, value)) return; this._frete = value; this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalOutros)); this.Lorlaren_NotifyPropertyChanged(nameof(Frete)); }
         }
 
         decimal _seguro;
@@ -86,7 +86,7 @@ namespace Lorlaren.Core.Dal
         public decimal Seguro
         {
             get { return _seguro; }
-            set { if (Decimal.Equals(_seguro, value)) return; this._seguro = value; this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.TotalOutros); this.OnPropertyChanged(NomesPropriedades.Seguro); }
+            set { if (Decimal.Equals(_seguro, value)) return; this._seguro = value; this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalOutros)); this.Lorlaren_NotifyPropertyChanged(nameof(Seguro)); }
         }
 
         decimal _despesa;
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Dal
         public decimal Despesa
         {
             get { return _despesa; }
-            set { if (Decimal.Equals(_despesa, value)) return; this._despesa = value; this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.TotalOutros); this.OnPropertyChanged(NomesPropriedades.Despesa); }
+            set { if (Decimal.Equals(_despesa, value)) return; this._despesa = value; this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalOutros)); this.Lorlaren_NotifyPropertyChanged(nameof(Despesa)); }
         }
 
         decimal _icms;
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Dal
             get { return _icms; }
             // Icms, Pis and Cofins are not part of any total, so their setters notify only
             // themselves.
-            set { if (Decimal.Equals(_icms, value)) return; this._icms = value; this.OnPropertyChanged(NomesPropriedades.Icms); }
+            set { if (Decimal.Equals(_icms, value)) return; this._icms = value; this.Lorlaren_NotifyPropertyChanged(nameof(Icms)); }
         }
 
         decimal _icmsSt;
@@ -112,7 +112,7 @@ namespace Lorlaren.Core.Dal
         public decimal IcmsSt
         {
             get { return _icmsSt; }
-            set { if (Decimal.Equals(_icmsSt, value)) return; this._icmsSt = value; this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.TotalOutros); this.OnPropertyChanged(NomesPropriedades.IcmsSt); }
+            set { if (Decimal.Equals(_icmsSt, value)) return; this._icmsSt = value; this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalOutros)); this.Lorlaren_NotifyPropertyChanged(nameof(IcmsSt)); }
         }
 
         decimal _ipi;
@@ -120,7 +120,7 @@ namespace Lorlaren.Core.Dal
         public decimal Ipi
         {
             get { return _ipi; }
-            set { if (Decimal.Equals(_ipi, value)) return; this._ipi = value; this.OnPropertyChanged(NomesPropriedades.Total); this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.TotalOutros); this.OnPropertyChanged(NomesPropriedades.Ipi); }
+            set { if (Decimal.Equals(_ipi, value)) return; this._ipi = value; this.Lorlaren_NotifyPropertyChanged(nameof(Total)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(TotalOutros)); this.Lorlaren_NotifyPropertyChanged(nameof(Ipi)); }
         }
 
         decimal _pis;
@@ -128,7 +128,7 @@ namespace Lorlaren.Core.Dal
         public decimal Pis
         {
             get { return _pis; }
-            set { if (Decimal.Equals(_pis, value)) return; this._pis = value; this.OnPropertyChanged(NomesPropriedades.Pis); }
+            set { if (Decimal.Equals(_pis, value)) return; this._pis = value; this.Lorlaren_NotifyPropertyChanged(nameof(Pis)); }
         }
 
         decimal _cofins;
@@ -136,7 +136,7 @@ namespace Lorlaren.Core.Dal
         public decimal Cofins
         {
             get { return _cofins; }
-            set { if (Decimal.Equals(_cofins, value)) return; this._cofins = value; this.OnPropertyChanged(NomesPropriedades.Cofins); }
+            set { if (Decimal.Equals(_cofins, value)) return; this._cofins = value; this.Lorlaren_NotifyPropertyChanged(nameof(Cofins)); }
         }
 
         public decimal Total
@@ -157,7 +157,7 @@ namespace Lorlaren.Core.Dal
         {
             get { return _total2; }
             // Total2 enters only TotalGeral, so Total and TotalOutros are not notified.
-            set { if (Decimal.Equals(_total2, value)) return; this._total2 = value; this.OnPropertyChanged(NomesPropriedades.TotalGeral); this.OnPropertyChanged(NomesPropriedades.Total2); }
+            set { if (Decimal.Equals(_total2, value)) return; this._total2 = value; this.Lorlaren_NotifyPropertyChanged(nameof(TotalGeral)); this.Lorlaren_NotifyPropertyChanged(nameof(Total2)); }
         }
 
         public decimal TotalGeral
@@ -173,7 +173,7 @@ namespace Lorlaren.Core.Dal
             get { return _percentual; }
             // Percentual and TicketMedio are stored as set. Nothing here derives them from the
             // other fields.
-            set { if (Decimal.Equals(_percentual, value)) return; this._percentual = value; this.OnPropertyChanged(NomesPropriedades.Percentual); }
+            set { if (Decimal.Equals(_percentual, value)) return; this._percentual = value; this.Lorlaren_NotifyPropertyChanged(nameof(Percentual)); }
         }
 
         decimal _ticketMedio;
@@ -181,7 +181,7 @@ namespace Lorlaren.Core.Dal
         public decimal TicketMedio
         {
             get { return _ticketMedio; }
-            set { if (Decimal.Equals(_ticketMedio, value)) return; this._ticketMedio = value; this.OnPropertyChanged(NomesPropriedades.TicketMedio); }
+            set { if (Decimal.Equals(_ticketMedio, value)) return; this._ticketMedio = value; this.Lorlaren_NotifyPropertyChanged(nameof(TicketMedio)); }
         }
 
         public NotaTerceiroAgrupado()
@@ -203,7 +203,7 @@ namespace Lorlaren.Core.Dal
             // PromocaoItemDal, which throws NotImplementedException.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.BancoDadosPostgreSql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IRelatorioComercialCompraAdo = new RelatorioComercialCompraAdoPg(_Conexao);
                     break;
                 default:

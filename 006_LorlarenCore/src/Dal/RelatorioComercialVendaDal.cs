@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
 		/// </summary>
 		public RelatorioComercialVendaDal(Conexao conexao) : base(conexao)
 		{
-			if (this._Conexao.Configuracao.ModeloDatabase == DatabaseModelo.POSTGRESQL)
+			if (this._Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
 			{
 				this._IRelatorioComercialVendaAdo = new RelatorioComercialVendaAdoPg(this._Conexao);
 				return;

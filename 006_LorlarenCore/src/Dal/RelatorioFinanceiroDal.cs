@@ -242,7 +242,7 @@ namespace Lorlaren.Core.Dal
 		{
 			// Any database model other than PostgreSQL throws NotSupportedException here, before
 			// any report can be requested.
-			this._IRelatorioFinanceiroAdo = (!(this._Conexao.Configuracao.ModeloDatabase == DatabaseModelo.POSTGRESQL) ? throw new NotSupportedException() : new RelatorioFinanceiroAdoPg(this._Conexao));
+			this._IRelatorioFinanceiroAdo = (!(this._Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL) ? throw new NotSupportedException() : new RelatorioFinanceiroAdoPg(this._Conexao));
 		}
 		public List<FinanceiroAgrupado> ListarSaldos(FaturaTipo tipo, RelatorioFinanceiroAgrupador agrupador, Empresa empresa = null, PlanoConta planocontas = null, FormaCobranca formacobranca = null, bool? isDescontado = null, bool? isFiscal = null, bool? isBoletoEmitido = null, bool? isAtrasado = null)
 		{

@@ -42,7 +42,7 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Id = value;
-				base.NotifyPropertyChanged("Id");
+				base.Lorlaren_NotifyPropertyChanged("Id");
 			}
 		}
 		public string Nome
@@ -59,7 +59,7 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Nome = value;
-				base.NotifyPropertyChanged("Nome");
+				base.Lorlaren_NotifyPropertyChanged("Nome");
 			}
 		}
 		public decimal QuantidadeOperacao
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._QuantidadeOperacao = value;
-				base.NotifyPropertyChanged("QuantidadeOperacao");
+				base.Lorlaren_NotifyPropertyChanged("QuantidadeOperacao");
 			}
 		}
 		public decimal QuantidadeItem
@@ -91,7 +91,7 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._QuantidadeItem = value;
-				base.NotifyPropertyChanged("QuantidadeItem");
+				base.Lorlaren_NotifyPropertyChanged("QuantidadeItem");
 			}
 		}
 		public decimal Bruto
@@ -109,9 +109,9 @@ namespace Lorlaren.Core.Dal
 				this._Bruto = value;
 				// Bruto also feeds the computed TotalProdutos and Total, which have no setters of
 				// their own, so their change is raised here too. Desconto does the same.
-				base.NotifyPropertyChanged("TotalProdutos");
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("Bruto");
+				base.Lorlaren_NotifyPropertyChanged("TotalProdutos");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("Bruto");
 			}
 		}
 		public decimal Desconto
@@ -127,9 +127,9 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Desconto = value;
-				base.NotifyPropertyChanged("TotalProdutos");
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("Desconto");
+				base.Lorlaren_NotifyPropertyChanged("TotalProdutos");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("Desconto");
 			}
 		}
 		public decimal TotalProdutos
@@ -155,8 +155,8 @@ namespace Lorlaren.Core.Dal
 				this._Frete = value;
 				// Frete, Seguro, Despesa, IcmsSt and Ipi also raise Total. Any new addend of Total
 				// needs to do the same.
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("Frete");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("Frete");
 			}
 		}
 		public decimal Seguro
@@ -172,8 +172,8 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Seguro = value;
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("Seguro");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("Seguro");
 			}
 		}
 		public decimal Despesa
@@ -189,8 +189,8 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Despesa = value;
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("Despesa");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("Despesa");
 			}
 		}
 		public decimal Icms
@@ -208,7 +208,7 @@ namespace Lorlaren.Core.Dal
 				this._Icms = value;
 				// Icms, Pis and Cofins raise only their own name, because no computed property
 				// reads them.
-				base.NotifyPropertyChanged("Icms");
+				base.Lorlaren_NotifyPropertyChanged("Icms");
 			}
 		}
 		public decimal IcmsSt
@@ -224,8 +224,8 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._IcmsSt = value;
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("IcmsSt");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("IcmsSt");
 			}
 		}
 		public decimal Ipi
@@ -241,8 +241,8 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Ipi = value;
-				base.NotifyPropertyChanged("Total");
-				base.NotifyPropertyChanged("Ipi");
+				base.Lorlaren_NotifyPropertyChanged("Total");
+				base.Lorlaren_NotifyPropertyChanged("Ipi");
 			}
 		}
 		public decimal Pis
@@ -258,7 +258,7 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Pis = value;
-				base.NotifyPropertyChanged("Pis");
+				base.Lorlaren_NotifyPropertyChanged("Pis");
 			}
 		}
 		public decimal Cofins
@@ -274,7 +274,7 @@ namespace Lorlaren.Core.Dal
 					return;
 				}
 				this._Cofins = value;
-				base.NotifyPropertyChanged("Cofins");
+				base.Lorlaren_NotifyPropertyChanged("Cofins");
 			}
 		}
 		public decimal Total
@@ -292,7 +292,7 @@ namespace Lorlaren.Core.Dal
 		private Lorlaren.Core.Dal.Ado.IRelatorioFiscalAdo _IRelatorioFiscalAdo;
 		public RelatorioFiscalDal(Conexao conexao) : base(conexao)
 		{
-			if (this._Conexao.Configuracao.ModeloDatabase == DatabaseModelo.POSTGRESQL)
+			if (this._Conexao.Configuracao.ModeloDatabase == ModeloDatabase.AdoPostgreSQL)
 			{
 				this._IRelatorioFiscalAdo = new RelatorioFiscalAdoPg(this._Conexao);
 				return;

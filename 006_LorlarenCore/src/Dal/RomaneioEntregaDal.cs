@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Dal
             // before any call can reach a null ADO.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IRomaneioEntregaAdo = new RomaneioEntregaAdoPg(_Conexao);
                     break;
                 default:
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (romaneioAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+                    Operacao = (romaneioAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
                     Codigo = romaneio.Id,
                     Descricao = logDescricao
                 };

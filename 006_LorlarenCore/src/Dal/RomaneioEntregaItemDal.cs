@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported; other models throw ArgumentException.
             switch (conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IRomaneioEntregaItemAdo = new RomaneioEntregaItemAdoPg(_Conexao);
                     break;
                 default:
@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (itemAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+                    Operacao = (itemAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
                     Codigo = item.Romaneio.Id,
                     Codigo2 = item.Id,
                     Descricao = logDescricao

@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Dal
             // NotImplementedException.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql: _ISacAdo = new SacAdoPg(_Conexao); break;
+                case ModeloDatabase.AdoPostgreSQL: _ISacAdo = new SacAdoPg(_Conexao); break;
                 default: throw new NotImplementedException();
             }
         }
@@ -87,7 +87,7 @@ namespace Lorlaren.Core.Dal
                 Model.Log log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = (sacAntes == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao),
+                    Operacao = (sacAntes == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao),
                     Codigo = sac.Id,
                     Descricao = logDescricao
                 };

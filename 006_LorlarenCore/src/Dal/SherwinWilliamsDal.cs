@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported; other models throw NotImplementedException.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ISherwinWilliamsAdo = new SherwinWilliamsAdoPg(_Conexao);
                     break;
                 default: throw new NotImplementedException();

@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ISherwinWilliamsFormulaAdo = new SherwinWilliamsFormulaAdoPg(_Conexao);
                     break;
                 default: throw new NotImplementedException();

@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Dal
             // before any method can run.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ITabelaSpedEquivalenciaAdo = new TabelaSpedEquivalenciaAdoPg(_Conexao);
                     break;
                 default:

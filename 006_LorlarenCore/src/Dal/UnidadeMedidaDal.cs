@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Dal
             // built.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IUnidadeMedidaAdo = new UnidadeMedidaAdoPg(_Conexao);
                     break;
                 default:

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IUsuarioAdo = new UsuarioAdoPg(_Conexao);
                     break;
                 default:

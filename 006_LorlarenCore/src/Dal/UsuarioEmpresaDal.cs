@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IUsuarioEmpresaAdo = new UsuarioEmpresaAdoPg(_Conexao);
                     break;
                 default:

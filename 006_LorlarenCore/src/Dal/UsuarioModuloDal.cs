@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IUsuarioModuloAdo = new UsuarioModuloAdoPg(_Conexao);
                     break;
                 default:

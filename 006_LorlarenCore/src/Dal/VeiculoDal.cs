@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVeiculoAdo = new VeiculoAdoPg(_Conexao);
                     break;
                 default:

@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoDataBase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVendaAnaliseAdo = new VendaAnaliseAdoPg(_Conexao);
                     break;
                 default:

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
             // handled, and any other model throws when the object is built.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case EnumDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVendaAnaliseItemAdo = new VendaAnaliseItemAdoPg(_Conexao);
                     break;
                 default:

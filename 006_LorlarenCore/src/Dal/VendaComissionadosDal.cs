@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case EnumDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVendaComissionadoAdo = new VendaComissionadoAdoPg(_Conexao);
                     break;
                 default:

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case EnumDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVendaAdo = new VendaAdoPg(_Conexao);
                     break;
                 default:

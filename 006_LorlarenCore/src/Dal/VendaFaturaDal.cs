@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case EnumDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVendaFaturaAdo = new VendaFaturaAdoPg(_Conexao);
                     break;
                 default:

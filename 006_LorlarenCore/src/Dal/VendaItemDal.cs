@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Dal
             // Only PostgreSQL is supported; any other database model makes the constructor throw.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case TipoModelo.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _IVendaItemAdo = new VendaItemAdoPg(_Conexao);
                     break;
                 default:

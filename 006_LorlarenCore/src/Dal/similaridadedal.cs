@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
             // NotImplementedException here, so no instance ever exists without an implementation.
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ISimilaridadeAdo = new SimilaridadeAdoPg(_Conexao);
                     break;
                 default:
@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = anterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = anterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = similaridade.Id,
                     Descricao = descricao
                 };

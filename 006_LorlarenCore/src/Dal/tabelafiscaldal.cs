@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ITabelaFiscalAdo = new TabelaFiscalAdoPg(_Conexao);
                     break;
                 default:
@@ -57,7 +57,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = anterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = anterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = tabela.Id,
                     Descricao = descricao
                 };

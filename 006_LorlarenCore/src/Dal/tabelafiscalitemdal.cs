@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ITabelaFiscalItemAdo = new TabelaFiscalItemAdoPg(_Conexao);
                     break;
                 default:
@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = anterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = anterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = item.Id,
                     Descricao = descricao
                 };

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ITabelaSpedContaAnaliticaAdo = new TabelaSpedContaAnaliticaAdoPg(_Conexao);
                     break;
                 default:
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = anterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = anterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = 0,
                     Descricao = descricao
                 };

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Dal
         {
             switch (_Conexao.Configuracao.ModeloDatabase)
             {
-                case ModeloDatabase.Postgresql:
+                case ModeloDatabase.AdoPostgreSQL:
                     _ITabelaSpedConversaoAdo = new TabelaSpedConversaoAdoPg(_Conexao);
                     break;
                 default:
@@ -59,7 +59,7 @@ namespace Lorlaren.Core.Dal
                 var log = new Model.Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = anterior == null ? TipoOperacaoLog.Insercao : TipoOperacaoLog.Alteracao,
+                    Operacao = anterior == null ? TipoOperacaoLog.Inclusao : TipoOperacaoLog.Alteracao,
                     Codigo = Convert.ToInt32(conversao.Tipo),
                     Codigo2 = conversao.Original,
                     Descricao = descricao

@@ -66,7 +66,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.id = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -83,7 +83,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.idEmpresa = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.IdEmpresa);
+        model.Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
         return;
       }
     }
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.pessoa = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Pessoa);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
         return;
       }
     }
@@ -117,7 +117,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.lancamento = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Lancamento);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Lancamento));
         return;
       }
     }
@@ -134,7 +134,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.dataCheque = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataCheque);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataCheque));
         return;
       }
     }
@@ -151,7 +151,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.vencimento = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Vencimento);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Vencimento));
         return;
       }
     }
@@ -168,7 +168,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.dataHoraBaixa = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraBaixa);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraBaixa));
         return;
       }
     }
@@ -185,7 +185,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.dataHoraDevolucao = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraDevolucao);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraDevolucao));
         return;
       }
     }
@@ -202,7 +202,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.dataHoraCompensado = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraCompensado);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraCompensado));
         return;
       }
     }
@@ -219,7 +219,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.valor = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Valor);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Valor));
         return;
       }
     }
@@ -236,7 +236,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.status = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Status);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Status));
         return;
       }
     }
@@ -253,7 +253,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.bancoNumero = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.BancoNumero);
+        model.Lorlaren_NotifyPropertyChanged(nameof(BancoNumero));
         return;
       }
     }
@@ -270,7 +270,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.agencia = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Agencia);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Agencia));
         return;
       }
     }
@@ -287,7 +287,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.numeroConta = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.NumeroConta);
+        model.Lorlaren_NotifyPropertyChanged(nameof(NumeroConta));
         return;
       }
     }
@@ -304,7 +304,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.titularNome = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.TitularNome);
+        model.Lorlaren_NotifyPropertyChanged(nameof(TitularNome));
         return;
       }
     }
@@ -321,7 +321,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.titularCnpj = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.TitularCnpj);
+        model.Lorlaren_NotifyPropertyChanged(nameof(TitularCnpj));
         return;
       }
     }
@@ -338,7 +338,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.numero = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Numero);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Numero));
         return;
       }
     }
@@ -355,7 +355,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.observacao = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Observacao);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         return;
       }
     }
@@ -372,7 +372,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.isFiscal = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.IsFiscal);
+        model.Lorlaren_NotifyPropertyChanged(nameof(IsFiscal));
         return;
       }
     }
@@ -389,7 +389,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.planoConta = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.PlanoConta);
+        model.Lorlaren_NotifyPropertyChanged(nameof(PlanoConta));
         return;
       }
     }
@@ -406,7 +406,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.caixaLocalizacao = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.CaixaLocalizacao);
+        model.Lorlaren_NotifyPropertyChanged(nameof(CaixaLocalizacao));
         return;
       }
     }
@@ -423,7 +423,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.centrosCusto = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.CentrosCusto);
+        model.Lorlaren_NotifyPropertyChanged(nameof(CentrosCusto));
         return;
       }
     }
@@ -514,8 +514,8 @@ namespace Lorlaren.Core.Model {
         this.cheque = value;
         // Valor is computed from the cheque, so swapping the cheque refreshes it. A later change
         // to Cheque.Valor raises nothing here.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Valor);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Cheque);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Valor));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Cheque));
         return;
       }
     }
@@ -532,7 +532,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.centroCusto = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.CentroCusto);
+        model.Lorlaren_NotifyPropertyChanged(nameof(CentroCusto));
         return;
       }
     }
@@ -550,8 +550,8 @@ namespace Lorlaren.Core.Model {
 
         this.porcentagem = value;
         // Valor is computed from the percentage, so it is refreshed along with it.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Valor);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Porcentagem);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Valor));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Porcentagem));
         return;
       }
     }
@@ -596,7 +596,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.id = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -614,8 +614,8 @@ namespace Lorlaren.Core.Model {
 
         this.nome = value;
         // NomeComUf is built from Nome and Uf, so changing either refreshes it.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.NomeComUf);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Nome);
+        model.Lorlaren_NotifyPropertyChanged(nameof(NomeComUf));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Nome));
         return;
       }
     }
@@ -632,8 +632,8 @@ namespace Lorlaren.Core.Model {
         }
 
         this.uf = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.NomeComUf);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Uf);
+        model.Lorlaren_NotifyPropertyChanged(nameof(NomeComUf));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Uf));
         return;
       }
     }
@@ -650,7 +650,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.ibge = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Ibge);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Ibge));
         return;
       }
     }

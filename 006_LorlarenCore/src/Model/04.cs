@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.id = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.idEmpresa = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.IdEmpresa);
+        model.Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
         return;
       }
     }
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.cliente = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Cliente);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Cliente));
         return;
       }
     }
@@ -86,8 +86,8 @@ namespace Lorlaren.Core.Model {
         }
 
         this.dataHora = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraProxy);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHora);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         return;
       }
     }
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.observacao = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Observacao);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         return;
       }
     }
@@ -121,7 +121,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.isEmitido = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.IsEmitido);
+        model.Lorlaren_NotifyPropertyChanged(nameof(IsEmitido));
         return;
       }
     }
@@ -138,7 +138,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.status = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Status);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Status));
         return;
       }
     }
@@ -157,8 +157,8 @@ namespace Lorlaren.Core.Model {
         this.itens = value;
         // Only replacing the whole list raises Total here. Adding or removing lines, or editing a
         // line, raises nothing on this object.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Total);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Itens);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Total));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Itens));
         return;
       }
     }
@@ -224,7 +224,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.id = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -241,7 +241,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.bonificacao = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Bonificacao);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Bonificacao));
         return;
       }
     }
@@ -258,7 +258,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.produto = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Produto);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Produto));
         return;
       }
     }
@@ -275,7 +275,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.deposito = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Deposito);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Deposito));
         return;
       }
     }
@@ -292,7 +292,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.lote = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Lote);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Lote));
         return;
       }
     }
@@ -310,8 +310,8 @@ namespace Lorlaren.Core.Model {
 
         this.quantidade = value;
         // Total depends on both Quantidade and ValorUnitario, so either setter refreshes it.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Total);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Quantidade);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Total));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
         return;
       }
     }
@@ -328,8 +328,8 @@ namespace Lorlaren.Core.Model {
         }
 
         this.valorUnitario = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Total);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.ValorUnitario);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Total));
+        model.Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
         return;
       }
     }

@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
 
                 id = value;
 
-                PropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model
 
                 dataHora = value;
 
-                PropriedadeAlterada(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
 
                 usuario = value;
 
-                PropriedadeAlterada(nameof(Usuario));
+                Lorlaren_NotifyPropertyChanged(nameof(Usuario));
             }
         }
 
@@ -87,7 +87,7 @@ namespace Lorlaren.Core.Model
 
                 empresa = value;
 
-                PropriedadeAlterada(nameof(Empresa));
+                Lorlaren_NotifyPropertyChanged(nameof(Empresa));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
 
                 nomeMaquina = value;
 
-                PropriedadeAlterada(nameof(NomeMaquina));
+                Lorlaren_NotifyPropertyChanged(nameof(NomeMaquina));
             }
         }
 
@@ -122,7 +122,7 @@ namespace Lorlaren.Core.Model
 
                 sistemaOperacional = value;
 
-                PropriedadeAlterada(nameof(SistemaOperacional));
+                Lorlaren_NotifyPropertyChanged(nameof(SistemaOperacional));
             }
         }
 
@@ -139,7 +139,7 @@ namespace Lorlaren.Core.Model
 
                 ipLocal = value;
 
-                PropriedadeAlterada(nameof(IpLocal));
+                Lorlaren_NotifyPropertyChanged(nameof(IpLocal));
             }
         }
 
@@ -156,7 +156,7 @@ namespace Lorlaren.Core.Model
 
                 versao = value;
 
-                PropriedadeAlterada(nameof(Versao));
+                Lorlaren_NotifyPropertyChanged(nameof(Versao));
             }
         }
 

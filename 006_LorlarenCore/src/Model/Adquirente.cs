@@ -45,7 +45,7 @@ namespace Lorlaren.Core.Model
 
                 id = value;
 
-                PropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -62,7 +62,7 @@ namespace Lorlaren.Core.Model
 
                 idEmpresa = value;
 
-                PropriedadeAlterada(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Lorlaren.Core.Model
 
                 nome = value;
 
-                PropriedadeAlterada(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -98,7 +98,7 @@ namespace Lorlaren.Core.Model
 
                 estabelecimento = value;
 
-                PropriedadeAlterada(nameof(Estabelecimento));
+                Lorlaren_NotifyPropertyChanged(nameof(Estabelecimento));
             }
         }
 
@@ -115,7 +115,7 @@ namespace Lorlaren.Core.Model
 
                 numeroMaquina = value;
 
-                PropriedadeAlterada(nameof(NumeroMaquina));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroMaquina));
             }
         }
 
@@ -132,7 +132,7 @@ namespace Lorlaren.Core.Model
 
                 layoutLinhaInicial = value;
 
-                PropriedadeAlterada(nameof(LayoutLinhaInicial));
+                Lorlaren_NotifyPropertyChanged(nameof(LayoutLinhaInicial));
             }
         }
 
@@ -149,7 +149,7 @@ namespace Lorlaren.Core.Model
 
                 layoutEstabelecimento = value;
 
-                PropriedadeAlterada(nameof(LayoutEstabelecimento));
+                Lorlaren_NotifyPropertyChanged(nameof(LayoutEstabelecimento));
             }
         }
 
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
 
                 layoutNumeroMaquina = value;
 
-                PropriedadeAlterada(nameof(LayoutNumeroMaquina));
+                Lorlaren_NotifyPropertyChanged(nameof(LayoutNumeroMaquina));
             }
         }
 
@@ -183,7 +183,7 @@ namespace Lorlaren.Core.Model
 
                 layoutNsu = value;
 
-                PropriedadeAlterada(nameof(LayoutNsu));
+                Lorlaren_NotifyPropertyChanged(nameof(LayoutNsu));
             }
         }
 
@@ -200,7 +200,7 @@ namespace Lorlaren.Core.Model
 
                 layoutParcela = value;
 
-                PropriedadeAlterada(nameof(LayoutParcela));
+                Lorlaren_NotifyPropertyChanged(nameof(LayoutParcela));
             }
         }
 
@@ -219,7 +219,7 @@ namespace Lorlaren.Core.Model
 
                 pessoa = value;
 
-                PropriedadeAlterada(nameof(Pessoa));
+                Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
             }
         }
 

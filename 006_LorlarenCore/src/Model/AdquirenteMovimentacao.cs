@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
 
                 id = value;
 
-                PropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
 
                 idEmpresa = value;
 
-                PropriedadeAlterada(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
 
                 adquirente = value;
 
-                PropriedadeAlterada(nameof(Adquirente));
+                Lorlaren_NotifyPropertyChanged(nameof(Adquirente));
             }
         }
 
@@ -90,7 +90,7 @@ namespace Lorlaren.Core.Model
 
                 tipo = value;
 
-                PropriedadeAlterada(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -107,7 +107,7 @@ namespace Lorlaren.Core.Model
 
                 nsuTransacao = value;
 
-                PropriedadeAlterada(nameof(NsuTransacao));
+                Lorlaren_NotifyPropertyChanged(nameof(NsuTransacao));
             }
         }
 
@@ -124,7 +124,7 @@ namespace Lorlaren.Core.Model
 
                 parcela = value;
 
-                PropriedadeAlterada(nameof(Parcela));
+                Lorlaren_NotifyPropertyChanged(nameof(Parcela));
             }
         }
 
@@ -141,7 +141,7 @@ namespace Lorlaren.Core.Model
 
                 dataHora = value;
 
-                PropriedadeAlterada(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -160,7 +160,7 @@ namespace Lorlaren.Core.Model
 
                 valor = value;
 
-                PropriedadeAlterada(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 
@@ -178,9 +178,9 @@ namespace Lorlaren.Core.Model
                 movimentacao = value;
 
                 // IsConciliado is computed from Movimentacao, so it is announced together with it.
-                PropriedadeAlterada(nameof(IsConciliado));
+                Lorlaren_NotifyPropertyChanged(nameof(IsConciliado));
 
-                PropriedadeAlterada(nameof(Movimentacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Movimentacao));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Lorlaren.Core.Model
 
                 centrosCusto = value;
 
-                PropriedadeAlterada(nameof(CentrosCusto));
+                Lorlaren_NotifyPropertyChanged(nameof(CentrosCusto));
             }
         }
 

@@ -30,8 +30,8 @@ namespace Lorlaren.Core.Model
                 // Valor reads both Movimentacao and Porcentagem, so each of their setters
                 // announces Valor too. A change to Movimentacao.Valor itself is not announced
                 // here.
-                PropriedadeAlterada(nameof(Valor));
-                PropriedadeAlterada(nameof(Movimentacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Movimentacao));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
 
                 centroCusto = value;
 
-                PropriedadeAlterada(nameof(CentroCusto));
+                Lorlaren_NotifyPropertyChanged(nameof(CentroCusto));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lorlaren.Core.Model
 
                 porcentagem = value;
 
-                PropriedadeAlterada(nameof(Valor));
-                PropriedadeAlterada(nameof(Porcentagem));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Porcentagem));
             }
         }
 

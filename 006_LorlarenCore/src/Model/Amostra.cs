@@ -44,7 +44,7 @@ namespace Lorlaren.Core.Model
 
                 id = value;
 
-                PropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
 
                 empresa = value;
 
-                PropriedadeAlterada(nameof(Empresa));
+                Lorlaren_NotifyPropertyChanged(nameof(Empresa));
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Model
 
                 fornecedor = value;
 
-                PropriedadeAlterada(nameof(Fornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(Fornecedor));
             }
         }
 
@@ -95,7 +95,7 @@ namespace Lorlaren.Core.Model
 
                 usuario = value;
 
-                PropriedadeAlterada(nameof(Usuario));
+                Lorlaren_NotifyPropertyChanged(nameof(Usuario));
             }
         }
 
@@ -112,7 +112,7 @@ namespace Lorlaren.Core.Model
 
                 numeroNota = value;
 
-                PropriedadeAlterada(nameof(NumeroNota));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroNota));
             }
         }
 
@@ -131,9 +131,9 @@ namespace Lorlaren.Core.Model
 
                 // DataEntradaProxy is read from DataEntrada, so it is announced whenever
                 // DataEntrada changes.
-                PropriedadeAlterada(nameof(DataEntradaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataEntradaProxy));
 
-                PropriedadeAlterada(nameof(DataEntrada));
+                Lorlaren_NotifyPropertyChanged(nameof(DataEntrada));
             }
         }
 
@@ -150,9 +150,9 @@ namespace Lorlaren.Core.Model
 
                 dataHora = value;
 
-                PropriedadeAlterada(nameof(DataHoraProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
 
-                PropriedadeAlterada(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -170,9 +170,9 @@ namespace Lorlaren.Core.Model
                 status = value;
 
                 // IsAtivo is computed from Status.
-                PropriedadeAlterada(nameof(IsAtivo));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtivo));
 
-                PropriedadeAlterada(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -189,7 +189,7 @@ namespace Lorlaren.Core.Model
 
                 observacao = value;
 
-                PropriedadeAlterada(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -210,10 +210,10 @@ namespace Lorlaren.Core.Model
                 // item's Unidades, treating a null list as 0. Both give 0 for a null or empty
                 // Itens. They are announced only when the list is replaced, not when items are
                 // added or an item's price changes.
-                PropriedadeAlterada(nameof(Total));
-                PropriedadeAlterada(nameof(TotalUnidades));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalUnidades));
 
-                PropriedadeAlterada(nameof(Itens));
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
 
@@ -234,7 +234,7 @@ namespace Lorlaren.Core.Model
                 // DateTime is UTC.
                 DataEntrada = value;
 
-                PropriedadeAlterada(nameof(DataEntradaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataEntradaProxy));
             }
         }
 
@@ -251,7 +251,7 @@ namespace Lorlaren.Core.Model
 
                 DataHora = value;
 
-                PropriedadeAlterada(nameof(DataHoraProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
             }
         }
 
@@ -280,7 +280,7 @@ namespace Lorlaren.Core.Model
 
                 totalPecas = value;
 
-                PropriedadeAlterada(nameof(TotalPecasProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalPecasProxy));
             }
         }
 

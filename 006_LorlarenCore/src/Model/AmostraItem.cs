@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
 
                 id = value;
 
-                PropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
 
                 amostra = value;
 
-                PropriedadeAlterada(nameof(Amostra));
+                Lorlaren_NotifyPropertyChanged(nameof(Amostra));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
 
                 produto = value;
 
-                PropriedadeAlterada(nameof(Produto));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -87,9 +87,9 @@ namespace Lorlaren.Core.Model
                 valorUnitario = value;
 
                 // Total is computed from ValorUnitario.
-                PropriedadeAlterada(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
 
-                PropriedadeAlterada(nameof(ValorUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
 
@@ -106,7 +106,7 @@ namespace Lorlaren.Core.Model
 
                 observacao = value;
 
-                PropriedadeAlterada(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -127,10 +127,10 @@ namespace Lorlaren.Core.Model
 
                 // UnidadeProxy and LocalizacaoProxy both read the first entry with IsAtual set, so
                 // they change with the list. Without such an entry both are empty strings.
-                PropriedadeAlterada(nameof(UnidadeProxy));
-                PropriedadeAlterada(nameof(LocalizacaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(UnidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(LocalizacaoProxy));
 
-                PropriedadeAlterada(nameof(Unidades));
+                Lorlaren_NotifyPropertyChanged(nameof(Unidades));
             }
         }
         

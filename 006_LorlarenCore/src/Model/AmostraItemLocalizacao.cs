@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.id = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -53,8 +53,8 @@ namespace Lorlaren.Core.Model {
         this.uuid = value;
         // UuidCurtoProxy is computed from Uuid, so bindings to it are refreshed whenever Uuid
         // changes.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.UuidCurtoProxy);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Uuid);
+        model.Lorlaren_NotifyPropertyChanged(nameof(UuidCurtoProxy));
+        model.Lorlaren_NotifyPropertyChanged(nameof(Uuid));
         return;
       }
     }
@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.item = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Item);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Item));
         return;
       }
     }
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.empresa = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Empresa);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Empresa));
         return;
       }
     }
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.usuario = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Usuario);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Usuario));
         return;
       }
     }
@@ -123,8 +123,8 @@ namespace Lorlaren.Core.Model {
 
         this.dataHora = value;
         // DataHoraProxy is computed from DataHora, so it is refreshed along with it.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraProxy);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHora);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         return;
       }
     }
@@ -142,8 +142,8 @@ namespace Lorlaren.Core.Model {
 
         this.isAtual = value;
         // SituacaoProxy turns IsAtual into display text, so it is refreshed along with it.
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.SituacaoProxy);
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.IsAtual);
+        model.Lorlaren_NotifyPropertyChanged(nameof(SituacaoProxy));
+        model.Lorlaren_NotifyPropertyChanged(nameof(IsAtual));
         return;
       }
     }
@@ -160,7 +160,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.observacao = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Observacao);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         return;
       }
     }
@@ -181,7 +181,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.DataHora = (DateTimeOffset)value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.DataHoraProxy);
+        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
         return;
       }
     }

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.id = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Id);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.nome = value;
-        model.OnPropertyChanged(PropertyChangedEventArgsCache.Nome);
+        model.Lorlaren_NotifyPropertyChanged(nameof(Nome));
         return;
       }
     }

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IdEmpresa = value;
-                OnPropertyChanged(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Fornecedor = value;
-                OnPropertyChanged(nameof(Fornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(Fornecedor));
             }
         }
 
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _DataHora = value;
-                OnPropertyChanged(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Previsao = value;
-                OnPropertyChanged(nameof(Previsao));
+                Lorlaren_NotifyPropertyChanged(nameof(Previsao));
             }
         }
 
@@ -95,7 +95,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Status = value;
-                OnPropertyChanged(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -109,7 +109,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Observacao = value;
-                OnPropertyChanged(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -129,15 +129,15 @@ namespace Lorlaren.Core.Model
                 _Itens = value;
 
                 // Every summed total reads Itens, so a new list can change all of them.
-                OnPropertyChanged(nameof(TotalBruto));
-                OnPropertyChanged(nameof(Desconto));
-                OnPropertyChanged(nameof(Adicionais));
-                OnPropertyChanged(nameof(Frete));
-                OnPropertyChanged(nameof(IcmsSt));
-                OnPropertyChanged(nameof(Ipi));
-                OnPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalBruto));
+                Lorlaren_NotifyPropertyChanged(nameof(Desconto));
+                Lorlaren_NotifyPropertyChanged(nameof(Adicionais));
+                Lorlaren_NotifyPropertyChanged(nameof(Frete));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsSt));
+                Lorlaren_NotifyPropertyChanged(nameof(Ipi));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
 
-                OnPropertyChanged(nameof(Itens));
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
 
@@ -151,7 +151,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Faturas = value;
-                OnPropertyChanged(nameof(Faturas));
+                Lorlaren_NotifyPropertyChanged(nameof(Faturas));
             }
         }
 
@@ -169,8 +169,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __TotalBruto = value;
-                OnPropertyChanged(nameof(TotalBruto));
-                OnPropertyChanged(nameof(_TotalBruto));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalBruto));
+                Lorlaren_NotifyPropertyChanged(nameof(_TotalBruto));
             }
         }
 
@@ -189,7 +189,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _TotalBruto = value;
-                OnPropertyChanged(nameof(TotalBruto));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalBruto));
             }
         }
 
@@ -203,8 +203,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __Desconto = value;
-                OnPropertyChanged(nameof(Desconto));
-                OnPropertyChanged(nameof(_Desconto));
+                Lorlaren_NotifyPropertyChanged(nameof(Desconto));
+                Lorlaren_NotifyPropertyChanged(nameof(_Desconto));
             }
         }
 
@@ -219,7 +219,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Desconto = value;
-                OnPropertyChanged(nameof(Desconto));
+                Lorlaren_NotifyPropertyChanged(nameof(Desconto));
             }
         }
 
@@ -233,8 +233,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __Adicionais = value;
-                OnPropertyChanged(nameof(Adicionais));
-                OnPropertyChanged(nameof(_Adicionais));
+                Lorlaren_NotifyPropertyChanged(nameof(Adicionais));
+                Lorlaren_NotifyPropertyChanged(nameof(_Adicionais));
             }
         }
 
@@ -247,7 +247,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Adicionais = value;
-                OnPropertyChanged(nameof(Adicionais));
+                Lorlaren_NotifyPropertyChanged(nameof(Adicionais));
             }
         }
 
@@ -261,8 +261,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __Frete = value;
-                OnPropertyChanged(nameof(Frete));
-                OnPropertyChanged(nameof(_Frete));
+                Lorlaren_NotifyPropertyChanged(nameof(Frete));
+                Lorlaren_NotifyPropertyChanged(nameof(_Frete));
             }
         }
 
@@ -275,7 +275,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Frete = value;
-                OnPropertyChanged(nameof(Frete));
+                Lorlaren_NotifyPropertyChanged(nameof(Frete));
             }
         }
 
@@ -289,8 +289,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __IcmsSt = value;
-                OnPropertyChanged(nameof(IcmsSt));
-                OnPropertyChanged(nameof(_IcmsSt));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsSt));
+                Lorlaren_NotifyPropertyChanged(nameof(_IcmsSt));
             }
         }
 
@@ -303,7 +303,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IcmsSt = value;
-                OnPropertyChanged(nameof(IcmsSt));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsSt));
             }
         }
 
@@ -317,8 +317,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __Ipi = value;
-                OnPropertyChanged(nameof(Ipi));
-                OnPropertyChanged(nameof(_Ipi));
+                Lorlaren_NotifyPropertyChanged(nameof(Ipi));
+                Lorlaren_NotifyPropertyChanged(nameof(_Ipi));
             }
         }
 
@@ -331,7 +331,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Ipi = value;
-                OnPropertyChanged(nameof(Ipi));
+                Lorlaren_NotifyPropertyChanged(nameof(Ipi));
             }
         }
 
@@ -345,8 +345,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 __Total = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(_Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(_Total));
             }
         }
 
@@ -361,7 +361,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Total = value;
-                OnPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
             }
         }
 

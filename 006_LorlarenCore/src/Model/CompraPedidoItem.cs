@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Pedido = value;
-                OnPropertyChanged(nameof(Pedido));
+                Lorlaren_NotifyPropertyChanged(nameof(Pedido));
             }
         }
 
@@ -50,8 +50,8 @@ namespace Lorlaren.Core.Model
                 _Produto = value;
                 // EmbalagemProxy divides by the product's MultiploVenda, so it changes with the
                 // product.
-                OnPropertyChanged(nameof(EmbalagemProxy));
-                OnPropertyChanged(nameof(Produto));
+                Lorlaren_NotifyPropertyChanged(nameof(EmbalagemProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _VendaItem = value;
-                OnPropertyChanged(nameof(ClienteProxy));
-                OnPropertyChanged(nameof(VendaItem));
+                Lorlaren_NotifyPropertyChanged(nameof(ClienteProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItem));
             }
         }
 
@@ -80,8 +80,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Ocorrencia = value;
-                OnPropertyChanged(nameof(ClienteProxy));
-                OnPropertyChanged(nameof(Ocorrencia));
+                Lorlaren_NotifyPropertyChanged(nameof(ClienteProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Ocorrencia));
             }
         }
 
@@ -95,7 +95,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Observacao = value;
-                OnPropertyChanged(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -109,7 +109,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _UnidadeMedida = value;
-                OnPropertyChanged(nameof(UnidadeMedida));
+                Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
         }
 
@@ -124,9 +124,9 @@ namespace Lorlaren.Core.Model
 
                 _ConversaoUnidade = value;
                 // The converted and pending quantities are both scaled by this factor.
-                OnPropertyChanged(nameof(QuantidadeConvertida));
-                OnPropertyChanged(nameof(QuantidadePendenteAtendimento));
-                OnPropertyChanged(nameof(ConversaoUnidade));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeConvertida));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadePendenteAtendimento));
+                Lorlaren_NotifyPropertyChanged(nameof(ConversaoUnidade));
             }
         }
 
@@ -140,12 +140,12 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Quantidade = value;
-                OnPropertyChanged(nameof(QuantidadeConvertida));
-                OnPropertyChanged(nameof(QuantidadePendenteAtendimento));
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(QuantidadeProxy));
-                OnPropertyChanged(nameof(EmbalagemProxy));
-                OnPropertyChanged(nameof(Quantidade));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeConvertida));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadePendenteAtendimento));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(EmbalagemProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -159,8 +159,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _QuantidadeAtendido = value;
-                OnPropertyChanged(nameof(QuantidadePendenteAtendimento));
-                OnPropertyChanged(nameof(QuantidadeAtendido));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadePendenteAtendimento));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtendido));
             }
         }
 
@@ -174,7 +174,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IsAtendido = value;
-                OnPropertyChanged(nameof(IsAtendido));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtendido));
             }
         }
 
@@ -188,9 +188,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValorUnitario = value;
-                OnPropertyChanged(nameof(TotalUnitario));
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(ValorUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
 
@@ -204,9 +204,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValorUnitario2 = value;
-                OnPropertyChanged(nameof(TotalUnitario));
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(ValorUnitario2));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario2));
             }
         }
 
@@ -228,8 +228,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Desconto = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(Desconto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Desconto));
             }
         }
 
@@ -243,8 +243,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Adicionais = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(Adicionais));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Adicionais));
             }
         }
 
@@ -258,8 +258,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Frete = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(Frete));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Frete));
             }
         }
 
@@ -273,8 +273,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IcmsSt = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(IcmsSt));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsSt));
             }
         }
 
@@ -288,8 +288,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Ipi = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(Ipi));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Ipi));
             }
         }
 
@@ -348,7 +348,7 @@ namespace Lorlaren.Core.Model
                 else
                     Quantidade = value;
 
-                OnPropertyChanged(nameof(QuantidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
             }
         }
 
@@ -368,8 +368,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _AtendendoProxy = value;
-                OnPropertyChanged(nameof(IsAtendendoProxy));
-                OnPropertyChanged(nameof(AtendendoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtendendoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(AtendendoProxy));
             }
         }
 

@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Status = value;
-                OnPropertyChanged(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Nome = value;
-                OnPropertyChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Parcelas = value;
-                OnPropertyChanged(nameof(Parcelas));
+                Lorlaren_NotifyPropertyChanged(nameof(Parcelas));
             }
         }
 
@@ -82,7 +82,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Juros = value;
-                OnPropertyChanged(nameof(Juros));
+                Lorlaren_NotifyPropertyChanged(nameof(Juros));
             }
         }
 
@@ -96,7 +96,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ExibeNaVenda = value;
-                OnPropertyChanged(nameof(ExibeNaVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(ExibeNaVenda));
             }
         }
 
@@ -110,7 +110,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _PermitePromocao = value;
-                OnPropertyChanged(nameof(PermitePromocao));
+                Lorlaren_NotifyPropertyChanged(nameof(PermitePromocao));
             }
         }
 

@@ -125,7 +125,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 versaoSistema = value;
-                NotifyPropertyChanged(Pro.VersaoSistema);
+                Lorlaren_NotifyPropertyChanged(nameof(VersaoSistema));
             }
         }
 
@@ -156,7 +156,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoFinanceiro = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoFinanceiro);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoFinanceiro));
             }
         }
 
@@ -176,7 +176,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoVenda = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoVenda));
             }
         }
 
@@ -194,7 +194,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoDevolucao = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoDevolucao);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoDevolucao));
             }
         }
 
@@ -212,7 +212,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoDfe = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoDfe);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoDfe));
             }
         }
 
@@ -230,7 +230,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoEntrada = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoEntrada);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoEntrada));
             }
         }
 
@@ -248,7 +248,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoEstoque = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoEstoque);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoEstoque));
             }
         }
 
@@ -266,7 +266,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 configuracaoDesenvolvedor = value;
-                NotifyPropertyChanged(Pro.ConfiguracaoDesenvolvedor);
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoDesenvolvedor));
             }
         }
 
@@ -284,7 +284,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 grupoProdutoMaquinaTintas = value;
-                NotifyPropertyChanged(Pro.GrupoProdutoMaquinaTintas);
+                Lorlaren_NotifyPropertyChanged(nameof(GrupoProdutoMaquinaTintas));
             }
         }
 
@@ -304,7 +304,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 liberacaoAutomatica = value;
-                NotifyPropertyChanged(Pro.AutoLiberarSeTiverPermissao);
+                Lorlaren_NotifyPropertyChanged(nameof(AutoLiberarSeTiverPermissao));
             }
         }
 
@@ -323,7 +323,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 padraoSeparadoEmpresa = value;
-                NotifyPropertyChanged(Pro.PadraoCadastroSeparadoEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(PadraoCadastroSeparadoEmpresa));
             }
         }
     }

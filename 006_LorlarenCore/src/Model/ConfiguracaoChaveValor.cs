@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Chave = value;
-                OnPropertyChanged(nameof(Chave));
+                Lorlaren_NotifyPropertyChanged(nameof(Chave));
             }
         }
 
@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Valor = value;
-                OnPropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 

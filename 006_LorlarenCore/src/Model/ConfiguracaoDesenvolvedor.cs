@@ -41,7 +41,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cnpj = value;
-                NotifyPropertyChanged(Pro.Cnpj);
+                Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
             }
         }
 
@@ -59,7 +59,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 contato = value;
-                NotifyPropertyChanged(Pro.Contato);
+                Lorlaren_NotifyPropertyChanged(nameof(Contato));
             }
         }
 
@@ -77,7 +77,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 telefone = value;
-                NotifyPropertyChanged(Pro.Telefone);
+                Lorlaren_NotifyPropertyChanged(nameof(Telefone));
             }
         }
 
@@ -95,7 +95,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 email = value;
-                NotifyPropertyChanged(Pro.Email);
+                Lorlaren_NotifyPropertyChanged(nameof(Email));
             }
         }
 

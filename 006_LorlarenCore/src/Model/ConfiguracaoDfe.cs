@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
         /// This is initialized on the field, not through the setter, so no change is raised for
         /// this default.
         /// </summary>
-        private DfeModalidadeFrete modalidadeFretePadrao = DfeModalidadeFrete.ProprioContaRemente;
+        private DfeModalidadeFrete modalidadeFretePadrao = DfeModalidadeFrete.RemententeFOB;
 
         /// <summary>
         /// Defaults to true on the field, so duplicates are generated unless this is turned off,
@@ -63,7 +63,7 @@ namespace Lorlaren.Core.Model
                 naturezaOperacaoVenda = value;
                 // nameof keeps the notified name tied to the property, so a rename cannot leave
                 // listeners waiting on a stale name.
-                NotifyPropertyChanged(nameof(NaturezaOperacaoVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(NaturezaOperacaoVenda));
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 naturezaOperacaoCompra = value;
-                NotifyPropertyChanged(nameof(NaturezaOperacaoCompra));
+                Lorlaren_NotifyPropertyChanged(nameof(NaturezaOperacaoCompra));
             }
         }
 
@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 naturezaOperacaoTransferencia = value;
-                NotifyPropertyChanged(nameof(NaturezaOperacaoTransferencia));
+                Lorlaren_NotifyPropertyChanged(nameof(NaturezaOperacaoTransferencia));
             }
         }
 
@@ -108,7 +108,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 naturezaOperacaoDevolucao = value;
-                NotifyPropertyChanged(nameof(NaturezaOperacaoDevolucao));
+                Lorlaren_NotifyPropertyChanged(nameof(NaturezaOperacaoDevolucao));
             }
         }
 
@@ -123,7 +123,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 informarResponsavelTecnico = value;
-                NotifyPropertyChanged(nameof(InformarResponsavelTecnico));
+                Lorlaren_NotifyPropertyChanged(nameof(InformarResponsavelTecnico));
             }
         }
 
@@ -138,7 +138,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isDfeCompactado = value;
-                NotifyPropertyChanged(nameof(IsDfeCompactado));
+                Lorlaren_NotifyPropertyChanged(nameof(IsDfeCompactado));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 informarIcmsEfetivo = value;
-                NotifyPropertyChanged(nameof(InformarIcmsEfetivo));
+                Lorlaren_NotifyPropertyChanged(nameof(InformarIcmsEfetivo));
             }
         }
 
@@ -175,7 +175,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 modalidadeFretePadrao = value;
-                NotifyPropertyChanged(nameof(ModalidadeFretePadrao));
+                Lorlaren_NotifyPropertyChanged(nameof(ModalidadeFretePadrao));
             }
         }
 
@@ -194,7 +194,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isDuplicataVendaNfe = value;
-                NotifyPropertyChanged(nameof(IsDuplicataVendaNfe));
+                Lorlaren_NotifyPropertyChanged(nameof(IsDuplicataVendaNfe));
             }
         }
 

@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 separarEmpresa = value;
-                NotifyPropertyChanged(Pro.SepararEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(SepararEmpresa));
             }
         }
     }

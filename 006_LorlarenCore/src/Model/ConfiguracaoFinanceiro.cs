@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 planoContasVenda = value;
-                NotifyPropertyChanged(Pro.PlanoContasVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(PlanoContasVenda));
             }
         }
 
@@ -111,7 +111,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 planoContasCompra = value;
-                NotifyPropertyChanged(Pro.PlanoContasCompra);
+                Lorlaren_NotifyPropertyChanged(nameof(PlanoContasCompra));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 planoContasComissao = value;
-                NotifyPropertyChanged(Pro.PlanoContasComissao);
+                Lorlaren_NotifyPropertyChanged(nameof(PlanoContasComissao));
             }
         }
 
@@ -147,7 +147,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 planoContasFrete = value;
-                NotifyPropertyChanged(Pro.PlanoContasFrete);
+                Lorlaren_NotifyPropertyChanged(nameof(PlanoContasFrete));
             }
         }
 
@@ -165,7 +165,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 planoContasBoletoDescontado = value;
-                NotifyPropertyChanged(Pro.PlanoContasBoletoDescontado);
+                Lorlaren_NotifyPropertyChanged(nameof(PlanoContasBoletoDescontado));
             }
         }
 
@@ -185,7 +185,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 formaCobrancaCompra = value;
-                NotifyPropertyChanged(Pro.FormaCobrancaCompra);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaCobrancaCompra));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 formaCobrancaCompraFrio = value;
-                NotifyPropertyChanged(Pro.FormaCobrancaCompraFrio);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaCobrancaCompraFrio));
             }
         }
 
@@ -221,7 +221,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 formaCobrancaComissao = value;
-                NotifyPropertyChanged(Pro.FormaCobrancaComissao);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaCobrancaComissao));
             }
         }
 
@@ -242,7 +242,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 diasComissao = value;
-                NotifyPropertyChanged(Pro.DiasComissao);
+                Lorlaren_NotifyPropertyChanged(nameof(DiasComissao));
             }
         }
         public decimal PorcentagemMaximaDesconto
@@ -260,7 +260,7 @@ namespace Lorlaren.Core.Model
                 porcentagemMaximaDesconto = value;
                 // Unlike the other properties here, the notified name comes from nameof, so it
                 // follows the property if renamed.
-                NotifyPropertyChanged(nameof(PorcentagemMaximaDesconto));
+                Lorlaren_NotifyPropertyChanged(nameof(PorcentagemMaximaDesconto));
             }
         }
 
@@ -278,7 +278,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 planoContasDesdescontoBoleto = value;
-                NotifyPropertyChanged(Pro.PlanoContasDesdescontoBoleto);
+                Lorlaren_NotifyPropertyChanged(nameof(PlanoContasDesdescontoBoleto));
             }
         }
 
@@ -296,7 +296,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 formaCobrancaDesdescontoBoleto = value;
-                NotifyPropertyChanged(Pro.FormaCobrancaDesdescontoBoleto);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaCobrancaDesdescontoBoleto));
             }
         }
 
@@ -316,7 +316,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 geraBaixasSeparadas = value;
-                NotifyPropertyChanged(Pro.GeraBaixasSeparadas);
+                Lorlaren_NotifyPropertyChanged(nameof(GeraBaixasSeparadas));
             }
         }
     }

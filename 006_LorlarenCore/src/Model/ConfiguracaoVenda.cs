@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 clienteConsumidor = value;
-                NotifyPropertyChanged(Pro.ClienteConsumidor);
+                Lorlaren_NotifyPropertyChanged(nameof(ClienteConsumidor));
             }
         }
 
@@ -82,7 +82,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 formaCobrancaVenda = value;
-                NotifyPropertyChanged(Pro.FormaCobrancaVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaCobrancaVenda));
             }
         }
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 condicaoPagamentoVenda = value;
-                NotifyPropertyChanged(Pro.CondicaoPagamentoVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(CondicaoPagamentoVenda));
             }
         }
 
@@ -120,7 +120,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 tipoPadraoVenda = value;
-                NotifyPropertyChanged(Pro.TipoPadraoVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(TipoPadraoVenda));
             }
         }
 
@@ -140,7 +140,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 casasDecimaisQuantidade = value;
-                NotifyPropertyChanged(Pro.CasasDecimaisQuantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(CasasDecimaisQuantidade));
             }
         }
 
@@ -158,7 +158,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 casasDecimaisMonetario = value;
-                NotifyPropertyChanged(Pro.CasasDecimaisMonetario);
+                Lorlaren_NotifyPropertyChanged(nameof(CasasDecimaisMonetario));
             }
         }
 
@@ -178,7 +178,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 definirLoteNaVenda = value;
-                NotifyPropertyChanged(Pro.IsDefinirLoteNaVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(IsDefinirLoteNaVenda));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 exibeDfeNaListagemDeVenda = value;
-                NotifyPropertyChanged(Pro.IsExibeDfeNaListagemDeVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(IsExibeDfeNaListagemDeVenda));
             }
         }
 
@@ -214,7 +214,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 bloqueiaPrazoConsumidor = value;
-                NotifyPropertyChanged(Pro.IsBloqueiaPrazoConsumidor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsBloqueiaPrazoConsumidor));
             }
         }
 
@@ -233,7 +233,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 aplicrarDescontoAoReduzirValor = value;
-                NotifyPropertyChanged(Pro.IsAplicarDescontoAoReduzirValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsAplicarDescontoAoReduzirValor));
             }
         }
 
@@ -255,7 +255,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 tipoProdutoPadrao = value;
-                NotifyPropertyChanged(Pro.TipoProdutoPadrao);
+                Lorlaren_NotifyPropertyChanged(nameof(TipoProdutoPadrao));
             }
         }
 
@@ -274,7 +274,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 obraPadrao = value;
-                NotifyPropertyChanged(Pro.ObraPadrao);
+                Lorlaren_NotifyPropertyChanged(nameof(ObraPadrao));
             }
         }
 

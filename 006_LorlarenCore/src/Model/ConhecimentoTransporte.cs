@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_id == value) return;
                 _id = value;
-                NotifyPropertyChanged(PropertyNames.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         private int _idEmpresa;
@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_idEmpresa == value) return;
                 _idEmpresa = value;
-                NotifyPropertyChanged(PropertyNames.IdEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
         private Pessoa _emitente;
@@ -41,7 +41,7 @@ namespace Lorlaren.Core.Model
                 // Pessoa's Equals treats them as equal.
                 if (Equals(_emitente, value)) return;
                 _emitente = value;
-                NotifyPropertyChanged(PropertyNames.Emitente);
+                Lorlaren_NotifyPropertyChanged(nameof(Emitente));
             }
         }
         private string _serie;
@@ -55,7 +55,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_serie, value))
                     return;
                 _serie = value;
-                NotifyPropertyChanged(PropertyNames.Serie);
+                Lorlaren_NotifyPropertyChanged(nameof(Serie));
             }
         }
         private string _numero;
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_numero, value))
                     return;
                 _numero = value;
-                NotifyPropertyChanged(PropertyNames.Numero);
+                Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
         private string _chaveAcesso;
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_chaveAcesso, value))
                     return;
                 _chaveAcesso = value;
-                NotifyPropertyChanged(PropertyNames.ChaveAcesso);
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
             }
         }
         private DateTime _dataDocumento;
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
                 // counts as unchanged and raises nothing.
                 if (Equals(_dataDocumento, value)) return;
                 _dataDocumento = value;
-                NotifyPropertyChanged(PropertyNames.DataDocumento);
+                Lorlaren_NotifyPropertyChanged(nameof(DataDocumento));
             }
         }
         private DateTime _dataServico;
@@ -103,7 +103,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_dataServico, value)) return;
                 _dataServico = value;
-                NotifyPropertyChanged(PropertyNames.DataServico);
+                Lorlaren_NotifyPropertyChanged(nameof(DataServico));
             }
         }
         private ConhecimentoTipo _tipoFrete;
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_tipoFrete == value) return;
                 _tipoFrete = value;
-                NotifyPropertyChanged(PropertyNames.TipoFrete);
+                Lorlaren_NotifyPropertyChanged(nameof(TipoFrete));
             }
         }
         private int _cfop;
@@ -125,7 +125,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_cfop == value) return;
                 _cfop = value;
-                NotifyPropertyChanged(PropertyNames.Cfop);
+                Lorlaren_NotifyPropertyChanged(nameof(Cfop));
             }
         }
         private decimal _valorServico;
@@ -138,7 +138,7 @@ namespace Lorlaren.Core.Model
                 // so the stored value keeps its old scale.
                 if (Equals(_valorServico, value)) return;
                 _valorServico = value;
-                NotifyPropertyChanged(PropertyNames.ValorServico);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorServico));
             }
         }
         private decimal _desconto;
@@ -149,7 +149,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_desconto, value)) return;
                 _desconto = value;
-                NotifyPropertyChanged(PropertyNames.Desconto);
+                Lorlaren_NotifyPropertyChanged(nameof(Desconto));
             }
         }
         private decimal _valorDocumento;
@@ -160,7 +160,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_valorDocumento, value)) return;
                 _valorDocumento = value;
-                NotifyPropertyChanged(PropertyNames.ValorDocumento);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorDocumento));
             }
         }
         private string _icmsCst;
@@ -172,7 +172,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_icmsCst, value))
                     return;
                 _icmsCst = value;
-                NotifyPropertyChanged(PropertyNames.IcmsCst);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsCst));
             }
         }
         private decimal _icmsReducao;
@@ -183,7 +183,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_icmsReducao, value)) return;
                 _icmsReducao = value;
-                NotifyPropertyChanged(PropertyNames.IcmsReducao);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsReducao));
             }
         }
         private decimal _icmsBaseCalculo;
@@ -194,7 +194,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_icmsBaseCalculo, value)) return;
                 _icmsBaseCalculo = value;
-                NotifyPropertyChanged(PropertyNames.IcmsBaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsBaseCalculo));
             }
         }
         private decimal _icmsAliquota;
@@ -205,7 +205,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_icmsAliquota, value)) return;
                 _icmsAliquota = value;
-                NotifyPropertyChanged(PropertyNames.IcmsAliquota);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsAliquota));
             }
         }
         private decimal _icmsValor;
@@ -216,7 +216,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_icmsValor, value)) return;
                 _icmsValor = value;
-                NotifyPropertyChanged(PropertyNames.IcmsValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsValor));
             }
         }
         private Cidade _cidadeOrigem;
@@ -227,7 +227,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_cidadeOrigem, value)) return;
                 _cidadeOrigem = value;
-                NotifyPropertyChanged(PropertyNames.CidadeOrigem);
+                Lorlaren_NotifyPropertyChanged(nameof(CidadeOrigem));
             }
         }
         private Cidade _cidadeDestino;
@@ -238,7 +238,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_cidadeDestino, value)) return;
                 _cidadeDestino = value;
-                NotifyPropertyChanged(PropertyNames.CidadeDestino);
+                Lorlaren_NotifyPropertyChanged(nameof(CidadeDestino));
             }
         }
         private List<Fatura> _faturas;
@@ -252,7 +252,7 @@ namespace Lorlaren.Core.Model
                 // items.
                 if (Equals(_faturas, value)) return;
                 _faturas = value;
-                NotifyPropertyChanged(PropertyNames.Faturas);
+                Lorlaren_NotifyPropertyChanged(nameof(Faturas));
             }
         }
         private List<DfeConhecimentoTransporte> _dfesProxy;
@@ -263,7 +263,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_dfesProxy, value)) return;
                 _dfesProxy = value;
-                NotifyPropertyChanged(PropertyNames.DfesProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(DfesProxy));
             }
         }
 

@@ -62,14 +62,14 @@ namespace Lorlaren.Core.Model {
             get => iid;
             set {
                 if (iid == value) return;
-                iid = value; PropertyUpdated(av.Id);
+                iid = value; Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         public Int32 IdEmpresa {
             get => iidEmpresa;
             set {
                 if (iidEmpresa == value) return;
-                iidEmpresa = value; PropertyUpdated(av.IdEmpresa);
+                iidEmpresa = value; Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
         public String Nome {
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model {
                 // String.Empty also count as different, since String.Equals does not treat them as
                 // equal. The other string setters follow the same rule.
                 if (String.Equals(inome, value, StringComparison.Ordinal)) return;
-                inome = value; PropertyUpdated(av.Nome);
+                inome = value; Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
         public TipoConta Tipo {
@@ -90,107 +90,107 @@ namespace Lorlaren.Core.Model {
                 // IsCaixa and IsContaBancaria are computed from Tipo and have no setters of their
                 // own. Their notifications must come from here, or bindings on them would go
                 // stale.
-                PropertyUpdated(av.IsCaixa);
-                PropertyUpdated(av.IsContaBancaria);
-                PropertyUpdated(av.Tipo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsCaixa));
+                Lorlaren_NotifyPropertyChanged(nameof(IsContaBancaria));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
         public AtivoInativo Status {
             get => istatus;
             set {
                 if (istatus == value) return;
-                istatus = value; PropertyUpdated(av.Status);
+                istatus = value; Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
         public Int32 BancoNumero {
             get => ibancoNumero;
             set {
                 if (ibancoNumero == value) return;
-                ibancoNumero = value; PropertyUpdated(av.BancoNumero);
+                ibancoNumero = value; Lorlaren_NotifyPropertyChanged(nameof(BancoNumero));
             }
         }
         public String BancoNome {
             get => ibancoNome;
             set {
                 if (String.Equals(ibancoNome, value, StringComparison.Ordinal)) return;
-                ibancoNome = value; PropertyUpdated(av.BancoNome);
+                ibancoNome = value; Lorlaren_NotifyPropertyChanged(nameof(BancoNome));
             }
         }
         public String AgenciaNumero {
             get => iagenciaNumero;
             set {
                 if (String.Equals(iagenciaNumero, value, StringComparison.Ordinal)) return;
-                iagenciaNumero = value; PropertyUpdated(av.AgenciaNumero);
+                iagenciaNumero = value; Lorlaren_NotifyPropertyChanged(nameof(AgenciaNumero));
             }
         }
         public String AgenciaDigito {
             get => iagenciaDigito;
             set {
                 if (String.Equals(iagenciaDigito, value, StringComparison.Ordinal)) return;
-                iagenciaDigito = value; PropertyUpdated(av.AgenciaDigito);
+                iagenciaDigito = value; Lorlaren_NotifyPropertyChanged(nameof(AgenciaDigito));
             }
         }
         public String ContaNumero {
             get => icontaNumero;
             set {
                 if (String.Equals(icontaNumero, value, StringComparison.Ordinal)) return;
-                icontaNumero = value; PropertyUpdated(av.ContaNumero);
+                icontaNumero = value; Lorlaren_NotifyPropertyChanged(nameof(ContaNumero));
             }
         }
         public String ContaDigito {
             get => icontaDigito;
             set {
                 if (String.Equals(icontaDigito, value, StringComparison.Ordinal)) return;
-                icontaDigito = value; PropertyUpdated(av.ContaDigito);
+                icontaDigito = value; Lorlaren_NotifyPropertyChanged(nameof(ContaDigito));
             }
         }
         public String TitularCnpj {
             get => ititularCnpj;
             set {
                 if (String.Equals(ititularCnpj, value, StringComparison.Ordinal)) return;
-                ititularCnpj = value; PropertyUpdated(av.TitularCnpj);
+                ititularCnpj = value; Lorlaren_NotifyPropertyChanged(nameof(TitularCnpj));
             }
         }
         public String TitularNome {
             get => ititularNome;
             set {
                 if (String.Equals(ititularNome, value, StringComparison.Ordinal)) return;
-                ititularNome = value; PropertyUpdated(av.TitularNome);
+                ititularNome = value; Lorlaren_NotifyPropertyChanged(nameof(TitularNome));
             }
         }
         public String TitularLogradouro {
             get => ititularLogradouro;
             set {
                 if (String.Equals(ititularLogradouro, value, StringComparison.Ordinal)) return;
-                ititularLogradouro = value; PropertyUpdated(av.TitularLogradouro);
+                ititularLogradouro = value; Lorlaren_NotifyPropertyChanged(nameof(TitularLogradouro));
             }
         }
         public String TitularNumero {
             get => ititularNumero;
             set {
                 if (String.Equals(ititularNumero, value, StringComparison.Ordinal)) return;
-                ititularNumero = value; PropertyUpdated(av.TitularNumero);
+                ititularNumero = value; Lorlaren_NotifyPropertyChanged(nameof(TitularNumero));
             }
         }
         public String TitularComplemento {
             get => ititularComplemento;
             set {
                 if (String.Equals(ititularComplemento, value, StringComparison.Ordinal)) return;
-                ititularComplemento = value; PropertyUpdated(av.TitularComplemento);
+                ititularComplemento = value; Lorlaren_NotifyPropertyChanged(nameof(TitularComplemento));
             }
         }
         public String TitularCep {
             get => ititularCep;
             set {
                 if (String.Equals(ititularCep, value, StringComparison.Ordinal)) return;
-                ititularCep = value; PropertyUpdated(av.TitularCep);
+                ititularCep = value; Lorlaren_NotifyPropertyChanged(nameof(TitularCep));
             }
         }
         public String TitularBairro {
             get => ititularBairro;
             set {
                 if (String.Equals(ititularBairro, value, StringComparison.Ordinal)) return;
-                ititularBairro = value; PropertyUpdated(av.TitularBairro);
+                ititularBairro = value; Lorlaren_NotifyPropertyChanged(nameof(TitularBairro));
             }
         }
         public Cidade TitularCidade {
@@ -200,63 +200,63 @@ namespace Lorlaren.Core.Model {
                 // Equals. Whether a different instance counts as "unchanged" therefore depends on
                 // that type.
                 if (Object.Equals(ititularCidade, value)) return;
-                ititularCidade = value; PropertyUpdated(av.TitularCidade);
+                ititularCidade = value; Lorlaren_NotifyPropertyChanged(nameof(TitularCidade));
             }
         }
         public LayoutRemessa LayoutBoleto {
             get => ilayoutBoleto;
             set {
                 if (ilayoutBoleto == value) return;
-                ilayoutBoleto = value; PropertyUpdated(av.LayoutBoleto);
+                ilayoutBoleto = value; Lorlaren_NotifyPropertyChanged(nameof(LayoutBoleto));
             }
         }
         public EmissaoBoleto BoletoEmissor {
             get => iboletoEmissor;
             set {
                 if (iboletoEmissor == value) return;
-                iboletoEmissor = value; PropertyUpdated(av.BoletoEmissor);
+                iboletoEmissor = value; Lorlaren_NotifyPropertyChanged(nameof(BoletoEmissor));
             }
         }
         public int DiasProtesto {
             get => iprotestoDias;
             set {
                 if (iprotestoDias == value) return;
-                iprotestoDias = value; PropertyUpdated(av.DiasProtesto);
+                iprotestoDias = value; Lorlaren_NotifyPropertyChanged(nameof(DiasProtesto));
             }
         }
         public String Carteira {
             get => ibancoCarteira;
             set {
                 if (String.Equals(ibancoCarteira, value, StringComparison.Ordinal)) return;
-                ibancoCarteira = value; PropertyUpdated(av.Carteira);
+                ibancoCarteira = value; Lorlaren_NotifyPropertyChanged(nameof(Carteira));
             }
         }
         public String Variacao {
             get => ibancoVariacao;
             set {
                 if (String.Equals(ibancoVariacao, value, StringComparison.Ordinal)) return;
-                ibancoVariacao = value; PropertyUpdated(av.Variacao);
+                ibancoVariacao = value; Lorlaren_NotifyPropertyChanged(nameof(Variacao));
             }
         }
         public String Convenio {
             get => ibancoConvenio;
             set {
                 if (String.Equals(ibancoConvenio, value, StringComparison.Ordinal)) return;
-                ibancoConvenio = value; PropertyUpdated(av.Convenio);
+                ibancoConvenio = value; Lorlaren_NotifyPropertyChanged(nameof(Convenio));
             }
         }
         public String Cedente {
             get => ibancoCedente;
             set {
                 if (String.Equals(ibancoCedente, value, StringComparison.Ordinal)) return;
-                ibancoCedente = value; PropertyUpdated(av.Cedente);
+                ibancoCedente = value; Lorlaren_NotifyPropertyChanged(nameof(Cedente));
             }
         }
         public String CedenteDigito {
             get => ibancoCedenteDigito;
             set {
                 if (String.Equals(ibancoCedenteDigito, value, StringComparison.Ordinal)) return;
-                ibancoCedenteDigito = value; PropertyUpdated(av.CedenteDigito);
+                ibancoCedenteDigito = value; Lorlaren_NotifyPropertyChanged(nameof(CedenteDigito));
             }
         }
         public Decimal Multa {
@@ -265,35 +265,35 @@ namespace Lorlaren.Core.Model {
                 // Decimal equality ignores scale: 2.5 and 2.50 compare equal, so switching between
                 // them raises nothing. The Decimal.Equals check in Mora behaves the same way.
                 if (iPercentualMulta == value) return;
-                iPercentualMulta = value; PropertyUpdated(av.Multa);
+                iPercentualMulta = value; Lorlaren_NotifyPropertyChanged(nameof(Multa));
             }
         }
         public Decimal Mora {
             get => iPercentualJuros;
             set {
                 if (Decimal.Equals(iPercentualJuros, value)) return;
-                iPercentualJuros = value; PropertyUpdated(av.Mora);
+                iPercentualJuros = value; Lorlaren_NotifyPropertyChanged(nameof(Mora));
             }
         }
         public String CodigoTransmissao {
             get => iCodigoTransmissao;
             set {
                 if (String.Equals(iCodigoTransmissao, value, StringComparison.Ordinal)) return;
-                iCodigoTransmissao = value; PropertyUpdated(av.CodigoTransmissao);
+                iCodigoTransmissao = value; Lorlaren_NotifyPropertyChanged(nameof(CodigoTransmissao));
             }
         }
         public String CodigoOperacao {
             get => iCodigoOperacao;
             set {
                 if (String.Equals(iCodigoOperacao, value, StringComparison.Ordinal)) return;
-                iCodigoOperacao = value; PropertyUpdated(av.CodigoOperacao);
+                iCodigoOperacao = value; Lorlaren_NotifyPropertyChanged(nameof(CodigoOperacao));
             }
         }
         public String Instrucao {
             get => iInstrucao;
             set {
                 if (String.Equals(iInstrucao, value, StringComparison.Ordinal)) return;
-                iInstrucao = value; PropertyUpdated(av.Instrucao);
+                iInstrucao = value; Lorlaren_NotifyPropertyChanged(nameof(Instrucao));
             }
         }
         public int Sequencial {
@@ -301,7 +301,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (iSequencial == value) return;
                 iSequencial = value;
-                PropertyUpdated(av.Sequencial);
+                Lorlaren_NotifyPropertyChanged(nameof(Sequencial));
             }
         }
         public List<ContaPermissao> Permissoes {
@@ -311,7 +311,7 @@ namespace Lorlaren.Core.Model {
                 // removing items on the current list raises no notification; only assigning a
                 // different list instance does.
                 if (Object.Equals(ipermissoes, value)) return;
-                ipermissoes = value; PropertyUpdated(av.Permissoes);
+                ipermissoes = value; Lorlaren_NotifyPropertyChanged(nameof(Permissoes));
             }
         }
         public Boolean MostrarComprovanteEntregaBoleto {
@@ -319,7 +319,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (iMostrarComprovanteEntregaBoleto == value) return;
                 iMostrarComprovanteEntregaBoleto = value;
-                PropertyUpdated(av.MostrarComprovanteEntregaBoleto);
+                Lorlaren_NotifyPropertyChanged(nameof(MostrarComprovanteEntregaBoleto));
             }
         }
         public Boolean MostrarInstrucoesImpressao {
@@ -327,7 +327,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (iMostrarInstrucoesImpressao == value) return;
                 iMostrarInstrucoesImpressao = value;
-                PropertyUpdated(av.MostrarInstrucoesImpressao);
+                Lorlaren_NotifyPropertyChanged(nameof(MostrarInstrucoesImpressao));
             }
         }
         public int DiasNegativacao {
@@ -335,7 +335,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (iDiasNegativacao == value) return;
                 iDiasNegativacao = value;
-                PropertyUpdated(av.DiasNegativacao);
+                Lorlaren_NotifyPropertyChanged(nameof(DiasNegativacao));
             }
         }
         /// <summary>
@@ -354,8 +354,8 @@ namespace Lorlaren.Core.Model {
                 if (iformaEmissaoBoleto == value) return;
                 iformaEmissaoBoleto = value;
                 // IsBoletoViaApi is derived from this value, so it is notified here too.
-                PropertyUpdated(av.IsBoletoViaApi);
-                PropertyUpdated(av.FormaEmissaoBoleto);
+                Lorlaren_NotifyPropertyChanged(nameof(IsBoletoViaApi));
+                Lorlaren_NotifyPropertyChanged(nameof(FormaEmissaoBoleto));
             }
         }
         public AmbienteAPI ApiAmbiente {
@@ -363,7 +363,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (iApiAmbiente == value) return;
                 iApiAmbiente = value;
-                PropertyUpdated(av.ApiAmbiente);
+                Lorlaren_NotifyPropertyChanged(nameof(ApiAmbiente));
             }
         }
         public String ApiUsername {
@@ -371,7 +371,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(iApiUsername, value, StringComparison.Ordinal)) return;
                 iApiUsername = value;
-                PropertyUpdated(av.ApiUsername);
+                Lorlaren_NotifyPropertyChanged(nameof(ApiUsername));
             }
         }
         public String ApiPassword {
@@ -379,7 +379,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(iApiPassword, value, StringComparison.Ordinal)) return;
                 iApiPassword = value;
-                PropertyUpdated(av.ApiPassword);
+                Lorlaren_NotifyPropertyChanged(nameof(ApiPassword));
             }
         }
         public String ApiClientId {
@@ -387,7 +387,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(iApiClientId, value, StringComparison.Ordinal)) return;
                 iApiClientId = value;
-                PropertyUpdated(av.ApiClientId);
+                Lorlaren_NotifyPropertyChanged(nameof(ApiClientId));
             }
         }
         public String ApiClientSecret {
@@ -395,7 +395,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(iApiClientSecret, value, StringComparison.Ordinal)) return;
                 iApiClientSecret = value;
-                PropertyUpdated(av.ApiClientSecret);
+                Lorlaren_NotifyPropertyChanged(nameof(ApiClientSecret));
             }
         }
         public String ApiKey {
@@ -403,7 +403,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(iApiKey, value, StringComparison.Ordinal)) return;
                 iApiKey = value;
-                PropertyUpdated(av.ApiKey);
+                Lorlaren_NotifyPropertyChanged(nameof(ApiKey));
             }
         }
         #endregion

@@ -17,14 +17,14 @@ namespace Lorlaren.Core.Model {
             get => iid;
             set {
                 if (iid == value) return;
-                iid = value; PropertyUpdated(av.Id);
+                iid = value; Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         public Conta Conta {
             get => iconta;
             set {
                 if (Object.Equals(iconta, value)) return;
-                iconta = value; PropertyUpdated(av.Conta);
+                iconta = value; Lorlaren_NotifyPropertyChanged(nameof(Conta));
             }
         }
         public DateTimeOffset DataHora {
@@ -33,21 +33,21 @@ namespace Lorlaren.Core.Model {
                 // DateTimeOffset equality compares the UTC instant. For example, 10:00 -03:00
                 // equals 13:00 +00:00, so changing only the offset raises nothing.
                 if (DateTimeOffset.Equals(idataHora, value)) return;
-                idataHora = value; PropertyUpdated(av.DataHora);
+                idataHora = value; Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
         public Decimal SaldoA {
             get => isaldoA;
             set {
                 if (Decimal.Equals(isaldoA, value)) return;
-                isaldoA = value; PropertyUpdated(av.SaldoA);
+                isaldoA = value; Lorlaren_NotifyPropertyChanged(nameof(SaldoA));
             }
         }
         public Decimal SaldoB {
             get => isaldoB;
             set {
                 if (Decimal.Equals(isaldoB, value)) return;
-                isaldoB = value; PropertyUpdated(av.SaldoB);
+                isaldoB = value; Lorlaren_NotifyPropertyChanged(nameof(SaldoB));
             }
         }
         #endregion

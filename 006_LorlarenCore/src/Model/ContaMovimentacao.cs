@@ -46,7 +46,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (_id == value) return;
             _id = value;
-            NotifyPropertyChanged(nameof(Id));
+            Lorlaren_NotifyPropertyChanged(nameof(Id));
         }
     }
 
@@ -57,7 +57,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (Equals(_conta, value)) return;
             _conta = value;
-            NotifyPropertyChanged(nameof(Conta));
+            Lorlaren_NotifyPropertyChanged(nameof(Conta));
         }
     }
 
@@ -68,7 +68,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (_empresaId == value) return;
             _empresaId = value;
-            NotifyPropertyChanged(nameof(IdEmpresa));
+            Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
         }
     }
 
@@ -88,7 +88,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (_efetivado == value) return;
             _efetivado = value;
-            NotifyPropertyChanged(nameof(IsFiscal));
+            Lorlaren_NotifyPropertyChanged(nameof(IsFiscal));
         }
     }
 
@@ -105,7 +105,7 @@ public sealed class ContaMovimentacao : ModelBase
             // raised.
             if (Equals(_inclusao, value)) return;
             _inclusao = value;
-            NotifyPropertyChanged(nameof(Inclusao));
+            Lorlaren_NotifyPropertyChanged(nameof(Inclusao));
         }
     }
 
@@ -121,7 +121,7 @@ public sealed class ContaMovimentacao : ModelBase
             // Local counts as unchanged.
             if (Equals(_movimentacao, value)) return;
             _movimentacao = value;
-            NotifyPropertyChanged(nameof(DataHora));
+            Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         }
     }
 
@@ -135,7 +135,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (Equals(_planoConta, value)) return;
             _planoConta = value;
-            NotifyPropertyChanged(nameof(PlanoConta));
+            Lorlaren_NotifyPropertyChanged(nameof(PlanoConta));
         }
     }
 
@@ -151,7 +151,7 @@ public sealed class ContaMovimentacao : ModelBase
             // and an empty string does notify.
             if (string.Equals(_documento, value)) return;
             _documento = value;
-            NotifyPropertyChanged(nameof(Documento));
+            Lorlaren_NotifyPropertyChanged(nameof(Documento));
         }
     }
 
@@ -165,7 +165,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (string.Equals(_observacao, value)) return;
             _observacao = value;
-            NotifyPropertyChanged(nameof(Observacao));
+            Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         }
     }
 
@@ -184,7 +184,7 @@ public sealed class ContaMovimentacao : ModelBase
             // 30.0m is kept.
             if (Equals(_valor, value)) return;
             _valor = value;
-            NotifyPropertyChanged(nameof(Valor));
+            Lorlaren_NotifyPropertyChanged(nameof(Valor));
         }
     }
 
@@ -198,7 +198,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (_conciliado == value) return;
             _conciliado = value;
-            NotifyPropertyChanged(nameof(IsConciliado));
+            Lorlaren_NotifyPropertyChanged(nameof(IsConciliado));
         }
     }
 
@@ -213,7 +213,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (Equals(_saldoBruto, value)) return;
             _saldoBruto = value;
-            NotifyPropertyChanged(nameof(SaldoBruto));
+            Lorlaren_NotifyPropertyChanged(nameof(SaldoBruto));
         }
     }
 
@@ -227,7 +227,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (Equals(_saldoCompensado, value)) return;
             _saldoCompensado = value;
-            NotifyPropertyChanged(nameof(SaldoCompensado));
+            Lorlaren_NotifyPropertyChanged(nameof(SaldoCompensado));
         }
     }
 
@@ -241,7 +241,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (Equals(_cheque, value)) return;
             _cheque = value;
-            NotifyPropertyChanged(nameof(Cheque));
+            Lorlaren_NotifyPropertyChanged(nameof(Cheque));
         }
     }
 
@@ -254,7 +254,7 @@ public sealed class ContaMovimentacao : ModelBase
             // raises nothing here; only assigning another list notifies.
             if (Equals(_centrosCusto, value)) return;
             _centrosCusto = value;
-            NotifyPropertyChanged(nameof(CentrosCusto));
+            Lorlaren_NotifyPropertyChanged(nameof(CentrosCusto));
         }
     }
 
@@ -265,7 +265,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (_tipoMovimentacaoConta == value) return;
             _tipoMovimentacaoConta = value;
-            NotifyPropertyChanged(nameof(TipoMovimentacao));
+            Lorlaren_NotifyPropertyChanged(nameof(TipoMovimentacao));
         }
     }
 
@@ -277,7 +277,7 @@ public sealed class ContaMovimentacao : ModelBase
             // Text comparison is ordinal, so "Sim" and "sim" count as different values.
             if (string.Equals(_conciliadoProxy, value, StringComparison.Ordinal)) return;
             _conciliadoProxy = value;
-            NotifyPropertyChanged(nameof(IsConciliadoTexto));
+            Lorlaren_NotifyPropertyChanged(nameof(IsConciliadoTexto));
         }
     }
 
@@ -288,7 +288,7 @@ public sealed class ContaMovimentacao : ModelBase
         {
             if (string.Equals(_efetivadoProxy, value, StringComparison.Ordinal)) return;
             _efetivadoProxy = value;
-            NotifyPropertyChanged(nameof(IsFiscalTexto));
+            Lorlaren_NotifyPropertyChanged(nameof(IsFiscalTexto));
         }
     }
 

@@ -21,8 +21,8 @@ public sealed class ContaMovimentacaoCentroCusto : ModelBase
             if (Equals(_movimentacao, value)) return;
             _movimentacao = value;
             // Valor depends on the entry, so views bound to it are told to re-read.
-            NotifyPropertyChanged(nameof(Valor));
-            NotifyPropertyChanged(nameof(Movimentacao));
+            Lorlaren_NotifyPropertyChanged(nameof(Valor));
+            Lorlaren_NotifyPropertyChanged(nameof(Movimentacao));
         }
     }
         
@@ -33,7 +33,7 @@ public sealed class ContaMovimentacaoCentroCusto : ModelBase
         {
             if (Equals(_centroCusto, value)) return;
             _centroCusto = value;
-            NotifyPropertyChanged(nameof(CentroCusto));
+            Lorlaren_NotifyPropertyChanged(nameof(CentroCusto));
         }
     }
         
@@ -45,8 +45,8 @@ public sealed class ContaMovimentacaoCentroCusto : ModelBase
             if (Equals(_porcentagem, value)) return;
             _porcentagem = value;
             // Valor is derived from Porcentagem, so it is notified along with it.
-            NotifyPropertyChanged(nameof(Valor));
-            NotifyPropertyChanged(nameof(Porcentagem));
+            Lorlaren_NotifyPropertyChanged(nameof(Valor));
+            Lorlaren_NotifyPropertyChanged(nameof(Porcentagem));
         }
     }
     /// <summary>

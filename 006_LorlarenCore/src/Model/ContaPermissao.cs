@@ -26,7 +26,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (Equals(_conta, value)) return;
             _conta = value;
-            NotifyPropertyChanged(nameof(Conta));
+            Lorlaren_NotifyPropertyChanged(nameof(Conta));
         }
     }
         
@@ -37,7 +37,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (Equals(_usuario, value)) return;
             _usuario = value;
-            NotifyPropertyChanged(nameof(Usuario));
+            Lorlaren_NotifyPropertyChanged(nameof(Usuario));
         }
     }
         
@@ -48,7 +48,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_listar == value) return;
             _listar = value;
-            NotifyPropertyChanged(nameof(Listar));
+            Lorlaren_NotifyPropertyChanged(nameof(Listar));
         }
     }
         
@@ -59,7 +59,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_cadastrar == value) return;
             _cadastrar = value;
-            NotifyPropertyChanged(nameof(Cadastrar));
+            Lorlaren_NotifyPropertyChanged(nameof(Cadastrar));
         }
     }
         
@@ -70,7 +70,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_alterar == value) return;
             _alterar = value;
-            NotifyPropertyChanged(nameof(Alterar));
+            Lorlaren_NotifyPropertyChanged(nameof(Alterar));
         }
     }
         
@@ -81,7 +81,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_excluir == value) return;
             _excluir = value;
-            NotifyPropertyChanged(nameof(Excluir));
+            Lorlaren_NotifyPropertyChanged(nameof(Excluir));
         }
     }
         
@@ -92,7 +92,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_conciliar == value) return;
             _conciliar = value;
-            NotifyPropertyChanged(nameof(Conciliar));
+            Lorlaren_NotifyPropertyChanged(nameof(Conciliar));
         }
     }
         
@@ -103,7 +103,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_transferirValor == value) return;
             _transferirValor = value;
-            NotifyPropertyChanged(nameof(TransferirValor));
+            Lorlaren_NotifyPropertyChanged(nameof(TransferirValor));
         }
     }
         
@@ -114,7 +114,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_transferirCheque == value) return;
             _transferirCheque = value;
-            NotifyPropertyChanged(nameof(TransferirCheque));
+            Lorlaren_NotifyPropertyChanged(nameof(TransferirCheque));
         }
     }
 
@@ -129,7 +129,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_gerarBoleto == value) return;
             _gerarBoleto = value;
-            NotifyPropertyChanged(nameof(GerarBoletoApi));
+            Lorlaren_NotifyPropertyChanged(nameof(GerarBoletoApi));
         }
     }
 
@@ -140,7 +140,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_consultarBoleto == value) return;
             _consultarBoleto = value;
-            NotifyPropertyChanged(nameof(ConsultarBoletoApi));
+            Lorlaren_NotifyPropertyChanged(nameof(ConsultarBoletoApi));
         }
     }
 
@@ -151,7 +151,7 @@ public sealed class ContaPermissao : ModelBase
         {
             if (_alterarBoleto == value) return;
             _alterarBoleto = value;
-            NotifyPropertyChanged(nameof(AlterarBoletoApi));
+            Lorlaren_NotifyPropertyChanged(nameof(AlterarBoletoApi));
         }
     }
 

@@ -26,7 +26,7 @@ public sealed class ContaRemessa : ModelBase
         {
             if (_id == value) return;
             _id = value;
-            NotifyPropertyChanged(nameof(Id));
+            Lorlaren_NotifyPropertyChanged(nameof(Id));
         }
     }
 
@@ -37,7 +37,7 @@ public sealed class ContaRemessa : ModelBase
         {
             if (Equals(_conta, value)) return;
             _conta = value;
-            NotifyPropertyChanged(nameof(Conta));
+            Lorlaren_NotifyPropertyChanged(nameof(Conta));
         }
     }
 
@@ -48,7 +48,7 @@ public sealed class ContaRemessa : ModelBase
         {
             if (_sequencia == value) return;
             _sequencia = value;
-            NotifyPropertyChanged(nameof(Sequencia));
+            Lorlaren_NotifyPropertyChanged(nameof(Sequencia));
         }
     }
 
@@ -59,7 +59,7 @@ public sealed class ContaRemessa : ModelBase
         {
             if (Equals(_dataHora, value)) return;
             _dataHora = value;
-            NotifyPropertyChanged(nameof(DataHora));
+            Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         }
     }
 
@@ -72,7 +72,7 @@ public sealed class ContaRemessa : ModelBase
             // while writing into the stored array raises nothing.
             if (Equals(_arquivo, value)) return;
             _arquivo = value;
-            NotifyPropertyChanged(nameof(Arquivo));
+            Lorlaren_NotifyPropertyChanged(nameof(Arquivo));
         }
     }
 
@@ -84,7 +84,7 @@ public sealed class ContaRemessa : ModelBase
             // Only a different list instance notifies. Adding slips to the current list does not.
             if (Equals(_boletos, value)) return;
             _boletos = value;
-            NotifyPropertyChanged(nameof(Boletos));
+            Lorlaren_NotifyPropertyChanged(nameof(Boletos));
         }
     }
 
@@ -101,7 +101,7 @@ public sealed class ContaRemessa : ModelBase
         {
             if (string.Equals(_nomeArquivo, value)) return;
             _nomeArquivo = value;
-            NotifyPropertyChanged(nameof(NomeRemessaProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(NomeRemessaProxy));
         }
     }
 
@@ -112,7 +112,7 @@ public sealed class ContaRemessa : ModelBase
         {
             if (_selecionado == value) return;
             _selecionado = value;
-            NotifyPropertyChanged(nameof(IsSelecionadoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(IsSelecionadoProxy));
         }
     }
 

@@ -21,7 +21,7 @@ public sealed class ContaRetorno : ModelBase
         {
             if (_id == value) return;
             _id = value;
-            NotifyPropertyChanged(nameof(Id));
+            Lorlaren_NotifyPropertyChanged(nameof(Id));
         }
     }
 
@@ -32,7 +32,7 @@ public sealed class ContaRetorno : ModelBase
         {
             if (Equals(_conta, value)) return;
             _conta = value;
-            NotifyPropertyChanged(nameof(Conta));
+            Lorlaren_NotifyPropertyChanged(nameof(Conta));
         }
     }
 
@@ -43,7 +43,7 @@ public sealed class ContaRetorno : ModelBase
         {
             if (Equals(_dataHora, value)) return;
             _dataHora = value;
-            NotifyPropertyChanged(nameof(DataHora));
+            Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         }
     }
 
@@ -59,7 +59,7 @@ public sealed class ContaRetorno : ModelBase
             // stored array do not.
             if (Equals(_arquivo, value)) return;
             _arquivo = value;
-            NotifyPropertyChanged(nameof(Arquivo));
+            Lorlaren_NotifyPropertyChanged(nameof(Arquivo));
         }
     }
 
@@ -70,7 +70,7 @@ public sealed class ContaRetorno : ModelBase
         {
             if (string.Equals(_relatorio, value)) return;
             _relatorio = value;
-            NotifyPropertyChanged(nameof(Relatorio));
+            Lorlaren_NotifyPropertyChanged(nameof(Relatorio));
         }
     }
 

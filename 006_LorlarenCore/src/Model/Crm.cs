@@ -27,7 +27,7 @@ public sealed class Crm : ModelBase
             {
                 if (_id == value) return;
                 _id = value;
-                NotifyPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -38,7 +38,7 @@ public sealed class Crm : ModelBase
             {
                 if (_empresaId == value) return;
                 _empresaId = value;
-                NotifyPropertyChanged(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -49,7 +49,7 @@ public sealed class Crm : ModelBase
                 {
                         if (Equals(_tipo, value)) return;
                         _tipo = value;
-                        NotifyPropertyChanged(nameof(Tipo));
+                        Lorlaren_NotifyPropertyChanged(nameof(Tipo));
                 }
         }
 
@@ -62,7 +62,7 @@ public sealed class Crm : ModelBase
                         // ticks is not a change.
                         if (Equals(_data, value)) return;
                         _data = value;
-                        NotifyPropertyChanged(nameof(Data));
+                        Lorlaren_NotifyPropertyChanged(nameof(Data));
                 }
         }
 
@@ -73,7 +73,7 @@ public sealed class Crm : ModelBase
                 {
                         if (Equals(_previsao, value)) return;
                         _previsao = value;
-                        NotifyPropertyChanged(nameof(Previsao));
+                        Lorlaren_NotifyPropertyChanged(nameof(Previsao));
                 }
         }
 
@@ -84,7 +84,7 @@ public sealed class Crm : ModelBase
                 {
                         if (Equals(_responsavel, value)) return;
                         _responsavel = value;
-                        NotifyPropertyChanged(nameof(Responsavel));
+                        Lorlaren_NotifyPropertyChanged(nameof(Responsavel));
                 }
         }
 
@@ -95,7 +95,7 @@ public sealed class Crm : ModelBase
                 {
                         if (Equals(_cliente, value)) return;
                         _cliente = value;
-                        NotifyPropertyChanged(nameof(Cliente));
+                        Lorlaren_NotifyPropertyChanged(nameof(Cliente));
                 }
         }
 
@@ -106,7 +106,7 @@ public sealed class Crm : ModelBase
                 {
                         if (string.Equals(_descricao, value)) return;
                         _descricao = value;
-                        NotifyPropertyChanged(nameof(Descricao));
+                        Lorlaren_NotifyPropertyChanged(nameof(Descricao));
                 }
         }
 
@@ -117,7 +117,7 @@ public sealed class Crm : ModelBase
                 {
                         if (_status == value) return;
                         _status = value;
-                        NotifyPropertyChanged(nameof(Status));
+                        Lorlaren_NotifyPropertyChanged(nameof(Status));
                 }
         }
 
@@ -131,7 +131,7 @@ public sealed class Crm : ModelBase
                 {
                         if (Equals(_sucesso, value)) return;
                         _sucesso = value;
-                        NotifyPropertyChanged(nameof(Sucesso));
+                        Lorlaren_NotifyPropertyChanged(nameof(Sucesso));
                 }
         }
 
@@ -143,7 +143,7 @@ public sealed class Crm : ModelBase
                         // Null means the follow-up is not tied to an Obra.
                         if (Equals(_obra, value)) return;
                         _obra = value;
-                        NotifyPropertyChanged(nameof(Obra));
+                        Lorlaren_NotifyPropertyChanged(nameof(Obra));
                 }
         }
 

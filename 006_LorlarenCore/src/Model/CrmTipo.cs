@@ -21,7 +21,7 @@ public sealed class CrmTipo : ModelBase
                 {
                         if (_id == value) return;
                         _id = value;
-                        NotifyPropertyChanged(nameof(Id));
+                        Lorlaren_NotifyPropertyChanged(nameof(Id));
                 }
         }
 
@@ -32,7 +32,7 @@ public sealed class CrmTipo : ModelBase
                 {
                         if (string.Equals(_nome, value)) return;
                         _nome = value;
-                        NotifyPropertyChanged(nameof(Nome));
+                        Lorlaren_NotifyPropertyChanged(nameof(Nome));
                 }
         }
 
@@ -43,7 +43,7 @@ public sealed class CrmTipo : ModelBase
                 {
                         if (_isAtivo == value) return;
                         _isAtivo = value;
-                        NotifyPropertyChanged(nameof(IsAtivo));
+                        Lorlaren_NotifyPropertyChanged(nameof(IsAtivo));
                 }
         }
 
@@ -54,7 +54,7 @@ public sealed class CrmTipo : ModelBase
             {
                 if (_exigeCliente == value) return;
                 _exigeCliente = value;
-                NotifyPropertyChanged(nameof(ExigeCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(ExigeCliente));
             }
         }
 

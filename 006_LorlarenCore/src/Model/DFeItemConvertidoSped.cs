@@ -30,8 +30,8 @@ namespace Lorlaren.Core.Model
 
                 // Dfe is read through DfeItem, so it is announced as changed too.
                 dfeItem = value;
-                OnPropertyChanged(ModelProperty.Dfe);
-                OnPropertyChanged(ModelProperty.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cfop = value;
-                OnPropertyChanged(ModelProperty.Cfop);
+                Lorlaren_NotifyPropertyChanged(nameof(Cfop));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 icmsCst = value;
-                OnPropertyChanged(ModelProperty.IcmsCst);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsCst));
             }
         }
 
@@ -76,7 +76,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 pisCst = value;
-                OnPropertyChanged(ModelProperty.PisCst);
+                Lorlaren_NotifyPropertyChanged(nameof(PisCst));
             }
         }
 
@@ -91,7 +91,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cofinsCst = value;
-                OnPropertyChanged(ModelProperty.CofinsCst);
+                Lorlaren_NotifyPropertyChanged(nameof(CofinsCst));
             }
         }
 
@@ -106,7 +106,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 ipiCst = value;
-                OnPropertyChanged(ModelProperty.IpiCst);
+                Lorlaren_NotifyPropertyChanged(nameof(IpiCst));
             }
         }
 

@@ -14,7 +14,7 @@ public class Departamento : ModelBase {
 				return;
 			}
 			_Id = value;
-			OnPropertyChanged(KnownPropertyChangedArgs.Id);
+			Lorlaren_NotifyPropertyChanged(nameof(Id));
 		}
 	}
 
@@ -25,7 +25,7 @@ public class Departamento : ModelBase {
 				return;
 			}
 			_Nome = value;
-			OnPropertyChanged(KnownPropertyChangedArgs.Nome);
+			Lorlaren_NotifyPropertyChanged(nameof(Nome));
 		}
 	}
 

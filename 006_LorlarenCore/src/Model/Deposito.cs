@@ -13,7 +13,7 @@ public sealed class Deposito : ModelBase {
 				return;
 			}
 			_Id = value;
-			OnPropertyChanged(KnownPropertyChangedArgs.Id);
+			Lorlaren_NotifyPropertyChanged(nameof(Id));
 		}
 	}
 
@@ -24,7 +24,7 @@ public sealed class Deposito : ModelBase {
 				return;
 			}
 			_IdEmpresa = value;
-			OnPropertyChanged(KnownPropertyChangedArgs.IdEmpresa);
+			Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
 		}
 	}
 
@@ -37,7 +37,7 @@ public sealed class Deposito : ModelBase {
 				return;
 			}
 			_Nome = value;
-			OnPropertyChanged(KnownPropertyChangedArgs.Nome);
+			Lorlaren_NotifyPropertyChanged(nameof(Nome));
 		}
 	}
 	
@@ -48,7 +48,7 @@ public sealed class Deposito : ModelBase {
 				return;
 			}
 			_IsCentroDistribuicao = value;
-			OnPropertyChanged(KnownPropertyChangedArgs.IsCentroDistribuicao);
+			Lorlaren_NotifyPropertyChanged(nameof(IsCentroDistribuicao));
 		}
 	}
 

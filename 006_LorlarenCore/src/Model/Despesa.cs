@@ -43,8 +43,8 @@ public sealed class Despesa : ModelBase {
             _Id = value;
             // DescricaoProxy reads Id, Grupo, Numero, Serie, DataVencimento and Valor, so each of
             // those setters raises it before its own name.
-            OnPropertyChanged(KnownPropertyChangedArgs.DescricaoProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Id);
+            Lorlaren_NotifyPropertyChanged(nameof(DescricaoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Id));
 		}
 	}
 
@@ -55,7 +55,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IdEmpresa = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IdEmpresa);
+            Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
         }
     }
 
@@ -69,8 +69,8 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _Grupo = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DescricaoProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Grupo);
+            Lorlaren_NotifyPropertyChanged(nameof(DescricaoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Grupo));
         }
     }
 
@@ -81,7 +81,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _Pessoa = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Pessoa);
+            Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
         }
     }
 
@@ -92,8 +92,8 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _Numero = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DescricaoProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Numero);
+            Lorlaren_NotifyPropertyChanged(nameof(DescricaoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Numero));
         }
     }
 
@@ -104,8 +104,8 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _Serie = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DescricaoProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Serie);
+            Lorlaren_NotifyPropertyChanged(nameof(DescricaoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Serie));
         }
     }
 
@@ -118,7 +118,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _DataDocumento = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DataDocumento);
+            Lorlaren_NotifyPropertyChanged(nameof(DataDocumento));
         }
     }
 
@@ -129,8 +129,8 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _DataVencimento = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DescricaoProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.DataVencimento);
+            Lorlaren_NotifyPropertyChanged(nameof(DescricaoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(DataVencimento));
         }
     }
 
@@ -143,8 +143,8 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _Valor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DescricaoProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Valor);
+            Lorlaren_NotifyPropertyChanged(nameof(DescricaoProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Valor));
         }
     }
 
@@ -155,7 +155,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _Cfop = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Cfop);
+            Lorlaren_NotifyPropertyChanged(nameof(Cfop));
         }
     }
 
@@ -169,7 +169,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _ChaveAcesso = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.ChaveAcesso);
+            Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
         }
     }
 
@@ -180,7 +180,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsCst = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsCst);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsCst));
         }
     }
 
@@ -191,7 +191,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsReducao = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsReducao);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsReducao));
         }
     }
 
@@ -202,7 +202,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsBaseCalculo = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsBaseCalculo);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsBaseCalculo));
         }
     }
 
@@ -213,7 +213,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsAliquota = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsAliquota);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsAliquota));
         }
     }
 
@@ -224,7 +224,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsValor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsValor);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsValor));
         }
     }
 
@@ -235,7 +235,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsStBase = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsStBase);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsStBase));
         }
     }
 
@@ -246,7 +246,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IcmsStValor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IcmsStValor);
+            Lorlaren_NotifyPropertyChanged(nameof(IcmsStValor));
         }
     }
 
@@ -257,7 +257,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _IssValor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IssValor);
+            Lorlaren_NotifyPropertyChanged(nameof(IssValor));
         }
     }
 
@@ -268,7 +268,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _PisCst = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.PisCst);
+            Lorlaren_NotifyPropertyChanged(nameof(PisCst));
         }
     }
 
@@ -279,7 +279,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _PisBase = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.PisBase);
+            Lorlaren_NotifyPropertyChanged(nameof(PisBase));
         }
     }
 
@@ -290,7 +290,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _PisAliquota = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.PisAliquota);
+            Lorlaren_NotifyPropertyChanged(nameof(PisAliquota));
         }
     }
 
@@ -301,7 +301,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _PisValor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.PisValor);
+            Lorlaren_NotifyPropertyChanged(nameof(PisValor));
         }
     }
 
@@ -312,7 +312,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _CofinsCst = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.CofinsCst);
+            Lorlaren_NotifyPropertyChanged(nameof(CofinsCst));
         }
     }
 
@@ -323,7 +323,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _CofinsBase = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.CofinsBase);
+            Lorlaren_NotifyPropertyChanged(nameof(CofinsBase));
         }
     }
 
@@ -334,7 +334,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _CofinsAliquota = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.CofinsAliquota);
+            Lorlaren_NotifyPropertyChanged(nameof(CofinsAliquota));
         }
     }
 
@@ -345,7 +345,7 @@ public sealed class Despesa : ModelBase {
                 return;
             }
             _CofinsValor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.CofinsValor);
+            Lorlaren_NotifyPropertyChanged(nameof(CofinsValor));
         }
     }
 

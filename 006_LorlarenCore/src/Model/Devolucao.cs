@@ -18,7 +18,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _Id = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Id);
+            Lorlaren_NotifyPropertyChanged(nameof(Id));
         }
     }
 
@@ -29,7 +29,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _IdEmpresa = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IdEmpresa);
+            Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
         }
     }
 
@@ -40,7 +40,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _DataHora = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DataHora);
+            Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         }
     }
 
@@ -51,7 +51,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _Cliente = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Cliente);
+            Lorlaren_NotifyPropertyChanged(nameof(Cliente));
         }
     }
 
@@ -64,9 +64,9 @@ public sealed class Devolucao : ModelBase {
             _Status = value;
             // IsPendente and IsNotPendente are computed from Status, so both are raised whenever
             // Status changes.
-            OnPropertyChanged(KnownPropertyChangedArgs.IsPendente);
-            OnPropertyChanged(KnownPropertyChangedArgs.IsNotPendente);
-            OnPropertyChanged(KnownPropertyChangedArgs.Status);
+            Lorlaren_NotifyPropertyChanged(nameof(IsPendente));
+            Lorlaren_NotifyPropertyChanged(nameof(IsNotPendente));
+            Lorlaren_NotifyPropertyChanged(nameof(Status));
         }
     }
 
@@ -77,7 +77,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _Observacao = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Observacao);
+            Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         }
     }
 
@@ -94,8 +94,8 @@ public sealed class Devolucao : ModelBase {
             _Itens = value;
             // Total may be summed from the items, so it is raised too. Adding to or removing from
             // the current list raises nothing.
-            OnPropertyChanged(KnownPropertyChangedArgs.Total);
-            OnPropertyChanged(KnownPropertyChangedArgs.Itens);
+            Lorlaren_NotifyPropertyChanged(nameof(Total));
+            Lorlaren_NotifyPropertyChanged(nameof(Itens));
         }
     }
 
@@ -109,7 +109,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _Total = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Total);
+            Lorlaren_NotifyPropertyChanged(nameof(Total));
         }
     }
 
@@ -120,7 +120,7 @@ public sealed class Devolucao : ModelBase {
                 return;
             }
             _TotalComissionado = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.TotalComissionado);
+            Lorlaren_NotifyPropertyChanged(nameof(TotalComissionado));
         }
     }
 

@@ -24,7 +24,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _Id = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Id);
+            Lorlaren_NotifyPropertyChanged(nameof(Id));
         }
     }
 
@@ -35,7 +35,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _IdEmpresa = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IdEmpresa);
+            Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
         }
     }
 
@@ -46,7 +46,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _Fornecedor = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Fornecedor);
+            Lorlaren_NotifyPropertyChanged(nameof(Fornecedor));
         }
     }
 
@@ -57,7 +57,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _Usuario = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Usuario);
+            Lorlaren_NotifyPropertyChanged(nameof(Usuario));
         }
     }
 
@@ -68,7 +68,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _NaturezaOperacao = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.NaturezaOperacao);
+            Lorlaren_NotifyPropertyChanged(nameof(NaturezaOperacao));
         }
     }
 
@@ -81,10 +81,10 @@ public sealed class DevolucaoFornecedor : ModelBase {
             _Dfe = value;
             // HasDfe, HasDfeValida and NumeroNotaProxy read Dfe, so they are raised here. Changes
             // inside the same Dfe instance raise nothing.
-            OnPropertyChanged(KnownPropertyChangedArgs.HasDfe);
-            OnPropertyChanged(KnownPropertyChangedArgs.HasDfeValida);
-            OnPropertyChanged(KnownPropertyChangedArgs.NumeroNotaProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Dfe);
+            Lorlaren_NotifyPropertyChanged(nameof(HasDfe));
+            Lorlaren_NotifyPropertyChanged(nameof(HasDfeValida));
+            Lorlaren_NotifyPropertyChanged(nameof(NumeroNotaProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Dfe));
         }
     }
 
@@ -95,8 +95,8 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _Data = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DataProxy);
-            OnPropertyChanged(KnownPropertyChangedArgs.Data);
+            Lorlaren_NotifyPropertyChanged(nameof(DataProxy));
+            Lorlaren_NotifyPropertyChanged(nameof(Data));
         }
     }
 
@@ -107,7 +107,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _DataHora = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DataHora);
+            Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         }
     }
 
@@ -118,10 +118,10 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _Status = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.IsPendente);
-            OnPropertyChanged(KnownPropertyChangedArgs.IsFinalizado);
-            OnPropertyChanged(KnownPropertyChangedArgs.IsCancelado);
-            OnPropertyChanged(KnownPropertyChangedArgs.Status);
+            Lorlaren_NotifyPropertyChanged(nameof(IsPendente));
+            Lorlaren_NotifyPropertyChanged(nameof(IsFinalizado));
+            Lorlaren_NotifyPropertyChanged(nameof(IsCancelado));
+            Lorlaren_NotifyPropertyChanged(nameof(Status));
         }
     }
 
@@ -132,7 +132,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _Observacao = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Observacao);
+            Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         }
     }
 
@@ -144,8 +144,8 @@ public sealed class DevolucaoFornecedor : ModelBase {
             }
             _Itens = value;
             // Total reads Itens, so it is raised with it.
-            OnPropertyChanged(KnownPropertyChangedArgs.Total);
-            OnPropertyChanged(KnownPropertyChangedArgs.Itens);
+            Lorlaren_NotifyPropertyChanged(nameof(Total));
+            Lorlaren_NotifyPropertyChanged(nameof(Itens));
         }
     }
 
@@ -162,7 +162,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
             // The implicit DateTime-to-DateTimeOffset conversion applies the local offset unless
             // Kind is Utc. The Data setter already raises DataProxy, so listeners get it twice.
             Data = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.DataProxy);
+            Lorlaren_NotifyPropertyChanged(nameof(DataProxy));
         }
     }
 
@@ -197,8 +197,8 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _TotalProxy = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.Total);
-            OnPropertyChanged(KnownPropertyChangedArgs.TotalProxy);
+            Lorlaren_NotifyPropertyChanged(nameof(Total));
+            Lorlaren_NotifyPropertyChanged(nameof(TotalProxy));
         }
     }
 
@@ -209,7 +209,7 @@ public sealed class DevolucaoFornecedor : ModelBase {
                 return;
             }
             _EmpresaProxy = value;
-            OnPropertyChanged(KnownPropertyChangedArgs.EmpresaProxy);
+            Lorlaren_NotifyPropertyChanged(nameof(EmpresaProxy));
         }
     }
 

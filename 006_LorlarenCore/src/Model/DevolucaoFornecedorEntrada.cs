@@ -47,7 +47,7 @@ namespace Lorlaren.Core.Model
                 // changed.
                 if (_IdDfe == value) return;
                 _IdDfe = value;
-                OnPropertyChanged(nameof(IdDfe));
+                Lorlaren_NotifyPropertyChanged(nameof(IdDfe));
             }
         }
         public int IdEmpresa
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_IdEmpresa == value) return;
                 _IdEmpresa = value;
-                OnPropertyChanged(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
         public long IdDfeItem
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_IdDfeItem == value) return;
                 _IdDfeItem = value;
-                OnPropertyChanged(nameof(IdDfeItem));
+                Lorlaren_NotifyPropertyChanged(nameof(IdDfeItem));
             }
         }
         public string ChaveAcesso
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                 // change and raises the event.
                 if (_ChaveAcesso == value) return;
                 _ChaveAcesso = value;
-                OnPropertyChanged(nameof(ChaveAcesso));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
             }
         }
         public int Serie
@@ -101,7 +101,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Serie == value) return;
                 _Serie = value;
-                OnPropertyChanged(nameof(Serie));
+                Lorlaren_NotifyPropertyChanged(nameof(Serie));
             }
         }
         public long Numero
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Numero == value) return;
                 _Numero = value;
-                OnPropertyChanged(nameof(Numero));
+                Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
         /// <summary>
@@ -132,7 +132,7 @@ namespace Lorlaren.Core.Model
                 // with another offset is ignored, and the stored offset stays.
                 if (_DataEmissao == value) return;
                 _DataEmissao = value;
-                OnPropertyChanged(nameof(DataEmissao));
+                Lorlaren_NotifyPropertyChanged(nameof(DataEmissao));
             }
         }
         /// <summary>
@@ -150,7 +150,7 @@ namespace Lorlaren.Core.Model
                 // overrides Equals.
                 if (Equals(_Emitente, value)) return;
                 _Emitente = value;
-                OnPropertyChanged(nameof(Emitente));
+                Lorlaren_NotifyPropertyChanged(nameof(Emitente));
             }
         }
         public Produto Produto
@@ -163,7 +163,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Produto, value)) return;
                 _Produto = value;
-                OnPropertyChanged(nameof(Produto));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
         public int NumeroItem
@@ -176,7 +176,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_NumeroItem == value) return;
                 _NumeroItem = value;
-                OnPropertyChanged(nameof(NumeroItem));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroItem));
             }
         }
         /// <summary>
@@ -192,7 +192,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_UnidadeMedidaNota == value) return;
                 _UnidadeMedidaNota = value;
-                OnPropertyChanged(nameof(UnidadeMedidaNota));
+                Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedidaNota));
             }
         }
         /// <summary>
@@ -208,7 +208,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_QuantidadeNota == value) return;
                 _QuantidadeNota = value;
-                OnPropertyChanged(nameof(QuantidadeNota));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeNota));
             }
         }
         /// <summary>
@@ -227,9 +227,9 @@ namespace Lorlaren.Core.Model
                 // Saldo = Quantidade - QuantidadeDevolvida, e.g. 10 - 4 = 6, so both setters raise
                 // Saldo and HasSaldo. HasSaldo turns false once QuantidadeDevolvida reaches or
                 // passes Quantidade, e.g. 10 - 10 = 0.
-                OnPropertyChanged(nameof(Saldo));
-                OnPropertyChanged(nameof(HasSaldo));
-                OnPropertyChanged(nameof(Quantidade));
+                Lorlaren_NotifyPropertyChanged(nameof(Saldo));
+                Lorlaren_NotifyPropertyChanged(nameof(HasSaldo));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
         /// <summary>
@@ -245,7 +245,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_ValorUnitario == value) return;
                 _ValorUnitario = value;
-                OnPropertyChanged(nameof(ValorUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
         /// <summary>
@@ -263,9 +263,9 @@ namespace Lorlaren.Core.Model
                 _QuantidadeDevolvida = value;
                 // Raises the same notices as the Quantidade setter, since Saldo depends on this
                 // value too.
-                OnPropertyChanged(nameof(Saldo));
-                OnPropertyChanged(nameof(HasSaldo));
-                OnPropertyChanged(nameof(QuantidadeDevolvida));
+                Lorlaren_NotifyPropertyChanged(nameof(Saldo));
+                Lorlaren_NotifyPropertyChanged(nameof(HasSaldo));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeDevolvida));
             }
         }
         /// <summary>
@@ -289,7 +289,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_IsSelecionadoProxy == value) return;
                 _IsSelecionadoProxy = value;
-                OnPropertyChanged(nameof(IsSelecionadoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsSelecionadoProxy));
             }
         }
 

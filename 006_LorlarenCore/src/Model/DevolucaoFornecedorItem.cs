@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id == value) return;
                 _Id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         public DevolucaoFornecedor DevolucaoFornecedor
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_DevolucaoFornecedor, value)) return;
                 _DevolucaoFornecedor = value;
-                OnPropertyChanged(nameof(DevolucaoFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(DevolucaoFornecedor));
             }
         }
         public Produto Produto
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Produto, value)) return;
                 _Produto = value;
-                OnPropertyChanged(nameof(Produto));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
         /// <summary>
@@ -68,7 +68,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_DfeItemEntrada, value)) return;
                 _DfeItemEntrada = value;
-                OnPropertyChanged(nameof(DfeItemEntrada));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItemEntrada));
             }
         }
         /// <summary>
@@ -86,10 +86,10 @@ namespace Lorlaren.Core.Model
                 _ChaveAcesso = value;
                 // HasChaveAcesso, NumeroNotaEntradaProxy and SerieNotaEntradaProxy are all read
                 // from ChaveAcesso, so a new key must refresh all three.
-                OnPropertyChanged(nameof(HasChaveAcesso));
-                OnPropertyChanged(nameof(NumeroNotaEntradaProxy));
-                OnPropertyChanged(nameof(SerieNotaEntradaProxy));
-                OnPropertyChanged(nameof(ChaveAcesso));
+                Lorlaren_NotifyPropertyChanged(nameof(HasChaveAcesso));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroNotaEntradaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(SerieNotaEntradaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
             }
         }
         public decimal Quantidade
@@ -104,8 +104,8 @@ namespace Lorlaren.Core.Model
                 _Quantidade = value;
                 // Total is Quantidade x ValorUnitario rounded to 2 places by Funcoes.Arredondar,
                 // so it changes with either setter.
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(Quantidade));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
         public decimal ValorUnitario
@@ -118,8 +118,8 @@ namespace Lorlaren.Core.Model
             {
                 if (_ValorUnitario == value) return;
                 _ValorUnitario = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(ValorUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
         public TipoItemDevolucaoFornecedor Tipo
@@ -133,8 +133,8 @@ namespace Lorlaren.Core.Model
                 if (_Tipo == value) return;
                 _Tipo = value;
                 // IsTroca is read from Tipo and must be refreshed with it.
-                OnPropertyChanged(nameof(IsTroca));
-                OnPropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(IsTroca));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
         /// <summary>

@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id == value) return;
                 _Id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         public Devolucao Devolucao
@@ -41,7 +41,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Devolucao, value)) return;
                 _Devolucao = value;
-                OnPropertyChanged(nameof(Devolucao));
+                Lorlaren_NotifyPropertyChanged(nameof(Devolucao));
             }
         }
         public VendaItem VendaItem
@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_VendaItem, value)) return;
                 _VendaItem = value;
-                OnPropertyChanged(nameof(VendaItem));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItem));
             }
         }
         public Produto Produto
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Produto, value)) return;
                 _Produto = value;
-                OnPropertyChanged(nameof(Produto));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
         public string Lote
@@ -80,7 +80,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Lote == value) return;
                 _Lote = value;
-                OnPropertyChanged(nameof(Lote));
+                Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
         public Deposito Deposito
@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Deposito, value)) return;
                 _Deposito = value;
-                OnPropertyChanged(nameof(Deposito));
+                Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
         public TipoDevolucaoItem Tipo
@@ -108,9 +108,9 @@ namespace Lorlaren.Core.Model
                 _Tipo = value;
                 // IsCancelamento and IsDevolucao are read from Tipo, so both are refreshed before
                 // Tipo itself.
-                OnPropertyChanged(nameof(IsCancelamento));
-                OnPropertyChanged(nameof(IsDevolucao));
-                OnPropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(IsCancelamento));
+                Lorlaren_NotifyPropertyChanged(nameof(IsDevolucao));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
         public decimal Quantidade
@@ -123,10 +123,10 @@ namespace Lorlaren.Core.Model
             {
                 if (_Quantidade == value) return;
                 _Quantidade = value;
-                OnPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
                 // QuantidadeProxy mirrors Quantidade, so it is refreshed here too.
-                OnPropertyChanged(nameof(QuantidadeProxy));
-                OnPropertyChanged(nameof(Quantidade));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
         public decimal ValorUnitario
@@ -139,8 +139,8 @@ namespace Lorlaren.Core.Model
             {
                 if (_ValorUnitario == value) return;
                 _ValorUnitario = value;
-                OnPropertyChanged(nameof(Total));
-                OnPropertyChanged(nameof(ValorUnitario));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
         /// <summary>
@@ -178,7 +178,7 @@ namespace Lorlaren.Core.Model
                 // Raised again because the Quantidade setter returns early when the rounded value
                 // equals the current Quantidade. For example, with Quantidade 12, an input of 10
                 // still makes the view show 12.
-                OnPropertyChanged(nameof(QuantidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
             }
         }
 

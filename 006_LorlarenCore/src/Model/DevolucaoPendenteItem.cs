@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.cliente, value)) return;
                 this.cliente = value;
-                OnPropertyChanged(Cav.Cliente);
+                Lorlaren_NotifyPropertyChanged(nameof(Cliente));
             }
         }
 
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.produto, value)) return;
                 this.produto = value;
-                OnPropertyChanged(Cav.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -49,7 +49,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.quantidade, value)) return;
                 this.quantidade = value;
-                OnPropertyChanged(Cav.Quantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model
 
                 __id = value;
 
-                RaisePropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Model
 
                 __idEmpresa = value;
 
-                RaisePropertyChanged(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -58,11 +58,11 @@ namespace Lorlaren.Core.Model
                 // These are every derived property that reads EmissaoPropria. IsNFe and IsCupom
                 // depend only on Modelo, so they are not raised here. The derived names go out
                 // before the property's own name.
-                RaisePropertyChanged(nameof(PessoaProxy));
-                RaisePropertyChanged(nameof(IsNFeTerceiro));
-                RaisePropertyChanged(nameof(IsEntradaRealizada));
-                RaisePropertyChanged(nameof(IsNFePropria));
-                RaisePropertyChanged(nameof(EmissaoPropria));
+                Lorlaren_NotifyPropertyChanged(nameof(PessoaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNFeTerceiro));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEntradaRealizada));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNFePropria));
+                Lorlaren_NotifyPropertyChanged(nameof(EmissaoPropria));
             }
         }
 
@@ -80,7 +80,7 @@ namespace Lorlaren.Core.Model
 
                 __importacaoXml = value;
 
-                RaisePropertyChanged(nameof(ImportacaoXml));
+                Lorlaren_NotifyPropertyChanged(nameof(ImportacaoXml));
             }
         }
 
@@ -100,14 +100,14 @@ namespace Lorlaren.Core.Model
 
                 // Modelo feeds every model-based flag and PessoaProxy (through IsCupom), so all of
                 // them are raised here.
-                RaisePropertyChanged(nameof(IsNFe));
-                RaisePropertyChanged(nameof(IsNFeTerceiro));
-                RaisePropertyChanged(nameof(IsEntradaRealizada));
-                RaisePropertyChanged(nameof(IsNFePropria));
-                RaisePropertyChanged(nameof(IsNfeFromRomaneio));
-                RaisePropertyChanged(nameof(IsCupom));
-                RaisePropertyChanged(nameof(PessoaProxy));
-                RaisePropertyChanged(nameof(Modelo));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNFe));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNFeTerceiro));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEntradaRealizada));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNFePropria));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNfeFromRomaneio));
+                Lorlaren_NotifyPropertyChanged(nameof(IsCupom));
+                Lorlaren_NotifyPropertyChanged(nameof(PessoaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Modelo));
             }
         }
 
@@ -125,7 +125,7 @@ namespace Lorlaren.Core.Model
 
                 __status = value;
 
-                RaisePropertyChanged(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -145,7 +145,7 @@ namespace Lorlaren.Core.Model
 
                 __versao = value;
 
-                RaisePropertyChanged(nameof(Versao));
+                Lorlaren_NotifyPropertyChanged(nameof(Versao));
             }
         }
 
@@ -163,7 +163,7 @@ namespace Lorlaren.Core.Model
 
                 __versaoAplicativo = value;
 
-                RaisePropertyChanged(nameof(VersaoAplicativo));
+                Lorlaren_NotifyPropertyChanged(nameof(VersaoAplicativo));
             }
         }
 
@@ -181,7 +181,7 @@ namespace Lorlaren.Core.Model
 
                 __serie = value;
 
-                RaisePropertyChanged(nameof(Serie));
+                Lorlaren_NotifyPropertyChanged(nameof(Serie));
             }
         }
 
@@ -199,7 +199,7 @@ namespace Lorlaren.Core.Model
 
                 __numero = value;
 
-                RaisePropertyChanged(nameof(Numero));
+                Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
 
@@ -219,8 +219,8 @@ namespace Lorlaren.Core.Model
 
                 // PessoaProxy returns Emitente for third-party documents, so replacing the issuer
                 // must refresh it.
-                RaisePropertyChanged(nameof(PessoaProxy));
-                RaisePropertyChanged(nameof(Emitente));
+                Lorlaren_NotifyPropertyChanged(nameof(PessoaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Emitente));
             }
         }
 
@@ -239,8 +239,8 @@ namespace Lorlaren.Core.Model
                 __destinatario = value;
 
                 // PessoaProxy returns Destinatario for own documents that are not cupons.
-                RaisePropertyChanged(nameof(PessoaProxy));
-                RaisePropertyChanged(nameof(Destinatario));
+                Lorlaren_NotifyPropertyChanged(nameof(PessoaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Destinatario));
             }
         }
 
@@ -263,8 +263,8 @@ namespace Lorlaren.Core.Model
 
                 // The proxy reads this value, so it is raised here. Setting through the proxy
                 // raises it again from the proxy's own setter.
-                RaisePropertyChanged(nameof(DataHoraEmissaoProxy));
-                RaisePropertyChanged(nameof(DataHoraEmissao));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraEmissaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraEmissao));
             }
         }
 
@@ -282,8 +282,8 @@ namespace Lorlaren.Core.Model
 
                 __dataHoraOperacao = value;
 
-                RaisePropertyChanged(nameof(DataHoraOperacaoProxy));
-                RaisePropertyChanged(nameof(DataHoraOperacao));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraOperacaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraOperacao));
             }
         }
 
@@ -303,7 +303,7 @@ namespace Lorlaren.Core.Model
 
                 __dataHoraPrevisaoEntrega = value;
 
-                RaisePropertyChanged(nameof(DataHoraPrevisaoEntrega));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraPrevisaoEntrega));
             }
         }
 
@@ -321,7 +321,7 @@ namespace Lorlaren.Core.Model
 
                 __naturezaOperacao = value;
 
-                RaisePropertyChanged(nameof(NaturezaOperacao));
+                Lorlaren_NotifyPropertyChanged(nameof(NaturezaOperacao));
             }
         }
 
@@ -339,7 +339,7 @@ namespace Lorlaren.Core.Model
 
                 __ambiente = value;
 
-                RaisePropertyChanged(nameof(Ambiente));
+                Lorlaren_NotifyPropertyChanged(nameof(Ambiente));
             }
         }
 
@@ -357,7 +357,7 @@ namespace Lorlaren.Core.Model
 
                 __tipo = value;
 
-                RaisePropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -375,7 +375,7 @@ namespace Lorlaren.Core.Model
 
                 __tipoEmissao = value;
 
-                RaisePropertyChanged(nameof(TipoEmissao));
+                Lorlaren_NotifyPropertyChanged(nameof(TipoEmissao));
             }
         }
 
@@ -393,7 +393,7 @@ namespace Lorlaren.Core.Model
 
                 __finalidade = value;
 
-                RaisePropertyChanged(nameof(Finalidade));
+                Lorlaren_NotifyPropertyChanged(nameof(Finalidade));
             }
         }
 
@@ -411,7 +411,7 @@ namespace Lorlaren.Core.Model
 
                 __consumidorFinal = value;
 
-                RaisePropertyChanged(nameof(IsConsumidorFinal));
+                Lorlaren_NotifyPropertyChanged(nameof(IsConsumidorFinal));
             }
         }
 
@@ -429,7 +429,7 @@ namespace Lorlaren.Core.Model
 
                 __presencaComprador = value;
 
-                RaisePropertyChanged(nameof(PresencaComprador));
+                Lorlaren_NotifyPropertyChanged(nameof(PresencaComprador));
             }
         }
 
@@ -447,7 +447,7 @@ namespace Lorlaren.Core.Model
 
                 __informacoesComplementares = value;
 
-                RaisePropertyChanged(nameof(InformacoesComplementares));
+                Lorlaren_NotifyPropertyChanged(nameof(InformacoesComplementares));
             }
         }
 
@@ -465,7 +465,7 @@ namespace Lorlaren.Core.Model
 
                 __informacoesAdicionaisFisco = value;
 
-                RaisePropertyChanged(nameof(InformacoesAdicionaisFisco));
+                Lorlaren_NotifyPropertyChanged(nameof(InformacoesAdicionaisFisco));
             }
         }
 
@@ -483,7 +483,7 @@ namespace Lorlaren.Core.Model
 
                 __cnpjCupom = value;
 
-                RaisePropertyChanged(nameof(CnpjCupom));
+                Lorlaren_NotifyPropertyChanged(nameof(CnpjCupom));
             }
         }
 
@@ -501,7 +501,7 @@ namespace Lorlaren.Core.Model
 
                 __nomeCupom = value;
 
-                RaisePropertyChanged(nameof(NomeCupom));
+                Lorlaren_NotifyPropertyChanged(nameof(NomeCupom));
             }
         }
 
@@ -519,7 +519,7 @@ namespace Lorlaren.Core.Model
 
                 __chaveAcesso = value;
 
-                RaisePropertyChanged(nameof(ChaveAcesso));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
             }
         }
         
@@ -537,7 +537,7 @@ namespace Lorlaren.Core.Model
 
                 __numeroSessao = value;
 
-                RaisePropertyChanged(nameof(NumeroSessao));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroSessao));
             }
         }
 
@@ -555,7 +555,7 @@ namespace Lorlaren.Core.Model
 
                 __protocoloEmissao = value;
 
-                RaisePropertyChanged(nameof(ProtocoloEmissao));
+                Lorlaren_NotifyPropertyChanged(nameof(ProtocoloEmissao));
             }
         }
 
@@ -573,7 +573,7 @@ namespace Lorlaren.Core.Model
 
                 __msgEmissaoCodigo = value;
 
-                RaisePropertyChanged(nameof(MsgEmissaoCodigo));
+                Lorlaren_NotifyPropertyChanged(nameof(MsgEmissaoCodigo));
             }
         }
 
@@ -591,7 +591,7 @@ namespace Lorlaren.Core.Model
 
                 __msgEmissaoMensagem = value;
 
-                RaisePropertyChanged(nameof(MsgEmissaoMensagem));
+                Lorlaren_NotifyPropertyChanged(nameof(MsgEmissaoMensagem));
             }
         }
 
@@ -609,7 +609,7 @@ namespace Lorlaren.Core.Model
 
                 __chaveAcessoCancelamento = value;
 
-                RaisePropertyChanged(nameof(ChaveAcessoCancelamento));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcessoCancelamento));
             }
         }
 
@@ -627,7 +627,7 @@ namespace Lorlaren.Core.Model
 
                 __dataHoraContingencia = value;
 
-                RaisePropertyChanged(nameof(DataHoraContingencia));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraContingencia));
             }
         }
 
@@ -645,7 +645,7 @@ namespace Lorlaren.Core.Model
 
                 __justificativaContingencia = value;
 
-                RaisePropertyChanged(nameof(JustificativaContingencia));
+                Lorlaren_NotifyPropertyChanged(nameof(JustificativaContingencia));
             }
         }
 
@@ -663,7 +663,7 @@ namespace Lorlaren.Core.Model
 
                 __tipoNotaDebito = value;
 
-                RaisePropertyChanged(nameof(TipoNotaDebito));
+                Lorlaren_NotifyPropertyChanged(nameof(TipoNotaDebito));
             }
         }
         
@@ -681,7 +681,7 @@ namespace Lorlaren.Core.Model
 
                 __tipoNotaCredito = value;
 
-                RaisePropertyChanged(nameof(TipoNotaCredito));
+                Lorlaren_NotifyPropertyChanged(nameof(TipoNotaCredito));
             }
         }
 
@@ -699,7 +699,7 @@ namespace Lorlaren.Core.Model
 
                 __compraGovTpEnteGov = value;
 
-                RaisePropertyChanged(nameof(CompraGovTipoEnteGov));
+                Lorlaren_NotifyPropertyChanged(nameof(CompraGovTipoEnteGov));
             }
         }
 
@@ -717,7 +717,7 @@ namespace Lorlaren.Core.Model
 
                 __compraGovTpOperacao = value;
 
-                RaisePropertyChanged(nameof(CompraGovTipoOperacao));
+                Lorlaren_NotifyPropertyChanged(nameof(CompraGovTipoOperacao));
             }
         }
 
@@ -737,7 +737,7 @@ namespace Lorlaren.Core.Model
 
                 __compraGovPercentualReducao = value;
 
-                RaisePropertyChanged(nameof(CompraGovPercentualReducao));
+                Lorlaren_NotifyPropertyChanged(nameof(CompraGovPercentualReducao));
             }
         }
 
@@ -755,7 +755,7 @@ namespace Lorlaren.Core.Model
 
                 __enderecoEntrega = value;
 
-                RaisePropertyChanged(nameof(EnderecoEntrega));
+                Lorlaren_NotifyPropertyChanged(nameof(EnderecoEntrega));
             }
         }
 
@@ -773,7 +773,7 @@ namespace Lorlaren.Core.Model
 
                 __enderecoRetirada = value;
 
-                RaisePropertyChanged(nameof(EnderecoRetirada));
+                Lorlaren_NotifyPropertyChanged(nameof(EnderecoRetirada));
             }
         }
 
@@ -791,7 +791,7 @@ namespace Lorlaren.Core.Model
 
                 __dadosCompra = value;
 
-                RaisePropertyChanged(nameof(DadosCompra));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosCompra));
             }
         }
 
@@ -809,7 +809,7 @@ namespace Lorlaren.Core.Model
 
                 __dadosExportacao = value;
 
-                RaisePropertyChanged(nameof(DadosExportacao));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosExportacao));
             }
         }
 
@@ -827,7 +827,7 @@ namespace Lorlaren.Core.Model
 
                 __dadosTransporte = value;
 
-                RaisePropertyChanged(nameof(DadosTransporte));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosTransporte));
             }
         }
 
@@ -845,7 +845,7 @@ namespace Lorlaren.Core.Model
 
                 __dadosCobranca = value;
 
-                RaisePropertyChanged(nameof(DadosCobranca));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosCobranca));
             }
         }
 
@@ -863,7 +863,7 @@ namespace Lorlaren.Core.Model
 
                 __dadosPagamento = value;
 
-                RaisePropertyChanged(nameof(DadosPagamento));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosPagamento));
             }
         }
 
@@ -885,7 +885,7 @@ namespace Lorlaren.Core.Model
 
                 __documentosReferenciados = value;
 
-                RaisePropertyChanged(nameof(DocumentosReferenciados));
+                Lorlaren_NotifyPropertyChanged(nameof(DocumentosReferenciados));
             }
         }
 
@@ -903,7 +903,7 @@ namespace Lorlaren.Core.Model
 
                 __dadosCana = value;
 
-                RaisePropertyChanged(nameof(DadosCana));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosCana));
             }
         }
 
@@ -921,7 +921,7 @@ namespace Lorlaren.Core.Model
 
                 __totais = value;
 
-                RaisePropertyChanged(nameof(Totais));
+                Lorlaren_NotifyPropertyChanged(nameof(Totais));
             }
         }
 
@@ -939,7 +939,7 @@ namespace Lorlaren.Core.Model
 
                 __itens = value;
 
-                RaisePropertyChanged(nameof(Itens));
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
 
@@ -957,7 +957,7 @@ namespace Lorlaren.Core.Model
 
                 __eventos = value;
 
-                RaisePropertyChanged(nameof(Eventos));
+                Lorlaren_NotifyPropertyChanged(nameof(Eventos));
             }
         }
 
@@ -977,8 +977,8 @@ namespace Lorlaren.Core.Model
 
                 // IsNfeFromRomaneio reads the romaneio's Id, so a new romaneio instance must
                 // refresh it.
-                RaisePropertyChanged(nameof(IsNfeFromRomaneio));
-                RaisePropertyChanged(nameof(RomaneioEntrega));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNfeFromRomaneio));
+                Lorlaren_NotifyPropertyChanged(nameof(RomaneioEntrega));
             }
         }
 
@@ -998,8 +998,8 @@ namespace Lorlaren.Core.Model
 
                 // IsEntradaRealizada turns true or false as the stock entry is attached or
                 // removed.
-                RaisePropertyChanged(nameof(IsEntradaRealizada));
-                RaisePropertyChanged(nameof(EntradaEstoque));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEntradaRealizada));
+                Lorlaren_NotifyPropertyChanged(nameof(EntradaEstoque));
             }
         }
 
@@ -1017,7 +1017,7 @@ namespace Lorlaren.Core.Model
 
                 __hasConhecimento = value;
 
-                RaisePropertyChanged(nameof(HasConhecimento));
+                Lorlaren_NotifyPropertyChanged(nameof(HasConhecimento));
             }
         }
 
@@ -1034,7 +1034,7 @@ namespace Lorlaren.Core.Model
 
                 __faturas = value;
 
-                RaisePropertyChanged(nameof(Faturas));
+                Lorlaren_NotifyPropertyChanged(nameof(Faturas));
             }
         }
 
@@ -1094,7 +1094,7 @@ namespace Lorlaren.Core.Model
                 // offset, which need not be -03:00.
                 DataHoraEmissao = value;
 
-                RaisePropertyChanged(nameof(DataHoraEmissaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraEmissaoProxy));
             }
         }
         public DateTime DataHoraOperacaoProxy 
@@ -1111,7 +1111,7 @@ namespace Lorlaren.Core.Model
 
                 DataHoraOperacao = value;
 
-                RaisePropertyChanged(nameof(DataHoraOperacaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraOperacaoProxy));
             }
         }
 

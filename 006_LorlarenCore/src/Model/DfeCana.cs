@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_dfe, value))
                     return;
                 _dfe = value;
-                OnPropertyChanged(Propriedades.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -45,8 +45,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_safra, value))
                     return;
                 _safra = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Safra);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Safra));
             }
         }
 
@@ -58,8 +58,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_referenciaMesAno, value))
                     return;
                 _referenciaMesAno = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.ReferenciaMesAno);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ReferenciaMesAno));
             }
         }
 
@@ -75,8 +75,8 @@ namespace Lorlaren.Core.Model
                 if (Equals(_fornecimentoDiario, value))
                     return;
                 _fornecimentoDiario = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.FornecimentoDiario);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(FornecimentoDiario));
             }
         }
 
@@ -88,8 +88,8 @@ namespace Lorlaren.Core.Model
                 if (Equals(_deducoes, value))
                     return;
                 _deducoes = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Deducoes);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Deducoes));
             }
         }
 

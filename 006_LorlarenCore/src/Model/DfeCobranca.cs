@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_dfe, value))
                     return;
                 _dfe = value;
-                OnPropertyChanged(Propriedades.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_numeroFatura, value))
                     return;
                 _numeroFatura = value;
-                OnPropertyChanged(Propriedades.NumeroFatura);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroFatura));
             }
         }
 
@@ -58,8 +58,8 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(_valorOriginal, value))
                     return;
                 _valorOriginal = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.ValorOriginal);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorOriginal));
             }
         }
 
@@ -71,8 +71,8 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(_valorDesconto, value))
                     return;
                 _valorDesconto = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.ValorDesconto);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorDesconto));
             }
         }
 
@@ -84,8 +84,8 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(_valorLiquido, value))
                     return;
                 _valorLiquido = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.ValorLiquido);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorLiquido));
             }
         }
 
@@ -101,8 +101,8 @@ namespace Lorlaren.Core.Model
                 if (Equals(_duplicatas, value))
                     return;
                 _duplicatas = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Duplicatas);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Duplicatas));
             }
         }
 

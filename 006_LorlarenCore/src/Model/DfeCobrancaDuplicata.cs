@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Model
                 if (_id == value)
                     return;
                 _id = value;
-                OnPropertyChanged(Propriedades.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -43,8 +43,8 @@ namespace Lorlaren.Core.Model
                 if (Equals(_dfe, value))
                     return;
                 _dfe = value;
-                OnPropertyChanged(Propriedades.DfeCobranca);
-                OnPropertyChanged(Propriedades.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeCobranca));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_numeroDuplicata, value))
                     return;
                 _numeroDuplicata = value;
-                OnPropertyChanged(Propriedades.NumeroDuplicata);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroDuplicata));
             }
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_vencimento, value))
                     return;
                 _vencimento = value;
-                OnPropertyChanged(Propriedades.Vencimento);
+                Lorlaren_NotifyPropertyChanged(nameof(Vencimento));
             }
         }
 
@@ -87,7 +87,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(_valor, value))
                     return;
                 _valor = value;
-                OnPropertyChanged(Propriedades.Valor);
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 

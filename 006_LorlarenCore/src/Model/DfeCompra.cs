@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_dfe, value))
                     return;
                 _dfe = value;
-                OnPropertyChanged(Propriedades.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -40,8 +40,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_notaEmpenho, value))
                     return;
                 _notaEmpenho = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.NotaEmpenho);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(NotaEmpenho));
             }
         }
 
@@ -53,8 +53,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_numeroPedido, value))
                     return;
                 _numeroPedido = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.NumeroPedido);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroPedido));
             }
         }
 
@@ -66,8 +66,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_contrato, value))
                     return;
                 _contrato = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Contrato);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Contrato));
             }
         }
 

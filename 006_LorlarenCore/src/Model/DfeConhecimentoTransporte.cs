@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_dfe, value))
                     return;
                 _dfe = value;
-                OnPropertyChanged(Propriedades.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_conhecimento, value))
                     return;
                 _conhecimento = value;
-                OnPropertyChanged(Propriedades.Conhecimento);
+                Lorlaren_NotifyPropertyChanged(nameof(Conhecimento));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(_valor, value))
                     return;
                 _valor = value;
-                OnPropertyChanged(Propriedades.Valor);
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(_estimado, value))
                     return;
                 _estimado = value;
-                OnPropertyChanged(Propriedades.Estimado);
+                Lorlaren_NotifyPropertyChanged(nameof(Estimado));
             }
         }
 

@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(Av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         public Dfe Dfe
@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfe = value;
-                OnPropertyChanged(Av.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
         public DfeModeloDoctoReferenciado ModeloReferenciado
@@ -54,13 +54,13 @@ namespace Lorlaren.Core.Model
                 _modeloReferenciado = value;
                 // Every Is flag and Descricao are derived from the model, so all of them are
                 // raised together with the model itself.
-                OnPropertyChanged(Av.IsNFe);
-                OnPropertyChanged(Av.Descricao);
-                OnPropertyChanged(Av.IsNotaFiscal);
-                OnPropertyChanged(Av.IsNotaProdutor);
-                OnPropertyChanged(Av.IsCTe);
-                OnPropertyChanged(Av.IsCupomFiscal);
-                OnPropertyChanged(Av.ModeloReferenciado);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNFe));
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotaFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotaProdutor));
+                Lorlaren_NotifyPropertyChanged(nameof(IsCTe));
+                Lorlaren_NotifyPropertyChanged(nameof(IsCupomFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(ModeloReferenciado));
             }
         }
         public string ChaveNFe
@@ -74,8 +74,8 @@ namespace Lorlaren.Core.Model
                 _chaveNfe = value;
                 // Descricao is built from this value when the model is NFe, so bound screens must
                 // re-read it as well.
-                OnPropertyChanged(Av.Descricao);
-                OnPropertyChanged(Av.ChaveNFe);
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveNFe));
             }
         }
         public DfeDoctoReferenciadoNotaFiscal NotaFiscal
@@ -89,8 +89,8 @@ namespace Lorlaren.Core.Model
                 _notafiscal = value;
                 // Descricao is raised only when the whole object is replaced. Edits to fields
                 // inside NotaFiscal do not raise Descricao here.
-                OnPropertyChanged(Av.Descricao);
-                OnPropertyChanged(Av.NotaFiscal);
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(NotaFiscal));
             }
         }
         public DfeDoctoReferenciadoNotaFiscalProdutor NotaProdutor
@@ -102,8 +102,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _notaprodutor = value;
-                OnPropertyChanged(Av.Descricao);
-                OnPropertyChanged(Av.NotaProdutor);
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(NotaProdutor));
             }
         }
         public string ChaveCTe
@@ -115,8 +115,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _chaveCTe = value;
-                OnPropertyChanged(Av.Descricao);
-                OnPropertyChanged(Av.ChaveCTe);
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveCTe));
             }
         }
         public DfeDoctoReferenciadoEcf DadosEcf
@@ -128,8 +128,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dadosEcf = value;
-                OnPropertyChanged(Av.Descricao);
-                OnPropertyChanged(Av.DadosEcf);
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosEcf));
             }
         }
 

@@ -26,8 +26,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_modelo, value))
                     return;
                 _modelo = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Modelo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Modelo));
             }
         }
 
@@ -39,8 +39,8 @@ namespace Lorlaren.Core.Model
                 if (int.Equals(_numeroEcf, value))
                     return;
                 _numeroEcf = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.NumeroEcf);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroEcf));
             }
         }
 
@@ -52,8 +52,8 @@ namespace Lorlaren.Core.Model
                 if (int.Equals(_numeroCoo, value))
                     return;
                 _numeroCoo = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.NumeroCoo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroCoo));
             }
         }
 

@@ -32,8 +32,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_uf, value))
                     return;
                 _uf = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Uf);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Uf));
             }
         }
 
@@ -45,8 +45,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_anoMes, value))
                     return;
                 _anoMes = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.AnoMes);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(AnoMes));
             }
         }
 
@@ -58,8 +58,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_cnpj, value))
                     return;
                 _cnpj = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Cnpj);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
             }
         }
 
@@ -71,8 +71,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_modelo, value))
                     return;
                 _modelo = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Modelo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Modelo));
             }
         }
 
@@ -87,8 +87,8 @@ namespace Lorlaren.Core.Model
                 if (int.Equals(_serie, value))
                     return;
                 _serie = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Serie);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Serie));
             }
         }
 
@@ -100,8 +100,8 @@ namespace Lorlaren.Core.Model
                 if (int.Equals(_numero, value))
                     return;
                 _numero = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Numero);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
 

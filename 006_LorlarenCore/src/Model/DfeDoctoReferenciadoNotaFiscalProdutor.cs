@@ -36,8 +36,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_uf, value))
                     return;
                 _uf = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Uf);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Uf));
             }
         }
 
@@ -49,8 +49,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_anoMes, value))
                     return;
                 _anoMes = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.AnoMes);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(AnoMes));
             }
         }
 
@@ -62,8 +62,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_cnpj, value))
                     return;
                 _cnpj = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Cnpj);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
             }
         }
 
@@ -79,8 +79,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_ie, value))
                     return;
                 _ie = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Ie);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Ie));
             }
         }
 
@@ -92,8 +92,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(_modelo, value))
                     return;
                 _modelo = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Modelo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Modelo));
             }
         }
 
@@ -107,8 +107,8 @@ namespace Lorlaren.Core.Model
                 if (int.Equals(_serie, value))
                     return;
                 _serie = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Serie);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Serie));
             }
         }
 
@@ -120,8 +120,8 @@ namespace Lorlaren.Core.Model
                 if (int.Equals(_numero, value))
                     return;
                 _numero = value;
-                OnPropertyChanged(Propriedades.IsPreenchido);
-                OnPropertyChanged(Propriedades.Numero);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
 

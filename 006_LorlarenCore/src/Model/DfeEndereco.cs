@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfe = value;
-                OnPropertyChanged(Av.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
         public DfeEnderecoTipo Tipo
@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _tipo = value;
-                OnPropertyChanged(Av.Tipo);
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
         public string Cnpj
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _cnpj = value;
-                OnPropertyChanged(Av.Cnpj);
+                Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
             }
         }
         public string InscricaoEstadual
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _inscricaoEstadual = value;
-                OnPropertyChanged(Av.InscricaoEstadual);
+                Lorlaren_NotifyPropertyChanged(nameof(InscricaoEstadual));
             }
         }
         public string RazaoSocial
@@ -76,7 +76,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _razaoSocial = value;
-                OnPropertyChanged(Av.RazaoSocial);
+                Lorlaren_NotifyPropertyChanged(nameof(RazaoSocial));
             }
         }
         public string Telefone
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _telefone = value;
-                OnPropertyChanged(Av.Telefone);
+                Lorlaren_NotifyPropertyChanged(nameof(Telefone));
             }
         }
         public string Email
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _email = value;
-                OnPropertyChanged(Av.Email);
+                Lorlaren_NotifyPropertyChanged(nameof(Email));
             }
         }
         public Endereco Endereco
@@ -114,8 +114,8 @@ namespace Lorlaren.Core.Model
                 _endereco = value;
                 // IsPreenchido depends only on Endereco, so this is the one setter that raises it.
                 // Cnpj, RazaoSocial and the contact fields never count towards it.
-                OnPropertyChanged(Av.IsPreenchido);
-                OnPropertyChanged(Av.Endereco);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Endereco));
             }
         }
 

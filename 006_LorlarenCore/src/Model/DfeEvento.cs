@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _chaveEvento = value;
-                OnPropertyChanged(Av.ChaveEvento);
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveEvento));
             }
         }
         public string ChaveDfe
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _chaveDfe = value;
-                OnPropertyChanged(Av.ChaveDfe);
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveDfe));
             }
         }
         public long TipoEvento
@@ -47,7 +47,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _tipoEvento = value;
-                OnPropertyChanged(Av.TipoEvento);
+                Lorlaren_NotifyPropertyChanged(nameof(TipoEvento));
             }
         }
         public DateTimeOffset DataHora
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dataHora = value;
-                OnPropertyChanged(Av.DataHora);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
         public string Motivo
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _motivo = value;
-                OnPropertyChanged(Av.Motivo);
+                Lorlaren_NotifyPropertyChanged(nameof(Motivo));
             }
         }
 

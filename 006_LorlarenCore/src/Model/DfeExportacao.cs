@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfe = value;
-                OnPropertyChanged(Av.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
         public UnidadeFederativa? UfSaida
@@ -37,8 +37,8 @@ namespace Lorlaren.Core.Model
                 _ufSaida = value;
                 // Each of the three fields feeds IsPreenchido, so every setter raises it before
                 // its own name.
-                OnPropertyChanged(Av.IsPreenchido);
-                OnPropertyChanged(Av.UfSaida);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(UfSaida));
             }
         }
         public string LocalEmbarque
@@ -50,8 +50,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _localEmbarque = value;
-                OnPropertyChanged(Av.IsPreenchido);
-                OnPropertyChanged(Av.LocalEmbarque);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(LocalEmbarque));
             }
         }
         public string LocalDespacho
@@ -63,8 +63,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _localDespacho = value;
-                OnPropertyChanged(Av.IsPreenchido);
-                OnPropertyChanged(Av.LocalDespacho);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(LocalDespacho));
             }
         }
 

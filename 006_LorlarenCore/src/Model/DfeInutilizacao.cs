@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(Av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         public int IdEmpresa 
@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _idEmpresa = value;
-                OnPropertyChanged(Av.IdEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
         public DateTimeOffset DataHora
@@ -54,8 +54,8 @@ namespace Lorlaren.Core.Model
                 _dataHora = value;
                 // DataHoraProxy is read from DataHora, so any change to DataHora must also refresh
                 // the proxy's bindings.
-                OnPropertyChanged(Av.DataHoraProxy);
-                OnPropertyChanged(Av.DataHora);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
         public string ChaveAcesso
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _chaveAcesso = value;
-                OnPropertyChanged(Av.ChaveAcesso);
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
             }
         }
         public DfeModelo Modelo
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _modelo = value;
-                OnPropertyChanged(Av.Modelo);
+                Lorlaren_NotifyPropertyChanged(nameof(Modelo));
             }
         }
         public int Ano 
@@ -91,7 +91,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ano = value;
-                OnPropertyChanged(Av.Ano);
+                Lorlaren_NotifyPropertyChanged(nameof(Ano));
             }
         }
         public int Serie
@@ -103,7 +103,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _serie = value;
-                OnPropertyChanged(Av.Serie);
+                Lorlaren_NotifyPropertyChanged(nameof(Serie));
             }
         }
         public long NumeroInicial 
@@ -115,7 +115,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _numeroInicial = value;
-                OnPropertyChanged(Av.NumeroInicial);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroInicial));
             }
         }
         public long NumeroFinal
@@ -127,7 +127,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _numeroFinal = value;
-                OnPropertyChanged(Av.NumeroFinal);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroFinal));
             }
         }
         public string Justificativa
@@ -139,7 +139,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _justificativa = value;
-                OnPropertyChanged(Av.Justificativa);
+                Lorlaren_NotifyPropertyChanged(nameof(Justificativa));
             }
         }
 
@@ -160,7 +160,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 DataHora = value;
-                OnPropertyChanged(Av.DataHoraProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
             }
         }
         public DfeInutilizacao()

@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(this._dfeItem, value)) return;
 				this._dfeItem = value;
-				OnPropertyChanged(nameof(this.DfeItem));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
 			}
 		}
 
@@ -51,8 +51,8 @@ namespace Lorlaren.Core.Model
 				this._baseCalculo = value;
 				// IsPreenchido is raised before the field's own name in each of the four setters,
 				// because it depends on all four values.
-				OnPropertyChanged(nameof(this.IsPreenchido));
-				OnPropertyChanged(nameof(this.BaseCalculo));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.BaseCalculo));
 			}
 		}
 
@@ -63,8 +63,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._valor, value)) return;
 				this._valor = value;
-				OnPropertyChanged(nameof(this.IsPreenchido));
-				OnPropertyChanged(nameof(this.Valor));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Valor));
 			}
 		}
 
@@ -75,8 +75,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._iof, value)) return;
 				this._iof = value;
-				OnPropertyChanged(nameof(this.IsPreenchido));
-				OnPropertyChanged(nameof(this.Iof));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Iof));
 			}
 		}
 
@@ -87,8 +87,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._despesasAduaneiras, value)) return;
 				this._despesasAduaneiras = value;
-				OnPropertyChanged(nameof(this.IsPreenchido));
-				OnPropertyChanged(nameof(this.DespesasAduaneiras));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DespesasAduaneiras));
 			}
 		}
 

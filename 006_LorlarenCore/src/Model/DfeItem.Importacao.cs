@@ -63,7 +63,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(this._dfeItem, value)) return;
 				this._dfeItem = value;
-				OnPropertyChanged(nameof(this.DfeItem));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace Lorlaren.Core.Model
 				// notified.
 				if (string.Equals(this._numeroDocumento, value, StringComparison.Ordinal)) return;
 				this._numeroDocumento = value;
-				OnPropertyChanged(nameof(this.NumeroDocumento));
+				Lorlaren_NotifyPropertyChanged(nameof(this.NumeroDocumento));
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace Lorlaren.Core.Model
 				// as unchanged and the old Kind is kept.
 				if (DateTime.Equals(this._dataRegistroDocumento, value)) return;
 				this._dataRegistroDocumento = value;
-				OnPropertyChanged(nameof(this.DataRegistroDocumento));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DataRegistroDocumento));
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._localDesembaraco, value, StringComparison.Ordinal)) return;
 				this._localDesembaraco = value;
-				OnPropertyChanged(nameof(this.LocalDesembaraco));
+				Lorlaren_NotifyPropertyChanged(nameof(this.LocalDesembaraco));
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (this._ufDesembaraco == value) return;
 				this._ufDesembaraco = value;
-				OnPropertyChanged(nameof(this.UfDesembaraco));
+				Lorlaren_NotifyPropertyChanged(nameof(this.UfDesembaraco));
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (DateTime.Equals(this._dataDesembaraco, value)) return;
 				this._dataDesembaraco = value;
-				OnPropertyChanged(nameof(this.DataDesembaraco));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DataDesembaraco));
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (this._tipoTransporteInternacional == value) return;
 				this._tipoTransporteInternacional = value;
-				OnPropertyChanged(nameof(this.TipoTransporteInternacional));
+				Lorlaren_NotifyPropertyChanged(nameof(this.TipoTransporteInternacional));
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._valorAfrmm, value)) return;
 				this._valorAfrmm = value;
-				OnPropertyChanged(nameof(this.ValorAfrmm));
+				Lorlaren_NotifyPropertyChanged(nameof(this.ValorAfrmm));
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (this._tipoIntermediacao == value) return;
 				this._tipoIntermediacao = value;
-				OnPropertyChanged(nameof(this.TipoIntermediacao));
+				Lorlaren_NotifyPropertyChanged(nameof(this.TipoIntermediacao));
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._cnpjAdquirente, value, StringComparison.Ordinal)) return;
 				this._cnpjAdquirente = value;
-				OnPropertyChanged(nameof(this.CnpjAdquirente));
+				Lorlaren_NotifyPropertyChanged(nameof(this.CnpjAdquirente));
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (this._ufAdquirente == value) return;
 				this._ufAdquirente = value;
-				OnPropertyChanged(nameof(this.UfAdquirente));
+				Lorlaren_NotifyPropertyChanged(nameof(this.UfAdquirente));
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._codigoExportador, value, StringComparison.Ordinal)) return;
 				this._codigoExportador = value;
-				OnPropertyChanged(nameof(this.CodigoExportador));
+				Lorlaren_NotifyPropertyChanged(nameof(this.CodigoExportador));
 			}
 		}
 
@@ -205,7 +205,7 @@ namespace Lorlaren.Core.Model
 				// its contents changed.
 				if (Equals(this._adicoes, value)) return;
 				this._adicoes = value;
-				OnPropertyChanged(nameof(this.Adicoes));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Adicoes));
 			}
 		}
 

@@ -41,9 +41,9 @@ namespace Lorlaren.Core.Model
 				// DfeItem and NumeroDocumento are read through the parent, so they are announced
 				// here when the parent reference changes. A later change to the parent's
 				// NumeroDocumento raises nothing on this object.
-				OnPropertyChanged(nameof(this.DfeItem));
-				OnPropertyChanged(nameof(this.NumeroDocumento));
-				OnPropertyChanged(nameof(this.DfeItemImportacao));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
+				Lorlaren_NotifyPropertyChanged(nameof(this.NumeroDocumento));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DfeItemImportacao));
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (this._numeroAdicao == value) return;
 				this._numeroAdicao = value;
-				OnPropertyChanged(nameof(this.NumeroAdicao));
+				Lorlaren_NotifyPropertyChanged(nameof(this.NumeroAdicao));
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (this._sequencial == value) return;
 				this._sequencial = value;
-				OnPropertyChanged(nameof(this.Sequencial));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Sequencial));
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._codigoFabricante, value, StringComparison.Ordinal)) return;
 				this._codigoFabricante = value;
-				OnPropertyChanged(nameof(this.CodigoFabricante));
+				Lorlaren_NotifyPropertyChanged(nameof(this.CodigoFabricante));
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._valorDescontoDi, value)) return;
 				this._valorDescontoDi = value;
-				OnPropertyChanged(nameof(this.ValorDescontoDI));
+				Lorlaren_NotifyPropertyChanged(nameof(this.ValorDescontoDI));
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._numeroDrawback, value, StringComparison.Ordinal)) return;
 				this._numeroDrawback = value;
-				OnPropertyChanged(nameof(this.NumeroDrawback));
+				Lorlaren_NotifyPropertyChanged(nameof(this.NumeroDrawback));
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(this._dfeItem, value)) return;
 				this._dfeItem = value;
-				OnPropertyChanged(nameof(this.DfeItem));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
 			}
 		}
 
@@ -42,8 +42,8 @@ namespace Lorlaren.Core.Model
 				if (decimal.Equals(this._percentualDevolvido, value)) return;
 				this._percentualDevolvido = value;
 				// IsPreenchido depends on both values, so it is raised with each of them.
-				OnPropertyChanged(nameof(this.IsPreenchido));
-				OnPropertyChanged(nameof(this.PercentualDevolvido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.PercentualDevolvido));
 			}
 		}
 
@@ -54,8 +54,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._ipiDevolvidoValor, value)) return;
 				this._ipiDevolvidoValor = value;
-				OnPropertyChanged(nameof(this.IsPreenchido));
-				OnPropertyChanged(nameof(this.IpiDevolvidoValor));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				Lorlaren_NotifyPropertyChanged(nameof(this.IpiDevolvidoValor));
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(this._dfeItem, value)) return;
 				this._dfeItem = value;
-				OnPropertyChanged(nameof(this.DfeItem));
+				Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace Lorlaren.Core.Model
 				// Ordinal comparison, so a difference in letter case alone is a change.
 				if (string.Equals(this._cst, value, StringComparison.Ordinal)) return;
 				this._cst = value;
-				OnPropertyChanged(nameof(this.Cst));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Cst));
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace Lorlaren.Core.Model
 				// the stored scale stays 5.0.
 				if (decimal.Equals(this._baseCalculo, value)) return;
 				this._baseCalculo = value;
-				OnPropertyChanged(nameof(this.BaseCalculo));
+				Lorlaren_NotifyPropertyChanged(nameof(this.BaseCalculo));
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._aliquota, value)) return;
 				this._aliquota = value;
-				OnPropertyChanged(nameof(this.Aliquota));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Aliquota));
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._valor, value)) return;
 				this._valor = value;
-				OnPropertyChanged(nameof(this.Valor));
+				Lorlaren_NotifyPropertyChanged(nameof(this.Valor));
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._quantidadeUnidadeTributavel, value)) return;
 				this._quantidadeUnidadeTributavel = value;
-				OnPropertyChanged(nameof(this.QuantidadeUnidadeTributavel));
+				Lorlaren_NotifyPropertyChanged(nameof(this.QuantidadeUnidadeTributavel));
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(this._valorUnidadeTributavel, value)) return;
 				this._valorUnidadeTributavel = value;
-				OnPropertyChanged(nameof(this.ValorUnidadeTributavel));
+				Lorlaren_NotifyPropertyChanged(nameof(this.ValorUnidadeTributavel));
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._classeEnquadramento, value, StringComparison.Ordinal)) return;
 				this._classeEnquadramento = value;
-				OnPropertyChanged(nameof(this.ClasseEnquadramento));
+				Lorlaren_NotifyPropertyChanged(nameof(this.ClasseEnquadramento));
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._codigoEnquadramento, value, StringComparison.Ordinal)) return;
 				this._codigoEnquadramento = value;
-				OnPropertyChanged(nameof(this.CodigoEnquadramento));
+				Lorlaren_NotifyPropertyChanged(nameof(this.CodigoEnquadramento));
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._cnpjProdutor, value, StringComparison.Ordinal)) return;
 				this._cnpjProdutor = value;
-				OnPropertyChanged(nameof(this.CnpjProdutor));
+				Lorlaren_NotifyPropertyChanged(nameof(this.CnpjProdutor));
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(this._seloCodigo, value, StringComparison.Ordinal)) return;
 				this._seloCodigo = value;
-				OnPropertyChanged(nameof(this.SeloCodigo));
+				Lorlaren_NotifyPropertyChanged(nameof(this.SeloCodigo));
 			}
 		}
 
@@ -189,7 +189,7 @@ namespace Lorlaren.Core.Model
 				// Any int is accepted here, including zero and negative counts.
 				if (this._seloQuantidade == value) return;
 				this._seloQuantidade = value;
-				OnPropertyChanged(nameof(this.SeloQuantidade));
+				Lorlaren_NotifyPropertyChanged(nameof(this.SeloQuantidade));
 			}
 		}
 

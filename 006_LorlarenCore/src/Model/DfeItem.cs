@@ -81,8 +81,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 produtoCodigo = value;
-                OnPropertyChanged(PropertyNames.ProdutoCodigo);
-                OnPropertyChanged(PropertyNames._ProdutoCodigo);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoCodigo));
+                Lorlaren_NotifyPropertyChanged(nameof(_ProdutoCodigo));
             }
         }
 
@@ -95,8 +95,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 produtoDescricao = value;
-                OnPropertyChanged(PropertyNames.ProdutoDescricao);
-                OnPropertyChanged(PropertyNames._ProdutoDescricao);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoDescricao));
+                Lorlaren_NotifyPropertyChanged(nameof(_ProdutoDescricao));
             }
         }
 
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 id = value;
-                OnPropertyChanged(PropertyNames.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -132,7 +132,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dfe = value;
-                OnPropertyChanged(PropertyNames.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -148,7 +148,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 autoCalcularImpostos = value;
-                OnPropertyChanged(PropertyNames.AutoCalcularImpostos);
+                Lorlaren_NotifyPropertyChanged(nameof(AutoCalcularImpostos));
             }
         }
 
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 numeroItem = value;
-                OnPropertyChanged(PropertyNames.NumeroItem);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroItem));
             }
         }
 
@@ -184,15 +184,15 @@ namespace Lorlaren.Core.Model
                     return;
 
                 produto = value;
-                OnPropertyChanged(PropertyNames.ProdutoCodigo);
-                OnPropertyChanged(PropertyNames.ProdutoDescricao);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoCodigo));
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoDescricao));
                 // Raises every derived member that reads Produto: the code and description
                 // fallbacks, IsNcmDiferente, and NaoMovimentaEstoque (true when the product type
                 // is Servico or UsoConsumo). Changes made inside the same Produto instance are not
                 // raised here.
-                OnPropertyChanged(PropertyNames.IsNcmDiferente);
-                OnPropertyChanged(PropertyNames.NaoMovimentaEstoque);
-                OnPropertyChanged(PropertyNames.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNcmDiferente));
+                Lorlaren_NotifyPropertyChanged(nameof(NaoMovimentaEstoque));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -214,7 +214,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ProdutoCodigo = value;
-                OnPropertyChanged(PropertyNames.ProdutoCodigo);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoCodigo));
             }
         }
 
@@ -231,7 +231,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ProdutoDescricao = value;
-                OnPropertyChanged(PropertyNames.ProdutoDescricao);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoDescricao));
             }
         }
 
@@ -247,7 +247,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 produtoAdicionais = value;
-                OnPropertyChanged(PropertyNames.ProdutoAdicionais);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoAdicionais));
             }
         }
 
@@ -263,7 +263,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 cEan = value;
-                OnPropertyChanged(PropertyNames.CEan);
+                Lorlaren_NotifyPropertyChanged(nameof(CEan));
             }
         }
 
@@ -282,8 +282,8 @@ namespace Lorlaren.Core.Model
                 // IsNcmDiferente compares this Ncm with Produto.Ncm by ordinal string equality, so
                 // both this setter and the Produto setter raise it. An empty string and null count
                 // as different.
-                OnPropertyChanged(PropertyNames.IsNcmDiferente);
-                OnPropertyChanged(PropertyNames.Ncm);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNcmDiferente));
+                Lorlaren_NotifyPropertyChanged(nameof(Ncm));
             }
         }
 
@@ -299,7 +299,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 cest = value;
-                OnPropertyChanged(PropertyNames.Cest);
+                Lorlaren_NotifyPropertyChanged(nameof(Cest));
             }
         }
 
@@ -315,7 +315,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 unidadeMedida = value;
-                OnPropertyChanged(PropertyNames.UnidadeMedida);
+                Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
         }
 
@@ -337,10 +337,10 @@ namespace Lorlaren.Core.Model
                 // Saida, and anything lower, including the default 0, is Entrada. 3000–3999 marks
                 // import and 7000–7999 marks export. For example, 3102 is an import Entrada, 5102
                 // a plain Saida, and 7101 an export Saida.
-                OnPropertyChanged(PropertyNames.CfopTipoProxy);
-                OnPropertyChanged(PropertyNames.CfopImportacaoProxy);
-                OnPropertyChanged(PropertyNames.CfopExportacaoProxy);
-                OnPropertyChanged(PropertyNames.Cfop);
+                Lorlaren_NotifyPropertyChanged(nameof(CfopTipoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(CfopImportacaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(CfopExportacaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Cfop));
             }
         }
 
@@ -363,8 +363,8 @@ namespace Lorlaren.Core.Model
                 // change inside the existing Icms or Ipi object is not raised from here. Pis,
                 // Cofins and the other tax objects do not enter Total, so their setters do not
                 // raise it.
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.Icms);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Icms));
             }
         }
 
@@ -382,8 +382,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 ipi = value;
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.Ipi);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Ipi));
             }
         }
 
@@ -401,7 +401,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 pis = value;
-                OnPropertyChanged(PropertyNames.Pis);
+                Lorlaren_NotifyPropertyChanged(nameof(Pis));
             }
         }
 
@@ -420,7 +420,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 cofins = value;
-                OnPropertyChanged(PropertyNames.Cofins);
+                Lorlaren_NotifyPropertyChanged(nameof(Cofins));
             }
         }
 
@@ -437,8 +437,8 @@ namespace Lorlaren.Core.Model
 
                 ibsCbs = value;
                 // HasIbsCbs is only IbsCbs != null, and the object's content is not inspected.
-                OnPropertyChanged(PropertyNames.HasIbsCbs);
-                OnPropertyChanged(PropertyNames.IbsCbs);
+                Lorlaren_NotifyPropertyChanged(nameof(HasIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsCbs));
             }
         }
 
@@ -458,7 +458,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 icmsUfDestino = value;
-                OnPropertyChanged(PropertyNames.IcmsUfDestino);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsUfDestino));
             }
         }
 
@@ -476,7 +476,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 impostoDevolvido = value;
-                OnPropertyChanged(PropertyNames.ImpostoDevolvido);
+                Lorlaren_NotifyPropertyChanged(nameof(ImpostoDevolvido));
             }
         }
 
@@ -495,7 +495,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 issqn = value;
-                OnPropertyChanged(PropertyNames.Issqn);
+                Lorlaren_NotifyPropertyChanged(nameof(Issqn));
             }
         }
 
@@ -513,7 +513,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 ii = value;
-                OnPropertyChanged(PropertyNames.Ii);
+                Lorlaren_NotifyPropertyChanged(nameof(Ii));
             }
         }
 
@@ -529,7 +529,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 pisSt = value;
-                OnPropertyChanged(PropertyNames.PisSt);
+                Lorlaren_NotifyPropertyChanged(nameof(PisSt));
             }
         }
 
@@ -545,7 +545,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 cofinsSt = value;
-                OnPropertyChanged(PropertyNames.CofinsSt);
+                Lorlaren_NotifyPropertyChanged(nameof(CofinsSt));
             }
         }
 
@@ -561,7 +561,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 tributosValor = value;
-                OnPropertyChanged(PropertyNames.TributosValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TributosValor));
             }
         }
 
@@ -587,10 +587,10 @@ namespace Lorlaren.Core.Model
                 // freight 3, insurance 1 and other expenses 0.50, TotalSemImposto is 27.50. With
                 // ICMS ST 4, FCP ST 0.50 and IPI 1.50, Total is 33.50. No rounding is applied, so
                 // 3 × 0.3333 stays 0.9999.
-                OnPropertyChanged(PropertyNames.TotalSimples);
-                OnPropertyChanged(PropertyNames.TotalSemImposto);
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.Quantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSimples));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -608,10 +608,10 @@ namespace Lorlaren.Core.Model
                     return;
 
                 valorUnitario = value;
-                OnPropertyChanged(PropertyNames.TotalSimples);
-                OnPropertyChanged(PropertyNames.TotalSemImposto);
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.ValorUnitario);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSimples));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
 
@@ -631,9 +631,9 @@ namespace Lorlaren.Core.Model
                 freteValor = value;
                 // Freight does not enter TotalSimples, so only TotalSemImposto and Total are
                 // raised. The same holds for insurance, discount and other expenses.
-                OnPropertyChanged(PropertyNames.TotalSemImposto);
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.FreteValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(FreteValor));
             }
         }
 
@@ -651,9 +651,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 seguroValor = value;
-                OnPropertyChanged(PropertyNames.TotalSemImposto);
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.SeguroValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(SeguroValor));
             }
         }
 
@@ -671,9 +671,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 descontoValor = value;
-                OnPropertyChanged(PropertyNames.TotalSemImposto);
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.DescontoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(DescontoValor));
             }
         }
 
@@ -691,9 +691,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 outrasDespesasValor = value;
-                OnPropertyChanged(PropertyNames.TotalSemImposto);
-                OnPropertyChanged(PropertyNames.Total);
-                OnPropertyChanged(PropertyNames.OutrasDespesasValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(OutrasDespesasValor));
             }
         }
 
@@ -709,7 +709,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 compraPedidoNumero = value;
-                OnPropertyChanged(PropertyNames.CompraPedidoNumero);
+                Lorlaren_NotifyPropertyChanged(nameof(CompraPedidoNumero));
             }
         }
 
@@ -725,7 +725,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 compraPedidoItem = value;
-                OnPropertyChanged(PropertyNames.CompraPedidoItem);
+                Lorlaren_NotifyPropertyChanged(nameof(CompraPedidoItem));
             }
         }
 
@@ -741,7 +741,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 indicadorEscala = value;
-                OnPropertyChanged(PropertyNames.IndicadorEscala);
+                Lorlaren_NotifyPropertyChanged(nameof(IndicadorEscala));
             }
         }
 
@@ -758,7 +758,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 cnpjFabricante = value;
-                OnPropertyChanged(PropertyNames.CnpjFabricante);
+                Lorlaren_NotifyPropertyChanged(nameof(CnpjFabricante));
             }
         }
 
@@ -775,7 +775,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 codigoBeneficio = value;
-                OnPropertyChanged(PropertyNames.CodigoBeneficio);
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoBeneficio));
             }
         }
 
@@ -791,7 +791,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 exTIpi = value;
-                OnPropertyChanged(PropertyNames.ExTIpi);
+                Lorlaren_NotifyPropertyChanged(nameof(ExTIpi));
             }
         }
 
@@ -810,8 +810,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 nve = value;
-                OnPropertyChanged(PropertyNames.NveProxy);
-                OnPropertyChanged(PropertyNames.Nve);
+                Lorlaren_NotifyPropertyChanged(nameof(NveProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Nve));
             }
         }
 
@@ -827,7 +827,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 numeroFci = value;
-                OnPropertyChanged(PropertyNames.NumeroFci);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroFci));
             }
         }
 
@@ -844,11 +844,11 @@ namespace Lorlaren.Core.Model
                     return;
 
                 produtoEspecifico = value;
-                OnPropertyChanged(PropertyNames.IsCombustivel);
-                OnPropertyChanged(PropertyNames.IsVeiculoNovo);
-                OnPropertyChanged(PropertyNames.IsMedicamento);
-                OnPropertyChanged(PropertyNames.IsArmamento);
-                OnPropertyChanged(PropertyNames.ProdutoEspecifico);
+                Lorlaren_NotifyPropertyChanged(nameof(IsCombustivel));
+                Lorlaren_NotifyPropertyChanged(nameof(IsVeiculoNovo));
+                Lorlaren_NotifyPropertyChanged(nameof(IsMedicamento));
+                Lorlaren_NotifyPropertyChanged(nameof(IsArmamento));
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoEspecifico));
             }
         }
 
@@ -866,7 +866,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 recopi = value;
-                OnPropertyChanged(PropertyNames.Recopi);
+                Lorlaren_NotifyPropertyChanged(nameof(Recopi));
             }
         }
 
@@ -883,7 +883,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 referenciaChaveAcesso = value;
-                OnPropertyChanged(PropertyNames.ReferenciaChaveAcesso);
+                Lorlaren_NotifyPropertyChanged(nameof(ReferenciaChaveAcesso));
             }
         }
 
@@ -902,7 +902,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 referenciaNumeroItem = value;
-                OnPropertyChanged(PropertyNames.ReferenciaNumeroItem);
+                Lorlaren_NotifyPropertyChanged(nameof(ReferenciaNumeroItem));
             }
         }
 
@@ -918,7 +918,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 isBemMovelUsado = value;
-                OnPropertyChanged(PropertyNames.IsBemMovelUsado);
+                Lorlaren_NotifyPropertyChanged(nameof(IsBemMovelUsado));
             }
         }
 
@@ -934,7 +934,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 rastro = value;
-                OnPropertyChanged(PropertyNames.Rastro);
+                Lorlaren_NotifyPropertyChanged(nameof(Rastro));
             }
         }
 
@@ -950,7 +950,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosImportacao = value;
-                OnPropertyChanged(PropertyNames.DadosImportacao);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosImportacao));
             }
         }
 
@@ -966,7 +966,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosExportacao = value;
-                OnPropertyChanged(PropertyNames.DadosExportacao);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosExportacao));
             }
         }
 
@@ -982,7 +982,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosCombustivel = value;
-                OnPropertyChanged(PropertyNames.DadosCombustivel);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosCombustivel));
             }
         }
 
@@ -998,7 +998,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosVeiculoNovo = value;
-                OnPropertyChanged(PropertyNames.DadosVeiculoNovo);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosVeiculoNovo));
             }
         }
 
@@ -1014,7 +1014,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosMedicamento = value;
-                OnPropertyChanged(PropertyNames.DadosMedicamento);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosMedicamento));
             }
         }
 
@@ -1030,7 +1030,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosArmamento = value;
-                OnPropertyChanged(PropertyNames.DadosArmamento);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosArmamento));
             }
         }
 
@@ -1139,7 +1139,7 @@ namespace Lorlaren.Core.Model
                 // already raises NveProxy, so the next line raises it a second time.
                 Nve = Funcoes.IsNull(value) ? null : value.Split(',').ToList();
 
-                OnPropertyChanged(PropertyNames.NveProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(NveProxy));
             }
         }
 
@@ -1155,7 +1155,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 conversao = value;
-                OnPropertyChanged(PropertyNames.Conversao);
+                Lorlaren_NotifyPropertyChanged(nameof(Conversao));
             }
         }
 
@@ -1196,7 +1196,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosCompra = value;
-                OnPropertyChanged(PropertyNames.DadosCompra);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosCompra));
             }
         }
 
@@ -1215,9 +1215,9 @@ namespace Lorlaren.Core.Model
                 // QuantidadeEstoqueProxy sums the entries' Quantidade: lots of 4 and 6 give 10,
                 // and null gives 0. LotesProxy joins their Lote values with commas, giving "" for
                 // null. Only replacing the list raises these.
-                OnPropertyChanged(PropertyNames.QuantidadeEstoqueProxy);
-                OnPropertyChanged(PropertyNames.LotesProxy);
-                OnPropertyChanged(PropertyNames.Estoques);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEstoqueProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(LotesProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Estoques));
             }
         }
 
@@ -1233,15 +1233,15 @@ namespace Lorlaren.Core.Model
                     return;
 
                 dadosAtendimentos = value;
-                OnPropertyChanged(PropertyNames.QuantidadeCompraAtendida);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeCompraAtendida));
                 // HasAtendimentoParcial is true when any entry has IsAtendimentoParcial set. It
                 // does not compare QuantidadeCompraAtendida with Quantidade, and a null list gives
                 // false. QuantidadeCompraAtendida sums QuantidadeAtendimento, giving 0 for a null
                 // or empty list. Both are raised only when the list is replaced. Adding to or
                 // editing the existing list raises nothing, and changing Quantidade does not raise
                 // them.
-                OnPropertyChanged(PropertyNames.HasAtendimentoParcial);
-                OnPropertyChanged(PropertyNames.DadosAtendimentos);
+                Lorlaren_NotifyPropertyChanged(nameof(HasAtendimentoParcial));
+                Lorlaren_NotifyPropertyChanged(nameof(DadosAtendimentos));
             }
         }
 

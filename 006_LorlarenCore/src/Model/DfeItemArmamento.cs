@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                RaisePropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfeItem = value;
-                RaisePropertyChanged(nameof(DfeItem));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _tipo = value;
-                RaisePropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -68,7 +68,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _numeroSerie = value;
-                RaisePropertyChanged(nameof(NumeroSerie));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroSerie));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _numeroCano = value;
-                RaisePropertyChanged(nameof(NumeroCano));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroCano));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _descricao = value;
-                RaisePropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
             }
         }
 

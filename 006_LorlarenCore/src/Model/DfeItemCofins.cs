@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfeItem = value;
-                RaisePropertyChanged(nameof(DfeItem));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -42,7 +42,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _cst = value;
-                RaisePropertyChanged(nameof(Cst));
+                Lorlaren_NotifyPropertyChanged(nameof(Cst));
             }
         }
         public decimal BaseCalculo
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _baseCalculo = value;
-                RaisePropertyChanged(nameof(BaseCalculo));
+                Lorlaren_NotifyPropertyChanged(nameof(BaseCalculo));
             }
         }
         public decimal Aliquota
@@ -68,7 +68,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _aliquota = value;
-                RaisePropertyChanged(nameof(Aliquota));
+                Lorlaren_NotifyPropertyChanged(nameof(Aliquota));
             }
         }
         public decimal Valor
@@ -80,7 +80,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _valor = value;
-                RaisePropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
         public decimal QuantidadeVendida
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _quantidadeVendida = value;
-                RaisePropertyChanged(nameof(QuantidadeVendida));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeVendida));
             }
         }
         public decimal AliquotaEmReais
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _aliquotaEmReais = value;
-                RaisePropertyChanged(nameof(AliquotaEmReais));
+                Lorlaren_NotifyPropertyChanged(nameof(AliquotaEmReais));
             }
         }
 

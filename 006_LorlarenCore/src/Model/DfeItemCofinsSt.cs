@@ -28,7 +28,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfeItem = value;
-                RaisePropertyChanged(nameof(DfeItem));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -43,7 +43,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _baseCalculo = value;
-                RaisePropertyChanged(nameof(BaseCalculo));
+                Lorlaren_NotifyPropertyChanged(nameof(BaseCalculo));
             }
         }
         public decimal Aliquota
@@ -55,7 +55,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _aliquota = value;
-                RaisePropertyChanged(nameof(Aliquota));
+                Lorlaren_NotifyPropertyChanged(nameof(Aliquota));
             }
         }
         public decimal QuantidadeVendida
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _quantidadeVendida = value;
-                RaisePropertyChanged(nameof(QuantidadeVendida));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeVendida));
             }
         }
         public decimal AliquotaEmReais
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _aliquotaEmReais = value;
-                RaisePropertyChanged(nameof(AliquotaEmReais));
+                Lorlaren_NotifyPropertyChanged(nameof(AliquotaEmReais));
             }
         }
         public decimal Valor
@@ -91,7 +91,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _valor = value;
-                RaisePropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 

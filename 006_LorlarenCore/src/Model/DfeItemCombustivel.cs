@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dfeItem = value;
-                RaisePropertyChanged(nameof(DfeItem));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _codigoAnp = value;
-                RaisePropertyChanged(nameof(CodigoAnp));
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoAnp));
             }
         }
         public string DescricaoAnp
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _descricaoAnp = value;
-                RaisePropertyChanged(nameof(DescricaoAnp));
+                Lorlaren_NotifyPropertyChanged(nameof(DescricaoAnp));
             }
         }
         /// <summary>
@@ -80,7 +80,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _percentualGlp = value;
-                RaisePropertyChanged(nameof(PercentualGlp));
+                Lorlaren_NotifyPropertyChanged(nameof(PercentualGlp));
             }
         }
         public decimal PercentualGasNaturalParaGlp
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _percentualGasNaturalParaGlp = value;
-                RaisePropertyChanged(nameof(PercentualGasNaturalParaGlp));
+                Lorlaren_NotifyPropertyChanged(nameof(PercentualGasNaturalParaGlp));
             }
         }
         public decimal PercentualGasNaturalNacional
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _percentualGasNaturalNacional = value;
-                RaisePropertyChanged(nameof(PercentualGasNaturalNacional));
+                Lorlaren_NotifyPropertyChanged(nameof(PercentualGasNaturalNacional));
             }
         }
         public decimal PercentualGasNaturalImportado
@@ -116,7 +116,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _percentualGasNaturalImportado = value;
-                RaisePropertyChanged(nameof(PercentualGasNaturalImportado));
+                Lorlaren_NotifyPropertyChanged(nameof(PercentualGasNaturalImportado));
             }
         }
         public decimal ValorPartida
@@ -128,7 +128,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _valorPartida = value;
-                RaisePropertyChanged(nameof(ValorPartida));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorPartida));
             }
         }
         public string CodigoCodif
@@ -140,7 +140,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _codigoCodif = value;
-                RaisePropertyChanged(nameof(CodigoCodif));
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoCodif));
             }
         }
         public decimal QuantidadeTemperaturaAmbiente
@@ -152,7 +152,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _quantidadeTemperaturaAmbiente = value;
-                RaisePropertyChanged(nameof(QuantidadeTemperaturaAmbiente));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeTemperaturaAmbiente));
             }
         }
         public UnidadeFederativa UfConsumo
@@ -164,7 +164,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ufConsumo = value;
-                RaisePropertyChanged(nameof(UfConsumo));
+                Lorlaren_NotifyPropertyChanged(nameof(UfConsumo));
             }
         }
 
@@ -177,7 +177,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _cideBaseCalculo = value;
-                RaisePropertyChanged(nameof(CideBaseCalculo));
+                Lorlaren_NotifyPropertyChanged(nameof(CideBaseCalculo));
             }
         }
         public decimal CideAliquota
@@ -189,7 +189,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _cideAliquota = value;
-                RaisePropertyChanged(nameof(CideAliquota));
+                Lorlaren_NotifyPropertyChanged(nameof(CideAliquota));
             }
         }
         /// <summary>
@@ -205,7 +205,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _cideValor = value;
-                RaisePropertyChanged(nameof(CideValor));
+                Lorlaren_NotifyPropertyChanged(nameof(CideValor));
             }
         }
         /// <summary>
@@ -221,7 +221,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _encerranteNumeroBico = value;
-                RaisePropertyChanged(nameof(EncerranteNumeroBico));
+                Lorlaren_NotifyPropertyChanged(nameof(EncerranteNumeroBico));
             }
         }
         public int EncerranteNumeroBomba
@@ -233,7 +233,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _encerranteNumeroBomba = value;
-                RaisePropertyChanged(nameof(EncerranteNumeroBomba));
+                Lorlaren_NotifyPropertyChanged(nameof(EncerranteNumeroBomba));
             }
         }
         public int EncerranteNumeroTanque
@@ -245,7 +245,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _encerranteNumeroTanque = value;
-                RaisePropertyChanged(nameof(EncerranteNumeroTanque));
+                Lorlaren_NotifyPropertyChanged(nameof(EncerranteNumeroTanque));
             }
         }
         /// <summary>
@@ -261,7 +261,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _encerranteValorInicio = value;
-                RaisePropertyChanged(nameof(EncerranteValorInicio));
+                Lorlaren_NotifyPropertyChanged(nameof(EncerranteValorInicio));
             }
         }
         public decimal EncerranteValorFim
@@ -273,7 +273,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _encerranteValorFim = value;
-                RaisePropertyChanged(nameof(EncerranteValorFim));
+                Lorlaren_NotifyPropertyChanged(nameof(EncerranteValorFim));
             }
         }
 

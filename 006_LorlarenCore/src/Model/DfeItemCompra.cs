@@ -30,18 +30,18 @@ namespace Lorlaren.Core.Model
                 _dfeItem = value;
 
                 // Compatibilidade com Binding
-                RaisePropertyChanged(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
                 // Every derived member reads DfeItem, so all of them are raised here. A new member
                 // that reads DfeItem must be added to this list.
-                RaisePropertyChanged(nameof(QuantidadeConvertida));
-                RaisePropertyChanged(nameof(QuantidadeEmbalagem));
-                RaisePropertyChanged(nameof(ValorUnitario_1_2));
-                RaisePropertyChanged(nameof(ValorUnitario_1_2_Convertido));
-                RaisePropertyChanged(nameof(TotalSimples2));
-                RaisePropertyChanged(nameof(TotalSemImposto2));
-                RaisePropertyChanged(nameof(TotalGeral));
-                RaisePropertyChanged(nameof(ValorUnitarioProxy));
-                RaisePropertyChanged(nameof(DfeItem));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeConvertida));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario_1_2));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario_1_2_Convertido));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSimples2));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto2));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeral));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitarioProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -62,7 +62,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _unidadeMedida = value;
-                RaisePropertyChanged(nameof(UnidadeMedida));
+                Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
         }
         /// <summary>
@@ -82,11 +82,11 @@ namespace Lorlaren.Core.Model
                 // Arredondando para 5 casas decimais para evitar quantidades e valores unitários errados
                 _conversao = Math.Round(value, 5);
                 // Only members that use Conversao are raised. The totals do not depend on it.
-                RaisePropertyChanged(nameof(QuantidadeConvertida));
-                RaisePropertyChanged(nameof(QuantidadeEmbalagem));
-                RaisePropertyChanged(nameof(ValorUnitario_1_2_Convertido));
-                RaisePropertyChanged(nameof(ValorUnitarioProxy));
-                RaisePropertyChanged(nameof(Conversao));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeConvertida));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario_1_2_Convertido));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitarioProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Conversao));
             }
         }
         /// <summary>
@@ -121,7 +121,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _quantidadeConferenciaProxy = value;
-                RaisePropertyChanged(nameof(QuantidadeConferenciaProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeConferenciaProxy));
             }
         }
 
@@ -138,8 +138,8 @@ namespace Lorlaren.Core.Model
 
                 _icmsDestacado = value;
                 // TotalGeral adds IcmsDestacado.
-                RaisePropertyChanged(nameof(TotalGeral));
-                RaisePropertyChanged(nameof(IcmsDestacado));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeral));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsDestacado));
             }
         }
         /// <summary>
@@ -157,12 +157,12 @@ namespace Lorlaren.Core.Model
                 // TotalSimples2 5 and TotalGeral 123. ValorUnitarioProxy ignores ValorUnitario2,
                 // so it is not raised.
                 _valorUnitario2 = value;
-                RaisePropertyChanged(nameof(ValorUnitario_1_2));
-                RaisePropertyChanged(nameof(ValorUnitario_1_2_Convertido));
-                RaisePropertyChanged(nameof(TotalSimples2));
-                RaisePropertyChanged(nameof(TotalSemImposto2));
-                RaisePropertyChanged(nameof(TotalGeral));
-                RaisePropertyChanged(nameof(ValorUnitario2));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario_1_2));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario_1_2_Convertido));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSimples2));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSemImposto2));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeral));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario2));
             }
         }
         /// <summary>

@@ -24,8 +24,8 @@ namespace Lorlaren.Core.Model
                 }
 
                 dfeItem = value;
-                OnPropertyChanged(ModelProperty.Dfe);
-                OnPropertyChanged(ModelProperty.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -45,9 +45,9 @@ namespace Lorlaren.Core.Model
                 }
 
                 pedidoCompraItem = value;
-                OnPropertyChanged(ModelProperty.VendaItemProxy);
-                OnPropertyChanged(ModelProperty.IsAtendimentoParcial);
-                OnPropertyChanged(ModelProperty.PedidoCompraItem);
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItemProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtendimentoParcial));
+                Lorlaren_NotifyPropertyChanged(nameof(PedidoCompraItem));
             }
         }
 
@@ -62,9 +62,9 @@ namespace Lorlaren.Core.Model
                 }
 
                 quantidadeAtendimento = value;
-                OnPropertyChanged(ModelProperty.QuantidadeAtendimentoProxy);
-                OnPropertyChanged(ModelProperty.IsAtendimentoParcial);
-                OnPropertyChanged(ModelProperty.QuantidadeAtendimento);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtendimentoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtendimentoParcial));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtendimento));
             }
         }
 
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 deposito = value;
-                OnPropertyChanged(ModelProperty.Deposito);
+                Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 lote = value;
-                OnPropertyChanged(ModelProperty.Lote);
+                Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
 
@@ -121,7 +121,7 @@ namespace Lorlaren.Core.Model
                 }
                 // Raised again because when the rounded value equals the current one, the inner
                 // setter returns silently and bound controls would keep showing the typed value.
-                OnPropertyChanged(ModelProperty.QuantidadeAtendimentoProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtendimentoProxy));
             }
         }
 
@@ -136,9 +136,9 @@ namespace Lorlaren.Core.Model
                 }
 
                 vendaItemProxy = value;
-                OnPropertyChanged(ModelProperty.VendaItemProxy);
-                OnPropertyChanged(ModelProperty.IsAtendimentoParcial);
-                OnPropertyChanged(ModelProperty._VendaItemProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItemProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtendimentoParcial));
+                Lorlaren_NotifyPropertyChanged(nameof(_VendaItemProxy));
             }
         }
 
@@ -161,8 +161,8 @@ namespace Lorlaren.Core.Model
                 }
 
                 _VendaItemProxy = value;
-                OnPropertyChanged(ModelProperty.IsAtendimentoParcial);
-                OnPropertyChanged(ModelProperty.VendaItemProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtendimentoParcial));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItemProxy));
             }
         }
 

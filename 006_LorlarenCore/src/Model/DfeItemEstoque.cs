@@ -22,8 +22,8 @@ namespace Lorlaren.Core.Model
                 }
 
                 dfeItem = value;
-                OnPropertyChanged(ModelProperty.Dfe);
-                OnPropertyChanged(ModelProperty.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -43,7 +43,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 id = value;
-                OnPropertyChanged(ModelProperty.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 deposito = value;
-                OnPropertyChanged(ModelProperty.Deposito);
+                Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
 
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 lote = value;
-                OnPropertyChanged(ModelProperty.Lote);
+                Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
 
@@ -89,8 +89,8 @@ namespace Lorlaren.Core.Model
 
                 quantidade = value;
                 // QuantidadeProxy reads this value, so it is announced as well.
-                OnPropertyChanged(ModelProperty.QuantidadeProxy);
-                OnPropertyChanged(ModelProperty.Quantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -117,7 +117,7 @@ namespace Lorlaren.Core.Model
                 }
                 // Raised even when the rounded value left Quantidade unchanged, so the display
                 // drops the typed value.
-                OnPropertyChanged(ModelProperty.QuantidadeProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
             }
         }
 

@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Model
 
                 // This class has no Dfe property, so only DfeItem is announced.
                 dfeItem = value;
-                OnPropertyChanged(ModelProperty.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 numeroDrawback = value;
-                OnPropertyChanged(ModelProperty.NumeroDrawback);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroDrawback));
             }
         }
 
@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 numeroRegistroExportacao = value;
-                OnPropertyChanged(ModelProperty.NumeroRegistroExportacao);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroRegistroExportacao));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 chaveAcessoNFeRecebida = value;
-                OnPropertyChanged(ModelProperty.ChaveAcessoNFeRecebida);
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcessoNFeRecebida));
             }
         }
 
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 quantidadeItemExportado = value;
-                OnPropertyChanged(ModelProperty.QuantidadeItemExportado);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeItemExportado));
             }
         }
 

@@ -76,7 +76,7 @@ namespace Lorlaren.Core.Model
                 // stored and the previous reference is kept.
                 if (Equals(this._dfeItem, value)) return;
                 this._dfeItem = value;
-                this.NotifyPropertyChanged(nameof(this.DfeItem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
             }
         }
 
@@ -90,7 +90,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._origemMercadoria == value) return;
                 this._origemMercadoria = value;
-                this.NotifyPropertyChanged(nameof(this.OrigemMercadoria));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.OrigemMercadoria));
             }
         }
 
@@ -106,7 +106,7 @@ namespace Lorlaren.Core.Model
                 // empty mode raises nothing. Null compared with any member counts as a change.
                 if (this._icmsModalidadeBc == value) return;
                 this._icmsModalidadeBc = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsModalidadeBc));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsModalidadeBc));
             }
         }
 
@@ -122,7 +122,7 @@ namespace Lorlaren.Core.Model
                 // values, so switching between them stores the new one and raises a notification.
                 if (this._icmsCstCsonsn == value) return;
                 this._icmsCstCsonsn = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsCstCsonsn));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsCstCsonsn));
             }
         }
 
@@ -141,7 +141,7 @@ namespace Lorlaren.Core.Model
                 this._icmsReducao = value;
                 // The notification is raised only after the field holds the new value, so a
                 // handler that reads the property sees the update.
-                this.NotifyPropertyChanged(nameof(this.IcmsReducao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsReducao));
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsBaseCalculo == value) return;
                 this._icmsBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsBaseCalculo));
             }
         }
 
@@ -169,7 +169,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsAliquota == value) return;
                 this._icmsAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsAliquota));
             }
         }
 
@@ -183,7 +183,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsValor == value) return;
                 this._icmsValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsValor));
             }
         }
 
@@ -197,7 +197,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsCreditoSnAliquota == value) return;
                 this._icmsCreditoSnAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsCreditoSnAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsCreditoSnAliquota));
             }
         }
 
@@ -211,7 +211,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsCreditoSnValor == value) return;
                 this._icmsCreditoSnValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsCreditoSnValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsCreditoSnValor));
             }
         }
 
@@ -225,7 +225,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsDiferimentoAliquota == value) return;
                 this._icmsDiferimentoAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsDiferimentoAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsDiferimentoAliquota));
             }
         }
 
@@ -239,7 +239,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsDiferimentoValor == value) return;
                 this._icmsDiferimentoValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsDiferimentoValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsDiferimentoValor));
             }
         }
 
@@ -254,7 +254,7 @@ namespace Lorlaren.Core.Model
                 // As with the determination modes, assigning null over null is no change.
                 if (this._motivoDesoneracao == value) return;
                 this._motivoDesoneracao = value;
-                this.NotifyPropertyChanged(nameof(this.MotivoDesoneracao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.MotivoDesoneracao));
             }
         }
 
@@ -268,7 +268,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsValorDesonerado == value) return;
                 this._icmsValorDesonerado = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsValorDesonerado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsValorDesonerado));
             }
         }
 
@@ -282,7 +282,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsSubstituidoValor == value) return;
                 this._icmsSubstituidoValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsSubstituidoValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsSubstituidoValor));
             }
         }
 
@@ -296,7 +296,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStModalidadeBc == value) return;
                 this._icmsStModalidadeBc = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStModalidadeBc));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStModalidadeBc));
             }
         }
 
@@ -310,7 +310,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStIva == value) return;
                 this._icmsStIva = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStIva));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStIva));
             }
         }
 
@@ -324,7 +324,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStReducao == value) return;
                 this._icmsStReducao = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStReducao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStReducao));
             }
         }
 
@@ -338,7 +338,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStBaseCalculo == value) return;
                 this._icmsStBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStBaseCalculo));
             }
         }
 
@@ -352,7 +352,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStAliquota == value) return;
                 this._icmsStAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStAliquota));
             }
         }
 
@@ -366,7 +366,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStValor == value) return;
                 this._icmsStValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStValor));
             }
         }
 
@@ -380,7 +380,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStRetidoBaseCalculo == value) return;
                 this._icmsStRetidoBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStRetidoBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStRetidoBaseCalculo));
             }
         }
 
@@ -394,7 +394,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsStRetidoValor == value) return;
                 this._icmsStRetidoValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsStRetidoValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsStRetidoValor));
             }
         }
 
@@ -408,7 +408,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsEfetivoReducao == value) return;
                 this._icmsEfetivoReducao = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsEfetivoReducao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsEfetivoReducao));
             }
         }
 
@@ -422,7 +422,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsEfetivoBaseCalculo == value) return;
                 this._icmsEfetivoBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsEfetivoBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsEfetivoBaseCalculo));
             }
         }
 
@@ -436,7 +436,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsEfetivoAliquota == value) return;
                 this._icmsEfetivoAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsEfetivoAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsEfetivoAliquota));
             }
         }
 
@@ -450,7 +450,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._icmsEfetivoValor == value) return;
                 this._icmsEfetivoValor = value;
-                this.NotifyPropertyChanged(nameof(this.IcmsEfetivoValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.IcmsEfetivoValor));
             }
         }
 
@@ -464,7 +464,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpBaseCalculo == value) return;
                 this._fcpBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.FcpBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpBaseCalculo));
             }
         }
 
@@ -478,7 +478,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpAliquota == value) return;
                 this._fcpAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.FcpAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpAliquota));
             }
         }
 
@@ -492,7 +492,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpValor == value) return;
                 this._fcpValor = value;
-                this.NotifyPropertyChanged(nameof(this.FcpValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpValor));
             }
         }
 
@@ -506,7 +506,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpStBaseCalculo == value) return;
                 this._fcpStBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.FcpStBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpStBaseCalculo));
             }
         }
 
@@ -520,7 +520,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpStAliquota == value) return;
                 this._fcpStAliquota = value; 
-                this.NotifyPropertyChanged(nameof(this.FcpStAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpStAliquota));
             }
         }
 
@@ -534,7 +534,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpStValor == value) return;
                 this._fcpStValor = value;
-                this.NotifyPropertyChanged(nameof(this.FcpStValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpStValor));
             }
         }
 
@@ -548,7 +548,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._pst == value) return;
                 this._pst = value;
-                this.NotifyPropertyChanged(nameof(this.Pst));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.Pst));
             }
         }
 
@@ -562,7 +562,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpStRetidoBaseCalculo == value) return;
                 this._fcpStRetidoBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.FcpStRetidoBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpStRetidoBaseCalculo));
             }
         }
 
@@ -576,7 +576,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpStRetidoAliquota == value) return;
                 this._fcpStRetidoAliquota = value; 
-                this.NotifyPropertyChanged(nameof(this.FcpStRetidoAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpStRetidoAliquota));
             }
         }
 
@@ -590,7 +590,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpStRetidoValor == value) return;
                 this._fcpStRetidoValor = value; 
-                this.NotifyPropertyChanged(nameof(this.FcpStRetidoValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpStRetidoValor));
             }
         }
         #endregion

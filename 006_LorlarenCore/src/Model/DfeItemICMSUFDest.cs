@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model
                 // and reports an incoming instance as equal, that instance is not stored.
                 if (Equals(this._dfeItem, value)) return;
                 this._dfeItem = value;
-                this.NotifyPropertyChanged(nameof(this.DfeItem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.DfeItem));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
                 // raise no notification. All decimal setters in this class behave alike.
                 if (this._aliquotaPartilha == value) return;
                 this._aliquotaPartilha = value;
-                this.NotifyPropertyChanged(nameof(this.AliquotaPartilha));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.AliquotaPartilha));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._aliquotaInterestadual == value) return;
                 this._aliquotaInterestadual = value;
-                this.NotifyPropertyChanged(nameof(this.AliquotaInterestadual));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.AliquotaInterestadual));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._ufRemetValor == value) return;
                 this._ufRemetValor = value;
-                this.NotifyPropertyChanged(nameof(this.UfRemetValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.UfRemetValor));
             }
         }
 
@@ -98,7 +98,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._ufDestinoBaseCalculo == value) return;
                 this._ufDestinoBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.UfDestinoBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.UfDestinoBaseCalculo));
             }
         }
 
@@ -112,7 +112,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._ufDestinoAliquotaInterna == value) return;
                 this._ufDestinoAliquotaInterna = value;
-                this.NotifyPropertyChanged(nameof(this.UfDestinoAliquotaInterna));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.UfDestinoAliquotaInterna));
             }
         }
 
@@ -126,7 +126,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._ufDestValor == value) return;
                 this._ufDestValor = value;
-                this.NotifyPropertyChanged(nameof(this.UfDestValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.UfDestValor));
             }
         }
 
@@ -140,7 +140,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpUfDestinoBaseCalculo == value) return;
                 this._fcpUfDestinoBaseCalculo = value;
-                this.NotifyPropertyChanged(nameof(this.FcpUfDestinoBaseCalculo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpUfDestinoBaseCalculo));
             }
         }
 
@@ -154,7 +154,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpUfDestinoAliquota == value) return;
                 this._fcpUfDestinoAliquota = value;
-                this.NotifyPropertyChanged(nameof(this.FcpUfDestinoAliquota));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpUfDestinoAliquota));
             }
         }
 
@@ -168,7 +168,7 @@ namespace Lorlaren.Core.Model
             {
                 if (this._fcpUfDestinoValor == value) return;
                 this._fcpUfDestinoValor = value;
-                this.NotifyPropertyChanged(nameof(this.FcpUfDestinoValor));
+                this.Lorlaren_NotifyPropertyChanged(nameof(this.FcpUfDestinoValor));
             }
         }
         #endregion

@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model
         /// Equals(object, object) treats two nulls as equal and otherwise uses the item's own
         /// Equals. Reassigning an equal item therefore raises no notification.
         /// </summary>
-        public DfeItem DfeItem            { get => dfeItem; set { if (Equals(dfeItem, value)) return; dfeItem = value; NotifyChange(AvailableProperties.DfeItem); } }
+        public DfeItem DfeItem            { get => dfeItem; set { if (Equals(dfeItem, value)) return; dfeItem = value; Lorlaren_NotifyPropertyChanged(nameof(DfeItem)); } }
 
         #endregion
         #region ValuesTypes
@@ -71,17 +71,17 @@ namespace Lorlaren.Core.Model
                 // Every Ind_ flag listed here is computed from CstProxy, which is computed from
                 // Cst. Each must be notified here, or bound views keep stale group flags. A new
                 // Ind_ flag based on CstProxy needs a line here and in the CstProxy setter.
-                NotifyChange(AvailableProperties.CstProxy);
-                NotifyChange(AvailableProperties.Ind_gIbsCbs);
-                NotifyChange(AvailableProperties.Ind_gIbsCbsMono);
-                NotifyChange(AvailableProperties.Ind_gRed);
-                NotifyChange(AvailableProperties.Ind_gDif);
-                NotifyChange(AvailableProperties.Ind_gTransfCred);
-                NotifyChange(AvailableProperties.Ind_gCredPresIBSZFM);
-                NotifyChange(AvailableProperties.Ind_gAjusteCompet);
-                NotifyChange(AvailableProperties.Ind_RedutorBC);
+                Lorlaren_NotifyPropertyChanged(nameof(CstProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gIbsCbsMono));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gRed));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gDif));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gTransfCred));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gCredPresIBSZFM));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gAjusteCompet));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_RedutorBC));
 
-                NotifyChange(AvailableProperties.Cst);
+                Lorlaren_NotifyPropertyChanged(nameof(Cst));
             }
         }
 
@@ -98,16 +98,16 @@ namespace Lorlaren.Core.Model
                 // These flags are computed from ClassTribProxy. Ind_gMonoRet_ou_Reten is included
                 // because it combines Ind_gMonoReten and Ind_gMonoRet, which both depend on
                 // ClassTrib.
-                NotifyChange(AvailableProperties.ClassTribProxy);
-                NotifyChange(AvailableProperties.Ind_gCredPresOper);
-                NotifyChange(AvailableProperties.Ind_gTribRegular);
-                NotifyChange(AvailableProperties.Ind_gMonoPadrao);
-                NotifyChange(AvailableProperties.Ind_gMonoReten);
-                NotifyChange(AvailableProperties.Ind_gMonoRet_ou_Reten);
-                NotifyChange(AvailableProperties.Ind_gMonoDif);
-                NotifyChange(AvailableProperties.Ind_gMonoRet);
+                Lorlaren_NotifyPropertyChanged(nameof(ClassTribProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gCredPresOper));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gTribRegular));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoPadrao));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoReten));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoRet_ou_Reten));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoDif));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoRet));
 
-                NotifyChange(AvailableProperties.ClassTrib);
+                Lorlaren_NotifyPropertyChanged(nameof(ClassTrib));
             }
         }
 
@@ -115,46 +115,46 @@ namespace Lorlaren.Core.Model
         /// decimal.Equals ignores scale, so assigning 1.00 over 1.0 returns early. No notification
         /// fires and the stored value keeps its old scale.
         /// </summary>
-        public decimal BaseCalculo            { get => baseCalculo;            set { if (decimal.Equals(baseCalculo, value)) return;            baseCalculo = value;            NotifyChange(AvailableProperties.BaseCalculo); } }
-        public decimal IbsUfAliquota          { get => ibsUfAliquota;          set { if (decimal.Equals(ibsUfAliquota, value)) return;          ibsUfAliquota = value;          NotifyChange(AvailableProperties.IbsUfAliquota); } }
+        public decimal BaseCalculo            { get => baseCalculo;            set { if (decimal.Equals(baseCalculo, value)) return;            baseCalculo = value;            Lorlaren_NotifyPropertyChanged(nameof(BaseCalculo)); } }
+        public decimal IbsUfAliquota          { get => ibsUfAliquota;          set { if (decimal.Equals(ibsUfAliquota, value)) return;          ibsUfAliquota = value;          Lorlaren_NotifyPropertyChanged(nameof(IbsUfAliquota)); } }
         /// <summary>
         /// IbsValor is the sum of the state and municipal shares, so a change to either share must
         /// also announce IbsValor.
         /// </summary>
-        public decimal IbsUfValor             { get => ibsUfValor;             set { if (decimal.Equals(ibsUfValor, value)) return;             ibsUfValor = value;             NotifyChange(AvailableProperties.IbsValor);                         NotifyChange(AvailableProperties.IbsUfValor); } }
-        public decimal IbsUfDiferimentoAliquota { get => ibsUfDiferimentoAliquota; set { if (decimal.Equals(ibsUfDiferimentoAliquota, value)) return; ibsUfDiferimentoAliquota = value; NotifyChange(AvailableProperties.IbsUfDiferimentoAliquota); } }
-        public decimal IbsUfDiferimentoValor { get => ibsUfDiferimentoValor; set { if (decimal.Equals(ibsUfDiferimentoValor, value)) return; ibsUfDiferimentoValor = value; NotifyChange(AvailableProperties.IbsUfDiferimentoValor); } }
-        public decimal IbsUfReducaoAliquota { get => ibsUfReducaoAliquota; set { if (decimal.Equals(ibsUfReducaoAliquota, value)) return; ibsUfReducaoAliquota = value; NotifyChange(AvailableProperties.IbsUfReducaoAliquota); } }
-        public decimal IbsUfEfetivaAliquota { get => ibsUfEfetivaAliquota; set { if (decimal.Equals(ibsUfEfetivaAliquota, value)) return; ibsUfEfetivaAliquota = value; NotifyChange(AvailableProperties.IbsUfEfetivaAliquota); } }
+        public decimal IbsUfValor             { get => ibsUfValor;             set { if (decimal.Equals(ibsUfValor, value)) return;             ibsUfValor = value;             Lorlaren_NotifyPropertyChanged(nameof(IbsValor));                         Lorlaren_NotifyPropertyChanged(nameof(IbsUfValor)); } }
+        public decimal IbsUfDiferimentoAliquota { get => ibsUfDiferimentoAliquota; set { if (decimal.Equals(ibsUfDiferimentoAliquota, value)) return; ibsUfDiferimentoAliquota = value; Lorlaren_NotifyPropertyChanged(nameof(IbsUfDiferimentoAliquota)); } }
+        public decimal IbsUfDiferimentoValor { get => ibsUfDiferimentoValor; set { if (decimal.Equals(ibsUfDiferimentoValor, value)) return; ibsUfDiferimentoValor = value; Lorlaren_NotifyPropertyChanged(nameof(IbsUfDiferimentoValor)); } }
+        public decimal IbsUfReducaoAliquota { get => ibsUfReducaoAliquota; set { if (decimal.Equals(ibsUfReducaoAliquota, value)) return; ibsUfReducaoAliquota = value; Lorlaren_NotifyPropertyChanged(nameof(IbsUfReducaoAliquota)); } }
+        public decimal IbsUfEfetivaAliquota { get => ibsUfEfetivaAliquota; set { if (decimal.Equals(ibsUfEfetivaAliquota, value)) return; ibsUfEfetivaAliquota = value; Lorlaren_NotifyPropertyChanged(nameof(IbsUfEfetivaAliquota)); } }
 
-        public decimal IbsMunAliquota         { get => ibsMunAliquota;         set { if (decimal.Equals(ibsMunAliquota, value)) return;         ibsMunAliquota = value;         NotifyChange(AvailableProperties.IbsMunAliquota); } }
+        public decimal IbsMunAliquota         { get => ibsMunAliquota;         set { if (decimal.Equals(ibsMunAliquota, value)) return;         ibsMunAliquota = value;         Lorlaren_NotifyPropertyChanged(nameof(IbsMunAliquota)); } }
         /// <summary>
         /// IbsValor depends on this value as well; see IbsUfValor.
         /// </summary>
-        public decimal IbsMunValor            { get => ibsMunValor;            set { if (decimal.Equals(ibsMunValor, value)) return;            ibsMunValor = value;            NotifyChange(AvailableProperties.IbsValor);                         NotifyChange(AvailableProperties.IbsMunValor); } }
-        public decimal IbsMunDiferimentoAliquota { get => ibsMunDiferimentoAliquota; set { if (decimal.Equals(ibsMunDiferimentoAliquota, value)) return; ibsMunDiferimentoAliquota = value; NotifyChange(AvailableProperties.IbsMunDiferimentoAliquota); } }
-        public decimal IbsMunDiferimentoValor { get => ibsMunDiferimentoValor; set { if (decimal.Equals(ibsMunDiferimentoValor, value)) return; ibsMunDiferimentoValor = value; NotifyChange(AvailableProperties.IbsMunDiferimentoValor); } }
-        public decimal IbsMunReducaoAliquota  { get => ibsMunReducaoAliquota;  set { if (decimal.Equals(ibsMunReducaoAliquota, value)) return;  ibsMunReducaoAliquota = value;  NotifyChange(AvailableProperties.IbsMunReducaoAliquota); } }
-        public decimal IbsMunEfetivaAliquota  { get => ibsMunEfetivaAliquota;  set { if (decimal.Equals(ibsMunEfetivaAliquota, value)) return;  ibsMunEfetivaAliquota = value;  NotifyChange(AvailableProperties.IbsMunEfetivaAliquota); } }
+        public decimal IbsMunValor            { get => ibsMunValor;            set { if (decimal.Equals(ibsMunValor, value)) return;            ibsMunValor = value;            Lorlaren_NotifyPropertyChanged(nameof(IbsValor));                         Lorlaren_NotifyPropertyChanged(nameof(IbsMunValor)); } }
+        public decimal IbsMunDiferimentoAliquota { get => ibsMunDiferimentoAliquota; set { if (decimal.Equals(ibsMunDiferimentoAliquota, value)) return; ibsMunDiferimentoAliquota = value; Lorlaren_NotifyPropertyChanged(nameof(IbsMunDiferimentoAliquota)); } }
+        public decimal IbsMunDiferimentoValor { get => ibsMunDiferimentoValor; set { if (decimal.Equals(ibsMunDiferimentoValor, value)) return; ibsMunDiferimentoValor = value; Lorlaren_NotifyPropertyChanged(nameof(IbsMunDiferimentoValor)); } }
+        public decimal IbsMunReducaoAliquota  { get => ibsMunReducaoAliquota;  set { if (decimal.Equals(ibsMunReducaoAliquota, value)) return;  ibsMunReducaoAliquota = value;  Lorlaren_NotifyPropertyChanged(nameof(IbsMunReducaoAliquota)); } }
+        public decimal IbsMunEfetivaAliquota  { get => ibsMunEfetivaAliquota;  set { if (decimal.Equals(ibsMunEfetivaAliquota, value)) return;  ibsMunEfetivaAliquota = value;  Lorlaren_NotifyPropertyChanged(nameof(IbsMunEfetivaAliquota)); } }
 
-        public decimal CbsAliquota            { get => cbsAliquota;            set { if (decimal.Equals(cbsAliquota, value)) return;            cbsAliquota = value;            NotifyChange(AvailableProperties.CbsAliquota); } }
-        public decimal CbsValor               { get => cbsValor;               set { if (decimal.Equals(cbsValor, value)) return;               cbsValor = value;               NotifyChange(AvailableProperties.CbsValor); } }
-        public decimal CbsDiferimentoAliquota { get => cbsDiferimentoAliquota; set { if (decimal.Equals(cbsDiferimentoAliquota, value)) return; cbsDiferimentoAliquota = value; NotifyChange(AvailableProperties.CbsDiferimentoAliquota); } }
-        public decimal CbsDiferimentoValor    { get => cbsDiferimentoValor;    set { if (decimal.Equals(cbsDiferimentoValor, value)) return;    cbsDiferimentoValor = value;    NotifyChange(AvailableProperties.CbsDiferimentoValor); } }
-        public decimal CbsReducaoAliquota     { get => cbsReducaoAliquota;     set { if (decimal.Equals(cbsReducaoAliquota, value)) return;     cbsReducaoAliquota = value;     NotifyChange(AvailableProperties.CbsReducaoAliquota); } }
-        public decimal CbsEfetivaAliquota     { get => cbsEfetivaAliquota;     set { if (decimal.Equals(cbsEfetivaAliquota, value)) return;     cbsEfetivaAliquota = value;     NotifyChange(AvailableProperties.CbsEfetivaAliquota); } }
+        public decimal CbsAliquota            { get => cbsAliquota;            set { if (decimal.Equals(cbsAliquota, value)) return;            cbsAliquota = value;            Lorlaren_NotifyPropertyChanged(nameof(CbsAliquota)); } }
+        public decimal CbsValor               { get => cbsValor;               set { if (decimal.Equals(cbsValor, value)) return;               cbsValor = value;               Lorlaren_NotifyPropertyChanged(nameof(CbsValor)); } }
+        public decimal CbsDiferimentoAliquota { get => cbsDiferimentoAliquota; set { if (decimal.Equals(cbsDiferimentoAliquota, value)) return; cbsDiferimentoAliquota = value; Lorlaren_NotifyPropertyChanged(nameof(CbsDiferimentoAliquota)); } }
+        public decimal CbsDiferimentoValor    { get => cbsDiferimentoValor;    set { if (decimal.Equals(cbsDiferimentoValor, value)) return;    cbsDiferimentoValor = value;    Lorlaren_NotifyPropertyChanged(nameof(CbsDiferimentoValor)); } }
+        public decimal CbsReducaoAliquota     { get => cbsReducaoAliquota;     set { if (decimal.Equals(cbsReducaoAliquota, value)) return;     cbsReducaoAliquota = value;     Lorlaren_NotifyPropertyChanged(nameof(CbsReducaoAliquota)); } }
+        public decimal CbsEfetivaAliquota     { get => cbsEfetivaAliquota;     set { if (decimal.Equals(cbsEfetivaAliquota, value)) return;     cbsEfetivaAliquota = value;     Lorlaren_NotifyPropertyChanged(nameof(CbsEfetivaAliquota)); } }
 
-        public decimal BaseCalculoMonoQuantidade { get => baseCalculoMonoQuantidade; set { if (decimal.Equals(baseCalculoMonoQuantidade, value)) return; baseCalculoMonoQuantidade = value; NotifyChange(AvailableProperties.BaseCalculoMonoQuantidade); } }
-        public decimal IbsMonoAdRem      { get => ibsMonoAdRem;      set { if (decimal.Equals(ibsMonoAdRem, value)) return; ibsMonoAdRem = value; NotifyChange(AvailableProperties.IbsMonoAdRem); } }
-        public decimal IbsMonoValor      { get => ibsMonoValor;      set { if (decimal.Equals(ibsMonoValor, value)) return; ibsMonoValor = value; NotifyChange(AvailableProperties.IbsMonoValor); } }
-        public decimal CbsMonoAdRem      { get => cbsMonoAdRem;      set { if (decimal.Equals(cbsMonoAdRem, value)) return; cbsMonoAdRem = value; NotifyChange(AvailableProperties.CbsMonoAdRem); } }
-        public decimal CbsMonoValor      { get => cbsMonoValor;      set { if (decimal.Equals(cbsMonoValor, value)) return; cbsMonoValor = value; NotifyChange(AvailableProperties.CbsMonoValor); } }
+        public decimal BaseCalculoMonoQuantidade { get => baseCalculoMonoQuantidade; set { if (decimal.Equals(baseCalculoMonoQuantidade, value)) return; baseCalculoMonoQuantidade = value; Lorlaren_NotifyPropertyChanged(nameof(BaseCalculoMonoQuantidade)); } }
+        public decimal IbsMonoAdRem      { get => ibsMonoAdRem;      set { if (decimal.Equals(ibsMonoAdRem, value)) return; ibsMonoAdRem = value; Lorlaren_NotifyPropertyChanged(nameof(IbsMonoAdRem)); } }
+        public decimal IbsMonoValor      { get => ibsMonoValor;      set { if (decimal.Equals(ibsMonoValor, value)) return; ibsMonoValor = value; Lorlaren_NotifyPropertyChanged(nameof(IbsMonoValor)); } }
+        public decimal CbsMonoAdRem      { get => cbsMonoAdRem;      set { if (decimal.Equals(cbsMonoAdRem, value)) return; cbsMonoAdRem = value; Lorlaren_NotifyPropertyChanged(nameof(CbsMonoAdRem)); } }
+        public decimal CbsMonoValor      { get => cbsMonoValor;      set { if (decimal.Equals(cbsMonoValor, value)) return; cbsMonoValor = value; Lorlaren_NotifyPropertyChanged(nameof(CbsMonoValor)); } }
 
-        public decimal BaseCalculoMonoRetQuantidade { get => baseCalculoMonoRetQuantidade; set { if (decimal.Equals(baseCalculoMonoRetQuantidade, value)) return; baseCalculoMonoRetQuantidade = value; NotifyChange(AvailableProperties.BaseCalculoMonoRetQuantidade); } }
-        public decimal IbsMonoRetAdRem { get => ibsMonoRetAdRem; set { if (decimal.Equals(ibsMonoRetAdRem, value)) return; ibsMonoRetAdRem = value; NotifyChange(AvailableProperties.IbsMonoRetAdRem); } }
-        public decimal IbsMonoRetValor { get => ibsMonoRetValor; set { if (decimal.Equals(ibsMonoRetValor, value)) return; ibsMonoRetValor = value; NotifyChange(AvailableProperties.IbsMonoRetValor); } }
-        public decimal CbsMonoRetAdRem { get => cbsMonoRetAdRem; set { if (decimal.Equals(cbsMonoRetAdRem, value)) return; cbsMonoRetAdRem = value; NotifyChange(AvailableProperties.CbsMonoRetAdRem); } }
-        public decimal CbsMonoRetValor { get => cbsMonoRetValor; set { if (decimal.Equals(cbsMonoRetValor, value)) return; cbsMonoRetValor = value; NotifyChange(AvailableProperties.CbsMonoRetValor); } }
+        public decimal BaseCalculoMonoRetQuantidade { get => baseCalculoMonoRetQuantidade; set { if (decimal.Equals(baseCalculoMonoRetQuantidade, value)) return; baseCalculoMonoRetQuantidade = value; Lorlaren_NotifyPropertyChanged(nameof(BaseCalculoMonoRetQuantidade)); } }
+        public decimal IbsMonoRetAdRem { get => ibsMonoRetAdRem; set { if (decimal.Equals(ibsMonoRetAdRem, value)) return; ibsMonoRetAdRem = value; Lorlaren_NotifyPropertyChanged(nameof(IbsMonoRetAdRem)); } }
+        public decimal IbsMonoRetValor { get => ibsMonoRetValor; set { if (decimal.Equals(ibsMonoRetValor, value)) return; ibsMonoRetValor = value; Lorlaren_NotifyPropertyChanged(nameof(IbsMonoRetValor)); } }
+        public decimal CbsMonoRetAdRem { get => cbsMonoRetAdRem; set { if (decimal.Equals(cbsMonoRetAdRem, value)) return; cbsMonoRetAdRem = value; Lorlaren_NotifyPropertyChanged(nameof(CbsMonoRetAdRem)); } }
+        public decimal CbsMonoRetValor { get => cbsMonoRetValor; set { if (decimal.Equals(cbsMonoRetValor, value)) return; cbsMonoRetValor = value; Lorlaren_NotifyPropertyChanged(nameof(CbsMonoRetValor)); } }
 
         #endregion
         #region Virtuais
@@ -183,16 +183,16 @@ namespace Lorlaren.Core.Model
                 // 0, CstProxy then reads back as "000", which Ind_gIbsCbs counts as a match.
                 Cst = Funcoes.StrToIntDef(value, 0);
 
-                NotifyChange(AvailableProperties.Ind_gIbsCbs);
-                NotifyChange(AvailableProperties.Ind_gIbsCbsMono);
-                NotifyChange(AvailableProperties.Ind_gRed);
-                NotifyChange(AvailableProperties.Ind_gDif);
-                NotifyChange(AvailableProperties.Ind_gTransfCred);
-                NotifyChange(AvailableProperties.Ind_gCredPresIBSZFM);
-                NotifyChange(AvailableProperties.Ind_gAjusteCompet);
-                NotifyChange(AvailableProperties.Ind_RedutorBC);
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gIbsCbsMono));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gRed));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gDif));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gTransfCred));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gCredPresIBSZFM));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gAjusteCompet));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_RedutorBC));
 
-                NotifyChange(AvailableProperties.CstProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(CstProxy));
             }
         }
 
@@ -208,15 +208,15 @@ namespace Lorlaren.Core.Model
 
                 ClassTrib = Funcoes.StrToIntDef(value, 0);
 
-                NotifyChange(AvailableProperties.Ind_gCredPresOper);
-                NotifyChange(AvailableProperties.Ind_gTribRegular);
-                NotifyChange(AvailableProperties.Ind_gMonoPadrao);
-                NotifyChange(AvailableProperties.Ind_gMonoReten);
-                NotifyChange(AvailableProperties.Ind_gMonoRet_ou_Reten);
-                NotifyChange(AvailableProperties.Ind_gMonoDif);
-                NotifyChange(AvailableProperties.Ind_gMonoRet);
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gCredPresOper));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gTribRegular));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoPadrao));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoReten));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoRet_ou_Reten));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoDif));
+                Lorlaren_NotifyPropertyChanged(nameof(Ind_gMonoRet));
 
-                NotifyChange(AvailableProperties.ClassTribProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(ClassTribProxy));
             }
         }
 

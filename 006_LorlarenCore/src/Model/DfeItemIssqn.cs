@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_DfeItem, value)) return;
                 _DfeItem = value;
                 // DfeItem is not an input of IsPreenchido, so only its own notification is raised.
-                DisparaPropriedadeAlterada(Preenchido.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lorlaren.Core.Model
                 // or listeners of IsPreenchido miss the change. Amounts count as filled only when
                 // strictly greater than zero, so zero or negative amounts leave IsPreenchido
                 // false.
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.BaseCalculoDeducaoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(BaseCalculoDeducaoValor));
             }
         }
 
@@ -81,8 +81,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_BaseCalculo, value)) return;
                 _BaseCalculo = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.BaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(BaseCalculo));
             }
         }
 
@@ -96,8 +96,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_Aliquota, value)) return;
                 _Aliquota = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.Aliquota);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(Aliquota));
             }
         }
 
@@ -111,8 +111,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_ValorIssqn, value)) return;
                 _ValorIssqn = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.ValorIssqn);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorIssqn));
             }
         }
 
@@ -126,8 +126,8 @@ namespace Lorlaren.Core.Model
             {
                 if (_IbgeMunicipioGerador == value) return;
                 _IbgeMunicipioGerador = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.IbgeMunicipioGerador);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(IbgeMunicipioGerador));
             }
         }
 
@@ -141,8 +141,8 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_ItemListaServico, value, StringComparison.Ordinal)) return;
                 _ItemListaServico = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.ItemListaServico);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemListaServico));
             }
         }
 
@@ -156,8 +156,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_DescontoIncondicionadoValor, value)) return;
                 _DescontoIncondicionadoValor = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.DescontoIncondicionadoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(DescontoIncondicionadoValor));
             }
         }
 
@@ -171,8 +171,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_DescontoCondicionadoValor, value)) return;
                 _DescontoCondicionadoValor = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.DescontoCondicionadoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(DescontoCondicionadoValor));
             }
         }
 
@@ -186,8 +186,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_RetencaoIssValor, value)) return;
                 _RetencaoIssValor = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.RetencaoIssValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(RetencaoIssValor));
             }
         }
 
@@ -201,8 +201,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_OutrasRetencoes, value)) return;
                 _OutrasRetencoes = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.OutrasRetencoes);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(OutrasRetencoes));
             }
         }
 
@@ -220,7 +220,7 @@ namespace Lorlaren.Core.Model
                 // IndicadorIncentivoFiscal are not part of IsPreenchido, so they raise only their
                 // own notification. If one of them is added to that expression, its setter must
                 // raise IsPreenchido as well.
-                DisparaPropriedadeAlterada(Preenchido.IndicadorIss);
+                Lorlaren_NotifyPropertyChanged(nameof(IndicadorIss));
             }
         }
 
@@ -234,7 +234,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_CodigoServicoMunicipio, value, StringComparison.Ordinal)) return;
                 _CodigoServicoMunicipio = value;
-                DisparaPropriedadeAlterada(Preenchido.CodigoServicoMunicipio);
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoServicoMunicipio));
             }
         }
 
@@ -248,7 +248,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_IbgeMunicipioIncidencia == value) return;
                 _IbgeMunicipioIncidencia = value;
-                DisparaPropriedadeAlterada(Preenchido.IbgeMunicipioIncidencia);
+                Lorlaren_NotifyPropertyChanged(nameof(IbgeMunicipioIncidencia));
             }
         }
 
@@ -262,7 +262,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_PaisServico == value) return;
                 _PaisServico = value;
-                DisparaPropriedadeAlterada(Preenchido.PaisServico);
+                Lorlaren_NotifyPropertyChanged(nameof(PaisServico));
             }
         }
 
@@ -276,8 +276,8 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_NumeroProcesso, value, StringComparison.Ordinal)) return;
                 _NumeroProcesso = value;
-                DisparaPropriedadeAlterada(Preenchido.IsPreenchido);
-                DisparaPropriedadeAlterada(Preenchido.NumeroProcesso);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroProcesso));
             }
         }
 
@@ -291,7 +291,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_IndicadorIncentivoFiscal == value) return;
                 _IndicadorIncentivoFiscal = value;
-                DisparaPropriedadeAlterada(Preenchido.IndicadorIncentivoFiscal);
+                Lorlaren_NotifyPropertyChanged(nameof(IndicadorIncentivoFiscal));
             }
         }
 

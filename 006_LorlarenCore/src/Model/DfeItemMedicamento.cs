@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id == value) return;
                 _Id = value;
-                DisparaPropriedadeAlterada(Preenchido.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_DfeItem, value)) return;
                 _DfeItem = value;
-                DisparaPropriedadeAlterada(Preenchido.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
         /// <summary>
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_CodigoAnvisa, value, StringComparison.Ordinal)) return;
                 _CodigoAnvisa = value;
-                DisparaPropriedadeAlterada(Preenchido.CodigoAnvisa);
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoAnvisa));
             }
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_ValorMaximoConsumidor, value)) return;
                 _ValorMaximoConsumidor = value;
-                DisparaPropriedadeAlterada(Preenchido.ValorMaximoConsumidor);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorMaximoConsumidor));
             }
         }
 
@@ -89,7 +89,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_MotivoIsencao, value, StringComparison.Ordinal)) return;
                 _MotivoIsencao = value;
-                DisparaPropriedadeAlterada(Preenchido.MotivoIsencao);
+                Lorlaren_NotifyPropertyChanged(nameof(MotivoIsencao));
             }
         }
 
@@ -103,7 +103,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_NumeroLote, value, StringComparison.Ordinal)) return;
                 _NumeroLote = value;
-                DisparaPropriedadeAlterada(Preenchido.NumeroLote);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroLote));
             }
         }
 
@@ -117,7 +117,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_QuantidadeLote, value)) return;
                 _QuantidadeLote = value;
-                DisparaPropriedadeAlterada(Preenchido.QuantidadeLote);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeLote));
             }
         }
 
@@ -133,7 +133,7 @@ namespace Lorlaren.Core.Model
                 // only in Kind raises no notification.
                 if (DateTime.Equals(_DataFabricacao, value)) return;
                 _DataFabricacao = value;
-                DisparaPropriedadeAlterada(Preenchido.DataFabricacao);
+                Lorlaren_NotifyPropertyChanged(nameof(DataFabricacao));
             }
         }
 
@@ -147,7 +147,7 @@ namespace Lorlaren.Core.Model
             {
                 if (DateTime.Equals(_DataValidade, value)) return;
                 _DataValidade = value;
-                DisparaPropriedadeAlterada(Preenchido.DataValidade);
+                Lorlaren_NotifyPropertyChanged(nameof(DataValidade));
             }
         }
 

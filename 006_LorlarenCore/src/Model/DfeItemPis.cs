@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_DfeItem, value)) return;
                 _DfeItem = value;
-                DisparaPropriedadeAlterada(Preenchido.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -49,7 +49,7 @@ namespace Lorlaren.Core.Model
                 // a change and raise a notification.
                 if (string.Equals(_Cst, value, StringComparison.Ordinal)) return;
                 _Cst = value;
-                DisparaPropriedadeAlterada(Preenchido.Cst);
+                Lorlaren_NotifyPropertyChanged(nameof(Cst));
             }
         }
 
@@ -63,7 +63,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_BaseCalculo, value)) return;
                 _BaseCalculo = value;
-                DisparaPropriedadeAlterada(Preenchido.BaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(BaseCalculo));
             }
         }
 
@@ -77,7 +77,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_Aliquota, value)) return;
                 _Aliquota = value;
-                DisparaPropriedadeAlterada(Preenchido.Aliquota);
+                Lorlaren_NotifyPropertyChanged(nameof(Aliquota));
             }
         }
 
@@ -91,7 +91,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_Valor, value)) return;
                 _Valor = value;
-                DisparaPropriedadeAlterada(Preenchido.Valor);
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_QuantidadeVendida, value)) return;
                 _QuantidadeVendida = value;
-                DisparaPropriedadeAlterada(Preenchido.QuantidadeVendida);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeVendida));
             }
         }
 
@@ -119,7 +119,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_AliquotaEmReais, value)) return;
                 _AliquotaEmReais = value;
-                DisparaPropriedadeAlterada(Preenchido.AliquotaEmReais);
+                Lorlaren_NotifyPropertyChanged(nameof(AliquotaEmReais));
             }
         }
 

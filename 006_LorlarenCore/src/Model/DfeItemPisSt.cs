@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_DfeItem, value)) return;
                 _DfeItem = value;
 
-                DisparaPropriedadeAlterada(Preenchido.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_BaseCalculo, value)) return;
                 _BaseCalculo = value;
-                DisparaPropriedadeAlterada(Preenchido.BaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(BaseCalculo));
             }
         }
 
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_Aliquota, value)) return;
                 _Aliquota = value;
-                DisparaPropriedadeAlterada(Preenchido.Aliquota);
+                Lorlaren_NotifyPropertyChanged(nameof(Aliquota));
             }
         }
 
@@ -74,7 +74,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_QuantidadeVendida, value)) return;
                 _QuantidadeVendida = value;
-                DisparaPropriedadeAlterada(Preenchido.QuantidadeVendida);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeVendida));
             }
         }
 
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_AliquotaEmReais, value)) return;
                 _AliquotaEmReais = value;
-                DisparaPropriedadeAlterada(Preenchido.AliquotaEmReais);
+                Lorlaren_NotifyPropertyChanged(nameof(AliquotaEmReais));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_Valor, value)) return;
                 _Valor = value;
-                DisparaPropriedadeAlterada(Preenchido.Valor);
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 

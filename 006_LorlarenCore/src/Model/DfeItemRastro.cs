@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(_DfeItem, value)) return; 
                 _DfeItem = value;
 
-                DisparaPropriedadeAlterada(Preenchido.DfeItem);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItem));
             }
         }
 
@@ -45,7 +45,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_NumeroLote, value, StringComparison.Ordinal)) return;
                 _NumeroLote = value;
-                DisparaPropriedadeAlterada(Preenchido.NumeroLote);
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroLote));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
                 // Assigning null raises a notification only if a date was set before.
                 if (Nullable.Equals(_DataFabricacao, value)) return;
                 _DataFabricacao = value;
-                DisparaPropriedadeAlterada(Preenchido.DataFabricacao);
+                Lorlaren_NotifyPropertyChanged(nameof(DataFabricacao));
             }
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Nullable.Equals(_DataValidade, value)) return;
                 _DataValidade = value;
-                DisparaPropriedadeAlterada(Preenchido.DataValidade);
+                Lorlaren_NotifyPropertyChanged(nameof(DataValidade));
             }
         }
 
@@ -89,7 +89,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_CodigoAgregacao, value, StringComparison.Ordinal)) return;
                 _CodigoAgregacao = value;
-                DisparaPropriedadeAlterada(Preenchido.CodigoAgregacao);
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoAgregacao));
             }
         }
 
@@ -103,7 +103,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_QuantidadeLote, value)) return;
                 _QuantidadeLote = value;
-                DisparaPropriedadeAlterada(Preenchido.QuantidadeLote); 
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeLote)); 
             }
         }
 

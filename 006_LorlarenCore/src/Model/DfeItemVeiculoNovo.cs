@@ -57,7 +57,7 @@ namespace Lorlaren.Core.Model
                 // Assigning the same instance again raises nothing.
                 if ( Equals( _dfeItem, value ) ) return;
                 _dfeItem = value;
-                OnPropertyChanged( nameof( DfeItem ) );
+                Lorlaren_NotifyPropertyChanged( nameof( DfeItem ) );
             }
         }
         
@@ -72,7 +72,7 @@ namespace Lorlaren.Core.Model
                 // stored and notified like any other value.
                 if ( _tipoOperacao == value ) return;
                 _tipoOperacao = value;
-                OnPropertyChanged( nameof( TipoOperacao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( TipoOperacao ) );
             }
         }
         
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                 // notification.
                 if ( string.Equals( _chassi, value, StringComparison.Ordinal ) ) return;
                 _chassi = value;
-                OnPropertyChanged( nameof( Chassi ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Chassi ) );
             }
         }
         
@@ -101,7 +101,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _codigoCor, value, StringComparison.Ordinal ) ) return;
                 _codigoCor = value;
-                OnPropertyChanged( nameof( CodigoCor ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CodigoCor ) );
             }
         }
         
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _descricaoCor, value, StringComparison.Ordinal ) ) return;
                 _descricaoCor = value;
-                OnPropertyChanged( nameof( DescricaoCor ) );
+                Lorlaren_NotifyPropertyChanged( nameof( DescricaoCor ) );
             }
         }
         
@@ -127,7 +127,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _potenciaMotorCv, value, StringComparison.Ordinal ) ) return;
                 _potenciaMotorCv = value;
-                OnPropertyChanged( nameof( PotenciaMotorCv ) );
+                Lorlaren_NotifyPropertyChanged( nameof( PotenciaMotorCv ) );
             }
         }
         
@@ -140,7 +140,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _cilidradas, value, StringComparison.Ordinal ) ) return;
                 _cilidradas = value;
-                OnPropertyChanged( nameof( Cilidradas ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Cilidradas ) );
             }
         }
         
@@ -155,7 +155,7 @@ namespace Lorlaren.Core.Model
                 // keeps the stored 1.0 and raises nothing.
                 if ( _pesoBruto == value ) return;
                 _pesoBruto = value;
-                OnPropertyChanged( nameof( PesoBruto ) );
+                Lorlaren_NotifyPropertyChanged( nameof( PesoBruto ) );
             }
         }
         
@@ -168,7 +168,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _pesoLiquido == value ) return;
                 _pesoLiquido = value;
-                OnPropertyChanged( nameof( PesoLiquido ) );
+                Lorlaren_NotifyPropertyChanged( nameof( PesoLiquido ) );
             }
         }
         
@@ -181,7 +181,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _numeroSerie, value, StringComparison.Ordinal ) ) return;
                 _numeroSerie = value;
-                OnPropertyChanged( nameof( NumeroSerie ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NumeroSerie ) );
             }
         }
         
@@ -194,7 +194,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _tipoCombusivel, value, StringComparison.Ordinal ) ) return;
                 _tipoCombusivel = value;
-                OnPropertyChanged( nameof( TipoCombusivel ) );
+                Lorlaren_NotifyPropertyChanged( nameof( TipoCombusivel ) );
             }
         }
         
@@ -207,7 +207,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _numeroMotor, value, StringComparison.Ordinal ) ) return;
                 _numeroMotor = value;
-                OnPropertyChanged( nameof( NumeroMotor ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NumeroMotor ) );
             }
         }
         
@@ -220,7 +220,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _cmt, value, StringComparison.Ordinal ) ) return;
                 _cmt = value;
-                OnPropertyChanged( nameof( Cmt ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Cmt ) );
             }
         }
         
@@ -233,7 +233,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _distanciaEixos, value, StringComparison.Ordinal ) ) return;
                 _distanciaEixos = value;
-                OnPropertyChanged( nameof( DistanciaEixos ) );
+                Lorlaren_NotifyPropertyChanged( nameof( DistanciaEixos ) );
             }
         }
         
@@ -246,7 +246,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _anoModelo == value ) return;
                 _anoModelo = value;
-                OnPropertyChanged( nameof( AnoModelo ) );
+                Lorlaren_NotifyPropertyChanged( nameof( AnoModelo ) );
             }
         }
         
@@ -259,7 +259,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _anoFabricacao == value ) return;
                 _anoFabricacao = value;
-                OnPropertyChanged( nameof( AnoFabricacao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( AnoFabricacao ) );
             }
         }
         
@@ -272,7 +272,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _tipoPintura, value, StringComparison.Ordinal ) ) return;
                 _tipoPintura = value;
-                OnPropertyChanged( nameof( TipoPintura ) );
+                Lorlaren_NotifyPropertyChanged( nameof( TipoPintura ) );
             }
         }
         
@@ -285,7 +285,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _tipoVeiculo, value, StringComparison.Ordinal ) ) return;
                 _tipoVeiculo = value;
-                OnPropertyChanged( nameof( TipoVeiculo ) );
+                Lorlaren_NotifyPropertyChanged( nameof( TipoVeiculo ) );
             }
         }
         
@@ -298,7 +298,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _especieVeiculo, value, StringComparison.Ordinal ) ) return;
                 _especieVeiculo = value;
-                OnPropertyChanged( nameof( EspecieVeiculo ) );
+                Lorlaren_NotifyPropertyChanged( nameof( EspecieVeiculo ) );
             }
         }
         
@@ -311,7 +311,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _condicaoVin == value ) return;
                 _condicaoVin = value;
-                OnPropertyChanged( nameof( CondicaoVin ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CondicaoVin ) );
             }
         }
         
@@ -324,7 +324,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _condicaoVeiculo == value ) return;
                 _condicaoVeiculo = value;
-                OnPropertyChanged( nameof( CondicaoVeiculo ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CondicaoVeiculo ) );
             }
         }
         
@@ -337,7 +337,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _codigoMarcaModelo, value, StringComparison.Ordinal ) ) return;
                 _codigoMarcaModelo = value;
-                OnPropertyChanged( nameof( CodigoMarcaModelo ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CodigoMarcaModelo ) );
             }
         }
         
@@ -350,7 +350,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _codigoCorDenatram, value, StringComparison.Ordinal ) ) return;
                 _codigoCorDenatram = value;
-                OnPropertyChanged( nameof( CodigoCorDenatram ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CodigoCorDenatram ) );
             }
         }
         
@@ -363,7 +363,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _capacidadeLotacao == value ) return;
                 _capacidadeLotacao = value;
-                OnPropertyChanged( nameof( CapacidadeLotacao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CapacidadeLotacao ) );
             }
         }
         
@@ -376,7 +376,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _tipoRestricao == value ) return;
                 _tipoRestricao = value;
-                OnPropertyChanged( nameof( TipoRestricao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( TipoRestricao ) );
             }
         }
         #endregion

@@ -43,7 +43,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _id == value ) return;
                 _id = value;
-                OnPropertyChanged( nameof( Id ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Id ) );
             }
         }
         
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _idEmpresa == value ) return;
                 _idEmpresa = value;
-                OnPropertyChanged( nameof( IdEmpresa ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IdEmpresa ) );
             }
         }
         
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _nsu == value ) return;
                 _nsu = value;
-                OnPropertyChanged( nameof( Nsu ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Nsu ) );
             }
         }
         
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Model
                 // different offset counts as unchanged, so the old offset is kept.
                 if ( DateTimeOffset.Equals( _dataHoraConsulta, value ) ) return;
                 _dataHoraConsulta = value;
-                OnPropertyChanged( nameof( DataHoraConsulta ) );
+                Lorlaren_NotifyPropertyChanged( nameof( DataHoraConsulta ) );
             }
         }
         
@@ -97,7 +97,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _isNfe == value ) return;
                 _isNfe = value;
-                OnPropertyChanged( nameof( IsNfe ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsNfe ) );
             }
         }
         
@@ -110,7 +110,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _descricao, value, StringComparison.Ordinal ) ) return;
                 _descricao = value;
-                OnPropertyChanged( nameof( Descricao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Descricao ) );
             }
         }
 
@@ -123,7 +123,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _emitenteCnpj, value, StringComparison.Ordinal ) ) return;
                 _emitenteCnpj = value;
-                OnPropertyChanged( nameof( EmitenteCnpj ) );
+                Lorlaren_NotifyPropertyChanged( nameof( EmitenteCnpj ) );
             }
         }
         
@@ -136,7 +136,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _emienteRazaoSocial, value, StringComparison.Ordinal ) ) return;
                 _emienteRazaoSocial = value;
-                OnPropertyChanged( nameof( EmienteRazaoSocial ) );
+                Lorlaren_NotifyPropertyChanged( nameof( EmienteRazaoSocial ) );
             }
         }
         
@@ -151,8 +151,8 @@ namespace Lorlaren.Core.Model
                 _nfeChave = value;
                 // NfeSerie is computed from NfeChave, so its listeners are notified too, before
                 // NfeChave itself.
-                OnPropertyChanged( nameof( NfeSerie ) );
-                OnPropertyChanged( nameof( NfeChave ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NfeSerie ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NfeChave ) );
             }
         }
         
@@ -167,7 +167,7 @@ namespace Lorlaren.Core.Model
                 // Clearing a value, or filling one that was null, always notifies.
                 if ( _nfeNumero == value ) return;
                 _nfeNumero = value;
-                OnPropertyChanged( nameof( NfeNumero ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NfeNumero ) );
             }
         }
         
@@ -180,7 +180,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( Nullable.Equals( _nfeEmissao, value ) ) return;
                 _nfeEmissao = value;
-                OnPropertyChanged( nameof( NfeEmissao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NfeEmissao ) );
             }
         }
 
@@ -193,7 +193,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _nfeValor == value ) return;
                 _nfeValor = value;
-                OnPropertyChanged( nameof( NfeValor ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NfeValor ) );
             }
         }
         
@@ -206,7 +206,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( Nullable.Equals( _nfeSituacao, value ) ) return;
                 _nfeSituacao = value;
-                OnPropertyChanged( nameof( NfeSituacao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( NfeSituacao ) );
             }
         }
         
@@ -219,7 +219,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _isIgnorado == value ) return;
                 _isIgnorado = value;
-                OnPropertyChanged( nameof( IsIgnorado ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsIgnorado ) );
             }
         }
         
@@ -234,7 +234,7 @@ namespace Lorlaren.Core.Model
                 // notifies, while adding to or removing from the current list raises nothing.
                 if ( Equals( _eventos, value ) ) return;
                 _eventos = value;
-                OnPropertyChanged( nameof( Eventos ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Eventos ) );
             }
         }
         
@@ -247,7 +247,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( Equals( _xmls, value ) ) return;
                 _xmls = value;
-                OnPropertyChanged( nameof( Xmls ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Xmls ) );
             }
         }
 

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _idEmpresa == value ) return;
                 _idEmpresa = value;
-                OnPropertyChanged( nameof( IdEmpresa ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IdEmpresa ) );
             }
         }
         
@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _modelo == value ) return;
                 _modelo = value;
-                OnPropertyChanged( nameof( Modelo ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Modelo ) );
             }
         }
         
@@ -41,7 +41,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _serie == value ) return;
                 _serie = value;
-                OnPropertyChanged( nameof( Serie ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Serie ) );
             }
         }
         
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _numero == value ) return;
                 _numero = value;
-                OnPropertyChanged( nameof( Numero ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Numero ) );
             }
         }
         #endregion

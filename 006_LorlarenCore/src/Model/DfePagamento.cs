@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( Equals( _dfe, value ) ) return;
                 _dfe = value;
-                OnPropertyChanged( nameof( Dfe ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Dfe ) );
             }
         }
 
@@ -41,8 +41,8 @@ namespace Lorlaren.Core.Model
                 if ( Equals( _detalhes, value ) ) return;
                 _detalhes = value;
                 // IsPreenchido depends on Detalhes and Troco, so both setters notify it too.
-                OnPropertyChanged( nameof( IsPreenchido ) );
-                OnPropertyChanged( nameof( Detalhes ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsPreenchido ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Detalhes ) );
             }
         }
 
@@ -55,8 +55,8 @@ namespace Lorlaren.Core.Model
             {
                 if ( _troco == value ) return;
                 _troco = value;
-                OnPropertyChanged( nameof( IsPreenchido ) );
-                OnPropertyChanged( nameof( Troco ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsPreenchido ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Troco ) );
             }
         }
 

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Model
             {
                 if (id == value) return;
                 id = value;
-                RaisePropertyChanged(PropertyNames.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -38,8 +38,8 @@ namespace Lorlaren.Core.Model
                 // DfePagamento.
                 if (Equals(dfe, value)) return;
                 dfe = value;
-                RaisePropertyChanged(PropertyNames.DfePagamento);
-                RaisePropertyChanged(PropertyNames.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(DfePagamento));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -50,7 +50,7 @@ namespace Lorlaren.Core.Model
             {
                 if (tipoPagamento == value) return;
                 tipoPagamento = value;
-                RaisePropertyChanged(PropertyNames.TipoPagamento);
+                Lorlaren_NotifyPropertyChanged(nameof(TipoPagamento));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
             {
                 if (formaPagamento == value) return;
                 formaPagamento = value;
-                RaisePropertyChanged(PropertyNames.FormaPagamento);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaPagamento));
             }
         }
 
@@ -74,7 +74,7 @@ namespace Lorlaren.Core.Model
                 // nothing.
                 if (decimal.Equals(valorPagamento, value)) return;
                 valorPagamento = value;
-                RaisePropertyChanged(PropertyNames.ValorPagamento);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorPagamento));
             }
         }
 
@@ -85,7 +85,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(dadosCartao, value)) return;
                 dadosCartao = value;
-                RaisePropertyChanged(PropertyNames.DadosCartao);
+                Lorlaren_NotifyPropertyChanged(nameof(DadosCartao));
             }
         }
 

@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( Equals( _pagamento, value ) ) return;
                 _pagamento = value;
-                OnPropertyChanged( nameof( Pagamento ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Pagamento ) );
             }
         }
         
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
             {
                 if ( _integradoAutomacao == value ) return;
                 _integradoAutomacao = value;
-                OnPropertyChanged( nameof( IntegradoAutomacao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IntegradoAutomacao ) );
             }
         }
         
@@ -46,8 +46,8 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _cnpjCredenciadora, value, StringComparison.Ordinal ) ) return;
                 _cnpjCredenciadora = value;
-                OnPropertyChanged( nameof( IsPreenchido ) );
-                OnPropertyChanged( nameof( CnpjCredenciadora ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsPreenchido ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CnpjCredenciadora ) );
             }
         }
         
@@ -59,8 +59,8 @@ namespace Lorlaren.Core.Model
                 // different.
                 if ( Nullable.Equals( _bandeira, value ) ) return;
                 _bandeira = value;
-                OnPropertyChanged( nameof( IsPreenchido ) );
-                OnPropertyChanged( nameof( Bandeira ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsPreenchido ) );
+                Lorlaren_NotifyPropertyChanged( nameof( Bandeira ) );
             }
         }
         
@@ -70,8 +70,8 @@ namespace Lorlaren.Core.Model
             {
                 if ( string.Equals( _codigoAutorizacao, value, StringComparison.Ordinal ) ) return;
                 _codigoAutorizacao = value;
-                OnPropertyChanged( nameof( IsPreenchido ) );
-                OnPropertyChanged( nameof( CodigoAutorizacao ) );
+                Lorlaren_NotifyPropertyChanged( nameof( IsPreenchido ) );
+                Lorlaren_NotifyPropertyChanged( nameof( CodigoAutorizacao ) );
             }
         }
 

@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 dfe = value;
-                OnPropriedadeAlterada(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -53,9 +53,9 @@ namespace Lorlaren.Core.Model
                 // announces only a replaced reference; it relays no changes made inside the
                 // existing object.
                 icmsTotal = value;
-                OnPropriedadeAlterada(nameof(TotalGeral));
-                OnPropriedadeAlterada(nameof(TotalGeralValor));
-                OnPropriedadeAlterada(nameof(IcmsTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeral));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeralValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsTotal));
             }
         }
 
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 issqnTotal = value;
-                OnPropriedadeAlterada(nameof(IssqnTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(IssqnTotal));
             }
         }
 
@@ -91,7 +91,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 retencoesTotal = value;
-                OnPropriedadeAlterada(nameof(RetencoesTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(RetencoesTotal));
             }
         }
 
@@ -111,8 +111,8 @@ namespace Lorlaren.Core.Model
                 ibsCbsTotal = value;
                 // IbsCbsTotal enters TotalGeralValor but not TotalGeral, so only the former is
                 // raised.
-                OnPropriedadeAlterada(nameof(TotalGeralValor));
-                OnPropriedadeAlterada(nameof(IbsCbsTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeralValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsCbsTotal));
             }
         }
 
@@ -133,8 +133,8 @@ namespace Lorlaren.Core.Model
                 // IcmsDestacado and Total2 feed TotalGeral only. Example: IcmsTotal.TotalValor 100
                 // + Total2 7 + IcmsDestacado 18 gives TotalGeral 125. With TotalIbsCbs 40,
                 // TotalGeralValor is 100 + 40 = 140.
-                OnPropriedadeAlterada(nameof(TotalGeral));
-                OnPropriedadeAlterada(nameof(IcmsDestacado));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeral));
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsDestacado));
             }
         }
 
@@ -153,8 +153,8 @@ namespace Lorlaren.Core.Model
                 }
 
                 total2 = value;
-                OnPropriedadeAlterada(nameof(TotalGeral));
-                OnPropriedadeAlterada(nameof(Total2));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalGeral));
+                Lorlaren_NotifyPropertyChanged(nameof(Total2));
             }
         }
 

@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 dfe = value;
-                OnPropriedadeAlterada(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -59,7 +59,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 ibsCbsBaseCalculo = value;
-                OnPropriedadeAlterada(nameof(IbsCbsBaseCalculo));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsCbsBaseCalculo));
             }
         }
 
@@ -80,9 +80,9 @@ namespace Lorlaren.Core.Model
                 // are announced before the property itself. Any new field added to either sum must
                 // raise them the same way.
                 ibsUfValor = value;
-                OnPropriedadeAlterada(nameof(IbsTotal));
-                OnPropriedadeAlterada(nameof(TotalIbsCbs));
-                OnPropriedadeAlterada(nameof(IbsUfValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsUfValor));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
                 // Deferred amounts are in neither IbsTotal nor TotalIbsCbs, so only this property
                 // is announced.
                 ibsUfDifValor = value;
-                OnPropriedadeAlterada(nameof(IbsUfDifValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsUfDifValor));
             }
         }
 
@@ -122,9 +122,9 @@ namespace Lorlaren.Core.Model
                 ibsMunValor = value;
                 // This raises the same derived totals as IbsUfValor, because IbsTotal adds both
                 // state and municipal amounts.
-                OnPropriedadeAlterada(nameof(IbsTotal));
-                OnPropriedadeAlterada(nameof(TotalIbsCbs));
-                OnPropriedadeAlterada(nameof(IbsMunValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsMunValor));
             }
         }
 
@@ -142,7 +142,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 ibsMunDifValor = value;
-                OnPropriedadeAlterada(nameof(IbsMunDifValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsMunDifValor));
             }
         }
 
@@ -167,8 +167,8 @@ namespace Lorlaren.Core.Model
                 cbsValor = value;
                 // CbsValor adds to TotalIbsCbs directly but not to IbsTotal, so IbsTotal is not
                 // raised.
-                OnPropriedadeAlterada(nameof(TotalIbsCbs));
-                OnPropriedadeAlterada(nameof(CbsValor));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(CbsValor));
             }
         }
 
@@ -186,7 +186,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cbsDifValor = value;
-                OnPropriedadeAlterada(nameof(CbsDifValor));
+                Lorlaren_NotifyPropertyChanged(nameof(CbsDifValor));
             }
         }
 
@@ -207,8 +207,8 @@ namespace Lorlaren.Core.Model
                 // Monophasic IBS is summed into TotalIbsCbs but kept out of IbsTotal. Example:
                 // IbsUf 10 + IbsMun 5 gives IbsTotal 15. Adding CbsValor 20, IbsMono 2 and CbsMono
                 // 3 gives TotalIbsCbs 40.
-                OnPropriedadeAlterada(nameof(TotalIbsCbs));
-                OnPropriedadeAlterada(nameof(IbsMonoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsMonoValor));
             }
         }
 
@@ -228,7 +228,7 @@ namespace Lorlaren.Core.Model
                 ibsMonoRetidoValor = value;
                 // Retained and re-retention amounts, for both IBS and CBS, enter no computed
                 // total, so they raise only their own name.
-                OnPropriedadeAlterada(nameof(IbsMonoRetidoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsMonoRetidoValor));
             }
         }
 
@@ -246,7 +246,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 ibsMonoRetencaoValor = value;
-                OnPropriedadeAlterada(nameof(IbsMonoRetencaoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(IbsMonoRetencaoValor));
             }
         }
 
@@ -264,8 +264,8 @@ namespace Lorlaren.Core.Model
                 }
 
                 cbsMonoValor = value;
-                OnPropriedadeAlterada(nameof(TotalIbsCbs));
-                OnPropriedadeAlterada(nameof(CbsMonoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalIbsCbs));
+                Lorlaren_NotifyPropertyChanged(nameof(CbsMonoValor));
             }
         }
 
@@ -283,7 +283,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cbsMonoRetidoValor = value;
-                OnPropriedadeAlterada(nameof(CbsMonoRetidoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(CbsMonoRetidoValor));
             }
         }
 
@@ -301,7 +301,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cbsMonoRetencaoValor = value;
-                OnPropriedadeAlterada(nameof(CbsMonoRetencaoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(CbsMonoRetencaoValor));
             }
         }
 

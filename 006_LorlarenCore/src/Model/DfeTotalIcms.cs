@@ -41,8 +41,8 @@ namespace Lorlaren.Core.Model
                 // reads Dfe.Totais.
                 if (Equals(dfe, value)) return;
                 dfe = value;
-                RaisePropertyChanged(PropertyNames.DfeTotal);
-                RaisePropertyChanged(PropertyNames.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
                 // scale shows the first scale set.
                 if (decimal.Equals(produtosValor, value)) return;
                 produtosValor = value;
-                RaisePropertyChanged(PropertyNames.ProdutosValor);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutosValor));
             }
         }
 
@@ -67,7 +67,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(freteValor, value)) return;
                 freteValor = value;
-                RaisePropertyChanged(PropertyNames.FreteValor);
+                Lorlaren_NotifyPropertyChanged(nameof(FreteValor));
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(seguroValor, value)) return;
                 seguroValor = value;
-                RaisePropertyChanged(PropertyNames.SeguroValor);
+                Lorlaren_NotifyPropertyChanged(nameof(SeguroValor));
             }
         }
 
@@ -89,7 +89,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(descontoValor, value)) return;
                 descontoValor = value;
-                RaisePropertyChanged(PropertyNames.DescontoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(DescontoValor));
             }
         }
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(outrosValor, value)) return;
                 outrosValor = value;
-                RaisePropertyChanged(PropertyNames.OutrosValor);
+                Lorlaren_NotifyPropertyChanged(nameof(OutrosValor));
             }
         }
 
@@ -115,7 +115,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsBaseCalculo, value)) return;
                 icmsBaseCalculo = value;
-                RaisePropertyChanged(PropertyNames.IcmsBaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsBaseCalculo));
             }
         }
 
@@ -126,7 +126,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsValor, value)) return;
                 icmsValor = value;
-                RaisePropertyChanged(PropertyNames.IcmsValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsValor));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsValorDesonerado, value)) return;
                 icmsValorDesonerado = value;
-                RaisePropertyChanged(PropertyNames.IcmsValorDesonerado);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsValorDesonerado));
             }
         }
 
@@ -151,7 +151,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsStBaseCalculo, value)) return;
                 icmsStBaseCalculo = value;
-                RaisePropertyChanged(PropertyNames.IcmsStBaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsStBaseCalculo));
             }
         }
 
@@ -162,7 +162,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsStValor, value)) return;
                 icmsStValor = value;
-                RaisePropertyChanged(PropertyNames.IcmsStValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsStValor));
             }
         }
 
@@ -173,7 +173,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(iiValor, value)) return;
                 iiValor = value;
-                RaisePropertyChanged(PropertyNames.IiValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IiValor));
             }
         }
 
@@ -184,7 +184,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(ipiValor, value)) return;
                 ipiValor = value;
-                RaisePropertyChanged(PropertyNames.IpiValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IpiValor));
             }
         }
 
@@ -195,7 +195,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(pisValor, value)) return;
                 pisValor = value;
-                RaisePropertyChanged(PropertyNames.PisValor);
+                Lorlaren_NotifyPropertyChanged(nameof(PisValor));
             }
         }
 
@@ -206,7 +206,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(cofinsValor, value)) return;
                 cofinsValor = value;
-                RaisePropertyChanged(PropertyNames.CofinsValor);
+                Lorlaren_NotifyPropertyChanged(nameof(CofinsValor));
             }
         }
 
@@ -217,7 +217,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(fcpValor, value)) return;
                 fcpValor = value;
-                RaisePropertyChanged(PropertyNames.FcpValor);
+                Lorlaren_NotifyPropertyChanged(nameof(FcpValor));
             }
         }
 
@@ -228,7 +228,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(fcpStValor, value)) return;
                 fcpStValor = value;
-                RaisePropertyChanged(PropertyNames.FcpStValor);
+                Lorlaren_NotifyPropertyChanged(nameof(FcpStValor));
             }
         }
 
@@ -239,7 +239,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(fcpUfDestValor, value)) return;
                 fcpUfDestValor = value;
-                RaisePropertyChanged(PropertyNames.FcpUfDestValor);
+                Lorlaren_NotifyPropertyChanged(nameof(FcpUfDestValor));
             }
         }
 
@@ -250,7 +250,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(fcpStRetidoValor, value)) return;
                 fcpStRetidoValor = value;
-                RaisePropertyChanged(PropertyNames.FcpStRetidoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(FcpStRetidoValor));
             }
         }
 
@@ -261,7 +261,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(ipiDevolValor, value)) return;
                 ipiDevolValor = value;
-                RaisePropertyChanged(PropertyNames.IpiDevolValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IpiDevolValor));
             }
         }
 
@@ -272,7 +272,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsUfRemetenteValor, value)) return;
                 icmsUfRemetenteValor = value;
-                RaisePropertyChanged(PropertyNames.IcmsUfRemetenteValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsUfRemetenteValor));
             }
         }
 
@@ -283,7 +283,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(icmsUfDestValor, value)) return;
                 icmsUfDestValor = value;
-                RaisePropertyChanged(PropertyNames.IcmsUfDestValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IcmsUfDestValor));
             }
         }
 
@@ -297,7 +297,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(tributosValor, value)) return;
                 tributosValor = value;
-                RaisePropertyChanged(PropertyNames.TributosValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TributosValor));
             }
         }
 
@@ -312,7 +312,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(totalValor, value)) return;
                 totalValor = value;
-                RaisePropertyChanged(PropertyNames.TotalValor);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalValor));
             }
         }
         #endregion

@@ -31,8 +31,8 @@ namespace Lorlaren.Core.Model
                 // Dfe is not part of IsPreenchido, so changing it raises no IsPreenchido notice.
                 if (Equals(dfe, value)) return;
                 dfe = value;
-                RaisePropertyChanged(PropertyNames.DfeTotal);
-                RaisePropertyChanged(PropertyNames.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -47,8 +47,8 @@ namespace Lorlaren.Core.Model
                 codigoRegimeEspecial = value;
                 // IsPreenchido is raised on every real change, even when its result stays the
                 // same. Listeners must re-read it rather than assume it flipped.
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.CodigoRegimeEspecial);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoRegimeEspecial));
             }
         }
 
@@ -61,8 +61,8 @@ namespace Lorlaren.Core.Model
                 // the same ticks compare equal, so no notice is raised.
                 if (Nullable.Equals(dataCompetencia, value)) return;
                 dataCompetencia = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.DataCompetencia);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(DataCompetencia));
             }
         }
 
@@ -75,8 +75,8 @@ namespace Lorlaren.Core.Model
                 // first scale is kept.
                 if (decimal.Equals(servicoValor, value)) return;
                 servicoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.ServicoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(ServicoValor));
             }
         }
 
@@ -87,8 +87,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(descontoIncondicionadoValor, value)) return;
                 descontoIncondicionadoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.DescontoIncondicionadoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(DescontoIncondicionadoValor));
             }
         }
 
@@ -99,8 +99,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(descontoCondicionadoValor, value)) return;
                 descontoCondicionadoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.DescontoCondicionadoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(DescontoCondicionadoValor));
             }
         }
 
@@ -111,8 +111,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(retencoesOutroValor, value)) return;
                 retencoesOutroValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.RetencoesOutroValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(RetencoesOutroValor));
             }
         }
 
@@ -123,8 +123,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(deducaoBaseCalculoValor, value)) return;
                 deducaoBaseCalculoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.DeducaoBaseCalculoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(DeducaoBaseCalculoValor));
             }
         }
 
@@ -135,8 +135,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(issqnBaseCalculo, value)) return;
                 issqnBaseCalculo = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.IssqnBaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(IssqnBaseCalculo));
             }
         }
 
@@ -147,8 +147,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(issRetencaoValor, value)) return;
                 issRetencaoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.IssRetencaoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(IssRetencaoValor));
             }
         }
 
@@ -159,8 +159,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(issValor, value)) return;
                 issValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.IssValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(IssValor));
             }
         }
 
@@ -171,8 +171,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(pisValor, value)) return;
                 pisValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.PisValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(PisValor));
             }
         }
 
@@ -183,8 +183,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(cofinsValor, value)) return;
                 cofinsValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.CofinsValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(CofinsValor));
             }
         }
         #endregion

@@ -25,8 +25,8 @@ namespace Lorlaren.Core.Model
                 // reads Dfe.Totais.
                 if (Equals(dfe, value)) return;
                 dfe = value;
-                RaisePropertyChanged(PropertyNames.DfeTotal);
-                RaisePropertyChanged(PropertyNames.Dfe);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -41,8 +41,8 @@ namespace Lorlaren.Core.Model
                 pisRetidoValor = value;
                 // IsPreenchido is raised on every real change, even when its result stays the
                 // same.
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.PisRetidoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(PisRetidoValor));
             }
         }
 
@@ -53,8 +53,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(cofinsRetidoValor, value)) return;
                 cofinsRetidoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.CofinsRetidoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(CofinsRetidoValor));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(csllRetidoValor, value)) return;
                 csllRetidoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.CsllRetidoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(CsllRetidoValor));
             }
         }
 
@@ -80,8 +80,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(irrfBaseCalculo, value)) return;
                 irrfBaseCalculo = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.IrrfBaseCalculo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(IrrfBaseCalculo));
             }
         }
 
@@ -92,8 +92,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(irrfRetidoValor, value)) return;
                 irrfRetidoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.IrrfRetidoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(IrrfRetidoValor));
             }
         }
 
@@ -107,8 +107,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(previdenciaRetidoBaseCalculoValor, value)) return;
                 previdenciaRetidoBaseCalculoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.PrevidenciaRetidoBaseCalculoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(PrevidenciaRetidoBaseCalculoValor));
             }
         }
 
@@ -119,8 +119,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(previdenciaRetidoValor, value)) return;
                 previdenciaRetidoValor = value;
-                RaisePropertyChanged(PropertyNames.IsPreenchido);
-                RaisePropertyChanged(PropertyNames.PrevidenciaRetidoValor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPreenchido));
+                Lorlaren_NotifyPropertyChanged(nameof(PrevidenciaRetidoValor));
             }
         }
         #endregion

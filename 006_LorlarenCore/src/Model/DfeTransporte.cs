@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 dfe = value;
-                OnPropriedadeAlterada(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 modalidade = value;
-                OnPropriedadeAlterada(nameof(Modalidade));
+                Lorlaren_NotifyPropertyChanged(nameof(Modalidade));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 transportadora = value;
-                OnPropriedadeAlterada(nameof(Transportadora));
+                Lorlaren_NotifyPropertyChanged(nameof(Transportadora));
             }
         }
 
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 veiculoPlaca = value;
-                OnPropriedadeAlterada(nameof(VeiculoPlaca));
+                Lorlaren_NotifyPropertyChanged(nameof(VeiculoPlaca));
             }
         }
 
@@ -108,7 +108,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 veiculoUf = value;
-                OnPropriedadeAlterada(nameof(VeiculoUf));
+                Lorlaren_NotifyPropertyChanged(nameof(VeiculoUf));
             }
         }
 
@@ -126,7 +126,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 veiculoRntrc = value;
-                OnPropriedadeAlterada(nameof(VeiculoRntrc));
+                Lorlaren_NotifyPropertyChanged(nameof(VeiculoRntrc));
             }
         }
 
@@ -146,7 +146,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 volumes = value;
-                OnPropriedadeAlterada(nameof(Volumes));
+                Lorlaren_NotifyPropertyChanged(nameof(Volumes));
             }
         }
 
@@ -162,7 +162,7 @@ namespace Lorlaren.Core.Model
         {
             // IsPreenchido is always true, whatever these fields hold.
             Dfe = null;
-            Modalidade = DfeModalidadeFrete.SemFrete;
+            Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte;
             Transportadora = null;
             // The string fields start null, so assigning string.Empty fails the ordinal check and
             // does raise a notification.

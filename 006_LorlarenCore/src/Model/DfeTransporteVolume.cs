@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 id = value;
-                OnPropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -59,8 +59,8 @@ namespace Lorlaren.Core.Model
                 dfe = value;
                 // DfeTransporte is read through Dfe, so changing Dfe announces it too. With Dfe
                 // null it yields null.
-                OnPropriedadeAlterada(nameof(DfeTransporte));
-                OnPropriedadeAlterada(nameof(Dfe));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeTransporte));
+                Lorlaren_NotifyPropertyChanged(nameof(Dfe));
             }
         }
 
@@ -83,7 +83,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 quantidadeVolumes = value;
-                OnPropriedadeAlterada(nameof(QuantidadeVolumes));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeVolumes));
             }
         }
 
@@ -101,7 +101,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 especie = value;
-                OnPropriedadeAlterada(nameof(Especie));
+                Lorlaren_NotifyPropertyChanged(nameof(Especie));
             }
         }
 
@@ -119,7 +119,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 marca = value;
-                OnPropriedadeAlterada(nameof(Marca));
+                Lorlaren_NotifyPropertyChanged(nameof(Marca));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 numeracao = value;
-                OnPropriedadeAlterada(nameof(Numeracao));
+                Lorlaren_NotifyPropertyChanged(nameof(Numeracao));
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 pesoLiquido = value;
-                OnPropriedadeAlterada(nameof(PesoLiquido));
+                Lorlaren_NotifyPropertyChanged(nameof(PesoLiquido));
             }
         }
 
@@ -173,7 +173,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 pesoBruto = value;
-                OnPropriedadeAlterada(nameof(PesoBruto));
+                Lorlaren_NotifyPropertyChanged(nameof(PesoBruto));
             }
         }
 
@@ -193,8 +193,8 @@ namespace Lorlaren.Core.Model
                 lacres = value;
                 // LacresProxy is the joined form of this list, so replacing the list announces it.
                 // Edits made in place on the list raise nothing.
-                OnPropriedadeAlterada(nameof(LacresProxy));
-                OnPropriedadeAlterada(nameof(Lacres));
+                Lorlaren_NotifyPropertyChanged(nameof(LacresProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Lacres));
             }
         }
 
@@ -229,7 +229,7 @@ namespace Lorlaren.Core.Model
                 // LacresProxy is raised again because the list changed in place after the Lacres
                 // setter had already notified.
                 Lacres.RemoveAll(l => Funcoes.IsNull(l));
-                OnPropriedadeAlterada(nameof(LacresProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(LacresProxy));
             }
         }
 

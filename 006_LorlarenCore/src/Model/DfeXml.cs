@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 id = value;
-                OnPropriedadeAlterada(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -50,7 +50,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 inclusao = value;
-                OnPropriedadeAlterada(nameof(Inclusao));
+                Lorlaren_NotifyPropertyChanged(nameof(Inclusao));
             }
         }
 
@@ -68,7 +68,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 emissaoPropria = value;
-                OnPropriedadeAlterada(nameof(EmissaoPropria));
+                Lorlaren_NotifyPropertyChanged(nameof(EmissaoPropria));
             }
         }
 
@@ -86,7 +86,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 chaveAcesso = value;
-                OnPropriedadeAlterada(nameof(ChaveAcesso));
+                Lorlaren_NotifyPropertyChanged(nameof(ChaveAcesso));
             }
         }
 
@@ -106,8 +106,8 @@ namespace Lorlaren.Core.Model
                 }
 
                 xmlBytes = value;
-                OnPropriedadeAlterada(nameof(XmlContent));
-                OnPropriedadeAlterada(nameof(XmlBytes));
+                Lorlaren_NotifyPropertyChanged(nameof(XmlContent));
+                Lorlaren_NotifyPropertyChanged(nameof(XmlBytes));
             }
         }
 
@@ -130,7 +130,7 @@ namespace Lorlaren.Core.Model
 
                 // Null content clears the bytes rather than storing an empty array.
                 XmlBytes = value == null ? null : Encoding.UTF8.GetBytes(value);
-                OnPropriedadeAlterada(nameof(XmlContent));
+                Lorlaren_NotifyPropertyChanged(nameof(XmlContent));
             }
         }
 

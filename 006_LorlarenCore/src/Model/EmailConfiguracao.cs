@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 smpt = value;
-                OnPropriedadeAlterada(nameof(Smtp));
+                Lorlaren_NotifyPropertyChanged(nameof(Smtp));
             }
         }
 
@@ -61,8 +61,8 @@ namespace Lorlaren.Core.Model
 
                 porta = value;
                 // UsarSsl is derived from the port, so it is announced together with it.
-                OnPropriedadeAlterada(nameof(UsarSsl));
-                OnPropriedadeAlterada(nameof(Porta));
+                Lorlaren_NotifyPropertyChanged(nameof(UsarSsl));
+                Lorlaren_NotifyPropertyChanged(nameof(Porta));
             }
         }
 
@@ -83,7 +83,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 emailOrigem = value;
-                OnPropriedadeAlterada(nameof(EmailOrigem));
+                Lorlaren_NotifyPropertyChanged(nameof(EmailOrigem));
             }
         }
 
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 usuario = value;
-                OnPropriedadeAlterada(nameof(Usuario));
+                Lorlaren_NotifyPropertyChanged(nameof(Usuario));
             }
         }
 
@@ -126,8 +126,8 @@ namespace Lorlaren.Core.Model
 
                 senha = value;
                 // RequerAutenticacao depends only on Senha; Usuario does not affect it.
-                OnPropriedadeAlterada(nameof(RequerAutenticacao));
-                OnPropriedadeAlterada(nameof(Senha));
+                Lorlaren_NotifyPropertyChanged(nameof(RequerAutenticacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Senha));
             }
         }
 
@@ -148,7 +148,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 mensagem = value;
-                OnPropriedadeAlterada(nameof(Mensagem));
+                Lorlaren_NotifyPropertyChanged(nameof(Mensagem));
             }
         }
 

@@ -77,7 +77,7 @@ public sealed class Empresa : ModelBase
 			if (id != value)
 			{
 				id = value;
-				empresa.aym(Lorlaren.Core.av.Id);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 	}
@@ -94,7 +94,7 @@ public sealed class Empresa : ModelBase
 			if (isFilial != value)
 			{
 				isFilial = value;
-				empresa.aym(Lorlaren.Core.av.IsFilial);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(IsFilial));
 			}
 		}
 	}
@@ -111,7 +111,7 @@ public sealed class Empresa : ModelBase
 			if (status != value)
 			{
 				status = value;
-				empresa.aym(Lorlaren.Core.av.Status);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Status));
 			}
 		}
 	}
@@ -130,7 +130,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(cnpj, value, StringComparison.Ordinal))
 			{
 				cnpj = value;
-				empresa.aym(Lorlaren.Core.av.Cnpj);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
 			}
 		}
 	}
@@ -147,7 +147,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(inscricaoEstadual, value, StringComparison.Ordinal))
 			{
 				inscricaoEstadual = value;
-				empresa.aym(Lorlaren.Core.av.InscricaoEstadual);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(InscricaoEstadual));
 			}
 		}
 	}
@@ -164,7 +164,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(razaoSocial, value, StringComparison.Ordinal))
 			{
 				razaoSocial = value;
-				empresa.aym(Lorlaren.Core.av.RazaoSocial);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(RazaoSocial));
 			}
 		}
 	}
@@ -181,7 +181,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(nomeFantasia, value, StringComparison.Ordinal))
 			{
 				nomeFantasia = value;
-				empresa.aym(Lorlaren.Core.av.NomeFantasia);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(NomeFantasia));
 			}
 		}
 	}
@@ -198,7 +198,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(enderecoLogradouro, value, StringComparison.Ordinal))
 			{
 				enderecoLogradouro = value;
-				empresa.aym(Lorlaren.Core.av.EnderecoLogradouro);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoLogradouro));
 			}
 		}
 	}
@@ -215,7 +215,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(enderecoNumero, value, StringComparison.Ordinal))
 			{
 				enderecoNumero = value;
-				empresa.aym(Lorlaren.Core.av.EnderecoNumero);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoNumero));
 			}
 		}
 	}
@@ -232,7 +232,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(enderecoComplemento, value, StringComparison.Ordinal))
 			{
 				enderecoComplemento = value;
-				empresa.aym(Lorlaren.Core.av.EnderecoComplemento);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoComplemento));
 			}
 		}
 	}
@@ -249,7 +249,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(enderecoCep, value, StringComparison.Ordinal))
 			{
 				enderecoCep = value;
-				empresa.aym(Lorlaren.Core.av.EnderecoCep);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoCep));
 			}
 		}
 	}
@@ -266,7 +266,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(enderecoBairro, value, StringComparison.Ordinal))
 			{
 				enderecoBairro = value;
-				empresa.aym(Lorlaren.Core.av.EnderecoBairro);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoBairro));
 			}
 		}
 	}
@@ -283,7 +283,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(enderecoCidade, value))
 			{
 				enderecoCidade = value;
-				empresa.aym(Lorlaren.Core.av.EnderecoCidade);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoCidade));
 			}
 		}
 	}
@@ -300,7 +300,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(telefone1, value, StringComparison.Ordinal))
 			{
 				telefone1 = value;
-				empresa.aym(Lorlaren.Core.av.Telefone1);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Telefone1));
 			}
 		}
 	}
@@ -317,7 +317,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(telefone2, value, StringComparison.Ordinal))
 			{
 				telefone2 = value;
-				empresa.aym(Lorlaren.Core.av.Telefone2);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Telefone2));
 			}
 		}
 	}
@@ -334,7 +334,7 @@ public sealed class Empresa : ModelBase
 			if (!string.Equals(email, value, StringComparison.Ordinal))
 			{
 				email = value;
-				empresa.aym(Lorlaren.Core.av.Email);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Email));
 			}
 		}
 	}
@@ -353,7 +353,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(logotipoSistema, value))
 			{
 				logotipoSistema = value;
-				empresa.aym(Lorlaren.Core.av.LogotipoSistema);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(LogotipoSistema));
 			}
 		}
 	}
@@ -370,7 +370,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(logotipoRelatorio, value))
 			{
 				logotipoRelatorio = value;
-				empresa.aym(Lorlaren.Core.av.LogotipoRelatorio);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(LogotipoRelatorio));
 			}
 		}
 	}
@@ -387,7 +387,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(logotipoRelatorioTermica, value))
 			{
 				logotipoRelatorioTermica = value;
-				empresa.aym(Lorlaren.Core.av.LogotipoRelatorioTermica);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(LogotipoRelatorioTermica));
 			}
 		}
 	}
@@ -404,7 +404,7 @@ public sealed class Empresa : ModelBase
 			if (regimeTributario != value)
 			{
 				regimeTributario = value;
-				empresa.aym(Lorlaren.Core.av.RegimeTributario);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(RegimeTributario));
 			}
 		}
 	}
@@ -421,7 +421,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(emailConfiguracao, value))
 			{
 				emailConfiguracao = value;
-				empresa.aym(Lorlaren.Core.av.EmailConfiguracao);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(EmailConfiguracao));
 			}
 		}
 	}
@@ -438,7 +438,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(dadosCertificado, value))
 			{
 				dadosCertificado = value;
-				empresa.aym(Lorlaren.Core.av.DadosCertificado);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(DadosCertificado));
 			}
 		}
 	}
@@ -455,7 +455,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(configuracaoDfe, value))
 			{
 				configuracaoDfe = value;
-				empresa.aym(Lorlaren.Core.av.ConfiguracaoDfe);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoDfe));
 			}
 		}
 	}
@@ -472,7 +472,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(dadosSped, value))
 			{
 				dadosSped = value;
-				empresa.aym(Lorlaren.Core.av.DadosSped);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(DadosSped));
 			}
 		}
 	}
@@ -489,7 +489,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(pessoaEmpresa, value))
 			{
 				pessoaEmpresa = value;
-				empresa.aym(Lorlaren.Core.av.PessoaEmpresa);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(PessoaEmpresa));
 			}
 		}
 	}
@@ -506,7 +506,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(obra, value))
 			{
 				obra = value;
-				empresa.aym(Lorlaren.Core.av.Obra);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(Obra));
 			}
 		}
 	}
@@ -523,7 +523,7 @@ public sealed class Empresa : ModelBase
 			if (!object.Equals(depositoPadrao, value))
 			{
 				depositoPadrao = value;
-				empresa.aym(Lorlaren.Core.av.DepositoPadrao);
+				empresa.Lorlaren_NotifyPropertyChanged(nameof(DepositoPadrao));
 			}
 		}
 	}

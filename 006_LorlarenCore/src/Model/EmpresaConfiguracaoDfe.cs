@@ -33,7 +33,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (idEmpresa != value)
 			{
 				idEmpresa = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.IdEmpresa);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
 			}
 		}
 	}
@@ -50,7 +50,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (modeloCupomFiscal != value)
 			{
 				modeloCupomFiscal = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.ModeloCupomFiscal);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(ModeloCupomFiscal));
 			}
 		}
 	}
@@ -67,7 +67,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (!string.Equals(cscId, value, StringComparison.Ordinal))
 			{
 				cscId = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.CscId);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(CscId));
 			}
 		}
 	}
@@ -84,7 +84,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (!string.Equals(cscToken, value, StringComparison.Ordinal))
 			{
 				cscToken = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.CscToken);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(CscToken));
 			}
 		}
 	}
@@ -101,7 +101,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (!string.Equals(satCodigoAtivacao, value, StringComparison.Ordinal))
 			{
 				satCodigoAtivacao = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.SatCodigoAtivacao);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(SatCodigoAtivacao));
 			}
 		}
 	}
@@ -118,7 +118,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (!string.Equals(satChaveAssinatura, value, StringComparison.Ordinal))
 			{
 				satChaveAssinatura = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.SatChaveAssinatura);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(SatChaveAssinatura));
 			}
 		}
 	}
@@ -135,7 +135,7 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 			if (aplicarReformaTributaria != value)
 			{
 				aplicarReformaTributaria = value;
-				empresaConfiguracaoDfe.aym(Lorlaren.Core.av.AplicarReformaTributaria);
+				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(AplicarReformaTributaria));
 			}
 		}
 	}

@@ -29,7 +29,7 @@ public sealed class EmpresaDadosCertificado : ModelBase
 			if (idEmpresa != value)
 			{
 				idEmpresa = value;
-				empresaDadosCertificado.aym(Lorlaren.Core.av.IdEmpresa);
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
 			}
 		}
 	}
@@ -49,11 +49,11 @@ public sealed class EmpresaDadosCertificado : ModelBase
 				// ExigeArquivo, ExigeSerial, IsA1 and IsA3 are computed from Tipo and have no
 				// setters, so their notifications must be raised here or bound views keep stale
 				// values. ExigeSenha is constant and needs none.
-				empresaDadosCertificado.aym(Lorlaren.Core.av.ExigeArquivo);
-				empresaDadosCertificado.aym(Lorlaren.Core.av.ExigeSerial);
-				empresaDadosCertificado.aym(Lorlaren.Core.av.IsA1);
-				empresaDadosCertificado.aym(Lorlaren.Core.av.IsA3);
-				empresaDadosCertificado.aym(Lorlaren.Core.av.Tipo);
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(ExigeArquivo));
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(ExigeSerial));
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(IsA1));
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(IsA3));
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Tipo));
 			}
 		}
 	}
@@ -72,8 +72,8 @@ public sealed class EmpresaDadosCertificado : ModelBase
 				arquivo = value;
 				// ArquivoPrenchidoStr depends only on whether Arquivo is null, so it is notified
 				// along with it. An empty array still reads "Arquivo Definido".
-				empresaDadosCertificado.aym(Lorlaren.Core.av.ArquivoPrenchidoStr);
-				empresaDadosCertificado.aym(Lorlaren.Core.av.Arquivo);
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(ArquivoPrenchidoStr));
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Arquivo));
 			}
 		}
 	}
@@ -90,7 +90,7 @@ public sealed class EmpresaDadosCertificado : ModelBase
 			if (!string.Equals(serial, value, StringComparison.Ordinal))
 			{
 				serial = value;
-				empresaDadosCertificado.aym(Lorlaren.Core.av.Serial);
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Serial));
 			}
 		}
 	}
@@ -107,7 +107,7 @@ public sealed class EmpresaDadosCertificado : ModelBase
 			if (!string.Equals(senha, value, StringComparison.Ordinal))
 			{
 				senha = value;
-				empresaDadosCertificado.aym(Lorlaren.Core.av.Senha);
+				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Senha));
 			}
 		}
 	}

@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.idEmpresa = value;
-				this.OnPropertyChanged(nameof(this.IdEmpresa));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IdEmpresa));
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.atividade = value;
-				this.OnPropertyChanged(nameof(this.Atividade));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Atividade));
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.perfil = value;
-				this.OnPropertyChanged(nameof(this.Perfil));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Perfil));
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.incidenciaTributaria = value;
-				this.OnPropertyChanged(nameof(this.IncidenciaTributaria));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IncidenciaTributaria));
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.apropriacaoCredito = value;
-				this.OnPropertyChanged(nameof(this.ApropriacaoCredito));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ApropriacaoCredito));
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.tipoContribuicao = value;
-				this.OnPropertyChanged(nameof(this.TipoContribuicao));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.TipoContribuicao));
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.regimeTributario = value;
-				this.OnPropertyChanged(nameof(this.RegimeTributario));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.RegimeTributario));
 			}
 		}
 
@@ -212,7 +212,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorNome = value;
-				this.OnPropertyChanged(nameof(this.ContadorNome));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorNome));
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorCpf = value;
-				this.OnPropertyChanged(nameof(this.ContadorCpf));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorCpf));
 			}
 		}
 
@@ -256,7 +256,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorCrc = value;
-				this.OnPropertyChanged(nameof(this.ContadorCrc));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorCrc));
 			}
 		}
 
@@ -278,7 +278,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorCnpj = value;
-				this.OnPropertyChanged(nameof(this.ContadorCnpj));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorCnpj));
 			}
 		}
 
@@ -302,7 +302,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorEndereco = value;
-				this.OnPropertyChanged(nameof(this.ContadorEndereco));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorEndereco));
 			}
 		}
 
@@ -324,7 +324,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorTelefone = value;
-				this.OnPropertyChanged(nameof(this.ContadorTelefone));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorTelefone));
 			}
 		}
 
@@ -346,7 +346,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorFax = value;
-				this.OnPropertyChanged(nameof(this.ContadorFax));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorFax));
 			}
 		}
 
@@ -368,7 +368,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.contadorEmail = value;
-				this.OnPropertyChanged(nameof(this.ContadorEmail));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.ContadorEmail));
 			}
 		}
 

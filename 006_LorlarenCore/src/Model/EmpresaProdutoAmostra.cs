@@ -35,7 +35,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (!object.Equals(empresa, value))
 			{
 				empresa = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.Empresa);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(Empresa));
 			}
 		}
 	}
@@ -52,7 +52,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (isEmFalta != value)
 			{
 				isEmFalta = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsEmFalta);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsEmFalta));
 			}
 		}
 	}
@@ -71,7 +71,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (!object.Equals(quantidadeFaltante, value))
 			{
 				quantidadeFaltante = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.QuantidadeFaltante);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeFaltante));
 			}
 		}
 	}
@@ -88,7 +88,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (!string.Equals(ultimaAlteracaoProxy, value, StringComparison.Ordinal))
 			{
 				ultimaAlteracaoProxy = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.UltimaAlteracaoProxy);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(UltimaAlteracaoProxy));
 			}
 		}
 	}
@@ -105,7 +105,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (isLivro != value)
 			{
 				isLivro = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsLivro);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsLivro));
 			}
 		}
 	}
@@ -122,7 +122,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (isShowRoom != value)
 			{
 				isShowRoom = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsShowRoom);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsShowRoom));
 			}
 		}
 	}
@@ -139,7 +139,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (isAmostra != value)
 			{
 				isAmostra = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.IsAmostra);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsAmostra));
 			}
 		}
 	}
@@ -156,7 +156,7 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 			if (totalPecasProxy != value)
 			{
 				totalPecasProxy = value;
-				empresaProdutoAmostra.aym(Lorlaren.Core.av.TotalPecasProxy);
+				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(TotalPecasProxy));
 			}
 		}
 	}

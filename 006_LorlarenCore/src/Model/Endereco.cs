@@ -55,8 +55,8 @@ namespace Lorlaren.Core.Model
 				this.logradouro = value;
 				// The computed IsPreenchido is announced alongside the field. Any new field added
 				// to the IsPreenchido test needs the same extra notification.
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.Logradouro));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Logradouro));
 			}
 		}
 
@@ -78,8 +78,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.numero = value;
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.Numero));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Numero));
 			}
 		}
 
@@ -101,8 +101,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.complemento = value;
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.Complemento));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Complemento));
 			}
 		}
 
@@ -124,8 +124,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.pontoReferencia = value;
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.PontoReferencia));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.PontoReferencia));
 			}
 		}
 
@@ -147,8 +147,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.cep = value;
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.Cep));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Cep));
 			}
 		}
 
@@ -170,8 +170,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.bairro = value;
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.Bairro));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Bairro));
 			}
 		}
 
@@ -193,8 +193,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.cidade = value;
-				this.OnPropertyChanged(nameof(this.IsPreenchido));
-				this.OnPropertyChanged(nameof(this.Cidade));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsPreenchido));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Cidade));
 			}
 		}
 
@@ -216,7 +216,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.mostraNaVenda = value;
-				this.OnPropertyChanged(nameof(this.MostraNaVenda));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.MostraNaVenda));
 			}
 		}
 
@@ -268,7 +268,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.crmIdProxy = value;
-				this.OnPropertyChanged(nameof(this.CrmIdProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.CrmIdProxy));
 			}
 		}
 

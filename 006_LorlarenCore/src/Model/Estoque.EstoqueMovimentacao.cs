@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id == value) return;
                 _Id = value;
-                NotifyPropertyChanged("Id");
+                Lorlaren_NotifyPropertyChanged("Id");
             }
         }
         public int IdEmpresa
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_IdEmpresa == value) return;
                 _IdEmpresa = value;
-                NotifyPropertyChanged("IdEmpresa");
+                Lorlaren_NotifyPropertyChanged("IdEmpresa");
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
             {
                 if (DateTimeOffset.Equals(_Inclusao, value)) return;
                 _Inclusao = value;
-                NotifyPropertyChanged("Inclusao");
+                Lorlaren_NotifyPropertyChanged("Inclusao");
             }
         }
 
@@ -82,7 +82,7 @@ namespace Lorlaren.Core.Model
                 // Equals decides, which is reference equality unless that type overrides it.
                 if (Equals(_Usuario, value)) return;
                 _Usuario = value;
-                NotifyPropertyChanged("Usuario");
+                Lorlaren_NotifyPropertyChanged("Usuario");
             }
         }
         public Deposito Deposito
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Deposito, value)) return;
                 _Deposito = value;
-                NotifyPropertyChanged("Deposito");
+                Lorlaren_NotifyPropertyChanged("Deposito");
             }
         }
         public Produto Produto
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Produto, value)) return;
                 _Produto = value;
-                NotifyPropertyChanged("Produto");
+                Lorlaren_NotifyPropertyChanged("Produto");
             }
         }
         public string Lote
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
                 // change and notify.
                 if (string.Equals(_Lote, value, StringComparison.Ordinal)) return;
                 _Lote = value;
-                NotifyPropertyChanged("Lote");
+                Lorlaren_NotifyPropertyChanged("Lote");
             }
         }
         public string Origem
@@ -124,7 +124,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_Origem, value, StringComparison.Ordinal)) return;
                 _Origem = value;
-                NotifyPropertyChanged("Origem");
+                Lorlaren_NotifyPropertyChanged("Origem");
             }
         }
         public string Operacao
@@ -134,7 +134,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_Operacao, value, StringComparison.Ordinal)) return;
                 _Operacao = value;
-                NotifyPropertyChanged("Operacao");
+                Lorlaren_NotifyPropertyChanged("Operacao");
             }
         }
 
@@ -145,7 +145,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id1 == value) return;
                 _Id1 = value;
-                NotifyPropertyChanged("Id1");
+                Lorlaren_NotifyPropertyChanged("Id1");
             }
         }
         public long? Id2
@@ -157,7 +157,7 @@ namespace Lorlaren.Core.Model
                 // raises nothing.
                 if (Nullable.Equals(_Id2, value)) return;
                 _Id2 = value;
-                NotifyPropertyChanged("Id2");
+                Lorlaren_NotifyPropertyChanged("Id2");
             }
         }
         public decimal Estoque
@@ -171,10 +171,10 @@ namespace Lorlaren.Core.Model
                 _Estoque = value;
                 // All three stock *Anterior properties subtract Estoque, so each one is notified
                 // here. Any new property that reads Estoque needs its own line here as well.
-                NotifyPropertyChanged("EstoqueAnterior");
-                NotifyPropertyChanged("EstoqueDepositoAnterior");
-                NotifyPropertyChanged("EstoqueLoteAnterior");
-                NotifyPropertyChanged("Estoque");
+                Lorlaren_NotifyPropertyChanged("EstoqueAnterior");
+                Lorlaren_NotifyPropertyChanged("EstoqueDepositoAnterior");
+                Lorlaren_NotifyPropertyChanged("EstoqueLoteAnterior");
+                Lorlaren_NotifyPropertyChanged("Estoque");
             }
         }
         public decimal Reservado
@@ -186,10 +186,10 @@ namespace Lorlaren.Core.Model
                 _Reservado = value;
                 // Reservado is subtracted in ReservadoAnterior, EstoqueReservadoAnterior and
                 // ReservadoLoteAnterior, so all three are notified.
-                NotifyPropertyChanged("ReservadoAnterior");
-                NotifyPropertyChanged("EstoqueReservadoAnterior");
-                NotifyPropertyChanged("ReservadoLoteAnterior");
-                NotifyPropertyChanged("Reservado");
+                Lorlaren_NotifyPropertyChanged("ReservadoAnterior");
+                Lorlaren_NotifyPropertyChanged("EstoqueReservadoAnterior");
+                Lorlaren_NotifyPropertyChanged("ReservadoLoteAnterior");
+                Lorlaren_NotifyPropertyChanged("Reservado");
             }
         }
         public bool Processado
@@ -199,7 +199,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Processado == value) return;
                 _Processado = value;
-                NotifyPropertyChanged("Processado");
+                Lorlaren_NotifyPropertyChanged("Processado");
             }
         }
 
@@ -210,7 +210,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Nullable.Equals(_DataHoraProcessamento, value)) return;
                 _DataHoraProcessamento = value;
-                NotifyPropertyChanged("DataHoraProcessamento");
+                Lorlaren_NotifyPropertyChanged("DataHoraProcessamento");
             }
         }
         public string Descricao
@@ -220,7 +220,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_Descricao, value, StringComparison.Ordinal)) return;
                 _Descricao = value;
-                NotifyPropertyChanged("Descricao");
+                Lorlaren_NotifyPropertyChanged("Descricao");
             }
         }
         public decimal EstoqueSaldo
@@ -232,8 +232,8 @@ namespace Lorlaren.Core.Model
                 _EstoqueSaldo = value;
                 // Each balance feeds exactly one *Anterior property, and that property is notified
                 // here.
-                NotifyPropertyChanged("EstoqueAnterior");
-                NotifyPropertyChanged("EstoqueSaldo");
+                Lorlaren_NotifyPropertyChanged("EstoqueAnterior");
+                Lorlaren_NotifyPropertyChanged("EstoqueSaldo");
             }
         }
 
@@ -244,8 +244,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_ReservadoSaldo, value)) return;
                 _ReservadoSaldo = value;
-                NotifyPropertyChanged("ReservadoAnterior");
-                NotifyPropertyChanged("ReservadoSaldo");
+                Lorlaren_NotifyPropertyChanged("ReservadoAnterior");
+                Lorlaren_NotifyPropertyChanged("ReservadoSaldo");
             }
         }
 
@@ -256,8 +256,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_EstoqueDepositoSaldo, value)) return;
                 _EstoqueDepositoSaldo = value;
-                NotifyPropertyChanged("EstoqueDepositoAnterior");
-                NotifyPropertyChanged("EstoqueDepositoSaldo");
+                Lorlaren_NotifyPropertyChanged("EstoqueDepositoAnterior");
+                Lorlaren_NotifyPropertyChanged("EstoqueDepositoSaldo");
             }
         }
 
@@ -270,8 +270,8 @@ namespace Lorlaren.Core.Model
                 _ReservadoDepositoSaldo = value;
                 // ReservadoDepositoSaldo feeds EstoqueReservadoAnterior. That name doesn't follow
                 // the pattern of the other *Anterior properties.
-                NotifyPropertyChanged("EstoqueReservadoAnterior");
-                NotifyPropertyChanged("ReservadoDepositoSaldo");
+                Lorlaren_NotifyPropertyChanged("EstoqueReservadoAnterior");
+                Lorlaren_NotifyPropertyChanged("ReservadoDepositoSaldo");
             }
         }
 
@@ -282,8 +282,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_EstoqueLoteSaldo, value)) return;
                 _EstoqueLoteSaldo = value;
-                NotifyPropertyChanged("EstoqueLoteAnterior");
-                NotifyPropertyChanged("EstoqueLoteSaldo");
+                Lorlaren_NotifyPropertyChanged("EstoqueLoteAnterior");
+                Lorlaren_NotifyPropertyChanged("EstoqueLoteSaldo");
             }
         }
 
@@ -294,8 +294,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_ReservadoLoteSaldo, value)) return;
                 _ReservadoLoteSaldo = value;
-                NotifyPropertyChanged("ReservadoLoteAnterior");
-                NotifyPropertyChanged("ReservadoLoteSaldo");
+                Lorlaren_NotifyPropertyChanged("ReservadoLoteAnterior");
+                Lorlaren_NotifyPropertyChanged("ReservadoLoteSaldo");
             }
         }
 

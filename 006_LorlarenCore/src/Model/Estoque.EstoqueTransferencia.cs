@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id == value) return;
                 _Id = value;
-                NotifyPropertyChanged("Id");
+                Lorlaren_NotifyPropertyChanged("Id");
             }
         }
         public TransferenciaStatus Status
@@ -42,7 +42,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Status == value) return;
                 _Status = value;
-                NotifyPropertyChanged("Status");
+                Lorlaren_NotifyPropertyChanged("Status");
             }
         }
 
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model
             {
                 if (DateTimeOffset.Equals(_DataHora, value)) return;
                 _DataHora = value;
-                NotifyPropertyChanged("DataHora");
+                Lorlaren_NotifyPropertyChanged("DataHora");
             }
         }
 
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Motorista, value)) return;
                 _Motorista = value;
-                NotifyPropertyChanged("Motorista");
+                Lorlaren_NotifyPropertyChanged("Motorista");
             }
         }
         public Deposito Origem
@@ -74,7 +74,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Origem, value)) return;
                 _Origem = value;
-                NotifyPropertyChanged("Origem");
+                Lorlaren_NotifyPropertyChanged("Origem");
             }
         }
         public Deposito Destino
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Destino, value)) return;
                 _Destino = value;
-                NotifyPropertyChanged("Destino");
+                Lorlaren_NotifyPropertyChanged("Destino");
             }
         }
         public string Observacao
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_Observacao, value, StringComparison.Ordinal)) return;
                 _Observacao = value;
-                NotifyPropertyChanged("Observacao");
+                Lorlaren_NotifyPropertyChanged("Observacao");
             }
         }
         public List<EstoqueTransferenciaItem> Itens
@@ -107,8 +107,8 @@ namespace Lorlaren.Core.Model
                 // to an item's Total.
                 if (Equals(_Itens, value)) return;
                 _Itens = value;
-                NotifyPropertyChanged("Total");
-                NotifyPropertyChanged("Itens");
+                Lorlaren_NotifyPropertyChanged("Total");
+                Lorlaren_NotifyPropertyChanged("Itens");
             }
         }
         public decimal Total
@@ -121,7 +121,7 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_Total, value)) return;
                 _Total = value;
-                NotifyPropertyChanged("Total");
+                Lorlaren_NotifyPropertyChanged("Total");
             }
         }
 

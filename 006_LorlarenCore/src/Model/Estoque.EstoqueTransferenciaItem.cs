@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Model
             {
                 if (_Id == value) return;
                 _Id = value;
-                NotifyPropertyChanged("Id");
+                Lorlaren_NotifyPropertyChanged("Id");
             }
         }
         public EstoqueTransferencia Transferencia
@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Transferencia, value)) return;
                 _Transferencia = value;
-                NotifyPropertyChanged("Transferencia");
+                Lorlaren_NotifyPropertyChanged("Transferencia");
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
             {
                 if (Equals(_Produto, value)) return;
                 _Produto = value;
-                NotifyPropertyChanged("Produto");
+                Lorlaren_NotifyPropertyChanged("Produto");
             }
         }
         public string Lote
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(_Lote, value, StringComparison.Ordinal)) return;
                 _Lote = value;
-                NotifyPropertyChanged("Lote");
+                Lorlaren_NotifyPropertyChanged("Lote");
             }
         }
         public decimal Quantidade
@@ -70,8 +70,8 @@ namespace Lorlaren.Core.Model
                 _Quantidade = value;
                 // Total depends on this value, so it is notified too. The parent transfer's Total
                 // is not notified.
-                NotifyPropertyChanged("Total");
-                NotifyPropertyChanged("Quantidade");
+                Lorlaren_NotifyPropertyChanged("Total");
+                Lorlaren_NotifyPropertyChanged("Quantidade");
             }
         }
         public decimal ValorUnitario
@@ -81,8 +81,8 @@ namespace Lorlaren.Core.Model
             {
                 if (decimal.Equals(_ValorUnitario, value)) return;
                 _ValorUnitario = value;
-                NotifyPropertyChanged("Total");
-                NotifyPropertyChanged("ValorUnitario");
+                Lorlaren_NotifyPropertyChanged("Total");
+                Lorlaren_NotifyPropertyChanged("ValorUnitario");
             }
         }
         public decimal Total

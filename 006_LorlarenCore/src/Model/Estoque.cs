@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.deposito = value;
-				this.OnPropertyChanged(nameof(this.Deposito));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Deposito));
 			}
 		}
 		
@@ -74,7 +74,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.produto = value;
-				this.OnPropertyChanged(nameof(this.Produto));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Produto));
 			}
 		}
 		
@@ -96,7 +96,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.lote = value;
-				this.OnPropertyChanged(nameof(this.Lote));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Lote));
 			}
 		}
 		
@@ -120,8 +120,8 @@ namespace Lorlaren.Core.Model
 				this.quantidade = value;
 				// Saldo has no setter, so each input announces it, or bound views would show a
 				// stale balance.
-				this.OnPropertyChanged(nameof(this.Saldo));
-				this.OnPropertyChanged(nameof(this.Quantidade));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Saldo));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Quantidade));
 			}
 		}
 		
@@ -143,8 +143,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.reservado = value;
-				this.OnPropertyChanged(nameof(this.Saldo));
-				this.OnPropertyChanged(nameof(this.Reservado));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Saldo));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Reservado));
 			}
 		}
 		

@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.id = value;
-				this.OnPropertyChanged(nameof(this.Id));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Id));
 			}
 		}
 
@@ -76,8 +76,8 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.dataHora = value;
-				this.OnPropertyChanged(nameof(this.DataHoraProxy));
-				this.OnPropertyChanged(nameof(this.DataHora));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.DataHoraProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.DataHora));
 			}
 		}
 
@@ -99,10 +99,10 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.status = value;
-				this.OnPropertyChanged(nameof(this.EstoquePrevisto));
-				this.OnPropertyChanged(nameof(this.IsProcessavel));
-				this.OnPropertyChanged(nameof(this.StatusProxy));
-				this.OnPropertyChanged(nameof(this.Status));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoquePrevisto));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsProcessavel));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.StatusProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Status));
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.estoqueMovId = value;
-				this.OnPropertyChanged(nameof(this.EstoqueMovId));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoqueMovId));
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.deposito = value;
-				this.OnPropertyChanged(nameof(this.Deposito));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Deposito));
 			}
 		}
 
@@ -170,10 +170,10 @@ namespace Lorlaren.Core.Model
 				this.produto = value;
 				// Only replacing the Produto object raises these. A change to MultiploVenda or
 				// CustoPrecoCompra inside the same product raises nothing here.
-				this.OnPropertyChanged(nameof(this.QuantidadeProxy));
-				this.OnPropertyChanged(nameof(this.QuantidadeCaixaProxy2));
-				this.OnPropertyChanged(nameof(this.CustoDiferencaProxy));
-				this.OnPropertyChanged(nameof(this.Produto));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.QuantidadeProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.QuantidadeCaixaProxy2));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.CustoDiferencaProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Produto));
 			}
 		}
 
@@ -195,7 +195,7 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.lote = value;
-				this.OnPropertyChanged(nameof(this.Lote));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Lote));
 			}
 		}
 
@@ -217,13 +217,13 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.quantidade = value;
-				this.OnPropertyChanged(nameof(this.Diferenca));
-				this.OnPropertyChanged(nameof(this.IsDestacado));
-				this.OnPropertyChanged(nameof(this.EstoquePrevisto));
-				this.OnPropertyChanged(nameof(this.IsProcessavel));
-				this.OnPropertyChanged(nameof(this.CustoDiferencaProxy));
-				this.OnPropertyChanged(nameof(this.QuantidadeCaixaProxy2));
-				this.OnPropertyChanged(nameof(this.Quantidade));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Diferenca));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsDestacado));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoquePrevisto));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsProcessavel));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.CustoDiferencaProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.QuantidadeCaixaProxy2));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Quantidade));
 			}
 		}
 
@@ -245,12 +245,12 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.estoqueAnterior = value;
-				this.OnPropertyChanged(nameof(this.Diferenca));
-				this.OnPropertyChanged(nameof(this.IsDestacado));
-				this.OnPropertyChanged(nameof(this.EstoquePrevisto));
-				this.OnPropertyChanged(nameof(this.IsProcessavel));
-				this.OnPropertyChanged(nameof(this.CustoDiferencaProxy));
-				this.OnPropertyChanged(nameof(this.EstoqueAnterior));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.Diferenca));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsDestacado));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoquePrevisto));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsProcessavel));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.CustoDiferencaProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoqueAnterior));
 			}
 		}
 
@@ -298,8 +298,8 @@ namespace Lorlaren.Core.Model
 				// Changing the box count does not change Quantidade. Only the derived unit count
 				// is announced.
 				this.quantidadeCaixaProxy = value;
-				this.OnPropertyChanged(nameof(this.QuantidadeProxy));
-				this.OnPropertyChanged(nameof(this.QuantidadeCaixaProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.QuantidadeProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.QuantidadeCaixaProxy));
 			}
 		}
 
@@ -352,9 +352,9 @@ namespace Lorlaren.Core.Model
 				}
 
 				this.estoqueProxy = value;
-				this.OnPropertyChanged(nameof(this.EstoquePrevisto));
-				this.OnPropertyChanged(nameof(this.IsProcessavel));
-				this.OnPropertyChanged(nameof(this.EstoqueProxy));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoquePrevisto));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.IsProcessavel));
+				this.Lorlaren_NotifyPropertyChanged(nameof(this.EstoqueProxy));
 			}
 		}
 

@@ -6,15 +6,6 @@ using System.Runtime.CompilerServices;
 namespace Lorlaren.Core.Model
 {
     /// <summary>
-    /// Distinguishes a receivable invoice from a payable one. The parameterless Fatura constructor
-    /// starts every invoice as ContasReceber.
-    /// </summary>
-    public enum FaturaTipo
-    { 
-        ContasReceber,
-        ContasPagar
-    }
-    /// <summary>
     /// Holds one invoice installment. ValorLiquido, ValorAberto, IsAtivo and IsVencido are not
     /// stored; they are recomputed on every read. Each setter that feeds one of them also raises a
     /// change notification under the derived name, so bound views refresh. Setters return early

@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Fatura = value;
-                PropertyIsChanged(nameof(Fatura));
+                Lorlaren_NotifyPropertyChanged(nameof(Fatura));
             }
         }
 
@@ -45,9 +45,9 @@ namespace Lorlaren.Core.Model
                 // Both proxies fall back to ContaRemessa, so they are raised here too. With
                 // ContaApi and ContaRemessa both null, ContaBoletoProxy throws. With EmissaoApi
                 // and ContaRemessa both null, DataEmissaoProxy throws.
-                PropertyIsChanged(nameof(ContaBoletoProxy));
-                PropertyIsChanged(nameof(DataEmissaoProxy));
-                PropertyIsChanged(nameof(ContaRemessa));
+                Lorlaren_NotifyPropertyChanged(nameof(ContaBoletoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataEmissaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(ContaRemessa));
             }
         }
 
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Documento = value;
-                PropertyIsChanged(nameof(Documento));
+                Lorlaren_NotifyPropertyChanged(nameof(Documento));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _NumeroCliente = value;
-                PropertyIsChanged(nameof(NumeroCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(NumeroCliente));
             }
         }
 
@@ -98,7 +98,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Sacado = value;
-                PropertyIsChanged(nameof(Sacado));
+                Lorlaren_NotifyPropertyChanged(nameof(Sacado));
             }
         }
 
@@ -119,18 +119,18 @@ namespace Lorlaren.Core.Model
                 // every get, so they change when the day turns without any notification. Example:
                 // Vencimento on the 10th and today the 15th gives (15 - 11) = 4 days. The due day
                 // and the day after give 0.
-                PropertyIsChanged(nameof(DiasVencidos));
+                Lorlaren_NotifyPropertyChanged(nameof(DiasVencidos));
                 // MesesVencidos counts calendar months from the day after Vencimento and starts at
                 // 1 once DiasVencidos is positive. Example: due 30 Jan and today 2 Feb gives 2
                 // days but 1 + (2 - 1) = 2 months.
-                PropertyIsChanged(nameof(MesesVencidos));
-                PropertyIsChanged(nameof(VlrMultaTotal));
-                PropertyIsChanged(nameof(ValorTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(MesesVencidos));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrMultaTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorTotal));
                 // VlrJurosTotal is VlrJuros times DiasVencidos. It is null when VlrJuros is null
                 // or zero, or when nothing is overdue. Example: 0.50 a day over 4 days gives 2.00.
-                PropertyIsChanged(nameof(VlrJurosTotal));
-                PropertyIsChanged(nameof(IsVencido));
-                PropertyIsChanged(nameof(Vencimento));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrJurosTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(IsVencido));
+                Lorlaren_NotifyPropertyChanged(nameof(Vencimento));
             }
         }
 
@@ -147,7 +147,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Processamento = value;
-                PropertyIsChanged(nameof(Processamento));
+                Lorlaren_NotifyPropertyChanged(nameof(Processamento));
             }
         }
 
@@ -167,9 +167,9 @@ namespace Lorlaren.Core.Model
                 // VlrMulta is a percentage of Valor charged per overdue month. Juros does not read
                 // Valor, so VlrJurosTotal is not raised. Example: Valor 200, VlrMulta 2 and 2
                 // months gives 0.02 * 200 * 2 = 8.
-                PropertyIsChanged(nameof(VlrMultaTotal));
-                PropertyIsChanged(nameof(ValorTotal));
-                PropertyIsChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrMultaTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 
@@ -188,7 +188,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Arquivo = value;
-                PropertyIsChanged(nameof(Arquivo));
+                Lorlaren_NotifyPropertyChanged(nameof(Arquivo));
             }
         }
 
@@ -207,9 +207,9 @@ namespace Lorlaren.Core.Model
                 _ContaApi = value;
                 // A non-null ContaApi takes precedence over ContaRemessa.Conta in
                 // ContaBoletoProxy.
-                PropertyIsChanged(nameof(ContaBoletoProxy));
-                PropertyIsChanged(nameof(IsBoletoApi));
-                PropertyIsChanged(nameof(ContaApi));
+                Lorlaren_NotifyPropertyChanged(nameof(ContaBoletoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsBoletoApi));
+                Lorlaren_NotifyPropertyChanged(nameof(ContaApi));
             }
         }
 
@@ -228,8 +228,8 @@ namespace Lorlaren.Core.Model
                 _EmissaoApi = value;
                 // DataEmissaoProxy keeps only the DateTime part of EmissaoApi and drops its
                 // offset.
-                PropertyIsChanged(nameof(DataEmissaoProxy));
-                PropertyIsChanged(nameof(EmissaoApi));
+                Lorlaren_NotifyPropertyChanged(nameof(DataEmissaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(EmissaoApi));
             }
         }
 
@@ -246,9 +246,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _VlrJuros = value;
-                PropertyIsChanged(nameof(VlrJurosTotal));
-                PropertyIsChanged(nameof(ValorTotal));
-                PropertyIsChanged(nameof(VlrJuros));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrJurosTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrJuros));
             }
         }
 
@@ -265,9 +265,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _VlrMulta = value;
-                PropertyIsChanged(nameof(VlrMultaTotal));
-                PropertyIsChanged(nameof(ValorTotal));
-                PropertyIsChanged(nameof(VlrMulta));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrMultaTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrMulta));
             }
         }
 
@@ -285,8 +285,8 @@ namespace Lorlaren.Core.Model
 
                 _VlrOutros = value;
                 // Outros adds to ValorTotal only, never to juros or multa.
-                PropertyIsChanged(nameof(ValorTotal));
-                PropertyIsChanged(nameof(VlrOutros));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorTotal));
+                Lorlaren_NotifyPropertyChanged(nameof(VlrOutros));
             }
         }
 
@@ -335,7 +335,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _LinhaDigitavel = value;
-                PropertyIsChanged(nameof(LinhaDigitavel));
+                Lorlaren_NotifyPropertyChanged(nameof(LinhaDigitavel));
             }
         }
 
@@ -352,7 +352,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _CodigoBarras = value;
-                PropertyIsChanged(nameof(CodigoBarras));
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoBarras));
             }
         }
 
@@ -369,7 +369,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Mensagem = value;
-                PropertyIsChanged(nameof(Mensagem));
+                Lorlaren_NotifyPropertyChanged(nameof(Mensagem));
             }
         }
 
@@ -417,7 +417,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _LogoBanco = value;
-                PropertyIsChanged(nameof(LogoBanco));
+                Lorlaren_NotifyPropertyChanged(nameof(LogoBanco));
             }
         }
 
@@ -437,7 +437,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _HasArquivoProxy = value;
-                PropertyIsChanged(nameof(HasArquivoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(HasArquivoProxy));
             }
         }
 

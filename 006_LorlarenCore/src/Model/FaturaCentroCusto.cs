@@ -21,8 +21,8 @@ namespace Lorlaren.Core.Model
                 // Valor is Fatura.ValorLiquido * Porcentagem / 100 and is not rounded. Example:
                 // ValorLiquido 500 at 30 gives 150. Valor throws while Fatura is null, and a
                 // change inside Fatura raises nothing here.
-                PropertyIsChanged(nameof(Valor));
-                PropertyIsChanged(nameof(Fatura));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Fatura));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _CentroCusto = value;
-                PropertyIsChanged(nameof(CentroCusto));
+                Lorlaren_NotifyPropertyChanged(nameof(CentroCusto));
             }
         }
 
@@ -56,8 +56,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Porcentagem = value;
-                PropertyIsChanged(nameof(Valor));
-                PropertyIsChanged(nameof(Porcentagem));
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
+                Lorlaren_NotifyPropertyChanged(nameof(Porcentagem));
             }
         }
 

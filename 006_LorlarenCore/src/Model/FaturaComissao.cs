@@ -24,8 +24,8 @@ namespace Lorlaren.Core.Model
                 // ComissaoPorcentagem / 100, passed to Funcoes.Arredondar with two places.
                 // Example: 1000 with 50 and 10 gives 1000 * 0.5 * 0.1 = 50. It throws while Fatura
                 // is null, and changes inside Fatura raise nothing here.
-                PropertyIsChanged(nameof(ValorComissao));
-                PropertyIsChanged(nameof(Fatura));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorComissao));
+                Lorlaren_NotifyPropertyChanged(nameof(Fatura));
             }
         }
 
@@ -42,7 +42,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Pessoa = value;
-                PropertyIsChanged(nameof(Pessoa));
+                Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
             }
         }
 
@@ -59,7 +59,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Tipo = value;
-                PropertyIsChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -77,8 +77,8 @@ namespace Lorlaren.Core.Model
 
                 _ParticipacaoPorcentagem = value;
                 // The two percentages multiply, so a zero in either makes the commission zero.
-                PropertyIsChanged(nameof(ValorComissao));
-                PropertyIsChanged(nameof(ParticipacaoPorcentagem));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorComissao));
+                Lorlaren_NotifyPropertyChanged(nameof(ParticipacaoPorcentagem));
             }
         }
 
@@ -95,8 +95,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ComissaoPorcentagem = value;
-                PropertyIsChanged(nameof(ValorComissao));
-                PropertyIsChanged(nameof(ComissaoPorcentagem));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorComissao));
+                Lorlaren_NotifyPropertyChanged(nameof(ComissaoPorcentagem));
             }
         }
 

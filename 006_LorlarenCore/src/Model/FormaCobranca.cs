@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                PropertyIsChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Status = value;
-                PropertyIsChanged(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Nome = value;
-                PropertyIsChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _FormaFiscal = value;
-                PropertyIsChanged(nameof(FormaFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(FormaFiscal));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ExibirNaVenda = value;
-                PropertyIsChanged(nameof(ExibirNaVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(ExibirNaVenda));
             }
         }
 
@@ -113,7 +113,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _LiberaComissao = value;
-                PropertyIsChanged(nameof(LiberaComissao));
+                Lorlaren_NotifyPropertyChanged(nameof(LiberaComissao));
             }
         }
 
@@ -130,7 +130,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IsAVista = value;
-                PropertyIsChanged(nameof(IsAVista));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAVista));
             }
         }
 
@@ -147,7 +147,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _PermiteDescontoVenda = value;
-                PropertyIsChanged(nameof(PermiteDescontoVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDescontoVenda));
             }
         }
 
@@ -164,7 +164,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _PermiteDescontoFinanceiro = value;
-                PropertyIsChanged(nameof(PermiteDescontoFinanceiro));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDescontoFinanceiro));
             }
         }
 

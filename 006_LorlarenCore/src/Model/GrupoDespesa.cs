@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                PropertyIsChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Nome = value;
-                PropertyIsChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Tipo = value;
-                PropertyIsChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _TabelaSped = value;
-                PropertyIsChanged(nameof(TabelaSped));
+                Lorlaren_NotifyPropertyChanged(nameof(TabelaSped));
             }
         }
 

@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                PropertyIsChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Nome = value;
-                PropertyIsChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 

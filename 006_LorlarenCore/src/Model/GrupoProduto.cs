@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                PropertyIsChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Nome = value;
-                PropertyIsChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _SubGrupos = value;
-                PropertyIsChanged(nameof(SubGrupos));
+                Lorlaren_NotifyPropertyChanged(nameof(SubGrupos));
             }
         }
 

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                PropertyIsChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Nome = value;
-                PropertyIsChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 

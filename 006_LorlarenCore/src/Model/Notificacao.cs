@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dataHora = value;
-                OnPropertyChanged(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _empresa = value;
-                OnPropertyChanged(nameof(Empresa));
+                Lorlaren_NotifyPropertyChanged(nameof(Empresa));
             }
         }
 
@@ -74,7 +74,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _usuario = value;
-                OnPropertyChanged(nameof(Usuario));
+                Lorlaren_NotifyPropertyChanged(nameof(Usuario));
             }
         }
 
@@ -87,7 +87,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _tipo = value;
-                OnPropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _permissao = value;
-                OnPropertyChanged(nameof(Permissao));
+                Lorlaren_NotifyPropertyChanged(nameof(Permissao));
             }
         }
 
@@ -115,7 +115,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _status = value;
-                OnPropertyChanged(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _origem = value;
-                OnPropertyChanged(nameof(Origem));
+                Lorlaren_NotifyPropertyChanged(nameof(Origem));
             }
         }
 
@@ -142,7 +142,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id1 = value;
-                OnPropertyChanged(nameof(Id1));
+                Lorlaren_NotifyPropertyChanged(nameof(Id1));
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id2 = value;
-                OnPropertyChanged(nameof(Id2));
+                Lorlaren_NotifyPropertyChanged(nameof(Id2));
             }
         }
 
@@ -168,7 +168,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _titulo = value;
-                OnPropertyChanged(nameof(Titulo));
+                Lorlaren_NotifyPropertyChanged(nameof(Titulo));
             }
         }
 
@@ -181,7 +181,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _descricao = value;
-                OnPropertyChanged(nameof(Descricao));
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _historico = value;
-                OnPropertyChanged(nameof(Historico));
+                Lorlaren_NotifyPropertyChanged(nameof(Historico));
             }
         }
 
@@ -209,7 +209,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _isLendoProxy = value;
-                OnPropertyChanged(nameof(IsLendoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(IsLendoProxy));
             }
         }
 

@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _notificacao = value;
-                OnPropertyChanged(nameof(Notificacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Notificacao));
             }
         }
 
@@ -49,7 +49,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _dataHora = value;
-                OnPropertyChanged(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -62,7 +62,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _usuario = value;
-                OnPropertyChanged(nameof(Usuario));
+                Lorlaren_NotifyPropertyChanged(nameof(Usuario));
             }
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _tipo = value;
-                OnPropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _observacao = value;
-                OnPropertyChanged(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _nome = value;
-                OnPropertyChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _pessoa = value;
-                OnPropertyChanged(nameof(Pessoa));
+                Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _observacao = value;
-                OnPropertyChanged(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _endereco = value;
-                OnPropertyChanged(nameof(Endereco));
+                Lorlaren_NotifyPropertyChanged(nameof(Endereco));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _idEmpresa = value;
-                OnPropertyChanged(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _concluido = value;
-                OnPropertyChanged(nameof(Concluido));
+                Lorlaren_NotifyPropertyChanged(nameof(Concluido));
             }
         }
 
@@ -121,8 +121,8 @@ namespace Lorlaren.Core.Model
                 _telefones = value;
                 // TelefonesString is computed from Telefones, so it is announced as well. Editing
                 // the list in place refreshes neither.
-                OnPropertyChanged(nameof(TelefonesString));
-                OnPropertyChanged(nameof(Telefones));
+                Lorlaren_NotifyPropertyChanged(nameof(TelefonesString));
+                Lorlaren_NotifyPropertyChanged(nameof(Telefones));
             }
         }
 
@@ -135,7 +135,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _isEnderecoValidado = value;
-                OnPropertyChanged(nameof(IsEnderecoValidado));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEnderecoValidado));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _obra = value;
-                OnPropertyChanged(nameof(Obra));
+                Lorlaren_NotifyPropertyChanged(nameof(Obra));
             }
         }
 
@@ -45,7 +45,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _nome = value;
-                OnPropertyChanged(nameof(Nome));
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _numero = value;
-                OnPropertyChanged(nameof(Numero));
+                Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
 

@@ -36,10 +36,10 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _id = value;
-                OnPropertyChanged(nameof(IsOrigemRomaneio));
-                OnPropertyChanged(nameof(IsOrigemOcorrencia));
+                Lorlaren_NotifyPropertyChanged(nameof(IsOrigemRomaneio));
+                Lorlaren_NotifyPropertyChanged(nameof(IsOrigemOcorrencia));
 
-                OnPropertyChanged(nameof(Id));
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _idEmpresa = value;
-                OnPropertyChanged(nameof(IdEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -67,8 +67,8 @@ namespace Lorlaren.Core.Model
                 _dataHora = value;
                 // DataHoraProxy is read from DataHora, so it is announced whenever DataHora
                 // changes.
-                OnPropertyChanged(nameof(DataHoraProxy));
-                OnPropertyChanged(nameof(DataHora));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -82,8 +82,8 @@ namespace Lorlaren.Core.Model
 
                 _dataHoraConclusao = value;
                 // DataHoraConclusaoProxy is read from DataHoraConclusao, so it is announced too.
-                OnPropertyChanged(nameof(DataHoraConclusaoProxy));
-                OnPropertyChanged(nameof(DataHoraConclusao));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraConclusaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraConclusao));
             }
         }
 
@@ -98,10 +98,10 @@ namespace Lorlaren.Core.Model
                 _status = value;
                 // IsAberto reads Status, and IsPendenteCompra reads IsAberto, so both are
                 // announced.
-                OnPropertyChanged(nameof(IsAberto));
-                OnPropertyChanged(nameof(IsPendenteCompra));
+                Lorlaren_NotifyPropertyChanged(nameof(IsAberto));
+                Lorlaren_NotifyPropertyChanged(nameof(IsPendenteCompra));
 
-                OnPropertyChanged(nameof(Status));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _tipo = value;
-                OnPropertyChanged(nameof(Tipo));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -127,7 +127,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _isFiscal = value;
-                OnPropertyChanged(nameof(IsFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(IsFiscal));
             }
         }
 
@@ -140,7 +140,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _pessoa = value;
-                OnPropertyChanged(nameof(Pessoa));
+                Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _produto = value;
-                OnPropertyChanged(nameof(Produto));
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _deposito = value;
-                OnPropertyChanged(nameof(Deposito));
+                Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
 
@@ -179,7 +179,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _lote = value;
-                OnPropertyChanged(nameof(Lote));
+                Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
 
@@ -194,9 +194,9 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _romaneioItem = value;
-                OnPropertyChanged(nameof(IsOrigemRomaneio));
+                Lorlaren_NotifyPropertyChanged(nameof(IsOrigemRomaneio));
 
-                OnPropertyChanged(nameof(RomaneioItem));
+                Lorlaren_NotifyPropertyChanged(nameof(RomaneioItem));
             }
         }
 
@@ -210,10 +210,10 @@ namespace Lorlaren.Core.Model
 
                 _ocorrenciaOriginal = value;
                 // Both origin flags read OcorrenciaOriginal and its Id.
-                OnPropertyChanged(nameof(IsOrigemRomaneio));
-                OnPropertyChanged(nameof(IsOrigemOcorrencia));
+                Lorlaren_NotifyPropertyChanged(nameof(IsOrigemRomaneio));
+                Lorlaren_NotifyPropertyChanged(nameof(IsOrigemOcorrencia));
 
-                OnPropertyChanged(nameof(OcorrenciaOriginal));
+                Lorlaren_NotifyPropertyChanged(nameof(OcorrenciaOriginal));
             }
         }
 
@@ -226,7 +226,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _vendaItem = value;
-                OnPropertyChanged(nameof(VendaItem));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItem));
             }
         }
 
@@ -242,9 +242,9 @@ namespace Lorlaren.Core.Model
 
                 _quantidade = value;
                 // IsPendenteCompra compares Quantidade with QuantidadeComprado.
-                OnPropertyChanged(nameof(IsPendenteCompra));
+                Lorlaren_NotifyPropertyChanged(nameof(IsPendenteCompra));
 
-                OnPropertyChanged(nameof(Quantidade));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -258,9 +258,9 @@ namespace Lorlaren.Core.Model
 
                 _quantidadeComprado = value;
                 // IsPendenteCompra compares Quantidade with QuantidadeComprado.
-                OnPropertyChanged(nameof(IsPendenteCompra));
+                Lorlaren_NotifyPropertyChanged(nameof(IsPendenteCompra));
 
-                OnPropertyChanged(nameof(QuantidadeComprado));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeComprado));
             }
         }
 
@@ -274,7 +274,7 @@ namespace Lorlaren.Core.Model
 
                 _quantidadeEntregue = value;
                 // QuantidadeEntregue feeds no computed flag, so only this property is announced.
-                OnPropertyChanged(nameof(QuantidadeEntregue));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEntregue));
             }
         }
 
@@ -287,7 +287,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _observacao = value;
-                OnPropertyChanged(nameof(Observacao));
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -307,7 +307,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 this.DataHora = value;
-                OnPropertyChanged(nameof(DataHoraProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
             }
         }
         
@@ -330,7 +330,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 this.DataHoraConclusao = value;
-                OnPropertyChanged(nameof(DataHoraConclusaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraConclusaoProxy));
             }        
         }
 

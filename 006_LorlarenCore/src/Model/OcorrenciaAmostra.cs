@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
                 if (this.id != value)
                 {
                     this.id = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Id);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Id));
                 }
             }
         }
@@ -55,7 +55,7 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.amostra, value))
                 {
                     this.amostra = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Amostra);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Amostra));
                 }
             }
         }
@@ -72,7 +72,7 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.empresa, value))
                 {
                     this.empresa = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Empresa);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Empresa));
                 }
             }
         }
@@ -89,7 +89,7 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.usuario, value))
                 {
                     this.usuario = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Usuario);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Usuario));
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.usuarioConclusao, value))
                 {
                     this.usuarioConclusao = value;
-                    this.PropriedadeAlterada(NomesPropriedades.UsuarioConclusao);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(UsuarioConclusao));
                 }
             }
         }
@@ -125,8 +125,8 @@ namespace Lorlaren.Core.Model
                     this.dataHora = value;
                     // DataHoraProxy is read from DataHora, so it is announced as well. A listener
                     // for either name sees the new time.
-                    this.PropriedadeAlterada(NomesPropriedades.DataHoraProxy);
-                    this.PropriedadeAlterada(NomesPropriedades.DataHora);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+                    this.Lorlaren_NotifyPropertyChanged(nameof(DataHora));
                 }
             }
         }
@@ -143,8 +143,8 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.dataHoraConclusao, value))
                 {
                     this.dataHoraConclusao = value;
-                    this.PropriedadeAlterada(NomesPropriedades.DataHoraConclusaoProxy);
-                    this.PropriedadeAlterada(NomesPropriedades.DataHoraConclusao);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraConclusaoProxy));
+                    this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraConclusao));
                 }
             }
         }
@@ -162,8 +162,8 @@ namespace Lorlaren.Core.Model
                 {
                     this.status = value;
                     // IsAberto is computed from Status, so it must be raised with it.
-                    this.PropriedadeAlterada(NomesPropriedades.IsAberto);
-                    this.PropriedadeAlterada(NomesPropriedades.Status);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(IsAberto));
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Status));
                 }
             }
         }
@@ -180,7 +180,7 @@ namespace Lorlaren.Core.Model
                 if (this.tipo != value)
                 {
                     this.tipo = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Tipo);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Tipo));
                 }
             }
         }
@@ -199,7 +199,7 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.quantidade, value))
                 {
                     this.quantidade = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Quantidade);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace Lorlaren.Core.Model
                 if (!object.Equals(this.observacao, value))
                 {
                     this.observacao = value;
-                    this.PropriedadeAlterada(NomesPropriedades.Observacao);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(Observacao));
                 }
             }
         }
@@ -240,7 +240,7 @@ namespace Lorlaren.Core.Model
                     // Unspecified value the machine's local offset. The DataHora setter already
                     // raises DataHoraProxy, so a change made here raises it twice.
                     this.DataHora = value;
-                    this.PropriedadeAlterada(NomesPropriedades.DataHoraProxy);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
                 }
             }
         }
@@ -259,7 +259,7 @@ namespace Lorlaren.Core.Model
                 {
                     // Null stays null; any other value is converted as in DataHoraProxy.
                     this.DataHoraConclusao = value;
-                    this.PropriedadeAlterada(NomesPropriedades.DataHoraConclusaoProxy);
+                    this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraConclusaoProxy));
                 }
             }
         }

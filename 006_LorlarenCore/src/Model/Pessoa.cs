@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 id = value;
-                PropriedadeAlterada(NomesPropriedades.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 idEmpresa = value;
-                PropriedadeAlterada(NomesPropriedades.IdEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -116,7 +116,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 grupo = value;
-                PropriedadeAlterada(NomesPropriedades.Grupo);
+                Lorlaren_NotifyPropertyChanged(nameof(Grupo));
             }
         }
 
@@ -141,8 +141,8 @@ namespace Lorlaren.Core.Model
                 status = value;
 
                 // IsAtivo derives from Status, so it is raised first.
-                PropriedadeAlterada(NomesPropriedades.IsAtivo);
-                PropriedadeAlterada(NomesPropriedades.Status);
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtivo));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -165,7 +165,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isCliente = value;
-                PropriedadeAlterada(NomesPropriedades.IsCliente);
+                Lorlaren_NotifyPropertyChanged(nameof(IsCliente));
             }
         }
 
@@ -188,7 +188,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isFuncionario = value;
-                PropriedadeAlterada(NomesPropriedades.IsFuncionario);
+                Lorlaren_NotifyPropertyChanged(nameof(IsFuncionario));
             }
         }
 
@@ -213,8 +213,8 @@ namespace Lorlaren.Core.Model
                 isVendedor = value;
 
                 // IsComissionado reads this flag, so it must be raised whenever the flag changes.
-                PropriedadeAlterada(NomesPropriedades.IsComissionado);
-                PropriedadeAlterada(NomesPropriedades.IsVendedor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsComissionado));
+                Lorlaren_NotifyPropertyChanged(nameof(IsVendedor));
             }
         }
 
@@ -237,7 +237,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isFornecedor = value;
-                PropriedadeAlterada(NomesPropriedades.IsFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(IsFornecedor));
             }
         }
 
@@ -260,7 +260,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isTransportadora = value;
-                PropriedadeAlterada(NomesPropriedades.IsTransportadora);
+                Lorlaren_NotifyPropertyChanged(nameof(IsTransportadora));
             }
         }
 
@@ -285,8 +285,8 @@ namespace Lorlaren.Core.Model
                 isRepresentante = value;
 
                 // IsComissionado also reads this flag, so it is raised here too.
-                PropriedadeAlterada(NomesPropriedades.IsComissionado);
-                PropriedadeAlterada(NomesPropriedades.IsRepresentante);
+                Lorlaren_NotifyPropertyChanged(nameof(IsComissionado));
+                Lorlaren_NotifyPropertyChanged(nameof(IsRepresentante));
             }
         }
 
@@ -309,7 +309,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isMotorista = value;
-                PropriedadeAlterada(NomesPropriedades.IsMotorista);
+                Lorlaren_NotifyPropertyChanged(nameof(IsMotorista));
             }
         }
 
@@ -334,8 +334,8 @@ namespace Lorlaren.Core.Model
                 tipoPessoa = value;
 
                 // IsPessoaFisica derives from TipoPessoa, so it is raised first.
-                PropriedadeAlterada(NomesPropriedades.IsPessoaFisica);
-                PropriedadeAlterada(NomesPropriedades.TipoPessoa);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPessoaFisica));
+                Lorlaren_NotifyPropertyChanged(nameof(TipoPessoa));
             }
         }
 
@@ -358,7 +358,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 regimeTributario = value;
-                PropriedadeAlterada(NomesPropriedades.RegimeTributario);
+                Lorlaren_NotifyPropertyChanged(nameof(RegimeTributario));
             }
         }
 
@@ -383,7 +383,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 cnpj = value;
-                PropriedadeAlterada(NomesPropriedades.Cnpj);
+                Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
             }
         }
 
@@ -406,7 +406,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 inscricaoEstadual = value;
-                PropriedadeAlterada(NomesPropriedades.InscricaoEstadual);
+                Lorlaren_NotifyPropertyChanged(nameof(InscricaoEstadual));
             }
         }
 
@@ -429,7 +429,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 razaoSocial = value;
-                PropriedadeAlterada(NomesPropriedades.RazaoSocial);
+                Lorlaren_NotifyPropertyChanged(nameof(RazaoSocial));
             }
         }
 
@@ -452,7 +452,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 nomeFantasia = value;
-                PropriedadeAlterada(NomesPropriedades.NomeFantasia);
+                Lorlaren_NotifyPropertyChanged(nameof(NomeFantasia));
             }
         }
 
@@ -475,7 +475,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 contribuinteIcms = value;
-                PropriedadeAlterada(NomesPropriedades.ContribuinteIcms);
+                Lorlaren_NotifyPropertyChanged(nameof(ContribuinteIcms));
             }
         }
 
@@ -498,7 +498,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 representante = value;
-                PropriedadeAlterada(NomesPropriedades.Representante);
+                Lorlaren_NotifyPropertyChanged(nameof(Representante));
             }
         }
 
@@ -521,7 +521,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 vendedor = value;
-                PropriedadeAlterada(NomesPropriedades.Vendedor);
+                Lorlaren_NotifyPropertyChanged(nameof(Vendedor));
             }
         }
 
@@ -546,7 +546,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 limiteFinanceiro = value;
-                PropriedadeAlterada(NomesPropriedades.LimiteFinanceiro);
+                Lorlaren_NotifyPropertyChanged(nameof(LimiteFinanceiro));
             }
         }
 
@@ -569,7 +569,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 observacao = value;
-                PropriedadeAlterada(NomesPropriedades.Observacao);
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -594,7 +594,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 comissao = value;
-                PropriedadeAlterada(NomesPropriedades.Comissao);
+                Lorlaren_NotifyPropertyChanged(nameof(Comissao));
             }
         }
 
@@ -617,7 +617,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 email = value;
-                PropriedadeAlterada(NomesPropriedades.Email);
+                Lorlaren_NotifyPropertyChanged(nameof(Email));
             }
         }
 
@@ -639,7 +639,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 codigoExterno = value;
-                PropriedadeAlterada(NomesPropriedades.CodigoExterno);
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoExterno));
             }
         }
 
@@ -664,7 +664,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 dataNascimento = value;
-                PropriedadeAlterada(NomesPropriedades.DataNascimento);
+                Lorlaren_NotifyPropertyChanged(nameof(DataNascimento));
             }
         }
 
@@ -687,7 +687,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 dataEntregaCartao = value;
-                PropriedadeAlterada(NomesPropriedades.DataEntregaCartao);
+                Lorlaren_NotifyPropertyChanged(nameof(DataEntregaCartao));
             }
         }
 
@@ -715,10 +715,10 @@ namespace Lorlaren.Core.Model
 
                 // These three addresses are looked up in the list, so a new list can change any of
                 // them.
-                PropriedadeAlterada(NomesPropriedades.EnderecoPrincipal);
-                PropriedadeAlterada(NomesPropriedades.EnderecoCobranca);
-                PropriedadeAlterada(NomesPropriedades.EnderecoEntrega);
-                PropriedadeAlterada(NomesPropriedades.Enderecos);
+                Lorlaren_NotifyPropertyChanged(nameof(EnderecoPrincipal));
+                Lorlaren_NotifyPropertyChanged(nameof(EnderecoCobranca));
+                Lorlaren_NotifyPropertyChanged(nameof(EnderecoEntrega));
+                Lorlaren_NotifyPropertyChanged(nameof(Enderecos));
             }
         }
 
@@ -743,8 +743,8 @@ namespace Lorlaren.Core.Model
 
                 telefones = value;
 
-                PropriedadeAlterada(NomesPropriedades.TelefonesString);
-                PropriedadeAlterada(NomesPropriedades.Telefones);
+                Lorlaren_NotifyPropertyChanged(nameof(TelefonesString));
+                Lorlaren_NotifyPropertyChanged(nameof(Telefones));
             }
         }
 
@@ -779,7 +779,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 produtosFornecidos = value;
-                PropriedadeAlterada(NomesPropriedades.ProdutosFornecidos);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutosFornecidos));
             }
         }
 
@@ -800,8 +800,8 @@ namespace Lorlaren.Core.Model
 
                 autorizados = value;
 
-                PropriedadeAlterada(NomesPropriedades.AutorizadosAtivos);
-                PropriedadeAlterada(NomesPropriedades.Autorizados);
+                Lorlaren_NotifyPropertyChanged(nameof(AutorizadosAtivos));
+                Lorlaren_NotifyPropertyChanged(nameof(Autorizados));
             }
         }
 
@@ -899,7 +899,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 foto = value;
-                PropriedadeAlterada(NomesPropriedades.Foto);
+                Lorlaren_NotifyPropertyChanged(nameof(Foto));
             }
         }
 
@@ -918,7 +918,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 lgpd = value;
-                PropriedadeAlterada(NomesPropriedades.Lgpd);
+                Lorlaren_NotifyPropertyChanged(nameof(Lgpd));
             }
         }
 
@@ -937,7 +937,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 isSomenteAVista = value;
-                PropriedadeAlterada(NomesPropriedades.IsSomenteAVista);
+                Lorlaren_NotifyPropertyChanged(nameof(IsSomenteAVista));
             }
         }
 
@@ -956,7 +956,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 idEmpresaComissao = value;
-                PropriedadeAlterada(NomesPropriedades.IdEmpresaComissao);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresaComissao));
             }
         }
 
@@ -975,7 +975,7 @@ namespace Lorlaren.Core.Model
                 }
 
                 indicacao = value;
-                PropriedadeAlterada(NomesPropriedades.Indicacao);
+                Lorlaren_NotifyPropertyChanged(nameof(Indicacao));
             }
         }
         #endregion [ Propriedades ]

@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_id == value) return;
 				_id = value;
-				OnPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_pessoa, value)) return;
 				_pessoa = value;
-				OnPropertyChanged(nameof(Pessoa));
+				Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
 			}
 		}
 
@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_nome, value)) return;
 				_nome = value;
-				OnPropertyChanged(nameof(Nome));
+				Lorlaren_NotifyPropertyChanged(nameof(Nome));
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_cpf, value)) return;
 				_cpf = value;
-				OnPropertyChanged(nameof(Cpf));
+				Lorlaren_NotifyPropertyChanged(nameof(Cpf));
 			}
 		}
 
@@ -78,8 +78,8 @@ namespace Lorlaren.Core.Model
 				_inicio = value;
 				// Status has no setter and is derived from the dates, so its change is raised
 				// here. Without it, bound screens would keep showing the old status.
-				OnPropertyChanged(nameof(Status));
-				OnPropertyChanged(nameof(Inicio));
+				Lorlaren_NotifyPropertyChanged(nameof(Status));
+				Lorlaren_NotifyPropertyChanged(nameof(Inicio));
 			}
 		}
 
@@ -90,8 +90,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (DateTime.Equals(_fim, value)) return;
 				_fim = value;
-				OnPropertyChanged(nameof(Status));
-				OnPropertyChanged(nameof(Fim));
+				Lorlaren_NotifyPropertyChanged(nameof(Status));
+				Lorlaren_NotifyPropertyChanged(nameof(Fim));
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_telefone, value)) return;
 				_telefone = value;
-				OnPropertyChanged(nameof(Telefone));
+				Lorlaren_NotifyPropertyChanged(nameof(Telefone));
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_observacao, value)) return;
 				_observacao = value;
-				OnPropertyChanged(nameof(Observacao));
+				Lorlaren_NotifyPropertyChanged(nameof(Observacao));
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_id == value) return;
 				_id = value;
-				OnPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_pessoa, value)) return;
 				_pessoa = value;
-				OnPropertyChanged(nameof(Pessoa));
+				Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
 			}
 		}
 
@@ -56,8 +56,8 @@ namespace Lorlaren.Core.Model
 				_fatura = value;
 				// HasFatura is derived from Fatura, so its change has to be raised together with
 				// it.
-				OnPropertyChanged(nameof(HasFatura));
-				OnPropertyChanged(nameof(Fatura));
+				Lorlaren_NotifyPropertyChanged(nameof(HasFatura));
+				Lorlaren_NotifyPropertyChanged(nameof(Fatura));
 			}
 		}
 
@@ -68,8 +68,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_devolucao, value)) return;
 				_devolucao = value;
-				OnPropertyChanged(nameof(HasDevolucao));
-				OnPropertyChanged(nameof(Devolucao));
+				Lorlaren_NotifyPropertyChanged(nameof(HasDevolucao));
+				Lorlaren_NotifyPropertyChanged(nameof(Devolucao));
 			}
 		}
 
@@ -80,8 +80,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (DateTimeOffset.Equals(_dataHora, value)) return;
 				_dataHora = value;
-				OnPropertyChanged(nameof(DataHoraProxy));
-				OnPropertyChanged(nameof(DataHora));
+				Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(DataHora));
 			}
 		}
 
@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_origem, value)) return;
 				_origem = value;
-				OnPropertyChanged(nameof(Origem));
+				Lorlaren_NotifyPropertyChanged(nameof(Origem));
 			}
 		}
 
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_descricao, value)) return;
 				_descricao = value;
-				OnPropertyChanged(nameof(Descricao));
+				Lorlaren_NotifyPropertyChanged(nameof(Descricao));
 			}
 		}
 
@@ -117,9 +117,9 @@ namespace Lorlaren.Core.Model
 				_valor = value;
 				// Credito and Debito have no backing fields, so they are refreshed whenever Valor
 				// changes.
-				OnPropertyChanged(nameof(Credito));
-				OnPropertyChanged(nameof(Debito));
-				OnPropertyChanged(nameof(Valor));
+				Lorlaren_NotifyPropertyChanged(nameof(Credito));
+				Lorlaren_NotifyPropertyChanged(nameof(Debito));
+				Lorlaren_NotifyPropertyChanged(nameof(Valor));
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(_saldo, value)) return;
 				_saldo = value;
-				OnPropertyChanged(nameof(Saldo));
+				Lorlaren_NotifyPropertyChanged(nameof(Saldo));
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace Lorlaren.Core.Model
 				// same clock time count as equal.
 				if (DateTime.Equals(DataHoraProxy, value)) return;
 				DataHora = value;
-				OnPropertyChanged(nameof(DataHoraProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
 			}
 		}
 		#endregion Public Properties

@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_id == value) return;
 				_id = value;
-				OnPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_parceiro, value)) return;
 				_parceiro = value;
-				OnPropertyChanged(nameof(Parceiro));
+				Lorlaren_NotifyPropertyChanged(nameof(Parceiro));
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_tipo == value) return;
 				_tipo = value;
-				OnPropertyChanged(nameof(Tipo));
+				Lorlaren_NotifyPropertyChanged(nameof(Tipo));
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_hasBrinde == value) return;
 				_hasBrinde = value;
-				OnPropertyChanged(nameof(HasBrinde));
+				Lorlaren_NotifyPropertyChanged(nameof(HasBrinde));
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (DateTime.Equals(_data, value)) return;
 				_data = value;
-				OnPropertyChanged(nameof(Data));
+				Lorlaren_NotifyPropertyChanged(nameof(Data));
 			}
 		}
 
@@ -82,7 +82,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_observacao, value)) return;
 				_observacao = value;
-				OnPropertyChanged(nameof(Observacao));
+				Lorlaren_NotifyPropertyChanged(nameof(Observacao));
 			}
 		}
 

@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_id == value) return;
 				_id = value;
-				OnPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_idEmpresa == value) return;
 				_idEmpresa = value;
-				OnPropertyChanged(nameof(IdEmpresa));
+				Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_pessoa, value)) return;
 				_pessoa = value;
-				OnPropertyChanged(nameof(Pessoa));
+				Lorlaren_NotifyPropertyChanged(nameof(Pessoa));
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_tipo == value) return;
 				_tipo = value;
-				OnPropertyChanged(nameof(Tipo));
+				Lorlaren_NotifyPropertyChanged(nameof(Tipo));
 			}
 		}
 
@@ -80,7 +80,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (DateTimeOffset.Equals(_dataHora, value)) return;
 				_dataHora = value;
-				OnPropertyChanged(nameof(DataHora));
+				Lorlaren_NotifyPropertyChanged(nameof(DataHora));
 			}
 		}
 
@@ -91,9 +91,9 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(_valor, value)) return;
 				_valor = value;
-				OnPropertyChanged(nameof(Credito));
-				OnPropertyChanged(nameof(Debito));
-				OnPropertyChanged(nameof(Valor));
+				Lorlaren_NotifyPropertyChanged(nameof(Credito));
+				Lorlaren_NotifyPropertyChanged(nameof(Debito));
+				Lorlaren_NotifyPropertyChanged(nameof(Valor));
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_descricao, value)) return;
 				_descricao = value;
-				OnPropertyChanged(nameof(Descricao));
+				Lorlaren_NotifyPropertyChanged(nameof(Descricao));
 			}
 		}
 
@@ -116,8 +116,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_devolucao, value)) return;
 				_devolucao = value;
-				OnPropertyChanged(nameof(HasDevolucao));
-				OnPropertyChanged(nameof(Devolucao));
+				Lorlaren_NotifyPropertyChanged(nameof(HasDevolucao));
+				Lorlaren_NotifyPropertyChanged(nameof(Devolucao));
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_devolucaoFornecedor, value)) return;
 				_devolucaoFornecedor = value;
-				OnPropertyChanged(nameof(DevolucaoFornecedor));
+				Lorlaren_NotifyPropertyChanged(nameof(DevolucaoFornecedor));
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace Lorlaren.Core.Model
 				// raises no notification; only assigning another list does.
 				if (Equals(_centrosCusto, value)) return;
 				_centrosCusto = value;
-				OnPropertyChanged(nameof(CentrosCusto));
+				Lorlaren_NotifyPropertyChanged(nameof(CentrosCusto));
 			}
 		}
 
@@ -238,8 +238,8 @@ namespace Lorlaren.Core.Model
 				_credito = value;
 				// Valor is derived from the credit, so its change is raised when the credit is
 				// swapped.
-				OnPropertyChanged(nameof(Valor));
-				OnPropertyChanged(nameof(Credito));
+				Lorlaren_NotifyPropertyChanged(nameof(Valor));
+				Lorlaren_NotifyPropertyChanged(nameof(Credito));
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_centroCusto, value)) return;
 				_centroCusto = value;
-				OnPropertyChanged(nameof(CentroCusto));
+				Lorlaren_NotifyPropertyChanged(nameof(CentroCusto));
 			}
 		}
 
@@ -261,8 +261,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (decimal.Equals(_porcentagem, value)) return;
 				_porcentagem = value;
-				OnPropertyChanged(nameof(Valor));
-				OnPropertyChanged(nameof(Porcentagem));
+				Lorlaren_NotifyPropertyChanged(nameof(Valor));
+				Lorlaren_NotifyPropertyChanged(nameof(Porcentagem));
 			}
 		}
 

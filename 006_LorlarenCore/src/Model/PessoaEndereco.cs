@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_id == value) return;
 				_id = value;
-				OnPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 
@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_idPessoa == value) return;
 				_idPessoa = value;
-				OnPropertyChanged(nameof(IdPessoa));
+				Lorlaren_NotifyPropertyChanged(nameof(IdPessoa));
 			}
 		}
 
@@ -50,8 +50,8 @@ namespace Lorlaren.Core.Model
 				_tipo = value;
 				// EnderecoProxy is built from Tipo and Endereco, so a change to either must
 				// refresh it.
-				OnPropertyChanged(nameof(EnderecoProxy));
-				OnPropertyChanged(nameof(Tipo));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(Tipo));
 			}
 		}
 
@@ -62,8 +62,8 @@ namespace Lorlaren.Core.Model
 			{
 				if (Equals(_endereco, value)) return;
 				_endereco = value;
-				OnPropertyChanged(nameof(EnderecoProxy));
-				OnPropertyChanged(nameof(Endereco));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(Endereco));
 			}
 		}
 
@@ -80,7 +80,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_isValidado == value) return;
 				_isValidado = value;
-				OnPropertyChanged(nameof(IsValidado));
+				Lorlaren_NotifyPropertyChanged(nameof(IsValidado));
 			}
 		}
 

@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_pessoaId == value) return;
 				_pessoaId = value;
-				OnPropertyChanged(nameof(PessoaId));
+				Lorlaren_NotifyPropertyChanged(nameof(PessoaId));
 			}
 		}
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
 				// raises a change, and edits made in place raise none.
 				if (Equals(_foto, value)) return;
 				_foto = value;
-				OnPropertyChanged(nameof(Foto));
+				Lorlaren_NotifyPropertyChanged(nameof(Foto));
 			}
 		}
 

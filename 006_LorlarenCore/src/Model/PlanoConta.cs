@@ -25,7 +25,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_id == value) return;
 				_id = value;
-				OnPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_numero, value)) return;
 				_numero = value;
-				OnPropertyChanged(nameof(Numero));
+				Lorlaren_NotifyPropertyChanged(nameof(Numero));
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (string.Equals(_nome, value)) return;
 				_nome = value;
-				OnPropertyChanged(nameof(Nome));
+				Lorlaren_NotifyPropertyChanged(nameof(Nome));
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Model
 				// prevents an entry from pointing to itself.
 				if (Equals(_grupo, value)) return;
 				_grupo = value;
-				OnPropertyChanged(nameof(Grupo));
+				Lorlaren_NotifyPropertyChanged(nameof(Grupo));
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Model
 			{
 				if (_isMovimentacao == value) return;
 				_isMovimentacao = value;
-				OnPropertyChanged(nameof(IsMovimentacao));
+				Lorlaren_NotifyPropertyChanged(nameof(IsMovimentacao));
 			}
 		}
 

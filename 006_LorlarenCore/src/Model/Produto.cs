@@ -175,7 +175,7 @@ namespace Lorlaren.Core.Model {
 					value=string.Empty;
 				// The text is converted with 0 as the fallback value given to StrToLongDef.
 				Id=Funcoes.StrToLongDef(value,0);
-				OnPropertyChanged(nameof(IdProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(IdProxy));
 			}
 		}
 		public bool IsForaDeLinha {

@@ -24,7 +24,7 @@ namespace Lorlaren.Core.Model {
                 // raises no change notification.
                 if (this.id == value) return;
                 this.id = value;
-                OnPropertyChanged(Cav.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -40,7 +40,7 @@ namespace Lorlaren.Core.Model {
                 // still counts as a change.
                 if (Object.Equals(this.produto, value)) return;
                 this.produto = value;
-                OnPropertyChanged(Cav.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model {
                 // different offset is treated as unchanged and the new offset is not stored.
                 if (DateTimeOffset.Equals(this.dataHora, value)) return;
                 this.dataHora = value;
-                OnPropertyChanged(Cav.DataHora);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -72,7 +72,7 @@ namespace Lorlaren.Core.Model {
                 // stays as first assigned.
                 if (Decimal.Equals(this.estoqueAnterior, value)) return;
                 this.estoqueAnterior = value;
-                OnPropertyChanged(Cav.EstoqueAnterior);
+                Lorlaren_NotifyPropertyChanged(nameof(EstoqueAnterior));
             }
         }
 
@@ -86,7 +86,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.custoAnterior, value)) return;
                 this.custoAnterior = value;
-                OnPropertyChanged(Cav.CustoAnterior);
+                Lorlaren_NotifyPropertyChanged(nameof(CustoAnterior));
             }
         }
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.quantidadeEntrada, value)) return;
                 this.quantidadeEntrada = value;
-                OnPropertyChanged(Cav.QuantidadeEntrada);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEntrada));
             }
         }
 
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.custoEntrada, value)) return;
                 this.custoEntrada = value;
-                OnPropertyChanged(Cav.CustoEntrada);
+                Lorlaren_NotifyPropertyChanged(nameof(CustoEntrada));
             }
         }
 
@@ -128,7 +128,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.estoqueFinal, value)) return;
                 this.estoqueFinal = value;
-                OnPropertyChanged(Cav.EstoqueFinal);
+                Lorlaren_NotifyPropertyChanged(nameof(EstoqueFinal));
             }
         }
 
@@ -142,7 +142,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.custoFinal, value)) return;
                 this.custoFinal = value;
-                OnPropertyChanged(Cav.CustoFinal);
+                Lorlaren_NotifyPropertyChanged(nameof(CustoFinal));
             }
         }
 
@@ -157,7 +157,7 @@ namespace Lorlaren.Core.Model {
                 // Ordinal comparison is case-sensitive, and null differs from an empty string.
                 if (String.Equals(this.descricao, value, StringComparison.Ordinal)) return;
                 this.descricao = value;
-                OnPropertyChanged(Cav.Descricao);
+                Lorlaren_NotifyPropertyChanged(nameof(Descricao));
             }
         }
 

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.id == value) return;
                 this.id = value;
-                OnPropertyChanged(Cav.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model {
                 // notify.
                 if (Object.Equals(this.produto, value)) return;
                 this.produto = value;
-                OnPropertyChanged(Cav.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.fornecedor, value)) return;
                 this.fornecedor = value;
-                OnPropertyChanged(Cav.Fornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(Fornecedor));
             }
         }
 
@@ -68,7 +68,7 @@ namespace Lorlaren.Core.Model {
                 // Ordinal, case-sensitive comparison: "ab12" and "AB12" are different codes here.
                 if (String.Equals(this.codigoFornecedor, value, StringComparison.Ordinal)) return;
                 this.codigoFornecedor = value;
-                OnPropertyChanged(Cav.CodigoFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(CodigoFornecedor));
             }
         }
 
@@ -83,7 +83,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.unidadeMedida, value)) return;
                 this.unidadeMedida = value;
-                OnPropertyChanged(Cav.UnidadeMedida);
+                Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
         }
 
@@ -98,7 +98,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.multiploCompra, value)) return;
                 this.multiploCompra = value;
-                OnPropertyChanged(Cav.MultiploCompra);
+                Lorlaren_NotifyPropertyChanged(nameof(MultiploCompra));
             }
         }
 
@@ -115,7 +115,7 @@ namespace Lorlaren.Core.Model {
                 // in this class.
                 if (Decimal.Equals(this.conversaoUnidade, value)) return;
                 this.conversaoUnidade = value;
-                OnPropertyChanged(Cav.ConversaoUnidade);
+                Lorlaren_NotifyPropertyChanged(nameof(ConversaoUnidade));
             }
         }
 

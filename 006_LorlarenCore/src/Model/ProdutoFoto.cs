@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.id == value) return;
                 this.id = value;
-                OnPropertyChanged(Cav.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.idProduto == value) return;
                 this.idProduto = value;
-                OnPropertyChanged(Cav.ProdutoId);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoId));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model {
                 // notifies, and changing bytes inside the current array notifies nothing.
                 if (Object.Equals(this.foto, value)) return;
                 this.foto = value;
-                OnPropertyChanged(Cav.Foto);
+                Lorlaren_NotifyPropertyChanged(nameof(Foto));
             }
         }
 
@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.isCapa == value) return;
                 this.isCapa = value;
-                OnPropertyChanged(Cav.IsCapa);
+                Lorlaren_NotifyPropertyChanged(nameof(IsCapa));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.id == value) return;
                 this.id = value;
-                OnPropertyChanged(Cav.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(this.nome, value, StringComparison.Ordinal)) return;
                 this.nome = value;
-                OnPropertyChanged(Cav.Nome);
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -50,8 +50,8 @@ namespace Lorlaren.Core.Model {
                 this.inicio = value;
                 // IsValida is computed from Inicio and Fim, so its notification is raised along
                 // with theirs.
-                OnPropertyChanged(Cav.IsValida);
-                OnPropertyChanged(Cav.Inicio);
+                Lorlaren_NotifyPropertyChanged(nameof(IsValida));
+                Lorlaren_NotifyPropertyChanged(nameof(Inicio));
             }
         }
 
@@ -66,8 +66,8 @@ namespace Lorlaren.Core.Model {
             set {
                 if (DateTime.Equals(this.fim, value)) return;
                 this.fim = value;
-                OnPropertyChanged(Cav.IsValida);
-                OnPropertyChanged(Cav.Fim);
+                Lorlaren_NotifyPropertyChanged(nameof(IsValida));
+                Lorlaren_NotifyPropertyChanged(nameof(Fim));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Model {
                 // raises no notification.
                 if (Object.Equals(this.itens, value)) return;
                 this.itens = value;
-                OnPropertyChanged(Cav.Itens);
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
 

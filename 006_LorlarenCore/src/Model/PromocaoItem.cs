@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Model {
                 // sides are kept separately.
                 if (Object.Equals(this.promocao, value)) return;
                 this.promocao = value;
-                OnPropertyChanged(Cav.Promocao);
+                Lorlaren_NotifyPropertyChanged(nameof(Promocao));
             }
         }
 
@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.produto, value)) return;
                 this.produto = value;
-                OnPropertyChanged(Cav.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.valor, value)) return;
                 this.valor = value;
-                OnPropertyChanged(Cav.Valor);
+                Lorlaren_NotifyPropertyChanged(nameof(Valor));
             }
         }
 
@@ -65,7 +65,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.somenteComEstoque == value) return;
                 this.somenteComEstoque = value;
-                OnPropertyChanged(Cav.SomenteComEstoque);
+                Lorlaren_NotifyPropertyChanged(nameof(SomenteComEstoque));
             }
         }
 

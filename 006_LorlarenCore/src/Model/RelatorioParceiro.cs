@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.idParceiro == value) return;
                 this.idParceiro = value;
-                OnPropertyChanged(Cav.IdParceiro);
+                Lorlaren_NotifyPropertyChanged(nameof(IdParceiro));
             }
         }
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(this.nomeParceiro, value, StringComparison.Ordinal)) return;
                 this.nomeParceiro = value;
-                OnPropertyChanged(Cav.NomeParceiro);
+                Lorlaren_NotifyPropertyChanged(nameof(NomeParceiro));
             }
         }
 
@@ -50,7 +50,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.idUltimaVenda == value) return;
                 this.idUltimaVenda = value;
-                OnPropertyChanged(Cav.IdUltimaVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(IdUltimaVenda));
             }
         }
 
@@ -68,7 +68,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.idEmpresaUltimaVenda == value) return;
                 this.idEmpresaUltimaVenda = value;
-                OnPropertyChanged(Cav.IdEmpresaUltimaVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresaUltimaVenda));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Model {
                 // another offset is treated as unchanged and that offset is not stored.
                 if (DateTimeOffset.Equals(this.dataUltimaVenda, value)) return;
                 this.dataUltimaVenda = value;
-                OnPropertyChanged(Cav.DataUltimaVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(DataUltimaVenda));
             }
         }
 
@@ -100,7 +100,7 @@ namespace Lorlaren.Core.Model {
                 // raises nothing.
                 if (Decimal.Equals(this.valorUltimaVenda, value)) return;
                 this.valorUltimaVenda = value;
-                OnPropertyChanged(Cav.ValorUltimaVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorUltimaVenda));
             }
         }
 

@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.id == value) return;
                 this.id = value;
-                OnPropertyChanged(Cav.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.idEmpresa == value) return;
                 this.idEmpresa = value;
-                OnPropertyChanged(Cav.IdEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.status == value) return;
                 this.status = value;
-                OnPropertyChanged(Cav.Status);
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -106,7 +106,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (DateTime.Equals(this.previsao, value)) return;
                 this.previsao = value;
-                OnPropertyChanged(Cav.Previsao);
+                Lorlaren_NotifyPropertyChanged(nameof(Previsao));
             }
         }
 
@@ -124,8 +124,8 @@ namespace Lorlaren.Core.Model {
                 if (DateTimeOffset.Equals(this.finalizacao, value)) return;
                 this.finalizacao = value;
                 // FinalizcaoProxy is derived from Finalizacao, so it is notified as well.
-                OnPropertyChanged(Cav.FinalizcaoProxy);
-                OnPropertyChanged(Cav.Finalizacao);
+                Lorlaren_NotifyPropertyChanged(nameof(FinalizcaoProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Finalizacao));
             }
         }
 
@@ -139,7 +139,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (String.Equals(this.observacao, value, StringComparison.Ordinal)) return;
                 this.observacao = value;
-                OnPropertyChanged(Cav.Observacao);
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.isDfesGerados == value) return;
                 this.isDfesGerados = value;
-                OnPropertyChanged(Cav.IsDfesGerados);
+                Lorlaren_NotifyPropertyChanged(nameof(IsDfesGerados));
             }
         }
 
@@ -167,7 +167,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.motorista, value)) return;
                 this.motorista = value;
-                OnPropertyChanged(Cav.Motorista);
+                Lorlaren_NotifyPropertyChanged(nameof(Motorista));
             }
         }
 
@@ -181,7 +181,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.veiculo, value)) return;
                 this.veiculo = value;
-                OnPropertyChanged(Cav.Veiculo);
+                Lorlaren_NotifyPropertyChanged(nameof(Veiculo));
             }
         }
 
@@ -195,7 +195,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Object.Equals(this.itens, value)) return;
                 this.itens = value;
-                OnPropertyChanged(Cav.Itens);
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
 
@@ -209,7 +209,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (Decimal.Equals(this.total, value)) return;
                 this.total = value;
-                OnPropertyChanged(Cav.Total);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
             }
         }
 
@@ -223,7 +223,7 @@ namespace Lorlaren.Core.Model {
             set {
                 if (this.pesoTotal == value) return;
                 this.pesoTotal = value;
-                OnPropertyChanged(Cav.PesoTotal);
+                Lorlaren_NotifyPropertyChanged(nameof(PesoTotal));
             }
         }
 
@@ -245,7 +245,7 @@ namespace Lorlaren.Core.Model {
                 // as 10:00 from -03:00 and changed to 11:00 is stored as 11:00 with the local
                 // offset.
                 this.Finalizacao = value;
-                OnPropertyChanged(Cav.FinalizcaoProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(FinalizcaoProxy));
             }
         }
 
@@ -261,7 +261,7 @@ namespace Lorlaren.Core.Model {
                 // notification.
                 if (Object.Equals(this.itensPendentesDevolucao, value)) return;
                 this.itensPendentesDevolucao = value;
-                OnPropertyChanged(Cav.ItensPendentesDevolucaoProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(ItensPendentesDevolucaoProxy));
             }
         }
     }

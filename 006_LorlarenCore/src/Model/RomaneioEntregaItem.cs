@@ -48,7 +48,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _id = value;
 
-                OnPropertyChanged(av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _romaneio = value;
 
-                OnPropertyChanged(av.Romaneio);
+                Lorlaren_NotifyPropertyChanged(nameof(Romaneio));
             }
         }
 
@@ -83,8 +83,8 @@ namespace Lorlaren.Core.Model
                 // EmbalagemProxy divides by this item's product multiple, so it must be re-read
                 // here. For example, Quantidade 18 with a multiple of 6 gives 3. A multiple of
                 // zero or less gives 0. VendaItem must be set before it is read.
-                OnPropertyChanged(av.EmbalagemProxy);
-                OnPropertyChanged(av.VendaItem);
+                Lorlaren_NotifyPropertyChanged(nameof(EmbalagemProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItem));
             }
         }
 
@@ -101,9 +101,9 @@ namespace Lorlaren.Core.Model
                 _quantidade = value;
 
                 // Both proxies are computed from Quantidade.
-                OnPropertyChanged(av.QuantidadeProxy);
-                OnPropertyChanged(av.EmbalagemProxy);
-                OnPropertyChanged(av.Quantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(EmbalagemProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -119,7 +119,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _observacao = value;
 
-                OnPropertyChanged(av.Observacao);
+                Lorlaren_NotifyPropertyChanged(nameof(Observacao));
             }
         }
 
@@ -135,7 +135,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _empresaNota = value;
 
-                OnPropertyChanged(av.EmpresaNota);
+                Lorlaren_NotifyPropertyChanged(nameof(EmpresaNota));
             }
         }
 
@@ -162,7 +162,7 @@ namespace Lorlaren.Core.Model
                 // Raised even when the rounded value equals the current Quantidade, because the
                 // Quantidade setter then returns early. Bindings then re-read and show the rounded
                 // value instead of the one typed.
-                OnPropertyChanged(av.QuantidadeProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _id = value;
 
-                OnPropertyChanged(av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _idEmpresa = value;
 
-                OnPropertyChanged(av.IdEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
 
@@ -54,8 +54,8 @@ namespace Lorlaren.Core.Model
                 _dataHora = value;
 
                 // DataHoraProxy is read from DataHora.
-                OnPropertyChanged(av.DataHoraProxy);
-                OnPropertyChanged(av.DataHora);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _tipo = value;
 
-                OnPropertyChanged(av.Tipo);
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -87,7 +87,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _status = value;
 
-                OnPropertyChanged(av.Status);
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _formaAtendimento = value;
 
-                OnPropertyChanged(av.FormaAtendimento);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaAtendimento));
             }
         }
 
@@ -121,7 +121,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _cliente = value;
 
-                OnPropertyChanged(av.Cliente);
+                Lorlaren_NotifyPropertyChanged(nameof(Cliente));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _deposito = value;
 
-                OnPropertyChanged(av.Deposito);
+                Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _produto = value;
 
-                OnPropertyChanged(av.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -171,7 +171,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _lote = value;
 
-                OnPropertyChanged(av.Lote);
+                Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
 
@@ -187,7 +187,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _quantidade = value;
 
-                OnPropertyChanged(av.Quantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _motivo = value;
 
-                OnPropertyChanged(av.Motivo);
+                Lorlaren_NotifyPropertyChanged(nameof(Motivo));
             }
         }
 
@@ -219,7 +219,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _parecer = value;
 
-                OnPropertyChanged(av.Parecer);
+                Lorlaren_NotifyPropertyChanged(nameof(Parecer));
             }
         }
 
@@ -239,7 +239,7 @@ namespace Lorlaren.Core.Model
 
                 // DataHora's setter already raised this when it changed. This call also covers the
                 // case where DataHora kept its value because the instant was equal.
-                OnPropertyChanged(av.DataHoraProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
             }
         }
 

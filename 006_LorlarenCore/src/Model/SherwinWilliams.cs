@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _colecao = value;
 
-                OnPropertyChanged(av.Colecao);
+                Lorlaren_NotifyPropertyChanged(nameof(Colecao));
             }
         }
 
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _codCor = value;
 
-                OnPropertyChanged(av.CodCor);
+                Lorlaren_NotifyPropertyChanged(nameof(CodCor));
             }
         }
 
@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _nomeCor = value;
 
-                OnPropertyChanged(av.NomeCor);
+                Lorlaren_NotifyPropertyChanged(nameof(NomeCor));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _msgAviso = value;
 
-                OnPropertyChanged(av.MsgAviso);
+                Lorlaren_NotifyPropertyChanged(nameof(MsgAviso));
             }
         }
 
@@ -86,7 +86,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _produto = value;
 
-                OnPropertyChanged(av.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _base = value;
 
-                OnPropertyChanged(av.Base);
+                Lorlaren_NotifyPropertyChanged(nameof(Base));
             }
         }
 
@@ -118,7 +118,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _embalagem = value;
 
-                OnPropertyChanged(av.Embalagem);
+                Lorlaren_NotifyPropertyChanged(nameof(Embalagem));
             }
         }
 
@@ -136,7 +136,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _capacidade = value;
 
-                OnPropertyChanged(av.Capacidade);
+                Lorlaren_NotifyPropertyChanged(nameof(Capacidade));
             }
         }
 
@@ -152,7 +152,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _corante = value;
 
-                OnPropertyChanged(av.Corante);
+                Lorlaren_NotifyPropertyChanged(nameof(Corante));
             }
         }
 
@@ -168,7 +168,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _onacas = value;
 
-                OnPropertyChanged(av.Oncas);
+                Lorlaren_NotifyPropertyChanged(nameof(Oncas));
             }
         }
 
@@ -185,7 +185,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _mls = value;
 
-                OnPropertyChanged(av.Mls);
+                Lorlaren_NotifyPropertyChanged(nameof(Mls));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _marcaTinta = value;
 
-                OnPropertyChanged(av.MarcaTinta);
+                Lorlaren_NotifyPropertyChanged(nameof(MarcaTinta));
             }
         }
 

@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _id = value;
 
-                OnPropertyChanged(av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _base = value;
 
-                OnPropertyChanged(av.Base);
+                Lorlaren_NotifyPropertyChanged(nameof(Base));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _codCor = value;
 
-                OnPropertyChanged(av.CodCor);
+                Lorlaren_NotifyPropertyChanged(nameof(CodCor));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _corantes = value;
 
-                OnPropertyChanged(av.Corantes);
+                Lorlaren_NotifyPropertyChanged(nameof(Corantes));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _formula = value;
 
-                OnPropertyChanged(av.Formula);
+                Lorlaren_NotifyPropertyChanged(nameof(Formula));
             }
         }
 
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _corante = value;
 
-                OnPropertyChanged(av.Corante);
+                Lorlaren_NotifyPropertyChanged(nameof(Corante));
             }
         }
 
@@ -53,7 +53,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _oncas = value;
 
-                OnPropertyChanged(av.Oncas);
+                Lorlaren_NotifyPropertyChanged(nameof(Oncas));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _mls = value;
 
-                OnPropertyChanged(av.Mls);
+                Lorlaren_NotifyPropertyChanged(nameof(Mls));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _id = value;
 
-                OnPropertyChanged(av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _nome = value;
 
-                OnPropertyChanged(av.Nome);
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 

@@ -19,7 +19,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _id = value;
 
-                OnPropertyChanged(av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _idGrupo = value;
 
-                OnPropertyChanged(av.IdGrupo);
+                Lorlaren_NotifyPropertyChanged(nameof(IdGrupo));
             }
         }
 
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _nome = value;
 
-                OnPropertyChanged(av.Nome);
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 

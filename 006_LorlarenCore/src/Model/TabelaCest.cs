@@ -13,27 +13,27 @@ namespace Lorlaren.Core.Model
         /// <summary>
         /// (PK) ID
         /// </summary>
-        public int Id { get => _id; set { if (_id == value) return; _id = value; OnPropertyChanged(av.Id); } }
+        public int Id { get => _id; set { if (_id == value) return; _id = value; Lorlaren_NotifyPropertyChanged(nameof(Id)); } }
 
         /// <summary>
         /// (TAM: 7) Número do CEST
         /// </summary>
-        public string Numero { get => _numero; set { if (string.Equals(_numero, value, StringComparison.Ordinal)) return; _numero = value; OnPropertyChanged(av.Numero); } }
+        public string Numero { get => _numero; set { if (string.Equals(_numero, value, StringComparison.Ordinal)) return; _numero = value; Lorlaren_NotifyPropertyChanged(nameof(Numero)); } }
 
         /// <summary>
         /// (TAM: 8) NCM do CEST
         /// </summary>
-        public string Ncm { get => _ncm; set { if (string.Equals(_ncm, value, StringComparison.Ordinal)) return; _ncm = value; OnPropertyChanged(av.Ncm); } }
+        public string Ncm { get => _ncm; set { if (string.Equals(_ncm, value, StringComparison.Ordinal)) return; _ncm = value; Lorlaren_NotifyPropertyChanged(nameof(Ncm)); } }
 
         /// <summary>
         /// (TAM: 200) Descrição do CEST
         /// </summary>
-        public string Descricao { get => _descricao; set { if (string.Equals(Descricao, value, StringComparison.Ordinal)) return; _descricao = value; OnPropertyChanged(av.Descricao); } }
+        public string Descricao { get => _descricao; set { if (string.Equals(Descricao, value, StringComparison.Ordinal)) return; _descricao = value; Lorlaren_NotifyPropertyChanged(nameof(Descricao)); } }
 
         /// <summary>
         /// Escala Não Relevante
         /// </summary>
-        public bool EscalaNaoRelevante { get => _escalaNaoRelevante; set { if (_escalaNaoRelevante == value) return; _escalaNaoRelevante = value; OnPropertyChanged(av.EscalaNaoRelevante); } }
+        public bool EscalaNaoRelevante { get => _escalaNaoRelevante; set { if (_escalaNaoRelevante == value) return; _escalaNaoRelevante = value; Lorlaren_NotifyPropertyChanged(nameof(EscalaNaoRelevante)); } }
 
         #endregion
 

@@ -12,22 +12,22 @@ namespace Lorlaren.Core.Model
         /// <summary>
         /// ID CFOP
         /// </summary>
-        public int Numero { get => _numero; set { if (_numero == value) return; _numero = value; OnPropertyChanged(av.Numero); } }
+        public int Numero { get => _numero; set { if (_numero == value) return; _numero = value; Lorlaren_NotifyPropertyChanged(nameof(Numero)); } }
 
         /// <summary>
         /// Nome/Titulo do CFOP
         /// </summary>
-        public string Nome { get => _nome; set { if (string.Equals(_nome, value, StringComparison.Ordinal)) return; _nome = value; OnPropertyChanged(av.Nome); } }
+        public string Nome { get => _nome; set { if (string.Equals(_nome, value, StringComparison.Ordinal)) return; _nome = value; Lorlaren_NotifyPropertyChanged(nameof(Nome)); } }
 
         /// <summary>
         /// Descrição do CFOP
         /// </summary>
-        public string Descricao { get => _descricao; set { if (string.Equals(Descricao, value, StringComparison.Ordinal)) return; _descricao = value; OnPropertyChanged(av.Descricao); } }
+        public string Descricao { get => _descricao; set { if (string.Equals(Descricao, value, StringComparison.Ordinal)) return; _descricao = value; Lorlaren_NotifyPropertyChanged(nameof(Descricao)); } }
 
         /// <summary>
         /// Movimenta Estoque?
         /// </summary>
-        public bool IsMovimentaEstoque { get => _isMovimentaEstoque; set { if (_isMovimentaEstoque == value) return; _isMovimentaEstoque = value; OnPropertyChanged(av.IsMovimentaEstoque); } }
+        public bool IsMovimentaEstoque { get => _isMovimentaEstoque; set { if (_isMovimentaEstoque == value) return; _isMovimentaEstoque = value; Lorlaren_NotifyPropertyChanged(nameof(IsMovimentaEstoque)); } }
 
         #endregion
 

@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _id = value;
 
-                OnPropertyChanged(av.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _nome = value;
 
-                OnPropertyChanged(av.Nome);
+                Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -50,7 +50,7 @@ namespace Lorlaren.Core.Model
                     return;
                 _itens = value;
 
-                OnPropertyChanged(av.Itens);
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
 

@@ -95,7 +95,7 @@ namespace Lorlaren.Core.Model
                     // The lambda names the property reported in the notice. When a setter is
                     // copied for a new property, the lambda must be changed to that property, or
                     // listeners will hear the wrong name.
-                    OnPropertyChanged(p => this.Id);
+                    Lorlaren_NotifyPropertyChanged(nameof(Id));
                 }
             }
         }
@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Model
                 if (object.Equals(this._idEmpresa, value) == false)
                 {
                     this._idEmpresa = value;
-                    OnPropertyChanged(p => this.IdEmpresa);
+                    Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
                 }
             }
         }
@@ -132,7 +132,7 @@ namespace Lorlaren.Core.Model
                 if (object.Equals(this._tabela, value) == false)
                 {
                     this._tabela = value;
-                    OnPropertyChanged(p => this.Tabela);
+                    Lorlaren_NotifyPropertyChanged(nameof(Tabela));
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace Lorlaren.Core.Model
                 if (object.Equals(this._natureza, value) == false)
                 {
                     this._natureza = value;
-                    OnPropertyChanged(p => this.Natureza);
+                    Lorlaren_NotifyPropertyChanged(nameof(Natureza));
                 }
             }
         }
@@ -166,7 +166,7 @@ namespace Lorlaren.Core.Model
                 if (this._uf != value)
                 {
                     this._uf = value;
-                    OnPropertyChanged(p => this.Uf);
+                    Lorlaren_NotifyPropertyChanged(nameof(Uf));
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace Lorlaren.Core.Model
                 if (Nullable.Equals(this._regimeTributario, value) == false)
                 {
                     this._regimeTributario = value;
-                    OnPropertyChanged(p => this.RegimeTributario);
+                    Lorlaren_NotifyPropertyChanged(nameof(RegimeTributario));
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace Lorlaren.Core.Model
                 if (Nullable.Equals(this._contribuinteIcms, value) == false)
                 {
                     this._contribuinteIcms = value;
-                    OnPropertyChanged(p => this.ContribuinteIcms);
+                    Lorlaren_NotifyPropertyChanged(nameof(ContribuinteIcms));
                 }
             }
         }
@@ -217,7 +217,7 @@ namespace Lorlaren.Core.Model
                 if (this._cfop != value)
                 {
                     this._cfop = value;
-                    OnPropertyChanged(p => this.Cfop);
+                    Lorlaren_NotifyPropertyChanged(nameof(Cfop));
                 }
             }
         }
@@ -235,7 +235,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this._icmsCst, value, StringComparison.Ordinal) == false)
                 {
                     this._icmsCst = value;
-                    OnPropertyChanged(p => this.IcmsCst);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsCst));
                 }
             }
         }
@@ -254,7 +254,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsReducao, value) == false)
                 {
                     this._icmsReducao = value;
-                    OnPropertyChanged(p => this.IcmsReducao);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsReducao));
                 }
             }
         }
@@ -270,7 +270,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsAliquota, value) == false)
                 {
                     this._icmsAliquota = value;
-                    OnPropertyChanged(p => this.IcmsAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsAliquota));
                 }
             }
         }
@@ -287,7 +287,7 @@ namespace Lorlaren.Core.Model
                 {
                     this._icmsAliquotaInterna = value;
                     // Stored apart from IcmsAliquota. Setting one never changes the other.
-                    OnPropertyChanged(p => this.IcmsAliquotaInterna);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsAliquotaInterna));
                 }
             }
         }
@@ -303,7 +303,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this._icmsMotivoDesoneracao, value, StringComparison.Ordinal) == false)
                 {
                     this._icmsMotivoDesoneracao = value;
-                    OnPropertyChanged(p => this.IcmsMotivoDesoneracao);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsMotivoDesoneracao));
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsAliquotaDiferimento, value) == false)
                 {
                     this._icmsAliquotaDiferimento = value;
-                    OnPropertyChanged(p => this.IcmsAliquotaDiferimento);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsAliquotaDiferimento));
                 }
             }
         }
@@ -335,7 +335,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsCredito, value) == false)
                 {
                     this._icmsCredito = value;
-                    OnPropertyChanged(p => this.IcmsCredito);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsCredito));
                 }
             }
         }
@@ -351,7 +351,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsAliquotaRetido, value) == false)
                 {
                     this._icmsAliquotaRetido = value;
-                    OnPropertyChanged(p => this.IcmsAliquotaRetido);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsAliquotaRetido));
                 }
             }
         }
@@ -367,7 +367,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsStIva, value) == false)
                 {
                     this._icmsStIva = value;
-                    OnPropertyChanged(p => this.IcmsStIva);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsStIva));
                 }
             }
         }
@@ -383,7 +383,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsStReducao, value) == false)
                 {
                     this._icmsStReducao = value;
-                    OnPropertyChanged(p => this.IcmsStReducao);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsStReducao));
                 }
             }
         }
@@ -399,7 +399,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsStAliquota, value) == false)
                 {
                     this._icmsStAliquota = value;
-                    OnPropertyChanged(p => this.IcmsStAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsStAliquota));
                 }
             }
         }
@@ -415,7 +415,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._fcp, value) == false)
                 {
                     this._fcp = value;
-                    OnPropertyChanged(p => this.Fcp);
+                    Lorlaren_NotifyPropertyChanged(nameof(Fcp));
                 }
             }
         }
@@ -431,7 +431,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._fcpSt, value) == false)
                 {
                     this._fcpSt = value;
-                    OnPropertyChanged(p => this.FcpSt);
+                    Lorlaren_NotifyPropertyChanged(nameof(FcpSt));
                 }
             }
         }
@@ -447,7 +447,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._fcpInterno, value) == false)
                 {
                     this._fcpInterno = value;
-                    OnPropertyChanged(p => this.FcpInterno);
+                    Lorlaren_NotifyPropertyChanged(nameof(FcpInterno));
                 }
             }
         }
@@ -463,7 +463,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._fcpStInterno, value) == false)
                 {
                     this._fcpStInterno = value;
-                    OnPropertyChanged(p => this.FcpStInterno);
+                    Lorlaren_NotifyPropertyChanged(nameof(FcpStInterno));
                 }
             }
         }
@@ -479,7 +479,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._pSt, value) == false)
                 {
                     this._pSt = value;
-                    OnPropertyChanged(p => this.PSt);
+                    Lorlaren_NotifyPropertyChanged(nameof(PSt));
                 }
             }
         }
@@ -497,7 +497,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsEfetivoReducao, value) == false)
                 {
                     this._icmsEfetivoReducao = value;
-                    OnPropertyChanged(p => this.IcmsEfetivoReducao);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsEfetivoReducao));
                 }
             }
         }
@@ -514,7 +514,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._icmsEfetivoAliquota, value) == false)
                 {
                     this._icmsEfetivoAliquota = value;
-                    OnPropertyChanged(p => this.IcmsEfetivoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IcmsEfetivoAliquota));
                 }
             }
         }
@@ -530,7 +530,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this._ipiCst, value, StringComparison.Ordinal) == false)
                 {
                     this._ipiCst = value;
-                    OnPropertyChanged(p => this.IpiCst);
+                    Lorlaren_NotifyPropertyChanged(nameof(IpiCst));
                 }
             }
         }
@@ -547,7 +547,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this._ipiEnquadramento, value, StringComparison.Ordinal) == false)
                 {
                     this._ipiEnquadramento = value;
-                    OnPropertyChanged(p => this.IpiEnquadramento);
+                    Lorlaren_NotifyPropertyChanged(nameof(IpiEnquadramento));
                 }
             }
         }
@@ -563,7 +563,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ipiAliquota, value) == false)
                 {
                     this._ipiAliquota = value;
-                    OnPropertyChanged(p => this.IpiAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IpiAliquota));
                 }
             }
         }
@@ -579,7 +579,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this._pisCst, value, StringComparison.Ordinal) == false)
                 {
                     this._pisCst = value;
-                    OnPropertyChanged(p => this.PisCst);
+                    Lorlaren_NotifyPropertyChanged(nameof(PisCst));
                 }
             }
         }
@@ -595,7 +595,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._pisAliquota, value) == false)
                 {
                     this._pisAliquota = value;
-                    OnPropertyChanged(p => this.PisAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(PisAliquota));
                 }
             }
         }
@@ -611,7 +611,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this._cofinsCst, value, StringComparison.Ordinal) == false)
                 {
                     this._cofinsCst = value;
-                    OnPropertyChanged(p => this.CofinsCst);
+                    Lorlaren_NotifyPropertyChanged(nameof(CofinsCst));
                 }
             }
         }
@@ -627,7 +627,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cofinsAliquota, value) == false)
                 {
                     this._cofinsAliquota = value;
-                    OnPropertyChanged(p => this.CofinsAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(CofinsAliquota));
                 }
             }
         }
@@ -644,7 +644,7 @@ namespace Lorlaren.Core.Model
                 {
                     // The field is written before the notice is raised, so a listener reading
                     // IbsCbsCst sees the new value.
-                    this._ibsCbsCst = value; OnPropertyChanged(p => this.IbsCbsCst);
+                    this._ibsCbsCst = value; Lorlaren_NotifyPropertyChanged(nameof(IbsCbsCst));
                 }
             }
         }
@@ -657,7 +657,7 @@ namespace Lorlaren.Core.Model
                 if (this._ibsCbsClassTrib != value)
                 {
                     this._ibsCbsClassTrib = value;
-                    OnPropertyChanged(p => this.IbsCbsClassTrib);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsCbsClassTrib));
                 }
             }
         }
@@ -674,7 +674,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsUfAliquota, value) == false)
                 {
                     this._ibsUfAliquota = value;
-                    OnPropertyChanged(p => this.IbsUfAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsUfAliquota));
                 }
             }
         }
@@ -687,7 +687,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsUfDiferimentoAliquota, value) == false)
                 {
                     this._ibsUfDiferimentoAliquota = value;
-                    OnPropertyChanged(p => this.IbsUfDiferimentoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsUfDiferimentoAliquota));
                 }
             }
         }
@@ -700,7 +700,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsUfReducaoAliquota, value) == false)
                 {
                     this._ibsUfReducaoAliquota = value;
-                    OnPropertyChanged(p => this.IbsUfReducaoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsUfReducaoAliquota));
                 }
             }
         }
@@ -717,7 +717,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsUfEfetivaAliquota, value) == false)
                 {
                     this._ibsUfEfetivaAliquota = value;
-                    OnPropertyChanged(p => this.IbsUfEfetivaAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsUfEfetivaAliquota));
                 }
             }
         }
@@ -730,7 +730,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsMunAliquota, value) == false)
                 {
                     this._ibsMunAliquota = value;
-                    OnPropertyChanged(p => this.IbsMunAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsMunAliquota));
                 }
             }
         }
@@ -743,7 +743,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsMunDiferimentoAliquota, value) == false)
                 {
                     this._ibsMunDiferimentoAliquota = value;
-                    OnPropertyChanged(p => this.IbsMunDiferimentoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsMunDiferimentoAliquota));
                 }
             }
         }
@@ -756,7 +756,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsMunReducaoAliquota, value) == false)
                 {
                     this._ibsMunReducaoAliquota = value;
-                    OnPropertyChanged(p => this.IbsMunReducaoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsMunReducaoAliquota));
                 }
             }
         }
@@ -773,7 +773,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsMunEfetivaAliquota, value) == false)
                 {
                     this._ibsMunEfetivaAliquota = value;
-                    OnPropertyChanged(p => this.IbsMunEfetivaAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsMunEfetivaAliquota));
                 }
             }
         }
@@ -786,7 +786,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cbsAliquota, value) == false)
                 {
                     this._cbsAliquota = value;
-                    OnPropertyChanged(p => this.CbsAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(CbsAliquota));
                 }
             }
         }
@@ -799,7 +799,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cbsReducaoAliquota, value) == false)
                 {
                     this._cbsReducaoAliquota = value;
-                    OnPropertyChanged(p => this.CbsReducaoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(CbsReducaoAliquota));
                 }
             }
         }
@@ -812,7 +812,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cbsDiferimentoAliquota, value) == false)
                 {
                     this._cbsDiferimentoAliquota = value;
-                    OnPropertyChanged(p => this.CbsDiferimentoAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(CbsDiferimentoAliquota));
                 }
             }
         }
@@ -829,7 +829,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cbsEfetivaAliquota, value) == false)
                 {
                     this._cbsEfetivaAliquota = value;
-                    OnPropertyChanged(p => this.CbsEfetivaAliquota);
+                    Lorlaren_NotifyPropertyChanged(nameof(CbsEfetivaAliquota));
                 }
             }
         }
@@ -842,7 +842,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsMonoAdRem, value) == false)
                 {
                     this._ibsMonoAdRem = value;
-                    OnPropertyChanged(p => this.IbsMonoAdRem);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsMonoAdRem));
                 }
             }
         }
@@ -855,7 +855,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cbsMonoAdRem, value) == false)
                 {
                     this._cbsMonoAdRem = value;
-                    OnPropertyChanged(p => this.CbsMonoAdRem);
+                    Lorlaren_NotifyPropertyChanged(nameof(CbsMonoAdRem));
                 }
             }
         }
@@ -868,7 +868,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._ibsMonoRetAdRem, value) == false)
                 {
                     this._ibsMonoRetAdRem = value;
-                    OnPropertyChanged(p => this.IbsMonoRetAdRem);
+                    Lorlaren_NotifyPropertyChanged(nameof(IbsMonoRetAdRem));
                 }
             }
         }
@@ -881,7 +881,7 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this._cbsMonoRetAdRem, value) == false)
                 {
                     this._cbsMonoRetAdRem = value;
-                    OnPropertyChanged(p => this.CbsMonoRetAdRem);
+                    Lorlaren_NotifyPropertyChanged(nameof(CbsMonoRetAdRem));
                 }
             }
         }

@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Model
                 if (this.uf == value)
                     return;
                 this.uf = value;
-                this.aym(av.Uf);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Uf));
             }
         }
 
@@ -41,7 +41,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.numero, value, StringComparison.Ordinal))
                     return;
                 this.numero = value;
-                this.aym(av.Numero);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
 
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
                 if (this.ex == value)
                     return;
                 this.ex = value;
-                this.aym(av.Ex);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Ex));
             }
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.descricao, value, StringComparison.Ordinal))
                     return;
                 this.descricao = value;
-                this.aym(av.Descricao);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Descricao));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.nacional, value))
                     return;
                 this.nacional = value;
-                this.aym(av.Nacional);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Nacional));
             }
         }
 
@@ -111,7 +111,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.estadual, value))
                     return;
                 this.estadual = value;
-                this.aym(av.Estadual);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Estadual));
             }
         }
 
@@ -128,7 +128,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.municipal, value))
                     return;
                 this.municipal = value;
-                this.aym(av.Municipal);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Municipal));
             }
         }
 
@@ -145,7 +145,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.importacao, value))
                     return;
                 this.importacao = value;
-                this.aym(av.Importacao);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Importacao));
             }
         }
 
@@ -162,7 +162,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.chave, value, StringComparison.Ordinal))
                     return;
                 this.chave = value;
-                this.aym(av.Chave);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Chave));
             }
         }
 

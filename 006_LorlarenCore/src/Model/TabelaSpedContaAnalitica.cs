@@ -20,7 +20,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.codigo, value, StringComparison.Ordinal))
                     return;
                 this.codigo = value;
-                this.aym(av.Codigo);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Codigo));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Lorlaren.Core.Model
                 if (DateTime.Equals(this.data, value))
                     return;
                 this.data = value;
-                this.aym(av.Data);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Data));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Model
                 if (this.natureza == value)
                     return;
                 this.natureza = value;
-                this.aym(av.Natureza);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Natureza));
             }
         }
 
@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Model
                 if (this.indicador == value)
                     return;
                 this.indicador = value;
-                this.aym(av.Indicador);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Indicador));
             }
         }
 
@@ -90,7 +90,7 @@ namespace Lorlaren.Core.Model
                 if (this.nivel == value)
                     return;
                 this.nivel = value;
-                this.aym(av.Nivel);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Nivel));
             }
         }
 
@@ -107,7 +107,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.nome, value, StringComparison.Ordinal))
                     return;
                 this.nome = value;
-                this.aym(av.Nome);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -127,8 +127,8 @@ namespace Lorlaren.Core.Model
                     return;
                 this.cfops = value;
                 // CfopsProxy is built from Cfops, so it is signalled along with it.
-                this.aym(av.CfopsProxy);
-                this.aym(av.Cfops);
+                this.Lorlaren_NotifyPropertyChanged(nameof(CfopsProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Cfops));
             }
         }
 
@@ -157,12 +157,12 @@ namespace Lorlaren.Core.Model
 
                 foreach (string s in strArray)
                 {
-                    if (!Funcoes.IsNull((object)s))
+                    if (!Funcoes.IsNull(s))
                         intList.Add(int.Parse(s.Trim()));
                 }
 
                 this.Cfops = intList;
-                this.aym(av.CfopsProxy);
+                this.Lorlaren_NotifyPropertyChanged(nameof(CfopsProxy));
             }
         }
 

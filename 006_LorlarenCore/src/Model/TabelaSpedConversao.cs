@@ -23,9 +23,9 @@ namespace Lorlaren.Core.Model
                 this.tipo = value;
                 // Both proxy texts come from _Converter, which depends on Tipo. They therefore
                 // change with Tipo even when Original and Resultado do not.
-                this.aym(av.OriginalProxy);
-                this.aym(av.ResultadoProxy);
-                this.aym(av.Tipo);
+                this.Lorlaren_NotifyPropertyChanged(nameof(OriginalProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ResultadoProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -42,8 +42,8 @@ namespace Lorlaren.Core.Model
                 if (Nullable.Equals<int>(this.original, value))
                     return;
                 this.original = value;
-                this.aym(av.OriginalProxy);
-                this.aym(av.Original);
+                this.Lorlaren_NotifyPropertyChanged(nameof(OriginalProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Original));
             }
         }
 
@@ -60,8 +60,8 @@ namespace Lorlaren.Core.Model
                 if (Nullable.Equals<int>(this.resultado, value))
                     return;
                 this.resultado = value;
-                this.aym(av.ResultadoProxy);
-                this.aym(av.Resultado);
+                this.Lorlaren_NotifyPropertyChanged(nameof(ResultadoProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Resultado));
             }
         }
 
@@ -100,8 +100,8 @@ namespace Lorlaren.Core.Model
                     return;
                 // When the check fails, Original becomes null rather than keeping its previous
                 // value.
-                this.Original = Funcoes.IsNotNull((object)value) && Funcoes.IsNumeric(value) ? new int?(int.Parse(value)) : new int?();
-                this.aym(av.OriginalProxy);
+                this.Original = Funcoes.IsNotNull(value) && Funcoes.IsNumeric(value) ? new int?(int.Parse(value)) : new int?();
+                this.Lorlaren_NotifyPropertyChanged(nameof(OriginalProxy));
             }
         }
 
@@ -118,8 +118,8 @@ namespace Lorlaren.Core.Model
             {
                 if (string.Equals(this.ResultadoProxy, value, StringComparison.Ordinal))
                     return;
-                this.Resultado = Funcoes.IsNotNull((object)value) && Funcoes.IsNumeric(value) ? new int?(int.Parse(value)) : new int?();
-                this.aym(av.ResultadoProxy);
+                this.Resultado = Funcoes.IsNotNull(value) && Funcoes.IsNumeric(value) ? new int?(int.Parse(value)) : new int?();
+                this.Lorlaren_NotifyPropertyChanged(nameof(ResultadoProxy));
             }
         }
 

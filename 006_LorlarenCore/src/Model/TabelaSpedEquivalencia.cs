@@ -26,8 +26,8 @@ namespace Lorlaren.Core.Model
                 // Only SaidaProxy is formatted from Tipo at read time. Entradas were formatted
                 // when they were set, so changing Tipo later leaves them as they are and
                 // EntradasProxy is not signalled.
-                this.aym(av.SaidaProxy);
-                this.aym(av.Tipo);
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaidaProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -44,8 +44,8 @@ namespace Lorlaren.Core.Model
                 if (Nullable.Equals<int>(this.saida, value))
                     return;
                 this.saida = value;
-                this.aym(av.SaidaProxy);
-                this.aym(av.Saida);
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaidaProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Saida));
             }
         }
 
@@ -64,8 +64,8 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.entradas, value))
                     return;
                 this.entradas = value;
-                this.aym(av.EntradasProxy);
-                this.aym(av.Entradas);
+                this.Lorlaren_NotifyPropertyChanged(nameof(EntradasProxy));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Entradas));
             }
         }
 
@@ -82,7 +82,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.mensagemFalhaInterna, value, StringComparison.Ordinal))
                     return;
                 this.mensagemFalhaInterna = value;
-                this.aym(av.MensagemFalhaInterna);
+                this.Lorlaren_NotifyPropertyChanged(nameof(MensagemFalhaInterna));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.mensagemFalhaInterestadual, value, StringComparison.Ordinal))
                     return;
                 this.mensagemFalhaInterestadual = value;
-                this.aym(av.MensagemFalhaInterestadual);
+                this.Lorlaren_NotifyPropertyChanged(nameof(MensagemFalhaInterestadual));
             }
         }
 
@@ -117,8 +117,8 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.SaidaProxy, value, StringComparison.Ordinal))
                     return;
                 // When the check fails, Saida becomes null rather than keeping its previous value.
-                this.Saida = Funcoes.IsNotNull((object)value) && Funcoes.IsNumeric(value) ? new int?(int.Parse(value)) : new int?();
-                this.aym(av.SaidaProxy);
+                this.Saida = Funcoes.IsNotNull(value) && Funcoes.IsNumeric(value) ? new int?(int.Parse(value)) : new int?();
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaidaProxy));
             }
         }
 
@@ -145,12 +145,12 @@ namespace Lorlaren.Core.Model
 
                 foreach (string s in strArray)
                 {
-                    if (!Funcoes.IsNull((object)s))
+                    if (!Funcoes.IsNull(s))
                         stringList.Add(!Funcoes.IsNumeric(s.Trim()) ? s.Trim() : this._Converter(int.Parse(s.Trim())));
                 }
 
                 this.Entradas = stringList;
-                this.aym(av.EntradasProxy);
+                this.Lorlaren_NotifyPropertyChanged(nameof(EntradasProxy));
             }
         }
 
@@ -164,9 +164,8 @@ namespace Lorlaren.Core.Model
             {
                 case SpedEquivalenciaTipo.CstIcms:
                     return _value > 99 ? _value.ToString("D3") : _value.ToString("D2");
-                case SpedEquivalenciaTipo.Piscofins:
+                case SpedEquivalenciaTipo.CstPis: case SpedEquivalenciaTipo.CstCofins:
                 case SpedEquivalenciaTipo.CstIpi:
-                case SpedEquivalenciaTipo.Outros:
                     return _value.ToString("D2");
                 default:
                     throw new NotImplementedException(string.Format("O tipo {0} não está implementado na conversão para proxy", (object)this.Tipo));

@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Model
                 if (this.id == value)
                     return;
                 this.id = value;
-                this.aym(av.Id);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.nome, value, StringComparison.Ordinal))
                     return;
                 this.nome = value;
-                this.aym(av.Nome);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.numero, value, StringComparison.Ordinal))
                     return;
                 this.numero = value;
-                this.aym(av.Numero);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Numero));
             }
         }
 

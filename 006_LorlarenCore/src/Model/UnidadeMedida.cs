@@ -17,7 +17,7 @@ namespace Lorlaren.Core.Model
                 if (this.id == value)
                     return;
                 this.id = value;
-                this.aym(av.Id);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.sigla, value, StringComparison.Ordinal))
                     return;
                 this.sigla = value;
-                this.aym(av.Sigla);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Sigla));
             }
         }
 
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.nome, value, StringComparison.Ordinal))
                     return;
                 this.nome = value;
-                this.aym(av.Nome);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.quantidadeProxy, value))
                     return;
                 this.quantidadeProxy = value;
-                this.aym(av.QuantidadeProxy);
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeProxy));
             }
         }
 

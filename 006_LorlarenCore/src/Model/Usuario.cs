@@ -18,7 +18,7 @@ namespace Lorlaren.Core.Model
                 if (this.id == value)
                     return;
                 this.id = value;
-                this.aym(av.Id);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Model
                 if (this.status == value)
                     return;
                 this.status = value;
-                this.aym(av.Status);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.nome, value, StringComparison.Ordinal))
                     return;
                 this.nome = value;
-                this.aym(av.Nome);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Nome));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Core.Model
                 if (string.Equals(this.senha, value, StringComparison.Ordinal))
                     return;
                 this.senha = value;
-                this.aym(av.Senha);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Senha));
             }
         }
 
@@ -88,7 +88,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.vendedor, value))
                     return;
                 this.vendedor = value;
-                this.aym(av.Vendedor);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Vendedor));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.emailConfiguracao, value))
                     return;
                 this.emailConfiguracao = value;
-                this.aym(av.EmailConfiguracao);
+                this.Lorlaren_NotifyPropertyChanged(nameof(EmailConfiguracao));
             }
         }
 
@@ -125,7 +125,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.empresas, value))
                     return;
                 this.empresas = value;
-                this.aym(av.Empresas);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Empresas));
             }
         }
 
@@ -142,7 +142,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.modulos, value))
                     return;
                 this.modulos = value;
-                this.aym(av.Modulos);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Modulos));
             }
         }
 
@@ -159,7 +159,7 @@ namespace Lorlaren.Core.Model
                 if (Equals(this.niveisAcesso, value))
                     return;
                 this.niveisAcesso = value;
-                this.aym(av.NiveisAcesso);
+                this.Lorlaren_NotifyPropertyChanged(nameof(NiveisAcesso));
             }
         }
 
@@ -178,7 +178,7 @@ namespace Lorlaren.Core.Model
                 if (Equals((object)this.botoesDesktop, (object)value))
                     return;
                 this.botoesDesktop = value;
-                this.aym(av.BotoesDesktop);
+                this.Lorlaren_NotifyPropertyChanged(nameof(BotoesDesktop));
             }
         }
 
@@ -195,7 +195,7 @@ namespace Lorlaren.Core.Model
                 if (this.isAcessaDesktop == value)
                     return;
                 this.isAcessaDesktop = value;
-                this.aym(av.IsAcessaDesktop);
+                this.Lorlaren_NotifyPropertyChanged(nameof(IsAcessaDesktop));
             }
         }
 
@@ -212,7 +212,7 @@ namespace Lorlaren.Core.Model
                 if (this.isAcessaMobile == value)
                     return;
                 this.isAcessaMobile = value;
-                this.aym(av.IsAcessaMobile);
+                this.Lorlaren_NotifyPropertyChanged(nameof(IsAcessaMobile));
             }
         }
 

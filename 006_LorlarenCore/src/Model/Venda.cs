@@ -29,7 +29,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                NotificarAlteracao(Propriedade.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         #endregion
@@ -45,7 +45,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IdEmpresa = value;
-                NotificarAlteracao(Propriedade.IdEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
             }
         }
         #endregion
@@ -63,9 +63,9 @@ namespace Lorlaren.Core.Model
                 _Tipo = value;
                 // The Is* flags are computed from Tipo and have no setter of their own, so they
                 // must be notified here.
-                NotificarAlteracao(Propriedade.IsVenda);
-                NotificarAlteracao(Propriedade.IsOrcamento);
-                NotificarAlteracao(Propriedade.Tipo);
+                Lorlaren_NotifyPropertyChanged(nameof(IsVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(IsOrcamento));
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
         #endregion
@@ -83,10 +83,10 @@ namespace Lorlaren.Core.Model
                 _Status = value;
                 // The pending and invoiced flags are computed from Status, so they are notified
                 // together with it.
-                NotificarAlteracao(Propriedade.IsPendente);
-                NotificarAlteracao(Propriedade.IsNotPendente);
-                NotificarAlteracao(Propriedade.IsFaturado);
-                NotificarAlteracao(Propriedade.Status);
+                Lorlaren_NotifyPropertyChanged(nameof(IsPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(IsFaturado));
+                Lorlaren_NotifyPropertyChanged(nameof(Status));
             }
         }
         #endregion
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _DataHora = value;
-                NotificarAlteracao(Propriedade.DataHora);
+                Lorlaren_NotifyPropertyChanged(nameof(DataHora));
             }
         }
         #endregion
@@ -120,7 +120,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValidadeOrcamento = value;
-                NotificarAlteracao(Propriedade.ValidadeOrcamento);
+                Lorlaren_NotifyPropertyChanged(nameof(ValidadeOrcamento));
             }
         }
         #endregion
@@ -136,7 +136,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _PrevisaoEntrega = value;
-                NotificarAlteracao(Propriedade.PrevisaoEntrega);
+                Lorlaren_NotifyPropertyChanged(nameof(PrevisaoEntrega));
             }
         }
         #endregion
@@ -152,7 +152,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Cliente = value;
-                NotificarAlteracao(Propriedade.Cliente);
+                Lorlaren_NotifyPropertyChanged(nameof(Cliente));
             }
         }
         #endregion
@@ -168,7 +168,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ClienteEndereco = value;
-                NotificarAlteracao(Propriedade.ClienteEndereco);
+                Lorlaren_NotifyPropertyChanged(nameof(ClienteEndereco));
             }
         }
         #endregion
@@ -184,7 +184,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Autorizado = value;
-                NotificarAlteracao(Propriedade.Autorizado);
+                Lorlaren_NotifyPropertyChanged(nameof(Autorizado));
             }
         }
         #endregion
@@ -200,7 +200,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _FormaCobranca = value;
-                NotificarAlteracao(Propriedade.FormaCobranca);
+                Lorlaren_NotifyPropertyChanged(nameof(FormaCobranca));
             }
         }
         #endregion
@@ -216,7 +216,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _CondicaoPagamento = value;
-                NotificarAlteracao(Propriedade.CondicaoPagamento);
+                Lorlaren_NotifyPropertyChanged(nameof(CondicaoPagamento));
             }
         }
         #endregion
@@ -234,7 +234,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ObservacaoCompra = value;
-                NotificarAlteracao(Propriedade.ObservacaoCompra);
+                Lorlaren_NotifyPropertyChanged(nameof(ObservacaoCompra));
             }
         }
         #endregion
@@ -250,7 +250,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ObservacaoFinanceiro = value;
-                NotificarAlteracao(Propriedade.ObservacaoFinanceiro);
+                Lorlaren_NotifyPropertyChanged(nameof(ObservacaoFinanceiro));
             }
         }
         #endregion
@@ -266,7 +266,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ObservacaoRomaneio = value;
-                NotificarAlteracao(Propriedade.ObservacaoRomaneio);
+                Lorlaren_NotifyPropertyChanged(nameof(ObservacaoRomaneio));
             }
         }
         #endregion
@@ -282,7 +282,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Comprador = value;
-                NotificarAlteracao(Propriedade.Comprador);
+                Lorlaren_NotifyPropertyChanged(nameof(Comprador));
             }
         }
         #endregion
@@ -298,7 +298,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IsRetirado = value;
-                NotificarAlteracao(Propriedade.IsRetirado);
+                Lorlaren_NotifyPropertyChanged(nameof(IsRetirado));
             }
         }
         #endregion
@@ -314,7 +314,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IsFiscal = value;
-                NotificarAlteracao(Propriedade.IsFiscal);
+                Lorlaren_NotifyPropertyChanged(nameof(IsFiscal));
             }
         }
         #endregion
@@ -335,15 +335,15 @@ namespace Lorlaren.Core.Model
                 _Itens = value;
                 // These totals are all computed from Itens and have no setters, so replacing the
                 // list must notify each of them.
-                NotificarAlteracao(Propriedade.Total);
-                NotificarAlteracao(Propriedade.TotalPuro);
-                NotificarAlteracao(Propriedade.TotalJurosCondicao);
-                NotificarAlteracao(Propriedade.TotalFreteEAcrescimo);
-                NotificarAlteracao(Propriedade.TotalDesconto);
-                NotificarAlteracao(Propriedade.TotalCusto);
-                NotificarAlteracao(Propriedade.Margem);
-                NotificarAlteracao(Propriedade.TotalLucro);
-                NotificarAlteracao(Propriedade.Itens);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalJurosCondicao));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalFreteEAcrescimo));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalDesconto));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalCusto));
+                Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalLucro));
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
         #endregion
@@ -359,10 +359,10 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Comissionados = value;
-                NotificarAlteracao(Propriedade.Vendedores);
-                NotificarAlteracao(Propriedade.VendedoresProxy);
-                NotificarAlteracao(Propriedade.Representantes);
-                NotificarAlteracao(Propriedade.Comissionados);
+                Lorlaren_NotifyPropertyChanged(nameof(Vendedores));
+                Lorlaren_NotifyPropertyChanged(nameof(VendedoresProxy));
+                Lorlaren_NotifyPropertyChanged(nameof(Representantes));
+                Lorlaren_NotifyPropertyChanged(nameof(Comissionados));
             }
         }
         #endregion
@@ -378,8 +378,8 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Faturas = value;
-                NotificarAlteracao(Propriedade.TotalFaturas);
-                NotificarAlteracao(Propriedade.Faturas);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalFaturas));
+                Lorlaren_NotifyPropertyChanged(nameof(Faturas));
             }
         }
         #endregion
@@ -395,7 +395,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IsJustificado = value;
-                NotificarAlteracao(Propriedade.IsJustificado);
+                Lorlaren_NotifyPropertyChanged(nameof(IsJustificado));
             }
         }
         #endregion
@@ -411,7 +411,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Justificativa = value;
-                NotificarAlteracao(Propriedade.Justificativa);
+                Lorlaren_NotifyPropertyChanged(nameof(Justificativa));
             }
         }
         #endregion
@@ -427,7 +427,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Obra = value;
-                NotificarAlteracao(Propriedade.Obra);
+                Lorlaren_NotifyPropertyChanged(nameof(Obra));
             }
         }
         #endregion
@@ -443,7 +443,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _StatusOrcamento = value;
-                NotificarAlteracao(Propriedade.StatusOrcamento);
+                Lorlaren_NotifyPropertyChanged(nameof(StatusOrcamento));
             }
         }
         #endregion
@@ -476,7 +476,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _IsSelecionadoProxy = value;
-                NotificarAlteracao(Propriedade.IsSelecionadoProxy);
+                Lorlaren_NotifyPropertyChanged(nameof(IsSelecionadoProxy));
             }
         }
         #endregion
@@ -497,7 +497,7 @@ namespace Lorlaren.Core.Model
 
                 _Total = value;
 
-                NotificarAlteracao(Propriedade.Total);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
             }
         }
         #endregion
@@ -569,7 +569,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _QuantidadeItens = value;
-                NotificarAlteracao(Propriedade.QuantidadeItens);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeItens));
             }
         }
         #endregion
@@ -587,7 +587,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _TotalFaturas = value;
-                NotificarAlteracao(Propriedade.TotalFaturas);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalFaturas));
             }
         }
         #endregion

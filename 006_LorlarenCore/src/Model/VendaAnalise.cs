@@ -22,7 +22,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Id = value;
-                NotificarAlteracao(Propriedade.Id);
+                Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
         #endregion
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Venda = value;
-                NotificarAlteracao(Propriedade.Venda);
+                Lorlaren_NotifyPropertyChanged(nameof(Venda));
             }
         }
         #endregion
@@ -54,7 +54,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValorVendaProvisorio = value;
-                NotificarAlteracao(Propriedade.ValorVendaProvisorio);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorVendaProvisorio));
             }
         }
         #endregion
@@ -70,7 +70,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _MediaMargemProvisoria = value;
-                NotificarAlteracao(Propriedade.MediaMargemProvisoria);
+                Lorlaren_NotifyPropertyChanged(nameof(MediaMargemProvisoria));
             }
         }
         #endregion
@@ -86,7 +86,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _MargemLucroBruto = value;
-                NotificarAlteracao(Propriedade.MargemLucroBruto);
+                Lorlaren_NotifyPropertyChanged(nameof(MargemLucroBruto));
             }
         }
         #endregion
@@ -102,7 +102,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Itens = value;
-                NotificarAlteracao(Propriedade.Itens);
+                Lorlaren_NotifyPropertyChanged(nameof(Itens));
             }
         }
         #endregion

@@ -21,7 +21,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Produto = value;
-                NotificarAlteracao(Propriedade.Produto);
+                Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
         #endregion
@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Departamento = value;
-                NotificarAlteracao(Propriedade.Departamento);
+                Lorlaren_NotifyPropertyChanged(nameof(Departamento));
             }
         }
         #endregion
@@ -55,7 +55,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Total = value;
-                NotificarAlteracao(Propriedade.Total);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
             }
         }
         #endregion
@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _TotalP1 = value;
-                NotificarAlteracao(Propriedade.TotalP1);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalP1));
             }
         }
         #endregion
@@ -87,7 +87,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _TotalP2 = value;
-                NotificarAlteracao(Propriedade.TotalP2);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalP2));
             }
         }
         #endregion
@@ -103,7 +103,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _Quantidade = value;
-                NotificarAlteracao(Propriedade.Quantidade);
+                Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
         #endregion
@@ -119,7 +119,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _QuantidadeP1 = value;
-                NotificarAlteracao(Propriedade.QuantidadeP1);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeP1));
             }
         }
         #endregion
@@ -135,7 +135,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _QuantidadeP2 = value;
-                NotificarAlteracao(Propriedade.QuantidadeP2);
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeP2));
             }
         }
         #endregion
@@ -151,7 +151,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValorVenda = value;
-                NotificarAlteracao(Propriedade.ValorVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorVenda));
             }
         }
         #endregion
@@ -167,7 +167,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValorVendaP1 = value;
-                NotificarAlteracao(Propriedade.ValorVendaP1);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorVendaP1));
             }
         }
         #endregion
@@ -183,7 +183,7 @@ namespace Lorlaren.Core.Model
                     return;
 
                 _ValorVendaP2 = value;
-                NotificarAlteracao(Propriedade.ValorVendaP2);
+                Lorlaren_NotifyPropertyChanged(nameof(ValorVendaP2));
             }
         }
         #endregion

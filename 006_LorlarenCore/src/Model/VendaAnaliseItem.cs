@@ -28,50 +28,50 @@ namespace Lorlaren.Core.Model
         public long Id
         {
             get { return _Id; }
-            set { if (_Id != value) { _Id = value; Lorlaren_ChangeProperty(nameof(Id)); } }
+            set { if (_Id != value) { _Id = value; Lorlaren_NotifyPropertyChanged(nameof(Id)); } }
         }
         public VendaAnalise VendaAnalise
         {
             get { return _VendaAnalise; }
-            set { if (!Equals(_VendaAnalise, value)) { _VendaAnalise = value; Lorlaren_ChangeProperty(nameof(VendaAnalise)); } }
+            set { if (!Equals(_VendaAnalise, value)) { _VendaAnalise = value; Lorlaren_NotifyPropertyChanged(nameof(VendaAnalise)); } }
         }
         public VendaItem VendaItem
         {
             get { return _VendaItem; }
             // Total and TotalCusto both read VendaItem.Quantidade, so they are signalled along
             // with the item.
-            set { if (!Equals(_VendaItem, value)) { _VendaItem = value; Lorlaren_ChangeProperty(nameof(Total)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(VendaItem)); } }
+            set { if (!Equals(_VendaItem, value)) { _VendaItem = value; Lorlaren_NotifyPropertyChanged(nameof(Total)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(VendaItem)); } }
         }
         public decimal Parcial2
         {
             get { return _Parcial2; }
-            set { if (!decimal.Equals(_Parcial2, value)) { _Parcial2 = value; Lorlaren_ChangeProperty(nameof(Parcial2)); } }
+            set { if (!decimal.Equals(_Parcial2, value)) { _Parcial2 = value; Lorlaren_NotifyPropertyChanged(nameof(Parcial2)); } }
         }
         public decimal UltimaCompra
         {
             get { return _UltimaCompra; }
-            set { if (!decimal.Equals(_UltimaCompra, value)) { _UltimaCompra = value; Lorlaren_ChangeProperty(nameof(UltimaCompra)); } }
+            set { if (!decimal.Equals(_UltimaCompra, value)) { _UltimaCompra = value; Lorlaren_NotifyPropertyChanged(nameof(UltimaCompra)); } }
         }
         public decimal CustoBase
         {
             get { return _CustoBase; }
             // A change of cost keeps TotalUnitario fixed and recomputes both margins from it.
-            set { if (!decimal.Equals(_CustoBase, value)) { _CustoBase = value; Lorlaren_ChangeProperty(nameof(CustoFinal)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(CustoBase)); Lorlaren_NotifyPropertyChanged(nameof(CustoBase)); CalculaMargens(); } }
+            set { if (!decimal.Equals(_CustoBase, value)) { _CustoBase = value; Lorlaren_NotifyPropertyChanged(nameof(CustoFinal)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(CustoBase)); Lorlaren_NotifyPropertyChanged(nameof(CustoBase)); CalculaMargens(); } }
         }
         public decimal PorcentagemCompra
         {
             get { return _PorcentagemCompra; }
-            set { if (!decimal.Equals(_PorcentagemCompra, value)) { _PorcentagemCompra = value; Lorlaren_ChangeProperty(nameof(CustoFinal)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(PorcentagemCompra)); Lorlaren_NotifyPropertyChanged(nameof(PorcentagemCompra)); CalculaMargens(); } }
+            set { if (!decimal.Equals(_PorcentagemCompra, value)) { _PorcentagemCompra = value; Lorlaren_NotifyPropertyChanged(nameof(CustoFinal)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(PorcentagemCompra)); Lorlaren_NotifyPropertyChanged(nameof(PorcentagemCompra)); CalculaMargens(); } }
         }
         public decimal Ipi
         {
             get { return _Ipi; }
-            set { if (!decimal.Equals(_Ipi, value)) { _Ipi = value; Lorlaren_ChangeProperty(nameof(CustoFinal)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(Ipi)); Lorlaren_NotifyPropertyChanged(nameof(Ipi)); CalculaMargens(); } }
+            set { if (!decimal.Equals(_Ipi, value)) { _Ipi = value; Lorlaren_NotifyPropertyChanged(nameof(CustoFinal)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(Ipi)); Lorlaren_NotifyPropertyChanged(nameof(Ipi)); CalculaMargens(); } }
         }
         public decimal IcmsSt
         {
             get { return _IcmsSt; }
-            set { if (!decimal.Equals(_IcmsSt, value)) { _IcmsSt = value; Lorlaren_ChangeProperty(nameof(CustoFinal)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(IcmsSt)); Lorlaren_NotifyPropertyChanged(nameof(IcmsSt)); CalculaMargens(); } }
+            set { if (!decimal.Equals(_IcmsSt, value)) { _IcmsSt = value; Lorlaren_NotifyPropertyChanged(nameof(CustoFinal)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(IcmsSt)); Lorlaren_NotifyPropertyChanged(nameof(IcmsSt)); CalculaMargens(); } }
         }
         public TipoFreteProduto TipoFreteProduto
         {
@@ -102,10 +102,10 @@ namespace Lorlaren.Core.Model
                     // _Frete was written directly instead of through the Frete setter, so the
                     // notifications are raised here by hand.
                     _TipoFreteProduto = value;
-                    Lorlaren_ChangeProperty(nameof(FreteProxy));
-                    Lorlaren_ChangeProperty(nameof(CustoFinal));
-                    Lorlaren_ChangeProperty(nameof(TotalCusto));
-                    Lorlaren_ChangeProperty(nameof(TipoFreteProduto));
+                    Lorlaren_NotifyPropertyChanged(nameof(FreteProxy));
+                    Lorlaren_NotifyPropertyChanged(nameof(CustoFinal));
+                    Lorlaren_NotifyPropertyChanged(nameof(TotalCusto));
+                    Lorlaren_NotifyPropertyChanged(nameof(TipoFreteProduto));
                     Lorlaren_NotifyPropertyChanged(nameof(TipoFreteProduto));
                     Lorlaren_NotifyPropertyChanged(nameof(Frete));
                     Lorlaren_NotifyPropertyChanged(nameof(CustoFinal));
@@ -116,21 +116,21 @@ namespace Lorlaren.Core.Model
         public decimal Frete
         {
             get { return _Frete; }
-            set { if (!decimal.Equals(_Frete, value)) { _Frete = value; Lorlaren_ChangeProperty(nameof(FreteProxy)); Lorlaren_ChangeProperty(nameof(CustoFinal)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(Frete)); Lorlaren_NotifyPropertyChanged(nameof(TipoFreteProduto)); Lorlaren_NotifyPropertyChanged(nameof(Frete)); CalculaMargens(); } }
+            set { if (!decimal.Equals(_Frete, value)) { _Frete = value; Lorlaren_NotifyPropertyChanged(nameof(FreteProxy)); Lorlaren_NotifyPropertyChanged(nameof(CustoFinal)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(Frete)); Lorlaren_NotifyPropertyChanged(nameof(TipoFreteProduto)); Lorlaren_NotifyPropertyChanged(nameof(Frete)); CalculaMargens(); } }
         }
         public string FreteProxy
         {
             // Freight shows as currency when it is a fixed amount, otherwise as a percentage with
             // two decimals.
-            get { return TipoFreteProduto == TipoFreteProduto.Decimal ? Frete.ToString("C2") : $"{Frete:N2}%"; }
+            get { return TipoFreteProduto == TipoFreteProduto.Valor ? Frete.ToString("C2") : $"{Frete:N2}%"; }
             // The comparison is against the formatted value, so assigning the text already shown
             // does nothing.
-            set { if (!string.Equals(FreteProxy, value)) { Frete = Funcoes.StrToDecimalDef(value, 0); Lorlaren_ChangeProperty(nameof(FreteProxy)); } }
+            set { if (!string.Equals(FreteProxy, value)) { Frete = Funcoes.StrToDecimalDef(value, 0); Lorlaren_NotifyPropertyChanged(nameof(FreteProxy)); } }
         }
         public decimal OutrosCustos
         {
             get { return _OutrosCustos; }
-            set { if (!decimal.Equals(_OutrosCustos, value)) { _OutrosCustos = value; Lorlaren_ChangeProperty(nameof(CustoFinal)); Lorlaren_ChangeProperty(nameof(TotalCusto)); Lorlaren_ChangeProperty(nameof(OutrosCustos)); Lorlaren_NotifyPropertyChanged(nameof(OutrosCustos)); CalculaMargens(); } }
+            set { if (!decimal.Equals(_OutrosCustos, value)) { _OutrosCustos = value; Lorlaren_NotifyPropertyChanged(nameof(CustoFinal)); Lorlaren_NotifyPropertyChanged(nameof(TotalCusto)); Lorlaren_NotifyPropertyChanged(nameof(OutrosCustos)); Lorlaren_NotifyPropertyChanged(nameof(OutrosCustos)); CalculaMargens(); } }
         }
         public decimal CustoFinal
         {
@@ -145,7 +145,7 @@ namespace Lorlaren.Core.Model
                 custoBase *= (1 + percIcms);
                 // Only Decimal is a fixed amount. Any other type is a percentage of the taxed
                 // cost.
-                if (_TipoFreteProduto == TipoFreteProduto.Decimal)
+                if (_TipoFreteProduto == TipoFreteProduto.Valor)
                     custoBase += Frete;
                 else
                     custoBase *= (1 + (Frete / 100));
@@ -165,7 +165,7 @@ namespace Lorlaren.Core.Model
                 // derived from that rounded price to 4 places. E.g. cost 100 at 25 gives 125.00
                 // and markup 20. A margin of 0 sets the price to 0. Fields are written directly so
                 // the TotalUnitario setter cannot recompute the margin just entered.
-                if (!decimal.Equals(_MargemBruta, value)) { _MargemBruta = value; Lorlaren_ChangeProperty(nameof(MargemBruta)); Lorlaren_NotifyPropertyChanged(nameof(MargemBruta)); _TotalUnitario = MargemBruta == 0 ? 0 : Funcoes.Arredondar((CustoFinal * (1 + (MargemBruta / 100))), 2); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); _MargemMarkup = TotalUnitario == 0 ? 0 : Funcoes.Arredondar(((TotalUnitario - CustoFinal) / TotalUnitario) * 100, 4); Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); Lorlaren_NotifyPropertyChanged(nameof(Total)); }
+                if (!decimal.Equals(_MargemBruta, value)) { _MargemBruta = value; Lorlaren_NotifyPropertyChanged(nameof(MargemBruta)); Lorlaren_NotifyPropertyChanged(nameof(MargemBruta)); _TotalUnitario = MargemBruta == 0 ? 0 : Funcoes.Arredondar((CustoFinal * (1 + (MargemBruta / 100))), 2); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); _MargemMarkup = TotalUnitario == 0 ? 0 : Funcoes.Arredondar(((TotalUnitario - CustoFinal) / TotalUnitario) * 100, 4); Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); Lorlaren_NotifyPropertyChanged(nameof(Total)); }
             }
         }
         public decimal MargemMarkup
@@ -176,14 +176,14 @@ namespace Lorlaren.Core.Model
                 // The price is cost divided by (1 − markup/100): cost 100 at markup 20 gives
                 // 125.00 and MargemBruta 25. A markup of 100 makes the divisor zero and the
                 // division throws. A markup of 0 sets the price to 0.
-                if (!decimal.Equals(_MargemMarkup, value)) { _MargemMarkup = value; Lorlaren_ChangeProperty(nameof(MargemMarkup)); Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); _TotalUnitario = MargemMarkup == 0 ? 0 : Funcoes.Arredondar(100 * (CustoFinal / ((1 - (MargemMarkup / 100)) * 100)), 2); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); _MargemBruta = CustoFinal == 0 ? 0 : Funcoes.Arredondar(((TotalUnitario / CustoFinal) - 1) * 100, 4); Lorlaren_NotifyPropertyChanged(nameof(MargemBruta)); Lorlaren_NotifyPropertyChanged(nameof(Total)); }
+                if (!decimal.Equals(_MargemMarkup, value)) { _MargemMarkup = value; Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); _TotalUnitario = MargemMarkup == 0 ? 0 : Funcoes.Arredondar(100 * (CustoFinal / ((1 - (MargemMarkup / 100)) * 100)), 2); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); _MargemBruta = CustoFinal == 0 ? 0 : Funcoes.Arredondar(((TotalUnitario / CustoFinal) - 1) * 100, 4); Lorlaren_NotifyPropertyChanged(nameof(MargemBruta)); Lorlaren_NotifyPropertyChanged(nameof(Total)); }
             }
         }
         public decimal TotalUnitario
         {
             get { return _TotalUnitario; }
             // A typed price keeps cost fixed and recomputes both margins.
-            set { if (!decimal.Equals(_TotalUnitario, value)) { _TotalUnitario = value; Lorlaren_ChangeProperty(nameof(Total)); Lorlaren_ChangeProperty(nameof(TotalUnitario)); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); CalculaMargens(); Lorlaren_NotifyPropertyChanged(nameof(Total)); } }
+            set { if (!decimal.Equals(_TotalUnitario, value)) { _TotalUnitario = value; Lorlaren_NotifyPropertyChanged(nameof(Total)); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); CalculaMargens(); Lorlaren_NotifyPropertyChanged(nameof(Total)); } }
         }
         public decimal Total
         {

@@ -15,22 +15,22 @@ namespace Lorlaren.Core.Model
         public Venda Venda
         {
             get { return _Venda; }
-            set { if (!Equals(_Venda, value)) { _Venda = value; Lorlaren_ChangeProperty(nameof(ComissaoValor)); Lorlaren_ChangeProperty(nameof(Venda)); } }
+            set { if (!Equals(_Venda, value)) { _Venda = value; Lorlaren_NotifyPropertyChanged(nameof(ComissaoValor)); Lorlaren_NotifyPropertyChanged(nameof(Venda)); } }
         }
         public Pessoa Pessoa
         {
             get { return _Pessoa; }
-            set { if (!Equals(_Pessoa, value)) { _Pessoa = value; Lorlaren_ChangeProperty(nameof(Pessoa)); } }
+            set { if (!Equals(_Pessoa, value)) { _Pessoa = value; Lorlaren_NotifyPropertyChanged(nameof(Pessoa)); } }
         }
         public ComissionadoTipo Tipo
         {
             get { return _Tipo; }
-            set { if (_Tipo != value) { _Tipo = value; Lorlaren_ChangeProperty(nameof(Tipo)); } }
+            set { if (_Tipo != value) { _Tipo = value; Lorlaren_NotifyPropertyChanged(nameof(Tipo)); } }
         }
         public decimal ComissaoAliquota
         {
             get { return _ComissaoAliquota; }
-            set { if (!decimal.Equals(_ComissaoAliquota, value)) { _ComissaoAliquota = value; Lorlaren_ChangeProperty(nameof(ComissaoValor)); Lorlaren_ChangeProperty(nameof(ComissaoAliquota)); } }
+            set { if (!decimal.Equals(_ComissaoAliquota, value)) { _ComissaoAliquota = value; Lorlaren_NotifyPropertyChanged(nameof(ComissaoValor)); Lorlaren_NotifyPropertyChanged(nameof(ComissaoAliquota)); } }
         }
         public decimal ComissaoValor
         {

@@ -18,39 +18,39 @@ namespace Lorlaren.Core.Model
         public long Id
         {
             get { return _Id; }
-            set { if (_Id != value) { _Id = value; Lorlaren_ChangeProperty(nameof(Id)); } }
+            set { if (_Id != value) { _Id = value; Lorlaren_NotifyPropertyChanged(nameof(Id)); } }
         }
         public Venda Venda
         {
             get { return _Venda; }
-            set { if (!Equals(_Venda, value)) { _Venda = value; Lorlaren_ChangeProperty(nameof(Venda)); } }
+            set { if (!Equals(_Venda, value)) { _Venda = value; Lorlaren_NotifyPropertyChanged(nameof(Venda)); } }
         }
         public short Parcela
         {
             get { return _Parcela; }
-            set { if (_Parcela != value) { _Parcela = value; Lorlaren_ChangeProperty(nameof(Parcela)); } }
+            set { if (_Parcela != value) { _Parcela = value; Lorlaren_NotifyPropertyChanged(nameof(Parcela)); } }
         }
         public FormaCobranca FormaCobranca
         {
             get { return _FormaCobranca; }
-            set { if (!Equals(_FormaCobranca, value)) { _FormaCobranca = value; Lorlaren_ChangeProperty(nameof(FormaCobranca)); } }
+            set { if (!Equals(_FormaCobranca, value)) { _FormaCobranca = value; Lorlaren_NotifyPropertyChanged(nameof(FormaCobranca)); } }
         }
         public DateTime Vencimento
         {
             get { return _Vencimento; }
             // DateTime.Equals compares ticks only, so a change of Kind alone raises no
             // notification.
-            set { if (!DateTime.Equals(_Vencimento, value)) { _Vencimento = value; Lorlaren_ChangeProperty(nameof(Vencimento)); } }
+            set { if (!DateTime.Equals(_Vencimento, value)) { _Vencimento = value; Lorlaren_NotifyPropertyChanged(nameof(Vencimento)); } }
         }
         public decimal Valor
         {
             get { return _Valor; }
-            set { if (!decimal.Equals(_Valor, value)) { _Valor = value; Lorlaren_ChangeProperty(nameof(Valor)); } }
+            set { if (!decimal.Equals(_Valor, value)) { _Valor = value; Lorlaren_NotifyPropertyChanged(nameof(Valor)); } }
         }
         public Fatura Fatura
         {
             get { return _Fatura; }
-            set { if (!Equals(_Fatura, value)) { _Fatura = value; Lorlaren_ChangeProperty(nameof(Fatura)); } }
+            set { if (!Equals(_Fatura, value)) { _Fatura = value; Lorlaren_NotifyPropertyChanged(nameof(Fatura)); } }
         }
 
         public VendaFatura()

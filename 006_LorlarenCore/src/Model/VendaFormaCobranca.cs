@@ -11,12 +11,12 @@ namespace Lorlaren.Core.Model
         public FormaCobranca FormaCobranca
         {
             get { return _FormaCobranca; }
-            set { if (!Equals(_FormaCobranca, value)) { _FormaCobranca = value; Lorlaren_ChangeProperty(nameof(FormaCobranca)); } }
+            set { if (!Equals(_FormaCobranca, value)) { _FormaCobranca = value; Lorlaren_NotifyPropertyChanged(nameof(FormaCobranca)); } }
         }
         public decimal Total
         {
             get { return _Total; }
-            set { if (!decimal.Equals(_Total, value)) { _Total = value; Lorlaren_ChangeProperty(nameof(Total)); } }
+            set { if (!decimal.Equals(_Total, value)) { _Total = value; Lorlaren_NotifyPropertyChanged(nameof(Total)); } }
         }
 
         public VendaFormaCobranca()

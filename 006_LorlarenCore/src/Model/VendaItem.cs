@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Model
                 // stored before notifying, so handlers read the new value.
                 if (this.id == value) return;
                 this.id = value;
-                privateInstance.NotificarAlteracao(Itens.Id);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -38,7 +38,7 @@ namespace Lorlaren.Core.Model
                 // Equals. Reassigning an equal instance therefore does not notify.
                 if (Equals((object)this.venda, (object)value)) return;
                 this.venda = value;
-                privateInstance.NotificarAlteracao(Itens.Venda);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Venda));
             }
         }
 
@@ -51,7 +51,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (Equals((object)this.produto, (object)value)) return;
                 this.produto = value;
-                privateInstance.NotificarAlteracao(Itens.Produto);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -64,7 +64,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (Equals((object)this.deposito, (object)value)) return;
                 this.deposito = value;
-                privateInstance.NotificarAlteracao(Itens.Deposito);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
 
@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Model
                 // count as different.
                 if (string.Equals(this.lote, value, StringComparison.Ordinal)) return;
                 this.lote = value;
-                privateInstance.NotificarAlteracao(Itens.Lote);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (Equals((object)this.unidadeMedida, (object)value)) return;
                 this.unidadeMedida = value;
-                privateInstance.NotificarAlteracao(Itens.UnidadeMedida);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (string.Equals(this.ambiente, value, StringComparison.Ordinal)) return;
                 this.ambiente = value;
-                privateInstance.NotificarAlteracao(Itens.Ambiente);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Ambiente));
             }
         }
 
@@ -122,29 +122,29 @@ namespace Lorlaren.Core.Model
                 // Every computed property that reads Quantidade is notified here. A new derived
                 // property that reads Quantidade must be added to this list, or bindings will show
                 // stale values.
-                privateInstance.NotificarAlteracao(Itens.QuantidadeAtiva);
-                privateInstance.NotificarAlteracao(Itens.Cancelado);
-                privateInstance.NotificarAlteracao(Itens.EncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoQuantidadeReservada);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaComprar);
-                privateInstance.NotificarAlteracao(Itens.EncomendaComprada);
-                privateInstance.NotificarAlteracao(Itens.SaldoCompradoPendenteEntrada);
-                privateInstance.NotificarAlteracao(Itens.EntregaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEntregaPendente);
-                privateInstance.NotificarAlteracao(Itens.TotalAtivo);
-                privateInstance.NotificarAlteracao(Itens.CustoTotal);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.TotalPuro);
-                privateInstance.NotificarAlteracao(Itens.Total);
-                privateInstance.NotificarAlteracao(Itens.TotalUnitario);
-                privateInstance.NotificarAlteracao(Itens.TotalCancelado);
-                privateInstance.NotificarAlteracao(Itens.QuantidadeEmbalagem);
-                privateInstance.NotificarAlteracao(Itens.Quantidade);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtiva));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Cancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -160,19 +160,19 @@ namespace Lorlaren.Core.Model
                 // Only properties that read QuantidadeCancelada, directly or through
                 // QuantidadeAtiva, are notified. Cost, Lucro and Margem read Quantidade and are
                 // left out.
-                privateInstance.NotificarAlteracao(Itens.QuantidadeAtiva);
-                privateInstance.NotificarAlteracao(Itens.Cancelado);
-                privateInstance.NotificarAlteracao(Itens.EncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoQuantidadeReservada);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaComprar);
-                privateInstance.NotificarAlteracao(Itens.EncomendaComprada);
-                privateInstance.NotificarAlteracao(Itens.SaldoCompradoPendenteEntrada);
-                privateInstance.NotificarAlteracao(Itens.EntregaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEntregaPendente);
-                privateInstance.NotificarAlteracao(Itens.TotalAtivo);
-                privateInstance.NotificarAlteracao(Itens.TotalCancelado);
-                privateInstance.NotificarAlteracao(Itens.QuantidadeCancelada);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtiva));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Cancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeCancelada));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (this.isRetirada == value) return;
                 this.isRetirada = value;
-                privateInstance.NotificarAlteracao(Itens.IsRetirada);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(IsRetirada));
             }
         }
 
@@ -211,13 +211,13 @@ namespace Lorlaren.Core.Model
                 this.encomenda = value;
                 // These derived values read Encomenda, including SaldoQuantidadeReservada through
                 // SaldoEncomendaPendente.
-                privateInstance.NotificarAlteracao(Itens.EncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoQuantidadeReservada);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaComprar);
-                privateInstance.NotificarAlteracao(Itens.EncomendaComprada);
-                privateInstance.NotificarAlteracao(Itens.SaldoCompradoPendenteEntrada);
-                privateInstance.NotificarAlteracao(Itens.Encomenda);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Encomenda));
             }
         }
 
@@ -230,7 +230,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (this.encomendaIgnorada == value) return;
                 this.encomendaIgnorada = value;
-                privateInstance.NotificarAlteracao(Itens.EncomendaIgnorada);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaIgnorada));
             }
         }
 
@@ -245,12 +245,12 @@ namespace Lorlaren.Core.Model
                 this.quantidadeEncomendaAtendido = value;
                 // EncomendaComprada does not read the attended quantity, so it is not notified
                 // here.
-                privateInstance.NotificarAlteracao(Itens.EncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoQuantidadeReservada);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaComprar);
-                privateInstance.NotificarAlteracao(Itens.SaldoCompradoPendenteEntrada);
-                privateInstance.NotificarAlteracao(Itens.QuantidadeEncomendaAtendido);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEncomendaAtendido));
             }
         }
 
@@ -263,10 +263,10 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.quantidadeEncomendaComprado, value)) return;
                 this.quantidadeEncomendaComprado = value;
-                privateInstance.NotificarAlteracao(Itens.EncomendaComprada);
-                privateInstance.NotificarAlteracao(Itens.SaldoEncomendaComprar);
-                privateInstance.NotificarAlteracao(Itens.SaldoCompradoPendenteEntrada);
-                privateInstance.NotificarAlteracao(Itens.QuantidadeEncomendaComprado);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEncomendaComprado));
             }
         }
 
@@ -313,7 +313,7 @@ namespace Lorlaren.Core.Model
                 // offset is neither stored nor notified.
                 if ((nullable1.HasValue == nullable2.HasValue ? (nullable1.HasValue ? (nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault() ? 1 : 0) : 1) : 0) != 0) return;
                 this.dataHoraUltimaEntrega = value;
-                privateInstance.NotificarAlteracao(Itens.DataHoraUltimaEntrega);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(DataHoraUltimaEntrega));
             }
         }
 
@@ -328,10 +328,10 @@ namespace Lorlaren.Core.Model
                 this.quantidadeEntregue = value;
                 // SaldoQuantidadeReservada reads SaldoEntregaPendente, so it is notified along
                 // with it.
-                privateInstance.NotificarAlteracao(Itens.EntregaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoEntregaPendente);
-                privateInstance.NotificarAlteracao(Itens.SaldoQuantidadeReservada);
-                privateInstance.NotificarAlteracao(Itens.QuantidadeEntregue);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEntregue));
             }
         }
 
@@ -344,7 +344,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.quantidadeDevolvida, value)) return;
                 this.quantidadeDevolvida = value;
-                privateInstance.NotificarAlteracao(Itens.QuantidadeDevolvida);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeDevolvida));
             }
         }
 
@@ -376,11 +376,11 @@ namespace Lorlaren.Core.Model
                 this.custoCadastro = value;
                 // Any cost input can change which branch CustoUnitario takes, so all cost-derived
                 // values are notified.
-                privateInstance.NotificarAlteracao(Itens.CustoUnitario);
-                privateInstance.NotificarAlteracao(Itens.CustoTotal);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.CustoCadastro);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoCadastro));
             }
         }
 
@@ -393,11 +393,11 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.custoMedio, value)) return;
                 this.custoMedio = value;
-                privateInstance.NotificarAlteracao(Itens.CustoUnitario);
-                privateInstance.NotificarAlteracao(Itens.CustoTotal);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.CustoMedio);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoMedio));
             }
         }
 
@@ -410,11 +410,11 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.custoEncomenda, value)) return;
                 this.custoEncomenda = value;
-                privateInstance.NotificarAlteracao(Itens.CustoUnitario);
-                privateInstance.NotificarAlteracao(Itens.CustoTotal);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.CustoEncomenda);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoEncomenda));
             }
         }
 
@@ -427,11 +427,11 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.custoFrete, value)) return;
                 this.custoFrete = value;
-                privateInstance.NotificarAlteracao(Itens.CustoUnitario);
-                privateInstance.NotificarAlteracao(Itens.CustoTotal);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.CustoFrete);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoFrete));
             }
         }
 
@@ -457,8 +457,8 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.multiploEmbalagemCadastro, value)) return;
                 this.multiploEmbalagemCadastro = value;
-                privateInstance.NotificarAlteracao(Itens.QuantidadeEmbalagem);
-                privateInstance.NotificarAlteracao(Itens.MultiploEmbalagemCadastro);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(MultiploEmbalagemCadastro));
             }
         }
 
@@ -473,10 +473,10 @@ namespace Lorlaren.Core.Model
                 this.usarValorMultiploDesconto = value;
                 // ValorVendaCadastro feeds ValorVendaBase, which feeds ValorComJuros, so the whole
                 // chain is notified.
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.UsarValorMultiploDesconto);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(UsarValorMultiploDesconto));
             }
         }
 
@@ -489,10 +489,10 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.cadastroValorVendaPadrao, value)) return;
                 this.cadastroValorVendaPadrao = value;
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.CadastroValorVendaPadrao);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CadastroValorVendaPadrao));
             }
         }
 
@@ -505,10 +505,10 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.cadastroMultiploDescontoQuantidade, value)) return;
                 this.cadastroMultiploDescontoQuantidade = value;
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.CadastroMultiploDescontoQuantidade);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CadastroMultiploDescontoQuantidade));
             }
         }
 
@@ -521,10 +521,10 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.cadastroMultiploDescontoValorVenda, value)) return;
                 this.cadastroMultiploDescontoValorVenda = value;
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.CadastroMultiploDescontoValorVenda);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CadastroMultiploDescontoValorVenda));
             }
         }
 
@@ -555,10 +555,10 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (this.emPromocao == value) return;
                 this.emPromocao = value;
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.EmPromocao);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EmPromocao));
             }
         }
 
@@ -571,10 +571,10 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.valorPromocao, value)) return;
                 this.valorPromocao = value;
-                privateInstance.NotificarAlteracao(Itens.ValorVendaCadastro);
-                privateInstance.NotificarAlteracao(Itens.ValorVendaBase);
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.ValorPromocao);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorPromocao));
             }
         }
 
@@ -589,8 +589,8 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.aliquotaJurosCondicao, value)) return;
                 this.aliquotaJurosCondicao = value;
-                privateInstance.NotificarAlteracao(Itens.ValorComJuros);
-                privateInstance.NotificarAlteracao(Itens.AliquotaJurosCondicao);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(AliquotaJurosCondicao));
             }
         }
 
@@ -611,14 +611,14 @@ namespace Lorlaren.Core.Model
                 this.valorUnitario = value;
                 // TotalPuro reads only ValorUnitario and Quantidade. The other totals also read
                 // Frete, Acrescimo and Desconto.
-                privateInstance.NotificarAlteracao(Itens.TotalPuro);
-                privateInstance.NotificarAlteracao(Itens.Total);
-                privateInstance.NotificarAlteracao(Itens.TotalUnitario);
-                privateInstance.NotificarAlteracao(Itens.TotalAtivo);
-                privateInstance.NotificarAlteracao(Itens.TotalCancelado);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.ValorUnitario);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
 
@@ -631,13 +631,13 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.desconto, value)) return;
                 this.desconto = value;
-                privateInstance.NotificarAlteracao(Itens.Total);
-                privateInstance.NotificarAlteracao(Itens.TotalUnitario);
-                privateInstance.NotificarAlteracao(Itens.TotalAtivo);
-                privateInstance.NotificarAlteracao(Itens.TotalCancelado);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.Desconto);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Desconto));
             }
         }
 
@@ -651,14 +651,14 @@ namespace Lorlaren.Core.Model
                 if (decimal.Equals(this.frete, value)) return;
                 this.frete = value;
                 // FreteEAcrescimo is notified only by Frete and Acrescimo, the two values it sums.
-                privateInstance.NotificarAlteracao(Itens.FreteEAcrescimo);
-                privateInstance.NotificarAlteracao(Itens.Total);
-                privateInstance.NotificarAlteracao(Itens.TotalUnitario);
-                privateInstance.NotificarAlteracao(Itens.TotalAtivo);
-                privateInstance.NotificarAlteracao(Itens.TotalCancelado);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.Frete);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(FreteEAcrescimo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Frete));
             }
         }
 
@@ -671,14 +671,14 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.acrescimo, value)) return;
                 this.acrescimo = value;
-                privateInstance.NotificarAlteracao(Itens.FreteEAcrescimo);
-                privateInstance.NotificarAlteracao(Itens.Total);
-                privateInstance.NotificarAlteracao(Itens.TotalUnitario);
-                privateInstance.NotificarAlteracao(Itens.TotalAtivo);
-                privateInstance.NotificarAlteracao(Itens.TotalCancelado);
-                privateInstance.NotificarAlteracao(Itens.Lucro);
-                privateInstance.NotificarAlteracao(Itens.Margem);
-                privateInstance.NotificarAlteracao(Itens.Acrescimo);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(FreteEAcrescimo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Acrescimo));
             }
         }
 
@@ -691,7 +691,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (decimal.Equals(this.produtoComissao, value)) return;
                 this.produtoComissao = value;
-                privateInstance.NotificarAlteracao(Itens.ProdutoComissao);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ProdutoComissao));
             }
         }
 
@@ -704,7 +704,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (string.Equals(this.observacaoCompra, value, StringComparison.Ordinal)) return;
                 this.observacaoCompra = value;
-                privateInstance.NotificarAlteracao(Itens.ObservacaoCompra);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ObservacaoCompra));
             }
         }
 
@@ -717,7 +717,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (string.Equals(this.observacaoEntrega, value, StringComparison.Ordinal)) return;
                 this.observacaoEntrega = value;
-                privateInstance.NotificarAlteracao(Itens.ObservacaoEntrega);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ObservacaoEntrega));
             }
         }
 
@@ -730,7 +730,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (this.isTinta == value) return;
                 this.isTinta = value;
-                privateInstance.NotificarAlteracao(Itens.IsTinta);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(IsTinta));
             }
         }
 
@@ -743,7 +743,7 @@ namespace Lorlaren.Core.Model
                 var privateInstance = this;
                 if (Equals((object)this.baseTinta, (object)value)) return;
                 this.baseTinta = value;
-                privateInstance.NotificarAlteracao(Itens.BaseTinta);
+                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(BaseTinta));
             }
         }
 

@@ -23,9 +23,9 @@ namespace Lorlaren.Core.Dal.Ado
         /// </summary>
         List<AmostraItemLocalizacao> Listar(AmostraItem item, Empresa empresa, Guid? uuid, bool? isAtual, Produto produto, Amostra amostra, CargaBusca carga);
         /// <summary>
-        /// Each key pairs an amostra item id with an empresa id, for example (10, 2) mapped to 3.
+        /// Each key pairs a produto id with an empresa id, for example (10, 2) mapped to 3.
         /// </summary>
-        Dictionary<(long idamostraitem, int idempresa), int> ContarUnidadesAtuais(Empresa empresa);
+        Dictionary<(long produtoId, int empresaId), int> ContarUnidadesAtuais(Empresa empresa);
         /// <summary>
         /// Acts on every unit of the given Amostra at once.
         /// </summary>

@@ -1,5 +1,4 @@
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Tools;
 using System.Collections.Generic;
 
 namespace Lorlaren.Core.Dal.Ado

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Tools;
 
 namespace Lorlaren.Core.Dal.Ado
 {

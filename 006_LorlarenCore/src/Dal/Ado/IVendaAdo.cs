@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Tools;
 
 namespace Lorlaren.Core.Dal.Ado
 {

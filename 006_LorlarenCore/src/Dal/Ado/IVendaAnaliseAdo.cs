@@ -1,5 +1,4 @@
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Tools;
 
 namespace Lorlaren.Core.Dal.Ado
 {

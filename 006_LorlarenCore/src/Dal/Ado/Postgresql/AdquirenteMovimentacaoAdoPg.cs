@@ -41,7 +41,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         cmd.Parameters.AddWithValue("_adquirentemov_nsutransacao", NpgsqlDbType.Varchar, movimentacao.NsuTransacao);
         cmd.Parameters.AddWithValue("_adquirentemov_parcela", NpgsqlDbType.Integer, movimentacao.Parcela);
         // Timestamps are written as UTC. DataReaderToClass converts them back to local time.
-        cmd.Parameters.AddWithValue("_adquirentemov_datahora", NpgsqlDbType.TimestampTZ, movimentacao.DataHora.UtcDateTime);
+        cmd.Parameters.AddWithValue("_adquirentemov_datahora", NpgsqlDbType.TimestampTz, movimentacao.DataHora.UtcDateTime);
         cmd.Parameters.AddWithValue("_adquirentemov_valor", NpgsqlDbType.Numeric, movimentacao.Valor);
         cmd.Parameters.Add("_id", NpgsqlDbType.Bigint);
         cmd.Parameters["_id"].Direction = System.Data.ParameterDirection.Output;
@@ -166,10 +166,10 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
           cmd.Parameters.AddWithValue("contamov_id", NpgsqlDbType.Integer, movimentacao.Id);
 
         if (datai != null)
-          cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+          cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
 
         if (dataf != null)
-          cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+          cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 
         if (tipo.HasValue)
           cmd.Parameters.AddWithValue("adquirentemov_tipo", NpgsqlDbType.Smallint, Convert.ToInt32(tipo));

@@ -38,8 +38,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         cmd.Parameters.AddWithValue("_amostra_numeronota", NpgsqlDbType.Varchar, amostra.NumeroNota.IsNotNull() ? (object)amostra.NumeroNota : DBNull.Value);
         // DataEntrada drives the date filter and the ordering in Listar. DataHora is stored
         // separately. Both are sent as UTC.
-        cmd.Parameters.AddWithValue("_amostra_dataentrada", NpgsqlDbType.TimestampTZ, amostra.DataEntrada.UtcDateTime);
-        cmd.Parameters.AddWithValue("_amostra_datahora", NpgsqlDbType.TimestampTZ, amostra.DataHora.UtcDateTime);
+        cmd.Parameters.AddWithValue("_amostra_dataentrada", NpgsqlDbType.TimestampTz, amostra.DataEntrada.UtcDateTime);
+        cmd.Parameters.AddWithValue("_amostra_datahora", NpgsqlDbType.TimestampTz, amostra.DataHora.UtcDateTime);
         cmd.Parameters.AddWithValue("_amostra_status", NpgsqlDbType.Smallint, Convert.ToInt32(amostra.Status));
         cmd.Parameters.AddWithValue("_amostra_observacao", NpgsqlDbType.Varchar, amostra.Observacao.IsNotNull() ? (object)amostra.Observacao : DBNull.Value);
 
@@ -164,10 +164,10 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
           cmd.Parameters.AddWithValue("pessoa_id", NpgsqlDbType.Bigint, fornecedor.Id);
 
         if (datai != null)
-          cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+          cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
 
         if (dataf != null)
-          cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+          cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 
         if (status != null)
           cmd.Parameters.AddWithValue("amostra_status", NpgsqlDbType.Smallint, Convert.ToInt32(status.Value));

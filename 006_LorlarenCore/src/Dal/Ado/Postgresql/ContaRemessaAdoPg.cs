@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 command.Parameters.AddWithValue("_contaremessa_sequencia", NpgsqlTypes.NpgsqlDbType.Integer, remessa.Sequencia);
                 // Sent as UTC and turned back to local time on read, so 10:00 at -03:00 is stored
                 // as 13:00 UTC.
-                command.Parameters.AddWithValue("_contaremessa_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTZ, remessa.DataHora.UtcDateTime);
+                command.Parameters.AddWithValue("_contaremessa_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTz, remessa.DataHora.UtcDateTime);
                 command.Parameters.AddWithValue("_contaremessa_arquivo", NpgsqlTypes.NpgsqlDbType.Bytea, remessa.Arquivo);
 
                 command.Parameters.Add("_id", NpgsqlTypes.NpgsqlDbType.Integer);
@@ -108,9 +108,9 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 if (conta?.Id > 0)
                     command.Parameters.AddWithValue("conta_id", NpgsqlTypes.NpgsqlDbType.Integer, conta.Id);
                 if (datai != null)
-                    command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+                    command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
                 if (dataf != null)
-                    command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                    command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 
                 using (NpgsqlDataReader dataReader = _Conexao.ExecuteReader(command))
                 {

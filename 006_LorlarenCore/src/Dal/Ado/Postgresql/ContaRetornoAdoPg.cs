@@ -30,7 +30,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 command.Parameters.AddWithValue("_conta_id", NpgsqlTypes.NpgsqlDbType.Integer, retorno.Conta.Id);
                 // Sent as UTC and shifted back to local time on read, so 10:00 at -03:00 is stored
                 // as 13:00 UTC.
-                command.Parameters.AddWithValue("_contaretorno_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTZ, retorno.DataHora.UtcDateTime);
+                command.Parameters.AddWithValue("_contaretorno_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTz, retorno.DataHora.UtcDateTime);
                 command.Parameters.AddWithValue("_contaretorno_arquivo", NpgsqlTypes.NpgsqlDbType.Bytea, retorno.Arquivo);
                 command.Parameters.AddWithValue("_contaretorno_relatorio", NpgsqlTypes.NpgsqlDbType.Varchar, retorno.Relatorio);
 
@@ -107,9 +107,9 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 if (conta?.Id > 0)
                     command.Parameters.AddWithValue("conta_id", NpgsqlTypes.NpgsqlDbType.Integer, conta.Id);
                 if (datai != null)
-                    command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+                    command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
                 if (dataf != null)
-                    command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                    command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 
                 using (NpgsqlDataReader dataReader = _Conexao.ExecuteReader(command))
                 {

@@ -135,11 +135,11 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 sql.AppendLine("and crm.crmtipo_id in (" + string.Join(",", listaTipo) + ")");
             }
             if (datai != null && dataf != null)
-                sql.AppendLine("and crm." + (tipodata == CrmFiltroData.GeracaoCRM ? "crm_data" : "crm_previsao") + "::date between @datai and @dataf");
+                sql.AppendLine("and crm." + (tipodata == CrmFiltroData.Data ? "crm_data" : "crm_previsao") + "::date between @datai and @dataf");
             else if (datai != null)
-                sql.AppendLine("and crm." + (tipodata == CrmFiltroData.GeracaoCRM ? "crm_data" : "crm_previsao") + "::date >= @datai");
+                sql.AppendLine("and crm." + (tipodata == CrmFiltroData.Data ? "crm_data" : "crm_previsao") + "::date >= @datai");
             else if(dataf != null)
-                sql.AppendLine("and crm." + (tipodata == CrmFiltroData.GeracaoCRM ? "crm_data" : "crm_previsao") + "::date <= @dataf");
+                sql.AppendLine("and crm." + (tipodata == CrmFiltroData.Data ? "crm_data" : "crm_previsao") + "::date <= @dataf");
             if (cliente?.Id > 0)
                 sql.AppendLine("and crm.pessoa_cliente = @pessoa_cliente");
             if (responsavel?.Id > 0)

@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 cmd.Parameters.AddWithValue("_devolucao_id", NpgsqlDbType.Bigint, devolucao.Id);
                 // DataHora is sent as UTC into a timestamptz column. DataReaderToClass converts it
                 // back to local time.
-                cmd.Parameters.AddWithValue("_devolucao_datahora", NpgsqlDbType.TimestampTZ, devolucao.DataHora.UtcDateTime);
+                cmd.Parameters.AddWithValue("_devolucao_datahora", NpgsqlDbType.TimestampTz, devolucao.DataHora.UtcDateTime);
                 cmd.Parameters.AddWithValue("_pessoa_id", NpgsqlDbType.Bigint, devolucao.Cliente.Id);
                 cmd.Parameters.AddWithValue("_devolucao_observacao", NpgsqlDbType.Varchar, devolucao.Observacao);
                 cmd.Parameters.Add("_id", NpgsqlDbType.Bigint).Direction = System.Data.ParameterDirection.Output;
@@ -161,9 +161,9 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 				if (empresa != null)
 					cmd.Parameters.AddWithValue("empresa_id", NpgsqlDbType.Integer, empresa.Id);
 				if (datai != null)
-					cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+					cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
 				if (dataf != null)
-					cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+					cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 				if (pessoa != null)
 					cmd.Parameters.AddWithValue("pessoa_id", NpgsqlDbType.Bigint, pessoa.Id);
 				if (status != null)

@@ -26,8 +26,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             cmd.Parameters.AddWithValue("_naturezaoperacao_id", NpgsqlTypes.NpgsqlDbType.Integer, devolucao.NaturezaOperacao?.Id > 0 ? (object)devolucao.NaturezaOperacao.Id : System.DBNull.Value);
             // Dates are sent as UTC instants. DataReaderToClass turns them back to local time on
             // load.
-            cmd.Parameters.AddWithValue("_devolucaofornecedor_data", NpgsqlTypes.NpgsqlDbType.TimestampTZ, devolucao.Data.UtcDateTime);
-            cmd.Parameters.AddWithValue("_devolucaofornecedor_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTZ, devolucao.DataHora.UtcDateTime);
+            cmd.Parameters.AddWithValue("_devolucaofornecedor_data", NpgsqlTypes.NpgsqlDbType.TimestampTz, devolucao.Data.UtcDateTime);
+            cmd.Parameters.AddWithValue("_devolucaofornecedor_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTz, devolucao.DataHora.UtcDateTime);
             // The status is stored by its enum number, so renumbering StatusDevolucaoFornecedor
             // changes the meaning of rows already saved.
             cmd.Parameters.AddWithValue("_devolucaofornecedor_status", NpgsqlTypes.NpgsqlDbType.Smallint, Convert.ToInt32(devolucao.Status));
@@ -172,9 +172,9 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                     cmd.Parameters.AddWithValue("pessoa_id", NpgsqlTypes.NpgsqlDbType.Bigint, fornecedor.Id);
 
                 if (datai.HasValue)
-                    cmd.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
                 if (dataf.HasValue)
-                    cmd.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 
                 if (status.HasValue)
                     cmd.Parameters.AddWithValue("devolucaofornecedor_status", NpgsqlTypes.NpgsqlDbType.Smallint, Convert.ToInt32(status.Value));

@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                     evento.TipoEvento);
                 // Sent as the UTC DateTime of the same instant, so the stored timestamptz does not
                 // depend on the offset DataHora carried. The offset itself is not sent.
-                cmd.Parameters.AddWithValue("_dfeevento_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTZ,
+                cmd.Parameters.AddWithValue("_dfeevento_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTz,
                     evento.DataHora.UtcDateTime);
                 cmd.Parameters.AddWithValue("_dfeevento_motivo", NpgsqlTypes.NpgsqlDbType.Varchar, evento.Motivo);
 

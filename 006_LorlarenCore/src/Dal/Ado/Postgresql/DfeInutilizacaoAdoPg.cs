@@ -27,7 +27,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 				command.Parameters.AddWithValue("_empresa_id", NpgsqlDbType.Integer, inutilizacao.IdEmpresa);
 				// Saved as UTC, as are the Listar bounds. DataReaderToClass converts back with
 				// ToLocalTime, so the instant survives but the original offset does not.
-				command.Parameters.AddWithValue("_dfeinutilizacao_datahora", NpgsqlDbType.TimestampTZ, inutilizacao.DataHora.UtcDateTime);
+				command.Parameters.AddWithValue("_dfeinutilizacao_datahora", NpgsqlDbType.TimestampTz, inutilizacao.DataHora.UtcDateTime);
 				command.Parameters.AddWithValue("_dfeinutilizacao_chaveacesso", NpgsqlDbType.Varchar, inutilizacao.ChaveAcesso);
 				// Stored by its numeric value and read back by casting that number to DfeModelo.
 				command.Parameters.AddWithValue("_dfeinutilizacao_modelo", NpgsqlDbType.Smallint, Convert.ToInt32(inutilizacao.Modelo));
@@ -119,12 +119,12 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 
 				if (datai != null)
 				{
-					command.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+					command.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
 				}
 
 				if (dataf != null)
 				{
-					command.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+					command.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 				}
 
 				using (NpgsqlDataReader reader = _Conexao.ExecuteReader(command))

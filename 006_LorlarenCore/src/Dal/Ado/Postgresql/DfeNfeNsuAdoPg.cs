@@ -35,7 +35,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 cmd.Parameters.AddWithValue("_dfenfensu_nsu", NpgsqlDbType.Bigint, dfensu.Nsu);
                 // The consultation time is sent as UTC for the timestamptz column and is converted
                 // back to local time when read.
-                cmd.Parameters.AddWithValue("_dfenfensu_datahoraconsulta", NpgsqlDbType.TimestampTZ, dfensu.DataHoraConsulta.UtcDateTime);
+                cmd.Parameters.AddWithValue("_dfenfensu_datahoraconsulta", NpgsqlDbType.TimestampTz, dfensu.DataHoraConsulta.UtcDateTime);
                 // The flag is stored as smallint 1 or 0. Reading treats only 1 as true.
                 cmd.Parameters.AddWithValue("_dfenfensu_isnfe", NpgsqlDbType.Smallint, dfensu.IsNfe ? 1 : 0);
                 
@@ -130,16 +130,16 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                     cmd.Parameters.AddWithValue("empresa_id", NpgsqlDbType.Integer, empresa.Id);
 
                 if (datai.HasValue)
-                    cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
 
                 if (dataf.HasValue)
-                    cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
 
                 if (datanfei.HasValue)
-                    cmd.Parameters.AddWithValue("datanfei", NpgsqlDbType.TimestampTZ, datanfei.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("datanfei", NpgsqlDbType.TimestampTz, datanfei.Value.UtcDateTime);
 
                 if (datanfef.HasValue)
-                    cmd.Parameters.AddWithValue("datanfef", NpgsqlDbType.TimestampTZ, datanfef.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("datanfef", NpgsqlDbType.TimestampTz, datanfef.Value.UtcDateTime);
 
                 if (situacao.HasValue)
                     cmd.Parameters.AddWithValue("dfenfensu_nfesituacao", NpgsqlDbType.Smallint, Convert.ToInt32(situacao.Value));

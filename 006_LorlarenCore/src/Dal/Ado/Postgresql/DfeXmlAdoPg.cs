@@ -143,12 +143,12 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 {
                     // The offset is folded into a UTC DateTime for the timestamptz column. For
                     // example, 10:00 at -03:00 becomes 13:00 UTC.
-                    comm.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+                    comm.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
                 }
 
                 if (dataf != null)
                 {
-                    comm.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                    comm.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
                 }
 
                 using (var dr = _Conexao.ExecuteReader(comm))

@@ -233,8 +233,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             {
                 // UtcDateTime fixes the instant in UTC, so the offset carried by the caller's
                 // value does not move the range.
-                cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (empresa?.Id > 0)
                     cmd.Parameters.AddWithValue("empresa_id", NpgsqlDbType.Integer, empresa.Id);
                 if (usuario?.Id > 0)

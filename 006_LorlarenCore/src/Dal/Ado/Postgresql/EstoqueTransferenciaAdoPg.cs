@@ -32,7 +32,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 cmd.Parameters.AddWithValue("_transferencia_id", NpgsqlDbType.Bigint, trasferencia.Id);
                 // Stored as UTC. Listar filters on UTC and DataReader2Class converts back to local
                 // time, so all three must stay consistent.
-                cmd.Parameters.AddWithValue("_transferencia_datahora", NpgsqlDbType.TimestampTZ, trasferencia.DataHora.UtcDateTime);
+                cmd.Parameters.AddWithValue("_transferencia_datahora", NpgsqlDbType.TimestampTz, trasferencia.DataHora.UtcDateTime);
                 // The driver is optional. A null driver or one with Id 0 or below is stored as a
                 // database null.
                 cmd.Parameters.AddWithValue("_pessoa_motorista", NpgsqlDbType.Bigint, trasferencia.Motorista?.Id > 0 ? trasferencia.Motorista.Id : (object)DBNull.Value);
@@ -157,8 +157,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             using (NpgsqlCommand cmd = _Conexao.GetCommand(sqlCmd.ToString()))
             {
                 // Bounds go as UTC to match how Salvar stores transferencia_datahora.
-                cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
 
                 if (status.HasValue)
                     cmd.Parameters.AddWithValue("transferencia_status", NpgsqlDbType.Smallint, Convert.ToInt32(status.Value));

@@ -33,7 +33,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 command.Parameters.AddWithValue("_empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, baixa.IdEmpresa);
                 command.Parameters.AddWithValue("_fatura_id", NpgsqlTypes.NpgsqlDbType.Bigint, baixa.Fatura.Id);
                 // Stored as UTC; DataReaderToClass turns it back into local time.
-                command.Parameters.AddWithValue("_faturabaixa_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTZ, baixa.DataHora.UtcDateTime);
+                command.Parameters.AddWithValue("_faturabaixa_datahora", NpgsqlTypes.NpgsqlDbType.TimestampTz, baixa.DataHora.UtcDateTime);
                 command.Parameters.AddWithValue("_faturabaixa_valor", NpgsqlTypes.NpgsqlDbType.Numeric, baixa.Valor);
                 command.Parameters.AddWithValue("_faturabaixa_descricao", NpgsqlTypes.NpgsqlDbType.Varchar, baixa.Descricao);
                 command.Parameters.AddWithValue("_faturabaixa_idtransacao", NpgsqlTypes.NpgsqlDbType.Bigint, baixa.IdTransacao);
@@ -235,8 +235,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 // set, which covers all three date branches.
                 if(fatura?.Id > 0) command.Parameters.AddWithValue("fatura_id", NpgsqlTypes.NpgsqlDbType.Bigint, fatura.Id);
                 if(idtransacao != null) command.Parameters.AddWithValue("faturabaixa_idtransacao", NpgsqlTypes.NpgsqlDbType.Bigint, idtransacao.Value);
-                if(datai != null) command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
-                if(dataf != null) command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                if(datai != null) command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
+                if(dataf != null) command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
                 if (contaMov?.Id > 0) command.Parameters.AddWithValue("contamov_id", NpgsqlTypes.NpgsqlDbType.Bigint, contaMov.Id);
                 if (adqMov?.Id > 0) command.Parameters.AddWithValue("adquirentemov_id", NpgsqlTypes.NpgsqlDbType.Bigint, adqMov.Id);
                 if (cheque?.Id > 0) command.Parameters.AddWithValue("cheque_id", NpgsqlTypes.NpgsqlDbType.Bigint, cheque.Id);
@@ -346,8 +346,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 			{
                 // The enum is sent as smallint, so its values must fit that range.
                 command.Parameters.AddWithValue("fatura_tipo", NpgsqlTypes.NpgsqlDbType.Smallint, Convert.ToInt32(tipo));
-                command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                command.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                command.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
 
                 if (empresa?.Id > 0)
                     command.Parameters.AddWithValue("empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, empresa.Id);

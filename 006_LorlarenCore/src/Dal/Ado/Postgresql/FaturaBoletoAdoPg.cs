@@ -36,7 +36,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 command.Parameters.AddWithValue("_faturaboleto_vencimento", NpgsqlDbType.Date, boleto.Vencimento);
                 // The value is converted to UTC before being sent as timestamptz;
                 // DataReaderToClass converts it back with ToLocalTime.
-                command.Parameters.AddWithValue("_faturaboleto_emissao_api", NpgsqlDbType.TimestampTZ, boleto.EmissaoApi.HasValue ? boleto.EmissaoApi.Value.ToUniversalTime() : DBNull.Value);
+                command.Parameters.AddWithValue("_faturaboleto_emissao_api", NpgsqlDbType.TimestampTz, boleto.EmissaoApi.HasValue ? boleto.EmissaoApi.Value.ToUniversalTime() : DBNull.Value);
                 command.Parameters.AddWithValue("_faturaboleto_valor", NpgsqlDbType.Numeric, boleto.Valor);
                 command.Parameters.AddWithValue("_faturaboleto_arquivo", NpgsqlDbType.Bytea, boleto.Arquivo==null?DBNull.Value:boleto.Arquivo);
                 command.Parameters.AddWithValue("_faturaboleto_linhadigitavel", NpgsqlDbType.Varchar, boleto.LinhaDigitavel);

@@ -154,8 +154,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 x.Parameters.AddWithValue("venda_status", NpgsqlDbType.Smallint, Convert.ToInt32(StatusVenda.Faturado));
                 // UtcDateTime converts using the offset, so the bound is the same instant whatever
                 // zone the caller used.
-                x.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (empresa?.Id > 0)
                     x.Parameters.AddWithValue("empresa_id", NpgsqlDbType.Integer, empresa.Id);
                 if (cliente?.Id > 0)
@@ -297,8 +297,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             using (var x = _Conexao.GetCommand(sql.ToString()))
             {
                 x.Parameters.AddWithValue("devolucao_status", NpgsqlDbType.Integer, Convert.ToInt32(StatusDevolucao.Finalizado));
-                x.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (empresa?.Id > 0)
                     x.Parameters.AddWithValue("empresa_id", NpgsqlDbType.Integer, empresa.Id);
                 if (cliente?.Id > 0)
@@ -1079,8 +1079,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             var lista = new List<VendaAnaliseDoisPeriodos>();
             using (var x = _Conexao.GetCommand(sql.ToString()))
             {
-                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (tipo != null)
                     x.Parameters.AddWithValue("venda_tipo", NpgsqlTypes.NpgsqlDbType.Smallint, Convert.ToInt32(tipo));
                 if (status != null)
@@ -1151,8 +1151,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             using (var x = _Conexao.GetCommand(sql.ToString()))
             {
                 x.Parameters.AddWithValue("devolucao_status", NpgsqlDbType.Integer, Convert.ToInt32(StatusDevolucao.Finalizado));
-                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (empresa?.Id > 0)
                     x.Parameters.AddWithValue("empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, empresa.Id);
                 if (departamento?.Id > 0)
@@ -1203,8 +1203,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             var lista = new List<VendaAnaliseDoisPeriodos>();
             using (var x = _Conexao.GetCommand(sql.ToString()))
             {
-                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (tipo != null)
                     x.Parameters.AddWithValue("venda_tipo", NpgsqlTypes.NpgsqlDbType.Smallint, Convert.ToInt32(tipo));
                 if (status != null)
@@ -1249,8 +1249,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             using (var x = _Conexao.GetCommand(sql.ToString()))
             {
                 x.Parameters.AddWithValue("devolucao_status", NpgsqlDbType.Integer, Convert.ToInt32(StatusDevolucao.Finalizado));
-                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (empresa?.Id > 0)
                     x.Parameters.AddWithValue("empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, empresa.Id);
 
@@ -1288,8 +1288,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             var lista = new List<VendaFormaCobranca>();
             using (var x = _Conexao.GetCommand(sql.ToString()))
             {
-                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                 if (empresa?.Id > 0)
                     x.Parameters.AddWithValue("empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, empresa.Id);
 
@@ -1322,8 +1322,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 sql.AppendLine("group by formacobranca.formacobranca_id, formacobranca.formacobranca_nome");
                 using (var x = _Conexao.GetCommand(sql.ToString()))
                 {
-                    x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTZ, datai.UtcDateTime);
-                    x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTZ, dataf.UtcDateTime);
+                    x.Parameters.AddWithValue("datai", NpgsqlTypes.NpgsqlDbType.TimestampTz, datai.UtcDateTime);
+                    x.Parameters.AddWithValue("dataf", NpgsqlTypes.NpgsqlDbType.TimestampTz, dataf.UtcDateTime);
                     if (empresa?.Id > 0)
                         x.Parameters.AddWithValue("empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, empresa.Id);
 

@@ -177,9 +177,9 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 if (previsaoF.HasValue)
                     cmd.Parameters.AddWithValue("previsaof", NpgsqlDbType.Date, previsaoF.Value);
                 if (finalizacaoI.HasValue)
-                    cmd.Parameters.AddWithValue("finalizacaoi", NpgsqlDbType.TimestampTZ, finalizacaoI.Value);
+                    cmd.Parameters.AddWithValue("finalizacaoi", NpgsqlDbType.TimestampTz, finalizacaoI.Value);
                 if (finalizacaoF.HasValue)
-                    cmd.Parameters.AddWithValue("finalizacaof", NpgsqlDbType.TimestampTZ, finalizacaoF.Value);
+                    cmd.Parameters.AddWithValue("finalizacaof", NpgsqlDbType.TimestampTz, finalizacaoF.Value);
                 if ((cliente?.Id ?? 0) > 0)
                     cmd.Parameters.AddWithValue("pessoa_cliente", NpgsqlDbType.Bigint, cliente.Id);
                 if ((produto?.Id ?? 0) > 0)

@@ -31,7 +31,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 cmd.Parameters.AddWithValue("_empresa_id", NpgsqlDbType.Integer, sac.IdEmpresa);
                 // Stored as UTC. DataReaderToClass turns it back into local time, so a value saved
                 // at 10:00 -03:00 reads back as the machine's local clock for 13:00 UTC.
-                cmd.Parameters.AddWithValue("_sac_datahora", NpgsqlDbType.TimestampTZ, sac.DataHora.UtcDateTime);
+                cmd.Parameters.AddWithValue("_sac_datahora", NpgsqlDbType.TimestampTz, sac.DataHora.UtcDateTime);
                 cmd.Parameters.AddWithValue("_sac_tipo", NpgsqlDbType.Smallint, Convert.ToInt32(sac.Tipo));
                 cmd.Parameters.AddWithValue("_pessoa_id", NpgsqlDbType.Bigint, sac.Cliente.Id);
                 cmd.Parameters.AddWithValue("_produto_id", NpgsqlDbType.Bigint, sac.Produto.Id);
@@ -173,11 +173,11 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 }
                 if (datai.HasValue)
                 {
-                    cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTZ, datai.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("datai", NpgsqlDbType.TimestampTz, datai.Value.UtcDateTime);
                 }
                 if (dataf.HasValue)
                 {
-                    cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTZ, dataf.Value.UtcDateTime);
+                    cmd.Parameters.AddWithValue("dataf", NpgsqlDbType.TimestampTz, dataf.Value.UtcDateTime);
                 }
                 if (tipo.HasValue)
                 {
