@@ -26,7 +26,7 @@ namespace Lorlaren.Tools
 
         public static bool IsMobile { get; set; } = false;
 
-        public static void GravarLog(Exception ex)
+        public static void GravarLog(this Exception ex)
         {
             GravarLog($"Message:{ex.Message}{Environment.NewLine}" +
                       $"Inner:{ex.InnerException?.Message}{Environment.NewLine}" +
@@ -405,7 +405,7 @@ namespace Lorlaren.Tools
                 return documento;
         }
 
-        public static bool ValidarCpfCnpj(string cpfCnpj, bool vazio = true, bool permiteIguais = true)
+        public static bool ValidarCpfCnpj(this string cpfCnpj, bool vazio = true, bool permiteIguais = true)
         {
             cpfCnpj = cpfCnpj.OnlyNumber();
 
@@ -502,7 +502,7 @@ namespace Lorlaren.Tools
             catch { return false; }
         }
 
-        public static bool ValidarEmailRegex(string email)
+        public static bool ValidarEmailRegex(this string email)
         {
             if (email.Trim().ToLower() == "sem e-mail")
                 return true;
@@ -556,7 +556,7 @@ namespace Lorlaren.Tools
                 return int.Parse(value);
         }
 
-        public static int? StrToIntNull(string value)
+        public static int? StrToIntNull(this string value)
         {
             int z = 0;
             if (string.IsNullOrEmpty(value))
@@ -695,7 +695,7 @@ namespace Lorlaren.Tools
             return string.Empty;
         }
 
-        public static decimal Arredondar(decimal valor, int casasdecimais)
+        public static decimal Arredondar(this decimal valor, int casasdecimais = 2)
         {
             return Math.Round(valor, casasdecimais, MidpointRounding.AwayFromZero);
         }

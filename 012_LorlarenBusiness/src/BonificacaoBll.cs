@@ -50,7 +50,7 @@ namespace Lorlaren.Business
             var bonificacaoAntes = new BonificacaoDal(conexao).Carregar(bonificacao.Id);
             if (bonificacaoAntes != null)
             {
-                if (bonificacaoAntes.Status != StatusBonificacao.Aberta) throw new ArgumentException("Não é possível alterar uma bonificação com status " + bonificacaoAntes.Status.GetEnumDescription());
+                if (bonificacaoAntes.Status != StatusBonificacao.Pendente) throw new ArgumentException("Não é possível alterar uma bonificação com status " + bonificacaoAntes.Status.GetEnumDescription());
                 // Items that are stored but missing from the new list are deleted first, which
                 // also releases their reservations.
                 foreach (var itemAntes in new BonificacaoItemDal(conexao).Listar(bonificacaoAntes).Where(a => !bonificacao.Itens.Exists(d => d.Id == a.Id)))
@@ -74,7 +74,7 @@ namespace Lorlaren.Business
 
             var bonificacao = new BonificacaoDal(conexao).Carregar(id);
             if (bonificacao == null) throw new ArgumentException("Movimentação não localizada no banco de dados");
-            if (bonificacao.Status != StatusBonificacao.Aberta) throw new ArgumentException("Não é possível excluir uma bonificação com status " + bonificacao.Status.GetEnumDescription());
+            if (bonificacao.Status != StatusBonificacao.Pendente) throw new ArgumentException("Não é possível excluir uma bonificação com status " + bonificacao.Status.GetEnumDescription());
 
             // Items are deleted, releasing their reservations, before the header row is removed.
             foreach (var item in new BonificacaoItemDal(conexao).Listar(bonificacao))
@@ -89,14 +89,14 @@ namespace Lorlaren.Business
 
             var bonificacao = new BonificacaoDal(conexao).Carregar(id);
             if (bonificacao == null) throw new ArgumentException("Movimentação não localizada no banco de dados");
-            if (bonificacao.Status != StatusBonificacao.Aberta) throw new ArgumentException("Não é possível cancelar uma bonificação com status \"" + bonificacao.Status.GetEnumDescription() + "\"");
+            if (bonificacao.Status != StatusBonificacao.Pendente) throw new ArgumentException("Não é possível cancelar uma bonificação com status \"" + bonificacao.Status.GetEnumDescription() + "\"");
 
             // Cancelling releases each item's reservation but keeps the items; only the status
             // changes to Cancelada.
             foreach (var item in new BonificacaoItemDal(conexao).Listar(bonificacao))
                 BonificacaoItemBll.Desreservar(item, "Cancelamento", conexao);
 
-            new BonificacaoDal(conexao).AlterarStatus(bonificacao.Id, StatusBonificacao.Cancelada);
+            new BonificacaoDal(conexao).AlterarStatus(bonificacao.Id, StatusBonificacao.Cancelado);
         }
 
         public static void Finalizar(long id, Conexao conexao)
@@ -105,7 +105,7 @@ namespace Lorlaren.Business
 
             var bonificacao = new BonificacaoDal(conexao).Carregar(id);
             if (bonificacao == null) throw new ArgumentException("Movimentação não localizada no banco de dados");
-            if (bonificacao.Status != StatusBonificacao.Aberta) throw new ArgumentException("Não é possível finalizar uma transfererência de estoque com status \"" + bonificacao.Status.GetEnumDescription() + "\"");
+            if (bonificacao.Status != StatusBonificacao.Pendente) throw new ArgumentException("Não é possível finalizar uma transfererência de estoque com status \"" + bonificacao.Status.GetEnumDescription() + "\"");
 
             foreach (var item in new BonificacaoItemDal(conexao).Listar(bonificacao))
             {
@@ -131,7 +131,7 @@ namespace Lorlaren.Business
             }
 
             // Status becomes Finalizada only after every item's movements are recorded.
-            new BonificacaoDal(conexao).AlterarStatus(bonificacao.Id, StatusBonificacao.Finalizada);
+            new BonificacaoDal(conexao).AlterarStatus(bonificacao.Id, StatusBonificacao.Finalizado);
         }
 
     }

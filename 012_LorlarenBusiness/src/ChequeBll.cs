@@ -2,6 +2,7 @@ using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Tools;
 using System;
+using System.Linq;
 using System.Text;
 
 namespace Lorlaren.Business
@@ -78,9 +79,127 @@ namespace Lorlaren.Business
             }
             // Settlement time uses the local clock.
             new ChequeDal(conexao).AlterarDataHoraBaixa(cheque.Id, DateTime.Now);
-            // A reconciled movement gives BaixadoConciliado; a missing or unreconciled one gives
+            // A reconciled movement gives Compensado; a missing or unreconciled one gives
             // Baixado.
-            new ChequeDal(conexao).AlterarStatus(cheque.Id, movimentacao?.IsConciliado == true ? StatusCheque.BaixadoConciliado : StatusCheque.Baixado);
+            new ChequeDal(conexao).AlterarStatus(cheque.Id, movimentacao?.IsConciliado == true ? StatusCheque.Compensado : StatusCheque.Baixado);
         }
-    }
+    
+        /// <summary>
+        /// Validates, saves the cheque and replaces its cost-centre split, which must add up to
+        /// 100% when given.
+        /// </summary>
+        public static void Salvar(Cheque cheque, Conexao conexao)
+        {
+            if (conexao == null || !conexao.InTransaction)
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+
+            cheque.Validar();
+            if (cheque.CentrosCusto?.Count > 0 && cheque.CentrosCusto.Sum(c => c.Porcentagem) != 100)
+                throw new ArgumentException("A soma dos centros de custo deve ser 100%");
+
+            if (cheque.Id > 0)
+                foreach (var item in new ChequeCentroCustoDal(conexao).Listar(cheque).Where(a => cheque.CentrosCusto == null || !cheque.CentrosCusto.Exists(c => c.CentroCusto.Id == a.CentroCusto.Id)))
+                    new ChequeCentroCustoDal(conexao).Excluir(item);
+
+            new ChequeDal(conexao).Salvar(cheque);
+            if (cheque.CentrosCusto != null)
+                foreach (var item in cheque.CentrosCusto)
+                {
+                    item.Cheque = cheque;
+                    new ChequeCentroCustoDal(conexao).Salvar(item);
+                }
+        }
+
+        /// <summary>
+        /// Only an open cheque can be deleted; its cost-centre split goes with it.
+        /// </summary>
+        public static void Excluir(long id, Conexao conexao)
+        {
+            if (conexao == null || !conexao.InTransaction)
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+
+            var cheque = new ChequeDal(conexao).Carregar(id);
+            if (cheque == null)
+                return;
+            if (cheque.Status != StatusCheque.Aberto)
+                throw new ArgumentException("Não é possível excluir um cheque com status \"" + cheque.Status.GetEnumDescription() + "\"");
+
+            foreach (var item in new ChequeCentroCustoDal(conexao).Listar(cheque))
+                new ChequeCentroCustoDal(conexao).Excluir(item);
+            new ChequeDal(conexao).Excluir(id);
+        }
+
+        /// <summary>
+        /// Returns a settled cheque to open. With excluirMovimentacao, the account movements
+        /// linked to it are deleted too; otherwise they are only unlinked.
+        /// </summary>
+        public static void EstornarBaixa(long id, Conexao conexao, bool excluirMovimentacao)
+        {
+            if (conexao == null || !conexao.InTransaction)
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+
+            var cheque = new ChequeDal(conexao).Carregar(id);
+            if (cheque.Status != StatusCheque.Baixado && cheque.Status != StatusCheque.Compensado)
+                throw new ArgumentException("Não é possível estornar a baixa de um cheque com status \"" + cheque.Status.GetEnumDescription() + "\"");
+
+            foreach (var movimentacao in new ContaMovimentacaoDal(conexao).Listar(cheque: cheque, carga: CargaBusca.Simples))
+            {
+                new ContaMovimentacaoDal(conexao).LinkarCheque(movimentacao.Id, null);
+                if (excluirMovimentacao)
+                    ContaMovimentacaoBll.Excluir(movimentacao.Id, conexao, true);
+            }
+            new ChequeDal(conexao).AlterarDataHoraBaixa(id, null);
+            new ChequeDal(conexao).AlterarDataHoraCompensado(id, null);
+            new ChequeDal(conexao).AlterarStatus(id, StatusCheque.Aberto);
+        }
+
+        /// <summary>
+        /// Marks an open or settled cheque as returned by the bank, at the local time.
+        /// </summary>
+        public static void Devolver(Cheque cheque, Conexao conexao)
+        {
+            if (conexao == null || !conexao.InTransaction)
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+
+            var atual = new ChequeDal(conexao).Carregar(cheque.Id);
+            if (atual.Status == StatusCheque.Devolvido || atual.Status == StatusCheque.Inutilizado)
+                throw new ArgumentException("Não é possível devolver um cheque com status \"" + atual.Status.GetEnumDescription() + "\"");
+
+            new ChequeDal(conexao).AlterarDataHoraDevolucao(cheque.Id, DateTime.Now);
+            new ChequeDal(conexao).AlterarStatus(cheque.Id, StatusCheque.Devolvido);
+        }
+
+        /// <summary>
+        /// Undoes a return: the cheque goes back to settled when it has a settlement date, or to
+        /// open otherwise. With limparData, the return date is cleared.
+        /// </summary>
+        public static void EstornarDevolucao(Cheque cheque, Conexao conexao, bool limparData)
+        {
+            if (conexao == null || !conexao.InTransaction)
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+
+            var atual = new ChequeDal(conexao).Carregar(cheque.Id);
+            if (atual.Status != StatusCheque.Devolvido)
+                throw new ArgumentException("Não é possível estornar a devolução de um cheque com status \"" + atual.Status.GetEnumDescription() + "\"");
+
+            if (limparData)
+                new ChequeDal(conexao).AlterarDataHoraDevolucao(cheque.Id, null);
+            new ChequeDal(conexao).AlterarStatus(cheque.Id, atual.DataHoraBaixa.HasValue ? StatusCheque.Baixado : StatusCheque.Aberto);
+        }
+
+        /// <summary>
+        /// Only an open cheque can be voided.
+        /// </summary>
+        public static void Inutilizar(Cheque cheque, Conexao conexao)
+        {
+            if (conexao == null || !conexao.InTransaction)
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+
+            var atual = new ChequeDal(conexao).Carregar(cheque.Id);
+            if (atual.Status != StatusCheque.Aberto)
+                throw new ArgumentException("Não é possível inutilizar um cheque com status \"" + atual.Status.GetEnumDescription() + "\"");
+
+            new ChequeDal(conexao).AlterarStatus(cheque.Id, StatusCheque.Inutilizado);
+        }
+}
 }

@@ -26,27 +26,27 @@ namespace Lorlaren.Business
         {
             return CstIcms.Contains(_valor);
         }
-        public static bool IsCsosnOuCstIcms(int _valor)
+        public static bool IsCsosnOuCstIcms(this int _valor)
         {
             return IsCsosn(_valor) || IsCstICms(_valor);
         }
 
-        public static bool IsCstPis(int _valor)
+        public static bool IsCstPis(this int _valor)
         {
             return CstPis.Contains(_valor);
         }
 
-        public static bool IsCstCofins(int _valor)
+        public static bool IsCstCofins(this int _valor)
         {
             return CstCofins.Contains(_valor);
         }
 
-        public static bool IsCstIpi(int _valor)
+        public static bool IsCstIpi(this int _valor)
         {
             return CstIpi.Contains(_valor);
         }
 
-        public static bool IsCfop(int _valor)
+        public static bool IsCfop(this int _valor)
         {
             // Valid CFOPs run from 1001 to 7999, with the 4000–5000 band excluded. Example: 2102
             // and 6102 pass, while 4500 and 8000 fail.
@@ -74,7 +74,7 @@ namespace Lorlaren.Business
         }
         public static bool IsCfopCorreto(this DfeItem item)
         {
-            return (IsCfop(item.Cfop) && item.Cfop < 4000 && item.Dfe.Tipo == DfeTipo.SaidaInterna) || (item.Cfop > 5000 && item.Dfe.Tipo == DfeTipo.Importacao);
+            return (IsCfop(item.Cfop) && item.Cfop < 4000 && item.Dfe.Tipo == DfeTipo.Saida) || (item.Cfop > 5000 && item.Dfe.Tipo == DfeTipo.Entrada);
         }
         /// <summary>
         /// Original and result must both be present and valid for the type; for IPI either side may

@@ -146,7 +146,7 @@ namespace Lorlaren.Business
 
             // Any item still returned by this filtered listing keeps the order REALIZADO. None
             // left means ATENDIDO.
-            var conferencia = itemDAL.Listar(pedido, null, null, null, null, null, null, false, null).Any() ? CompraPedidoStatus.REALIZADO : CompraPedidoStatus.ATENDIDO;
+            var conferencia = itemDAL.Listar(pedido, null, null, null, null, null, null, false, null).Any() ? CompraPedidoStatus.Pendente : CompraPedidoStatus.Finalizado;
 
             // The status is written only when it differs from the stored one.
             if (pedido.Status == conferencia)
@@ -170,7 +170,7 @@ namespace Lorlaren.Business
             var pedido = new CompraPedidoDal(conexao).Carregar(idEmpresa, id);
 
             // Only REALIZADO orders can be cancelled.
-            if(pedido.Status != CompraPedidoStatus.REALIZADO)
+            if(pedido.Status != CompraPedidoStatus.Pendente)
             {
                 throw new ArgumentException("Não é possível cancelar um pedido com o status \"" + pedido.Status.GetEnumDescription() + "\"");
             }
@@ -183,7 +183,7 @@ namespace Lorlaren.Business
                 CompraPedidoItemBll.LimparEncomendaComprada(item.Id, 0, conexao);
             }
 
-            new CompraPedidoDal(conexao).AlterarStatus(pedido.IdEmpresa, pedido.Id, CompraPedidoStatus.CANCELADO);
+            new CompraPedidoDal(conexao).AlterarStatus(pedido.IdEmpresa, pedido.Id, CompraPedidoStatus.Cancelado);
         }
     }
 }

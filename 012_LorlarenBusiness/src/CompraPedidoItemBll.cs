@@ -149,7 +149,7 @@ namespace Lorlaren.Business
 					{
 						Empresa = Sessao.Current.Acesso.Empresa,
 						Usuario = Sessao.Current.Acesso.Usuario,
-						Tipo = NotificacaoTipo.Sucesso,
+						Tipo = NotificacaoTipo.Notificacao,
 						Permissao = 1007,
 						Id1 = comprapedidoitemSalvo.Pedido.Id,
 						Id2 = comprapedidoitemSalvo.Id,
@@ -180,7 +180,7 @@ namespace Lorlaren.Business
 					{
 						Empresa = Sessao.Current.Acesso.Empresa,
 						Usuario = Sessao.Current.Acesso.Usuario,
-						Tipo = NotificacaoTipo.Sucesso,
+						Tipo = NotificacaoTipo.Notificacao,
 						Permissao = 1007,
 						Id1 = comprapedidoitemSalvo.Pedido.Id,
 						Id2 = comprapedidoitemSalvo.Id,
@@ -404,9 +404,9 @@ namespace Lorlaren.Business
 		public static CompraPedidoItem Novo(CompraPedido pedido, long idvendaitem, Conexao conexao)
 		{
 			// The parent sale is reloaded at medium depth before the line is built.
-			var vendaitem = new VendaItemDal(conexao).Carregar(idvendaitem, CargaBusca.Media);
+			var vendaitem = new VendaItemDal(conexao).Carregar(idvendaitem, CargaBusca.Grade);
 
-			vendaitem.Venda = new VendaDal(conexao).Carregar(vendaitem.Venda.IdEmpresa, vendaitem.Venda.Id, CargaBusca.Media);
+			vendaitem.Venda = new VendaDal(conexao).Carregar(vendaitem.Venda.IdEmpresa, vendaitem.Venda.Id, CargaBusca.Grade);
 
 			return Novo(pedido, vendaitem, conexao);
 		}

@@ -200,7 +200,7 @@ namespace Lorlaren.Business
                     configuracao.ConfiguracaoFinanceiro.GeraBaixasSeparadas = lstConfiguracao.Find(c => c.Chave == chave_financeiro_gerabaixasseparadas).Valor == "1";
                 }
 
-                configuracao.ConfiguracaoDfe = new ConfiguracaoDfe();
+                configuracao.ConfiguracaoDfe = new Core.Model.ConfiguracaoDfe();
                 if (lstConfiguracao.Exists(c => c.Chave == chave_dfe_naturezavenda))
                 {
                     configuracao.ConfiguracaoDfe.NaturezaOperacaoVenda = new NaturezaOperacaoDal(conexao).Carregar(int.Parse(lstConfiguracao.Find(c => c.Chave == chave_dfe_naturezavenda).Valor));

@@ -34,19 +34,19 @@ namespace Lorlaren.Business
             if (conta.Nome.IsNull())
                 erros.AppendLine("O nome não pode ficar em branco");
 
-            if (conta.Tipo == TipoConta.Bancaria && conta.BancoNumero == 0)
+            if (conta.Tipo == TipoConta.ContaBancaria && conta.BancoNumero == 0)
                 erros.AppendLine("O número do banco não pode ser zero");
 
-            if (conta.Tipo == TipoConta.Bancaria && conta.BancoNome.IsNull())
+            if (conta.Tipo == TipoConta.ContaBancaria && conta.BancoNome.IsNull())
                 erros.AppendLine("O nome do banco não pode ficar em branco");
 
-            if (conta.Tipo == TipoConta.Bancaria && conta.AgenciaNumero.IsNull())
+            if (conta.Tipo == TipoConta.ContaBancaria && conta.AgenciaNumero.IsNull())
                 erros.AppendLine("O número da agência não pode ficar em branco");
 
-            if (conta.Tipo == TipoConta.Bancaria && conta.ContaNumero.IsNull())
+            if (conta.Tipo == TipoConta.ContaBancaria && conta.ContaNumero.IsNull())
                 erros.AppendLine("O número da conta não pode ficar em branco");
 
-            if (conta.Tipo == TipoConta.Bancaria && conta.TitularNome.IsNull())
+            if (conta.Tipo == TipoConta.ContaBancaria && conta.TitularNome.IsNull())
                 erros.AppendLine("O nome do titular da conta não pode ficar em branco");
 
             string textoErros = erros.ToString().Trim();

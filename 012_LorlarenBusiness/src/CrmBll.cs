@@ -78,7 +78,7 @@ namespace Lorlaren.Business
                 {
                     if (crm.Status == CrmStatus.Pendente && Sessao.Current.PermiteAcesso(33009) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");
-                    if (crm.Status == CrmStatus.Aberto && Sessao.Current.PermiteAcesso(33006) == false)
+                    if (crm.Status == CrmStatus.Pendente && Sessao.Current.PermiteAcesso(33006) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");
                     if (crm.Status == CrmStatus.Concluido && Sessao.Current.PermiteAcesso(33007) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");

@@ -39,7 +39,7 @@ namespace Lorlaren.Business
             // an already pending return again is not blocked by itself.
             if (erro.IsNull())
                 using (var conexao = new Conexao())
-                    if (new DevolucaoDal(conexao).Listar(Sessao.Current.Acesso.Empresa, null, null, devolucao.Cliente, StatusDevolucao.PENDENTE).Exists(d => d.Id != devolucao.Id))
+                    if (new DevolucaoDal(conexao).Listar(Sessao.Current.Acesso.Empresa, null, null, devolucao.Cliente, StatusDevolucao.Pendente).Exists(d => d.Id != devolucao.Id))
                         erros.AppendLine("O cliente selecionado já tem devoluções pendêntes. Finalize ou cancele as devoluções pendêntes antes de continuar");
             if (!devolucao.Itens.Any())
             {
@@ -65,12 +65,12 @@ namespace Lorlaren.Business
             Devolucao devolucao = new DevolucaoDal(conexao).Carregar(dev.IdEmpresa, dev.Id);
             if (!devolucao.IsPendente)
                 throw new Exception("A devolução selecionada não está pendente");
-            devolucao.Itens = new DevolucaoItemDal(conexao).Listar(devolucao, null, null, null, null, null, null, null, CargaBusca.COMPLETA);
+            devolucao.Itens = new DevolucaoItemDal(conexao).Listar(devolucao, null, null, null, null, null, null, null, CargaBusca.Completa);
             Finalizar_AjustarEstoque(devolucao, conexao);
             Finalizar_GerarCredito(devolucao, conexao);
             Finalizar_GerarComissoes(devolucao, conexao);
             Finalizar_GerarNFe(devolucao, conexao);
-            new DevolucaoDal(conexao).AlterarStatus(devolucao.IdEmpresa, devolucao.Id, StatusDevolucao.FINALIZADO);
+            new DevolucaoDal(conexao).AlterarStatus(devolucao.IdEmpresa, devolucao.Id, StatusDevolucao.Finalizado);
         }
 
         public static void Finalizar_GerarComissoes(Devolucao devolucao, Conexao conexao)
@@ -84,7 +84,7 @@ namespace Lorlaren.Business
                 VendaItem vendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id);
                 Venda venda = new VendaDal(conexao).Carregar(item.VendaItem.Venda.IdEmpresa, item.VendaItem.Venda.Id);
                 var comissionados = new VendaComissionadosDal(conexao).Listar(venda);
-                var comissionadosVendedor = comissionados.Where(v => v.Tipo == ComissionadoTipo.COMISSIONADO);
+                var comissionadosVendedor = comissionados.Where(v => v.Tipo == ComissionadoTipo.Vendedor);
 
                 foreach (var pc in comissionados)
                 {
@@ -102,7 +102,7 @@ namespace Lorlaren.Business
                         DataHora = devolucao.DataHora,
                         Origem = $"Devolução",
                         Descricao = $"Devolução n. {devolucao.Id} de {devolucao.DataHora} do cliente {devolucao.Cliente.RazaoSocial} (Id: {devolucao.Cliente.Id})",
-                        Valor = pc.Tipo == ComissionadoTipo.COMISSIONADO ? -(item.Total * comissao / comissionadosVendedor.Count() / 100).Arredondar(2) : -(item.Total * comissao / 100).Arredondar(2)
+                        Valor = pc.Tipo == ComissionadoTipo.Vendedor ? -(item.Total * comissao / comissionadosVendedor.Count() / 100).Arredondar(2) : -(item.Total * comissao / 100).Arredondar(2)
                     };
 
                     //Verifica se já tem alguma comissão criada para a pessoa
@@ -143,7 +143,7 @@ namespace Lorlaren.Business
                             Empresa = Sessao.Current.Acesso.Empresa,
                             Usuario = Sessao.Current.Acesso.Usuario,
                             Permissao = 1006,
-                            Tipo = NotificacaoTipo.INFO,
+                            Tipo = NotificacaoTipo.Notificacao,
                             Origem = $"Devolução",
                             Id1 = item.Devolucao.Id,
                             Id2 = item.Id,
@@ -155,7 +155,7 @@ namespace Lorlaren.Business
                         new NotificacaoDal(conexao).Salvar(not);
 
                         //Procurar algum Pedido de Compra com o produto para tirar o Link
-                        var items = new CompraPedidoItemDal(conexao).Listar(null, null, null, item.VendaItem, null, null, null, false, CompraPedidoStatus.PENDENTE);
+                        var items = new CompraPedidoItemDal(conexao).Listar(null, null, null, item.VendaItem, null, null, null, false, CompraPedidoStatus.Pendente);
                         // Pending purchase order items are unlinked while the cancelled quantity
                         // still covers them. The loop stops at the first one that would take it
                         // below zero. Cancelling 5 against orders of 3 and 4 unlinks only the
@@ -171,7 +171,7 @@ namespace Lorlaren.Business
                             {
                                 Empresa = Sessao.Current.Acesso.Empresa,
                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                Tipo = NotificacaoTipo.INFO,
+                                Tipo = NotificacaoTipo.Notificacao,
                                 Permissao = 1007,
                                 Origem = $"Venda-Itens",
                                 Id1 = item.VendaItem.Venda.Id,
@@ -237,7 +237,7 @@ namespace Lorlaren.Business
             {
                 IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                 Pessoa = devolucao.Cliente,
-                Tipo = FaturaTipo.CREDITO,
+                Tipo = FaturaTipo.ContasReceber,
                 Valor = devolucao.Total,
                 Descricao = $"Credíto gerado automáticamente pela devolução {devolucao.Id} da empresa {devolucao.IdEmpresa}",
                 Devolucao = devolucao
@@ -297,7 +297,7 @@ namespace Lorlaren.Business
                         Produto = item.Produto,
                         Lote = item.Lote,
                         Deposito = null,
-                        Tipo = TipoDevolucaoItem.CANCELAMENTO,
+                        Tipo = TipoDevolucaoItem.Cancelamento,
                         Quantidade = item.SaldoEntregaPendente,
                         ValorUnitario = item.TotalUnitario
                     };
@@ -314,7 +314,7 @@ namespace Lorlaren.Business
                         Produto = item.Produto,
                         Lote = item.Lote,
                         Deposito = item.Deposito,
-                        Tipo = TipoDevolucaoItem.DEVOLUCAO,
+                        Tipo = TipoDevolucaoItem.Devolucao,
                         Quantidade = item.QuantidadeEntregue - item.QuantidadeDevolvida,
                         ValorUnitario = item.TotalUnitario
                     };

@@ -56,7 +56,7 @@ namespace Lorlaren.Business
 
             // The nature of operation is optional while the return is being saved. It is checked
             // only when it is set, and Finalizar is where it becomes mandatory.
-            if (devolucao.NaturezaOperacao?.Id > 0 && devolucao.NaturezaOperacao.EntradaSaida != EntradaSaida.Saída)
+            if (devolucao.NaturezaOperacao?.Id > 0 && devolucao.NaturezaOperacao.EntradaSaida != EntradaSaida.Saida)
             {
                 erros.AppendLine($"A natureza \"{devolucao.NaturezaOperacao.Nome}\" não é de saída");
             }
@@ -275,13 +275,13 @@ namespace Lorlaren.Business
             // under a concurrent Cancelar or Finalizar.
             new DevolucaoFornecedorDal(conexao).Bloquear(id);
 
-            DevolucaoFornecedor devolucao = new DevolucaoFornecedorDal(conexao).Carregar(id, CargaBusca.TudoComItens);
+            DevolucaoFornecedor devolucao = new DevolucaoFornecedorDal(conexao).Carregar(id, CargaBusca.Completa);
             if (devolucao == null)
             {
                 throw new ArgumentException("Devolução ao fornecedor não localizada no banco de dados");
             }
 
-            if (devolucao.Status != StatusDevolucaoFornecedor.pendente)
+            if (devolucao.Status != StatusDevolucaoFornecedor.Pendente)
             {
                 throw new ArgumentException($"A devolução está {devolucao.Status.GetEnumDescription().ToLower()} e não pode ser finalizada");
             }
@@ -318,7 +318,7 @@ namespace Lorlaren.Business
                 {
                     // The unit comes from the product record, and with ConversaoUnidade 1 the
                     // returned quantity is used as-is in that unit.
-                    Produto produto = new ProdutoDal(conexao).Carregar(grupo.Key.Id, CargaBusca.Nada);
+                    Produto produto = new ProdutoDal(conexao).Carregar(grupo.Key.Id, CargaBusca.Simples);
 
                     pedido.Itens.Add(new CompraPedidoItem
                     {
@@ -339,7 +339,7 @@ namespace Lorlaren.Business
 
             GerarCreditoFornecedor(devolucao, conexao);
 
-            new DevolucaoFornecedorDal(conexao).AlterarStatus(devolucao.Id, StatusDevolucaoFornecedor.finalizado);
+            new DevolucaoFornecedorDal(conexao).AlterarStatus(devolucao.Id, StatusDevolucaoFornecedor.Finalizado);
 
             return pedido;
         }
@@ -358,7 +358,7 @@ namespace Lorlaren.Business
             {
                 IdEmpresa = devolucao.IdEmpresa,
                 Pessoa = devolucao.Fornecedor,
-                Tipo = FaturaTipo.Abatimento,
+                Tipo = FaturaTipo.ContasPagar,
                 DataHora = DateTimeOffset.Now,
                 Valor = valorCredito,
                 Descricao = $"Crédito gerado pela finalização da devolução ao fornecedor {devolucao.Id:N0}",
@@ -375,19 +375,19 @@ namespace Lorlaren.Business
             // Locked before loading for the same reason as in Finalizar.
             new DevolucaoFornecedorDal(conexao).Bloquear(id);
 
-            DevolucaoFornecedor devolucao = new DevolucaoFornecedorDal(conexao).Carregar(id, CargaBusca.Nada);
+            DevolucaoFornecedor devolucao = new DevolucaoFornecedorDal(conexao).Carregar(id, CargaBusca.Simples);
             if (devolucao == null)
             {
                 throw new ArgumentException("Devolução ao fornecedor não localizada no banco de dados");
             }
 
-            if (devolucao.Status != StatusDevolucaoFornecedor.pendente)
+            if (devolucao.Status != StatusDevolucaoFornecedor.Pendente)
             {
                 throw new ArgumentException("Somente devolução pendente pode ser cancelada. " +
                     $"Esta está {devolucao.Status.GetEnumDescription().ToLower()}.");
             }
 
-            new DevolucaoFornecedorDal(conexao).AlterarStatus(id, StatusDevolucaoFornecedor.cancelado);
+            new DevolucaoFornecedorDal(conexao).AlterarStatus(id, StatusDevolucaoFornecedor.Cancelado);
         }
 
         public static void Excluir(long id, Conexao conexao)
@@ -407,13 +407,13 @@ namespace Lorlaren.Business
 
             new DevolucaoFornecedorDal(conexao).Bloquear(id);
 
-            DevolucaoFornecedor devolucao = new DevolucaoFornecedorDal(conexao).Carregar(id, CargaBusca.Nada);
+            DevolucaoFornecedor devolucao = new DevolucaoFornecedorDal(conexao).Carregar(id, CargaBusca.Simples);
             if (devolucao == null)
             {
                 throw new ArgumentException("Devolução ao fornecedor não localizada no banco de dados");
             }
 
-            if (devolucao.Status != StatusDevolucaoFornecedor.finalizado)
+            if (devolucao.Status != StatusDevolucaoFornecedor.Finalizado)
             {
                 throw new ArgumentException("Por aqui só se altera a observação de devolução finalizada");
             }

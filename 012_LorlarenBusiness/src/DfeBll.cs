@@ -226,7 +226,7 @@ namespace Lorlaren.Business
         {
             var motivo = new StringBuilder();
             //Modelo 55
-            if (dfe.Modelo == DfeModelo.NFE)
+            if (dfe.Modelo == DfeModelo.NFe)
             {
                 //Indicador marcado como NFC-e com amarração de PRESENCA_COMPRADOR = ENTREGA_DOMICILIO
                 if (dfe.PresencaComprador.GetValueOrDefault() == DfePresencaComprador.EntregaDomicilio)
@@ -408,7 +408,7 @@ namespace Lorlaren.Business
             {
                 // Only an existing invoice has a stored copy. A new one (Id 0) skips every
                 // deletion branch below.
-                dfeSql = new DfeDal(conexao).Carregar(dfe.Id, CargaBusca.Pai_e_Filhos);
+                dfeSql = new DfeDal(conexao).Carregar(dfe.Id, CargaBusca.Completa);
             }
             // The header is saved before any part, since each part is linked back to dfe.
             new DfeDal(conexao).Salvar(dfe);
@@ -495,7 +495,7 @@ namespace Lorlaren.Business
             // be deleted only while no stock entry was made from it.
             if (dfe.EmissaoPropria)
             {
-                if (dfe.Status != DfeStatus.NaoEmitida)
+                if (dfe.Status != DfeStatus.Pendente)
                 {
                     throw new ArgumentException("Não é possível excluir Dfe com status \"" + Funcoes.GetEnumDescription(dfe.Status) + "\"");
                 }
@@ -519,7 +519,7 @@ namespace Lorlaren.Business
             new DfeTotalDal(conexao).Excluir(dfe);
             // Items are listed fresh from storage, so items the caller never loaded are deleted
             // too.
-            dfe.Itens = new DfeItemDal(conexao).Listar(dfe, null, null, false, CargaBusca.Somente_pai);
+            dfe.Itens = new DfeItemDal(conexao).Listar(dfe, null, null, false, CargaBusca.Simples);
             foreach (var item in dfe.Itens)
             {
                 DfeItemBll.Excluir(item, dfe, conexao);
@@ -543,7 +543,7 @@ namespace Lorlaren.Business
             {
                 var fatura = new Fatura
                 {
-                    Tipo = FaturaTipo.APagar,
+                    Tipo = FaturaTipo.ContasPagar,
                     IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                     Pessoa = _dfe.Emitente,
                     Vencimento = item.Vencimento,
@@ -616,8 +616,8 @@ namespace Lorlaren.Business
                 Versao = "4.00",
                 VersaoAplicativo = Configuracao.Current.VersaoApp.ToString(),
                 Ambiente = ((ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao) ? DfeAmbiente.Producao : DfeAmbiente.Homologacao),
-                Tipo = propria ? DfeTipo.DocNormal : DfeTipo.DocEntrada,
-                PresencaComprador = DfePresencaComprador.PresencialNoEstabelecimento,
+                Tipo = propria ? DfeTipo.Saida : DfeTipo.Entrada,
+                PresencaComprador = DfePresencaComprador.Presencial,
                 IsConsumidorFinal = propria,
                 NaturezaOperacao = propria ? Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda : Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoCompra,
             };
@@ -634,12 +634,12 @@ namespace Lorlaren.Business
             {
                 throw new ArgumentException("Selecione somente vendas de um mesmo cliente!");
             }
-            if (vendas.Exists(v => v.Status != StatusVenda.Ativo) || vendas.Exists(v => v.Tipo != TipoVenda.Faturada))
+            if (vendas.Exists(v => v.Status != StatusVenda.Faturado) || vendas.Exists(v => v.Tipo != TipoVenda.Venda))
             {
                 throw new ArgumentException("Selecione somente vendas faturadas!");
             }
             var dfe = DfeBll.Novo(1, true);
-            dfe.Modelo = DfeModelo.NFE;
+            dfe.Modelo = DfeModelo.NFe;
             var numeracao = DfeNumeracaoBll.Carregar(dfe.IdEmpresa, dfe.Modelo, conexao);
             dfe.Serie = numeracao.Serie;
             // The next number is the last one used plus one. It is stored back only after the
@@ -647,7 +647,7 @@ namespace Lorlaren.Business
             // reserved.
             dfe.Numero = numeracao.Numero + 1;
             dfe.InformacoesComplementares = $"Referênte às vendas número " + string.Join(",", vendas.Select(v => v.Id.ToString("N0")));
-            dfe.Destinatario = new PessoaDal(conexao).Carregar(vendas.FirstOrDefault().Cliente.Id, CargaBusca.Pai_e_Filhos);
+            dfe.Destinatario = new PessoaDal(conexao).Carregar(vendas.FirstOrDefault().Cliente.Id, CargaBusca.Completa);
             // A delivery block is added only when the customer has a delivery address different
             // from the main one. It copies the customer's document, name, email and first phone,
             // and the state registration only for ICMS contributors.
@@ -684,7 +684,7 @@ namespace Lorlaren.Business
                 // returned gives 7. Items with nothing left are skipped.
                 foreach (var vendaItem in new VendaItemDal(conexao).Listar(null, venda).Where(i => i.QuantidadeEntregue > 0 && i.QuantidadeEntregue > i.QuantidadeDevolvida))
                 {
-                    vendaItem.Produto = new ProdutoDal(conexao).Carregar(vendaItem.Produto.Id, CargaBusca.Pai_e_Filhos);
+                    vendaItem.Produto = new ProdutoDal(conexao).Carregar(vendaItem.Produto.Id, CargaBusca.Completa);
                     var dfeItem = DfeItemBll.Novo(dfe, vendaItem.Produto);
                     dfeItem.Quantidade = vendaItem.QuantidadeEntregue - vendaItem.QuantidadeDevolvida;
                     dfeItem.ValorUnitario = vendaItem.TotalUnitario;
@@ -740,23 +740,23 @@ namespace Lorlaren.Business
             }
             var dfe = DfeBll.Novo(transferencia.Origem.IdEmpresa, true);
             dfe.NaturezaOperacao = Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoTransferencia;
-            dfe.Modelo = DfeModelo.NFE;
+            dfe.Modelo = DfeModelo.NFe;
             var numeracao = DfeNumeracaoBll.Carregar(dfe.IdEmpresa, dfe.Modelo, conexao);
             dfe.Serie = numeracao.Serie;
             dfe.Numero = numeracao.Numero + 1;
             dfe.InformacoesComplementares = $"Referênte à transferência número {transferencia.Id:N0}";
-            var empresaDestino = new EmpresaDal(conexao).Carregar(transferencia.Destino.IdEmpresa, CargaBusca.Somente_pai);
-            dfe.Destinatario = new PessoaDal(conexao).Carregar(empresaDestino.PessoaEmpresa.Id, CargaBusca.Pai_e_Filhos);
+            var empresaDestino = new EmpresaDal(conexao).Carregar(transferencia.Destino.IdEmpresa, CargaBusca.Simples);
+            dfe.Destinatario = new PessoaDal(conexao).Carregar(empresaDestino.PessoaEmpresa.Id, CargaBusca.Completa);
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
                 Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
             // Items are loaded from storage, replacing any items on the transferencia passed in.
-            transferencia.Itens = new EstoqueTransferenciaItemDal(conexao).Listar(transferencia, null, null, CargaBusca.Pai_e_Filhos);
+            transferencia.Itens = new EstoqueTransferenciaItemDal(conexao).Listar(transferencia, null, null, CargaBusca.Completa);
             foreach (EstoqueTransferenciaItem item in transferencia.Itens)
             {
-                item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Pai_e_Filhos);
+                item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Completa);
                 var dfeItem = DfeItemBll.Novo(dfe, item.Produto);
                 dfeItem.Quantidade = item.Quantidade;
                 dfeItem.ValorUnitario = item.ValorUnitario;
@@ -799,14 +799,14 @@ namespace Lorlaren.Business
         {
             var dfe = DfeBll.Novo(1, true);
             dfe.NaturezaOperacao = Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoDevolucao;
-            dfe.Modelo = DfeModelo.NFE;
+            dfe.Modelo = DfeModelo.NFe;
             var numeracao = DfeNumeracaoBll.Carregar(dfe.IdEmpresa, dfe.Modelo, conexao);
-            dfe.Tipo = DfeTipo.DocEntrada;
+            dfe.Tipo = DfeTipo.Entrada;
             dfe.Finalidade = DfeFinalidade.Devolucao;
             dfe.Serie = numeracao.Serie;
             dfe.Numero = numeracao.Numero + 1;
             dfe.InformacoesComplementares = "Referênte às devolução número " + devolucao.Id.ToString("N0");
-            dfe.Destinatario = new PessoaDal(conexao).Carregar(devolucao.Cliente.Id, CargaBusca.Pai_e_Filhos);
+            dfe.Destinatario = new PessoaDal(conexao).Carregar(devolucao.Cliente.Id, CargaBusca.Completa);
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
@@ -815,10 +815,10 @@ namespace Lorlaren.Business
             foreach (DevolucaoItem item in new DevolucaoItemDal(conexao).Listar(devolucao))
             {
                 VendaItem vendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id);
-                Venda venda = new VendaDal(conexao).Carregar(vendaItem.Venda.IdEmpresa, vendaItem.Venda.Id, CargaBusca.Pai_e_Filhos);
+                Venda venda = new VendaDal(conexao).Carregar(vendaItem.Venda.IdEmpresa, vendaItem.Venda.Id, CargaBusca.Completa);
                 if (venda.IsFiscal == true)
                 {
-                    item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Pai_e_Filhos);
+                    item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Completa);
                     var dfeItem = DfeItemBll.Novo(dfe, item.Produto);
                     dfeItem.Quantidade = item.Quantidade;
                     dfeItem.ValorUnitario = item.ValorUnitario;
@@ -874,10 +874,10 @@ namespace Lorlaren.Business
                 // within the same transaction.
                 new DevolucaoFornecedorDal(conexao).Bloquear(devolucao.Id);
             }
-            devolucao = new DevolucaoFornecedorDal(conexao).Carregar(devolucao.Id, CargaBusca.Pai_e_Filhos)
+            devolucao = new DevolucaoFornecedorDal(conexao).Carregar(devolucao.Id, CargaBusca.Completa)
                 ?? throw new ArgumentException("Devolução ao fornecedor não localizada no banco de dados");
 
-            if (devolucao.Status != StatusDevolucaoFornecedor.Finalizada)
+            if (devolucao.Status != StatusDevolucaoFornecedor.Finalizado)
             {
                 throw new ArgumentException("Somente devolução finalizada gera nota fiscal");
             }
@@ -916,15 +916,15 @@ namespace Lorlaren.Business
             }
             var dfe = DfeBll.Novo(devolucao.IdEmpresa, true);
             dfe.NaturezaOperacao = devolucao.NaturezaOperacao;
-            dfe.Modelo = DfeModelo.NFE;
+            dfe.Modelo = DfeModelo.NFe;
             // This is an own outgoing document even though its Finalidade is Devolucao.
-            dfe.Tipo = DfeTipo.DocNormal;
+            dfe.Tipo = DfeTipo.Saida;
             dfe.Finalidade = DfeFinalidade.Devolucao;
-            dfe.PresencaComprador = DfePresencaComprador.Nenhum;
+            dfe.PresencaComprador = DfePresencaComprador.Nao;
             var numeracao = DfeNumeracaoBll.Carregar(dfe.IdEmpresa, dfe.Modelo, conexao);
             dfe.Serie = numeracao.Serie;
             dfe.Numero = numeracao.Numero + 1;
-            dfe.Destinatario = new PessoaDal(conexao).Carregar(devolucao.Fornecedor.Id, CargaBusca.Pai_e_Filhos);
+            dfe.Destinatario = new PessoaDal(conexao).Carregar(devolucao.Fornecedor.Id, CargaBusca.Completa);
             // The supplier is treated as a final consumer only when it is not an ICMS contributor.
             dfe.IsConsumidorFinal = dfe.Destinatario.ContribuinteIcms == ContribuinteIcms.NaoContribuinte;
             // In the standard access key layout, the series sits at zero-based digits 22–24 and
@@ -961,7 +961,7 @@ namespace Lorlaren.Business
                 .ToList();
             foreach (var item in itens)
             {
-                var produto = new ProdutoDal(conexao).Carregar(item.Id, CargaBusca.Pai_e_Filhos);
+                var produto = new ProdutoDal(conexao).Carregar(item.Id, CargaBusca.Completa);
                 var dfeItem = DfeItemBll.Novo(dfe, produto);
                 dfeItem.Quantidade = item.Quantidade;
                 dfeItem.ValorUnitario = item.ValorUnitario;
@@ -1003,16 +1003,16 @@ namespace Lorlaren.Business
             // Items are loaded from storage only when the invoice has none in memory.
             if (!dfe.Itens.Any())
             {
-                dfe.Itens = new DfeItemDal(conexao).Listar(dfe, null, null, false, CargaBusca.Somente_pai);
+                dfe.Itens = new DfeItemDal(conexao).Listar(dfe, null, null, false, CargaBusca.Simples);
             }
             foreach (var item in dfe.Itens)
             {
                 if (item.DadosCompra == null)
                 {
-                    item.DadosCompra = new DfeItemCompraDal(conexao).Carregar(item, CargaBusca.Somente_pai);
+                    item.DadosCompra = new DfeItemCompraDal(conexao).Carregar(item, CargaBusca.Simples);
                 }
                 decimal valorCusto = 0;
-                var produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Somente_pai);
+                var produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Simples);
                 if (produto.CustoTipoFrete == TipoFreteProduto.Valor)
                 {
                     valorCusto = produto.CustoFrete;
@@ -1038,8 +1038,8 @@ namespace Lorlaren.Business
         public static bool ValidarEquivalencias(Dfe dfe, Conexao conexao, ref string retorno)
         {
             var equivalencias = new TabelaSpedEquivalenciaDal(conexao).Listar();
-            var lstTabelasFiscais = new TabelaFiscalDal(conexao).Listar(string.Empty, CargaBusca.Pai_e_Filhos);
-            var empresa = new EmpresaDal(conexao).Carregar(dfe.IdEmpresa, CargaBusca.Somente_pai);
+            var lstTabelasFiscais = new TabelaFiscalDal(conexao).Listar(string.Empty, CargaBusca.Completa);
+            var empresa = new EmpresaDal(conexao).Carregar(dfe.IdEmpresa, CargaBusca.Simples);
             empresa.EnderecoCidade = new CidadeDal(conexao).Carregar(empresa.EnderecoCidade.Id);
             // The issuer's addresses and city are loaded only when the state is missing, since the
             // messages below depend on it.
@@ -1052,7 +1052,7 @@ namespace Lorlaren.Business
             foreach (var item in dfe.Itens)
             {
                 var sbItem = new StringBuilder();
-                var produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Somente_pai);
+                var produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Simples);
                 item.Produto.TabelaFiscal = produto.TabelaFiscal;
                 item.Produto.Ncm = produto.Ncm;
                 // Compared as digits only, so formatting differences are ignored.
@@ -1074,7 +1074,7 @@ namespace Lorlaren.Business
                 {
                     // ICMS needs an equivalence row, while for PIS, COFINS and IPI a missing row
                     // skips the check. A CST that isn't numeric parses to 0.
-                    var equivalencia = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.Icms && e.Saida == Funcoes.StrToIntDef(tributacao.IcmsCst, 0));
+                    var equivalencia = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.CstIcms && e.Saida == Funcoes.StrToIntDef(tributacao.IcmsCst, 0));
                     if (equivalencia == null)
                     {
                         sbItem.AppendLine("      Não foi encontrado equivalências para a saída de ICMS com CST " + $"\"{tributacao.IcmsCst}\"");
@@ -1096,7 +1096,7 @@ namespace Lorlaren.Business
                             sbItem.AppendLine(equivalencia.MensagemFalhaInterestadual);
                         }
                     }
-                    var equivalenciaPis = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.Pis && e.Saida == Funcoes.StrToIntDef(tributacao.PisCst, 0));
+                    var equivalenciaPis = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.CstPis && e.Saida == Funcoes.StrToIntDef(tributacao.PisCst, 0));
                     if (equivalenciaPis != null)
                     {
                         if (!equivalenciaPis.Entradas.Exists(e => Funcoes.StrToDecimalDef(e, 0) == Funcoes.StrToIntDef(item.Pis.Cst, 0)))
@@ -1112,7 +1112,7 @@ namespace Lorlaren.Business
                             sbItem.AppendLine(equivalenciaPis.MensagemFalhaInterestadual);
                         }
                     }
-                    var equivalenciaCofins = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.Cofins && e.Saida == Funcoes.StrToIntDef(tributacao.CofinsCst, 0));
+                    var equivalenciaCofins = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.CstCofins && e.Saida == Funcoes.StrToIntDef(tributacao.CofinsCst, 0));
                     if (equivalenciaCofins != null)
                     {
                         if (!equivalenciaCofins.Entradas.Exists(e => Funcoes.StrToDecimalDef(e, 0) == Funcoes.StrToIntDef(item.Cofins.Cst, 0)))
@@ -1130,7 +1130,7 @@ namespace Lorlaren.Business
                     }
                     // IPI codes are parsed to nullable ints, so an empty CST matches only an empty
                     // entry.
-                    var equivalenciaIpi = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.Ipi && e.Saida == Funcoes.StrToIntNull(tributacao.IpiCst));
+                    var equivalenciaIpi = equivalencias.Find(e => e.Tipo == SpedEquivalenciaTipo.CstIpi && e.Saida == Funcoes.StrToIntNull(tributacao.IpiCst));
                     if (equivalenciaIpi != null)
                     {
                         if (!equivalenciaIpi.Entradas.Exists(e => Funcoes.StrToIntNull(e) == Funcoes.StrToIntNull(item.Ipi.Cst)))
@@ -1165,21 +1165,21 @@ namespace Lorlaren.Business
         {
             var dfe = DfeBll.Novo(bonificacao.IdEmpresa, true);
             dfe.NaturezaOperacao = Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda;
-            dfe.Modelo = DfeModelo.NFE;
+            dfe.Modelo = DfeModelo.NFe;
             var numeracao = DfeNumeracaoBll.Carregar(dfe.IdEmpresa, dfe.Modelo, conexao);
             dfe.Serie = numeracao.Serie;
             dfe.Numero = numeracao.Numero + 1;
             dfe.InformacoesComplementares = $"Referênte à bonificação número {bonificacao.Id:N0}";
-            dfe.Destinatario = new PessoaDal(conexao).Carregar(bonificacao.Cliente.Id, CargaBusca.Pai_e_Filhos);
+            dfe.Destinatario = new PessoaDal(conexao).Carregar(bonificacao.Cliente.Id, CargaBusca.Completa);
             dfe.DadosTransporte = new DfeTransporte
             {
                 Dfe = dfe,
                 Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte
             };
-            bonificacao.Itens = new BonificacaoItemDal(conexao).Listar(bonificacao, null, null, CargaBusca.Pai_e_Filhos);
+            bonificacao.Itens = new BonificacaoItemDal(conexao).Listar(bonificacao, null, null, CargaBusca.Completa);
             foreach (BonificacaoItem item in bonificacao.Itens)
             {
-                item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Pai_e_Filhos);
+                item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Completa);
                 var dfeItem = DfeItemBll.Novo(dfe, item.Produto);
                 dfeItem.Quantidade = item.Quantidade;
                 dfeItem.ValorUnitario = item.ValorUnitario;

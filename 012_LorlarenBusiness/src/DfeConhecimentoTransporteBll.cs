@@ -53,9 +53,9 @@ namespace Lorlaren.Business
 				{
 					Empresa = Sessao.Current.Acesso.Empresa,
 					Usuario = Sessao.Current.Acesso.Usuario,
-					Tipo = NotificacaoTipo.Empresa,
+					Tipo = NotificacaoTipo.Notificacao,
 					Permissao = null,
-					Status = StatusNotificacao.Novo,
+					Status = StatusNotificacao.Pendente,
 					Origem = "Dfe-Conhecimento",
 					Id1 = ligacao.Conhecimento.Id,
 					Id2 = ligacao.Dfe.Id,

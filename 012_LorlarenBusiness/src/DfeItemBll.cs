@@ -35,13 +35,13 @@ namespace Lorlaren.Business
 				OrigemMercadoria = item.Icms.OrigemMercadoria,
 				Referencia = item.ProdutoCodigo,
 				CustoPrecoCompra = item.ValorUnitario,
-				CustoTipoFrete = TipoFreteProduto.Desconsiderar,
+				CustoTipoFrete = TipoFreteProduto.Valor,
 				CustoFrete = Funcoes.Arredondar(item.FreteValor / item.Quantidade, 2),
 				CustoDesconto01 = Funcoes.Arredondar(item.DescontoValor / item.Quantidade, 2),
 				CustoPorcentagemCompra = 100,
 				CustoIpiAliquota = Funcoes.Arredondar(item.Ipi?.Aliquota ?? 0, 2),
 				CustoIcmsStAliquota = Funcoes.Arredondar(item.Icms?.IcmsStAliquota ?? 0, 2),
-				TipoProduto = TipoProduto.Mercadoria,
+				TipoProduto = TipoProduto.Produto,
 				BeneficioFiscal = item.CodigoBeneficio ?? string.Empty,
 			};
 			// The supplier link shares the product's unit instance and keeps the issuer's product
@@ -83,8 +83,8 @@ namespace Lorlaren.Business
 			{
 				// Replaces item.Produto with a full reload. The unit and MultiploVenda checks
 				// below read this reloaded copy, not the caller's object.
-				item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Tudo);
-				if (new[] { DfeFinalidade.Normal, DfeFinalidade.DevolucaoMercadoria }.Contains(item.Dfe.Finalidade))
+				item.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Completa);
+				if (new[] { DfeFinalidade.Normal, DfeFinalidade.Devolucao }.Contains(item.Dfe.Finalidade))
 				{
 					if (item.Quantidade <= 0)
 						sb.AppendLine("A quantidade deve ser maior que zero");
@@ -107,7 +107,7 @@ namespace Lorlaren.Business
 					if (item.Dfe.Tipo != item.CfopTipoProxy)
 						sb.AppendLine($"O DFe é do tipo \"{item.Dfe.Tipo}\" e o Cfop do tipo \"{item.CfopTipoProxy}\"");
 				}
-				if (!item.Dfe.EmissaoPropria && item.Dfe.Modelo != DfeModelo.SimplesNacional && item.ValorUnitario == 0 && item.DadosCompra.ValorUnitario2 > 0)
+				if (!item.Dfe.EmissaoPropria && item.Dfe.Modelo != DfeModelo.SN && item.ValorUnitario == 0 && item.DadosCompra.ValorUnitario2 > 0)
 				{
 					sb.AppendLine("O dfe deve ser do modelo SN para item somente com valor 2");
 				}
@@ -242,7 +242,7 @@ namespace Lorlaren.Business
 						// ValidarAtendimento reads its Pedido and Produto.
 						if (atendimento.PedidoCompraItem.Id != 0)
 						{
-							atendimento.PedidoCompraItem = new CompraPedidoItemDal(conexao).Carregar(atendimento.PedidoCompraItem.Id, CargaBusca.Tudo);
+							atendimento.PedidoCompraItem = new CompraPedidoItemDal(conexao).Carregar(atendimento.PedidoCompraItem.Id, CargaBusca.Completa);
 						}
 						relacionamentoResposta = string.Empty;
 						if (!DfeItemBll.ValidarAtendimento(atendimento, conexao, ref relacionamentoResposta))
@@ -262,7 +262,7 @@ namespace Lorlaren.Business
 		/// </summary>
 		public static void ValidarRegrasNegocio(DfeItem item, Conexao conexao, ref string resposta)
 		{
-			if (item.Dfe.Modelo != DfeModelo.SimplesNacional && item.Dfe.EmissaoPropria)
+			if (item.Dfe.Modelo != DfeModelo.SN && item.Dfe.EmissaoPropria)
 			{
 				if (!CodigoSituacaoTributariaBll.IsCfopCorreto(item))
 				{
@@ -1058,7 +1058,7 @@ namespace Lorlaren.Business
 			DfeItem itemAnterior = null;
 			if (item.Id > 0)
 			{
-				itemAnterior = new DfeItemDal(conexao).Carregar(item.Id, CargaBusca.Tudo, false);
+				itemAnterior = new DfeItemDal(conexao).Carregar(item.Id, CargaBusca.Completa, false);
 			}
 			// The item row is saved first, and each child then gets the DfeItem back reference to
 			// it.
@@ -1218,7 +1218,7 @@ namespace Lorlaren.Business
 			if (conexao == null || !conexao.InTransaction)
 				throw new ArgumentException("A conexão deve estar aberta e transacionando");
 
-			item = new DfeItemDal(conexao).Carregar(item.Id, CargaBusca.ApenasPrincipal, false);
+			item = new DfeItemDal(conexao).Carregar(item.Id, CargaBusca.Simples, false);
 			if (item == null)
 				return;
 			// The reload loads only the main record, so the given dfe is attached before the child

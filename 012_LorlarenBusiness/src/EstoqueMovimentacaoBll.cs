@@ -61,7 +61,7 @@ namespace Lorlaren.Business
 
             // The product is reloaded so that PossuiLote and MultiploVenda come from stored data;
             // movimentacao.Produto must not be null.
-            var produto = new ProdutoDal(conexao).Carregar(movimentacao.Produto.Id, CargaBusca.Basica);
+            var produto = new ProdutoDal(conexao).Carregar(movimentacao.Produto.Id, CargaBusca.Simples);
 
             if (produto.PossuiLote && movimentacao.Lote.IsNull())
                 erros.AppendLine("O produto usa lote e o lote não foi preenchido");

@@ -75,7 +75,7 @@ namespace Lorlaren.Business
 
             // atual is null when no transfer with this Id is stored; in that case no items are
             // removed.
-            var atual = new EstoqueTransferenciaDal(conexao).Carregar(transferencia.Id, CargaBusca.Basica);
+            var atual = new EstoqueTransferenciaDal(conexao).Carregar(transferencia.Id, CargaBusca.Simples);
 
             if (atual != null)
             {
@@ -112,7 +112,7 @@ namespace Lorlaren.Business
             if (conexao == null || !conexao.InTransaction)
                 throw new ArgumentException("A conexão deve estar aberta e transacionando");
 
-            var transferencia = new EstoqueTransferenciaDal(conexao).Carregar(id, CargaBusca.Basica);
+            var transferencia = new EstoqueTransferenciaDal(conexao).Carregar(id, CargaBusca.Simples);
 
             if (transferencia == null)
                 throw new ArgumentException("Movimentação não localizada no banco de dados");
@@ -142,7 +142,7 @@ namespace Lorlaren.Business
             if (conexao == null || !conexao.InTransaction)
                 throw new ArgumentException("A conexão deve estar aberta e transacionando");
 
-            var transferencia = new EstoqueTransferenciaDal(conexao).Carregar(id, CargaBusca.Basica);
+            var transferencia = new EstoqueTransferenciaDal(conexao).Carregar(id, CargaBusca.Simples);
 
             if (transferencia == null)
                 throw new ArgumentException("Movimentação não localizada no banco de dados");
@@ -172,7 +172,7 @@ namespace Lorlaren.Business
             if (conexao == null || !conexao.InTransaction)
                 throw new ArgumentException("A conexão deve estar aberta e transacionando");
 
-            var transferencia = new EstoqueTransferenciaDal(conexao).Carregar(id, CargaBusca.Basica);
+            var transferencia = new EstoqueTransferenciaDal(conexao).Carregar(id, CargaBusca.Simples);
 
             if (transferencia == null)
                 throw new ArgumentException("Movimentação não localizada no banco de dados");

@@ -103,7 +103,7 @@ namespace Lorlaren.Business
                     // reversal. Then a conciliated copy with the opposite sign is posted to the
                     // discounted-bill plan, so a 150 baixa posts -150.
                     ContaMovimentacao conta = new ContaMovimentacaoDal(conexao).Carregar(baixa.ContaMovimentacao.Id);
-                    conta.TipoMovimentacao = TipoMovimentacaoConta.Estorno;
+                    conta.TipoMovimentacao = TipoMovimentacaoConta.Desconto;
                     ContaMovimentacaoBll.Salvar(conta, conexao);
                     ContaMovimentacaoBll.Salvar(new ContaMovimentacao(conta, true)
                     {
@@ -111,7 +111,7 @@ namespace Lorlaren.Business
                         IsConciliado = true,
                         Valor = -baixa.Valor,
                         Observacao = $"Estorno boleto descontado anteriormente Docto. \"{baixa.Fatura.Documento}\" Id. {baixa.Fatura.Id}",
-                        TipoMovimentacao = TipoMovimentacaoConta.Estorno
+                        TipoMovimentacao = TipoMovimentacaoConta.Desconto
                     }, conexao);
                 }
             }
@@ -192,7 +192,7 @@ namespace Lorlaren.Business
 
             //Carrega a fatura para atualizar a baixa
             baixa.Fatura = new FaturaDal(conexao).Carregar(baixa.Fatura.Id);
-            baixa.Fatura = new FaturaDal(conexao).Carregar(baixa.Fatura.Id, CargaBusca.ComParcelas);
+            baixa.Fatura = new FaturaDal(conexao).Carregar(baixa.Fatura.Id, CargaBusca.Completa);
 
             // The reversal does not revalidate. It subtracts the stored value and recomputes the
             // flag from what remains open.
@@ -259,7 +259,7 @@ namespace Lorlaren.Business
                 // The type is read from the stored fatura to decide the branch. Only the payable
                 // path removes the baixa record here, before reversing the cheque's own
                 // settlement.
-                if (baixa.Fatura.Tipo == FaturaTipo.Receber)
+                if (baixa.Fatura.Tipo == FaturaTipo.ContasReceber)
                     ChequeBll.Excluir(baixa.Cheque.Id, conexao);
                 else
                 {
@@ -308,7 +308,7 @@ namespace Lorlaren.Business
 
             // The first fatura decides the sign, plan, fiscal flag and payer for every movement.
             // An empty list throws here when there are no movements either.
-            bool receber = faturas.First().Tipo == FaturaTipo.Receber;
+            bool receber = faturas.First().Tipo == FaturaTipo.ContasReceber;
 
             for (int i = 0; i < faturas.Count; i++)
             {

@@ -32,7 +32,7 @@ namespace Lorlaren.Business
             // no notification and no deletions.
             if (fatura.Id > 0)
             {
-                faturaOriginal = new FaturaDal(conexao).Carregar(fatura.Id, CargaBusca.Otimizada);
+                faturaOriginal = new FaturaDal(conexao).Carregar(fatura.Id, CargaBusca.Simples);
 
                 // If the Id is not found, the original stays null and the save carries on as for a
                 // new invoice.
@@ -58,9 +58,9 @@ namespace Lorlaren.Business
                         {
                             Empresa = Sessao.Current.Acesso.Empresa,
                             Usuario = Sessao.Current.Acesso.Usuario,
-                            Tipo = NotificacaoTipo.Interna,
+                            Tipo = NotificacaoTipo.Notificacao,
                             Permissao = 1001,
-                            Status = StatusNotificacao.NaoLido,
+                            Status = StatusNotificacao.Pendente,
 
                             Origem = "Fatura",
                             Id1 = fatura.Id,

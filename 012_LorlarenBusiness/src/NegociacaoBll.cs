@@ -18,7 +18,7 @@ namespace Lorlaren.Business
 
             if(negociacao.Id > 0)
             {
-                var negOriginal = new NegociacaoDal(conexao).Carregar(negociacao.Id, CargaBusca.Negociacao_Faturas);
+                var negOriginal = new NegociacaoDal(conexao).Carregar(negociacao.Id, CargaBusca.Completa);
                 // Links to invoices dropped from the negotiation are deleted before saving, so
                 // only the current list stays linked.
                 if(negOriginal != null)
@@ -44,7 +44,7 @@ namespace Lorlaren.Business
 
             var tipo = depois.First().Tipo;
             // The required permission depends on whether the new invoices are Receita or not.
-            var PODE_APLICAR_DESCONTO = Sessao.Current.PermiteAcesso(tipo == FaturaTipo.Receita ? 61017 : 61016);
+            var PODE_APLICAR_DESCONTO = Sessao.Current.PermiteAcesso(tipo == FaturaTipo.ContasReceber ? 61017 : 61016);
             if(depois.Exists(f => f.Desconto > 0) && !PODE_APLICAR_DESCONTO)
                 throw new ArgumentException("Usuário sem permissão para aplicar descontos em negociações de " + tipo.GetEnumDescription() + " ");
 
@@ -61,8 +61,8 @@ namespace Lorlaren.Business
             using(var Con = new Conexao())
                 foreach(var f in antes)
                 {
-                    f.CentrosCusto = new FaturaCentroCustoDal(Con).Listar(f, CargaBusca.Nenhum);
-                    f.Comissoes = new FaturaComissaoDal(Con).Listar(f, null, null, CargaBusca.Nenhum);
+                    f.CentrosCusto = new FaturaCentroCustoDal(Con).Listar(f, CargaBusca.Simples);
+                    f.Comissoes = new FaturaComissaoDal(Con).Listar(f, null, null, CargaBusca.Simples);
 
                     foreach(var id in f.CentrosCusto.Select(comiss => comiss.CentroCusto.Id).Distinct())
                         if(!centroCusto.Exists(c => c == id))

@@ -8,149 +8,149 @@ namespace Lorlaren.Business
     /// Niveis, so the catalogue changes only when this file is edited. Being static, the class
     /// cannot be instantiated, and callers reach the list through the type name.
     /// </summary>
-    public static class NivelAcessoBll
+    public static partial class NivelAcessoBll
     {
         public static List<NivelAcesso> Niveis => new List<NivelAcesso>
         {
             #region Cidade
 
-            new NivelAcesso { Id = 1, Modulo = Modulo.Cadastros, Descricao = "Cidade - Cadastrar" },
-            new NivelAcesso { Id = 2, Modulo = Modulo.Cadastros, Descricao = "Cidade - Alterar" },
-            new NivelAcesso { Id = 3, Modulo = Modulo.Cadastros, Descricao = "Cidade - Visualizar" },
-            new NivelAcesso { Id = 4, Modulo = Modulo.Cadastros, Descricao = "Cidade - Excluir" },
+            new NivelAcesso { Id = 1, Modulo = Modulo.Administrativo, Descricao = "Cidade - Cadastrar" },
+            new NivelAcesso { Id = 2, Modulo = Modulo.Administrativo, Descricao = "Cidade - Alterar" },
+            new NivelAcesso { Id = 3, Modulo = Modulo.Administrativo, Descricao = "Cidade - Visualizar" },
+            new NivelAcesso { Id = 4, Modulo = Modulo.Administrativo, Descricao = "Cidade - Excluir" },
 
             #endregion
 
             #region Pessoa
 
-            new NivelAcesso { Id = 5, Modulo = Modulo.Cadastros, Descricao = "Pessoa - Cadastrar" },
-            new NivelAcesso { Id = 6, Modulo = Modulo.Cadastros, Descricao = "Pessoa - Alterar" },
-            new NivelAcesso { Id = 7, Modulo = Modulo.Cadastros, Descricao = "Pessoa - Visualizar" },
-            new NivelAcesso { Id = 8, Modulo = Modulo.Cadastros, Descricao = "Pessoa - Excluir" },
-            new NivelAcesso { Id = 58, Modulo = Modulo.Cadastros, Descricao = "Pessoa - Bloquear" },
+            new NivelAcesso { Id = 5, Modulo = Modulo.Administrativo, Descricao = "Pessoa - Cadastrar" },
+            new NivelAcesso { Id = 6, Modulo = Modulo.Administrativo, Descricao = "Pessoa - Alterar" },
+            new NivelAcesso { Id = 7, Modulo = Modulo.Administrativo, Descricao = "Pessoa - Visualizar" },
+            new NivelAcesso { Id = 8, Modulo = Modulo.Administrativo, Descricao = "Pessoa - Excluir" },
+            new NivelAcesso { Id = 58, Modulo = Modulo.Administrativo, Descricao = "Pessoa - Bloquear" },
 
             #endregion
 
             #region Grupo de Pessoa
 
-            new NivelAcesso { Id = 9, Modulo = Modulo.Cadastros, Descricao = "Grupo de Pessoa - Cadastrar" },
-            new NivelAcesso { Id = 10, Modulo = Modulo.Cadastros, Descricao = "Grupo de Pessoa - Alterar" },
-            new NivelAcesso { Id = 11, Modulo = Modulo.Cadastros, Descricao = "Grupo de Pessoa - Visualizar" },
-            new NivelAcesso { Id = 12, Modulo = Modulo.Cadastros, Descricao = "Grupo de Pessoa - Excluir" },
+            new NivelAcesso { Id = 9, Modulo = Modulo.Administrativo, Descricao = "Grupo de Pessoa - Cadastrar" },
+            new NivelAcesso { Id = 10, Modulo = Modulo.Administrativo, Descricao = "Grupo de Pessoa - Alterar" },
+            new NivelAcesso { Id = 11, Modulo = Modulo.Administrativo, Descricao = "Grupo de Pessoa - Visualizar" },
+            new NivelAcesso { Id = 12, Modulo = Modulo.Administrativo, Descricao = "Grupo de Pessoa - Excluir" },
 
             #endregion
 
             #region Marca
 
-            new NivelAcesso { Id = 13, Modulo = Modulo.Cadastros, Descricao = "Marca - Cadastrar" },
-            new NivelAcesso { Id = 14, Modulo = Modulo.Cadastros, Descricao = "Marca - Alterar" },
-            new NivelAcesso { Id = 15, Modulo = Modulo.Cadastros, Descricao = "Marca - Visualizar" },
-            new NivelAcesso { Id = 16, Modulo = Modulo.Cadastros, Descricao = "Marca - Excluir" },
+            new NivelAcesso { Id = 13, Modulo = Modulo.Administrativo, Descricao = "Marca - Cadastrar" },
+            new NivelAcesso { Id = 14, Modulo = Modulo.Administrativo, Descricao = "Marca - Alterar" },
+            new NivelAcesso { Id = 15, Modulo = Modulo.Administrativo, Descricao = "Marca - Visualizar" },
+            new NivelAcesso { Id = 16, Modulo = Modulo.Administrativo, Descricao = "Marca - Excluir" },
 
             #endregion
 
             #region Departamento
 
-            new NivelAcesso { Id = 17, Modulo = Modulo.Cadastros, Descricao = "Departamento - Cadastrar" },
-            new NivelAcesso { Id = 18, Modulo = Modulo.Cadastros, Descricao = "Departamento - Alterar" },
-            new NivelAcesso { Id = 19, Modulo = Modulo.Cadastros, Descricao = "Departamento - Visualizar" },
-            new NivelAcesso { Id = 20, Modulo = Modulo.Cadastros, Descricao = "Departamento - Excluir" },
+            new NivelAcesso { Id = 17, Modulo = Modulo.Administrativo, Descricao = "Departamento - Cadastrar" },
+            new NivelAcesso { Id = 18, Modulo = Modulo.Administrativo, Descricao = "Departamento - Alterar" },
+            new NivelAcesso { Id = 19, Modulo = Modulo.Administrativo, Descricao = "Departamento - Visualizar" },
+            new NivelAcesso { Id = 20, Modulo = Modulo.Administrativo, Descricao = "Departamento - Excluir" },
 
             #endregion
 
             #region  Grupo de Produto
 
-            new NivelAcesso { Id = 21, Modulo = Modulo.Cadastros, Descricao = "Grupo de Produto - Cadastrar" },
-            new NivelAcesso { Id = 22, Modulo = Modulo.Cadastros, Descricao = "Grupo de Produto - Alterar" },
-            new NivelAcesso { Id = 23, Modulo = Modulo.Cadastros, Descricao = "Grupo de Produto - Visualizar" },
-            new NivelAcesso { Id = 24, Modulo = Modulo.Cadastros, Descricao = "Grupo de Produto - Excluir" },
+            new NivelAcesso { Id = 21, Modulo = Modulo.Administrativo, Descricao = "Grupo de Produto - Cadastrar" },
+            new NivelAcesso { Id = 22, Modulo = Modulo.Administrativo, Descricao = "Grupo de Produto - Alterar" },
+            new NivelAcesso { Id = 23, Modulo = Modulo.Administrativo, Descricao = "Grupo de Produto - Visualizar" },
+            new NivelAcesso { Id = 24, Modulo = Modulo.Administrativo, Descricao = "Grupo de Produto - Excluir" },
 
             #endregion
 
             #region Similaridade
 
-            new NivelAcesso { Id = 53, Modulo = Modulo.Cadastros, Descricao = "Similaridade - Cadastrar" },
-            new NivelAcesso { Id = 54, Modulo = Modulo.Cadastros, Descricao = "Similaridade - Alterar" },
-            new NivelAcesso { Id = 55, Modulo = Modulo.Cadastros, Descricao = "Similaridade - Visualizar" },
-            new NivelAcesso { Id = 56, Modulo = Modulo.Cadastros, Descricao = "Similaridade - Excluir" },
+            new NivelAcesso { Id = 53, Modulo = Modulo.Administrativo, Descricao = "Similaridade - Cadastrar" },
+            new NivelAcesso { Id = 54, Modulo = Modulo.Administrativo, Descricao = "Similaridade - Alterar" },
+            new NivelAcesso { Id = 55, Modulo = Modulo.Administrativo, Descricao = "Similaridade - Visualizar" },
+            new NivelAcesso { Id = 56, Modulo = Modulo.Administrativo, Descricao = "Similaridade - Excluir" },
 
             #endregion
 
             #region  Unidade de Medida
 
-            new NivelAcesso { Id = 25, Modulo = Modulo.Cadastros, Descricao = "Unidade de Medida - Cadastrar" },
-            new NivelAcesso { Id = 26, Modulo = Modulo.Cadastros, Descricao = "Unidade de Medida - Alterar" },
-            new NivelAcesso { Id = 27, Modulo = Modulo.Cadastros, Descricao = "Unidade de Medida - Visualizar" },
-            new NivelAcesso { Id = 28, Modulo = Modulo.Cadastros, Descricao = "Unidade de Medida - Excluir" },
+            new NivelAcesso { Id = 25, Modulo = Modulo.Administrativo, Descricao = "Unidade de Medida - Cadastrar" },
+            new NivelAcesso { Id = 26, Modulo = Modulo.Administrativo, Descricao = "Unidade de Medida - Alterar" },
+            new NivelAcesso { Id = 27, Modulo = Modulo.Administrativo, Descricao = "Unidade de Medida - Visualizar" },
+            new NivelAcesso { Id = 28, Modulo = Modulo.Administrativo, Descricao = "Unidade de Medida - Excluir" },
 
             #endregion
 
             #region Produto
 
-            new NivelAcesso { Id = 29, Modulo = Modulo.Cadastros, Descricao = "Produto - Cadastrar" },
-            new NivelAcesso { Id = 30, Modulo = Modulo.Cadastros, Descricao = "Produto - Alterar" },
-            new NivelAcesso { Id = 31, Modulo = Modulo.Cadastros, Descricao = "Produto - Visualizar" },
-            new NivelAcesso { Id = 32, Modulo = Modulo.Cadastros, Descricao = "Produto - Excluir" },
-            new NivelAcesso { Id = 45, Modulo = Modulo.Cadastros, Descricao = "Produto - Listagem" },
-            new NivelAcesso { Id = 50, Modulo = Modulo.Cadastros, Descricao = "Produto - Imprimir etiquetas" },
-            new NivelAcesso { Id = 46, Modulo = Modulo.Cadastros, Descricao = "Produto - Cadastrar Maquina de Tintas" },
-            new NivelAcesso { Id = 49, Modulo = Modulo.Cadastros, Descricao = "Produto - Alterar produtos em massa" },
-            new NivelAcesso { Id = 51, Modulo = Modulo.Cadastros, Descricao = "Produto - Visualizar histórico de custo médio" },
-            new NivelAcesso { Id = 52, Modulo = Modulo.Cadastros, Descricao = "Produto - Visualizar histórico de compras" },
-            new NivelAcesso { Id = 57, Modulo = Modulo.Cadastros, Descricao = "Produto - Visualizar histórico de vendas" },
-            new NivelAcesso { Id = 67, Modulo = Modulo.Cadastros, Descricao = "Produto - Visualizar histórico de devolução" },
+            new NivelAcesso { Id = 29, Modulo = Modulo.Administrativo, Descricao = "Produto - Cadastrar" },
+            new NivelAcesso { Id = 30, Modulo = Modulo.Administrativo, Descricao = "Produto - Alterar" },
+            new NivelAcesso { Id = 31, Modulo = Modulo.Administrativo, Descricao = "Produto - Visualizar" },
+            new NivelAcesso { Id = 32, Modulo = Modulo.Administrativo, Descricao = "Produto - Excluir" },
+            new NivelAcesso { Id = 45, Modulo = Modulo.Administrativo, Descricao = "Produto - Listagem" },
+            new NivelAcesso { Id = 50, Modulo = Modulo.Administrativo, Descricao = "Produto - Imprimir etiquetas" },
+            new NivelAcesso { Id = 46, Modulo = Modulo.Administrativo, Descricao = "Produto - Cadastrar Maquina de Tintas" },
+            new NivelAcesso { Id = 49, Modulo = Modulo.Administrativo, Descricao = "Produto - Alterar produtos em massa" },
+            new NivelAcesso { Id = 51, Modulo = Modulo.Administrativo, Descricao = "Produto - Visualizar histórico de custo médio" },
+            new NivelAcesso { Id = 52, Modulo = Modulo.Administrativo, Descricao = "Produto - Visualizar histórico de compras" },
+            new NivelAcesso { Id = 57, Modulo = Modulo.Administrativo, Descricao = "Produto - Visualizar histórico de vendas" },
+            new NivelAcesso { Id = 67, Modulo = Modulo.Administrativo, Descricao = "Produto - Visualizar histórico de devolução" },
 
             #endregion
 
             #region Pessoa Autorizado
 
-            new NivelAcesso { Id = 33, Modulo = Modulo.Cadastros, Descricao = "Pessoa Autorizado - Cadastrar" },
-            new NivelAcesso { Id = 34, Modulo = Modulo.Cadastros, Descricao = "Pessoa Autorizado - Alterar" },
-            new NivelAcesso { Id = 35, Modulo = Modulo.Cadastros, Descricao = "Pessoa Autorizado - Visualizar" },
-            new NivelAcesso { Id = 36, Modulo = Modulo.Cadastros, Descricao = "Pessoa Autorizado - Excluir" },
+            new NivelAcesso { Id = 33, Modulo = Modulo.Administrativo, Descricao = "Pessoa Autorizado - Cadastrar" },
+            new NivelAcesso { Id = 34, Modulo = Modulo.Administrativo, Descricao = "Pessoa Autorizado - Alterar" },
+            new NivelAcesso { Id = 35, Modulo = Modulo.Administrativo, Descricao = "Pessoa Autorizado - Visualizar" },
+            new NivelAcesso { Id = 36, Modulo = Modulo.Administrativo, Descricao = "Pessoa Autorizado - Excluir" },
 
             #endregion
 
             #region Sherwin Williams
 
-            new NivelAcesso { Id = 37, Modulo = Modulo.Cadastros, Descricao = "Sherwin Williams - Importar TXT" },
+            new NivelAcesso { Id = 37, Modulo = Modulo.Administrativo, Descricao = "Sherwin Williams - Importar TXT" },
 
             #endregion
 
             #region Promoção
 
-            new NivelAcesso { Id = 42, Modulo = Modulo.Cadastros, Descricao = "Promoção - Cadastrar" },
-            new NivelAcesso { Id = 43, Modulo = Modulo.Cadastros, Descricao = "Promoção - Alterar" },
-            new NivelAcesso { Id = 47, Modulo = Modulo.Cadastros, Descricao = "Promoção - Visualizar" },
-            new NivelAcesso { Id = 44, Modulo = Modulo.Cadastros, Descricao = "Promoção - Excluir" },
-            new NivelAcesso { Id = 48, Modulo = Modulo.Cadastros, Descricao = "Promoção - Imprimir" },
+            new NivelAcesso { Id = 42, Modulo = Modulo.Administrativo, Descricao = "Promoção - Cadastrar" },
+            new NivelAcesso { Id = 43, Modulo = Modulo.Administrativo, Descricao = "Promoção - Alterar" },
+            new NivelAcesso { Id = 47, Modulo = Modulo.Administrativo, Descricao = "Promoção - Visualizar" },
+            new NivelAcesso { Id = 44, Modulo = Modulo.Administrativo, Descricao = "Promoção - Excluir" },
+            new NivelAcesso { Id = 48, Modulo = Modulo.Administrativo, Descricao = "Promoção - Imprimir" },
 
             #endregion
 
             #region Veículo
 
-            new NivelAcesso { Id = 59, Modulo = Modulo.Cadastros, Descricao = "Veículo - Cadastrar" },
-            new NivelAcesso { Id = 60, Modulo = Modulo.Cadastros, Descricao = "Veículo - Alterar" },
-            new NivelAcesso { Id = 61, Modulo = Modulo.Cadastros, Descricao = "Veículo - Visualizar" },
-            new NivelAcesso { Id = 62, Modulo = Modulo.Cadastros, Descricao = "Veículo - Excluir" },
+            new NivelAcesso { Id = 59, Modulo = Modulo.Administrativo, Descricao = "Veículo - Cadastrar" },
+            new NivelAcesso { Id = 60, Modulo = Modulo.Administrativo, Descricao = "Veículo - Alterar" },
+            new NivelAcesso { Id = 61, Modulo = Modulo.Administrativo, Descricao = "Veículo - Visualizar" },
+            new NivelAcesso { Id = 62, Modulo = Modulo.Administrativo, Descricao = "Veículo - Excluir" },
 
             #endregion
 
             #region PessoaContato
 
-            new NivelAcesso { Id = 63, Modulo = Modulo.Cadastros, Descricao = "Pessoa Contato - Cadastrar" },
-            new NivelAcesso { Id = 64, Modulo = Modulo.Cadastros, Descricao = "Pessoa Contato - Alterar" },
-            new NivelAcesso { Id = 65, Modulo = Modulo.Cadastros, Descricao = "Pessoa Contato - Excluir" },
+            new NivelAcesso { Id = 63, Modulo = Modulo.Administrativo, Descricao = "Pessoa Contato - Cadastrar" },
+            new NivelAcesso { Id = 64, Modulo = Modulo.Administrativo, Descricao = "Pessoa Contato - Alterar" },
+            new NivelAcesso { Id = 65, Modulo = Modulo.Administrativo, Descricao = "Pessoa Contato - Excluir" },
 
-            new NivelAcesso { Id = 66, Modulo = Modulo.Cadastros, Descricao = "Controle de Parceiros - Habilitar" },
+            new NivelAcesso { Id = 66, Modulo = Modulo.Administrativo, Descricao = "Controle de Parceiros - Habilitar" },
             #endregion
 
             #region Indicação
 
-            new NivelAcesso { Id = 68, Modulo = Modulo.Cadastros, Descricao = "Indicação - Cadastrar" },
-            new NivelAcesso { Id = 69, Modulo = Modulo.Cadastros, Descricao = "Indicação - Alterar" },
-            new NivelAcesso { Id = 70, Modulo = Modulo.Cadastros, Descricao = "Indicação - Visualizar" },
-            new NivelAcesso { Id = 71, Modulo = Modulo.Cadastros, Descricao = "Indicação - Excluir" },
+            new NivelAcesso { Id = 68, Modulo = Modulo.Administrativo, Descricao = "Indicação - Cadastrar" },
+            new NivelAcesso { Id = 69, Modulo = Modulo.Administrativo, Descricao = "Indicação - Alterar" },
+            new NivelAcesso { Id = 70, Modulo = Modulo.Administrativo, Descricao = "Indicação - Visualizar" },
+            new NivelAcesso { Id = 71, Modulo = Modulo.Administrativo, Descricao = "Indicação - Excluir" },
 
             #endregion
 
@@ -195,28 +195,28 @@ namespace Lorlaren.Business
 
             #region Notificações
 
-            new NivelAcesso { Id = 1002, Modulo = Modulo.Cadastros, Descricao = "Notificações - Item alterado fora da venda" },
-            new NivelAcesso { Id = 1001, Modulo = Modulo.Cadastros, Descricao = "Notificações - Alterado juros ou desconto da fatura" },
-            new NivelAcesso { Id = 1003, Modulo = Modulo.Cadastros, Descricao = "Notificações - Acerto de estoque" },
-            new NivelAcesso { Id = 1004, Modulo = Modulo.Cadastros, Descricao = "Notificações - Diferença na entrada de DFe" },
-            new NivelAcesso { Id = 1005, Modulo = Modulo.Cadastros, Descricao = "Notificações - Imprimir" },
-            new NivelAcesso { Id = 1006, Modulo = Modulo.Cadastros, Descricao = "Notificações - Encomendas com devolução/cancelamento" },
-            new NivelAcesso { Id = 1007, Modulo = Modulo.Cadastros, Descricao = "Notificações - Desatender pedido de venda" },
-            new NivelAcesso { Id = 1008, Modulo = Modulo.Cadastros, Descricao = "Notificações - Alterar entrada de nota fiscal" },
+            new NivelAcesso { Id = 1002, Modulo = Modulo.Administrativo, Descricao = "Notificações - Item alterado fora da venda" },
+            new NivelAcesso { Id = 1001, Modulo = Modulo.Administrativo, Descricao = "Notificações - Alterado juros ou desconto da fatura" },
+            new NivelAcesso { Id = 1003, Modulo = Modulo.Administrativo, Descricao = "Notificações - Acerto de estoque" },
+            new NivelAcesso { Id = 1004, Modulo = Modulo.Administrativo, Descricao = "Notificações - Diferença na entrada de DFe" },
+            new NivelAcesso { Id = 1005, Modulo = Modulo.Administrativo, Descricao = "Notificações - Imprimir" },
+            new NivelAcesso { Id = 1006, Modulo = Modulo.Administrativo, Descricao = "Notificações - Encomendas com devolução/cancelamento" },
+            new NivelAcesso { Id = 1007, Modulo = Modulo.Administrativo, Descricao = "Notificações - Desatender pedido de venda" },
+            new NivelAcesso { Id = 1008, Modulo = Modulo.Administrativo, Descricao = "Notificações - Alterar entrada de nota fiscal" },
 
-            new NivelAcesso { Id = 1009, Modulo = Modulo.Cadastros, Descricao = "Notificações - Atender ocorrência" },
+            new NivelAcesso { Id = 1009, Modulo = Modulo.Administrativo, Descricao = "Notificações - Atender ocorrência" },
 
-            new NivelAcesso { Id = 1010, Modulo = Modulo.Cadastros, Descricao = "Notificações - Desconto acima do limite" },
-            new NivelAcesso { Id = 1011, Modulo = Modulo.Cadastros, Descricao = "Notificações - Vender com limite do cliente excedido" },
-            new NivelAcesso { Id = 1012, Modulo = Modulo.Cadastros, Descricao = "Notificações - Cep inválido no cadastro de pessoa" },
+            new NivelAcesso { Id = 1010, Modulo = Modulo.Administrativo, Descricao = "Notificações - Desconto acima do limite" },
+            new NivelAcesso { Id = 1011, Modulo = Modulo.Administrativo, Descricao = "Notificações - Vender com limite do cliente excedido" },
+            new NivelAcesso { Id = 1012, Modulo = Modulo.Administrativo, Descricao = "Notificações - Cep inválido no cadastro de pessoa" },
             #endregion
 
             #region Relatórios Administrativo
 
-            new NivelAcesso { Id = 9000, Modulo = Modulo.Cadastros, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Pessoas - Listagem Simples" },
-            new NivelAcesso { Id = 9003, Modulo = Modulo.Cadastros, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Pessoas - Listagem de E-mails inválidos" },
-            new NivelAcesso { Id = 9001, Modulo = Modulo.Cadastros, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Pessoas - Ficha Cadastral" },
-            new NivelAcesso { Id = 9002, Modulo = Modulo.Cadastros, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Produtos - Listagem Simples" },
+            new NivelAcesso { Id = 9000, Modulo = Modulo.Administrativo, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Pessoas - Listagem Simples" },
+            new NivelAcesso { Id = 9003, Modulo = Modulo.Administrativo, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Pessoas - Listagem de E-mails inválidos" },
+            new NivelAcesso { Id = 9001, Modulo = Modulo.Administrativo, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Pessoas - Ficha Cadastral" },
+            new NivelAcesso { Id = 9002, Modulo = Modulo.Administrativo, IsRelatorio = true, Descricao = "Relatórios/Administrativo - Produtos - Listagem Simples" },
             #endregion
 
             #region Comercial - Estoque
@@ -293,26 +293,26 @@ namespace Lorlaren.Business
 
             #region Empresa
 
-            new NivelAcesso { Id = 20000, Modulo = Modulo.Administracao, Descricao = "Empresa - Cadastrar" },
-            new NivelAcesso { Id = 20001, Modulo = Modulo.Administracao, Descricao = "Empresa - Alterar" },
-            new NivelAcesso { Id = 20002, Modulo = Modulo.Administracao, Descricao = "Empresa - Visualizar" },
-            new NivelAcesso { Id = 20003, Modulo = Modulo.Administracao, Descricao = "Empresa - Excluir" },
+            new NivelAcesso { Id = 20000, Modulo = Modulo.Configuracao, Descricao = "Empresa - Cadastrar" },
+            new NivelAcesso { Id = 20001, Modulo = Modulo.Configuracao, Descricao = "Empresa - Alterar" },
+            new NivelAcesso { Id = 20002, Modulo = Modulo.Configuracao, Descricao = "Empresa - Visualizar" },
+            new NivelAcesso { Id = 20003, Modulo = Modulo.Configuracao, Descricao = "Empresa - Excluir" },
 
             #endregion
 
             #region Usuário
 
-            new NivelAcesso { Id = 20004, Modulo = Modulo.Administracao, Descricao = "Usuário - Cadastrar" },
-            new NivelAcesso { Id = 20005, Modulo = Modulo.Administracao, Descricao = "Usuário - Alterar" },
-            new NivelAcesso { Id = 20006, Modulo = Modulo.Administracao, Descricao = "Usuário - Visualizar" },
-            new NivelAcesso { Id = 20007, Modulo = Modulo.Administracao, Descricao = "Usuário - Excluir" },
+            new NivelAcesso { Id = 20004, Modulo = Modulo.Configuracao, Descricao = "Usuário - Cadastrar" },
+            new NivelAcesso { Id = 20005, Modulo = Modulo.Configuracao, Descricao = "Usuário - Alterar" },
+            new NivelAcesso { Id = 20006, Modulo = Modulo.Configuracao, Descricao = "Usuário - Visualizar" },
+            new NivelAcesso { Id = 20007, Modulo = Modulo.Configuracao, Descricao = "Usuário - Excluir" },
 
             #endregion
 
-            new NivelAcesso { Id = 20008, Modulo = Modulo.Administracao, Descricao = "Log - Imprimir" },
-            new NivelAcesso { Id = 20009, Modulo = Modulo.Administracao, Descricao = "Backup do banco de dados" },
-            new NivelAcesso { Id = 20010, Modulo = Modulo.Administracao, Descricao = "Configurações do Sistema" },
-            new NivelAcesso { Id = 20011, Modulo = Modulo.Administracao, Descricao = "Configurações Locais" },
+            new NivelAcesso { Id = 20008, Modulo = Modulo.Configuracao, Descricao = "Log - Imprimir" },
+            new NivelAcesso { Id = 20009, Modulo = Modulo.Configuracao, Descricao = "Backup do banco de dados" },
+            new NivelAcesso { Id = 20010, Modulo = Modulo.Configuracao, Descricao = "Configurações do Sistema" },
+            new NivelAcesso { Id = 20011, Modulo = Modulo.Configuracao, Descricao = "Configurações Locais" },
 
             #endregion
 
@@ -320,147 +320,147 @@ namespace Lorlaren.Business
 
             #region Venda
 
-            new NivelAcesso { Id = 30001, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Vender" },
-            new NivelAcesso { Id = 30002, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Alterar" },
-            new NivelAcesso { Id = 30020, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Alterar observação da entrega" },
-            new NivelAcesso { Id = 30003, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Cancelar" },
-            new NivelAcesso { Id = 30004, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Imprimir" },
-            new NivelAcesso { Id = 30011, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Desconto acima do limite" },
-            new NivelAcesso { Id = 30009, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Vender com limite do cliente excedido" },
-            new NivelAcesso { Id = 30010, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Vender para cliente em atraso" },
-            new NivelAcesso { Id = 30007, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Faturar Venda" },
-            new NivelAcesso { Id = 30008, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Retirada de Produtos" },
-            new NivelAcesso { Id = 30022, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Ver outras empresas" },
-            new NivelAcesso { Id = 30023, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Ver resultados da venda" },
+            new NivelAcesso { Id = 30001, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Vender" },
+            new NivelAcesso { Id = 30002, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Alterar" },
+            new NivelAcesso { Id = 30020, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Alterar observação da entrega" },
+            new NivelAcesso { Id = 30003, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Cancelar" },
+            new NivelAcesso { Id = 30004, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Imprimir" },
+            new NivelAcesso { Id = 30011, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Desconto acima do limite" },
+            new NivelAcesso { Id = 30009, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Vender com limite do cliente excedido" },
+            new NivelAcesso { Id = 30010, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Vender para cliente em atraso" },
+            new NivelAcesso { Id = 30007, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Faturar Venda" },
+            new NivelAcesso { Id = 30008, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Retirada de Produtos" },
+            new NivelAcesso { Id = 30022, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Ver outras empresas" },
+            new NivelAcesso { Id = 30023, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Ver resultados da venda" },
             #endregion
 
             #region Devolução
 
-            new NivelAcesso { Id = 30012, Modulo = Modulo.Comercial, Descricao = "Devolução - Cadastrar Nova" },
-            new NivelAcesso { Id = 30013, Modulo = Modulo.Comercial, Descricao = "Devolução - Alterar" },
-            new NivelAcesso { Id = 30014, Modulo = Modulo.Comercial, Descricao = "Devoluçao - Excluir" },
-            new NivelAcesso { Id = 30015, Modulo = Modulo.Comercial, Descricao = "Devolução - Cancelar" },
-            new NivelAcesso { Id = 30016, Modulo = Modulo.Comercial, Descricao = "Devolução - Finalizar" },
-            new NivelAcesso { Id = 30018, Modulo = Modulo.Comercial, Descricao = "Devolução - Imprimir" },
+            new NivelAcesso { Id = 30012, Modulo = Modulo.ComercialVenda, Descricao = "Devolução - Cadastrar Nova" },
+            new NivelAcesso { Id = 30013, Modulo = Modulo.ComercialVenda, Descricao = "Devolução - Alterar" },
+            new NivelAcesso { Id = 30014, Modulo = Modulo.ComercialVenda, Descricao = "Devoluçao - Excluir" },
+            new NivelAcesso { Id = 30015, Modulo = Modulo.ComercialVenda, Descricao = "Devolução - Cancelar" },
+            new NivelAcesso { Id = 30016, Modulo = Modulo.ComercialVenda, Descricao = "Devolução - Finalizar" },
+            new NivelAcesso { Id = 30018, Modulo = Modulo.ComercialVenda, Descricao = "Devolução - Imprimir" },
 
             #endregion
 
             #region Item
 
-            new NivelAcesso { Id = 30017, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda - Item) - Alterar item (Fora da venda)" },
-            new NivelAcesso { Id = 30019, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda - Item) - Imprimir" },
-            new NivelAcesso { Id = 30005, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda - Item) - Listagem" },
-            new NivelAcesso { Id = 30021, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda - Item) - Desfazer reserva de estoque" },
+            new NivelAcesso { Id = 30017, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda - Item) - Alterar item (Fora da venda)" },
+            new NivelAcesso { Id = 30019, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda - Item) - Imprimir" },
+            new NivelAcesso { Id = 30005, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda - Item) - Listagem" },
+            new NivelAcesso { Id = 30021, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda - Item) - Desfazer reserva de estoque" },
 
             #endregion 
 
             #region Bonificação
 
-            new NivelAcesso { Id = 30024, Modulo = Modulo.Comercial, Descricao = "Bonificação - Lançar" },
-            new NivelAcesso { Id = 30025, Modulo = Modulo.Comercial, Descricao = "Bonificação - Alterar" },
-            new NivelAcesso { Id = 30026, Modulo = Modulo.Comercial, Descricao = "Bonificação - Confirmar" },
-            new NivelAcesso { Id = 30027, Modulo = Modulo.Comercial, Descricao = "Bonificação - Cancelar" },
-            new NivelAcesso { Id = 30028, Modulo = Modulo.Comercial, Descricao = "Bonificação - Imprimir" },
+            new NivelAcesso { Id = 30024, Modulo = Modulo.ComercialVenda, Descricao = "Bonificação - Lançar" },
+            new NivelAcesso { Id = 30025, Modulo = Modulo.ComercialVenda, Descricao = "Bonificação - Alterar" },
+            new NivelAcesso { Id = 30026, Modulo = Modulo.ComercialVenda, Descricao = "Bonificação - Confirmar" },
+            new NivelAcesso { Id = 30027, Modulo = Modulo.ComercialVenda, Descricao = "Bonificação - Cancelar" },
+            new NivelAcesso { Id = 30028, Modulo = Modulo.ComercialVenda, Descricao = "Bonificação - Imprimir" },
             #endregion
 
-            new NivelAcesso { Id = 30029, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Ver venda de outros vendedores" },
-            new NivelAcesso { Id = 30030, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Fazer análise" },
-            new NivelAcesso { Id = 30031, Modulo = Modulo.Comercial, Descricao = "Comercial (Venda) - Alterar endereço da venda faturada" },
+            new NivelAcesso { Id = 30029, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Ver venda de outros vendedores" },
+            new NivelAcesso { Id = 30030, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Fazer análise" },
+            new NivelAcesso { Id = 30031, Modulo = Modulo.ComercialVenda, Descricao = "Comercial (Venda) - Alterar endereço da venda faturada" },
 
             #region Romaneio de Entrega
 
-            new NivelAcesso { Id = 31000, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Cadastrar" },
-            new NivelAcesso { Id = 31001, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Alterar" },
-            new NivelAcesso { Id = 31003, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Visualizar" },
-            new NivelAcesso { Id = 31004, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Excluir" },
-            new NivelAcesso { Id = 31005, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Fechar Carga" },
-            new NivelAcesso { Id = 31006, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Faturar" },
-            new NivelAcesso { Id = 31007, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Finalizar" },
-            new NivelAcesso { Id = 31008, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Estornar" },
-            new NivelAcesso { Id = 31009, Modulo = Modulo.Comercial, Descricao = "Romaneio de Entrega - Imprimir" },
+            new NivelAcesso { Id = 31000, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Cadastrar" },
+            new NivelAcesso { Id = 31001, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Alterar" },
+            new NivelAcesso { Id = 31003, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Visualizar" },
+            new NivelAcesso { Id = 31004, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Excluir" },
+            new NivelAcesso { Id = 31005, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Fechar Carga" },
+            new NivelAcesso { Id = 31006, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Faturar" },
+            new NivelAcesso { Id = 31007, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Finalizar" },
+            new NivelAcesso { Id = 31008, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Estornar" },
+            new NivelAcesso { Id = 31009, Modulo = Modulo.ComercialVenda, Descricao = "Romaneio de Entrega - Imprimir" },
             #endregion
 
             #region Ocorrencia
 
-            new NivelAcesso { Id = 32000, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Cadastrar" },
-            new NivelAcesso { Id = 32001, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Alterar" },
-            new NivelAcesso { Id = 32003, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Excluir" },
-            new NivelAcesso { Id = 32004, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Atender" },
-            new NivelAcesso { Id = 32008, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Desatender" },
-            new NivelAcesso { Id = 32005, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Entregar" },
-            new NivelAcesso { Id = 32006, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Desvincular" },
-            new NivelAcesso { Id = 32007, Modulo = Modulo.Comercial, Descricao = "Ocorrência - Imprimir" },
+            new NivelAcesso { Id = 32000, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Cadastrar" },
+            new NivelAcesso { Id = 32001, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Alterar" },
+            new NivelAcesso { Id = 32003, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Excluir" },
+            new NivelAcesso { Id = 32004, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Atender" },
+            new NivelAcesso { Id = 32008, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Desatender" },
+            new NivelAcesso { Id = 32005, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Entregar" },
+            new NivelAcesso { Id = 32006, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Desvincular" },
+            new NivelAcesso { Id = 32007, Modulo = Modulo.ComercialVenda, Descricao = "Ocorrência - Imprimir" },
             #endregion
 
             #region CRM
 
-            new NivelAcesso { Id = 33000, Modulo = Modulo.Comercial, Descricao = "CRM - Tipo de Ação - Cadastrar" },
-            new NivelAcesso { Id = 33001, Modulo = Modulo.Comercial, Descricao = "CRM - Tipo de Ação - Alterar" },
-            new NivelAcesso { Id = 33002, Modulo = Modulo.Comercial, Descricao = "CRM - Tipo de Ação - Excluir" },
+            new NivelAcesso { Id = 33000, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Tipo de Ação - Cadastrar" },
+            new NivelAcesso { Id = 33001, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Tipo de Ação - Alterar" },
+            new NivelAcesso { Id = 33002, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Tipo de Ação - Excluir" },
 
-            new NivelAcesso { Id = 33003, Modulo = Modulo.Comercial, Descricao = "CRM - Cadastrar" },
-            new NivelAcesso { Id = 33004, Modulo = Modulo.Comercial, Descricao = "CRM - Alterar" },
-            new NivelAcesso { Id = 33005, Modulo = Modulo.Comercial, Descricao = "CRM - Excluir" },
-            new NivelAcesso { Id = 33006, Modulo = Modulo.Comercial, Descricao = "CRM - Atender" },
-            new NivelAcesso { Id = 33007, Modulo = Modulo.Comercial, Descricao = "CRM - Concluir" },
-            new NivelAcesso { Id = 33008, Modulo = Modulo.Comercial, Descricao = "CRM - Cancelar" },
-            new NivelAcesso { Id = 33009, Modulo = Modulo.Comercial, Descricao = "CRM - Estornar atendimento" },
-            new NivelAcesso { Id = 33010, Modulo = Modulo.Comercial, Descricao = "CRM - Ver outras empresas" },
-            new NivelAcesso { Id = 33011, Modulo = Modulo.Comercial, Descricao = "CRM - Imprimir" },
+            new NivelAcesso { Id = 33003, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Cadastrar" },
+            new NivelAcesso { Id = 33004, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Alterar" },
+            new NivelAcesso { Id = 33005, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Excluir" },
+            new NivelAcesso { Id = 33006, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Atender" },
+            new NivelAcesso { Id = 33007, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Concluir" },
+            new NivelAcesso { Id = 33008, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Cancelar" },
+            new NivelAcesso { Id = 33009, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Estornar atendimento" },
+            new NivelAcesso { Id = 33010, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Ver outras empresas" },
+            new NivelAcesso { Id = 33011, Modulo = Modulo.ComercialVenda, Descricao = "CRM - Imprimir" },
 
             #endregion
 
             #region Obra
 
-            new NivelAcesso { Id = 34000, Modulo = Modulo.Comercial, Descricao = "Obra - Cadastrar" },
-            new NivelAcesso { Id = 34001, Modulo = Modulo.Comercial, Descricao = "Obra - Alterar" },
-            new NivelAcesso { Id = 34002, Modulo = Modulo.Comercial, Descricao = "Obra - Excluir" },
-            new NivelAcesso { Id = 34100, Modulo = Modulo.Comercial, Descricao = "Obra - Notificações - Endereço inválido na obra" },
+            new NivelAcesso { Id = 34000, Modulo = Modulo.ComercialVenda, Descricao = "Obra - Cadastrar" },
+            new NivelAcesso { Id = 34001, Modulo = Modulo.ComercialVenda, Descricao = "Obra - Alterar" },
+            new NivelAcesso { Id = 34002, Modulo = Modulo.ComercialVenda, Descricao = "Obra - Excluir" },
+            new NivelAcesso { Id = 34100, Modulo = Modulo.ComercialVenda, Descricao = "Obra - Notificações - Endereço inválido na obra" },
 
             #endregion
 
             #region Relatórios
 
-            new NivelAcesso { Id = 39000, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Listagem Sintética" },
-            new NivelAcesso { Id = 39001, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Listagem Analítica" },
-            new NivelAcesso { Id = 39002, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Vendedor" },
-            new NivelAcesso { Id = 39003, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Marca" },
-            new NivelAcesso { Id = 39004, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Produto" },
-            new NivelAcesso { Id = 39005, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Grupo de Produto" },
-            new NivelAcesso { Id = 39021, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Subgrupo de Produto" },
-            new NivelAcesso { Id = 39015, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por parceiros" },
-            new NivelAcesso { Id = 39017, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por empresas" },
-            new NivelAcesso { Id = 39022, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Departamento" },
-            new NivelAcesso { Id = 39027, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Forma de Cobrança" },
-            new NivelAcesso { Id = 39028, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Grupo e Subgrupo de Produto" },
-            new NivelAcesso { Id = 39035, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Indicação" },
-            new NivelAcesso { Id = 39006, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Produtos não vendidos a ... dias" },
-            new NivelAcesso { Id = 39030, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Parceiros não venderam a ... dias" },
-            new NivelAcesso { Id = 39031, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Parceiros não compraram a ... dias" },
+            new NivelAcesso { Id = 39000, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Listagem Sintética" },
+            new NivelAcesso { Id = 39001, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Listagem Analítica" },
+            new NivelAcesso { Id = 39002, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Vendedor" },
+            new NivelAcesso { Id = 39003, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Marca" },
+            new NivelAcesso { Id = 39004, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Produto" },
+            new NivelAcesso { Id = 39005, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Grupo de Produto" },
+            new NivelAcesso { Id = 39021, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Subgrupo de Produto" },
+            new NivelAcesso { Id = 39015, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por parceiros" },
+            new NivelAcesso { Id = 39017, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por empresas" },
+            new NivelAcesso { Id = 39022, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Departamento" },
+            new NivelAcesso { Id = 39027, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Forma de Cobrança" },
+            new NivelAcesso { Id = 39028, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Grupo e Subgrupo de Produto" },
+            new NivelAcesso { Id = 39035, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Saldo por Indicação" },
+            new NivelAcesso { Id = 39006, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Produtos não vendidos a ... dias" },
+            new NivelAcesso { Id = 39030, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Parceiros não venderam a ... dias" },
+            new NivelAcesso { Id = 39031, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Parceiros não compraram a ... dias" },
 
-            new NivelAcesso { Id = 39007, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Listagem Sintética" },
-            new NivelAcesso { Id = 39008, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Listagem Analítica" },
-            new NivelAcesso { Id = 39009, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Vendedor" },
-            new NivelAcesso { Id = 39010, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Marca" },
-            new NivelAcesso { Id = 39011, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Produto" },
-            new NivelAcesso { Id = 39012, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Grupo de Produto" },
-            new NivelAcesso { Id = 39016, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por parceiros" },
-            new NivelAcesso { Id = 39018, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por empresas" },
-            new NivelAcesso { Id = 39023, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Subgrupo de Produto" },
-            new NivelAcesso { Id = 39024, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Departamento" },
-            new NivelAcesso { Id = 39029, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Grupo e Subgrupo de Produto" },
+            new NivelAcesso { Id = 39007, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Listagem Sintética" },
+            new NivelAcesso { Id = 39008, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Listagem Analítica" },
+            new NivelAcesso { Id = 39009, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Vendedor" },
+            new NivelAcesso { Id = 39010, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Marca" },
+            new NivelAcesso { Id = 39011, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Produto" },
+            new NivelAcesso { Id = 39012, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Grupo de Produto" },
+            new NivelAcesso { Id = 39016, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por parceiros" },
+            new NivelAcesso { Id = 39018, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por empresas" },
+            new NivelAcesso { Id = 39023, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Subgrupo de Produto" },
+            new NivelAcesso { Id = 39024, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Departamento" },
+            new NivelAcesso { Id = 39029, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Devoluções - Saldo por Grupo e Subgrupo de Produto" },
 
-            new NivelAcesso { Id = 39013, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Entregas Pendentes" },
-            new NivelAcesso { Id = 39014, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Entregas Realizadas" },
-            new NivelAcesso { Id = 39032, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Entregas sem Nota Fiscal" },
-            new NivelAcesso { Id = 39033, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Programado x Não Programado" },
+            new NivelAcesso { Id = 39013, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Entregas Pendentes" },
+            new NivelAcesso { Id = 39014, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Entregas Realizadas" },
+            new NivelAcesso { Id = 39032, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Entregas sem Nota Fiscal" },
+            new NivelAcesso { Id = 39033, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Entregas - Programado x Não Programado" },
 
-            new NivelAcesso { Id = 39019, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Bonificações - Listagem Sintética" },
-            new NivelAcesso { Id = 39020, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Bonificações - Listagem Analitica" },
+            new NivelAcesso { Id = 39019, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Bonificações - Listagem Sintética" },
+            new NivelAcesso { Id = 39020, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Bonificações - Listagem Analitica" },
 
-            new NivelAcesso { Id = 39025, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Análise de Sortimento (EXCEL)" },
-            new NivelAcesso { Id = 39026, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Análise de Contribuição (EXCEL)" },
-            new NivelAcesso { Id = 39034, Modulo = Modulo.Comercial, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Estatística de Estoque dos Produtos Vendidos em X Meses" },
+            new NivelAcesso { Id = 39025, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Análise de Sortimento (EXCEL)" },
+            new NivelAcesso { Id = 39026, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Análise de Contribuição (EXCEL)" },
+            new NivelAcesso { Id = 39034, Modulo = Modulo.ComercialVenda, IsRelatorio = true, Descricao = "Relatórios/Comercial - Vendas - Estatística de Estoque dos Produtos Vendidos em X Meses" },
 
             #endregion
 
@@ -470,70 +470,70 @@ namespace Lorlaren.Business
 
             #region Pedido de Compra
 
-            new NivelAcesso { Id = 40001, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Pedido de Compra - Cadastrar" },
-            new NivelAcesso { Id = 40002, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Pedido de Compra - Alterar" },
-            new NivelAcesso { Id = 40003, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Pedido de Compra - Excluir" },
-            new NivelAcesso { Id = 40004, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Pedido de Compra - Cancelar" },
-            new NivelAcesso { Id = 40005, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Desatender pedido de venda" },
-            new NivelAcesso { Id = 40006, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Imprimir" },
+            new NivelAcesso { Id = 40001, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Pedido de Compra - Cadastrar" },
+            new NivelAcesso { Id = 40002, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Pedido de Compra - Alterar" },
+            new NivelAcesso { Id = 40003, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Pedido de Compra - Excluir" },
+            new NivelAcesso { Id = 40004, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Pedido de Compra - Cancelar" },
+            new NivelAcesso { Id = 40005, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Desatender pedido de venda" },
+            new NivelAcesso { Id = 40006, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Imprimir" },
 
             #endregion
 
             #region NSUs
 
-            new NivelAcesso { Id = 42001, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - NSUs - Carregar NSU" },
-            new NivelAcesso { Id = 42002, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - NSUs - Manifestar" },
-            new NivelAcesso { Id = 42003, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - NSUs - Download do XML" },
+            new NivelAcesso { Id = 42001, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - NSUs - Carregar NSU" },
+            new NivelAcesso { Id = 42002, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - NSUs - Manifestar" },
+            new NivelAcesso { Id = 42003, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - NSUs - Download do XML" },
 
             #endregion
 
             #region Entrada de Nota Fiscal
 
-            new NivelAcesso { Id = 43001, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Cadastrar" },
-            new NivelAcesso { Id = 43002, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Alterar" },
-            new NivelAcesso { Id = 43003, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Excluir" },
-            new NivelAcesso { Id = 43004, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Confirmar entrada de estoque" },
-            new NivelAcesso { Id = 43005, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Ignorar NSUs" },
+            new NivelAcesso { Id = 43001, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Cadastrar" },
+            new NivelAcesso { Id = 43002, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Alterar" },
+            new NivelAcesso { Id = 43003, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Excluir" },
+            new NivelAcesso { Id = 43004, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Confirmar entrada de estoque" },
+            new NivelAcesso { Id = 43005, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Entrada de Nota Fiscal - Ignorar NSUs" },
 
             #endregion
 
             #region Conhecimento de Transporte
 
-            new NivelAcesso { Id = 44001, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Cadastrar" },
-            new NivelAcesso { Id = 44002, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Alterar" },
-            new NivelAcesso { Id = 44003, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Visualizar" },
-            new NivelAcesso { Id = 44004, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Excluir" },
+            new NivelAcesso { Id = 44001, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Cadastrar" },
+            new NivelAcesso { Id = 44002, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Alterar" },
+            new NivelAcesso { Id = 44003, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Visualizar" },
+            new NivelAcesso { Id = 44004, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Conhecimento de Transporte - Excluir" },
 
             #endregion
 
             #region Devolução ao Fornecedor
 
-            new NivelAcesso { Id = 45001, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Visualizar" },
-            new NivelAcesso { Id = 45002, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Cadastrar" },
-            new NivelAcesso { Id = 45003, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Alterar" },
-            new NivelAcesso { Id = 45004, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Excluir" },
-            new NivelAcesso { Id = 45005, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Cancelar" },
-            new NivelAcesso { Id = 45006, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Finalizar" },
-            new NivelAcesso { Id = 45007, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Imprimir" },
-            new NivelAcesso { Id = 45008, Modulo = Modulo.Compras, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Alterar observação da finalizada" },
+            new NivelAcesso { Id = 45001, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Visualizar" },
+            new NivelAcesso { Id = 45002, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Cadastrar" },
+            new NivelAcesso { Id = 45003, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Alterar" },
+            new NivelAcesso { Id = 45004, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Excluir" },
+            new NivelAcesso { Id = 45005, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Cancelar" },
+            new NivelAcesso { Id = 45006, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Finalizar" },
+            new NivelAcesso { Id = 45007, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Imprimir" },
+            new NivelAcesso { Id = 45008, Modulo = Modulo.ComercialCompra, Descricao = "Comercial (Compras) - Devolução ao Fornecedor - Alterar observação da finalizada" },
 
             #endregion
 
             #region Relatorios
 
-            new NivelAcesso { Id = 49001, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Pedido de compra Sintético" },
-            new NivelAcesso { Id = 49002, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Pedido de compra Analítico" },
-            new NivelAcesso { Id = 49003, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entrada de nota fiscal Sintético" },
-            new NivelAcesso { Id = 49004, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entrada de nota fiscal Analítico" },
-            new NivelAcesso { Id = 49005, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Modelo" },
-            new NivelAcesso { Id = 49006, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Cfop" },
-            new NivelAcesso { Id = 49007, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Ncm" },
-            new NivelAcesso { Id = 49008, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Marca" },
-            new NivelAcesso { Id = 49009, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Fornecedor" },
-            new NivelAcesso { Id = 49011, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Similaridade" },
-            new NivelAcesso { Id = 49013, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Produto" },
-            new NivelAcesso { Id = 49010, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Listagem de Conhecimento de Transporte" },
-            new NivelAcesso { Id = 49012, Modulo = Modulo.Compras, Descricao = "Relatório Comercial - Compras - Entradas por Marca (Reduzido)" },
+            new NivelAcesso { Id = 49001, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Pedido de compra Sintético" },
+            new NivelAcesso { Id = 49002, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Pedido de compra Analítico" },
+            new NivelAcesso { Id = 49003, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entrada de nota fiscal Sintético" },
+            new NivelAcesso { Id = 49004, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entrada de nota fiscal Analítico" },
+            new NivelAcesso { Id = 49005, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Modelo" },
+            new NivelAcesso { Id = 49006, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Cfop" },
+            new NivelAcesso { Id = 49007, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Ncm" },
+            new NivelAcesso { Id = 49008, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Marca" },
+            new NivelAcesso { Id = 49009, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Fornecedor" },
+            new NivelAcesso { Id = 49011, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Similaridade" },
+            new NivelAcesso { Id = 49013, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Produto" },
+            new NivelAcesso { Id = 49010, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Listagem de Conhecimento de Transporte" },
+            new NivelAcesso { Id = 49012, Modulo = Modulo.ComercialCompra, Descricao = "Relatório Comercial - Compras - Entradas por Marca (Reduzido)" },
 
             #endregion
 

@@ -73,7 +73,7 @@ namespace Lorlaren.Business
                 erros.AppendLine("Não é possível excluir uma ocorrência com entregas");
 
             // Only a pending occurrence with nothing bought and nothing delivered passes.
-            if (o.Status != OcorrenciaStatus.Pendente)
+            if (o.Status != OcorrenciaStatus.Aberto)
                 erros.AppendLine("Não é possível excluir uma ocorrência com status \"" + Funcoes.GetEnumDescription(ocorrencia.Status) + "\"");
 
             if (erros.Length > 0)
@@ -105,7 +105,7 @@ namespace Lorlaren.Business
             if (o.QuantidadeEntregue > 0)
                 erros.AppendLine("Não é possível cancelar uma ocorrência com entregas");
 
-            if (o.Status != OcorrenciaStatus.Pendente)
+            if (o.Status != OcorrenciaStatus.Aberto)
                 erros.AppendLine("Não é possível cancelar uma ocorrência com status \"" + Funcoes.GetEnumDescription(ocorrencia.Status) + "\"");
 
             if (erros.Length > 0)
@@ -113,7 +113,7 @@ namespace Lorlaren.Business
 
             // Only the status changes. No stock movement is written because, in this class, only
             // Atendida occurrences hold a reservation.
-            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Cancelada);
+            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Cancelado);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Lorlaren.Business
             if (o.QuantidadeComprado > 0)
                 erros.AppendLine("Não é possível atender uma ocorrência com compras");
 
-            if (o.Status != OcorrenciaStatus.Pendente)
+            if (o.Status != OcorrenciaStatus.Aberto)
                 erros.AppendLine("Não é possível atender uma ocorrência com status \"" + Funcoes.GetEnumDescription(ocorrencia.Status) + "\"");
 
             if (ocorrencia.Deposito == null || ocorrencia.Deposito.Id == 0)
@@ -174,7 +174,7 @@ namespace Lorlaren.Business
             // Depot and lot are stored before the status becomes Atendida. Desatender reads them
             // back to release the same reservation.
             new OcorrenciaDal(conexao).Atender(ocorrencia.Id, ocorrencia.Deposito, ocorrencia.Lote);
-            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Atendida);
+            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Atendido);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Lorlaren.Business
 
             Ocorrencia o = new OcorrenciaDal(conexao).Carregar(ocorrencia.Id);
 
-            if (o.Status != OcorrenciaStatus.Pendente)
+            if (o.Status != OcorrenciaStatus.Aberto)
                 throw new ArgumentException("Não é possível atender uma ocorrência com status \"" + Funcoes.GetEnumDescription(ocorrencia.Status) + "\"");
 
             // When less is received than the occurrence asks for, the occurrence is split first so
@@ -226,7 +226,7 @@ namespace Lorlaren.Business
             }, conexao);
 
             new OcorrenciaDal(conexao).Atender(ocorrencia.Id, ocorrencia.Deposito, ocorrencia.Lote);
-            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Atendida);
+            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Atendido);
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Lorlaren.Business
 
             Ocorrencia o = new OcorrenciaDal(conexao).Carregar(ocorrencia.Id);
 
-            if (o.Status != OcorrenciaStatus.Atendida)
+            if (o.Status != OcorrenciaStatus.Atendido)
                 throw new ArgumentException("Não é possível desatender uma ocorrência com status \"" + Funcoes.GetEnumDescription(ocorrencia.Status) + "\"");
 
             // Uses the stored row o, so the release matches the depot, lot and quantity that were
@@ -264,7 +264,7 @@ namespace Lorlaren.Business
             // Clears depot and lot and returns the occurrence to Pendente, the state Atender
             // requires.
             new OcorrenciaDal(conexao).Atender(o.Id, null, null);
-            new OcorrenciaDal(conexao).AlterarStatus(o.Id, OcorrenciaStatus.Pendente);
+            new OcorrenciaDal(conexao).AlterarStatus(o.Id, OcorrenciaStatus.Aberto);
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace Lorlaren.Business
             StringBuilder erros = new();
 
             // Delivery requires Atendida, which means the quantity is already reserved.
-            if (o.Status != OcorrenciaStatus.Atendida)
+            if (o.Status != OcorrenciaStatus.Atendido)
                 erros.AppendLine("Não é possível entregar uma ocorrência com status \"" + Funcoes.GetEnumDescription(ocorrencia.Status) + "\"");
 
             if (erros.Length > 0)
@@ -324,7 +324,7 @@ namespace Lorlaren.Business
 
             // Delivery is all or nothing: the delivered quantity becomes the whole quantity.
             new OcorrenciaDal(conexao).AlterarQuantidadeEntregue(ocorrencia.Id, ocorrencia.Quantidade);
-            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Entregue);
+            new OcorrenciaDal(conexao).AlterarStatus(ocorrencia.Id, OcorrenciaStatus.Finalizado);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Lorlaren.Business
             PessoaCredito old = null;
             if (credito.Id > 0)
             {
-                old = new PessoaCreditoDal(conexao).Carregar(credito.Id, CargaBusca.TudoAninhado);
+                old = new PessoaCreditoDal(conexao).Carregar(credito.Id, CargaBusca.Completa);
             }
 
             // Cost-center links that are no longer on the credit are deleted; links still present
@@ -98,5 +98,31 @@ namespace Lorlaren.Business
                 new PessoaCreditoCentroCustoDal(conexao).Salvar(item);
             }
         }
-    }
+    
+        /// <summary>
+        /// Removes the credit and its cost-centre split. Refused when it would leave the person's
+        /// balance for that credit type below zero.
+        /// </summary>
+        public static void Excluir(long id, Conexao conexao)
+        {
+            if (conexao is null || conexao.InTransaction == false)
+            {
+                throw new ArgumentException("A conexão deve estar aberta e transacionando");
+            }
+
+            var credito = new PessoaCreditoDal(conexao).Carregar(id, CargaBusca.Simples);
+            if (credito == null)
+                return;
+            if (new PessoaCreditoDal(conexao).Saldo(credito.Pessoa, credito.Tipo) - credito.Valor < 0)
+            {
+                throw new ArgumentException("O saldo dos créditos deve ser igual ou maior que zero");
+            }
+
+            foreach (var item in new PessoaCreditoCentroCustoDal(conexao).Listar(credito))
+            {
+                new PessoaCreditoCentroCustoDal(conexao).Excluir(item);
+            }
+            new PessoaCreditoDal(conexao).Excluir(id);
+        }
+}
 }

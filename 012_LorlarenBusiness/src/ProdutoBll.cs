@@ -1,7 +1,6 @@
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Tools;
-using Lorlaren.Tools.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -185,7 +184,7 @@ namespace Lorlaren.Business
                 // Opens its own connection, outside any transaction the caller may hold.
                 using (var conexao = new Conexao())
                 {
-                    var prods = new ProdutoDal(conexao).ListarPeloCodigoBarras(produto.Barras, CargaBusca.SomenteUmNivel);
+                    var prods = new ProdutoDal(conexao).ListarPeloCodigoBarras(produto.Barras, CargaBusca.Simples);
 
                     if (produto.Id > 0)
                     {
@@ -213,7 +212,7 @@ namespace Lorlaren.Business
         /// </summary>
         public static decimal CalcularFrete(Produto produto)
         {
-            if (produto.CustoTipoFrete == TipoFreteProduto.ValorFixo)
+            if (produto.CustoTipoFrete == TipoFreteProduto.Valor)
             {
                 return produto.CustoFrete;
             }
@@ -333,7 +332,7 @@ namespace Lorlaren.Business
             valorIcmsSt = comNota * produto.CustoIcmsStAliquota / 100;
             parcial3 = parcial2 + valorIpi + valorIcmsSt;
 
-            if (produto.CustoTipoFrete == TipoFreteProduto.ValorFixo)
+            if (produto.CustoTipoFrete == TipoFreteProduto.Valor)
             {
                 frete = produto.CustoFrete;
             }
@@ -368,7 +367,7 @@ namespace Lorlaren.Business
             decimal comNota = produto.MultiploDescontoCustoBase * produto.CustoPorcentagemCompra / 100;
             decimal icmsSt = comNota * (produto.CustoIcmsStAliquota / 100);
             decimal ipi = comNota * (produto.CustoIpiAliquota / 100);
-            decimal frete = produto.CustoTipoFrete == TipoFreteProduto.ValorFixo ? produto.CustoFrete : ((produto.MultiploDescontoCustoBase + icmsSt + ipi) * (produto.CustoFrete / 100));
+            decimal frete = produto.CustoTipoFrete == TipoFreteProduto.Valor ? produto.CustoFrete : ((produto.MultiploDescontoCustoBase + icmsSt + ipi) * (produto.CustoFrete / 100));
 
             produto.MultiploDescontoCustoFinal = produto.MultiploDescontoCustoBase + icmsSt + ipi + frete;
         }
@@ -383,12 +382,12 @@ namespace Lorlaren.Business
             Produto copia;
             using (var conexao = new Conexao())
             {
-                copia = new Produto(new ProdutoDal(conexao).Carregar(origem.Id, CargaBusca.TudoAninhado));
+                copia = new Produto(new ProdutoDal(conexao).Carregar(origem.Id, CargaBusca.Completa));
             }
             copia.Id = 0;
             copia.Fotos = new List<ProdutoFoto>();
             copia.Status = StatusProduto.Ativo;
-            copia.SherwinTipo = ProdutoTipoSherwinWilliams.Nenhum;
+            copia.SherwinTipo = ProdutoTipoSherwinWilliams.Nao;
             copia.SherwinFormula = null;
             copia.Barras = string.Empty;
             copia.EstoqueMinimo = 0;

@@ -9,7 +9,7 @@ namespace Lorlaren.Business
     {
         public static void CarregarDados(ProdutoCustoMedio customedio, Conexao conexao)
         {
-            var prod = new ProdutoDal(conexao).Carregar(customedio.Produto.Id, CargaBusca.SomenteUmNivel);
+            var prod = new ProdutoDal(conexao).Carregar(customedio.Produto.Id, CargaBusca.Simples);
             customedio.Produto = prod;
             customedio.EstoqueAnterior = prod.Estoque;
             // Falls back to the base cost while no average exists yet.

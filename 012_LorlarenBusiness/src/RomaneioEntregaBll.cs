@@ -36,7 +36,7 @@ namespace Lorlaren.Business
         public static void Validar(this RomaneioEntrega romaneio, Conexao conexao)
         {
             var sb = new StringBuilder();
-            if (romaneio.Status != RomaneioStatus.Aberto)
+            if (romaneio.Status != RomaneioStatus.Programado)
                 sb.AppendLine($"Não é possível alterar um romaneio com status \"{romaneio.Status}\"");
             if (romaneio.Previsao.Date < DateTime.Today)
                 sb.AppendLine($"A data de previsão não pode ser inferior a hoje");
@@ -102,7 +102,7 @@ namespace Lorlaren.Business
             // caller's copy.
             var romaneio = new RomaneioEntregaDal(conexao).Carregar(id);
 
-            if (romaneio.Status != RomaneioStatus.Aberto)
+            if (romaneio.Status != RomaneioStatus.Programado)
                 throw new ArgumentException($"Não é possível excluir um romaneio com status \"{romaneio.Status}\"");
 
             // Lines are read from storage and deleted before the header.
@@ -139,16 +139,16 @@ namespace Lorlaren.Business
             {
                 var numero = DfeNumeracaoBll.Carregar(deposito.IdEmpresa, DfeModelo.NFe, conexao);
                 var empresa = new EmpresaDal(conexao).Carregar(romaneio.IdEmpresa);
-                var destinatario = new PessoaDal(conexao).Carregar(empresa.PessoaEmpresa.Id, CargaBusca.Geral | CargaBusca.Propriedades);
+                var destinatario = new PessoaDal(conexao).Carregar(empresa.PessoaEmpresa.Id, CargaBusca.Completa | CargaBusca.Completa);
 
-                var dfe = DfeBll.Novo(romaneio.IdEmpresa, matriz: true);
+                var dfe = DfeBll.Novo(romaneio.IdEmpresa, propria: true);
                 dfe.Modelo = DfeModelo.NFe;
                 dfe.Serie = numero.Serie;
                 dfe.NaturezaOperacao =  Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoTransferencia;
                 dfe.Destinatario = destinatario;
                 dfe.InformacoesComplementares = $"Referênte ao Romaneio de Entrega número {romaneio.Id}";
                 dfe.IsConsumidorFinal = false;
-                dfe.PresencaComprador = DfePresencaComprador.PresencialNaOperacao;
+                dfe.PresencaComprador = DfePresencaComprador.Presencial;
                 dfe.DadosTransporte = new DfeTransporte() { Dfe = dfe, Modalidade = DfeModalidadeFrete.SemOcorrenciaTransporte };
 
                 foreach (var i in romaneio.Itens.Where(i => i.VendaItem.Deposito.Id == deposito.Id))
@@ -224,10 +224,10 @@ namespace Lorlaren.Business
 
             foreach (var pessoa in clientes)
             {
-                var dfe = DfeBll.Novo(IdEmpresa, matriz: true);
+                var dfe = DfeBll.Novo(IdEmpresa, propria: true);
                 dfe.Modelo = modelo;
                 dfe.Serie = numero.Serie;
-                dfe.Destinatario = new PessoaDal(conexao).Carregar(pessoa.Id, CargaBusca.Geral | CargaBusca.Propriedades);
+                dfe.Destinatario = new PessoaDal(conexao).Carregar(pessoa.Id, CargaBusca.Completa | CargaBusca.Completa);
                 dfe.InformacoesComplementares = $"Referênte ao Romaneio de Entrega número {romaneio.Id}";
 
                 // A separate delivery address is written only when the recipient has one with an

@@ -96,7 +96,7 @@ namespace Lorlaren.Business
                 // A sale item may sit in only one run that is open, authorized without exit, or
                 // authorized. This line's own Id is excluded, so revalidating a saved line does
                 // not flag itself.
-                var romaneio_itens = new RomaneioEntregaItemDal(conexao).Listar(vendaitem: vendaitem, status: new RomaneioStatus[]{ RomaneioStatus.Aberto, RomaneioStatus.AutorizadoSemSaida, RomaneioStatus.Autorizado });
+                var romaneio_itens = new RomaneioEntregaItemDal(conexao).Listar(vendaitem: vendaitem, statusRomaneio: new RomaneioStatus[]{ RomaneioStatus.Programado, RomaneioStatus.Faturado, RomaneioStatus.EmTransito });
                 if (romaneio_itens.Where(p => p.Id != romaneioitem.Id).Any())
                     sb.AppendLine("O item já está presente em outro romaneio não finalizado #" + string.Join(",", romaneio_itens.Select(p => p.Romaneio.Id.ToString())));
             }

@@ -1,6 +1,4 @@
 using Lorlaren.Core.Dal;
-using Lorlaren.Core.Helpers;
-using Lorlaren.Core.Id;
 using Lorlaren.Core.Model;
 using System;
 using System.IO;
@@ -87,7 +85,7 @@ namespace Lorlaren.Business
             if (Ativa?.Acesso?.Empresa == null || Ativa?.Acesso?.Usuario == null) return false;
             if (Ativa.Acesso.Usuario.Id == 0) return true;
             return (Ativa.Acesso.Usuario.Empresas.Exists(e => e == Ativa.Acesso.Empresa.Id)
-                && Ativa.Acesso.Usuario.NiveisAcesso.Exists(n => permissoes.Contains(n.Id)));
+                && Ativa.Acesso.Usuario.NiveisAcesso.Exists(n => permissoes.Contains((int)n.Id)));
         }
 
         public bool PermiteModulo(Modulo modulo)

@@ -37,7 +37,7 @@ namespace Lorlaren.Business
                 stileTam.AppendLine("O CFOP deve estar entre 1000 e 3999 para entrada e 5000 e 7999 para saída");
             // CFOPs above 4000 must go with an outgoing nature and those below 4000 with an
             // incoming one. For example, 5102 with an incoming nature is rejected.
-            if (item.Natureza != null && ((item.Cfop > 4000 && item.Natureza.EntradaSaida != EntradaSaida.Saída)
+            if (item.Natureza != null && ((item.Cfop > 4000 && item.Natureza.EntradaSaida != EntradaSaida.Saida)
                 || (item.Cfop < 4000 && item.Natureza.EntradaSaida != EntradaSaida.Entrada)))
                 stileTam.AppendLine("O tipo de CFOP (entrada/saída) e o tipo de natureza (entrada/saída) devem coincidir");
             if (empresa != null)
@@ -110,7 +110,7 @@ namespace Lorlaren.Business
                     var _pessoa = dfeItem.Dfe.PessoaProxy;
                     // For this model, the destination state is the issuing company's own state,
                     // not the recipient's.
-                    if (dfeItem.Dfe.Modelo == DfeModelo.CtAutomotivoEletr)
+                    if (dfeItem.Dfe.Modelo == DfeModelo.NFCe)
                     {
                         var e = new EmpresaDal(conexao).Carregar(dfeItem.Dfe.IdEmpresa);
                         _ufDestinatario = e.EnderecoCidade.Uf;
@@ -120,7 +120,7 @@ namespace Lorlaren.Business
                         // The person on the document may come without an address, so it is
                         // reloaded from the database before giving up.
                         if (_pessoa.EnderecoPrincipal == null)
-                            _pessoa = new PessoaDal(conexao).Carregar(_pessoa.Id, 2);
+                            _pessoa = new PessoaDal(conexao).Carregar(_pessoa.Id, CargaBusca.Completa);
                         // Still no address means no destination state, so selection stops with the
                         // recipient's name in the message.
                         if (_pessoa.EnderecoPrincipal == null)

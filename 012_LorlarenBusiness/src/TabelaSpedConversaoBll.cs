@@ -46,7 +46,7 @@ namespace Lorlaren.Business
             // of that kind. The first failing rule throws, so only one message is reported.
             switch (conversao.Tipo)
             {
-                case SpedConversaoTipo.CFOP:
+                case SpedConversaoTipo.Cfop:
 
                     if (!conversao.Original.HasValue || !conversao.Original.Value.IsCfop())
                         throw new ArgumentException("O CFOP informado não é válido");
@@ -55,7 +55,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedConversaoTipo.ICMS_CST:
+                case SpedConversaoTipo.CstIcms:
 
                     if (!conversao.Original.HasValue || !conversao.Original.Value.IsCsosnOuCstIcms())
                         throw new ArgumentException("O CSOSN/CST de Icms informado não é válido");
@@ -64,7 +64,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedConversaoTipo.PIS_CST:
+                case SpedConversaoTipo.CstPis:
 
                     if (!conversao.Original.HasValue || !conversao.Original.Value.IsCstPis())
                         throw new ArgumentException("O CST do Pis informado não é válido");
@@ -73,7 +73,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedConversaoTipo.COFINS_CST:
+                case SpedConversaoTipo.CstCofins:
 
                     if (!conversao.Original.HasValue || !conversao.Original.Value.IsCstCofins())
                         throw new ArgumentException("O CST do Cofins informado não é válido");
@@ -82,7 +82,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedConversaoTipo.IPI_CST:
+                case SpedConversaoTipo.CstIpi:
 
                     // For IPI an empty Original or Resultado is accepted. Only a value that is
                     // present must be a valid IPI CST.
@@ -119,13 +119,13 @@ namespace Lorlaren.Business
             // Find returns the first row with this type and original code, and any later
             // duplicates are ignored. Nullable equality treats two empty values as equal, so a row
             // with an empty Original matches an item whose code is empty.
-            itemConvertido.Cfop = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.CFOP && cnv.Original == item.Cfop)?.Resultado ?? item.Cfop;
+            itemConvertido.Cfop = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.Cfop && cnv.Original == item.Cfop)?.Resultado ?? item.Cfop;
             // Item codes are strings and go through StrToIntNull before being compared with the
             // numeric Original. Icms, Pis, Cofins and Ipi must be set on the item.
-            itemConvertido.IcmsCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.ICMS_CST && cnv.Original == item.Icms.IcmsCstCsonsn.StrToIntNull())?.ResultadoProxy ?? item.Icms.IcmsCstCsonsn;
-            itemConvertido.PisCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.PIS_CST && cnv.Original == item.Pis.Cst.StrToIntNull())?.ResultadoProxy ?? item.Pis.Cst;
-            itemConvertido.CofinsCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.COFINS_CST && cnv.Original == item.Cofins.Cst.StrToIntNull())?.ResultadoProxy ?? item.Cofins.Cst;
-            itemConvertido.IpiCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.IPI_CST && cnv.Original == item.Ipi.Cst.StrToIntNull())?.ResultadoProxy ?? item.Ipi.Cst;
+            itemConvertido.IcmsCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.CstIcms && cnv.Original == item.Icms.IcmsCstCsonsn.StrToIntNull())?.ResultadoProxy ?? item.Icms.IcmsCstCsonsn;
+            itemConvertido.PisCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.CstPis && cnv.Original == item.Pis.Cst.StrToIntNull())?.ResultadoProxy ?? item.Pis.Cst;
+            itemConvertido.CofinsCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.CstCofins && cnv.Original == item.Cofins.Cst.StrToIntNull())?.ResultadoProxy ?? item.Cofins.Cst;
+            itemConvertido.IpiCst = conversoes.Find(cnv => cnv.Tipo == SpedConversaoTipo.CstIpi && cnv.Original == item.Ipi.Cst.StrToIntNull())?.ResultadoProxy ?? item.Ipi.Cst;
 
             return itemConvertido;
         }

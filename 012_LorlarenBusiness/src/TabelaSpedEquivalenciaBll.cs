@@ -44,7 +44,7 @@ namespace Lorlaren.Business
 
             switch (equivalencia.Tipo)
             {
-                case SpedEquivalenciaTipo.ICMS_CST:
+                case SpedEquivalenciaTipo.CstIcms:
 
                     if (!equivalencia.Saida.HasValue || !equivalencia.Saida.Value.IsCsosnOuCstIcms())
                         throw new ArgumentException("O CSOSN/CST de Icms informado para saída não é válido");
@@ -53,7 +53,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedEquivalenciaTipo.PIS_CST:
+                case SpedEquivalenciaTipo.CstPis:
 
                     if (!equivalencia.Saida.HasValue || !equivalencia.Saida.Value.IsCstPis())
                         throw new ArgumentException("O CST de Pis informado para saída não é válido");
@@ -62,7 +62,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedEquivalenciaTipo.COFINS_CST:
+                case SpedEquivalenciaTipo.CstCofins:
 
                     if (!equivalencia.Saida.HasValue || !equivalencia.Saida.Value.IsCstCofins())
                         throw new ArgumentException("O CST de Cofins informado para saída não é válido");
@@ -71,7 +71,7 @@ namespace Lorlaren.Business
 
                     break;
 
-                case SpedEquivalenciaTipo.IPI_CST:
+                case SpedEquivalenciaTipo.CstIpi:
 
                     // IPI accepts an empty Saida. A value that is present must be a valid IPI CST.
                     if (equivalencia.Saida.HasValue && !equivalencia.Saida.Value.IsCstIpi())

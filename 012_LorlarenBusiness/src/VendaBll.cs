@@ -132,7 +132,7 @@ namespace Lorlaren.Business
                     // The address is replaced by its detailed load, so validation also fills in
                     // venda.ClienteEndereco.
                     using (var conn = new Conexao())
-                        venda.ClienteEndereco = new PessoaEnderecoDal(conn).Carregar(venda.ClienteEndereco.Id, CargaBusca.Detalhada);
+                        venda.ClienteEndereco = new PessoaEnderecoDal(conn).Carregar(venda.ClienteEndereco.Id, CargaBusca.Completa);
                 }
 
                 string msg = sb.ToString().Trim();

@@ -43,7 +43,7 @@ namespace Lorlaren.Business
             {
                 // The stored copy is needed because the release must use the old deposit, lot and
                 // quantities, not the edited ones.
-                itemAtual = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Leve);
+                itemAtual = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Simples);
             }
             // The old reservation is released before the save so the new reservation replaces it
             // instead of adding to it.
@@ -96,7 +96,7 @@ namespace Lorlaren.Business
                 new VendaItemDal(conexao).AtenderEncomenda(item);
 
                 // liberar pedidos de compra ligados ao item
-                foreach (var pedidoItem in new CompraPedidoItemDal(conexao).Listar(null, null, null, item, null, null, null, null, null, CargaBusca.Leve))
+                foreach (var pedidoItem in new CompraPedidoItemDal(conexao).Listar(null, null, null, item, null, null, null, null, null, CargaBusca.Simples))
                 {
                     // Purchase-order lines are unlinked because the restarted order has nothing
                     // bought yet.
@@ -117,7 +117,7 @@ namespace Lorlaren.Business
 
             // The stored record is reloaded so that the release uses persisted quantities and
             // deposit rather than the caller's copy.
-            var consistencia = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Leve);
+            var consistencia = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Simples);
             if (consistencia == null)
             {
                 throw new ArgumentException($"Id #{item.Id:N0} não encontrado para exclusão");
@@ -183,9 +183,9 @@ namespace Lorlaren.Business
 
             // The stored line is reloaded, and its product is loaded separately because the name
             // and id are used in the notifications.
-            var itematual = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Leve);
-            itematual.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Leve);
-            var venda = new VendaDal(conexao).Carregar(itematual.Venda.IdEmpresa, itematual.Venda.Id, CargaBusca.Leve);
+            var itematual = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Simples);
+            itematual.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Simples);
+            var venda = new VendaDal(conexao).Carregar(itematual.Venda.IdEmpresa, itematual.Venda.Id, CargaBusca.Simples);
             // Only invoiced sales that still have delivery pending can be split.
             if (!venda.IsVenda || !venda.IsFaturado) throw new ArgumentException("Só é possível dividir itens de VENDAS faturadas");
             if (!itematual.EntregaPendente) throw new ArgumentException("Só é possível dividir itens com entrega pendênte");
@@ -239,7 +239,7 @@ namespace Lorlaren.Business
             if (itematual.QuantidadeEncomendaComprado > 0)
             {
                 // Only open purchase lines linked to the original are considered, newest first.
-                var cpis = new CompraPedidoItemDal(conexao).Listar(null, null, null, itematual, null, null, null, false, CompraPedidoStatus.Aberto, CargaBusca.Leve)
+                var cpis = new CompraPedidoItemDal(conexao).Listar(null, null, null, itematual, null, null, null, false, CompraPedidoStatus.Pendente, CargaBusca.Simples)
                     .OrderByDescending(i => i.Id).ToList();
                 var atendido = false;
                 foreach (var cpi in cpis)
@@ -301,7 +301,7 @@ namespace Lorlaren.Business
                         {
                             Empresa = Sessao.Current.Acesso.Empresa,
                             Usuario = Sessao.Current.Acesso.Usuario,
-                            Tipo = NotificacaoTipo.Informacao,
+                            Tipo = NotificacaoTipo.Notificacao,
                             Permissao = 1002,
                             Origem = "Venda-Itens",
                             Id1 = itematual.Id,
@@ -325,7 +325,7 @@ namespace Lorlaren.Business
             {
                 Empresa = Sessao.Current.Acesso.Empresa,
                 Usuario = Sessao.Current.Acesso.Usuario,
-                Tipo = NotificacaoTipo.Informacao,
+                Tipo = NotificacaoTipo.Notificacao,
                 Permissao = 1002,
                 Origem = "Venda-Itens",
                 Id1 = itematual.Venda.Id,
@@ -439,7 +439,7 @@ namespace Lorlaren.Business
 
                 if (item.Id > 0)
                 {
-                    var itemExistente = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Leve);
+                    var itemExistente = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Simples);
                     if (itemExistente != null)
                     {
                         // Once anything is delivered, deposit and lot are fixed. Only the pending
@@ -490,7 +490,7 @@ namespace Lorlaren.Business
 
             using (var c = new Conexao())
             {
-                item.Produto = new ProdutoDal(c).Carregar(item.Produto.Id, CargaBusca.Medio);
+                item.Produto = new ProdutoDal(c).Carregar(item.Produto.Id, CargaBusca.Grade);
                 item.Venda.CondicaoPagamento = new CondicaoPagamentoDal(c).Carregar(item.Venda.CondicaoPagamento.Id);
                 promocao = new PromocaoItemDal(c).Carregar(item.Produto);
             }
@@ -529,7 +529,7 @@ namespace Lorlaren.Business
                 var saldo = 0m;
                 using (var c = new Conexao())
                 {
-                    saldo = new EstoqueDal(c).Listar(item.Produto, CargaBusca.Leve).Sum(x => x.Saldo);
+                    saldo = new EstoqueDal(c).Listar(item.Produto, CargaBusca.Simples).Sum(x => x.Saldo);
                 }
                 // Stock-only promotions are dropped when the summed balance across all listed
                 // stock is zero or less.
@@ -560,7 +560,7 @@ namespace Lorlaren.Business
         public static void AlterarQuantidadeComprado(long id, decimal quantidadeComprada, Conexao conexao)
         {
             if (conexao == null || !conexao.InTransaction) throw new ArgumentException("A conexão deve estar aberta e transacionando");
-            var vendaitem = new VendaItemDal(conexao).Carregar(id, CargaBusca.Leve);
+            var vendaitem = new VendaItemDal(conexao).Carregar(id, CargaBusca.Simples);
             // An unchanged quantity writes nothing.
             if (vendaitem.QuantidadeEncomendaComprado == quantidadeComprada) return; // nada a fazer
             // Only increases are checked against the active quantity. For example, quantity 10
@@ -597,7 +597,7 @@ namespace Lorlaren.Business
                 // pending. The original is reloaded afterwards so the next check sees its reduced
                 // state.
                 divisao = Dividir(vendaitem, atendimento.QuantidadeAtendimento, true, conexao);
-                vendaitem = new VendaItemDal(conexao).Carregar(vendaitem.Id, CargaBusca.Leve);
+                vendaitem = new VendaItemDal(conexao).Carregar(vendaitem.Id, CargaBusca.Simples);
             }
 
 

@@ -133,7 +133,7 @@ namespace Lorlaren.Core.Dal
 			return registro;
 		}
 
-		public List<Devolucao> Listar(Empresa empresa, DateTimeOffset? datai, DateTimeOffset? dataf, Pessoa pessoa, StatusDevolucao? status, Produto produto, Pessoa comissionado, Indicacao indicacao = null, CargaBusca carga = CargaBusca.Grade)
+		public List<Devolucao> Listar(Empresa empresa, DateTimeOffset? datai, DateTimeOffset? dataf, Pessoa pessoa, StatusDevolucao? status, Produto produto = null, Pessoa comissionado = null, Indicacao indicacao = null, CargaBusca carga = CargaBusca.Grade)
 		{
 			var registros = _IDevolucaoAdo.Listar(empresa, datai, dataf, pessoa, status, produto, comissionado, indicacao, carga);
 			if (carga == CargaBusca.Completa)

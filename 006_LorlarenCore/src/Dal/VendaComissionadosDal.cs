@@ -71,7 +71,7 @@ namespace Lorlaren.Core.Dal
             if (InTransaction)
                 _Conexao.Commit();
         }
-        public List<VendaComissionado> Listar(Venda venda, CargaBusca carga)
+        public List<VendaComissionado> Listar(Venda venda, CargaBusca carga = CargaBusca.Simples)
         {
             List<VendaComissionado> comissionados = _IVendaComissionadoAdo.Listar(venda, carga);
             // Each Pessoa is replaced by a simple load by Id, one query per row. The carga

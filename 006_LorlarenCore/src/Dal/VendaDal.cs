@@ -146,11 +146,11 @@ namespace Lorlaren.Core.Dal
                    "Observação Financeiro: " + venda.ObservacaoFinanceiro + Environment.NewLine +
                    "Observação Romaneio: " + venda.ObservacaoRomaneio;
         }
-        public Venda Carregar(int empresa, long id, CargaBusca carga)
+        public Venda Carregar(int empresa, long id, CargaBusca carga = CargaBusca.Completa)
         {
             return this.Carregar(new Empresa { Id = empresa }, id, carga);
         }
-        public Venda Carregar(Empresa empresa, long id, CargaBusca carga)
+        public Venda Carregar(Empresa empresa, long id, CargaBusca carga = CargaBusca.Completa)
         {
             Venda venda = _IVendaAdo.Carregar(empresa, id, carga);
             // Only Completa expands related data. Every other level returns the row as the query

@@ -261,7 +261,7 @@ namespace Lorlaren.Core.Model
                 // The characters at indexes 22 to 24 are read, so a key with "001" there gives 1.
                 // Non-digit text is passed to StrToIntNull as it is.
                 return NfeChave?.Length == 44
-                           ? StrToIntNull(NfeChave.Substring(22, 3))
+                           ? Lorlaren.Tools.Funcoes.StrToIntNull(NfeChave.Substring(22, 3))
                            : null;
             }
         }
