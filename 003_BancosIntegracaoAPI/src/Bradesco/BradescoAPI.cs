@@ -65,9 +65,9 @@ namespace BancosIntegracao.API.Bradesco
         /// <summary>
         /// Any environment other than Producao goes to the sandbox host.
         /// </summary>
-        protected override string BaseUrl => _ambiente != Ambiente.Producao
+        protected override string BaseUrl => Environment.GetEnvironmentVariable("LORLAREN_BRADESCO_URL") ?? (_ambiente != Ambiente.Producao
             ? "https://openapisandbox.prebanco.com.br/"
-            : "https://openapi.bradesco.com.br/";
+            : "https://openapi.bradesco.com.br/");
 
         protected override async Task<ClientPartial.Tokens> Logar()
         {

@@ -55,9 +55,9 @@ namespace BancosIntegracao.API.Sicoob
         {
             get
             {
-                return _ambiente == Ambiente.Producao
+                return Environment.GetEnvironmentVariable("LORLAREN_SICOOB_URL") ?? (_ambiente == Ambiente.Producao
                     ? "https://api.sicoob.com.br/"
-                    : "https://sandbox.sicoob.com.br/sicoob/sandbox/";
+                    : "https://sandbox.sicoob.com.br/sicoob/sandbox/");
             }
         }
 
@@ -97,7 +97,7 @@ namespace BancosIntegracao.API.Sicoob
                     "auth/realms/cooperado/protocol/openid-connect/token",
                     body,
                     headers,
-                    "https://auth.sicoob.com.br/");
+                    Environment.GetEnvironmentVariable("LORLAREN_SICOOB_AUTH_URL") ?? "https://auth.sicoob.com.br/");
 
                 if (_tokenResponse != null)
                 {

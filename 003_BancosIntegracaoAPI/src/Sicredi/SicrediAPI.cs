@@ -45,9 +45,9 @@ public class SicrediAPI : Client
     /// Sandbox and production share the host; only the "sb/" prefix tells them apart.
     /// </summary>
     protected override string BaseUrl =>
-     _ambiente == Ambiente.Producao
+     Environment.GetEnvironmentVariable("LORLAREN_SICREDI_URL") ?? (_ambiente == Ambiente.Producao
          ? "https://api-parceiro.sicredi.com.br/"
-         : "https://api-parceiro.sicredi.com.br/sb/";
+         : "https://api-parceiro.sicredi.com.br/sb/");
 
     protected override async Task<Tokens> Logar()
     {

@@ -161,7 +161,7 @@ namespace BancosIntegracao.API.Sicredi.DTOs
         /// <summary>
         /// Tipo de juros por atraso: PERCENTUAL, FIXO
         /// </summary>
-        [JsonPropertyName("tipoJuros")]
+        [JsonPropertyName("tipoJurosPercentual")]
         [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
         public TipoJurosPercentualEnum? TipoJurosPercentual { get; set; }
 
@@ -209,6 +209,8 @@ namespace BancosIntegracao.API.Sicredi.DTOs
 
     }
 
+    // Repeat of the enums in _SicrediEnums.cs (the copy the callers use, written by name); left out of the build.
+#if false
     /// <summary>
     /// Members have implicit values 0 and 1, so reordering changes the number behind each name. The
     /// request defaults to NORMAL.
@@ -280,5 +282,6 @@ namespace BancosIntegracao.API.Sicredi.DTOs
         SIM,
         NAO
     }
+#endif
 
 }
