@@ -19,7 +19,7 @@ namespace Lorlaren.DFe
                 ChaveAcesso = Funcoes.OnlyNumber(cteproc.CTe.infCte.Id, false, false),
                 DataDocumento = cteproc.CTe.infCte.ide.dhEmi.DateTime,
                 DataServico = cteproc.CTe.infCte.ide.dhEmi.DateTime,
-                TipoFrete = ConhecimentoTipo.FOB,
+                TipoFrete = ConhecimentoTipo.ContaDestinatario,
                 Cfop = cteproc.CTe.infCte.ide.CFOP,
                 ValorServico = cteproc.CTe.infCte.vPrest.vTPrest,
                 Desconto = 0,
@@ -96,7 +96,7 @@ namespace Lorlaren.DFe
                 InscricaoEstadual = cteproc.CTe.infCte.emit.IE ?? string.Empty,
                 TipoPessoa = cteproc.CTe.infCte.emit.CNPJ != null ? TipoPessoa.Juridica : TipoPessoa.Fisica,
                 ContribuinteIcms = Funcoes.IsNotNull(cteproc.CTe.infCte.emit.IE) ? ContribuinteIcms.Contribuinte : ContribuinteIcms.NaoContribuinte,
-                RegimeTributario = RegimeTributario.Normal,
+                RegimeTributario = RegimeTributario.LucroPresumido,
                 NomeFantasia = cteproc.CTe.infCte.emit.xFant,
                 RazaoSocial = cteproc.CTe.infCte.emit.xNome,
                 IsTransportadora = true,
@@ -109,7 +109,7 @@ namespace Lorlaren.DFe
                         // The address is built only when enderEmit exists; otherwise the list is
                         // empty. Enum.Parse throws when ProxyUF is not a UnidadeFederativa member
                         // name.
-                        Tipo = TipoEndereco.Comercial,
+                        Tipo = TipoEndereco.Padrao,
                         Endereco = new Endereco
                         {
                             Logradouro = cteproc.CTe.infCte.emit.enderEmit.xLgr ?? string.Empty,

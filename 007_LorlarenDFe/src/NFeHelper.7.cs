@@ -46,12 +46,12 @@ namespace Lorlaren.DFe
                 prod = new prod
                 {
                     cProd = dfeitem.ProdutoCodigo,
-                    xProd = dfeitem.Dfe.Ambiente == DfeAmbiente.Homologacao ? "NOTA FISCAL EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL" : RemoverAcentos(dfeitem.ProdutoDescricao, true).Trim(),
+                    xProd = dfeitem.Dfe.Ambiente == DfeAmbiente.Homologacao ? "NOTA FISCAL EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL" : Funcoes.RemoverAcentos(dfeitem.ProdutoDescricao, true).Trim(),
                     cEAN = ValidarBarras(dfeitem.CEan) ? dfeitem.CEan : "SEM GTIN",
                     cEANTrib = ValidarBarras(dfeitem.CEan) ? dfeitem.CEan : "SEM GTIN",
                     CFOP = dfeitem.Cfop,
-                    NCM = OnlyNumber(dfeitem.Ncm),
-                    CEST = TrimOrNull(dfeitem.Cest),
+                    NCM = Funcoes.OnlyNumber(dfeitem.Ncm),
+                    CEST = Funcoes.TrimOrNull(dfeitem.Cest),
                     qCom = dfeitem.Quantidade,
                     qTrib = dfeitem.Quantidade,
                     uCom = dfeitem.UnidadeMedida,
@@ -63,14 +63,14 @@ namespace Lorlaren.DFe
                     vOutro = dfeitem.OutrasDespesasValor,
                     vFrete = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : (decimal?)dfeitem.FreteValor,
                     vSeg = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : (decimal?)dfeitem.SeguroValor,
-                    nFCI = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : TrimOrNull(dfeitem.NumeroFci),
-                    xPed = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : TrimOrNull(dfeitem.CompraPedidoNumero),
-                    nItemPed = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : IsNotNull(dfeitem.CompraPedidoItem) ? StrToIntDef(dfeitem.CompraPedidoItem, 0) : (int?)null,
+                    nFCI = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : Funcoes.TrimOrNull(dfeitem.NumeroFci),
+                    xPed = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : Funcoes.TrimOrNull(dfeitem.CompraPedidoNumero),
+                    nItemPed = dfeitem.Dfe.Modelo == DfeModelo.NFCe ? null : Funcoes.IsNotNull(dfeitem.CompraPedidoItem) ? Funcoes.StrToIntDef(dfeitem.CompraPedidoItem, 0) : (int?)null,
                     ProdutoEspecifico = null,
-                    cBenef = TrimOrNull(dfeitem.CodigoBeneficio),
+                    cBenef = Funcoes.TrimOrNull(dfeitem.CodigoBeneficio),
                     indTot = IndicadorTotal.ValorDoItemCompoeTotalNF,
                 },
-                infAdProd = IsNotNull(dfeitem.ProdutoAdicionais) ? dfeitem.ProdutoAdicionais : null,
+                infAdProd = Funcoes.IsNotNull(dfeitem.ProdutoAdicionais) ? dfeitem.ProdutoAdicionais : null,
             };
             // Product-specific data, NVE, the scale indicator and the manufacturer CNPJ are filled
             // only for model NF-e. NFC-e skips this whole block. Traceability, import and export
@@ -81,8 +81,8 @@ namespace Lorlaren.DFe
                 // other value leaves ProdutoEspecifico null.
                 switch (dfeitem.ProdutoEspecifico)
                 {
-                    case DfeProdutoEspecifico.Recopi:
-                        det.prod.nRECOPI = TrimOrNull(dfeitem.Recopi);
+                    case DfeProdutoEspecifico.PapelImune:
+                        det.prod.nRECOPI = Funcoes.TrimOrNull(dfeitem.Recopi);
                         break;
                     case DfeProdutoEspecifico.Armamento:
                         throw new ArgumentException("Armamento não implementado");
@@ -93,7 +93,7 @@ namespace Lorlaren.DFe
                         var comb = new comb
                         {
                             cProdANP = dfeitem.DadosCombustivel.CodigoAnp,
-                            descANP = RemoverAcentos(dfeitem.DadosCombustivel.DescricaoAnp, true).Trim(),
+                            descANP = Funcoes.RemoverAcentos(dfeitem.DadosCombustivel.DescricaoAnp, true).Trim(),
                             pGLP = dfeitem.DadosCombustivel.PercentualGasNaturalParaGlp <= 0 ? null : (decimal?)dfeitem.DadosCombustivel.PercentualGasNaturalParaGlp,
                             pGNn = dfeitem.DadosCombustivel.PercentualGasNaturalNacional <= 0 ? null : (decimal?)dfeitem.DadosCombustivel.PercentualGasNaturalNacional,
                             pGNi = dfeitem.DadosCombustivel.PercentualGasNaturalImportado <= 0 ? null : (decimal?)dfeitem.DadosCombustivel.PercentualGasNaturalImportado,
@@ -113,7 +113,7 @@ namespace Lorlaren.DFe
                                 vEncFin = dfeitem.DadosCombustivel.EncerranteValorFim
                             };
                         }
-                        comb.CODIF = TrimOrNull(dfeitem.DadosCombustivel.CodigoCodif);
+                        comb.CODIF = Funcoes.TrimOrNull(dfeitem.DadosCombustivel.CodigoCodif);
                         comb.qTemp = dfeitem.DadosCombustivel.QuantidadeTemperaturaAmbiente <= 0 ? null :
                             (decimal?)dfeitem.DadosCombustivel.QuantidadeTemperaturaAmbiente;
                         comb.UFCons = dfeitem.DadosCombustivel.UfConsumo.ToString();
@@ -135,7 +135,7 @@ namespace Lorlaren.DFe
                         break;
                     case DfeProdutoEspecifico.Medicamento:
                         throw new ArgumentException("Medicamentos não implementado");
-                    case DfeProdutoEspecifico.Veiculo:
+                    case DfeProdutoEspecifico.VeiculoNovo:
                             // Vehicle text fields are stripped of accents and trimmed, so every
                             // one must be non-null. A non-numeric vehicle species becomes 0. The
                             // weights are formatted in pt-BR N4 and the thousands dots are then
@@ -145,29 +145,29 @@ namespace Lorlaren.DFe
                             {
                                 anoFab = dfeitem.DadosVeiculoNovo.AnoFabricacao,
                                 anoMod = dfeitem.DadosVeiculoNovo.AnoModelo,
-                                cCor = RemoverAcentos(dfeitem.DadosVeiculoNovo.CodigoCor, true).Trim(),
+                                cCor = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.CodigoCor, true).Trim(),
                                 cCorDENATRAN =
-                                    RemoverAcentos(dfeitem.DadosVeiculoNovo.CodigoCorDenatram, true).Trim(),
-                                chassi = RemoverAcentos(dfeitem.DadosVeiculoNovo.Chassi, true).Trim(),
-                                cilin = RemoverAcentos(dfeitem.DadosVeiculoNovo.Cilidradas, true).Trim(),
-                                cMod = RemoverAcentos(dfeitem.DadosVeiculoNovo.CodigoMarcaModelo, true).Trim(),
-                                CMT = RemoverAcentos(dfeitem.DadosVeiculoNovo.Cmt, true).Trim(),
+                                    Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.CodigoCorDenatram, true).Trim(),
+                                chassi = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.Chassi, true).Trim(),
+                                cilin = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.Cilidradas, true).Trim(),
+                                cMod = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.CodigoMarcaModelo, true).Trim(),
+                                CMT = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.Cmt, true).Trim(),
                                 condVeic = ToZeusCondicaoVeiculo(dfeitem.DadosVeiculoNovo.CondicaoVeiculo),
-                                dist = RemoverAcentos(dfeitem.DadosVeiculoNovo.DistanciaEixos, true).Trim(),
-                                espVeic = StrToIntDef(dfeitem.DadosVeiculoNovo.EspecieVeiculo, 0),
+                                dist = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.DistanciaEixos, true).Trim(),
+                                espVeic = Funcoes.StrToIntDef(dfeitem.DadosVeiculoNovo.EspecieVeiculo, 0),
                                 lota = dfeitem.DadosVeiculoNovo.CapacidadeLotacao,
-                                nMotor = RemoverAcentos(dfeitem.DadosVeiculoNovo.NumeroMotor, true).Trim(),
-                                nSerie = RemoverAcentos(dfeitem.DadosVeiculoNovo.NumeroSerie, true).Trim(),
+                                nMotor = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.NumeroMotor, true).Trim(),
+                                nSerie = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.NumeroSerie, true).Trim(),
                                 pesoB = (dfeitem.DadosVeiculoNovo.PesoBruto).ToString("N4", new CultureInfo("pt-Br")).Replace(".", string.Empty),
                                 pesoL = (dfeitem.DadosVeiculoNovo.PesoLiquido).ToString("N4", new CultureInfo("pt-Br")).Replace(".", string.Empty),
-                                pot = RemoverAcentos(dfeitem.DadosVeiculoNovo.PotenciaMotorCv, true).Trim(),
-                                tpComb = RemoverAcentos(dfeitem.DadosVeiculoNovo.TipoCombusivel, true).Trim(),
+                                pot = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.PotenciaMotorCv, true).Trim(),
+                                tpComb = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.TipoCombusivel, true).Trim(),
                                 tpOp = ToZeusVeiculoTipoOperacao(dfeitem.DadosVeiculoNovo.TipoOperacao),
-                                tpPint = RemoverAcentos(dfeitem.DadosVeiculoNovo.TipoPintura, true).Trim(),
+                                tpPint = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.TipoPintura, true).Trim(),
                                 tpRest = ToZeusVeiculoTipoRestricao(dfeitem.DadosVeiculoNovo.TipoRestricao),
-                                tpVeic = RemoverAcentos(dfeitem.DadosVeiculoNovo.TipoVeiculo, true).Trim(),
+                                tpVeic = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.TipoVeiculo, true).Trim(),
                                 VIN = ToZeusCondicaoVin(dfeitem.DadosVeiculoNovo.CondicaoVin),
-                                xCor = RemoverAcentos(dfeitem.DadosVeiculoNovo.DescricaoCor, true).Trim()
+                                xCor = Funcoes.RemoverAcentos(dfeitem.DadosVeiculoNovo.DescricaoCor, true).Trim()
                             };
 
                             // A vehicle is sent as a single-entry product-specific list.
@@ -184,7 +184,7 @@ namespace Lorlaren.DFe
                 // dfeitem.Produto must be non-null on this path.
                 if (det.prod.indEscala == indEscala.N)
                 {
-                    det.prod.CNPJFab = OnlyNumber(dfeitem.Produto.CnpjFabricante);
+                    det.prod.CNPJFab = Funcoes.OnlyNumber(dfeitem.Produto.CnpjFabricante);
                 }
             }
 
@@ -218,7 +218,7 @@ namespace Lorlaren.DFe
                     var di = new DI
                     {
                         cExportador = d.CodigoExportador.Trim(),
-                        CNPJ = OnlyNumber(d.CnpjAdquirente),
+                        CNPJ = Funcoes.OnlyNumber(d.CnpjAdquirente),
                         dDesemb = d.DataDesembaraco,
                         dDI = d.DataRegistroDocumento,
                         nDI = d.NumeroDocumento,
@@ -261,7 +261,7 @@ namespace Lorlaren.DFe
                         nDraw = d.NumeroDrawback,
                         exportInd = new NFe.Classes.Informacoes.Detalhe.Exportacao.exportInd
                         {
-                            chNFe = OnlyNumber(d.ChaveAcessoNFeRecebida),
+                            chNFe = Funcoes.OnlyNumber(d.ChaveAcessoNFeRecebida),
                             nRE = d.NumeroRegistroExportacao.Trim(),
                             qExport = d.QuantidadeItemExportado
                         }
@@ -281,9 +281,9 @@ namespace Lorlaren.DFe
             // in the default branch and throws.
             switch (emitente.RegimeTributario)
             {
-                case RegimeTributario.Simples:
+                case RegimeTributario.SimplesNacional:
                     //Csosn
-                    switch (StrToIntDef(dfeitem.Icms.IcmsCstCsonsn, -1))
+                    switch (Funcoes.StrToIntDef(dfeitem.Icms.IcmsCstCsonsn, -1))
                     {
                         case 101:
                             det.imposto.ICMS.TipoICMS = new ICMSSN101
@@ -450,7 +450,7 @@ namespace Lorlaren.DFe
 
                 default:
                     //Cst
-                    switch (StrToIntDef(dfeitem.Icms.IcmsCstCsonsn, -1))
+                    switch (Funcoes.StrToIntDef(dfeitem.Icms.IcmsCstCsonsn, -1))
                     {
                         // FCP is added only with a positive FCP rate. IcmsModalidadeBc must have a
                         // value.
@@ -756,17 +756,17 @@ namespace Lorlaren.DFe
 
             #region Ipi
             //Ipi
-            if (IsNotNull(dfeitem.Ipi.Cst))
+            if (Funcoes.IsNotNull(dfeitem.Ipi.Cst))
             {
                 // The IPI group exists only when a CST is filled. The manufacturer CNPJ is sent
                 // only for CFOPs above 7000 that also pass CPF/CNPJ validation. A missing or
                 // non-numeric enquadramento code becomes 999.
                 det.imposto.IPI = new IPI
                 {
-                    CNPJProd = (det.prod.CFOP > 7000 && ValidarCpfCnpj(dfeitem.Produto.CnpjFabricante, true, true)) ? dfeitem.Produto.CnpjFabricante : null,
-                    cSelo = TrimOrNull(dfeitem.Ipi.SeloCodigo),
+                    CNPJProd = (det.prod.CFOP > 7000 && Funcoes.ValidarCpfCnpj(dfeitem.Produto.CnpjFabricante, true, true)) ? dfeitem.Produto.CnpjFabricante : null,
+                    cSelo = Funcoes.TrimOrNull(dfeitem.Ipi.SeloCodigo),
                     qSelo = dfeitem.Ipi.SeloQuantidade.MaiorQueZeroOrNull(),
-                    cEnq = StrToIntDef(dfeitem.Ipi.CodigoEnquadramento, 999),
+                    cEnq = Funcoes.StrToIntDef(dfeitem.Ipi.CodigoEnquadramento, 999),
                 };
 
                 // The IPI CST must be numeric here, because int.Parse throws FormatException
@@ -802,7 +802,7 @@ namespace Lorlaren.DFe
             det.imposto.PIS = new PIS();
             // PIS is always emitted. A missing or non-numeric CST becomes -1 and throws
             // ArgumentException.
-            switch (StrToIntDef(dfeitem.Pis.Cst, -1))
+            switch (Funcoes.StrToIntDef(dfeitem.Pis.Cst, -1))
             {
                 // C# has no octal literals, so case labels such as 01, 08 and 09 are plain 1, 8
                 // and 9. They match the integer from StrToIntDef whether the stored CST is "1" or
@@ -899,7 +899,7 @@ namespace Lorlaren.DFe
             //Cofins
             det.imposto.COFINS = new COFINS();
             // COFINS mirrors PIS: it is always emitted, and a bad CST throws ArgumentException.
-            switch (StrToIntDef(dfeitem.Cofins.Cst, -1))
+            switch (Funcoes.StrToIntDef(dfeitem.Cofins.Cst, -1))
             {
                 case 01:
                 case 02:
@@ -1032,7 +1032,7 @@ namespace Lorlaren.DFe
 
             #region Partilha
             //Icms uf de destino
-            if (infNfe.ide.idDest == DestinoOperacao.doInterestadual && infNfe.ide.indFinal == ConsumidorFinal.cfConsumidorFinal && infNfe.dest?.indIEDest == indIEDest.NaoContribuinte)
+            if (infNfe.ide.idDest == DestinoOperacao.Interestadual && infNfe.ide.indFinal == ConsumidorFinal.cfConsumidorFinal && infNfe.dest?.indIEDest == indIEDest.NaoContribuinte)
             {
                 det.imposto.ICMSUFDest = new ICMSUFDest
                 {

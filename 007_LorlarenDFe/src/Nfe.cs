@@ -156,9 +156,9 @@ namespace Lorlaren.DFe
             {
                 Certificado = new global::DFe.Utils.ConfiguracaoCertificado
                 {
-                    // A3 maps to A3, A1 to a repository certificate, and A1DadosArquivo to a byte
-                    // array. Any other type throws while the configuration is being built.
-                    TipoCertificado = Emitente.DadosCertificado.Tipo == TipoCertificadoDigital.A3 ? TipoCertificado.A3 : (Emitente.DadosCertificado.Tipo == TipoCertificadoDigital.A1 ? TipoCertificado.A1Repositorio : (Emitente.DadosCertificado.Tipo == TipoCertificadoDigital.A1DadosArquivo ? TipoCertificado.A1ByteArray : throw new NotSupportedException("Tipo de certificado digital não suportado"))),
+                    // A3 maps to A3 and A1ArrayBytes to a byte array. Any other type throws while
+                    // the configuration is being built.
+                    TipoCertificado = Emitente.DadosCertificado.Tipo == TipoCertificadoDigital.A3 ? TipoCertificado.A3 : (Emitente.DadosCertificado.Tipo == TipoCertificadoDigital.A1ArrayBytes ? TipoCertificado.A1ByteArray : throw new NotSupportedException("Tipo de certificado digital não suportado")),
                     ManterDadosEmCache = false,
                     Serial = Emitente.DadosCertificado.ExigeSerial ? Emitente.DadosCertificado.Serial : null,
                     ArrayBytesArquivo = Emitente.DadosCertificado.ExigeArquivo ? Emitente.DadosCertificado.Arquivo : null,
@@ -412,7 +412,7 @@ namespace Lorlaren.DFe
                             dfe.ProtocoloEmissao = nfeProc.protNFe.infProt.nProt;
                             dfe.MsgEmissaoCodigo = nfeProc.protNFe.infProt.cMsg?.ToString() ?? string.Empty;
                             dfe.MsgEmissaoMensagem = nfeProc.protNFe.infProt.xMsg;
-                            dfe.Status = DfeStatus.Transmitida;
+                            dfe.Status = DfeStatus.Emitido;
                             new DfeDal(banco).DefinirStatus(dfe);
                         }
 
@@ -508,7 +508,7 @@ namespace Lorlaren.DFe
 
 
                     //Alterar o status caso esteja Pendente
-                    if(dfe.Status == DfeStatus.Pendente || ( dfe.Status == DfeStatus.Transmitida &&
+                    if(dfe.Status == DfeStatus.Pendente || ( dfe.Status == DfeStatus.Emitido &&
                         statusConsultaCancelado.Contains(retorno.Retorno.cStat)))
                     {
                         using (var banco = new Conexao())
@@ -519,9 +519,9 @@ namespace Lorlaren.DFe
                             // statusConsultaTodos maps onto three groups, e.g. 101 becomes
                             // Cancelada and 110 becomes Denegada. A code added to
                             // statusConsultaTodos without a group reaches the throw.
-                            dfe.Status = statusConsultaEmitido.Contains(retorno.Retorno.cStat) ? DfeStatus.Transmitida :
-                                statusConsultaCancelado.Contains(retorno.Retorno.cStat) ? DfeStatus.Cancelada :
-                                statusConsultaDenegado.Contains(retorno.Retorno.cStat) ? DfeStatus.Denegada :
+                            dfe.Status = statusConsultaEmitido.Contains(retorno.Retorno.cStat) ? DfeStatus.Emitido :
+                                statusConsultaCancelado.Contains(retorno.Retorno.cStat) ? DfeStatus.Cancelado :
+                                statusConsultaDenegado.Contains(retorno.Retorno.cStat) ? DfeStatus.Denegado :
                                 throw new ArgumentException($"cStat \"{retorno.Retorno.cStat}\" não implementado no tratamento da consulta do Dfe");
 
                             new DfeDal(banco).DefinirStatus(dfe);
@@ -653,7 +653,7 @@ namespace Lorlaren.DFe
                     //Alterar o status do Dfe apenas para cancelado.
                     using (var banco = new Conexao())
                     {
-                        dfe.Status = DfeStatus.Cancelada;
+                        dfe.Status = DfeStatus.Cancelado;
                         new DfeDal(banco).DefinirStatus(dfe);
                     }
                 }
@@ -768,6 +768,68 @@ namespace Lorlaren.DFe
                 EstadoAtual = "Falha - " + ex.Message;
                 Funcoes.GravarLog("[CarregarNsu]" + Environment.NewLine + ex.Message);
                 throw;
+            }
+        }
+
+        /// <summary>
+        /// Stores each document of a distribution lot under the company: its NSU record, with the NF-e
+        /// read from the summary (resNFe) or the authorized process (procNFe); the XML of a full NF-e;
+        /// and an event (procEventoNFe) with its XML.
+        /// </summary>
+        private void TratarNsu(List<NFe.Classes.Servicos.DistribuicaoDFe.DocZip> loteDistDFe)
+        {
+            using (var banco = new Conexao())
+            {
+                foreach (var doc in loteDistDFe)
+                {
+                    var xml = Encoding.UTF8.GetString(doc.XmlNfe);
+                    var nsu = new DfeNfeNsu
+                    {
+                        IdEmpresa = Emitente.Id,
+                        Nsu = long.Parse(doc.NSU),
+                        DataHoraConsulta = DateTimeOffset.Now,
+                        Descricao = doc.schema
+                    };
+
+                    if (doc.schema.StartsWith("resNFe"))
+                    {
+                        var res = xml.XmlStringParaClasse<NFe.Classes.Servicos.DistribuicaoDFe.resNFe>();
+                        nsu.IsNfe = true;
+                        nsu.EmitenteCnpj = res.CNPJ ?? res.CPF;
+                        nsu.EmienteRazaoSocial = res.xNome;
+                        nsu.NfeChave = res.chNFe;
+                        nsu.NfeNumero = long.Parse(res.chNFe.Substring(25, 9));
+                        nsu.NfeEmissao = res.dhEmi;
+                        nsu.NfeValor = res.vNF;
+                        nsu.NfeSituacao = res.cSitNFe == 3 ? DfeNsuSituacao.Cancelado : res.cSitNFe == 2 ? DfeNsuSituacao.Denegado : DfeNsuSituacao.Transmitido;
+                    }
+                    else if (doc.schema.StartsWith("procNFe"))
+                    {
+                        var proc = xml.XmlStringParaClasse<nfeProc>();
+                        var cStat = proc.protNFe?.infProt?.cStat ?? 0;
+                        nsu.IsNfe = true;
+                        nsu.EmitenteCnpj = proc.NFe.infNFe.emit.CNPJ ?? proc.NFe.infNFe.emit.CPF;
+                        nsu.EmienteRazaoSocial = proc.NFe.infNFe.emit.xNome;
+                        nsu.NfeChave = proc.NFe.infNFe.Id.OnlyNumber();
+                        nsu.NfeNumero = proc.NFe.infNFe.ide.nNF;
+                        nsu.NfeEmissao = proc.NFe.infNFe.ide.dhEmi;
+                        nsu.NfeValor = proc.NFe.infNFe.total.ICMSTot.vNF;
+                        nsu.NfeSituacao = statusConsultaCancelado.Contains(cStat) ? DfeNsuSituacao.Cancelado :
+                            statusConsultaDenegado.Contains(cStat) ? DfeNsuSituacao.Denegado : DfeNsuSituacao.Transmitido;
+                        new DfeXmlDal(banco).Salvar(new DfeXml { ChaveAcesso = nsu.NfeChave, XmlContent = xml });
+                    }
+                    else if (doc.schema.StartsWith("procEventoNFe"))
+                    {
+                        var proc = xml.XmlStringParaClasse<procEventoNFe>();
+                        var evento = proc.ToLorlarenEvento();
+                        nsu.NfeChave = evento.ChaveDfe;
+                        nsu.Descricao = proc.evento.infEvento.detEvento?.descEvento ?? doc.schema;
+                        new DfeEventoDal(banco).Salvar(evento);
+                        new DfeXmlDal(banco).Salvar(new DfeXml { ChaveAcesso = evento.ChaveEvento, XmlContent = xml });
+                    }
+
+                    new DfeNfeNsuDal(banco).Salvar(nsu);
+                }
             }
         }
 
@@ -1014,7 +1076,7 @@ namespace Lorlaren.DFe
                     envio = sn.NfeInutilizacao(
                     Emitente.Cnpj,
                     ano, 
-                    inutilizacao.Modelo,
+                    NfeHelper.ToZeusModelo(inutilizacao.Modelo),
                     inutilizacao.Serie,
                     (int)inutilizacao.NumeroInicial,
                     (int)inutilizacao.NumeroFinal,

@@ -29,16 +29,16 @@ namespace Lorlaren.DFe
 
             // Authorized is the default. Only cStat 101 turns it into Cancelada and only 110 into
             // Denegada. Any other code, or a file with no protocol at all, keeps Autorizada.
-            dfe.Status = DfeStatus.Autorizada;
+            dfe.Status = DfeStatus.Emitido;
             if (nfeproc.protNFe?.infProt?.cStat != null)
             {
                 switch (nfeproc.protNFe.infProt.cStat)
                 {
                     case 101:
-                        dfe.Status = DfeStatus.Cancelada;
+                        dfe.Status = DfeStatus.Cancelado;
                         break;
                     case 110:
-                        dfe.Status = DfeStatus.Denegada;
+                        dfe.Status = DfeStatus.Denegado;
                         break;
                 }
             }
@@ -96,7 +96,7 @@ namespace Lorlaren.DFe
                 InscricaoEstadual = nfeproc.NFe.infNFe.emit.IE ?? string.Empty,
                 TipoPessoa = nfeproc.NFe.infNFe.emit.CNPJ != null ? TipoPessoa.Juridica : TipoPessoa.Fisica,
                 ContribuinteIcms = nfeproc.NFe.infNFe.emit.IE.IsNotNull() ? ContribuinteIcms.Contribuinte : ContribuinteIcms.NaoContribuinte,
-                RegimeTributario = nfeproc.NFe.infNFe.emit.CRT == NFe.Classes.Informacoes.Emitente.CRT.RegimeNormal ? RegimeTributario.Normal : RegimeTributario.SimplesNacional,
+                RegimeTributario = nfeproc.NFe.infNFe.emit.CRT == NFe.Classes.Informacoes.Emitente.CRT.RegimeNormal ? RegimeTributario.LucroPresumido : RegimeTributario.SimplesNacional,
                 NomeFantasia = nfeproc.NFe.infNFe.emit.xFant,
                 RazaoSocial = nfeproc.NFe.infNFe.emit.xNome,
                 IsFornecedor = true,
@@ -107,7 +107,7 @@ namespace Lorlaren.DFe
                                       {
                                           // The issuer gets at most one address, marked Principal.
                                           // It is left empty when enderEmit is absent.
-                                          Tipo = TipoEndereco.Principal,
+                                          Tipo = TipoEndereco.Padrao,
                                           Endereco = new Endereco
                                           {
                                               Logradouro = nfeproc.NFe.infNFe.emit.enderEmit.xLgr ?? string.Empty,
@@ -159,7 +159,7 @@ namespace Lorlaren.DFe
                                           // As with the issuer, the address is single, marked
                                           // Principal, and its UF must parse as a
                                           // UnidadeFederativa name.
-                                          Tipo = TipoEndereco.Principal,
+                                          Tipo = TipoEndereco.Padrao,
                                           Endereco = new Endereco
                                           {
                                               Logradouro = nfeproc.NFe.infNFe.dest.enderDest.xLgr ?? string.Empty,
@@ -195,7 +195,7 @@ namespace Lorlaren.DFe
                         dfe.DocumentosReferenciados.Add(new DfeDoctoReferenciado
                         {
                             Dfe = dfe,
-                            ModeloReferenciado = DfeModeloDoctoReferenciado.Nfe,
+                            ModeloReferenciado = DfeModeloDoctoReferenciado.NFe,
                             ChaveNFe = nFref.refNFe
                         });
                     }
@@ -205,7 +205,7 @@ namespace Lorlaren.DFe
                         dfe.DocumentosReferenciados.Add(new DfeDoctoReferenciado
                         {
                             Dfe = dfe,
-                            ModeloReferenciado = DfeModeloDoctoReferenciado.Nfp,
+                            ModeloReferenciado = DfeModeloDoctoReferenciado.NotaFiscal,
                             NotaFiscal = new DfeDoctoReferenciadoNotaFiscal
                             {
                                 Uf = nFref.refNF.cUF.ToString(),
@@ -243,7 +243,7 @@ namespace Lorlaren.DFe
                         dfe.DocumentosReferenciados.Add(new DfeDoctoReferenciado
                         {
                             Dfe = dfe,
-                            ModeloReferenciado = DfeModeloDoctoReferenciado.Cte,
+                            ModeloReferenciado = DfeModeloDoctoReferenciado.CTe,
                             ChaveNFe = nFref.refCTe
                         });
                     }
@@ -252,7 +252,7 @@ namespace Lorlaren.DFe
                         dfe.DocumentosReferenciados.Add(new DfeDoctoReferenciado
                         {
                             Dfe = dfe,
-                            ModeloReferenciado = DfeModeloDoctoReferenciado.Ecf,
+                            ModeloReferenciado = DfeModeloDoctoReferenciado.CupomFiscalECF,
                             DadosEcf = new DfeDoctoReferenciadoEcf
                             {
                                 Modelo = nFref.refECF.mod,
@@ -332,7 +332,7 @@ namespace Lorlaren.DFe
             dfe.DadosTransporte = nfeproc.NFe.infNFe.transp != null ? new DfeTransporte
             {
                 Dfe = dfe,
-                Modalidade = nfeproc.NFe.infNFe.transp.modFrete.HasValue ? ToLorlarenModalidadeFrete(nfeproc.NFe.infNFe.transp.modFrete.Value) : DfeModalidadeFrete.SemFrete,
+                Modalidade = nfeproc.NFe.infNFe.transp.modFrete.HasValue ? ToLorlarenModalidadeFrete(nfeproc.NFe.infNFe.transp.modFrete.Value) : DfeModalidadeFrete.SemOcorrenciaTransporte,
                 VeiculoPlaca = nfeproc.NFe.infNFe.transp?.veicTransp?.placa ?? string.Empty,
                 VeiculoRntrc = nfeproc.NFe.infNFe.transp?.veicTransp?.RNTC ?? string.Empty,
                 VeiculoUf = nfeproc.NFe.infNFe.transp?.veicTransp?.UF != null ? (UnidadeFederativa?)Enum.Parse(typeof(UnidadeFederativa), nfeproc.NFe.infNFe.transp?.veicTransp?.UF) : null,
@@ -349,7 +349,7 @@ namespace Lorlaren.DFe
                         {
                             // The carrier gets a single Principal address that holds only the
                             // street, city name and UF.
-                            Tipo = TipoEndereco.Principal,
+                            Tipo = TipoEndereco.Padrao,
                             Endereco = new Endereco
                             {
                                 Logradouro = nfeproc.NFe.infNFe.transp.transporta.xEnder ?? string.Empty,
@@ -470,7 +470,7 @@ namespace Lorlaren.DFe
                         {
                             Dfe = dfe,
                             FormaPagamento = pag.tPag.HasValue ? ToPatheraFormaPagamento(pag.tPag.Value) : DfeFormaPagamento.SemPagamento,
-                            TipoPagamento = det.indPag.HasValue ? ToLorlarenIndicadorPagamentoDetalhePagamento(det.indPag.Value) : DfeIndicadorPagamentoDetalhePagamento.Avista,
+                            TipoPagamento = det.indPag.HasValue ? ToLorlarenIndicadorPagamentoDetalhePagamento(det.indPag.Value) : DfeIndicadorPagamentoDetalhePagamento.Vista,
                             ValorPagamento = det.vPag,
                         };
 
@@ -480,10 +480,10 @@ namespace Lorlaren.DFe
                             detalhe.DadosCartao = new DfePagamentoDetalheCartao
                             {
                                 Pagamento = detalhe,
-                                Bandeira = det.card.tBand.HasValue ? ToLorlarenBandeira(det.card.tBand.Value) : DfeBandeiraCartao.SemBandeira,
+                                Bandeira = det.card.tBand.HasValue ? ToLorlarenBandeira(det.card.tBand.Value) : (DfeBandeiraCartao?)null,
                                 CnpjCredenciadora = det.card.CNPJ ?? string.Empty,
                                 CodigoAutorizacao = det.card.cAut ?? string.Empty,
-                                IntegradoAutomacao = det.card.tpIntegra.GetValueOrDefault() == NFe.Classes.Informacoes.Pagamento.TipoIntegracaoPagamento.PagamentoIntegradoSistemaAutomacao
+                                IntegradoAutomacao = det.card.tpIntegra.GetValueOrDefault() == NFe.Classes.Informacoes.Pagamento.TipoIntegracaoPagamento.TipIntegradoAutomacao
                             };
                         }
 
@@ -540,7 +540,7 @@ namespace Lorlaren.DFe
                     {
                         Dfe = dfe,
                         CodigoRegimeEspecial = nfeproc.NFe.infNFe.total.ISSQNtot.cRegTrib.HasValue ? ToLorlarenDfeRegTribIssqn(nfeproc.NFe.infNFe.total.ISSQNtot.cRegTrib.Value) : (DfeRegTribIssqn?)null,
-                        DataCompetencia = nfeproc.NFe.infNFe.total.ISSQNtot.dCompet.StrToDateDef(dfe.DataHoraEmissao.DateTime),
+                        DataCompetencia = Funcoes.StrToDateDef(nfeproc.NFe.infNFe.total.ISSQNtot.dCompet, dfe.DataHoraEmissao.DateTime),
                         ServicoValor = nfeproc.NFe.infNFe.total.ISSQNtot.vServ.GetValueOrDefault(),
                         DescontoIncondicionadoValor = nfeproc.NFe.infNFe.total.ISSQNtot.vDescIncond.GetValueOrDefault(),
                         DescontoCondicionadoValor = nfeproc.NFe.infNFe.total.ISSQNtot.vDescCond.GetValueOrDefault(),
@@ -628,7 +628,7 @@ namespace Lorlaren.DFe
                         ExTIpi = det.prod.EXTIPI ?? string.Empty,
                         Nve = det.prod.NVE,
                         NumeroFci = det.prod.nFCI,
-                        ProdutoEspecifico = DfeProdutoEspecifico.None,
+                        ProdutoEspecifico = DfeProdutoEspecifico.Nenhum,
                         Recopi = det.prod.nRECOPI ?? string.Empty
                     };
 
@@ -774,7 +774,7 @@ namespace Lorlaren.DFe
                             IbgeMunicipioIncidencia = det.imposto.ISSQN.cMun.GetValueOrDefault(),
                             PaisServico = det.imposto.ISSQN.cPais.GetValueOrDefault(_Brasil),
                             NumeroProcesso = det.imposto.ISSQN.nProcesso ?? string.Empty,
-                            IndicadorIncentivoFiscal = det.imposto.ISSQN.indIncentivo.GetValueOrDefault() == NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.indIncentivo.Sim
+                            IndicadorIncentivoFiscal = det.imposto.ISSQN.indIncentivo.GetValueOrDefault() == NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.indIncentivo.iiSim
                         };
                     }
                     if (det.imposto.II != null)

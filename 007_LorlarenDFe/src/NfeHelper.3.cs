@@ -7,7 +7,7 @@ namespace Lorlaren.DFe
         /// procEvento.evento.infEvento.detEvento is read with no null checks, so a missing level
         /// raises NullReferenceException instead of giving a partial record.
         /// </summary>
-        internal static Core.Model.DfeEvento ToLorlarenEvento(NFe.Classes.Servicos.Consulta.procEventoNFe procEvento)
+        internal static Core.Model.DfeEvento ToLorlarenEvento(this NFe.Classes.Servicos.Consulta.procEventoNFe procEvento)
         {
             return new Core.Model.DfeEvento()
             {
@@ -56,8 +56,8 @@ namespace Lorlaren.DFe
         {
             switch (tipo)
             {
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoNFe.tnEntrada: return Core.Model.DfeTipo.tnEntrada;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoNFe.tnSaida: return Core.Model.DfeTipo.tnSaida;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoNFe.tnEntrada: return Core.Model.DfeTipo.Entrada;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoNFe.tnSaida: return Core.Model.DfeTipo.Saida;
             }
             throw new System.NotImplementedException($"Tipo \"{Lorlaren.Tools.Funcoes.GetEnumDescription(tipo)}\" não implementado");
         }
@@ -68,14 +68,14 @@ namespace Lorlaren.DFe
             // keeps its own model member.
             switch (tipo)
             {
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal: return Core.Model.DfeTipoEmissao.teNormal;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teSCAN: return Core.Model.DfeTipoEmissao.teSCAN;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teDPEC: return Core.Model.DfeTipoEmissao.teDPEC;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teContingencia: return Core.Model.DfeTipoEmissao.teContingencia;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teOffLine: return Core.Model.DfeTipoEmissao.teOffLine;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teFSDA: return Core.Model.DfeTipoEmissao.teFSDA;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teSVCRS: return Core.Model.DfeTipoEmissao.teSVCRS;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teSVCAN: return Core.Model.DfeTipoEmissao.teSVCAN;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teNormal: return Core.Model.DfeTipoEmissao.Normal;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teSCAN: return Core.Model.DfeTipoEmissao.CONTINGENCIA;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teEPEC: return Core.Model.DfeTipoEmissao.DPEC;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teFSIA: return Core.Model.DfeTipoEmissao.FSIA;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teOffLine: return Core.Model.DfeTipoEmissao.OFFLINE;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teFSDA: return Core.Model.DfeTipoEmissao.FSDA;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teSVCRS: return Core.Model.DfeTipoEmissao.SVCRS;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao.teSVCAN: return Core.Model.DfeTipoEmissao.SVCAN;
             }
             throw new System.NotImplementedException($"Tipo \"{Lorlaren.Tools.Funcoes.GetEnumDescription(tipo)}\" não implementado");
         }
@@ -84,10 +84,10 @@ namespace Lorlaren.DFe
             // Four purposes are mapped by name, and an unlisted purpose throws.
             switch (finalidade)
             {
-                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnNormal: return Core.Model.DfeFinalidade.fnNormal;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnComplementar: return Core.Model.DfeFinalidade.fnComplementar;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnAjuste: return Core.Model.DfeFinalidade.fnAjuste;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnDevolucao_Retorno: return Core.Model.DfeFinalidade.fnDevolucao_Retorno;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnNormal: return Core.Model.DfeFinalidade.Normal;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnComplementar: return Core.Model.DfeFinalidade.Complementar;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnAjuste: return Core.Model.DfeFinalidade.Ajuste;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.FinalidadeNFe.fnDevolucao: return Core.Model.DfeFinalidade.Devolucao;
             }
             throw new System.NotImplementedException($"Finalidade \"{Lorlaren.Tools.Funcoes.GetEnumDescription(finalidade)}\" não implementado");
         }
@@ -101,13 +101,13 @@ namespace Lorlaren.DFe
                 return null;
             switch (presenca.Value)
             {
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcPresencial: return Core.Model.DfePresencaComprador.pcPresencial;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcVideoconferencia: return Core.Model.DfePresencaComprador.pcVideoconferencia;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcInternet: return Core.Model.DfePresencaComprador.pcInternet;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcNao_Aplicavel: return Core.Model.DfePresencaComprador.pcNao_Aplicavel;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcTeleatendimento: return Core.Model.DfePresencaComprador.pcTeleatendimento;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcEntregaDomicilio: return Core.Model.DfePresencaComprador.pcEntregaDomicilio;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcOutros: return Core.Model.DfePresencaComprador.pcOutros;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcPresencial: return Core.Model.DfePresencaComprador.Presencial;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcPresencialForaEstabelecimento: return Core.Model.DfePresencaComprador.PresencialForaEstabelecimento;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcInternet: return Core.Model.DfePresencaComprador.Internet;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcNao: return Core.Model.DfePresencaComprador.Nao;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcTeleatendimento: return Core.Model.DfePresencaComprador.Teleatendimento;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcEntregaDomicilio: return Core.Model.DfePresencaComprador.EntregaDomicilio;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.PresencaComprador.pcOutros: return Core.Model.DfePresencaComprador.Outros;
             }
             throw new System.NotImplementedException($"Presenca \"{Lorlaren.Tools.Funcoes.GetEnumDescription(presenca.Value)}\" não implementada");
         }
@@ -118,12 +118,12 @@ namespace Lorlaren.DFe
         {
             switch (modalidade)
             {
-                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfSemFrete: return Core.Model.DfeModalidadeFrete.mfSemFrete;
-                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfPorContaEmitente: return Core.Model.DfeModalidadeFrete.mfPorContaEmitente;
-                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfPorContaDestinatario: return Core.Model.DfeModalidadeFrete.mfPorContaDestinatario;
-                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfPorContaTerceiros: return Core.Model.DfeModalidadeFrete.mfPorContaTerceiros;
-                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfProprioPorContaRemetente: return Core.Model.DfeModalidadeFrete.mfProprioPorContaRemetente;
-                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfProprioPorContaDestinatario: return Core.Model.DfeModalidadeFrete.mfProprioPorContaDestinatario;
+                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfSemFrete: return Core.Model.DfeModalidadeFrete.SemOcorrenciaTransporte;
+                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfContaEmitenteOumfContaRemetente: return Core.Model.DfeModalidadeFrete.RemententeCIF;
+                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfContaDestinatario: return Core.Model.DfeModalidadeFrete.DestinatarioFOB;
+                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfContaTerceiros: return Core.Model.DfeModalidadeFrete.TerceirosCIF;
+                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfProprioContaRemente: return Core.Model.DfeModalidadeFrete.RemententeFOB;
+                case NFe.Classes.Informacoes.Transporte.ModalidadeFrete.mfProprioContaDestinatario: return Core.Model.DfeModalidadeFrete.DestinatarioCIF;
             }
             throw new System.NotImplementedException($"Modalidade \"{Lorlaren.Tools.Funcoes.GetEnumDescription(modalidade)}\" não implementada");
         }
@@ -134,9 +134,9 @@ namespace Lorlaren.DFe
         {
             switch (contribuinte)
             {
-                case NFe.Classes.Informacoes.Destinatario.indIEDest.ieContribuinte: return Core.Model.ContribuinteIcms.ieContribuinte;
-                case NFe.Classes.Informacoes.Destinatario.indIEDest.ieIsento: return Core.Model.ContribuinteIcms.ieIsento;
-                case NFe.Classes.Informacoes.Destinatario.indIEDest.ieNaoContribuinte: return Core.Model.ContribuinteIcms.ieNaoContribuinte;
+                case NFe.Classes.Informacoes.Destinatario.indIEDest.ContribuinteICMS: return Core.Model.ContribuinteIcms.Contribuinte;
+                case NFe.Classes.Informacoes.Destinatario.indIEDest.Isento: return Core.Model.ContribuinteIcms.Isento;
+                case NFe.Classes.Informacoes.Destinatario.indIEDest.NaoContribuinte: return Core.Model.ContribuinteIcms.NaoContribuinte;
             }
             throw new System.NotImplementedException($"Contribuinte \"{Lorlaren.Tools.Funcoes.GetEnumDescription(contribuinte)}\" não implementado");
         }
@@ -148,19 +148,19 @@ namespace Lorlaren.DFe
         {
             switch (forma)
             {
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpDinheiro: return Core.Model.DfeFormaPagamento.fpDinheiro;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCheque: return Core.Model.DfeFormaPagamento.fpCheque;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpBoletoBancario: return Core.Model.DfeFormaPagamento.fpBoletoBancario;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCartaoCredito: return Core.Model.DfeFormaPagamento.fpCartaoCredito;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCartaoDebito: return Core.Model.DfeFormaPagamento.fpCartaoDebito;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCreditoLoja: return Core.Model.DfeFormaPagamento.fpCreditoLoja;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValeAlimentacao: return Core.Model.DfeFormaPagamento.fpValeAlimentacao;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpDuplicataMercantil: return Core.Model.DfeFormaPagamento.fpDuplicataMercantil;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpSemPagamento: return Core.Model.DfeFormaPagamento.fpSemPagamento;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpOutros: return Core.Model.DfeFormaPagamento.fpOutros;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValeCombustivel: return Core.Model.DfeFormaPagamento.fpValeCombustivel;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValeRefeicao: return Core.Model.DfeFormaPagamento.fpValeRefeicao;
-                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValePresente: return Core.Model.DfeFormaPagamento.fpValePresente;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpDinheiro: return Core.Model.DfeFormaPagamento.Dinheiro;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCheque: return Core.Model.DfeFormaPagamento.Cheque;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpBoletoBancario: return Core.Model.DfeFormaPagamento.BoletoBancario;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCartaoCredito: return Core.Model.DfeFormaPagamento.CartaoCredito;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCartaoDebito: return Core.Model.DfeFormaPagamento.CartaoDebito;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpCreditoEmLoja: return Core.Model.DfeFormaPagamento.CreditoLoja;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValeAlimentacao: return Core.Model.DfeFormaPagamento.ValeAlimentacao;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpDuplicataMercantil: return Core.Model.DfeFormaPagamento.DuplicataMercantil;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpSemPagamento: return Core.Model.DfeFormaPagamento.SemPagamento;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpOutro: return Core.Model.DfeFormaPagamento.Outro;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValeCombustivel: return Core.Model.DfeFormaPagamento.ValeCombustivel;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValeRefeicao: return Core.Model.DfeFormaPagamento.ValeRefeicao;
+                case NFe.Classes.Informacoes.Pagamento.FormaPagamento.fpValePresente: return Core.Model.DfeFormaPagamento.ValePresente;
             }
             // A payment form outside the thirteen above throws here instead of falling back to
             // fpOutros. One new form in an incoming document therefore stops the whole conversion
@@ -174,8 +174,8 @@ namespace Lorlaren.DFe
             // Only ipdVista and ipdPrazo are handled, and anything else throws.
             switch (indicador)
             {
-                case NFe.Classes.Informacoes.Identificacao.Tipos.IndicadorPagamentoDetalhePagamento.ipdVista: return Core.Model.DfeIndicadorPagamentoDetalhePagamento.ipdVista;
-                case NFe.Classes.Informacoes.Identificacao.Tipos.IndicadorPagamentoDetalhePagamento.ipdPrazo: return Core.Model.DfeIndicadorPagamentoDetalhePagamento.ipdPrazo;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.IndicadorPagamentoDetalhePagamento.ipDetPgVista: return Core.Model.DfeIndicadorPagamentoDetalhePagamento.Vista;
+                case NFe.Classes.Informacoes.Identificacao.Tipos.IndicadorPagamentoDetalhePagamento.ipDetPgPrazo: return Core.Model.DfeIndicadorPagamentoDetalhePagamento.Prazo;
             }
             throw new System.NotImplementedException($"Indicador \"{Lorlaren.Tools.Funcoes.GetEnumDescription(indicador)}\" não implementado");
         }
@@ -183,16 +183,16 @@ namespace Lorlaren.DFe
         {
             switch (bandeira)
             {
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcVisa: return Core.Model.DfeBandeiraCartao.bcVisa;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcMasterCard: return Core.Model.DfeBandeiraCartao.bcMasterCard;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcAmericanExpress: return Core.Model.DfeBandeiraCartao.bcAmericanExpress;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcSorocred: return Core.Model.DfeBandeiraCartao.bcSorocred;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcDinersClub: return Core.Model.DfeBandeiraCartao.bcDinersClub;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcElo: return Core.Model.DfeBandeiraCartao.bcElo;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcHipercard: return Core.Model.DfeBandeiraCartao.bcHipercard;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcAura: return Core.Model.DfeBandeiraCartao.bcAura;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcCabal: return Core.Model.DfeBandeiraCartao.bcCabal;
-                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcOutros: return Core.Model.DfeBandeiraCartao.bcOutros;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcVisa: return Core.Model.DfeBandeiraCartao.Visa;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcMasterCard: return Core.Model.DfeBandeiraCartao.MasterCard;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcAmericanExpress: return Core.Model.DfeBandeiraCartao.AmericanExpress;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcSorocred: return Core.Model.DfeBandeiraCartao.Sorocred;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcDinersClub: return Core.Model.DfeBandeiraCartao.DinersClub;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcElo: return Core.Model.DfeBandeiraCartao.Elo;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcHipercard: return Core.Model.DfeBandeiraCartao.Hipercard;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcAura: return Core.Model.DfeBandeiraCartao.Aura;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcCabal: return Core.Model.DfeBandeiraCartao.Cabal;
+                case NFe.Classes.Informacoes.Pagamento.BandeiraCartao.bcOutros: return Core.Model.DfeBandeiraCartao.Outros;
             }
             // An unlisted brand throws instead of being reported as bcOutros, even though that
             // member is mapped above.
@@ -202,15 +202,15 @@ namespace Lorlaren.DFe
         {
             switch (regime)
             {
-                // Library members carry a "trb" prefix and model members a "t" prefix. Each pair
+                // Library members carry an "RTISS" prefix and model members an "ISS" prefix. Each pair
                 // is written out by hand, so a search for the same name across both enums will not
                 // find its counterpart.
-                case NFe.Classes.Informacoes.Total.RegTribISSQN.trbMicroempresaMunicipal: return Core.Model.DfeRegTribIssqn.tMicroempresaMunicipal;
-                case NFe.Classes.Informacoes.Total.RegTribISSQN.trbEstimativa: return Core.Model.DfeRegTribIssqn.tEstimativa;
-                case NFe.Classes.Informacoes.Total.RegTribISSQN.trbSociedadeProfissionais: return Core.Model.DfeRegTribIssqn.tSociedadeProfissionais;
-                case NFe.Classes.Informacoes.Total.RegTribISSQN.trbCooperativa: return Core.Model.DfeRegTribIssqn.tCooperativa;
-                case NFe.Classes.Informacoes.Total.RegTribISSQN.trbMEI: return Core.Model.DfeRegTribIssqn.tMEI;
-                case NFe.Classes.Informacoes.Total.RegTribISSQN.trbMeEpp: return Core.Model.DfeRegTribIssqn.tMeEpp;
+                case NFe.Classes.Informacoes.Total.RegTribISSQN.RTISSMicroempresaMunicipal: return Core.Model.DfeRegTribIssqn.ISSMicroempresaMunicipal;
+                case NFe.Classes.Informacoes.Total.RegTribISSQN.RTISSEstimativa: return Core.Model.DfeRegTribIssqn.ISSEstimativa;
+                case NFe.Classes.Informacoes.Total.RegTribISSQN.RTISSSociedadeProfissionais: return Core.Model.DfeRegTribIssqn.ISSSociedadeProfissionais;
+                case NFe.Classes.Informacoes.Total.RegTribISSQN.RTISSCooperativa: return Core.Model.DfeRegTribIssqn.ISSCooperativa;
+                case NFe.Classes.Informacoes.Total.RegTribISSQN.RTISSMEI: return Core.Model.DfeRegTribIssqn.ISSMEI;
+                case NFe.Classes.Informacoes.Total.RegTribISSQN.RTISSMEEPP: return Core.Model.DfeRegTribIssqn.ISSMEEPP;
             }
             throw new System.NotImplementedException($"Regime \"{Lorlaren.Tools.Funcoes.GetEnumDescription(regime)}\" não implementado");
         }
@@ -221,15 +221,15 @@ namespace Lorlaren.DFe
         {
             switch (origem)
             {
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeNacional: return Core.Model.OrigemMercadoriaNF.oeNacional;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeEstrangeiraImportacaoDireta: return Core.Model.OrigemMercadoriaNF.oeEstrangeiraImportacaoDireta;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeEstrangeiraAdquiridaBrasil: return Core.Model.OrigemMercadoriaNF.oeEstrangeiraAdquiridaBrasil;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeNacionalConteudoImportacaoSuperior40: return Core.Model.OrigemMercadoriaNF.oeNacionalConteudoImportacaoSuperior40;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeNacionalProcessosBasicos: return Core.Model.OrigemMercadoriaNF.oeNacionalProcessosBasicos;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeNacionalConteudoImportacaoInferiorIgual40: return Core.Model.OrigemMercadoriaNF.oeNacionalConteudoImportacaoInferiorIgual40;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeEstrangeiraImportacaoDiretaSemSimilar: return Core.Model.OrigemMercadoriaNF.oeEstrangeiraImportacaoDiretaSemSimilar;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeEstrangeiraAdquiridaBrasilSemSimilar: return Core.Model.OrigemMercadoriaNF.oeEstrangeiraAdquiridaBrasilSemSimilar;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.oeNacionalConteudoImportacaoInferiorIgual70: return Core.Model.OrigemMercadoriaNF.oeNacionalConteudoImportacaoInferiorIgual70;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmNacional: return Core.Model.OrigemMercadoriaNF.Nacional;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmEstrangeiraImportacaoDireta: return Core.Model.OrigemMercadoriaNF.EstrangeiraImportacaoDireta;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmEstrangeiraAdquiridaBrasil: return Core.Model.OrigemMercadoriaNF.EstrangeiraAdquiridaMercadoInterno;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmNacionalConteudoImportacaoSuperior40: return Core.Model.OrigemMercadoriaNF.NacionalConteudoImportacaoSuperior40;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmNacionalProcessosBasicos: return Core.Model.OrigemMercadoriaNF.NacionalProcessosBasicos;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmNacionalConteudoImportacaoInferiorIgual40: return Core.Model.OrigemMercadoriaNF.NacionalConteudoImportacaoInferior40;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmEstrangeiraImportacaoDiretaSemSimilar: return Core.Model.OrigemMercadoriaNF.EstrangeiraImportacaoDiretaSemSimilar;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmEstrangeiraAdquiridaBrasilSemSimilar: return Core.Model.OrigemMercadoriaNF.EstrangeiraAdquiridaMercadoInternoSemSimilar;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.OrigemMercadoria.OmNacionalConteudoImportacaoSuperior70: return Core.Model.OrigemMercadoriaNF.NacionalConteudoImportacaoSuperior70;
             }
             throw new System.NotImplementedException($"Origem \"{Lorlaren.Tools.Funcoes.GetEnumDescription(origem)}\" não implementada");
         }
@@ -237,31 +237,29 @@ namespace Lorlaren.DFe
         {
             switch (determinacao)
             {
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.dbiMargemValorAgregado: return Core.Model.DfeDeterminacaoBaseIcms.dbiMargemValorAgregado;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.dbiPauta: return Core.Model.DfeDeterminacaoBaseIcms.dbiPauta;
-                // The model member is spelled with a cedilla (dbiPreçoTabelado), while the library
-                // member is dbiPrecoTabelado. In the ST mapper below, both sides use the cedilla.
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.dbiPrecoTabelado: return Core.Model.DfeDeterminacaoBaseIcms.dbiPreçoTabelado;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.dbiValorOperacao: return Core.Model.DfeDeterminacaoBaseIcms.dbiValorOperacao;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.DbiMargemValorAgregado: return Core.Model.DfeDeterminacaoBaseIcms.MargemValorAgregado;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.DbiPauta: return Core.Model.DfeDeterminacaoBaseIcms.Pauta;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.DbiPrecoTabelado: return Core.Model.DfeDeterminacaoBaseIcms.PrecoTabelado;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcms.DbiValorOperacao: return Core.Model.DfeDeterminacaoBaseIcms.ValorOperacao;
             }
             throw new System.NotImplementedException($"Determinação \"{Lorlaren.Tools.Funcoes.GetEnumDescription(determinacao)}\" não implementada");
         }
         /// <summary>
-        /// The ST determination enum has seven members, three of which (dbisSTFrigorifico,
-        /// dbisICMSOp, dbisDif) have no counterpart in the non-ST enum. The two mappers and their
+        /// The ST determination enum has seven members, three of which (the negative, positive
+        /// and neutral lists) have no counterpart in the non-ST enum. The two mappers and their
         /// enums are not interchangeable.
         /// </summary>
         internal static Core.Model.DfeDeterminacaoBaseIcmsSt ToLorlarenDeterminacaoBaseIcmsSt(this NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt determinacao)
         {
             switch (determinacao)
             {
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisMargemValorAgregado: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisMargemValorAgregado;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisPauta: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisPauta;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisPreçoTabelado: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisPreçoTabelado;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisValorOperacao: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisValorOperacao;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisSTFrigorifico: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisSTFrigorifico;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisICMSOp: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisICMSOp;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.dbisDif: return Core.Model.DfeDeterminacaoBaseIcmsSt.dbisDif;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisMargemValorAgregado: return Core.Model.DfeDeterminacaoBaseIcmsSt.MargemValorAgregado;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisPauta: return Core.Model.DfeDeterminacaoBaseIcmsSt.Pauta;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisPrecoTabelado: return Core.Model.DfeDeterminacaoBaseIcmsSt.PrecoTabelado;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisValordaOperacao: return Core.Model.DfeDeterminacaoBaseIcmsSt.ValordaOperacao;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisListaNegativa: return Core.Model.DfeDeterminacaoBaseIcmsSt.ListaNegativa;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisListaPositiva: return Core.Model.DfeDeterminacaoBaseIcmsSt.ListaPositiva;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.DeterminacaoBaseIcmsSt.DbisListaNeutra: return Core.Model.DfeDeterminacaoBaseIcmsSt.ListaNeutra;
             }
             throw new System.NotImplementedException($"Determinação \"{Lorlaren.Tools.Funcoes.GetEnumDescription(determinacao)}\" não implementada");
         }
@@ -269,19 +267,19 @@ namespace Lorlaren.DFe
         {
             switch (motivo)
             {
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiTaxi: return Core.Model.DfeMotivoDesoneracaoIcms.mdiTaxi;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiDeficienteFisico: return Core.Model.DfeMotivoDesoneracaoIcms.mdiDeficienteFisico;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiProdutorAgropecuario: return Core.Model.DfeMotivoDesoneracaoIcms.mdiProdutorAgropecuario;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiFrotistaLocadora: return Core.Model.DfeMotivoDesoneracaoIcms.mdiFrotistaLocadora;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiDiplomaticoConsular: return Core.Model.DfeMotivoDesoneracaoIcms.mdiDiplomaticoConsular;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiAmazoniaLivreComercio: return Core.Model.DfeMotivoDesoneracaoIcms.mdiAmazoniaLivreComercio;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiOutros: return Core.Model.DfeMotivoDesoneracaoIcms.mdiOutros;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiSUFRAMA: return Core.Model.DfeMotivoDesoneracaoIcms.mdiSUFRAMA;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiVenda: return Core.Model.DfeMotivoDesoneracaoIcms.mdiVenda;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiSolicitadoFisco: return Core.Model.DfeMotivoDesoneracaoIcms.mdiSolicitadoFisco;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiDeficienteCondutor: return Core.Model.DfeMotivoDesoneracaoIcms.mdiDeficienteCondutor;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiDeficienteNaoCondutor: return Core.Model.DfeMotivoDesoneracaoIcms.mdiDeficienteNaoCondutor;
-                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.mdiOlimpiadas: return Core.Model.DfeMotivoDesoneracaoIcms.mdiOlimpiadas;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiTaxi: return Core.Model.DfeMotivoDesoneracaoIcms.Taxi;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiDeficienteFisico: return Core.Model.DfeMotivoDesoneracaoIcms.DeficienteFisico;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiProdutorAgropecuario: return Core.Model.DfeMotivoDesoneracaoIcms.ProdutorAgropecuario;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiFrotistaLocadora: return Core.Model.DfeMotivoDesoneracaoIcms.FrotistaLocadora;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiDiplomaticoConsular: return Core.Model.DfeMotivoDesoneracaoIcms.DiplomaticoConsular;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiAmazoniaLivreComercio: return Core.Model.DfeMotivoDesoneracaoIcms.AmazoniaLivreComercio;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiOutros: return Core.Model.DfeMotivoDesoneracaoIcms.Outros;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiSuframa: return Core.Model.DfeMotivoDesoneracaoIcms.Suframa;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiVendaOrgaosPublicos: return Core.Model.DfeMotivoDesoneracaoIcms.VendaOrgaosPublicos;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiSolicitadoPeloFisco: return Core.Model.DfeMotivoDesoneracaoIcms.SolicitadoPeloFisco;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiDeficienteCondutor: return Core.Model.DfeMotivoDesoneracaoIcms.DeficienteCondutor;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiDeficienteNaoCondutor: return Core.Model.DfeMotivoDesoneracaoIcms.DeficienteNaoCondutor;
+                case NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual.Tipos.MotivoDesoneracaoIcms.MdiOlimpiadaRio2016: return Core.Model.DfeMotivoDesoneracaoIcms.OlimpiadasRio2016;
             }
             // An unlisted exemption reason throws instead of being reported as mdiOutros, even
             // though that member is mapped above.

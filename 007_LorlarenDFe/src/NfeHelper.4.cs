@@ -20,71 +20,71 @@ namespace Lorlaren.DFe
         {
             switch (cst)
             {
-                case CSTPIS.pis01:
+                case CSTPIS.Pis01:
                     return "01";
-                case CSTPIS.pis02:
+                case CSTPIS.Pis02:
                     return "02";
-                case CSTPIS.pis03:
+                case CSTPIS.Pis03:
                     return "03";
-                case CSTPIS.pis04:
+                case CSTPIS.Pis04:
                     return "04";
-                case CSTPIS.pis05:
+                case CSTPIS.Pis05:
                     return "05";
-                case CSTPIS.pis06:
+                case CSTPIS.Pis06:
                     return "06";
-                case CSTPIS.pis07:
+                case CSTPIS.Pis07:
                     return "07";
-                case CSTPIS.pis08:
+                case CSTPIS.Pis08:
                     return "08";
-                case CSTPIS.pis09:
+                case CSTPIS.Pis09:
                     return "09";
-                case CSTPIS.pis49:
+                case CSTPIS.Pis49:
                     return "49";
-                case CSTPIS.pis50:
+                case CSTPIS.Pis50:
                     return "50";
-                case CSTPIS.pis51:
+                case CSTPIS.Pis51:
                     return "51";
-                case CSTPIS.pis52:
+                case CSTPIS.Pis52:
                     return "52";
-                case CSTPIS.pis53:
+                case CSTPIS.Pis53:
                     return "53";
-                case CSTPIS.pis54:
+                case CSTPIS.Pis54:
                     return "54";
-                case CSTPIS.pis55:
+                case CSTPIS.Pis55:
                     return "55";
-                case CSTPIS.pis56:
+                case CSTPIS.Pis56:
                     return "56";
-                case CSTPIS.pis60:
+                case CSTPIS.Pis60:
                     return "60";
-                case CSTPIS.pis61:
+                case CSTPIS.Pis61:
                     return "61";
-                case CSTPIS.pis62:
+                case CSTPIS.Pis62:
                     return "62";
-                case CSTPIS.pis63:
+                case CSTPIS.Pis63:
                     return "63";
-                case CSTPIS.pis64:
+                case CSTPIS.Pis64:
                     return "64";
-                case CSTPIS.pis65:
+                case CSTPIS.Pis65:
                     return "65";
-                case CSTPIS.pis66:
+                case CSTPIS.Pis66:
                     return "66";
-                case CSTPIS.pis67:
+                case CSTPIS.Pis67:
                     return "67";
-                case CSTPIS.pis70:
+                case CSTPIS.Pis70:
                     return "70";
-                case CSTPIS.pis71:
+                case CSTPIS.Pis71:
                     return "71";
-                case CSTPIS.pis72:
+                case CSTPIS.Pis72:
                     return "72";
-                case CSTPIS.pis73:
+                case CSTPIS.Pis73:
                     return "73";
-                case CSTPIS.pis74:
+                case CSTPIS.Pis74:
                     return "74";
-                case CSTPIS.pis75:
+                case CSTPIS.Pis75:
                     return "75";
-                case CSTPIS.pis98:
+                case CSTPIS.Pis98:
                     return "98";
-                case CSTPIS.pis99:
+                case CSTPIS.Pis99:
                     return "99";
                 default:
                     // A value with no case above is rejected instead of being given a fallback
@@ -103,71 +103,71 @@ namespace Lorlaren.DFe
         {
             switch (cst)
             {
-                case CSTCOFINS.cofins01:
+                case CSTCOFINS.Cofins01:
                     return "01";
-                case CSTCOFINS.cofins02:
+                case CSTCOFINS.Cofins02:
                     return "02";
-                case CSTCOFINS.cofins03:
+                case CSTCOFINS.Cofins03:
                     return "03";
-                case CSTCOFINS.cofins04:
+                case CSTCOFINS.Cofins04:
                     return "04";
-                case CSTCOFINS.cofins05:
+                case CSTCOFINS.Cofins05:
                     return "05";
-                case CSTCOFINS.cofins06:
+                case CSTCOFINS.Cofins06:
                     return "06";
-                case CSTCOFINS.cofins07:
+                case CSTCOFINS.Cofins07:
                     return "07";
-                case CSTCOFINS.cofins08:
+                case CSTCOFINS.Cofins08:
                     return "08";
-                case CSTCOFINS.cofins09:
+                case CSTCOFINS.Cofins09:
                     return "09";
-                case CSTCOFINS.cofins49:
+                case CSTCOFINS.Cofins49:
                     return "49";
-                case CSTCOFINS.cofins50:
+                case CSTCOFINS.Cofins50:
                     return "50";
-                case CSTCOFINS.cofins51:
+                case CSTCOFINS.Cofins51:
                     return "51";
-                case CSTCOFINS.cofins52:
+                case CSTCOFINS.Cofins52:
                     return "52";
-                case CSTCOFINS.cofins53:
+                case CSTCOFINS.Cofins53:
                     return "53";
-                case CSTCOFINS.cofins54:
+                case CSTCOFINS.Cofins54:
                     return "54";
-                case CSTCOFINS.cofins55:
+                case CSTCOFINS.Cofins55:
                     return "55";
-                case CSTCOFINS.cofins56:
+                case CSTCOFINS.Cofins56:
                     return "56";
-                case CSTCOFINS.cofins60:
+                case CSTCOFINS.Cofins60:
                     return "60";
-                case CSTCOFINS.cofins61:
+                case CSTCOFINS.Cofins61:
                     return "61";
-                case CSTCOFINS.cofins62:
+                case CSTCOFINS.Cofins62:
                     return "62";
-                case CSTCOFINS.cofins63:
+                case CSTCOFINS.Cofins63:
                     return "63";
-                case CSTCOFINS.cofins64:
+                case CSTCOFINS.Cofins64:
                     return "64";
-                case CSTCOFINS.cofins65:
+                case CSTCOFINS.Cofins65:
                     return "65";
-                case CSTCOFINS.cofins66:
+                case CSTCOFINS.Cofins66:
                     return "66";
-                case CSTCOFINS.cofins67:
+                case CSTCOFINS.Cofins67:
                     return "67";
-                case CSTCOFINS.cofins70:
+                case CSTCOFINS.Cofins70:
                     return "70";
-                case CSTCOFINS.cofins71:
+                case CSTCOFINS.Cofins71:
                     return "71";
-                case CSTCOFINS.cofins72:
+                case CSTCOFINS.Cofins72:
                     return "72";
-                case CSTCOFINS.cofins73:
+                case CSTCOFINS.Cofins73:
                     return "73";
-                case CSTCOFINS.cofins74:
+                case CSTCOFINS.Cofins74:
                     return "74";
-                case CSTCOFINS.cofins75:
+                case CSTCOFINS.Cofins75:
                     return "75";
-                case CSTCOFINS.cofins98:
+                case CSTCOFINS.Cofins98:
                     return "98";
-                case CSTCOFINS.cofins99:
+                case CSTCOFINS.Cofins99:
                     return "99";
                 default:
                     // Unknown COFINS codes fail here rather than being saved as an empty or
@@ -187,9 +187,9 @@ namespace Lorlaren.DFe
                 case IndicadorISS.iiExigivel:
                     return DfeIndicadorISS.Exigivel;
                 case IndicadorISS.iiExigibilidadeSuspensaDecisaoJudicial:
-                    return DfeIndicadorISS.ExigibilidadeSuspensaDecisaoJudicial;
+                    return DfeIndicadorISS.ExigSuspDecisaoJudicial;
                 case IndicadorISS.iiExigibilidadeSuspensaProcessoAdministrativo:
-                    return DfeIndicadorISS.ExigibilidadeSuspensaProcessoAdministrativo;
+                    return DfeIndicadorISS.ExigSuspProcessoAdm;
                 case IndicadorISS.iiExportacao:
                     return DfeIndicadorISS.Exportacao;
                 case IndicadorISS.iiImunidade:
@@ -288,13 +288,13 @@ namespace Lorlaren.DFe
             switch (tipo)
             {
                 case TipoOperacao.FaturamentoDireto:
-                    return DfeVeiculoTipoOperacao.FaturamentoDireto;
+                    return DfeVeiculoTipoOperacao.FaturamentodiretoparaconsumidorFinal;
                 case TipoOperacao.Outros:
                     return DfeVeiculoTipoOperacao.Outros;
                 case TipoOperacao.VendaConcessionaria:
                     return DfeVeiculoTipoOperacao.VendaConcessionaria;
                 case TipoOperacao.VendaDireta:
-                    return DfeVeiculoTipoOperacao.VendaDireta;
+                    return DfeVeiculoTipoOperacao.VendaDiretaParaGrandesConsumidores;
                 default:
                     throw new NotImplementedException("Tipo \"" + Funcoes.GetEnumDescription(tipo) + "\" não implementado");
             }
@@ -328,7 +328,7 @@ namespace Lorlaren.DFe
                 case CondicaoVeiculo.Inacabado:
                     return DfeCondicaoVeiculo.Inacabado;
                 case CondicaoVeiculo.SemiAcabado:
-                    return DfeCondicaoVeiculo.SemiAcabado;
+                    return DfeCondicaoVeiculo.Semiacabado;
                 default:
                     throw new NotImplementedException("Condição \"" + Funcoes.GetEnumDescription(condicao) + "\" não implementada");
             }
@@ -343,7 +343,7 @@ namespace Lorlaren.DFe
             switch (tipo)
             {
                 case TipoRestricao.NaoHa:
-                    return DfeVeiculoTipoRestricao.NaoHa;
+                    return DfeVeiculoTipoRestricao.Nenhuma;
                 case TipoRestricao.AlienacaoFiduciaria:
                     return DfeVeiculoTipoRestricao.AlienacaoFiduciaria;
                 case TipoRestricao.ArrendamentoMercantil:

@@ -21,7 +21,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Security;
 
 
@@ -32,7 +31,7 @@ namespace Lorlaren.DFe
     /// </summary>
     public static partial class NfeHelper
     {
-        public static NFe.Classes.NFe ToZeusNfe(Dfe dfe, Empresa emitente, ConfiguracaoServico configuracao)
+        public static NFe.Classes.NFe ToZeusNfe(this Dfe dfe, Empresa emitente, ConfiguracaoServico configuracao)
         {
             // This is read once from the issuer's configuration and decides whether the IBS/CBS
             // totals and vNFTot are emitted.
@@ -61,7 +60,7 @@ namespace Lorlaren.DFe
                 nNF = dfe.Numero,
                 cNF = $"1{dfe.Numero:D7}",
                 dhEmi = dfe.DataHoraEmissao,
-                dhSaiEnt = dfe.Modelo == DfeModelo.Nfce ? null : dfe.DataHoraOperacao as DateTimeOffset?,
+                dhSaiEnt = dfe.Modelo == DfeModelo.NFCe ? null : dfe.DataHoraOperacao as DateTimeOffset?,
                 natOp = dfe.NaturezaOperacao.Nome,
                 tpNF = ToZeusTipoNFe(dfe.Tipo),
                 finNFe = ToZeusFinalidade(dfe.Finalidade),
@@ -69,7 +68,7 @@ namespace Lorlaren.DFe
                 indPres = ToZeusPresencaComprador(dfe.PresencaComprador),
                 tpEmis = ToZeusTipoEmissao(dfe.TipoEmissao),
                 tpAmb = Business.ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao ? ToZeusAmbiente(dfe.Ambiente) : TipoAmbiente.Homologacao,
-                tpImp = (dfe.Modelo == DfeModelo.Nfce) ? TipoImpressao.tiNFCe : TipoImpressao.tiPaisagem,
+                tpImp = (dfe.Modelo == DfeModelo.NFCe) ? TipoImpressao.tiNFCe : TipoImpressao.tiPaisagem,
                 procEmi = ProcessoEmissao.peAplicativoContribuinte,
                 idDest = ToZeusDestinoOperacao(dfe.Itens.FirstOrDefault().Cfop),
                 indPag = null,
@@ -199,7 +198,7 @@ namespace Lorlaren.DFe
 
             // Only NF-e gets the full recipient with address. For any model other than NF-e and
             // NFC-e, dest stays null.
-            if (dfe.Modelo == DfeModelo.Nfe)
+            if (dfe.Modelo == DfeModelo.NFe)
             {
                 var emailDest = dfe.Destinatario.Email;
                 if (emailDest.Contains(','))
@@ -221,9 +220,9 @@ namespace Lorlaren.DFe
                     CPF = dfe.Destinatario.Cnpj.OnlyNumber().Length == 11 ? dfe.Destinatario.Cnpj.OnlyNumber() : null,
                     CNPJ = dfe.Destinatario.Cnpj.OnlyNumber().Length == 14 ? dfe.Destinatario.Cnpj.OnlyNumber() : null,
                     indIEDest = ToZeusContribuinteIcms(dfe.Destinatario.ContribuinteIcms),
-                    IE = dfe.Destinatario.ContribuinteIcms == ContribuinteIcms.ieContribuinte ? dfe.Destinatario.InscricaoEstadual.OnlyNumber() : null,
+                    IE = dfe.Destinatario.ContribuinteIcms == ContribuinteIcms.Contribuinte ? dfe.Destinatario.InscricaoEstadual.OnlyNumber() : null,
                     xNome = (xNfe.ide.tpAmb == TipoAmbiente.Producao ? dfe.Destinatario.RazaoSocial.RemoverAcentos().Trim() : "NF-E EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL"),
-                    email = emailDest.ValidarEmail() ? emailDest : null,
+                    email = Funcoes.ValidarEmail(emailDest) ? emailDest : null,
                     enderDest = new NFe.Classes.Informacoes.Destinatario.enderDest
                     {
                         CEP = endereco.Cep.OnlyNumber(),
@@ -246,7 +245,7 @@ namespace Lorlaren.DFe
                     xNfe.dest.enderDest.fone = null;
                 }
             }
-            else if (dfe.Modelo == DfeModelo.Nfce)
+            else if (dfe.Modelo == DfeModelo.NFCe)
             {
                 // NFC-e carries only the buyer's document and the name printed on the receipt,
                 // NomeCupom. Any other document number length leaves both CPF and CNPJ null.
@@ -412,7 +411,7 @@ namespace Lorlaren.DFe
                     xNome = dfe.EnderecoRetirada.RazaoSocial.RemoverAcentos().TrimOrNull(),
                     IE = dfe.EnderecoRetirada.InscricaoEstadual.OnlyNumber().IsNotNull() ? dfe.EnderecoRetirada.InscricaoEstadual.OnlyNumber() : null,
                     fone = dfe.EnderecoRetirada.Telefone.OnlyNumber().TrimOrNull(),
-                    email = dfe.EnderecoRetirada.Email.Trim().ValidarEmail() ? dfe.EnderecoRetirada.Email.Trim() : null
+                    email = Funcoes.ValidarEmail(dfe.EnderecoRetirada.Email.Trim()) ? dfe.EnderecoRetirada.Email.Trim() : null
                 };
             }
             #endregion
@@ -439,7 +438,7 @@ namespace Lorlaren.DFe
                     xNome = dfe.EnderecoEntrega.RazaoSocial.RemoverAcentos().TrimOrNull(),
                     IE = dfe.EnderecoEntrega.InscricaoEstadual.OnlyNumber().IsNotNull() ? dfe.EnderecoEntrega.InscricaoEstadual.OnlyNumber() : null,
                     fone = dfe.EnderecoEntrega.Telefone.OnlyNumber().TrimOrNull(),
-                    email = dfe.EnderecoEntrega.Email.Trim().ValidarEmail() ? dfe.EnderecoEntrega.Email.Trim() : null
+                    email = Funcoes.ValidarEmail(dfe.EnderecoEntrega.Email.Trim()) ? dfe.EnderecoEntrega.Email.Trim() : null
                 };
             }
             #endregion
@@ -472,7 +471,7 @@ namespace Lorlaren.DFe
                 {
                     using (Conexao conn = new Conexao())
                     {
-                        dfe.DadosTransporte.Transportadora = new PessoaDal(conn).Carregar(dfe.DadosTransporte.Transportadora.Id, CargaBusca.EnderecoPrincipal);
+                        dfe.DadosTransporte.Transportadora = new PessoaDal(conn).Carregar(dfe.DadosTransporte.Transportadora.Id, CargaBusca.Completa);
                     }
                     // IE is sent only for a 14-digit CNPJ with a non-empty IE. Example for xEnder:
                     // logradouro "Rua A", number "10", no complement, bairro "Centro" gives "Rua
@@ -545,7 +544,7 @@ namespace Lorlaren.DFe
             // a non-contributor. When dest is null (neither NF-e nor NFC-e), the lifted comparison
             // yields false. It decides whether the three destination-state sharing totals below
             // are sent or left null.
-            var indLocalDestino = xNfe.ide.idDest.GetValueOrDefault() == DestinoOperacao.doInterestadual && xNfe.ide.indFinal.GetValueOrDefault() == ConsumidorFinal.cfConsumidorFinal && xNfe.dest?.indIEDest.GetValueOrDefault() == indIEDest.NaoContribuinte;
+            var indLocalDestino = xNfe.ide.idDest.GetValueOrDefault() == DestinoOperacao.Interestadual && xNfe.ide.indFinal.GetValueOrDefault() == ConsumidorFinal.cfConsumidorFinal && xNfe.dest?.indIEDest.GetValueOrDefault() == indIEDest.NaoContribuinte;
 
             #region Totais da nota
             // Totals are taken from the precomputed dfe.Totais, not summed from the det list built

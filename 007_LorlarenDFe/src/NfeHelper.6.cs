@@ -8,7 +8,7 @@ using DistribuicaoDfeDocZipCollection = System.Collections.ObjectModel.Observabl
 using Lorlaren.Core;
 using Lorlaren.Tools;
 using LorlarenDfe = Lorlaren.Core.Model;
-using LorlarenNfe = Lorlaren.Core.Dfe.Nfe;
+using LorlarenNfe = Lorlaren.DFe.Nfe;
 
 using DFe.Classes.Entidades;
 using NFe.Classes.Informacoes.Total;
@@ -43,7 +43,7 @@ namespace Lorlaren.DFe
 		{
 			// Only models 55 and 65 get a key here. Any other model throws, and the message names
 			// that model's description.
-			if(!new LorlarenDfe.DfeModelo[] { LorlarenDfe.DfeModelo.NFCe_65, LorlarenDfe.DfeModelo.NFe_55 }.Contains(dfe.Modelo))
+			if(!new LorlarenDfe.DfeModelo[] { LorlarenDfe.DfeModelo.NFCe, LorlarenDfe.DfeModelo.NFe }.Contains(dfe.Modelo))
 				throw new ArgumentException("Não é possível calcular a chave de acesso para documentos do modelo \"" + dfe.Modelo.GetEnumDescription() + "\"");
 
 			// The last argument is the numeric code: a leading 1 followed by Numero zero-padded to

@@ -24,9 +24,9 @@ namespace Lorlaren.DFe
         {
             switch (modelo)
             {
-                case DfeModelo.NFE:
+                case DfeModelo.NFe:
                     return ModeloDocumento.NFe;
-                case DfeModelo.NFCE:
+                case DfeModelo.NFCe:
                     return ModeloDocumento.NFCe;
             }
 
@@ -56,9 +56,9 @@ namespace Lorlaren.DFe
         {
             switch (tipo)
             {
-                case DfeTipo.ENTRADA_NFE:
+                case DfeTipo.Entrada:
                     return TipoNFe.tnEntrada;
-                case DfeTipo.SAIDA_NFE:
+                case DfeTipo.Saida:
                     return TipoNFe.tnSaida;
             }
 
@@ -74,7 +74,7 @@ namespace Lorlaren.DFe
         {
             switch (tipo)
             {
-                case DfeTipoEmissao.TE_NORMAL:
+                case DfeTipoEmissao.Normal:
                     return TipoEmissao.teNormal;
                 case DfeTipoEmissao.DPEC:
                     return TipoEmissao.teEPEC;
@@ -104,13 +104,13 @@ namespace Lorlaren.DFe
         {
             switch (finalidade)
             {
-                case DfeFinalidade.NFE_Normal:
+                case DfeFinalidade.Normal:
                     return FinalidadeNFe.fnNormal;
-                case DfeFinalidade.NFE_Complementar:
+                case DfeFinalidade.Complementar:
                     return FinalidadeNFe.fnComplementar;
-                case DfeFinalidade.NFE_Ajuste:
+                case DfeFinalidade.Ajuste:
                     return FinalidadeNFe.fnAjuste;
-                case DfeFinalidade.NFE_Devolucao:
+                case DfeFinalidade.Devolucao:
                     return FinalidadeNFe.fnDevolucao;
             }
 
@@ -134,15 +134,15 @@ namespace Lorlaren.DFe
             {
                 case DfePresencaComprador.Presencial:
                     return PresencaComprador.pcPresencial;
-                case DfePresencaComprador.EntregaResidencia:
+                case DfePresencaComprador.EntregaDomicilio:
                     return PresencaComprador.pcEntregaDomicilio;
                 case DfePresencaComprador.Internet:
                     return PresencaComprador.pcInternet;
-                case DfePresencaComprador.NaoSeAplica:
+                case DfePresencaComprador.Nao:
                     return PresencaComprador.pcNao;
-                case DfePresencaComprador.PresencialForaEstabelacimento:
+                case DfePresencaComprador.PresencialForaEstabelecimento:
                     return PresencaComprador.pcPresencialForaEstabelecimento;
-                case DfePresencaComprador.Telefone:
+                case DfePresencaComprador.Teleatendimento:
                     return PresencaComprador.pcTeleatendimento;
                 case DfePresencaComprador.Outros:
                     return PresencaComprador.pcOutros;
@@ -178,7 +178,7 @@ namespace Lorlaren.DFe
         
 
         /// <summary>
-        /// The business member Excento is paired with the library's Isento member.
+        /// The business member Isento is paired with the library's Isento member.
         /// </summary>
         internal static indIEDest ToZeusContribuinteIcms(ContribuinteIcms contribuinte)
         {
@@ -186,7 +186,7 @@ namespace Lorlaren.DFe
             {
                 case ContribuinteIcms.Contribuinte:
                     return indIEDest.ContribuinteICMS;
-                case ContribuinteIcms.Excento:
+                case ContribuinteIcms.Isento:
                     return indIEDest.Isento;
                 case ContribuinteIcms.NaoContribuinte:
                     return indIEDest.NaoContribuinte;
@@ -219,7 +219,7 @@ namespace Lorlaren.DFe
                     return FormaPagamento.fpDuplicataMercantil;
                 case DfeFormaPagamento.SemPagamento:
                     return FormaPagamento.fpSemPagamento;
-                case DfeFormaPagamento.Outros:
+                case DfeFormaPagamento.Outro:
                     return FormaPagamento.fpOutro;
                 case DfeFormaPagamento.ValeAlimentacao:
                     return FormaPagamento.fpValeAlimentacao;
@@ -241,9 +241,9 @@ namespace Lorlaren.DFe
         {
             switch (indicador)
             {
-                case DfeIndicadorPagamentoDetalhePagamento.IndicadorVista:
+                case DfeIndicadorPagamentoDetalhePagamento.Vista:
                     return IndicadorPagamentoDetalhePagamento.ipDetPgVista;
-                case DfeIndicadorPagamentoDetalhePagamento.IndicadorPrazo:
+                case DfeIndicadorPagamentoDetalhePagamento.Prazo:
                     return IndicadorPagamentoDetalhePagamento.ipDetPgPrazo;
             }
 
@@ -258,7 +258,7 @@ namespace Lorlaren.DFe
         {
             switch (bandeira)
             {
-                case DfeBandeiraCartao.Mastercard:
+                case DfeBandeiraCartao.MasterCard:
                     return BandeiraCartao.bcMasterCard;
                 case DfeBandeiraCartao.Visa:
                     return BandeiraCartao.bcVisa;
@@ -291,17 +291,17 @@ namespace Lorlaren.DFe
         {
             switch (regime)
             {
-                case DfeRegTribIssqn.MicroEmpreendedorIndividual:
+                case DfeRegTribIssqn.ISSMEI:
                     return RegTribISSQN.RTISSMEI;
-                case DfeRegTribIssqn.MicroEmpresaEPP:
+                case DfeRegTribIssqn.ISSMEEPP:
                     return RegTribISSQN.RTISSMEEPP;
-                case DfeRegTribIssqn.EstimativaISSQN:
+                case DfeRegTribIssqn.ISSEstimativa:
                     return RegTribISSQN.RTISSEstimativa;
-                case DfeRegTribIssqn.Cooperativa:
+                case DfeRegTribIssqn.ISSCooperativa:
                     return RegTribISSQN.RTISSCooperativa;
-                case DfeRegTribIssqn.MicroEmpresaMunicipal:
+                case DfeRegTribIssqn.ISSMicroempresaMunicipal:
                     return RegTribISSQN.RTISSMicroempresaMunicipal;
-                case DfeRegTribIssqn.SociedadeProfissionaisISSQN:
+                case DfeRegTribIssqn.ISSSociedadeProfissionais:
                     return RegTribISSQN.RTISSSociedadeProfissionais;
             }
 
@@ -346,13 +346,13 @@ namespace Lorlaren.DFe
         {
             switch (determinacao)
             {
-                case DfeDeterminacaoBaseIcms.Margem:
+                case DfeDeterminacaoBaseIcms.MargemValorAgregado:
                     return DeterminacaoBaseIcms.DbiMargemValorAgregado;
                 case DfeDeterminacaoBaseIcms.Pauta:
                     return DeterminacaoBaseIcms.DbiPauta;
                 case DfeDeterminacaoBaseIcms.ValorOperacao:
                     return DeterminacaoBaseIcms.DbiValorOperacao;
-                case DfeDeterminacaoBaseIcms.PrecoTabeladoMaximo:
+                case DfeDeterminacaoBaseIcms.PrecoTabelado:
                     return DeterminacaoBaseIcms.DbiPrecoTabelado;
             }
 
@@ -360,7 +360,7 @@ namespace Lorlaren.DFe
         }
 
         /// <summary>
-        /// The business PrecoTabeladoMaximo_Sugerido member is paired with the library's
+        /// The business PrecoTabelado member is paired with the library's
         /// DbisPrecoTabelado member.
         /// </summary>
         internal static DeterminacaoBaseIcmsSt ToZeusDeterminacaoBaseIcmsSt(DfeDeterminacaoBaseIcmsSt determinacao)
@@ -377,9 +377,9 @@ namespace Lorlaren.DFe
                     return DeterminacaoBaseIcmsSt.DbisMargemValorAgregado;
                 case DfeDeterminacaoBaseIcmsSt.Pauta:
                     return DeterminacaoBaseIcmsSt.DbisPauta;
-                case DfeDeterminacaoBaseIcmsSt.PrecoTabeladoMaximo_Sugerido:
+                case DfeDeterminacaoBaseIcmsSt.PrecoTabelado:
                     return DeterminacaoBaseIcmsSt.DbisPrecoTabelado;
-                case DfeDeterminacaoBaseIcmsSt.ValorOperacao:
+                case DfeDeterminacaoBaseIcmsSt.ValordaOperacao:
                     return DeterminacaoBaseIcmsSt.DbisValordaOperacao;
             }
 
@@ -406,13 +406,13 @@ namespace Lorlaren.DFe
                     return MotivoDesoneracaoIcms.MdiDiplomaticoConsular;
                 case DfeMotivoDesoneracaoIcms.FrotistaLocadora:
                     return MotivoDesoneracaoIcms.MdiFrotistaLocadora;
-                case DfeMotivoDesoneracaoIcms.OlimpiadaRio2016:
+                case DfeMotivoDesoneracaoIcms.OlimpiadasRio2016:
                     return MotivoDesoneracaoIcms.MdiOlimpiadaRio2016;
                 case DfeMotivoDesoneracaoIcms.Outros:
                     return MotivoDesoneracaoIcms.MdiOutros;
                 case DfeMotivoDesoneracaoIcms.ProdutorAgropecuario:
                     return MotivoDesoneracaoIcms.MdiProdutorAgropecuario;
-                case DfeMotivoDesoneracaoIcms.SolicitadoFisco:
+                case DfeMotivoDesoneracaoIcms.SolicitadoPeloFisco:
                     return MotivoDesoneracaoIcms.MdiSolicitadoPeloFisco;
                 case DfeMotivoDesoneracaoIcms.Suframa:
                     return MotivoDesoneracaoIcms.MdiSuframa;

@@ -208,21 +208,19 @@ namespace Lorlaren.DFe
             // case, including an undefined cast value, throws instead of falling back.
             switch (indicador)
             {
-                case PCM.DfeIndicadorISS.ExigivelNormal: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.ExigivelNormal;
+                case PCM.DfeIndicadorISS.Exigivel: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiExigivel;
 
-                case PCM.DfeIndicadorISS.ExigivelSuspensaJudicialmente: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.ExigivelSuspensaJudicialmente;
+                case PCM.DfeIndicadorISS.ExigSuspDecisaoJudicial: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiExigibilidadeSuspensaDecisaoJudicial;
 
-                case PCM.DfeIndicadorISS.ExigivelSuspensaAdministrativamente: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.ExigivelSuspensaAdministrativamente;
+                case PCM.DfeIndicadorISS.ExigSuspProcessoAdm: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiExigibilidadeSuspensaProcessoAdministrativo;
 
-                case PCM.DfeIndicadorISS.Imunidade: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.Imunidade;
+                case PCM.DfeIndicadorISS.Imunidade: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiImunidade;
 
-                case PCM.DfeIndicadorISS.ImunidadeTributos: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.ImunidadeTributos;
+                case PCM.DfeIndicadorISS.Exportacao: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiExportacao;
 
-                case PCM.DfeIndicadorISS.NaoTributavel: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.NaoTributavel;
+                case PCM.DfeIndicadorISS.Isencao: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiIsencao;
 
-                // This pairing is by meaning, not by name. The library member name does not repeat
-                // the internal one.
-                case PCM.DfeIndicadorISS.NaoTributavelIncidenciaOutroMunicipio: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.NaoIncid;
+                case PCM.DfeIndicadorISS.NaoIncidencia: return NFe.Classes.Informacoes.Detalhe.Tributacao.Municipal.IndicadorISS.iiNaoIncidencia;
 
                 default:
                     throw new NotImplementedException($"Indicador \"{indicador.GetEnumDescription()}\" não implementado");
@@ -237,14 +235,13 @@ namespace Lorlaren.DFe
         {
             switch (intermediacao)
             {
-                // The three pairings are fixed here and cannot be derived from the names.
-                // Reordering or renaming either enum's members does not change which library value
-                // is produced.
-                case PCM.DfeTipoIntermediacao.TransacaoComInterveniencia: return NFe.Classes.Informacoes.Detalhe.TipoIntermediacao.PorContaDeTerceiros;
+                // The three pairings are fixed here. Reordering or renaming either enum's members
+                // does not change which library value is produced.
+                case PCM.DfeTipoIntermediacao.ContaPropria: return NFe.Classes.Informacoes.Detalhe.TipoIntermediacao.ContaPropria;
 
-                case PCM.DfeTipoIntermediacao.TransacaoPorContaEOrdemComInterveniencia: return NFe.Classes.Informacoes.Detalhe.TipoIntermediacao.PorContaEOrdem;
+                case PCM.DfeTipoIntermediacao.ContaeOrdem: return NFe.Classes.Informacoes.Detalhe.TipoIntermediacao.ContaeOrdem;
 
-                case PCM.DfeTipoIntermediacao.TransacaoPorContaEOrdemSemInterveniencia: return NFe.Classes.Informacoes.Detalhe.TipoIntermediacao.PorEncomenda;
+                case PCM.DfeTipoIntermediacao.PorEncomenda: return NFe.Classes.Informacoes.Detalhe.TipoIntermediacao.PorEncomenda;
 
                 default:
                     throw new NotImplementedException($"Intermediação \"{intermediacao.GetEnumDescription()}\" não implementada");
@@ -252,38 +249,36 @@ namespace Lorlaren.DFe
         }
 
         /// <summary>
-        /// Every internal "NaoClassificado" mode is sent as the plain library mode of the same
-        /// medium.
+        /// Every internal mode is sent as the library mode of the same medium.
         /// </summary>
         internal static NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional ToZeusTipoTransporteInternacional(PCM.DfeTipoTransporteInternacional tipo)
         {
             switch (tipo)
             {
-                case PCM.DfeTipoTransporteInternacional.AeroNaoClassificado: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Aerea;
+                case PCM.DfeTipoTransporteInternacional.Aerea: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Aerea;
 
-                case PCM.DfeTipoTransporteInternacional.FerroviarioNaoClassificado: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Ferroviario;
+                case PCM.DfeTipoTransporteInternacional.Ferroviaria: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Ferroviaria;
 
                 case PCM.DfeTipoTransporteInternacional.Postal: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Postal;
 
-                case PCM.DfeTipoTransporteInternacional.FluvialNaoClassificado: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Fluvial;
+                case PCM.DfeTipoTransporteInternacional.Fluvial: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Fluvial;
 
-                case PCM.DfeTipoTransporteInternacional.RodoviarioNaoClassificado: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Rodoviario;
+                case PCM.DfeTipoTransporteInternacional.Rodoviaria: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Rodoviaria;
 
-                case PCM.DfeTipoTransporteInternacional.MaritimoNaoClassificado: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Maritimo;
+                case PCM.DfeTipoTransporteInternacional.Maritima: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Maritima;
 
-                case PCM.DfeTipoTransporteInternacional.LacustreNaoClassificado: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Lacustre;
+                case PCM.DfeTipoTransporteInternacional.Lacustre: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Lacustre;
 
-                case PCM.DfeTipoTransporteInternacional.AdmissaoTemporaria: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.AdmissaoTemporaria;
+                case PCM.DfeTipoTransporteInternacional.EntradaSaidaFicta: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.EntradaSaidaFicta;
 
-                // The "with CT-e" and "without CT-e" variants become the library's VariasDuplo and
-                // VariasSimples members. A new internal variant needs its own case, or it throws.
-                case PCM.DfeTipoTransporteInternacional.VariasComCTe: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.VariasDuplo;
+                // A new internal variant needs its own case, or it throws.
+                case PCM.DfeTipoTransporteInternacional.CondutoRedeTransmissao: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.CondutoRedeTransmissao;
 
-                case PCM.DfeTipoTransporteInternacional.VariasSemCTe: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.VariasSimples;
+                case PCM.DfeTipoTransporteInternacional.MeiosProprios: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.MeiosProprios;
 
                 case PCM.DfeTipoTransporteInternacional.Courier: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Courier;
 
-                case PCM.DfeTipoTransporteInternacional.HANDCARRY: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.HandCarry;
+                case PCM.DfeTipoTransporteInternacional.Handcarry: return NFe.Classes.Informacoes.Detalhe.TipoTransporteInternacional.Handcarry;
 
                 default:
                     throw new NotImplementedException($"Tipo \"{tipo.GetEnumDescription()}\" não implementada");
@@ -298,7 +293,7 @@ namespace Lorlaren.DFe
         {
             switch (tipo)
             {
-                case PCM.DfeTipoArma.UsoPermetido: return NFe.Classes.Informacoes.Detalhe.TipoArma.UsoPermitido;
+                case PCM.DfeTipoArma.UsoPermitido: return NFe.Classes.Informacoes.Detalhe.TipoArma.UsoPermitido;
 
                 case PCM.DfeTipoArma.UsoRestrito: return NFe.Classes.Informacoes.Detalhe.TipoArma.UsoRestrito;
 
@@ -314,13 +309,13 @@ namespace Lorlaren.DFe
         {
             switch (tipo)
             {
-                case PCM.DfeVeiculoTipoOperacao.PTNaodoCorreio: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.Ptnaodocorreio;
+                case PCM.DfeVeiculoTipoOperacao.Outros: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.Outros;
 
-                case PCM.DfeVeiculoTipoOperacao.Venda: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.Venda;
+                case PCM.DfeVeiculoTipoOperacao.VendaConcessionaria: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.VendaConcessionaria;
 
-                case PCM.DfeVeiculoTipoOperacao.ConsignacaoComercio: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.ConsignacaoComercio;
+                case PCM.DfeVeiculoTipoOperacao.FaturamentodiretoparaconsumidorFinal: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.FaturamentoDireto;
 
-                case PCM.DfeVeiculoTipoOperacao.ConsignacaoIndustria: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.ConsignacaoIndustria;
+                case PCM.DfeVeiculoTipoOperacao.VendaDiretaParaGrandesConsumidores: return NFe.Classes.Informacoes.Detalhe.TipoOperacao.VendaDireta;
 
                 default:
                     throw new NotImplementedException($"Tipo \"{tipo.GetEnumDescription()}\" não implementado");
@@ -328,16 +323,16 @@ namespace Lorlaren.DFe
         }
 
         /// <summary>
-        /// The pairing is by meaning: Disponivel becomes CondicaoR and EmOperacao becomes
-        /// CondicaoN. Swapping these cases would change the condition written to the invoice.
+        /// The pairing is by meaning: Remarcado becomes R and Normal becomes N. Swapping these
+        /// cases would change the condition written to the invoice.
         /// </summary>
         internal static NFe.Classes.Informacoes.Detalhe.CondicaoVin ToZeusCondicaoVin(PCM.DfeCondicaoVin condicao)
         {
             switch (condicao)
             {
-                case PCM.DfeCondicaoVin.Disponivel: return NFe.Classes.Informacoes.Detalhe.CondicaoVin.CondicaoR;
+                case PCM.DfeCondicaoVin.Remarcado: return NFe.Classes.Informacoes.Detalhe.CondicaoVin.Remarcado;
 
-                case PCM.DfeCondicaoVin.EmOperacao: return NFe.Classes.Informacoes.Detalhe.CondicaoVin.CondicaoN;
+                case PCM.DfeCondicaoVin.Normal: return NFe.Classes.Informacoes.Detalhe.CondicaoVin.Normal;
 
                 default:
                     throw new NotImplementedException($"Condição \"{condicao.GetEnumDescription()}\" não implementada");
@@ -356,7 +351,7 @@ namespace Lorlaren.DFe
 
                 case PCM.DfeCondicaoVeiculo.Inacabado: return NFe.Classes.Informacoes.Detalhe.CondicaoVeiculo.Inacabado;
 
-                case PCM.DfeCondicaoVeiculo.SemosCabine: return NFe.Classes.Informacoes.Detalhe.CondicaoVeiculo.SemosCabine;
+                case PCM.DfeCondicaoVeiculo.Semiacabado: return NFe.Classes.Informacoes.Detalhe.CondicaoVeiculo.SemiAcabado;
 
                 default:
                     throw new NotImplementedException($"Condição \"{condicao.GetEnumDescription()}\" não implementada");
@@ -373,16 +368,15 @@ namespace Lorlaren.DFe
             {
                 case PCM.DfeVeiculoTipoRestricao.Nenhuma: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.NaoHa;
 
-                case PCM.DfeVeiculoTipoRestricao.Alienacao: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.Alienacao;
+                case PCM.DfeVeiculoTipoRestricao.AlienacaoFiduciaria: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.AlienacaoFiduciaria;
 
-                case PCM.DfeVeiculoTipoRestricao.Judicial: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.Judicial;
+                case PCM.DfeVeiculoTipoRestricao.ArrendamentoMercantil: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.ArrendamentoMercantil;
 
                 case PCM.DfeVeiculoTipoRestricao.Outras: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.Outras;
 
-                case PCM.DfeVeiculoTipoRestricao.Administrativa: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.Administrativa;
+                case PCM.DfeVeiculoTipoRestricao.ReservaDeDominio: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.ReservaDeDominio;
 
-                // This pairing is by member choice, not by name.
-                case PCM.DfeVeiculoTipoRestricao.BaixadoPorOutro: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.Renajud;
+                case PCM.DfeVeiculoTipoRestricao.PenhorDeVeiculos: return NFe.Classes.Informacoes.Detalhe.TipoRestricao.PenhorDeVeiculos;
 
                 default:
                     throw new NotImplementedException($"Tipo \"{tipo.GetEnumDescription()}\" não implementado");
@@ -394,7 +388,7 @@ namespace Lorlaren.DFe
         /// keeps the result correct even if the two enums number their members differently. EX is
         /// the only non-state entry.
         /// </summary>
-        internal static Estado ToZeusUf(PCM.UnidadeFederativa uf)
+        internal static Estado ToZeusUf(this PCM.UnidadeFederativa uf)
         {
             switch (uf)
             {

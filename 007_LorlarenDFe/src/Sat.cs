@@ -113,7 +113,7 @@ namespace Lorlaren.DFe
                 Configuracoes = {
                     EmitCNPJ = ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao ? Emitente.Cnpj.OnlyNumber() : "11111111111111",
                     EmitIE = ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao ? Emitente.InscricaoEstadual.OnlyNumber() : "111111111111",
-                    EmitCRegTrib = Emitente.RegimeTributario == RegimeTributario.SIMPLES ? RegTrib.RegimeNormal : RegTrib.SimplesNacional,
+                    EmitCRegTrib = Emitente.RegimeTributario == RegimeTributario.SimplesNacional ? RegTrib.RegimeNormal : RegTrib.SimplesNacional,
                     EmitCRegTribISSQN = RegTribIssqn.MicroempresaMunicipal,
                     EmitIndRatISSQN = RatIssqn.NaoRatear,
                     RemoverAcentos = true,
@@ -125,10 +125,10 @@ namespace Lorlaren.DFe
             // Modelo at its default.
             switch (ConfiguracaoLocal.Current.ConfiguracaoDfe.ModeloDllSat)
             {
-                case ModeloDllSat.CFeDLL:
+                case ModeloDllSat.cdecl:
                     _OpenACSat.Modelo = ModeloSat.Cdecl;
                     break;
-                case ModeloDllSat.CFeDLL_SWH:
+                case ModeloDllSat.StdCall:
                     _OpenACSat.Modelo = ModeloSat.StdCall;
                     break;
                 case ModeloDllSat.Nenhum:
@@ -167,7 +167,7 @@ namespace Lorlaren.DFe
 
                 EstadoAtual = "Consultando status do SAT";
                 var retornoConsulta = _OpenACSat.ConsultarSAT();
-                $"[ConsultaSat()]{System.Environment.NewLine}{retornoConsulta.RetornoStr}".GravarLog();
+                Funcoes.GravarLog($"[ConsultaSat()]{System.Environment.NewLine}{retornoConsulta.RetornoStr}");
 
                 // Only 8000 is accepted as an active device. Any other code aborts before anything
                 // is sent.
@@ -180,7 +180,7 @@ namespace Lorlaren.DFe
                 {
                     EstadoAtual = "Consultando número de sessão anterior";
                     var retornoSessao = _OpenACSat.ConsultarNumeroSessao(dfe.NumeroSessao.Value);
-                    $"[ConsultarSessao({dfe.NumeroSessao})]{ System.Environment.NewLine}{retornoSessao.RetornoStr}".GravarLog();
+                    Funcoes.GravarLog($"[ConsultarSessao({dfe.NumeroSessao})]{ System.Environment.NewLine}{retornoSessao.RetornoStr}");
 
                     // A null response counts as 0. That is not a success code, so the sale is
                     // built and sent again.
@@ -213,7 +213,7 @@ namespace Lorlaren.DFe
                 // The response is filled before the status check. A non-success code therefore
                 // returns normally with this text, and the Dfe status is left unchanged.
                 resposta = $"{retornoEnvio?.CodigoDeRetorno} - {retornoEnvio?.MensagemRetorno}";
-                $"[EnviarDadosVenda({dfe.Id})]{ System.Environment.NewLine}{retornoEnvio.RetornoStr}".GravarLog();
+                Funcoes.GravarLog($"[EnviarDadosVenda({dfe.Id})]{ System.Environment.NewLine}{retornoEnvio.RetornoStr}");
 
                 if (statusVenda.Contains(retornoEnvio?.CodigoDeRetorno ?? 0))
                 {
@@ -263,7 +263,7 @@ namespace Lorlaren.DFe
 
                 EstadoAtual = "Validando ultimo cupom emitido";
                 var retornoStatus = _OpenACSat.ConsultarStatusOperacional();
-                ("[ConsultarStatusOperacional()]" + System.Environment.NewLine + retornoStatus.RetornoStr).GravarLog();
+                Funcoes.GravarLog("[ConsultarStatusOperacional()]" + System.Environment.NewLine + retornoStatus.RetornoStr);
                 var ultimoCFe = retornoStatus.Status.UltimoCFe;
                 // Only digits are compared, so any prefix around the key is ignored. Only the
                 // device's last issued receipt can be cancelled.
@@ -281,7 +281,7 @@ namespace Lorlaren.DFe
 
                 EstadoAtual = "Enviando cancelamento";
                 var retornoCancelamento = _OpenACSat.CancelarUltimaVenda(cFe);
-                $"[CancelarUltimaVenda({dfe.Id})]{ System.Environment.NewLine}{retornoCancelamento.RetornoStr}".GravarLog();
+                Funcoes.GravarLog($"[CancelarUltimaVenda({dfe.Id})]{ System.Environment.NewLine}{retornoCancelamento.RetornoStr}");
 
                 if (statusCancelamento.Contains(retornoCancelamento.CodigoDeRetorno))
                 {
@@ -419,7 +419,7 @@ namespace Lorlaren.DFe
                 detalhe.NItem = it.NumeroItem;
                 detalhe.Prod.CProd = it.ProdutoCodigo;
                 // An invalid barcode is sent as null instead of being rejected.
-                detalhe.Prod.CEAN = it.Produto.Barras.ValidarBarras() ? it.Produto.Barras : null;
+                detalhe.Prod.CEAN = Funcoes.ValidarBarras(it.Produto.Barras) ? it.Produto.Barras : null;
                 detalhe.Prod.XProd = it.ProdutoDescricao;
                 detalhe.Prod.NCM = it.Ncm;
                 detalhe.Prod.CFOP = it.Cfop.ToString();
@@ -564,10 +564,10 @@ namespace Lorlaren.DFe
 
                     switch (pagto.FormaPagamento)
                     {
-                        case DfeFormaPagamento.DinheiroEspecie:
+                        case DfeFormaPagamento.Dinheiro:
                             pgtoMp.CMp = CodigoMP.Dinheiro;
                             break;
-                        case DfeFormaPagamento.ChequeProprio:
+                        case DfeFormaPagamento.Cheque:
                             pgtoMp.CMp = CodigoMP.Cheque;
                             break;
                         case DfeFormaPagamento.CartaoCredito:
@@ -593,8 +593,7 @@ namespace Lorlaren.DFe
                             break;
                         case DfeFormaPagamento.DuplicataMercantil:
                         case DfeFormaPagamento.SemPagamento:
-                        case DfeFormaPagamento.SemPagamentoOutros:
-                        case DfeFormaPagamento.Outros:
+                        case DfeFormaPagamento.Outro:
                             pgtoMp.CMp = CodigoMP.OutrasFinalidades;
                             break;
                         default:

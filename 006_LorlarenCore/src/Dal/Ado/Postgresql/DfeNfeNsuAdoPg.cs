@@ -195,7 +195,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 EmienteRazaoSocial = reader["dfenfensu_emitenterazaosocial"].ToString(),
                 NfeChave = reader["dfenfensu_nfechave"].ToString(),
                 NfeNumero = !Funcoes.IsNull(reader["dfenfensu_nfenumero"].ToString()) ? long.Parse(reader["dfenfensu_nfenumero"].ToString()) : (long?) null,
-                NfeEmissao = !Funcoes.IsNull(reader["dfenfensu_nfeemissao"].ToString()) ? Convert.ToDateTime(reader["dfenfensu_nfeemissao"]).ToLocalTime() : (DateTimeOffset?) null,
+                NfeEmissao = !Funcoes.IsNull(reader["dfenfensu_nfeemissao"].ToString()) ? DateTime.Parse(reader["dfenfensu_nfeemissao"].ToString()) : (DateTimeOffset?) null,
                 NfeValor = !Funcoes.IsNull(reader["dfenfensu_nfevalor"].ToString()) ? decimal.Parse(reader["dfenfensu_nfevalor"].ToString()) : (decimal?) null,
                 NfeSituacao = !Funcoes.IsNull(reader["dfenfensu_nfesituacao"].ToString()) ? (DfeNsuSituacao) short.Parse(reader["dfenfensu_nfesituacao"].ToString()) : (DfeNsuSituacao?) null,
                 IsIgnorado = short.Parse(reader["dfenfensu_isignorado"].ToString()) == 1

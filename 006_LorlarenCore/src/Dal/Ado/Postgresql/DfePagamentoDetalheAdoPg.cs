@@ -26,7 +26,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 // The flag is stored as smallint 1 or 0. When reading back, only 1 becomes true.
                 cmd.Parameters.AddWithValue("_dfepagamentodetalhe_integradoautomacao", NpgsqlTypes.NpgsqlDbType.Smallint, (detalhe.DadosCartao.IntegradoAutomacao ? 1 : 0));
                 cmd.Parameters.AddWithValue("_dfepagamentodetalhe_cnpjcredenciadora", NpgsqlTypes.NpgsqlDbType.Varchar, detalhe.DadosCartao.CnpjCredenciadora);
-                cmd.Parameters.AddWithValue("_dfepagamentodetalhe_bandeira", NpgsqlTypes.NpgsqlDbType.Smallint, System.Convert.ToInt32(detalhe.DadosCartao.Bandeira));
+                cmd.Parameters.AddWithValue("_dfepagamentodetalhe_bandeira", NpgsqlTypes.NpgsqlDbType.Smallint, detalhe.DadosCartao.Bandeira.HasValue ? (object)System.Convert.ToInt32(detalhe.DadosCartao.Bandeira.Value) : DBNull.Value);
                 cmd.Parameters.AddWithValue("_dfepagamentodetalhe_codigoautorizacao", NpgsqlTypes.NpgsqlDbType.Varchar, detalhe.DadosCartao.CodigoAutorizacao);
                 // The stored procedure returns the row's id through this output parameter.
                 cmd.Parameters.Add("_id", NpgsqlTypes.NpgsqlDbType.Bigint);
@@ -98,7 +98,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 {
                     IntegradoAutomacao = (int.Parse(reader["dfepagamentodetalhe_integradoautomacao"].ToString()) == 1),
                     CnpjCredenciadora = reader["dfepagamentodetalhe_cnpjcredenciadora"].ToString(),
-                    Bandeira = (DfeBandeiraCartao)int.Parse(reader["dfepagamentodetalhe_bandeira"].ToString()),
+                    Bandeira = Funcoes.IsNull(reader["dfepagamentodetalhe_bandeira"].ToString()) ? (DfeBandeiraCartao?)null : (DfeBandeiraCartao)int.Parse(reader["dfepagamentodetalhe_bandeira"].ToString()),
                     CodigoAutorizacao = reader["dfepagamentodetalhe_codigoautorizacao"].ToString()
                 }
             };
