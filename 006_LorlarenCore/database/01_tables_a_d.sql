@@ -853,6 +853,7 @@ create table dfe_item_imposto_devol (
   primary key (dfeitem_id)
 );
 
+-- Five columns are spelled dfeitemipí_* (with í), as DfeItemIpiAdoPg passes and reads them.
 create table dfe_item_ipi (
   dfeitem_id bigint,
   dfeitemipi_cst varchar,
@@ -1022,6 +1023,8 @@ create table dfe_item_importacao (
 -- One row per item, declaration number and addition number (the three values its reads filter on).
 create table dfe_item_importacao_adicao (
   dfeitem_id bigint,
+  -- DfeItemImportacaoAdicaoAdoPg.Excluir filters the item under this name.
+  dfeitemimportacao_id bigint generated always as (dfeitem_id) stored,
   dfeitemimportacaoadicao_numerodocumento varchar,
   dfeitemimportacaoadicao_numeroadicao integer,
   dfeitemimportacaoadicao_sequencial integer,

@@ -855,6 +855,8 @@ create table venda (
     venda_orcamentovalidade     date,
     venda_previsaoentrega       date,
     pessoa_cliente              bigint not null,
+    -- VendaItemAdoPg.Listar filters the customer group through venda.pessoa_id.
+    pessoa_id                   bigint generated always as (pessoa_cliente) stored,
     pessoaautorizado_id         bigint,
     formacobranca_id            integer not null,
     condicaopagamento_id        integer not null,

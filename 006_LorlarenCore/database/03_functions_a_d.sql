@@ -1,6 +1,7 @@
 -- sp_* functions called by the A-D data classes (CommandType.StoredProcedure with named _parameters,
 -- Npgsql stored procedure compat mode: select * from sp_x(...); the OUT _id column comes back to the caller).
 
+-- AcessoAdoPg.Salvar: a new row when _acesso_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_acesso(_acesso_id bigint, _acesso_datahora timestamptz, _usuario_id integer, _empresa_id integer, _acesso_nomemaquina varchar, _acesso_sistemaoperacional varchar, _acesso_iplocal varchar, _acesso_versaoapp integer, OUT _id bigint) as $$
 begin
   if coalesce(_acesso_id, 0) = 0 then
@@ -22,6 +23,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- AdquirenteAdoPg.Salvar: a new row when _adquirente_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_adquirente(_adquirente_id integer, _empresa_id integer, _adquirente_nome varchar, _adquirente_estabelecimento varchar, _adquirente_numeromaquina varchar, _adquirente_layoutlinhainicial integer, _adquirente_layoutestabelecimento integer, _adquirente_layoutnumeromaquina integer, _adquirente_layoutensu integer, _adquirente_layouteparcela integer, _pessoa_id integer, OUT _id integer) as $$
 begin
   if coalesce(_adquirente_id, 0) = 0 then
@@ -46,6 +48,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- AdquirenteMovimentacaoAdoPg.Salvar: a new row when _adquirentemov_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_adquirente_movimentacao(_adquirentemov_id bigint, _empresa_id integer, _adquirente_id integer, _adquirentemov_tipo smallint, _adquirentemov_nsutransacao varchar, _adquirentemov_parcela integer, _adquirentemov_datahora timestamptz, _adquirentemov_valor numeric, OUT _id bigint) as $$
 begin
   if coalesce(_adquirentemov_id, 0) = 0 then
@@ -67,6 +70,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- AdquirenteMovimentacaoCentroCustoAdoPg.Salvar: one row per adquirentemov_id, centrocusto_id, updated when it exists and inserted otherwise.
 create or replace function sp_adquirente_movimentacao_centrocusto(_adquirentemov_id bigint, _centrocusto_id integer, _adquirentemovcentrocusto_porcentagem numeric) returns void as $$
 begin
   update adquirente_movimentacao_centrocusto set
@@ -79,6 +83,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- AmostraAdoPg.Salvar: a new row when _amostra_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_amostra(_amostra_id bigint, _empresa_id integer, _pessoa_id bigint, _usuario_id integer, _amostra_numeronota varchar, _amostra_dataentrada timestamptz, _amostra_datahora timestamptz, _amostra_status smallint, _amostra_observacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_amostra_id, 0) = 0 then
@@ -101,6 +106,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- AmostraItemAdoPg.Salvar: a new row when _amostraitem_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_amostraitem(_amostraitem_id bigint, _amostra_id bigint, _produto_id bigint, _amostraitem_valorunitario numeric, _amostraitem_observacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_amostraitem_id, 0) = 0 then
@@ -119,6 +125,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- AmostraItemLocalizacaoAdoPg.Salvar: a new row when _amostraitemlocalizacao_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_amostraitem_localizacao(_amostraitemlocalizacao_id bigint, _amostraitemlocalizacao_uuid uuid, _amostraitem_id bigint, _empresa_id integer, _usuario_id integer, _amostraitemlocalizacao_datahora timestamptz, _amostraitemlocalizacao_isatual smallint, _amostraitemlocalizacao_observacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_amostraitemlocalizacao_id, 0) = 0 then
@@ -140,6 +147,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- BonificacaoAdoPg.Salvar: a new row when _bonificacao_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_bonificacao(_bonificacao_id bigint, _empresa_id integer, _pessoa_id bigint, _bonificacao_datahora timestamp, _bonificacao_observacao varchar, _bonificacao_isemitido integer, _bonificacao_status integer, OUT _id bigint) as $$
 begin
   if coalesce(_bonificacao_id, 0) = 0 then
@@ -160,6 +168,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- BonificacaoItemAdoPg.Salvar: a new row when _bonificacaoitem_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_bonificacao_item(_bonificacaoitem_id bigint, _bonificacao_id bigint, _produto_id bigint, _deposito_id integer, _bonificacaoitem_lote varchar, _bonificacaoitem_quantidade numeric, _bonificacaoitem_valorunitario numeric, OUT _id bigint) as $$
 begin
   if coalesce(_bonificacaoitem_id, 0) = 0 then
@@ -180,6 +189,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CentroCustoAdoPg.Salvar: a new row when _centrocusto_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_centrocusto(_centrocusto_id integer, _centrocusto_nome varchar, OUT _id integer) as $$
 begin
   if coalesce(_centrocusto_id, 0) = 0 then
@@ -195,6 +205,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ChequeAdoPg.Salvar: a new row when _cheque_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_cheque(_cheque_id bigint, _empresa_id integer, _conta_localizacao integer, _pessoa_id bigint, _cheque_lancamento timestamptz, _cheque_datacheque date, _cheque_vencimento date, _cheque_isfiscal smallint, _planoconta_id integer, _cheque_valor numeric, _cheque_banconumero varchar, _cheque_agencia varchar, _cheque_numeroconta varchar, _cheque_titularnome varchar, _cheque_titularcpfcnpj varchar, _cheque_numero varchar, _cheque_observacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_cheque_id, 0) = 0 then
@@ -225,6 +236,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ChequeCentroCustoAdoPg.Salvar: one row per cheque_id, centrocusto_id, updated when it exists and inserted otherwise.
 create or replace function sp_cheque_centrocusto(_cheque_id bigint, _centrocusto_id integer, _chequecentrocusto_porcentagem numeric) returns void as $$
 begin
   update cheque_centrocusto set
@@ -237,6 +249,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CidadeAdoPg.Salvar: a new row when _cidade_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_cidade(_cidade_id integer, _cidade_nome varchar, _cidade_uf varchar, _cidade_ibge bigint, OUT _id integer) as $$
 begin
   if coalesce(_cidade_id, 0) = 0 then
@@ -254,6 +267,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CompraPedidoAdoPg.Salvar: a new row when _comprapedido_id is 0 (numbered per company), otherwise an update of that row; the id comes back in _id.
 create or replace function sp_compra_pedido(_empresa_id integer, _comprapedido_id bigint, _pessoa_id bigint, _comprapedido_datahora timestamptz, _comprapedido_previsao date, _comprapedido_observacao varchar, OUT _id integer) as $$
 begin
   if coalesce(_comprapedido_id, 0) = 0 then
@@ -273,6 +287,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CompraPedidoFaturaAdoPg.Salvar: a new row when _comprapedidofatura_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_compra_pedidofatura(_comprapedidofatura_id bigint, _empresa_id integer, _comprapedido_id bigint, _comprapedidofatura_documento varchar, _comprapedidofatura_vencimento date, _comprapedidofatura_valor numeric, OUT _id bigint) as $$
 begin
   if coalesce(_comprapedidofatura_id, 0) = 0 then
@@ -292,6 +307,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CompraPedidoItemAdoPg.Salvar: a new row when _comprapedidoitem_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_compra_pedidoitem(_comprapedidoitem_id bigint, _empresa_id integer, _comprapedido_id bigint, _produto_id bigint, _vendaitem_id bigint, _ocorrencia_id bigint, _comprapedidoitem_observacao varchar, _unidademedida_id integer, _comprapedidoitem_conversaounidade numeric, _comprapedidoitem_quantidade numeric, _comprapedidoitem_valorunitario numeric, _comprapedidoitem_valorunitario2 numeric, _comprapedidoitem_desconto numeric, _comprapedidoitem_adicionais numeric, _comprapedidoitem_frete numeric, _comprapedidoitem_icmsst numeric, _comprapedidoitem_ipi numeric, OUT _id bigint) as $$
 begin
   if coalesce(_comprapedidoitem_id, 0) = 0 then
@@ -322,6 +338,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CondicaoPagamentoAdoPg.Salvar: a new row when _condicaopagamento_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_condicaopagamento(_condicaopagamento_id integer, _condicaopagamento_nome varchar, _condicaopagamento_status smallint, _condicaopagamento_parcelas varchar, _condicaopagamento_juros numeric, _condicaopagamento_venda smallint, _condicaopagamento_permitepromocao smallint, OUT _id integer) as $$
 begin
   if coalesce(_condicaopagamento_id, 0) = 0 then
@@ -342,6 +359,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ConfiguracaoAdoPg.Salvar: one row per configuracao_chave, updated when it exists and inserted otherwise.
 create or replace function sp_configuracao(_configuracao_chave varchar, _configuracao_valor varchar) returns void as $$
 begin
   update configuracao set
@@ -354,6 +372,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ConhecimentoTransporteAdoPg.Salvar: a new row when _conhecimento_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_conhecimento_transporte(_conhecimento_id bigint, _empresa_id integer, _pessoa_emitente bigint, _conhecimento_serie varchar, _conhecimento_numero varchar, _conhecimento_chaveacesso varchar, _conhecimento_datadocumento date, _conhecimento_dataservico date, _conhecimento_indicadorfrete smallint, _conhecimento_cfop integer, _conhecimento_valorservico numeric, _conhecimento_desconto numeric, _conhecimento_valordocumento numeric, _conhecimento_icms_cst varchar, _conhecimento_icms_reducao numeric, _conhecimento_icms_basecalculo numeric, _conhecimento_icms_aliquota numeric, _conhecimento_icms_valor numeric, _conhecimento_cidadeorigem integer, _conhecimento_cidadedestino integer, OUT _id bigint) as $$
 begin
   if coalesce(_conhecimento_id, 0) = 0 then
@@ -387,6 +406,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ConhecimentoTransporteFaturaAdoPg.Salvar: one row per conhecimento_id, fatura_id, updated when it exists and inserted otherwise.
 create or replace function sp_conhecimento_transporte_fatura(_conhecimento_id bigint, _fatura_id bigint) returns void as $$
 begin
   if not exists (select 1 from conhecimento_transporte_fatura where conhecimento_id = _conhecimento_id and fatura_id = _fatura_id) then
@@ -396,6 +416,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaAdoPg.Salvar: a new row when _conta_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_conta(_conta_id integer, _empresa_id integer, _conta_nome varchar, _conta_tipo smallint, _conta_status smallint, _conta_banconumero integer, _conta_banconome varchar, _conta_agencianumero varchar, _conta_agenciadigito varchar, _conta_contanumero varchar, _conta_contadigito varchar, _conta_titularcnpj varchar, _conta_titularnome varchar, _conta_titularlogradouro varchar, _conta_titularnumero varchar, _conta_titularcomplemento varchar, _conta_titularcep varchar, _conta_titularbairro varchar, _conta_titularcidade integer, _conta_layoutboleto smallint, _conta_boletoemissor smallint, _conta_diasprotesto integer, _conta_carteira varchar, _conta_variacao varchar, _conta_convenio varchar, _conta_cedente varchar, _conta_cedentedigito varchar, _conta_multa numeric, _conta_mora numeric, _conta_codigotransmissao varchar, _conta_codigooperacao varchar, _conta_instrucao varchar, _conta_sequencial integer, _conta_mostrarcomprovanteentregaboleto smallint, _conta_mostrarinstrucoesimpressao smallint, _conta_formaemissaoboleto smallint, _conta_api_username varchar, _conta_api_password varchar, _conta_api_clienteid varchar, _conta_api_clientsecret varchar, _conta_api_apikey varchar, _conta_api_ambiente smallint, _conta_diasnegativacao smallint, OUT _id integer) as $$
 begin
   if coalesce(_conta_id, 0) = 0 then
@@ -452,6 +473,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaFechamentoAdoPg.Salvar: a new row when _contafechamento_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_conta_fechamento(_contafechamento_id bigint, _conta_id integer, _contafechamento_datahora timestamptz, _contafechamento_saldoa numeric, _contafechamento_saldob numeric, OUT _id bigint) as $$
 begin
   if coalesce(_contafechamento_id, 0) = 0 then
@@ -470,6 +492,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaMovimentacaoAdoPg.Salvar: a new row when _contamov_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_conta_movimentacao(_contamov_id bigint, _conta_id integer, _empresa_id integer, _contamov_isfiscal smallint, _contamov_inclusao timestamptz, _contamov_datahora timestamp, _planoconta_id integer, _contamov_documento varchar, _contamov_observacao varchar, _contamov_valor numeric, _contamov_tipo smallint, OUT _id bigint) as $$
 begin
   if coalesce(_contamov_id, 0) = 0 then
@@ -494,6 +517,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaMovimentacaoCentroCustoAdoPg.Salvar: one row per contamov_id, centrocusto_id, updated when it exists and inserted otherwise.
 create or replace function sp_conta_movimentacao_centrocusto(_contamov_id bigint, _centrocusto_id integer, _contamovcentrocusto_porcentagem numeric) returns void as $$
 begin
   update conta_movimentacao_centrocusto set
@@ -506,6 +530,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaPermissaoAdoPg.Salvar: one row per conta_id, usuario_id, updated when it exists and inserted otherwise.
 create or replace function sp_conta_permissao(_conta_id integer, _usuario_id integer, _contapermissao_listar smallint, _contapermissao_cadastrar smallint, _contapermissao_alterar smallint, _contapermissao_excluir smallint, _contapermissao_transferirvalor smallint, _contapermissao_transferircheque smallint, _contapermissao_conciliar smallint, _contapermissao_gerarboletoapi smallint, _contapermissao_consultarboletoapi smallint, _contapermissao_alterarboletoapi smallint) returns void as $$
 begin
   update conta_permissao set
@@ -527,6 +552,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaRemessaAdoPg.Salvar: a new row when _contaremessa_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_conta_remessa(_contaremessa_id integer, _conta_id integer, _contaremessa_sequencia integer, _contaremessa_datahora timestamptz, _contaremessa_arquivo bytea, OUT _id integer) as $$
 begin
   if coalesce(_contaremessa_id, 0) = 0 then
@@ -545,6 +571,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- ContaRetornoAdoPg.Salvar: a new row when _contaretorno_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_conta_retorno(_contaretorno_id integer, _conta_id integer, _contaretorno_datahora timestamptz, _contaretorno_arquivo bytea, _contaretorno_relatorio varchar, OUT _id integer) as $$
 begin
   if coalesce(_contaretorno_id, 0) = 0 then
@@ -563,6 +590,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CrmAdoPg.Salvar: a new row when _crm_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_crm(_crm_id bigint, _empresa_id integer, _crmtipo_id integer, _crm_data date, _crm_previsao date, _pessoa_responsavel bigint, _pessoa_cliente bigint, _crm_descricao varchar, _crm_status smallint, _crm_sucesso smallint, _obra_id smallint, OUT _id bigint) as $$
 begin
   if coalesce(_crm_id, 0) = 0 then
@@ -587,6 +615,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- CrmTipoAdoPg.Salvar: a new row when _crmtipo_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_crm_tipo(_crmtipo_id integer, _crmtipo_nome varchar, _crmtipo_isativo smallint, _crmtipo_exigecliente smallint, OUT _id integer) as $$
 begin
   if coalesce(_crmtipo_id, 0) = 0 then
@@ -604,6 +633,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DepartamentoAdoPg.Salvar: a new row when _departamento_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_departamento(_departamento_id integer, _departamento_nome varchar, OUT _id integer) as $$
 begin
   if coalesce(_departamento_id, 0) = 0 then
@@ -619,6 +649,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DepositoAdoPg.Salvar: a new row when _deposito_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_deposito(_deposito_id integer, _empresa_id integer, _deposito_nome varchar, _deposito_iscentrodistribuicao smallint, OUT _id integer) as $$
 begin
   if coalesce(_deposito_id, 0) = 0 then
@@ -636,6 +667,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DespesaAdoPg.Salvar: a new row when _despesa_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_despesa(_despesa_id bigint, _empresa_id integer, _pessoa_id bigint, _grupodespesa_id integer, _despesa_numero bigint, _despesa_serie varchar, _despesa_datadocumento date, _despesa_datavencimento date, _despesa_valor numeric, _despesa_cfop integer, _despesa_chaveacesso varchar, _despesa_icms_cst varchar, _despesa_icms_reducao numeric, _despesa_icms_basecalculo numeric, _despesa_icms_aliquota numeric, _despesa_icms_valor numeric, _despesa_icmsst_base numeric, _despesa_icmsst_valor numeric, _despesa_iss_valor numeric, _despesa_pis_cst varchar, _despesa_pis_base numeric, _despesa_pis_aliquota numeric, _despesa_pis_valor numeric, _despesa_cofins_cst varchar, _despesa_cofins_base numeric, _despesa_cofins_aliquota numeric, _despesa_cofins_valor numeric, OUT _id bigint) as $$
 begin
   if coalesce(_despesa_id, 0) = 0 then
@@ -676,6 +708,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DevolucaoAdoPg.Salvar: a new row when _devolucao_id is 0 (numbered per company), otherwise an update of that row; the id comes back in _id.
 create or replace function sp_devolucao(_empresa_id integer, _devolucao_id bigint, _devolucao_datahora timestamptz, _pessoa_id bigint, _devolucao_observacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_devolucao_id, 0) = 0 then
@@ -694,6 +727,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DevolucaoFornecedorAdoPg.Salvar: a new row when _devolucaofornecedor_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_devolucaofornecedor(_devolucaofornecedor_id bigint, _empresa_id integer, _pessoa_id bigint, _usuario_id integer, _naturezaoperacao_id integer, _devolucaofornecedor_data timestamptz, _devolucaofornecedor_datahora timestamptz, _devolucaofornecedor_status smallint, _devolucaofornecedor_observacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_devolucaofornecedor_id, 0) = 0 then
@@ -716,6 +750,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DevolucaoFornecedorItemAdoPg.Salvar: a new row when _devolucaofornecedoritem_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_devolucaofornecedoritem(_devolucaofornecedoritem_id bigint, _devolucaofornecedor_id bigint, _produto_id bigint, _dfeitem_id bigint, _devolucaofornecedoritem_chaveacesso varchar, _devolucaofornecedoritem_quantidade numeric, _devolucaofornecedoritem_valorunitario numeric, _devolucaofornecedoritem_tipo smallint, OUT _id bigint) as $$
 begin
   if coalesce(_devolucaofornecedoritem_id, 0) = 0 then
@@ -737,6 +772,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DevolucaoItemAdoPg.Salvar: a new row when _devolucaoitem_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_devolucaoitem(_devolucaoitem_id bigint, _empresa_id integer, _devolucao_id bigint, _venda_id bigint, _vendaitem_id bigint, _produto_id bigint, _devolucaoitem_lote varchar, _deposito_id integer, _devolucaoitem_tipo smallint, _devolucaoitem_quantidade numeric, _devolucaoitem_valorunitario numeric, _devolucaoitem_total numeric, OUT _id bigint) as $$
 begin
   if coalesce(_devolucaoitem_id, 0) = 0 then
@@ -762,6 +798,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeAdoPg.Salvar: a new row when _dfe_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe(_dfe_id bigint, _empresa_id integer, _dfe_isemissaopropria smallint, _dfe_importacaoxml smallint, _dfe_modelo smallint, _dfe_versaoaplicativo varchar, _dfe_status smallint, _dfe_serie integer, _dfe_numero bigint, _dfe_datahoraemissao timestamp, _dfe_datahoraoperacao timestamp, _naturezaoperacao_id integer, _dfe_ambiente smallint, _dfe_tipo smallint, _dfe_tipoemissao smallint, _dfe_finalidade smallint, _dfe_isconsumidorfinal smallint, _dfe_presencacomprador smallint, _pessoa_emitente bigint, _pessoa_destinatario bigint, _dfe_cnpjcupom varchar, _dfe_nomecupom varchar, _dfe_chaveacesso varchar, _dfe_versao varchar, _dfe_protocoloemissao varchar, _dfe_msgemissaocodigo varchar, _dfe_msgemissaomensagem varchar, _dfe_chaveacessocancelamento varchar, _dfe_datahoracontingencia timestamp, _dfe_justificativacontingencia varchar, _dfe_informacoesadicionaisfisco varchar, _dfe_informacoescomplementares varchar, _dfe_tiponotadebito smallint, _dfe_tiponotacredito smallint, _dfe_datahoraprevisaoentrega timestamp, _dfe_compragovtipoentegov smallint, _dfe_compragovtipooperacao smallint, _dfe_compragovpercentualreducao numeric, OUT _id bigint) as $$
 begin
   if coalesce(_dfe_id, 0) = 0 then
@@ -813,6 +850,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeCanaAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_cana(_dfe_id bigint, _dfecana_safra varchar, _dfecana_referenciamesano varchar) returns void as $$
 begin
   update dfe_cana set
@@ -826,6 +864,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeCanaDeducaoAdoPg.Salvar: a new row when _dfecanadeducao_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_cana_deducao(_dfecanadeducao_id bigint, _dfe_id bigint, _dfecanadeducao_descricao varchar, _dfecanadeducao_valordeducao numeric, _dfecanadeducao_valorfornecimento numeric, _dfecanadeducao_valortotaldeducao numeric, _dfecanadeducao_valorliquidofornecimento numeric, OUT _id bigint) as $$
 begin
   if coalesce(_dfecanadeducao_id, 0) = 0 then
@@ -846,6 +885,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeCanaFornecimentoDiarioAdoPg.Salvar: one row per dfe_id, dfecanafornecimentodiario_dia, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_cana_fornececimento_diario(_dfe_id bigint, _dfecanafornecimentodiario_dia integer, _dfecanafornecimentodiario_quantidade numeric, _dfecanafornecimentodiario_quantidadetotalmes numeric, _dfecanafornecimentodiario_quantidadetotalanterior numeric, _dfecanafornecimentodiario_quantidadetotalgeral numeric) returns void as $$
 begin
   update dfe_cana_fornecimentodiario set
@@ -861,6 +901,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeCobrancaAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_cobranca(_dfe_id bigint, _dfecobranca_numerofatura varchar, _dfecobranca_valororiginal numeric, _dfecobranca_valordesconto numeric, _dfecobranca_valorliquido numeric) returns void as $$
 begin
   update dfe_cobranca set
@@ -876,6 +917,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeCobrancaDuplicataAdoPg.Salvar: a new row when _dfecobrancaduplicata_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_cobranca_duplicata(_dfecobrancaduplicata_id bigint, _dfe_id bigint, _dfe_numeroduplicata varchar, _dfe_vencimento date, _dfe_valor numeric, OUT _id bigint) as $$
 begin
   if coalesce(_dfecobrancaduplicata_id, 0) = 0 then
@@ -894,6 +936,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeCompraAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_compra(_dfe_id bigint, _dfecompra_notaempenho varchar, _dfecompra_numeropedido varchar, _dfecompra_contrato varchar) returns void as $$
 begin
   update dfe_compra set
@@ -908,6 +951,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeConhecimentoTransporteAdoPg.Salvar: one row per dfe_id, conhecimento_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_conhecimento_transporte(_dfe_id bigint, _conhecimento_id bigint, _dfeconhecimento_valor numeric) returns void as $$
 begin
   update dfe_conhecimento_transporte set
@@ -920,6 +964,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeDoctoReferenciadoAdoPg.Salvar: a new row when _dfedoctoreferenciado_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_docto_referenciado(_dfedoctoreferenciado_id bigint, _dfe_id bigint, _dfedoctoreferenciado_modelo smallint, _dfedoctoreferenciado_chavenfe varchar, _dfedoctoreferenciado_nfe_uf varchar, _dfedoctoreferenciado_nfe_anomes varchar, _dfedoctoreferenciado_nfe_cnpj varchar, _dfedoctoreferenciado_nfe_modelo varchar, _dfedoctoreferenciado_nfe_serie integer, _dfedoctoreferenciado_nfe_numero integer, _dfedoctoreferenciado_nfeprodutor_uf varchar, _dfedoctoreferenciado_nfeprodutor_anomes varchar, _dfedoctoreferenciado_nfeprodutor_cnpj varchar, _dfedoctoreferenciado_nfeprodutor_ie varchar, _dfedoctoreferenciado_nfeprodutor_modelo varchar, _dfedoctoreferenciado_nfeprodutor_serie integer, _dfedoctoreferenciado_nfeprodutor_numero integer, _dfedoctoreferenciado_chavecte varchar, _dfedoctoreferenciado_ecf_modelo varchar, _dfedoctoreferenciado_ecf_numero integer, _dfedoctoreferenciado_ecf_numerocoo integer, OUT _id bigint) as $$
 begin
   if coalesce(_dfedoctoreferenciado_id, 0) = 0 then
@@ -954,6 +999,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeEnderecoAdoPg.Salvar: one row per dfe_id, dfeendereco_tipo, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_endereco(_dfe_id bigint, _dfeendereco_tipo smallint, _dfeendereco_logradouro varchar, _dfeendereco_numero varchar, _dfeendereco_complemento varchar, _dfeendereco_referencia varchar, _dfeendereco_cep varchar, _dfeendereco_bairro varchar, _cidade_id integer, _dfeendereco_cnpj varchar, _dfeendereco_inscricaoestadual varchar, _dfeendereco_razaosocial varchar, _dfeendereco_telefone varchar, _dfeendereco_email varchar) returns void as $$
 begin
   update dfe_endereco set
@@ -977,6 +1023,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeEntradaEstoqueAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_entrada_estoque(_dfe_id bigint, _dfeentrada_observacao varchar) returns void as $$
 begin
   update dfe_entrada_estoque set
@@ -989,6 +1036,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeEventoAdoPg.Salvar: one row per dfeevento_chave, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_evento(_dfeevento_chave varchar, _dfeevento_chavedfe varchar, _dfeevento_tipoevento bigint, _dfeevento_datahora timestamptz, _dfeevento_motivo varchar) returns void as $$
 begin
   update dfe_evento set
@@ -1004,6 +1052,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeExportacaoAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_exportacao(_dfe_id bigint, _dfeexportacao_ufsaida varchar, _dfeexportacao_localembarque varchar, _dfeexportacao_localdespacho varchar) returns void as $$
 begin
   update dfe_exportacao set
@@ -1018,6 +1067,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeFaturaAdoPg.Salvar: one row per dfe_id, fatura_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_fatura(_dfe_id bigint, _fatura_id bigint) returns void as $$
 begin
   if not exists (select 1 from dfe_fatura where dfe_id = _dfe_id and fatura_id = _fatura_id) then
@@ -1027,6 +1077,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeInutilizacaoAdoPg.Salvar: a new row when _dfeinutilizacao_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_inutilizacao(_dfeinutilizacao_id bigint, _empresa_id integer, _dfeinutilizacao_datahora timestamptz, _dfeinutilizacao_chaveacesso varchar, _dfeinutilizacao_modelo smallint, _dfeinutilizacao_ano integer, _dfeinutilizacao_serie integer, _dfeinutilizacao_numeroinicial bigint, _dfeinutilizacao_numerofinal bigint, _dfeinutilizacao_justificativa varchar, OUT _id bigint) as $$
 begin
   if coalesce(_dfeinutilizacao_id, 0) = 0 then
@@ -1050,6 +1101,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemAdoPg.Salvar: a new row when _dfeitem_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_item(_dfeitem_id bigint, _dfe_id bigint, _produto_id bigint, _dfeitem_autocalcularimpostos smallint, _dfeitem_numeroitem integer, _dfeitem_produtocodigo varchar, _dfeitem_produtodescricao varchar, _dfeitem_produtoadicionais varchar, _dfeitem_cean varchar, _dfeitem_ncm varchar, _dfeitem_cest varchar, _dfeitem_unidademedida varchar, _dfeitem_cfop integer, _dfeitem_tributosvalor numeric, _dfeitem_quantidade numeric, _dfeitem_valorunitario numeric, _dfeitem_frete numeric, _dfeitem_seguro numeric, _dfeitem_desconto numeric, _dfeitem_outrasdespesas numeric, _dfeitem_comprapedidonumero varchar, _dfeitem_comprapedidoitem varchar, _dfeitem_indicadorescala smallint, _dfeitem_cnpjfabricante varchar, _dfeitem_codigobeneficio varchar, _dfeitem_extipi varchar, _dfeitem_nve varchar, _dfeitem_numerofci varchar, _dfeitem_produtoespecifico smallint, _dfeitem_recopi varchar, _dfeitem_referenciachaveacesso varchar, _dfeitem_referencianumeroitem integer, _dfeitem_isbemmovelusado smallint, OUT _id bigint) as $$
 begin
   if coalesce(_dfeitem_id, 0) = 0 then
@@ -1096,6 +1148,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemArmamentoAdoPg.Salvar: a new row when _dfeitemarmamento_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_item_armamento(_dfeitemarmamento_id bigint, _dfeitem_id bigint, _dfeitemarmamento_tipo smallint, _dfeitemarmamento_numeroserie varchar, _dfeitemarmamento_numerocano varchar, _dfeitemarmamento_descricao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_dfeitemarmamento_id, 0) = 0 then
@@ -1115,6 +1168,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemCofinsAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_cofins(_dfeitem_id bigint, _dfeitemcofins_cst varchar, _dfeitemcofins_basecalculo numeric, _dfeitemcofins_aliquota numeric, _dfeitemcofins_valor numeric, _dfeitemcofins_quantidadevendida numeric, _dfeitemcofins_aliquotaemreais numeric) returns void as $$
 begin
   update dfe_item_cofins set
@@ -1132,6 +1186,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemCofinsStAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_cofins_st(_dfeitem_id bigint, _dfeitemcofinsst_basecalculo numeric, _dfeitemcofinsst_aliquota numeric, _dfeitemcofinsst_quantidadevendida numeric, _dfeitemcofinsst_aliquotaemreais numeric, _dfeitemcofinsst_valor numeric) returns void as $$
 begin
   update dfe_item_cofins_st set
@@ -1148,6 +1203,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemCombustivelAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_combustivel(_dfeitem_id bigint, _dfeitemcombustivel_codigoanp varchar, _dfeitemcombustivel_descricaoanp varchar, _dfeitemcombustivel_percentualglp numeric, _dfeitemcombustivel_percentualgasnaturalparaglp numeric, _dfeitemcombustivel_percentualgasnaturalnacional numeric, _dfeitemcombustivel_percentualgasnaturalimportado numeric, _dfeitemcombustivel_valorpartida numeric, _dfeitemcombustivel_codigocodif varchar, _dfeitemcombustivel_quantidadetemperaturaambiente numeric, _dfeitemcombustivel_ufconsumo varchar, _dfeitemcombustivel_cidebasecalculo numeric, _dfeitemcombustivel_cidealiquota numeric, _dfeitemcombustivel_cidevalor numeric, _dfeitemcombustivel_encerrantenumerobico integer, _dfeitemcombustivel_encerrantenumerobomba integer, _dfeitemcombustivel_encerrantenumerotanque integer, _dfeitemcombustivel_encerrantevalorinicio numeric, _dfeitemcombustivel_encerrantevalorfim numeric) returns void as $$
 begin
   update dfe_item_combustivel set
@@ -1177,6 +1233,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemCompraAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_compra(_dfeitem_id bigint, _unidademedida_id integer, _dfeitemcompra_conversao numeric, _dfeitemcompra_quantidadeconvertida numeric, _dfeitemcompra_icmsdestacado numeric, _dfeitemcompra_valorunitario2 numeric) returns void as $$
 begin
   update dfe_item_compra set
@@ -1193,6 +1250,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemIcmsAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_icms(_dfeitem_id bigint, _dfeitemicms_origemmercadoria smallint, _dfeitemicms_icmsmodalidadebc smallint, _dfeitemicms_icmscstcsosn varchar, _dfeitemicms_icmsreducao numeric, _dfeitemicms_icmsbasecalculo numeric, _dfeitemicms_icmsaliquota numeric, _dfeitemicms_icmsvalor numeric, _dfeitemicms_icmscreditosnaliquota numeric, _dfeitemicms_icmscreditosnvalor numeric, _dfeitemicms_icmsdiferimentoaliquota numeric, _dfeitemicms_icmsdiferimentovalor numeric, _dfeitemicms_icmsmotivodesoneracao smallint, _dfeitemicms_icmsvalordesonerado numeric, _dfeitemicms_icmssubstituidovalor numeric, _dfeitemicms_icmsstmodalidadebc smallint, _dfeitemicms_icmssstiva numeric, _dfeitemicms_icmsstreducao numeric, _dfeitemicms_icmsstbasecalculo numeric, _dfeitemicms_icmsstaliquota numeric, _dfeitemicms_icmsstvalor numeric, _dfeitemicms_icmsstretidobasecalculo numeric, _dfeitemicms_icmsstretidovalor numeric, _dfeitemicms_fcpbasecalculo numeric, _dfeitemicms_fcpaliquota numeric, _dfeitemicms_fcpvalor numeric, _dfeitemicms_fcpstbasecalculo numeric, _dfeitemicms_fcpstaliquota numeric, _dfeitemicms_fcpstvalor numeric, _dfeitemicms_pst numeric, _dfeitemicms_fcpstretidobasecalculo numeric, _dfeitemicms_fcpstretidoaliquota numeric, _dfeitemicms_fcpstretidovalor numeric) returns void as $$
 begin
   update dfe_item_icms set
@@ -1236,6 +1294,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemIcmsUfDestAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_icms_uf_dest(_dfeitem_id bigint, _dfeitemicmsufdest_aliquotapartilha numeric, _dfeitemicmsufdest_aliquotainterestadual numeric, _dfeitemicmsufdest_ufremetentevalor numeric, _dfeitemicmsufdest_ufdestinobasecalculo numeric, _dfeitemicmsufdest_ufdestinoaliquotainterna numeric, _dfeitemicmsufdest_ufdestvalor numeric, _dfeitemicmsufdest_fcpufdestinobasecalculo numeric, _dfeitemicmsufdest_fcpufdestinoaliquota numeric, _dfeitemicmsufdest_fcpufdestinovalor numeric) returns void as $$
 begin
   update dfe_item_icms_uf_dest set
@@ -1256,6 +1315,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemIiAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_ii(_dfeitem_id bigint, _dfeitemii_basecalculo numeric, _dfeitemii_valor numeric, _dfeitemii_iof numeric, _dfeitemii_despesasaduaneiras numeric) returns void as $$
 begin
   update dfe_item_ii set
@@ -1271,6 +1331,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemImpostoDevolAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_imposto_devol(_dfeitem_id bigint, _dfeitemimpostodevol_percentualdevolvido numeric, _dfeitemimpostodevol_ipidevolvidovalor numeric) returns void as $$
 begin
   update dfe_item_imposto_devol set
@@ -1284,6 +1345,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemIpiAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_ipi(_dfeitem_id bigint, _dfeitemipi_cst varchar, _dfeitemipi_basecalculo numeric, _dfeitemipi_aliquota numeric, _dfeitemipi_valor numeric, _dfeitemipi_quantidadeunidadetributavel numeric, _dfeitemipi_valorunidadetributavel numeric, "_dfeitemipí_classeenquadramento" varchar, "_dfeitemipí_codigoenquadramento" varchar, "_dfeitemipí_cnpjprodutor" varchar, "_dfeitemipí_selocodigo" varchar, "_dfeitemipí_seloquantidade" integer) returns void as $$
 begin
   update dfe_item_ipi set
@@ -1306,6 +1368,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemIssqnAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_issqn(_dfeitem_id bigint, _dfeitemissqn_basecalculodeducaovalor numeric, _dfeitemissqn_basecalculo numeric, _dfeitemissqn_aliquota numeric, _dfeitemissqn_valorissqn numeric, _dfeitemissqn_ibgemunicipiogerador bigint, _dfeitemissqn_itemlistaservico varchar, _dfeitemissqn_descontoincondicionadovalor numeric, _dfeitemissqn_descontocondicionadovalor numeric, _dfeitemissqn_retencaoissqnvalor numeric, _dfeitemissqn_outrasretencoes numeric, _dfeitemissqn_indicadorissqn smallint, _dfeitemissqn_codigoservicomunicipio varchar, _dfeitemissqn_ibgemunicipioincidencia bigint, _dfeitemissqn_paisservico integer, _dfeitemissqn_numeroprocesso varchar, _dfeitemissqn_indicadorincentivofiscal smallint) returns void as $$
 begin
   update dfe_item_issqn set
@@ -1333,6 +1396,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemPisAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_pis(_dfeitem_id bigint, _dfeitempis_cst varchar, _dfeitempis_basecalculo numeric, _dfeitempis_aliquota numeric, _dfeitempis_valor numeric, _dfeitempis_quantidadevendida numeric, _dfeitempis_aliquotaemreais numeric) returns void as $$
 begin
   update dfe_item_pis set
@@ -1350,6 +1414,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemPisStAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_pis_st(_dfeitem_id bigint, _dfeitempisst_basecalculo numeric, _dfeitempisst_aliquota numeric, _dfeitempisst_quantidadevendida numeric, _dfeitempisst_aliquotaemreais numeric, _dfeitempisst_valor numeric) returns void as $$
 begin
   update dfe_item_pis_st set
@@ -1366,6 +1431,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemVeiculoNovoAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_veiculo_novo(_dfeitem_id bigint, _dfeitemveiculonovo_tipooperacao smallint, _dfeitemveiculonovo_chassi varchar, _dfeitemveiculonovo_codigocor varchar, _dfeitemveiculonovo_descricaocor varchar, _dfeitemveiculonovo_potenciamotorcv varchar, _dfeitemveiculonovo_cilindradas varchar, _dfeitemveiculonovo_pesobruto numeric, _dfeitemveiculonovo_pesoliquido numeric, _dfeitemveiculonovo_numerioserie varchar, _dfeitemveiculonovo_tipocombustivel varchar, _dfeitemveiculonovo_numeromotor varchar, _dfeitemveiculonovo_cmt varchar, _dfeitemveiculonovo_distanciaeixos varchar, _dfeitemveiculonovo_anomodelo integer, _dfeitemveiculonovo_anofabricacao integer, _dfeitemveiculonovo_tipopintura varchar, _dfeitemveiculonovo_tipoveiculo varchar, _dfeitemveiculonovo_especieveiculo varchar, _dfeitemveiculonovo_condicaovin smallint, _dfeitemveiculonovo_condicaoveiculo smallint, _dfeitemveiculonovo_codigomarcamodelo varchar, _dfeitemveiculonovo_codigocordenatram varchar, _dfeitemveiculonovo_capacidadelotacao integer, _dfeitemveiculonovo_tiporestricao smallint) returns void as $$
 begin
   update dfe_item_veiculo_novo set
@@ -1401,6 +1467,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemIbsCbsAdoPg.Salvar: one row per dfeitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_ibscbs(_dfeitem_id bigint, _dfeitemibscbs_cst integer, _dfeitemibscbs_classtrib integer, _dfeitemibscbs_basecalculo numeric, _dfeitemibscbs_ibsuf_aliquota numeric, _dfeitemibscbs_ibsuf_valor numeric, _dfeitemibscbs_ibsuf_diferimentoaliquota numeric, _dfeitemibscbs_ibsuf_diferimentovalor numeric, _dfeitemibscbs_ibsuf_reducaoaliquota numeric, _dfeitemibscbs_ibsuf_efetivaaliquota numeric, _dfeitemibscbs_ibsmun_aliquota numeric, _dfeitemibscbs_ibsmun_valor numeric, _dfeitemibscbs_ibsmun_diferimentoaliquota numeric, _dfeitemibscbs_ibsmun_diferimentovalor numeric, _dfeitemibscbs_ibsmun_reducaoaliquota numeric, _dfeitemibscbs_ibsmun_efetivaaliquota numeric, _dfeitemibscbs_cbs_aliquota numeric, _dfeitemibscbs_cbs_valor numeric, _dfeitemibscbs_cbs_diferimentoaliquota numeric, _dfeitemibscbs_cbs_diferimentovalor numeric, _dfeitemibscbs_cbs_reducaoaliquota numeric, _dfeitemibscbs_cbs_efetivaaliquota numeric, _dfeitemibscbs_mono_basecalculoquantidade numeric, _dfeitemibscbs_mono_ibsadrem numeric, _dfeitemibscbs_mono_ibsvalor numeric, _dfeitemibscbs_mono_cbsadrem numeric, _dfeitemibscbs_mono_cbsvalor numeric, _dfeitemibscbs_monoret_basecalculoquantidade numeric, _dfeitemibscbs_monoret_ibsadrem numeric, _dfeitemibscbs_monoret_ibsvalor numeric, _dfeitemibscbs_monoret_cbsadrem numeric, _dfeitemibscbs_monoret_cbsvalor numeric) returns void as $$
 begin
   update dfe_item_ibscbs set
@@ -1443,6 +1510,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemCompraAtendimentoAdoPg.Salvar: one row per dfeitem_id, comprapedidoitem_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_compraatendimento(_dfeitem_id bigint, _comprapedidoitem_id bigint, _dfeitematendimento_quantidade numeric) returns void as $$
 begin
   update dfe_item_compraatendimento set
@@ -1455,6 +1523,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemEstoqueAdoPg.Salvar: a new row when _dfeitemestoque_id is 0, otherwise an update of that row.
 create or replace function sp_dfe_item_estoque(_dfeitemestoque_id bigint, _dfeitem_id bigint, _deposito_id integer, _dfeitemestoque_lote varchar, _dfeitemestoque_quantidade numeric) returns void as $$
 begin
   if coalesce(_dfeitemestoque_id, 0) = 0 then
@@ -1471,6 +1540,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemExportacaoAdoPg.Salvar: one row per dfeitem_id, dfeitemexportacao_numerodrawback, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_exportacao(_dfeitem_id bigint, _dfeitemexportacao_numerodrawback varchar, _dfeitemexportacao_numeroregistro varchar, _dfeitemexportacao_chaveacessonferecebida varchar, _dfeitemexportacao_quantidadeitemexportado numeric) returns void as $$
 begin
   update dfe_item_exportacao set
@@ -1485,6 +1555,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemImportacaoAdoPg.Salvar: one row per dfeitem_id, dfeitemimportacao_numerodocumento, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_importacao(_dfeitem_id bigint, _dfeitemimportacao_numerodocumento varchar, _dfeitemimportacao_dataregistrodocumento date, _dfeitemimportacao_localdesembaraco varchar, _dfeitemimportacao_ufdesembaraco varchar, _dfeitemimportacao_datadesembaraco date, _dfeitemimportacao_tipotransporteinternacional smallint, _dfeitemimportacao_valorafrmm numeric, _dfeitemimportacao_tipointermediacao smallint, _dfeitemimportacao_cnpjadquirente varchar, _dfeitemimportacao_ufadquirente varchar, _dfeitemimportacao_codigoexportador varchar) returns void as $$
 begin
   update dfe_item_importacao set
@@ -1506,6 +1577,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemImportacaoAdicaoAdoPg.Salvar: one row per dfeitem_id, dfeitemimportacaoadicao_numerodocumento, dfeitemimportacaoadicao_numeroadicao, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_importacao_adicao(_dfeitemimportacao_id bigint, _dfeitemimportacaoadicao_numerodocumento varchar, _dfeitemimportacaoadicao_numeroadicao integer, _dfeitemimportacaoadicao_sequencial integer, _dfeitemimportacaoadicao_codigofabricante varchar, _dfeitemimportacaoadicao_valordescontodi numeric, _dfeitemimportacaoadicao_numerodrawback varchar) returns void as $$
 begin
   update dfe_item_importacao_adicao set
@@ -1521,6 +1593,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemMedicamentoAdoPg.Salvar: a new row when _dfeitemmedicamento_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_item_medicamento(_dfeitemmedicamento_id bigint, _dfeitem_id bigint, _dfeitemmedicamento_codigoanvisa varchar, _dfeitemmedicamento_valormaximoconsumidor numeric, _dfeitemmedicamento_motivoisencao varchar, _dfeitemmedicamento_numerolote varchar, _dfeitemmedicamento_quantidadelote numeric, _dfeitemmedicamento_datafabricacao date, _dfeitemmedicamento_datavalidade date, OUT _id bigint) as $$
 begin
   if coalesce(_dfeitemmedicamento_id, 0) = 0 then
@@ -1543,6 +1616,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeItemRastroAdoPg.Salvar: one row per dfeitem_id, dfeitemrastro_numerolote, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_item_rastro(_dfeitem_id bigint, _dfeitemrastro_numerolote varchar, _dfeitemrastro_quantidadelote numeric, _dfeitemrastro_datafabricacao date, _dfeitemrastro_datavalidade date, _dfeitemrastro_codigoagregacao varchar) returns void as $$
 begin
   update dfe_item_rastro set
@@ -1558,6 +1632,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeNfeNsuAdoPg.Salvar: a new row when _dfenfensu_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_nfensu(_dfenfensu_id bigint, _empresa_id integer, _dfenfensu_nsu bigint, _dfenfensu_datahoraconsulta timestamptz, _dfenfensu_isnfe smallint, _dfenfensu_descricao varchar, _dfenfensu_emitentecnpj varchar, _dfenfensu_emitenterazaosocial varchar, _dfenfensu_nfechave varchar, _dfenfensu_nfenumero bigint, _dfenfensu_nfeemissao date, _dfenfensu_nfevalor numeric, _dfenfensu_nfesituacao smallint, OUT _id bigint) as $$
 begin
   if coalesce(_dfenfensu_id, 0) = 0 then
@@ -1584,6 +1659,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeNumeracaoAdoPg.Salvar: one row per empresa_id, dfenumeracao_modelo, dfenumeracao_serie, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_numeracao(_empresa_id integer, _dfenumeracao_modelo smallint, _dfenumeracao_serie smallint, _dfenumeracao_numero bigint) returns void as $$
 begin
   update dfe_numeracao set
@@ -1596,6 +1672,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfePagamentoAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_pagamento(_dfe_id bigint, _dfepagamento_troco numeric) returns void as $$
 begin
   update dfe_pagamento set
@@ -1608,6 +1685,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfePagamentoDetalheAdoPg.Salvar: a new row when _dfepagamentodetalhe_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_pagamento_detalhe(_dfepagamentodetalhe_id bigint, _dfe_id bigint, _dfepagamentodetalhe_tipo smallint, _dfepagamentodetalhe_forma smallint, _dfepagamentodetalhe_valor numeric, _dfepagamentodetalhe_integradoautomacao smallint, _dfepagamentodetalhe_cnpjcredenciadora varchar, _dfepagamentodetalhe_bandeira smallint, _dfepagamentodetalhe_codigoautorizacao varchar, OUT _id bigint) as $$
 begin
   if coalesce(_dfepagamentodetalhe_id, 0) = 0 then
@@ -1630,6 +1708,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeTotalAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_total(_dfe_id bigint, _dfetotal_icmstot_produtosvalor numeric, _dfetotal_icmstot_fretevalor numeric, _dfetotal_icmstot_segurovalor numeric, _dfetotal_icmstot_descontovalor numeric, _dfetotal_icmstot_outrosvalor numeric, _dfetotal_icmstot_icmsbasecalculo numeric, _dfetotal_icmstot_icms numeric, _dfetotal_icmstot_icmsvalordesonerado numeric, _dfetotal_icmstot_icmsstbasecalculo numeric, _dfetotal_icmstot_icmsst numeric, _dfetotal_icmstot_ii numeric, _dfetotal_icmstot_ipi numeric, _dfetotal_icmstot_pis numeric, _dfetotal_icmstot_cofins numeric, _dfetotal_icmstot_fcp numeric, _dfetotal_icmstot_fcpst numeric, _dfetotal_icmstot_fcpuf numeric, _dfetotal_icmstot_fcpstretido numeric, _dfetotal_icmstot_ipidevolucao numeric, _dfetotal_icmstot_icmsufremetente numeric, _dfetotal_icmstot_icmsufdestino numeric, _dfetotal_icmstot_tributos numeric, _dfetotal_icmstot_total numeric, _dfetotal_issqntot_codigoregimeespecial smallint, _dfetotal_issqntot_datacompetencia date, _dfetotal_issqntot_servicovalor numeric, _dfetotal_issqntot_descontoincondicionado numeric, _dfetotal_issqntot_descontocondicionado numeric, _dfetotal_issqntot_retencoesoutro numeric, _dfetotal_issqntot_deducaobasecalculo numeric, _dfetotal_issqntot_issqnbasecalculo numeric, _dfetotal_issqntot_issqnretencao numeric, _dfetotal_issqntot_issqn numeric, _dfetotal_issqntot_issqnpis numeric, _dfetotal_issqntot_issqncofins numeric, _dfetotal_rettotal_pisretido numeric, _dfetotal_rettotal_cofinsretido numeric, _dfetotal_rettotal_csllretido numeric, _dfetotal_rettotal_irrfbasecalculo numeric, _dfetotal_rettotal_irrfretido numeric, _dfetotal_rettotal_previdenciaretidobasecalculo numeric, _dfetotal_rettotal_previdenciaretido numeric, _dfetotal_valor2_total numeric, _dfetotal_icmsdestacado numeric, _dfetotal_ibscbs_ibscbsbasecalculo numeric, _dfetotal_ibscbs_ibsufvalor numeric, _dfetotal_ibscbs_ibsufdifvalor numeric, _dfetotal_ibscbs_ibsmunvalor numeric, _dfetotal_ibscbs_ibsmundifvalor numeric, _dfetotal_ibscbs_cbsvalor numeric, _dfetotal_ibscbs_cbsdifvalor numeric, _dfetotal_ibscbs_ibsmonovalor numeric, _dfetotal_ibscbs_ibsmonoretidovalor numeric, _dfetotal_ibscbs_ibsmonoretencaovalor numeric, _dfetotal_ibscbs_cbsmonovalor numeric, _dfetotal_ibscbs_cbsmonoretidovalor numeric, _dfetotal_ibscbs_cbsmonoretencaovalor numeric) returns void as $$
 begin
   update dfe_total set
@@ -1698,6 +1777,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeTransporteAdoPg.Salvar: one row per dfe_id, updated when it exists and inserted otherwise.
 create or replace function sp_dfe_transporte(_dfe_id bigint, _dfetransporte_modalidade smallint, _pessoa_transportadora bigint, _dfetransporte_veiculoplaca varchar, _dfetransporte_veiculouf varchar, _dfetransporte_veiculorntrc varchar) returns void as $$
 begin
   update dfe_transporte set
@@ -1714,6 +1794,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeTransporteVolumeAdoPg.Salvar: a new row when _dfetransportevolume_id is 0, otherwise an update of that row; the id comes back in _id.
 create or replace function sp_dfe_transporte_volume(_dfetransportevolume_id bigint, _dfe_id bigint, _dfetransportevolume_quantidade integer, _dfetransportevolume_especie varchar, _dfetransportevolume_marca varchar, _dfetransportevolume_numeracao varchar, _dfetransportevolume_pesoliquido numeric, _dfetransportevolume_pesobruto numeric, OUT _id bigint) as $$
 begin
   if coalesce(_dfetransportevolume_id, 0) = 0 then
@@ -1735,6 +1816,7 @@ begin
 end;
 $$ language plpgsql;
 
+-- DfeXmlAdoPg.Salvar: always a new row (the reads take the latest by dfexml_inclusao); the id comes back in _id.
 create or replace function sp_dfe_xml(_dfexml_emissaopropria smallint, _dfexml_chave varchar, _dfexml_xmlbytes bytea, OUT _id bigint) as $$
 begin
   insert into dfe_xml (dfexml_emissaopropria, dfexml_chave, dfexml_xmlbytes)

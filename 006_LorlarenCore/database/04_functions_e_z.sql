@@ -749,7 +749,7 @@ create or replace function sp_obra(
     _cidade_id integer,
     _empresa_id integer,
     _obra_isenderecovalidado smallint,
-    out _id integer
+    out _id bigint
 )
 language plpgsql as $$
 declare
@@ -784,7 +784,7 @@ create or replace function sp_obratelefone(
     _obra_id bigint,
     _obratelefone_nome varchar,
     _obratelefone_numero varchar,
-    out _id integer
+    out _id bigint
 )
 language plpgsql as $$
 declare
@@ -1041,7 +1041,7 @@ create or replace function sp_pessoa_contato(
     _pessoacontato_hasbrinde smallint,
     _pessoacontato_data date,
     _pessoacontato_observacao varchar,
-    out _id integer
+    out _id bigint
 )
 language plpgsql as $$
 declare
@@ -2259,7 +2259,7 @@ create or replace function sp_vendaanalise_item(
     _vendaanaliseitem_totalunitario numeric,
     _vendaanaliseitem_tipofreteproduto smallint,
     _vendaanaliseitem_porcentagemcompra numeric,
-    out _id integer
+    out _id bigint
 )
 language plpgsql as $$
 declare
@@ -2429,7 +2429,7 @@ begin
 end
 $$;
 
--- previous.cs
+-- previous.cs (LogAdoPg)
 create or replace function sp_log(
     _log_id bigint,
     _empresa_id integer,
@@ -2465,7 +2465,7 @@ begin
 end
 $$;
 
--- previous.cs
+-- previous.cs (MarcaAdoPg)
 create or replace function sp_marca(
     _marca_id integer,
     _marca_nome varchar,
@@ -2487,7 +2487,7 @@ begin
 end
 $$;
 
--- previous.cs
+-- previous.cs (NaturezaOperacaoAdoPg)
 create or replace function sp_naturezaoperacao(
     _naturezaoperacao_id integer,
     _naturezaoperacao_entradasaida smallint,
@@ -2512,7 +2512,7 @@ begin
 end
 $$;
 
--- previous.cs
+-- previous.cs (NegociacaoAdoPg)
 create or replace function sp_negociacao(
     _negociacao_id bigint,
     _negociacao_tipo smallint,

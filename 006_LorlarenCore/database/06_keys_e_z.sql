@@ -1,8 +1,9 @@
 -- Lorlaren schema, part 6: foreign keys of the tables E..Z, from the joins in the code.
 -- Only references the code keeps valid: optional references are written as NULL (never 0).
--- Columns the code fills with 0 for "none" get no key (venda.obra_id, venda.pessoaendereco_id,
--- pessoa.pessoa_empresacomissao), nor do the user and company written from the session (log,
--- notificacao, estoque_movimentacao, ocorrenciaamostra.usuario_id): the sysadmin login is user 0.
+-- Columns the code fills with 0 for "none" get no key (venda.obra_id, pessoa.pessoa_empresacomissao),
+-- nor does venda.pessoaendereco_id (editing a person deletes the addresses taken off it), nor do
+-- the user and company written from the session (log, notificacao, estoque_movimentacao,
+-- ocorrenciaamostra.usuario_id): the sysadmin login is user 0.
 -- Rows that only exist as part of their parent (addresses, phones, photos, links) go with it
 -- (on delete cascade): the windows delete the parent row alone.
 

@@ -17,6 +17,7 @@ namespace Lorlaren.Core.Tests
         public DatabaseFixture()
         {
             AppContext.SetSwitch("Npgsql.EnableStoredProcedureCompatMode", true);
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
             string json = "{" +
                 "\"ModeloDatabase\": 0," +
                 $"\"Servidor\": \"{Env("LORLAREN_DB_HOST", "127.0.0.1")}\"," +

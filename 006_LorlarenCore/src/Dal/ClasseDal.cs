@@ -20,9 +20,12 @@ namespace Lorlaren.Core.Dal
             _inTransaction = _Conexao.InTransaction;
         }
 
+        /// <summary>
+        /// The finalizer leaves the connection alone: it runs on the collector's thread, where it
+        /// would close a connection that another DAL is still using.
+        /// </summary>
         ~ClasseDal()
         {
-            Dispose();
         }
 
         public void Dispose()

@@ -159,7 +159,7 @@ namespace Lorlaren.Core.Dal
             if (venda != null && carga == CargaBusca.Completa)
             {
                 venda.Cliente = new PessoaDal(_Conexao).Carregar(venda.Cliente.Id, CargaBusca.Completa);
-                venda.Autorizado = venda.Autorizado?.Id > 0 ? new PessoaAutorizadoDal(_Conexao).Carregar(venda.Cliente.Id) : null;
+                venda.Autorizado = venda.Autorizado?.Id > 0 ? new PessoaAutorizadoDal(_Conexao).Carregar(venda.Autorizado.Id) : null;
                 venda.FormaCobranca = new FormaCobrancaDal(_Conexao).Carregar(venda.FormaCobranca.Id);
                 venda.CondicaoPagamento = new CondicaoPagamentoDal(_Conexao).Carregar(venda.CondicaoPagamento.Id);
                 venda.Faturas = new VendaFaturaDal(_Conexao).Listar(venda, null, CargaBusca.Grade);
@@ -184,7 +184,7 @@ namespace Lorlaren.Core.Dal
                 foreach (var venda in vendas)
                 {
                     venda.Cliente = new PessoaDal(_Conexao).Carregar(venda.Cliente.Id, CargaBusca.Simples);
-                    venda.Autorizado = venda.Autorizado?.Id > 0 ? new PessoaAutorizadoDal(_Conexao).Carregar(venda.Cliente.Id) : null;
+                    venda.Autorizado = venda.Autorizado?.Id > 0 ? new PessoaAutorizadoDal(_Conexao).Carregar(venda.Autorizado.Id) : null;
                     venda.FormaCobranca = new FormaCobrancaDal(_Conexao).Carregar(venda.FormaCobranca.Id);
                     venda.CondicaoPagamento = new CondicaoPagamentoDal(_Conexao).Carregar(venda.CondicaoPagamento.Id);
                     venda.Faturas = new VendaFaturaDal(_Conexao).Listar(venda, null, CargaBusca.Grade);

@@ -372,7 +372,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             // of which ones are active.
             sql.AppendLine("where 1 = 1");
 
-            if (empresa != null)
+            if (empresa?.Id > 0)
             {
                 sql.AppendLine($"and (produto.empresa_id is null or produto.empresa_id = @empresa_id)");
             }

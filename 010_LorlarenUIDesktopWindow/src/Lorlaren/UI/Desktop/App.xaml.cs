@@ -25,6 +25,8 @@ namespace Lorlaren.UI.Desktop
                 new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
             // Set before any Npgsql connection is opened.
             AppContext.SetSwitch("Npgsql.EnableStoredProcedureCompatMode", true);
+            // The Ado code writes DateTime values of any kind into timestamp columns.
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 
             base.OnStartup(e);
         }
