@@ -162,7 +162,7 @@ namespace Lorlaren.Boleto
                             resposta += "   -> Boleto não foi localizado nas faturas" + Environment.NewLine;
                             continue;
                         }
-                        if (fatura.Tipo == FaturaTipo.Despesa)
+                        if (fatura.Tipo == FaturaTipo.ContasPagar)
                         {
                             resposta += "  -> Boleto encontrou uma fatura de tipo Contas a Pagar." + Environment.NewLine;
                             continue;

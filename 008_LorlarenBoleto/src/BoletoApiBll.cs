@@ -35,7 +35,7 @@ namespace Lorlaren.Boleto
 
                 // An invoice that already has a slip, or is already marked as discounted, blocks
                 // the whole batch before anything is sent to the bank.
-                if (faturas.Exists(b => b.BoletoStatus != BoletoStatus.Nenhum)) throw new ArgumentException("Existem faturas com boleto já emitido entre os selecionados para a nova emissão. Desmarque a emissão manualmente para que possa fazer novamente");
+                if (faturas.Exists(b => b.BoletoStatus != BoletoStatus.SemBoleto)) throw new ArgumentException("Existem faturas com boleto já emitido entre os selecionados para a nova emissão. Desmarque a emissão manualmente para que possa fazer novamente");
                 if (faturas.Exists(b => b.IsDescontado)) throw new ArgumentException("Existem faturas com boleto já emitido entre os selecionados para a nova emissão. Desmarque a emissão manualmente para que possa fazer novamente");
 
                 using (var cn = new Conexao())
@@ -55,7 +55,7 @@ namespace Lorlaren.Boleto
                         // This writes the reloaded invoices back into the caller's list, so after
                         // the call that list holds the fully loaded instances.
                         faturas[i] = new FaturaDal(cn).Carregar(faturas[i].Id, CargaBusca.Completa);
-                        faturas[i].Pessoa = new PessoaDal(cn).Carregar(faturas[i].Pessoa.Id, CargaBusca.Todos);
+                        faturas[i].Pessoa = new PessoaDal(cn).Carregar(faturas[i].Pessoa.Id, CargaBusca.Completa);
                         faturas[i].Pessoa.Enderecos = new PessoaEnderecoDal(cn).Listar(faturas[i].Pessoa);
                         faturas[i].Pessoa.Telefones = new PessoaTelefoneDal(cn).Listar(faturas[i].Pessoa);
                     }
@@ -102,10 +102,10 @@ namespace Lorlaren.Boleto
                         new FaturaBoletoDal(cn).Salvar(boleto);
 
                         // Altera status boleto para GeradoBancoSemBoleto - Aguardando atualização com os dados do boleto
-                        new FaturaDal(cn).AlterarStatusBoleto(fatura.Id, BoletoStatus.GeradoBancoSemBoleto);
+                        new FaturaDal(cn).AlterarStatusBoleto(fatura.Id, BoletoStatus.Emitido);
 
                         // Altera status boleto para GeradoBancoComBoleto
-                        new FaturaDal(cn).AlterarStatusBoleto(fatura.Id, BoletoStatus.GeradoBancoComBoleto);
+                        new FaturaDal(cn).AlterarStatusBoleto(fatura.Id, BoletoStatus.Registrado);
 
                         // Altera status de emissão da fatura para EmitidoBoleto
                         new FaturaDal(cn).EmitirBoleto(fatura.Id, true);
@@ -176,15 +176,15 @@ namespace Lorlaren.Boleto
 
                 // An invoice already marked as settled at the bank returns early, with no bank
                 // call and no posting.
-                if (fatura.BoletoStatus == BoletoStatus.LiquidadoBanco)
+                if (fatura.BoletoStatus == BoletoStatus.Liquidado)
                 {
                     return "O boleto no valor {0:C2} encontra-se como LIQUIDADO".FormatWith(boleto.ValorTotal ?? boleto.Valor);
                 }
-                else if (fatura.BoletoStatus.IsIn(BoletoStatus.Nenhum, BoletoStatus.GeradoBancoSemBoleto))
+                else if (fatura.BoletoStatus.IsIn(BoletoStatus.SemBoleto, BoletoStatus.Emitido))
                 {
                     using (var cn = new Conexao())
                     {
-                        new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.GeradoBancoComBoleto);
+                        new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.Registrado);
                     }
                 }
 
@@ -213,7 +213,7 @@ namespace Lorlaren.Boleto
                     {
                         using (var cn = new Conexao())
                         {
-                            new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.LiquidadoBanco);
+                            new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.Liquidado);
                         }
                         return "O boleto Nº " + boleto.Documento + " não existe mais no banco e a fatura já está baixada: marcado como LIQUIDADO.";
                     }
@@ -269,11 +269,11 @@ namespace Lorlaren.Boleto
                     }
 
                     // Altera status boleto para pago no banco - Já foi baixado
-                    if (fatura.BoletoStatus != BoletoStatus.LiquidadoBanco)
+                    if (fatura.BoletoStatus != BoletoStatus.Liquidado)
                     {
                         using (var cn = new Conexao())
                         {
-                            new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.LiquidadoBanco);
+                            new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.Liquidado);
                         }
                     }
 
@@ -325,23 +325,23 @@ namespace Lorlaren.Boleto
                     // This loads every slip of the account. There is no date or status filter
                     // here, so the range only limits the bank-side query.
                     boletos = new FaturaBoletoDal(cn).Listar(
-                        faturaRemessa: null,
-                        conta: conta,
-                        FiltroData: TipoFiltroDataFaturaBoleto.DataVencimentoBoleto,
-                        inicio: null,
-                        fim: null,
-                        equalsNossonumero: null,
-                        liquidados: null,
-                        cancelados: null,
-                        somemteSemRemessa: false,
-                        CargaBusca: CargaBusca.Completa);
+                        remessa: null,
+                        contaApi: conta,
+                        tipofiltrodata: TipoFiltroDataFaturaBoleto.Vencimento,
+                        datai: null,
+                        dataf: null,
+                        documento: null,
+                        somenteEmAberto: null,
+                        emitidoSemArquivo: null,
+                        somentefaturasAtivas: false,
+                        carga: CargaBusca.Completa);
                 }
 
                 if (boletos.Count() == 0) throw new ArgumentException("Não há boletos emitidos para a conta '{0} - {1}' no sistema".FormatWith(conta.Id, conta.Nome));
 
                 // Slips already settled and those with status Nenhum are dropped, so an invoice is
                 // never posted twice through this path.
-                boletos.RemoveAll(x => x.Fatura.BoletoStatus.IsIn(BoletoStatus.LiquidadoBanco, BoletoStatus.Nenhum));
+                boletos.RemoveAll(x => x.Fatura.BoletoStatus.IsIn(BoletoStatus.Liquidado, BoletoStatus.SemBoleto));
 
                 if (boletos.Count() == 0) throw new ArgumentException("Não há boletos em aberto para a conta '{0} - {1}'".FormatWith(conta.Id, conta.Nome));
 
@@ -416,11 +416,11 @@ namespace Lorlaren.Boleto
                                 }
 
                                 // Altera status boleto para pago no banco - Já foi baixado
-                                if (fatura.BoletoStatus != BoletoStatus.LiquidadoBanco)
+                                if (fatura.BoletoStatus != BoletoStatus.Liquidado)
                                 {
                                     using (var cn = new Conexao())
                                     {
-                                        new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.LiquidadoBanco);
+                                        new FaturaDal(cn).AlterarStatusBoleto(boleto.Fatura.Id, BoletoStatus.Liquidado);
                                     }
                                 }
                             }
@@ -564,7 +564,7 @@ namespace Lorlaren.Boleto
             {
                 // The invoice is reloaded here so that a discounted flag set earlier in the same
                 // run by CreditarAntecipacao is seen.
-                fatura = new FaturaDal(cn).Carregar(baixa.Fatura.Id, CargaBusca.Todos);
+                fatura = new FaturaDal(cn).Carregar(baixa.Fatura.Id, CargaBusca.Completa);
             }
 
             if (fatura.IsDescontado)

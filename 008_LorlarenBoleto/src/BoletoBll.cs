@@ -67,7 +67,7 @@ namespace Lorlaren.Boleto {
             ContaRemessa contaRemessa = null;
 
             // Reloads the account fully, because the instance passed in may carry only its Id.
-            conta = new ContaDal(conexao).Carregar(conta.Id, CargaBusca.CargaCompleta);
+            conta = new ContaDal(conexao).Carregar(conta.Id, CargaBusca.Completa);
             if (!conta.IsContaBancaria)
                 throw new ArgumentException("Só é possível gerar remessa para conta bancária");
 

@@ -67,7 +67,7 @@ namespace Lorlaren.Sped
             ArquivoUnificado = true;
             IgnorarEntradas = false;
             _Conexao = new Conexao();
-            TabelasFiscais = new TabelaFiscalDal(_Conexao).Listar(string.Empty, CargaBusca.ObterPProds);
+            TabelasFiscais = new TabelaFiscalDal(_Conexao).Listar(string.Empty, CargaBusca.Completa);
             ContasAnaliticas = new TabelaSpedContaAnaliticaDal(_Conexao).Listar(null, null);
             Conversoes = new TabelaSpedConversaoDal(_Conexao).Listar();
         }
@@ -290,7 +290,7 @@ namespace Lorlaren.Sped
                 EstadoAtual = $"Bloco A - {_0140.Cnpj.FormatoCpfCnpj()} - A100 e filhos";
                 // Only expenses whose group is a service invoice become A100 records. An
                 // establishment with none gets no A010 at all.
-                var despesas = new DespesaDal(_Conexao).Listar(new Empresa { Id = int.Parse(_0140.CodEst) }, null, DataInicial, DataFinal, null, null, CargaBusca.ObterPProds).Where(d => d.Grupo.Tipo == TipoGrupoDespesa.NotaServico);
+                var despesas = new DespesaDal(_Conexao).Listar(new Empresa { Id = int.Parse(_0140.CodEst) }, null, DataInicial, DataFinal, null, null, CargaBusca.Completa).Where(d => d.Grupo.Tipo == TipoGrupoDespesa.NotaServico);
                 if (despesas.Any())
                 {
                     /********************** REGISTRO A010 **********************/
@@ -327,7 +327,7 @@ namespace Lorlaren.Sped
                         // The CFOP is swapped for the first matching conversion before the account
                         // lookup. A matching conversion row whose Resultado is null throws here.
                         var cfop = despesa.Cfop;
-                        var conversao = Conversoes.Find(cv => cv.Tipo == SpedConversaoTipo.CFOP && cv.Original == cfop);
+                        var conversao = Conversoes.Find(cv => cv.Tipo == SpedConversaoTipo.Cfop && cv.Original == cfop);
                         if (conversao != null)
                         {
                             cfop = conversao.Resultado.Value;
@@ -385,12 +385,12 @@ namespace Lorlaren.Sped
                     RegD500s = new List<BlocoD.RegistroD500>()
                 };
                 EstadoAtual = $"Bloco D - {_0140.Cnpj.FormatoCpfCnpj()} - D100 e filhos";
-                var conhecimentos = new ConhecimentoTransporteDal(_Conexao).Listar(new Empresa { Id = int.Parse(_0140.CodEst) }, null, DataInicial, DataFinal, null, null, null, null, null, CargaBusca.Geral);
+                var conhecimentos = new ConhecimentoTransporteDal(_Conexao).Listar(new Empresa { Id = int.Parse(_0140.CodEst) }, null, DataInicial, DataFinal, null, null, null, null, null, CargaBusca.Completa);
                 // Only transport documents with an access key are reported. The emitter is
                 // reloaded from the database for each document, which is one query per document.
                 foreach (var conhecimento in conhecimentos.Where(cte => cte.ChaveAcesso.IsNotNull()).ToList())
                 {
-                    conhecimento.Emitente = new PessoaDal(_Conexao).Carregar(conhecimento.Emitente.Id, CargaBusca.Geral);
+                    conhecimento.Emitente = new PessoaDal(_Conexao).Carregar(conhecimento.Emitente.Id, CargaBusca.Completa);
                     /********************** REGISTRO D100 **********************/
                     var _D100 = new BlocoD.RegistroD100
                     {
@@ -442,9 +442,9 @@ namespace Lorlaren.Sped
                     _D010.RegD100s.Add(_D100);
                 }
                 EstadoAtual = $"Bloco D - {_0140.Cnpj.FormatoCpfCnpj()} - D500 e filhos";
-                var despesas = new DespesaDal(_Conexao).Listar(new Empresa { Id = int.Parse(_0140.CodEst) }, null, DataInicial, DataFinal, null, null, CargaBusca.ObterPProds);
+                var despesas = new DespesaDal(_Conexao).Listar(new Empresa { Id = int.Parse(_0140.CodEst) }, null, DataInicial, DataFinal, null, null, CargaBusca.Completa);
                 // Only expenses whose group type is Telecom become D500 records.
-                foreach (var despesa in despesas.Where(d => new[] { TipoGrupoDespesa.Telecom }.Contains(d.Grupo.Tipo)))
+                foreach (var despesa in despesas.Where(d => new[] { TipoGrupoDespesa.Telecomunicacao }.Contains(d.Grupo.Tipo)))
                 {
                     /********************** REGISTRO D500 **********************/
                     var _D500 = new BlocoD.RegistroD500
@@ -533,8 +533,8 @@ namespace Lorlaren.Sped
             // When the company's incidence is anything other than the named non-cumulative regime,
             // this flag is true. It then selects field 12 in M205/M605, puts the contribution in
             // the cumulative total of M200/M600, and picks code 51 or 52 instead of 1 or 2.
-            var mesmaAliquota = Sessao.Current.Acesso.Empresa.DadosSped.IncidenciaTributaria != SpedIncidencia.RegimeNaoCumulativoESSensoEquiparacaoHospitalar;
-            var descontarAliqIguais = Sessao.Current.Acesso.Empresa.DadosSped.TipoContribuicao != SpedTipoContribuicao.EmpresaImportadoraParaRevenda;
+            var mesmaAliquota = Sessao.Current.Acesso.Empresa.DadosSped.IncidenciaTributaria != SpedIncidencia.NaoCumulativo;
+            var descontarAliqIguais = Sessao.Current.Acesso.Empresa.DadosSped.TipoContribuicao != SpedTipoContribuicao.AliquotaEspecifica;
             // Block C totals are summed over every C170 of every C100 of every C010. A null C100
             // or C170 list counts as 0. An empty Bloco C gives 0 for every total, so M200 and M600
             // are built with zero values rather than skipped.
@@ -789,7 +789,7 @@ namespace Lorlaren.Sped
             {
                 if (pessoa.RazaoSocial.IsNull() || !pessoa.Enderecos.Any()) // Nome void: Consulta somente se necessario
                 {
-                    pessoa = new PessoaDal(_Conexao).Carregar(pessoa.Id, CargaBusca.Geral);
+                    pessoa = new PessoaDal(_Conexao).Carregar(pessoa.Id, CargaBusca.Completa);
                     pessoa.Enderecos = new PessoaEnderecoDal(_Conexao).Listar(pessoa);
                 }
                 var _0150 = new Registro0150
@@ -799,7 +799,7 @@ namespace Lorlaren.Sped
                     CodPais = "1058",
                     Cnpj = Funcoes.OnlyNumber(pessoa.Cnpj).Length == 14 ? Funcoes.OnlyNumber(pessoa.Cnpj) : string.Empty,
                     Cpf = Funcoes.OnlyNumber(pessoa.Cnpj).Length == 11 ? Funcoes.OnlyNumber(pessoa.Cnpj) : string.Empty,
-                    Ie = pessoa.ContribuinteIcms == ContribuinteIcms.SimContribuinte ? Funcoes.OnlyNumber(pessoa.InscricaoEstadual) : string.Empty,
+                    Ie = pessoa.ContribuinteIcms == ContribuinteIcms.Contribuinte ? Funcoes.OnlyNumber(pessoa.InscricaoEstadual) : string.Empty,
                     CodMun = pessoa.EnderecoPrincipal.Endereco.Cidade.Ibge.ToString(),
                     Suframa = string.Empty,
                     End = Funcoes.RemoverAcentos(pessoa.EnderecoPrincipal.Endereco.Logradouro, true),
@@ -835,7 +835,7 @@ namespace Lorlaren.Sped
             {
                 if (produto.Nome.IsNull() || produto.TabelaFiscal == null || produto.TabelaFiscal.Id == 0) // Nome void: Consulta somente se necessario
                 {
-                    produto = new ProdutoDal(_Conexao).Carregar(produto.Id, CargaBusca.Geral); // Nome void: Consulta somente se necessario
+                    produto = new ProdutoDal(_Conexao).Carregar(produto.Id, CargaBusca.Completa); // Nome void: Consulta somente se necessario
                 }
                 if (produto.UnidadeMedida.Sigla.IsNull() || produto.UnidadeMedida.Nome.IsNull()) // Nome void: Consulta somente se necessario
                 {

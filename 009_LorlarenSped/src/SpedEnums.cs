@@ -3,6 +3,15 @@ using Lorlaren.Core.Model;
 
 namespace Lorlaren.Sped
 {
+    /// <summary>
+    /// Código da situação do documento fiscal (tabela 4.1.2 do SPED).
+    /// </summary>
+    public enum SpedCodSit
+    {
+        Normal = 0,
+        Cancelado = 2
+    }
+
     internal static class SpedEnums
     {
         /// <summary>
@@ -12,13 +21,13 @@ namespace Lorlaren.Sped
         {
             switch (tipo)
             {
-                case TipoProduto.ProdutoFinal:
+                case TipoProduto.Intermediario:
                     return "00";
 
                 case TipoProduto.MateriaPrima:
                     return "01";
 
-                case TipoProduto.MaterialUso:
+                case TipoProduto.UsoConsumo:
                     return "03";
 
                 case TipoProduto.Servico:
@@ -27,7 +36,7 @@ namespace Lorlaren.Sped
                 case TipoProduto.Produto:
                     return "07";
 
-                case TipoProduto.Commodity:
+                case TipoProduto.Embalagem:
                     return "09";
 
                 default:

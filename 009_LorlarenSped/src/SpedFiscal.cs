@@ -104,7 +104,7 @@ namespace Lorlaren.Sped
             // inicializar conexão
             Conexao = new Conexao();
             // carregar todas as informações do DFe 
-            TabelasFiscais = new TabelaFiscalDal(Conexao).Listar(string.Empty, CargaBusca.Superficial);
+            TabelasFiscais = new TabelaFiscalDal(Conexao).Listar(string.Empty, CargaBusca.Simples);
             ContasAnaliticas = new TabelaSpedContaAnaliticaDal(Conexao).Listar();
             Conversoes = new TabelaSpedConversaoDal(Conexao).Listar();
         }
@@ -372,7 +372,7 @@ namespace Lorlaren.Sped
             _ArquivoSped.Bloco1.Reg1001 = reg1001;
 
             EstadoAtual = "Bloco 1 - Carregando cartões";
-            var movimentacoes = new AdquirenteMovimentacaoDal(Conexao).Listar(Sessao.Current.Acesso.Empresa, null, null, DataInicial, DataFinal, null, null, null, CargaBusca.Normal);
+            var movimentacoes = new AdquirenteMovimentacaoDal(Conexao).Listar(Sessao.Current.Acesso.Empresa, null, null, DataInicial, DataFinal, null, null, null, CargaBusca.Simples);
 
             EstadoAtual = "Bloco 1 - 1001 e filhos";
 
@@ -390,7 +390,7 @@ namespace Lorlaren.Sped
                     // The acquirer and its person are reloaded to get the CNPJ and address.
                     // Adicionar0150 throws if either is missing.
                     var under = new AdquirenteDal(Conexao).Carregar(_adq);
-                    under.Pessoa = new PessoaDal(Conexao).Carregar(under.Pessoa.Id, CargaBusca.Normal);
+                    under.Pessoa = new PessoaDal(Conexao).Carregar(under.Pessoa.Id, CargaBusca.Simples);
                     Adicionar0150(under.Pessoa);
                     Bloco1.Registro1600 reg1600;
                     reg1600 = new Bloco1.Registro1600()
@@ -995,7 +995,7 @@ namespace Lorlaren.Sped
             // missing. A person with no address at all throws.
             if (pessoa.RazaoSocial.IsNull() ||  !pessoa.Enderecos.Any())
             {
-                pessoa = new PessoaDal(Conexao).Carregar(pessoa.Id, CargaBusca.Normal);
+                pessoa = new PessoaDal(Conexao).Carregar(pessoa.Id, CargaBusca.Simples);
                 pessoa.Enderecos = new PessoaEnderecoDal(Conexao).Listar(pessoa);
             }
 
@@ -1054,7 +1054,7 @@ namespace Lorlaren.Sped
 
 
             if (produto.Nome.IsNull() || produto.TabelaFiscal == null || produto.TabelaFiscal.Id == 0)
-                produto = new ProdutoDal(Conexao).Carregar(produto.Id, CargaBusca.Normal);
+                produto = new ProdutoDal(Conexao).Carregar(produto.Id, CargaBusca.Simples);
 
             // 0190 - Secundário
             if (produto.UnidadeMedida.Sigla.IsNull() || produto.UnidadeMedida.Nome.IsNull())

@@ -260,7 +260,7 @@ namespace Lorlaren.Tools
             return string.Join(" ", palavras).Replace("#%", string.Empty);
         }
 
-        public static bool Like(string campo, string valor, bool ptbr = true)
+        public static bool Like(this string campo, string valor, bool ptbr = true)
         {
             if (string.IsNullOrEmpty(valor) || valor == '%'.ToString())
                 return true;
@@ -633,7 +633,7 @@ namespace Lorlaren.Tools
 
         #endregion Conversoes segura
 
-        public static string Encrypt(string plainText)
+        public static string Encrypt(this string plainText)
         {
             byte[] plainTextBytes = Encoding.UTF8.GetBytes(plainText);
 

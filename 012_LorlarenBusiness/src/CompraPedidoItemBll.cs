@@ -10,6 +10,16 @@ namespace Lorlaren.Business
 	public static class CompraPedidoItemBll
 	{
 		/// <summary>
+		/// Purchase order lines of the supplier still waiting for goods: lines of pending orders
+		/// with a quantity not yet attended. Product and company narrow the list when given.
+		/// </summary>
+		public static System.Collections.Generic.List<CompraPedidoItem> ListarAtendimentoPendente(Pessoa fornecedor, Produto produto, Empresa empresa, Conexao conexao)
+		{
+			return new CompraPedidoItemDal(conexao).Listar(empresa: empresa, produto: produto, fornecedor: fornecedor, statusPedido: CompraPedidoStatus.Pendente)
+				.Where(i => i.QuantidadePendenteAtendimento > 0).ToList();
+		}
+
+		/// <summary>
 		/// Any exception thrown by the throwing overload, not only validation failures, is turned
 		/// into false with its message in resposta.
 		/// </summary>

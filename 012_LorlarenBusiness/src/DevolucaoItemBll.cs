@@ -11,6 +11,20 @@ namespace Lorlaren.Business
     public static class DevolucaoItemBll
     {
         /// <summary>
+        /// Fills the item from its sale item: unit price and lot, and the type. A sale item with
+        /// goods still to deliver is cancelled (no depósito); delivered goods are returned to the
+        /// sale item's depósito.
+        /// </summary>
+        public static void CarregarProperties(DevolucaoItem item)
+        {
+            item.Produto = item.VendaItem.Produto;
+            item.Lote = item.VendaItem.Lote;
+            item.ValorUnitario = item.VendaItem.TotalUnitario;
+            item.Tipo = item.VendaItem.SaldoEntregaPendente > 0 ? TipoDevolucaoItem.Cancelamento : TipoDevolucaoItem.Devolucao;
+            item.Deposito = item.Tipo == TipoDevolucaoItem.Devolucao ? item.VendaItem.Deposito : null;
+        }
+
+        /// <summary>
         /// Catches every exception, including the NotImplementedException below, and returns false
         /// with its message in resposta.
         /// </summary>

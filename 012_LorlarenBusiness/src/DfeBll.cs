@@ -991,6 +991,50 @@ namespace Lorlaren.Business
         }
 
         /// <summary>
+        /// Links an imported third-party document to what the company already has: the issuer is
+        /// looked up by CNPJ, each item's product by the supplier code or the barcode, and each
+        /// item is then attended greedily by the issuer's open purchase order lines of the same
+        /// product, the order named in the document first.
+        /// </summary>
+        public static void IdentificarPedidosDeCompraRelacionados(Dfe dfe, Conexao conexao)
+        {
+            if ((dfe.Emitente == null || dfe.Emitente.Id == 0) && Funcoes.IsNotNull(dfe.Emitente?.Cnpj))
+            {
+                var emitente = new PessoaDal(conexao).Carregar(Funcoes.OnlyNumber(dfe.Emitente.Cnpj), CargaBusca.Simples);
+                if (emitente?.Id > 0) dfe.Emitente = emitente;
+            }
+            if (dfe.Emitente == null || dfe.Emitente.Id == 0)
+                return;
+
+            var relacionamentos = new ProdutoFornecedorDal(conexao).Listar(null, dfe.Emitente, null);
+            foreach (var item in dfe.Itens.Where(i => i.Produto == null || i.Produto.Id == 0))
+            {
+                var pf = relacionamentos.Find(r => r.CodigoFornecedor == item.ProdutoCodigo);
+                if (pf != null)
+                    item.Produto = new ProdutoDal(conexao).Carregar(pf.Produto.Id, CargaBusca.Simples);
+                else if (Funcoes.IsNotNull(item.CEan) && !String.Equals(item.CEan, "SEM GTIN", StringComparison.CurrentCultureIgnoreCase))
+                    item.Produto = new ProdutoDal(conexao).CarregarPeloCodigoBarras(item.CEan, CargaBusca.Simples) ?? item.Produto;
+            }
+
+            long.TryParse(Funcoes.OnlyNumber(dfe.DadosCompra?.NumeroPedido ?? string.Empty), out long pedido);
+            var pendencias = CompraPedidoItemBll.ListarAtendimentoPendente(dfe.Emitente, null, dfe.IdEmpresa > 0 ? new Empresa { Id = dfe.IdEmpresa } : null, conexao)
+                .OrderBy(p => p.Pedido?.Id == pedido ? 0 : 1).ToList();
+            foreach (var item in dfe.Itens.Where(i => i.Produto?.Id > 0))
+            {
+                item.DadosAtendimentos = item.DadosAtendimentos ?? new List<DfeItemCompraAtendimento>();
+                decimal restante = item.DadosCompra?.QuantidadeConvertida > 0 ? item.DadosCompra.QuantidadeConvertida : item.Quantidade;
+                foreach (var pend in pendencias.Where(p => p.Produto.Id == item.Produto.Id && p.QuantidadePendenteAtendimento > p.AtendendoProxy))
+                {
+                    if (restante <= 0) break;
+                    decimal quantidade = Math.Min(restante, pend.QuantidadePendenteAtendimento - pend.AtendendoProxy);
+                    pend.AtendendoProxy += quantidade;
+                    restante -= quantidade;
+                    item.DadosAtendimentos.Add(new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = pend, QuantidadeAtendimento = quantidade });
+                }
+            }
+        }
+
+        /// <summary>
         /// Freight cost of a third-party invoice, from each product's freight rule. The rule is
         /// either a fixed value per converted unit or a percentage of the item's TotalGeral spread
         /// over its converted quantity. For example, TotalGeral 1000.00 at 5% over 40 units gives

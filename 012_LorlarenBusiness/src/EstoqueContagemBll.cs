@@ -12,6 +12,18 @@ namespace Lorlaren.Business
     public static class EstoqueContagemBll
     {
         /// <summary>
+        /// Lista as contagens do período com os filtros da tela; um status nulo lista todos.
+        /// </summary>
+        public static System.Collections.Generic.List<EstoqueContagem> BuscarContagensPor(DateTime datai, DateTime dataf, Produto produto, string lote, Deposito deposito, StatusContagem? status)
+        {
+            using (var conexao = new Conexao())
+            {
+                return new EstoqueContagemDal(conexao).Listar(datai, dataf, status == null ? null : new[] { status.Value }, null,
+                    produto?.Id > 0 ? produto : null, deposito?.Id > 0 ? deposito : null, Funcoes.IsNull(lote) ? null : lote, CargaBusca.Completa);
+            }
+        }
+
+        /// <summary>
         /// Valida um Contagem e retorna com a menssagem de erro de forma amigavel através do parametro resposta
         /// </summary>
         /// <param name="contagem">Contagem</param>

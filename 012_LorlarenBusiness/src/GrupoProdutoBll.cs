@@ -9,6 +9,16 @@ namespace Lorlaren.Business
     public static class GrupoProdutoBll
     {
         /// <summary>
+        /// Ids of the product groups that hold tints: the tint-machine group of the configuration,
+        /// when one is set. An empty list means no such group.
+        /// </summary>
+        public static System.Collections.Generic.List<int> SelectTintaId()
+        {
+            var grupo = Configuracao.Current?.GrupoProdutoMaquinaTintas;
+            return grupo?.Id > 0 ? new System.Collections.Generic.List<int> { grupo.Id } : new System.Collections.Generic.List<int>();
+        }
+
+        /// <summary>
         /// Returns false with the message in resposta; resposta is unchanged on success. Nothing is
         /// logged here.
         /// </summary>

@@ -47,6 +47,25 @@ namespace Lorlaren.Business
         }
 
         /// <summary>
+        /// Builds a new occurrence for a delivery manifest item. Company, client and product come
+        /// from the stored sale item, the quantity from the manifest item, and the occurrence
+        /// points back to the manifest item.
+        /// </summary>
+        public static Ocorrencia Novo(RomaneioEntregaItem item, Conexao conexao)
+        {
+            var vendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id, CargaBusca.Completa);
+            return new Ocorrencia()
+            {
+                IdEmpresa = vendaItem.Venda.IdEmpresa,
+                Pessoa = vendaItem.Venda.Cliente,
+                Produto = vendaItem.Produto,
+                RomaneioItem = item,
+                VendaItem = vendaItem,
+                Quantidade = item.Quantidade
+            };
+        }
+
+        /// <summary>
         /// Exclui a ocorrência caso seja permitido.
         /// </summary>
         /// <param name="ocorrencia">Ocorrência que será excluída.</param>

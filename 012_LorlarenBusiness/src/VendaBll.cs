@@ -148,6 +148,42 @@ namespace Lorlaren.Business
         }
 
         /// <summary>
+        /// Saves the sale with its items and instalments in one transaction. The sale is validated
+        /// against its stored copy first. Items and instalments no longer in the lists are deleted,
+        /// and every item is saved again so its stock reservation follows it. Returns the sale.
+        /// </summary>
+        public static Venda Salvar(Venda venda)
+        {
+            using (Conexao conexao = new Conexao())
+            {
+                Venda antes = venda.Id > 0 ? new VendaDal(conexao).Carregar(venda.IdEmpresa, venda.Id) : null;
+                venda.Validar(antes);
+
+                conexao.StartTransaction();
+                new VendaDal(conexao).Salvar(venda);
+                if (antes != null)
+                {
+                    foreach (var item in new VendaItemDal(conexao).Listar(venda: venda).Where(i => !venda.Itens.Exists(n => n.Id == i.Id)))
+                        VendaItemBll.Excluir(item, conexao);
+                    foreach (var fatura in new VendaFaturaDal(conexao).Listar(venda).Where(f => !venda.Faturas.Exists(n => n.Id == f.Id)))
+                        new VendaFaturaDal(conexao).Excluir(fatura.Id);
+                }
+                foreach (var item in venda.Itens)
+                {
+                    item.Venda = venda;
+                    VendaItemBll.Salvar(item, venda, conexao, true);
+                }
+                foreach (var fatura in venda.Faturas)
+                {
+                    fatura.Venda = venda;
+                    new VendaFaturaDal(conexao).Salvar(fatura);
+                }
+                conexao.Commit();
+            }
+            return venda;
+        }
+
+        /// <summary>
         /// Cancelar venda pendente
         /// </summary>
         /// <param name="venda">Venda a ser cancelada</param>

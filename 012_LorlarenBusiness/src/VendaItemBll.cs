@@ -417,7 +417,7 @@ namespace Lorlaren.Business
                     }
                 }
 
-                if (!item.Encomenda)
+                if (!item.Encomenda && item.Deposito?.Id > 0)
                 {
 
                     // The deposit is reloaded into the line itself, so validation replaces the

@@ -37,7 +37,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
             // so it has to run here before any call.
             _config = SetarConfiguracao(conta);
             _conta = conta;
-            _ambiente = conta.ApiAmbiente == AmbienteAPI.Produção ? Ambiente.Producao : Ambiente.Testes;
+            _ambiente = conta.ApiAmbiente == AmbienteAPI.Producao ? Ambiente.Producao : Ambiente.Homologacao;
         }
 
 
@@ -50,7 +50,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
             BradescoBoletoLiquidadoRequestDTO request;
 
             // Test requests use fixed account data instead of the beneficiary and account.
-            if (_ambiente == Ambiente.Testes)
+            if (_ambiente == Ambiente.Homologacao)
             {
                 // Dates go as ddMMyyyy read as a number, so a day below 10 loses its leading zero.
                 request = new BradescoBoletoLiquidadoRequestDTO
@@ -132,7 +132,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         // e, se ela nao for o 28, testa tambem o 28.
         private List<int> ProdutosParaConsulta()
         {
-            if (_ambiente == Ambiente.Testes)
+            if (_ambiente == Ambiente.Homologacao)
                 return new List<int> { 9 };
 
             var carteira = Funcoes.StrToIntDef(Funcoes.OnlyNumber(_conta.Carteira ?? string.Empty), 9);
@@ -220,7 +220,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         // negociacao real vinda da conta (AgenciaNumero + ContaNumero).
         private BradescoBoletoConsultaUnicaDTO MontarConsultaUnica(string nossoNumero, int produto)
         {
-            if (_ambiente == Ambiente.Testes)
+            if (_ambiente == Ambiente.Homologacao)
             {
                 return new BradescoBoletoConsultaUnicaDTO
                 {
@@ -257,7 +257,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
 
             BradescoBoletoRequestDTO boletoRequest;
 
-            if (_ambiente == Ambiente.Testes)
+            if (_ambiente == Ambiente.Homologacao)
             {
                 // Test registration ignores the invoice apart from the barcode built afterwards.
                 boletoRequest = new BradescoBoletoRequestDTO
@@ -313,7 +313,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
                     MunicipioPagador = Funcoes.RemoverAcentos(fatura.Pessoa.EnderecoPrincipal.Endereco.Cidade.Nome ?? ""),
                     BairroPagador =
                                 Funcoes.LimitarString(Funcoes.SomenteAlfaNumerico(Funcoes.RemoverAcentos((Funcoes.IsNull(fatura.Pessoa.EnderecoPrincipal.Endereco.Bairro)
-                                        ? "Sem bairro" : fatura.Pessoa.EnderecoPrincipal.Endereco.Bairro) ?? "").Replace(".", " ").Replace(",", " "), exceto: true), 39),
+                                        ? "Sem bairro" : fatura.Pessoa.EnderecoPrincipal.Endereco.Bairro) ?? "").Replace(".", " ").Replace(",", " "), true), 39),
                     NuCpfcnpjPagador = Funcoes.StrToLongDef(Funcoes.OnlyNumber(fatura.Pessoa.Cnpj), 0),
                     CdIndCpfcnpjPagador = fatura.Pessoa.TipoPessoa == TipoPessoa.Fisica ? 1 : 2,
                     ListaMsgs =
@@ -422,7 +422,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         {
             using (var conexao = new Conexao())
             {
-                _Beneficiario = new EmpresaDal(conexao).Carregar(contaBoleto.IdEmpresa, CargaBusca.Filhos);
+                _Beneficiario = new EmpresaDal(conexao).Carregar(contaBoleto.IdEmpresa, CargaBusca.Completa);
             }
 
             var configApi = new BradescoConfiguracoes

@@ -61,7 +61,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
             SeuNumero = fatura.Id.ToString().LimitarString(17),
             NossoNumero = $"{fatura.IdEmpresa.ToString().LimitarString(3)}{fatura.Id.ToString().LimitarString(17)}".StrToIntDef(0),
             IdentificacaoBoletoEmpresa = "", // campo opcional, pode ser usado para identificar o pedido ou fatura
-            IdentificacaoEmissaoBoleto = _conta.BoletoEmissor == EmissaoBoleto.Cooperado ? 1 : 2, // 1 - Cooperado, 2 - Cooperativa
+            IdentificacaoEmissaoBoleto = _conta.BoletoEmissor == EmissaoBoleto.Propria ? 1 : 2, // 1 - Cooperado, 2 - Cooperativa
             IdentificacaoDistribuicaoBoleto = 2, // 1 - Cooperado, 2 - Cooperativa
             Valor = Math.Round(fatura.ValorAberto, 2), // valor do boleto, deve ser maior que 0
             DataVencimento = fatura.Vencimento.ToString("yyyy-MM-dd"),
@@ -194,7 +194,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
         List<Pessoa> pessoas = new List<Pessoa>();
         using (Conexao cnx = new Conexao())
         {
-            var boletos = new FaturaBoletoDal(cnx).Listar(null, _conta, TipoFiltroDataFaturaBoleto.Liquidacao, null, null, null, null, null, false, CargaBusca.Resumida);
+            var boletos = new FaturaBoletoDal(cnx).Listar(null, _conta, TipoFiltroDataFaturaBoleto.Baixa, null, null, null, null, null, false, CargaBusca.Simples);
             foreach (var boleto in boletos)
             {
                 // Payers are deduplicated by Id. Only the first slip of each payer gets the fully
@@ -499,11 +499,11 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
     SicoobConfiguracoes SetarConfiguracao(Conta contaBoleto)
     {
 
-        // The company is loaded with CargaBusca.Resumida and its DadosCertificado is dereferenced
+        // The company is loaded with CargaBusca.Completa and its DadosCertificado is dereferenced
         // right after. If that data is absent, construction fails.
         using (var cnn = new Conexao())
         {
-            _Beneficiario = new EmpresaDal(cnn).Carregar(contaBoleto.IdEmpresa, CargaBusca.Resumida);
+            _Beneficiario = new EmpresaDal(cnn).Carregar(contaBoleto.IdEmpresa, CargaBusca.Completa);
         }
 
         return new SicoobConfiguracoes()

@@ -39,9 +39,9 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         {
             _config = SetConfiguracao(conta);
             _conta = conta;
-            // Only AmbienteAPI.producao selects the production endpoint. Every other value falls
+            // Only AmbienteAPI.Producao selects the production endpoint. Every other value falls
             // back to Teste.
-            _ambiente = conta.ApiAmbiente == AmbienteAPI.producao ? BancosIntegracao.API.ClientPartial.Ambiente.Producao : BancosIntegracao.API.ClientPartial.Ambiente.Teste;
+            _ambiente = conta.ApiAmbiente == AmbienteAPI.Producao ? BancosIntegracao.API.ClientPartial.Ambiente.Producao : BancosIntegracao.API.ClientPartial.Ambiente.Homologacao;
         }
         /// <summary>
         /// Gerar um boleto na api do banco.
@@ -116,7 +116,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
             if (mora > decimal.Zero)
             {
                 boletoRequest.TipoJuros = TipoJurosEnum.PERCENTUAL;
-                boletoRequest.TipoJurosPercentual = TipoJurosPercentualEnum.MES;
+                boletoRequest.TipoJurosPercentual = TipoJurosPercentualEnum.MENSAL;
                 // The monthly rate is spread over a 30-day month and rounded to 4 places. A Mora
                 // of 2.00 gives 0.0667, which the notice prints as a daily rate.
                 boletoRequest.Juros = Math.Round( mora / new decimal( 30 ), 4)  ;
@@ -203,7 +203,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
 
             // In the test environment the given number is always replaced by a fixed one, so the
             // argument is ignored there.
-            if (_ambiente == BancosIntegracao.API.ClientPartial.Ambiente.Teste)
+            if (_ambiente == BancosIntegracao.API.ClientPartial.Ambiente.Homologacao)
             {
                 nossoNumero = "123456789";
             }
@@ -247,7 +247,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         {
             // For sales invoices the final beneficiary is the invoice's company. For any other
             // type it is the invoice's person.
-            if (fatura.Tipo == FaturaTipo.Venda)
+            if (fatura.Tipo == FaturaTipo.ContasReceber)
             {
                 Empresa empresa;
 
@@ -277,7 +277,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
                 {
                     Nome = Funcoes.LimitarString(fatura.Pessoa.NomeFantasia, 40),
                     Documento = Funcoes.LimitarString(Funcoes.OnlyNumber(fatura.Pessoa.Cnpj), 14),
-                    TipoPessoa = fatura.Pessoa.TipoPessoa == TipoPessoa.PessoaJuridica ? TipoPessoaEnum.PESSOA_JURIDICA : TipoPessoaEnum.PESSOA_FISICA,
+                    TipoPessoa = fatura.Pessoa.TipoPessoa == TipoPessoa.Juridica ? TipoPessoaEnum.PESSOA_JURIDICA : TipoPessoaEnum.PESSOA_FISICA,
                     Cep = Funcoes.LimitarString(Funcoes.OnlyNumber(fatura.Pessoa.EnderecoPrincipal.Endereco.Cep), 8),
                     Cidade = Funcoes.LimitarString(fatura.Pessoa.EnderecoPrincipal.Endereco.Cidade.Nome, 25),
                     Uf = fatura.Pessoa.EnderecoPrincipal.Endereco.Cidade.Uf.ToString(),
@@ -298,13 +298,13 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         {
             // For sales invoices the payer is the invoice's person. For any other type it is the
             // company, loaded from the database.
-            if (fatura.Tipo == FaturaTipo.Venda)
+            if (fatura.Tipo == FaturaTipo.ContasReceber)
             {
                 var pagador = new SicrediPagadorDto()
                 {
                     Nome = Funcoes.LimitarString(fatura.Pessoa.RazaoSocial, 40),
                     Documento = Funcoes.LimitarString(Funcoes.OnlyNumber(fatura.Pessoa.Cnpj), 14),
-                    TipoPessoa = fatura.Pessoa.TipoPessoa == TipoPessoa.PessoaFisica ? TipoPessoaEnum.PESSOA_FISICA : TipoPessoaEnum.PESSOA_JURIDICA,
+                    TipoPessoa = fatura.Pessoa.TipoPessoa == TipoPessoa.Fisica ? TipoPessoaEnum.PESSOA_FISICA : TipoPessoaEnum.PESSOA_JURIDICA,
                     Endereco = Funcoes.LimitarString( fatura.Pessoa.EnderecoPrincipal.Endereco.Logradouro,39 ),
                     Telefone = Funcoes.LimitarString(fatura.Pessoa.Telefones.Any() ? Funcoes.OnlyNumber(fatura.Pessoa.Telefones.First().Numero) : string.Empty, 20),
                     Email = string.Empty
@@ -363,7 +363,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
         {
             // The test environment always uses this fixed configuration, and none of the account's
             // credentials are read.
-            if (ContaBoleto.ApiAmbiente == AmbienteAPI.teste)
+            if (ContaBoleto.ApiAmbiente == AmbienteAPI.Homologacao)
             {
                 return new SicrediConfiguracoes()
                 {
