@@ -17,13 +17,17 @@ trap stop_pg EXIT
 as_pg "$PGBIN/psql" -h 127.0.0.1 -p "$PORT" -U postgres -q -c "alter user postgres password 'postgres'" -c "create database lorlaren_test" >/dev/null
 for f in 006_LorlarenCore/database/*.sql; do
   [ -e "$f" ] || continue
-  "$PGBIN/psql" -h 127.0.0.1 -p "$PORT" -U postgres -d lorlaren_test -q -v ON_ERROR_STOP=1 -f "$f" >/dev/null || { echo "schema load failed: $f"; exit 1; }
+  "$PGBIN/psql" -h 127.0.0.1 -p "$PORT" -U postgres -d lorlaren_test -q -v ON_ERROR_STOP=1 -f "$f" >/dev/null 2>&1 || { echo "schema load failed: $f"; exit 1; }
 done
-export LORLAREN_DB_HOST=127.0.0.1 LORLAREN_DB_PORT="$PORT" LORLAREN_DB_NAME=lorlaren_test LORLAREN_DB_USER=postgres LORLAREN_DB_PASSWORD=postgres
+export LORLAREN_DB_HOST=127.0.0.1 LORLAREN_DB_PORT="$PORT" LORLAREN_DB_USER=postgres LORLAREN_DB_PASSWORD=postgres
 export PATH="$PGBIN:$PATH"
 dotnet build Lorlaren.sln -v q -nologo -clp:ErrorsOnly || { echo "0 passed, 1 failed"; exit 1; }
 passed=0; failed=0; rc=0
 for proj in tests/*/*.csproj; do
+  # Each test project gets its own copy of the freshly loaded database.
+  db="lorlaren_$(basename "$proj" .csproj | tr 'A-Z.' 'a-z_')"
+  "$PGBIN/createdb" -h 127.0.0.1 -p "$PORT" -U postgres -T lorlaren_test "$db" || { failed=$((failed+1)); continue; }
+  export LORLAREN_DB_NAME="$db"
   out="$(mktemp)"
   dotnet test "$proj" --no-build -v q -nologo 2>&1 | tee "$out"
   [ "${PIPESTATUS[0]}" = 0 ] || rc=1
