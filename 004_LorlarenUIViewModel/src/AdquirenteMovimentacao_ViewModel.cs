@@ -19,17 +19,17 @@ namespace Lorlaren.UI.ViewModel
         /// Each level setter also raises the Permite* names computed from it, because those getters
         /// have no setters of their own to notify.
         /// </summary>
-        private bool NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar != value) { _NivelCadastrar = value; OnPropertyChanged(nameof(PermiteCadastrar)); OnPropertyChanged(nameof(PermiteSalvar)); OnPropertyChanged(nameof(NivelCadastrar)); } } }
-        private bool NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar != value) { _NivelAlterar = value; OnPropertyChanged(nameof(PermiteAlterarOuVisualizar)); OnPropertyChanged(nameof(PermiteSalvar)); OnPropertyChanged(nameof(NivelAlterar)); } } }
-        private bool NivelVisualizar { get { return _NivelVisualizar; } set { if (_NivelVisualizar != value) { _NivelVisualizar = value; OnPropertyChanged(nameof(PermiteAlterarOuVisualizar)); OnPropertyChanged(nameof(NivelVisualizar)); } } }
-        private bool NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir != value) { _NivelExcluir = value; OnPropertyChanged(nameof(PermiteExcluir)); OnPropertyChanged(nameof(NivelExcluir)); } } }
-        private bool NivelCompensar { get { return _NivelCompensar; } set { if (_NivelCompensar != value) { _NivelCompensar = value; OnPropertyChanged(nameof(PermiteCompensar)); OnPropertyChanged(nameof(NivelCompensar)); } } }
-        private bool NivelImprimir { get { return _NivelImprimir; } set { if (_NivelImprimir != value) { _NivelImprimir = value; OnPropertyChanged(nameof(PermiteImprimir)); OnPropertyChanged(nameof(NivelImprimir)); } } }
+        private bool NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar != value) { _NivelCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } } }
+        private bool NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar != value) { _NivelAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } } }
+        private bool NivelVisualizar { get { return _NivelVisualizar; } set { if (_NivelVisualizar != value) { _NivelVisualizar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar)); } } }
+        private bool NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir != value) { _NivelExcluir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir)); } } }
+        private bool NivelCompensar { get { return _NivelCompensar; } set { if (_NivelCompensar != value) { _NivelCompensar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCompensar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCompensar)); } } }
+        private bool NivelImprimir { get { return _NivelImprimir; } set { if (_NivelImprimir != value) { _NivelImprimir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir)); } } }
         /// <summary>
         /// PermiteSalvar changes between its new-record and edit rules when this flips, so it is
         /// raised here.
         /// </summary>
-        private bool Editando { get { return _Editando; } set { if (_Editando != value) { _Editando = value; OnPropertyChanged(nameof(PermiteSalvar)); OnPropertyChanged(nameof(Editando)); } } }
+        private bool Editando { get { return _Editando; } set { if (_Editando != value) { _Editando = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(Editando)); } } }
 
         private bool _NivelCadastrar, _NivelAlterar, _NivelVisualizar, _NivelExcluir, _NivelCompensar, _NivelImprimir, _Editando;
 
@@ -74,7 +74,7 @@ namespace Lorlaren.UI.ViewModel
             // The screen starts with a blank record, tied to the current company and holding a
             // non-null Adquirente. Members of that record and its Adquirente can then be read
             // before anything is loaded.
-            MovimentacaoSelecionada = new AdquirenteMovimentacao { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Adquirente = new Adquirente(), Tipo = TipoMovimentacaoAdquirente.NAO_DEFINIDO };
+            MovimentacaoSelecionada = new AdquirenteMovimentacao { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Adquirente = new Adquirente(), Tipo = TipoMovimentacaoAdquirente.Credito };
             Movimentacoes = new List<AdquirenteMovimentacao>();
 
             // The Permite* values depend on IsBusy, so they are raised once here and again after
@@ -84,22 +84,22 @@ namespace Lorlaren.UI.ViewModel
         #endregion * Construtor
 
         #region * Filtros
-        public Adquirente FiltroAdquirente { get { return _FiltroAdquirente; } set { if (!Equals(_FiltroAdquirente, value)) { _FiltroAdquirente = value; OnPropertyChanged(nameof(FiltroAdquirente)); } } }
-        public TipoMovimentacaoAdquirente? FiltroTipo { get { return _FiltroTipo; } set { if (!Equals(_FiltroTipo, value)) { _FiltroTipo = value; OnPropertyChanged(nameof(FiltroTipo)); } } }
-        public DateTime? FiltroDataI { get { return _FiltroDataI; } set { if (!Equals(_FiltroDataI, value)) { _FiltroDataI = value; OnPropertyChanged(nameof(FiltroDataI)); } } }
-        public DateTime? FiltroDataF { get { return _FiltroDataF; } set { if (!Equals(_FiltroDataF, value)) { _FiltroDataF = value; OnPropertyChanged(nameof(FiltroDataF)); } } }
-        public string FiltroNsu { get { return _FiltroNsu; } set { if (!Equals(_FiltroNsu, value)) { _FiltroNsu = value; OnPropertyChanged(nameof(FiltroNsu)); } } }
-        public bool FiltroSomenteEmpresaAtual { get { return _FiltroSomenteEmpresaAtual; } set { if (!Equals(_FiltroSomenteEmpresaAtual, value)) { _FiltroSomenteEmpresaAtual = value; OnPropertyChanged(nameof(FiltroSomenteEmpresaAtual)); } } }
-        public bool? FiltroConciliado { get { return _FiltroConciliado; } set { if (!Equals(_FiltroConciliado, value)) { _FiltroConciliado = value; OnPropertyChanged(nameof(FiltroConciliado)); } } }
+        public Adquirente FiltroAdquirente { get { return _FiltroAdquirente; } set { if (!Equals(_FiltroAdquirente, value)) { _FiltroAdquirente = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroAdquirente)); } } }
+        public TipoMovimentacaoAdquirente? FiltroTipo { get { return _FiltroTipo; } set { if (!Equals(_FiltroTipo, value)) { _FiltroTipo = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroTipo)); } } }
+        public DateTime? FiltroDataI { get { return _FiltroDataI; } set { if (!Equals(_FiltroDataI, value)) { _FiltroDataI = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI)); } } }
+        public DateTime? FiltroDataF { get { return _FiltroDataF; } set { if (!Equals(_FiltroDataF, value)) { _FiltroDataF = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF)); } } }
+        public string FiltroNsu { get { return _FiltroNsu; } set { if (!Equals(_FiltroNsu, value)) { _FiltroNsu = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroNsu)); } } }
+        public bool FiltroSomenteEmpresaAtual { get { return _FiltroSomenteEmpresaAtual; } set { if (!Equals(_FiltroSomenteEmpresaAtual, value)) { _FiltroSomenteEmpresaAtual = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteEmpresaAtual)); } } }
+        public bool? FiltroConciliado { get { return _FiltroConciliado; } set { if (!Equals(_FiltroConciliado, value)) { _FiltroConciliado = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroConciliado)); } } }
 
         #endregion * Filtros
 
         #region * Listas
-        public List<AdquirenteMovimentacao> Movimentacoes { get { return _Movimentacoes; } set { if (!Equals(_Movimentacoes, value)) { _Movimentacoes = value; OnPropertyChanged(nameof(Movimentacoes)); } } }
+        public List<AdquirenteMovimentacao> Movimentacoes { get { return _Movimentacoes; } set { if (!Equals(_Movimentacoes, value)) { _Movimentacoes = value; Lorlaren_NotifyPropertyChanged(nameof(Movimentacoes)); } } }
         #endregion * Listas
 
         #region * Selecionados
-        public AdquirenteMovimentacao MovimentacaoSelecionada { get { return _MovimentacaoSelecionada; } set { if (!Equals(_MovimentacaoSelecionada, value)) { _MovimentacaoSelecionada = value; OnPropertyChanged(nameof(MovimentacaoSelecionada)); } } }
+        public AdquirenteMovimentacao MovimentacaoSelecionada { get { return _MovimentacaoSelecionada; } set { if (!Equals(_MovimentacaoSelecionada, value)) { _MovimentacaoSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(MovimentacaoSelecionada)); } } }
         #endregion * Selecionados
 
         #region * Comandos
@@ -146,8 +146,8 @@ namespace Lorlaren.UI.ViewModel
                         using (Conexao Conn = new Conexao())
                         {
                             // Only the Id of the passed object is used. The record is read again
-                            // from the database with CargaBusca.Shallow.
-                            movimentacao = new AdquirenteMovimentacaoDal(Conn).Carregar((movimentacao as AdquirenteMovimentacao).Id, CargaBusca.Shallow);
+                            // from the database with CargaBusca.Simples.
+                            movimentacao = new AdquirenteMovimentacaoDal(Conn).Carregar((movimentacao as AdquirenteMovimentacao).Id, CargaBusca.Simples);
                         }
                         // A stored record, with Id above zero, puts the screen in edit mode.
                         // Saving then depends on NivelAlterar instead of NivelCadastrar.
@@ -156,7 +156,7 @@ namespace Lorlaren.UI.ViewModel
 
                     // A null argument gives a blank record for the current company, with type
                     // NAO_DEFINIDO.
-                    MovimentacaoSelecionada = (movimentacao as AdquirenteMovimentacao) ?? new AdquirenteMovimentacao { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Adquirente = new Adquirente(), Tipo = TipoMovimentacaoAdquirente.NAO_DEFINIDO };
+                    MovimentacaoSelecionada = (movimentacao as AdquirenteMovimentacao) ?? new AdquirenteMovimentacao { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Adquirente = new Adquirente(), Tipo = TipoMovimentacaoAdquirente.Credito };
                     Sucesso = true;
                 }
                 catch (Exception ex)

@@ -30,9 +30,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelCadastrar == value)
                     return;
                 _NivelCadastrar = value;
-                NotifyPropertyChanged(nameof(PermiteCadastrar));
-                NotifyPropertyChanged(nameof(PermiteSalvar));
-                NotifyPropertyChanged(nameof(NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -45,9 +45,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelAlterar == value)
                     return;
                 _NivelAlterar = value;
-                NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                NotifyPropertyChanged(nameof(PermiteSalvar));
-                NotifyPropertyChanged(nameof(NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -60,8 +60,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelVisualizar == value)
                     return;
                 _NivelVisualizar = value;
-                NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                NotifyPropertyChanged(nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -74,8 +74,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelExcluir == value)
                     return;
                 _NivelExcluir = value;
-                NotifyPropertyChanged(nameof(PermiteExcluir));
-                NotifyPropertyChanged(nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -88,8 +88,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_Editando == value)
                     return;
                 _Editando = value;
-                NotifyPropertyChanged(nameof(PermiteSalvar));
-                NotifyPropertyChanged(nameof(Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -104,10 +104,10 @@ namespace Lorlaren.UI.ViewModel
 
         public Adquirente_ViewModel()
         {
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso((int)Lorlaren.Core.Enumeracoes.rotinas.AdquirenteCadastrar);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso((int)Lorlaren.Core.Enumeracoes.rotinas.AdquirenteVisualizar);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso((int)Lorlaren.Core.Enumeracoes.rotinas.AdquirenteAlterar);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso((int)Lorlaren.Core.Enumeracoes.rotinas.AdquirenteExcluir);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(60033);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(60035);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(60034);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(60036);
 
             // The company filter starts as the logged-in company.
             this.FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
@@ -134,7 +134,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._NomeFiltro = value;
-                NotifyPropertyChanged(nameof(this.NomeFiltro));
+                Lorlaren_NotifyPropertyChanged(nameof(this.NomeFiltro));
             }
         }
 
@@ -152,7 +152,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._FiltroEmpresa = value;
-                NotifyPropertyChanged(nameof(this.FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(this.FiltroEmpresa));
             }
         }
 
@@ -171,7 +171,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._AdquirenteSelecionado = value;
-                NotifyPropertyChanged(nameof(this.AdquirenteSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(this.AdquirenteSelecionado));
             }
         }
 
@@ -192,7 +192,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._Adquirentes = value;
-                NotifyPropertyChanged(nameof(this.Adquirentes));
+                Lorlaren_NotifyPropertyChanged(nameof(this.Adquirentes));
             }
         }
 
@@ -238,7 +238,7 @@ namespace Lorlaren.UI.ViewModel
                    // the finally block, so the after-event fires.
                    if (!NivelVisualizar && !NivelAlterar)
                    {
-                       Errors.Add("Usuário sem permissão para excutar esta ação");
+                       RespostaComando = "Usuário sem permissão para excutar esta ação";
                        return;
                    }
 
@@ -257,10 +257,10 @@ namespace Lorlaren.UI.ViewModel
                    {
                        // Converte o nome do filtro para capitalizado, pois é como o nome está sendo gravado no banco
                        // e a consulta será feita em caso sensitive
-                       var nomeFiltroEmMaisculas = NomeFiltro.ToCaixaAlta();
+                       var nomeFiltroEmMaisculas = NomeFiltro.ToUpper();
 
                        var lista = new AdquirenteDal(cnn)
-                                   .Pesquisar(Sessao.Current.Acesso.Empresa.Id, NomeFiltro: nomeFiltroEmMaisculas);
+                                   .Listar(Sessao.Current.Acesso.Empresa, nomeFiltroEmMaisculas);
                        this.Adquirentes = lista;
                    }
 

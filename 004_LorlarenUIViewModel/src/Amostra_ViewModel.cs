@@ -52,7 +52,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelVisualizar = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelVisualizar);
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         private bool _NivelVisualizarOutrasEmpresas;
@@ -70,8 +70,8 @@ namespace Lorlaren.UI.ViewModel
                 // Raises both the derived Permite value and the level itself, so bindings on
                 // either refresh.
                 _NivelVisualizarOutrasEmpresas = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteVisualizarOutrasEmpresas);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelVisualizarOutrasEmpresas);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizarOutrasEmpresas));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizarOutrasEmpresas));
             }
         }
         private bool _NivelCadastrar;
@@ -87,8 +87,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelCadastrar = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCadastrar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         private bool _NivelAlterar;
@@ -104,8 +104,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelAlterar = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteAlterar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         private bool _NivelCancelar;
@@ -121,9 +121,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelCancelar = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCancelarEntrada);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteReativar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelCancelar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelarEntrada));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteReativar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCancelar));
             }
         }
         private bool _NivelExcluir;
@@ -139,8 +139,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelExcluir = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteExcluir);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         private bool _NivelVerTransferencias;
@@ -156,8 +156,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelVerTransferencias = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteVerTransferencias);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.NivelVerTransferencias);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteVerTransferencias));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVerTransferencias));
             }
         }
 
@@ -178,20 +178,20 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _IsEditando = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.IsNotEditando);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCadastrar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteAlterar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteExcluir);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCancelarEntrada);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteReativar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteSalvar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteMexerItens);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteQuantidadeLancamento);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCancelarItem);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.SalvarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.AlterarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ExcluirItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelarEntrada));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteReativar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteMexerItens));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteQuantidadeLancamento));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelarItem));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
         public bool IsNotEditando
@@ -350,8 +350,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Amostras = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.Total);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.Amostras);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Amostras));
             }
         }
 
@@ -372,14 +372,14 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _AmostraSelecionada = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteAlterar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteExcluir);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCancelarEntrada);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteReativar);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.TotalItens);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.SalvarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ExcluirItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.AmostraSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelarEntrada));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteReativar));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalItens));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(AmostraSelecionada));
             }
         }
 
@@ -396,7 +396,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Empresas = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.Empresas);
+                Lorlaren_NotifyPropertyChanged(nameof(Empresas));
             }
         }
 
@@ -413,8 +413,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _ItemAlterando = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.SalvarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ItemAlterando);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemAlterando));
             }
         }
 
@@ -431,9 +431,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _ItemSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.AlterarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ExcluirItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ItemSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemSelecionado));
             }
         }
 
@@ -450,11 +450,11 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _ItemEmEdicao = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteQuantidadeLancamento);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.PermiteCancelarItem);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.SalvarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ExcluirItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.ItemEmEdicao);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteQuantidadeLancamento));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelarItem));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemEmEdicao));
             }
         }
 
@@ -474,8 +474,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _QuantidadeLancamento = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.SalvarItemCommand);
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.QuantidadeLancamento);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(QuantidadeLancamento));
             }
         }
 
@@ -507,7 +507,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroEmpresa = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -524,7 +524,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroFornecedor = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -545,7 +545,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDataI = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroDataI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -562,7 +562,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDataF = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroDataF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
@@ -582,7 +582,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroStatus = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -599,7 +599,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroNumeroNota = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroNumeroNota);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNumeroNota));
             }
         }
 
@@ -616,7 +616,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroProduto = value;
-                Lorlaren_NotifyPropertyChanged(NOTIFYPROPERTYTYPE.FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
         #endregion
@@ -696,7 +696,7 @@ namespace Lorlaren.UI.ViewModel
 
                     using (var conexao = new Conexao())
                     {
-                        Empresas = new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.Basica);
+                        Empresas = new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
                         // Without the other-stores permission, the list keeps only the session's
                         // store.
                         if (!NivelVisualizarOutrasEmpresas)
@@ -776,11 +776,13 @@ namespace Lorlaren.UI.ViewModel
                         // session's store, whatever FiltroEmpresa holds.
                         var empresaFiltro = NivelVisualizarOutrasEmpresas ? FiltroEmpresa : Sessao.Current.Acesso.Empresa;
                         Amostras = new AmostraDal(conexao).Listar(empresaFiltro,
-                            FiltroProduto,
+                            null,
                             FiltroDataI,
                             FiltroDataF,
                             FiltroStatus,
-                            CargaBusca.Automatica);
+                            null,
+                            FiltroProduto,
+                            CargaBusca.Simples);
                     }
 
                     Sucesso = true;

@@ -16,12 +16,12 @@ namespace Lorlaren.UI.ViewModel
     /// <summary>
     /// Each level also raises its Permite* property, since that property reads the level.
     /// </summary>
-    private bool NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) return; _NivelCadastrar = value; NotifyPropertyChanged(Property.PermiteCadastrar); NotifyPropertyChanged(Property.NivelCadastrar); } }
-    private bool NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) return; _NivelAlterar = value; NotifyPropertyChanged(Property.PermiteAlterar); NotifyPropertyChanged(Property.NivelAlterar); } }
-    private bool NivelFinalizar { get { return _NivelFinalizar; } set { if (_NivelFinalizar == value) return; _NivelFinalizar = value; NotifyPropertyChanged(Property.PermiteFinalizar); NotifyPropertyChanged(Property.NivelFinalizar); } }
-    private bool NivelCancelar { get { return _NivelCancelar; } set { if (_NivelCancelar == value) return; _NivelCancelar = value; NotifyPropertyChanged(Property.PermiteCancelar); NotifyPropertyChanged(Property.NivelCancelar); } }
-    private bool NivelImprimir { get { return _NivelImprimir; } set { if (_NivelImprimir == value) return; _NivelImprimir = value; NotifyPropertyChanged(Property.PermiteImprimir); NotifyPropertyChanged(Property.NivelImprimir); } }
-    private bool NivelNotaFiscal { get { return _NivelNotaFiscal; } set { if (_NivelNotaFiscal == value) return; _NivelNotaFiscal = value; NotifyPropertyChanged(Property.PermiteNotaFiscal); NotifyPropertyChanged(Property.NivelNotaFiscal); } }
+    private bool NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) return; _NivelCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } }
+    private bool NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) return; _NivelAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } }
+    private bool NivelFinalizar { get { return _NivelFinalizar; } set { if (_NivelFinalizar == value) return; _NivelFinalizar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelFinalizar)); } }
+    private bool NivelCancelar { get { return _NivelCancelar; } set { if (_NivelCancelar == value) return; _NivelCancelar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCancelar)); } }
+    private bool NivelImprimir { get { return _NivelImprimir; } set { if (_NivelImprimir == value) return; _NivelImprimir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir)); } }
+    private bool NivelNotaFiscal { get { return _NivelNotaFiscal; } set { if (_NivelNotaFiscal == value) return; _NivelNotaFiscal = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteNotaFiscal)); Lorlaren_NotifyPropertyChanged(nameof(NivelNotaFiscal)); } }
 
     private bool _NivelCadastrar;
     private bool _NivelAlterar;
@@ -37,8 +37,8 @@ namespace Lorlaren.UI.ViewModel
       {
         if (_IsEditando == value) return;
         _IsEditando = value;
-        NotifyPropertyChanged(Property.IsNotEditando);
-        NotifyPropertyChanged(Property.IsEditando);
+        Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+        Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
       }
     }
     public bool IsNotEditando { get { return !IsEditando; } }
@@ -79,7 +79,7 @@ namespace Lorlaren.UI.ViewModel
 
       // Default filters are drafts only, from seven days ago, any emission state, and the session
       // company.
-      FiltroStatus = StatusBonificacao.EditandoRascunho;
+      FiltroStatus = StatusBonificacao.Pendente;
       FiltroDataInicial = DateTime.Today.AddDays(-7);
       FiltroDataFinal = DateTime.Today;
       FiltroIsEmitido = null;
@@ -98,31 +98,31 @@ namespace Lorlaren.UI.ViewModel
     /// Equals on a List compares references, so only assigning a different list notifies. Changes
     /// made to the current list in place do not.
     /// </summary>
-    public List<Bonificacao> Bonificacoes { get { return _Bonificacoes; } set { if (Equals(_Bonificacoes, value)) return; _Bonificacoes = value; NotifyPropertyChanged(Property.Bonificacoes); } }
+    public List<Bonificacao> Bonificacoes { get { return _Bonificacoes; } set { if (Equals(_Bonificacoes, value)) return; _Bonificacoes = value; Lorlaren_NotifyPropertyChanged(nameof(Bonificacoes)); } }
 
     /// <summary>
     /// The Permite* properties depend on the selected record's Id, so they are raised along with
     /// it.
     /// </summary>
-    public Bonificacao BonificacaoSelecionada { get { return _BonificacaoSelecionada; } set { if (Equals(_BonificacaoSelecionada, value)) return; _BonificacaoSelecionada = value; NotifyPropertyChanged(Property.PermiteAlterar); NotifyPropertyChanged(Property.PermiteFinalizar); NotifyPropertyChanged(Property.PermiteCancelar); NotifyPropertyChanged(Property.PermiteImprimir); NotifyPropertyChanged(Property.PermiteNotaFiscal); NotifyPropertyChanged(Property.BonificacaoSelecionada); } }
+    public Bonificacao BonificacaoSelecionada { get { return _BonificacaoSelecionada; } set { if (Equals(_BonificacaoSelecionada, value)) return; _BonificacaoSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(PermiteNotaFiscal)); Lorlaren_NotifyPropertyChanged(nameof(BonificacaoSelecionada)); } }
 
-    public BonificacaoItem BonificacaoItemSelecionado { get { return _BonificacaoItemSelecionado; } set { if (Equals(_BonificacaoItemSelecionado, value)) return; _BonificacaoItemSelecionado = value; NotifyPropertyChanged(Property.BonificacaoItemSelecionado); } }
+    public BonificacaoItem BonificacaoItemSelecionado { get { return _BonificacaoItemSelecionado; } set { if (Equals(_BonificacaoItemSelecionado, value)) return; _BonificacaoItemSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(BonificacaoItemSelecionado)); } }
 
-    public BonificacaoItem BonificacaoItemAlterando { get { return _BonificacaoItemAlterando; } set { if (Equals(_BonificacaoItemAlterando, value)) return; _BonificacaoItemAlterando = value; NotifyPropertyChanged(Property.BonificacaoItemAlterando); } }
+    public BonificacaoItem BonificacaoItemAlterando { get { return _BonificacaoItemAlterando; } set { if (Equals(_BonificacaoItemAlterando, value)) return; _BonificacaoItemAlterando = value; Lorlaren_NotifyPropertyChanged(nameof(BonificacaoItemAlterando)); } }
 
-    public DateTime FiltroDataInicial { get { return _FiltroDataInicial; } set { if (DateTime.Equals(_FiltroDataInicial, value)) return; _FiltroDataInicial = value; NotifyPropertyChanged(Property.FiltroDataInicial); } }
+    public DateTime FiltroDataInicial { get { return _FiltroDataInicial; } set { if (DateTime.Equals(_FiltroDataInicial, value)) return; _FiltroDataInicial = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDataInicial)); } }
 
-    public DateTime FiltroDataFinal { get { return _FiltroDataFinal; } set { if (DateTime.Equals(_FiltroDataFinal, value)) return; _FiltroDataFinal = value; NotifyPropertyChanged(Property.FiltroDataFinal); } }
+    public DateTime FiltroDataFinal { get { return _FiltroDataFinal; } set { if (DateTime.Equals(_FiltroDataFinal, value)) return; _FiltroDataFinal = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFinal)); } }
 
-    public StatusBonificacao? FiltroStatus { get { return _FiltroStatus; } set { if (Nullable.Equals(_FiltroStatus, value)) return; _FiltroStatus = value; NotifyPropertyChanged(Property.FiltroStatus); } }
+    public StatusBonificacao? FiltroStatus { get { return _FiltroStatus; } set { if (Nullable.Equals(_FiltroStatus, value)) return; _FiltroStatus = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus)); } }
 
-    public Pessoa FiltroCliente { get { return _FiltroCliente; } set { if (Equals(_FiltroCliente, value)) return; _FiltroCliente = value; NotifyPropertyChanged(Property.FiltroCliente); } }
+    public Pessoa FiltroCliente { get { return _FiltroCliente; } set { if (Equals(_FiltroCliente, value)) return; _FiltroCliente = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroCliente)); } }
 
-    public bool? FiltroIsEmitido { get { return _FiltroIsEmitido; } set { if (Nullable.Equals(_FiltroIsEmitido, value)) return; _FiltroIsEmitido = value; NotifyPropertyChanged(Property.FiltroIsEmitido); } }
+    public bool? FiltroIsEmitido { get { return _FiltroIsEmitido; } set { if (Nullable.Equals(_FiltroIsEmitido, value)) return; _FiltroIsEmitido = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroIsEmitido)); } }
 
-    public Produto FiltroProduto { get { return _FiltroProduto; } set { if (Equals(_FiltroProduto, value)) return; _FiltroProduto = value; NotifyPropertyChanged(Property.FiltroProduto); } }
+    public Produto FiltroProduto { get { return _FiltroProduto; } set { if (Equals(_FiltroProduto, value)) return; _FiltroProduto = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto)); } }
 
-    public int? FiltroEmpresa { get { return _FiltroEmpresa; } set { if (Nullable.Equals(_FiltroEmpresa, value)) return; _FiltroEmpresa = value; NotifyPropertyChanged(Property.FiltroEmpresa); } }
+    public int? FiltroEmpresa { get { return _FiltroEmpresa; } set { if (Nullable.Equals(_FiltroEmpresa, value)) return; _FiltroEmpresa = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa)); } }
 
     private List<Bonificacao> _Bonificacoes;
     private Bonificacao _BonificacaoSelecionada;
@@ -234,14 +234,14 @@ namespace Lorlaren.UI.ViewModel
           {
             // Loads the summary form of each record; CarregarCommand fetches the complete record
             // when one is opened.
-            Bonificacoes = new BonificacaoDal(conexao).Listar(inicial: FiltroDataInicial,
-                                                              final: FiltroDataFinal,
+            Bonificacoes = new BonificacaoDal(conexao).Listar(datai: FiltroDataInicial,
+                                                              dataf: FiltroDataFinal,
                                                               status: FiltroStatus,
-                                                              cliente: FiltroCliente?.Id,
+                                                              cliente: FiltroCliente,
                                                               isEmitido: FiltroIsEmitido,
-                                                              produto: FiltroProduto?.Id,
-                                                              empresa: FiltroEmpresa,
-                                                              carga: CargaBusca.Resumida)
+                                                              produto: FiltroProduto,
+                                                              empresa: FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
+                                                              carga: CargaBusca.Simples)
                                                               .ToList();
           }
 
@@ -288,7 +288,7 @@ namespace Lorlaren.UI.ViewModel
           {
             using (var conexao = new Conexao())
             {
-              bonificacaoBancoDados = new BonificacaoDal(conexao).Carregar(BonificacaoSelecionada.Id, CargaBusca.Resumida);
+              bonificacaoBancoDados = new BonificacaoDal(conexao).Carregar(BonificacaoSelecionada.Id, CargaBusca.Simples);
             }
           }
 
@@ -351,7 +351,7 @@ namespace Lorlaren.UI.ViewModel
           {
             // Only drafts can be edited. For a record with an Id, the status is checked before the
             // alter level.
-            if (BonificacaoSelecionada.Status != StatusBonificacao.EditandoRascunho)
+            if (BonificacaoSelecionada.Status != StatusBonificacao.Pendente)
               throw new ArgumentException($"Não é possível alterar uma bonificação com status \"{BonificacaoSelecionada.Status.GetEnumDescription()}\"");
             if (!NivelAlterar)
               throw new Exception("Usuário sem permissão para executar esta ação");
@@ -741,7 +741,7 @@ namespace Lorlaren.UI.ViewModel
 
           // Only a cancelled bonus is refused here; any other status goes on to document
           // generation.
-          if (BonificacaoSelecionada.Status == StatusBonificacao.Cancelada)
+          if (BonificacaoSelecionada.Status == StatusBonificacao.Cancelado)
             throw new ArgumentException($"Não é possível emitir DFe de uma bonificação com status \"{BonificacaoSelecionada.Status.GetEnumDescription()}\"");
 
           Dfe dfe;

@@ -26,9 +26,9 @@ namespace Lorlaren.UI.ViewModel
                 _NivelCadastrar = value;
                 // PermiteCadastrar and PermiteSalvar are computed from this level, so they must be
                 // raised too or the screen keeps stale state.
-                RaisePropertyChanged(nameof(PermiteCadastrar));
-                RaisePropertyChanged(nameof(PermiteSalvar));
-                RaisePropertyChanged(nameof(NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         private Boolean NivelAlterar
@@ -39,9 +39,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelAlterar == value)
                     return;
                 _NivelAlterar = value;
-                RaisePropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                RaisePropertyChanged(nameof(PermiteSalvar));
-                RaisePropertyChanged(nameof(NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         private Boolean NivelVisualizar
@@ -52,8 +52,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelVisualizar == value)
                     return;
                 _NivelVisualizar = value;
-                RaisePropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                RaisePropertyChanged(nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         private Boolean NivelExcluir
@@ -64,8 +64,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelExcluir == value)
                     return;
                 _NivelExcluir = value;
-                RaisePropertyChanged(nameof(PermiteExcluir));
-                RaisePropertyChanged(nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -79,8 +79,8 @@ namespace Lorlaren.UI.ViewModel
                 _Editando = value;
                 // PermiteSalvar switches between the NivelAlterar and NivelCadastrar rules on this
                 // flag.
-                RaisePropertyChanged(nameof(PermiteSalvar));
-                RaisePropertyChanged(nameof(Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -122,7 +122,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_ParametroBusca, value, StringComparison.Ordinal))
                     return;
                 _ParametroBusca = value;
-                RaisePropertyChanged(nameof(ParametroBusca));
+                Lorlaren_NotifyPropertyChanged(nameof(ParametroBusca));
             }
         }
         public CentroCusto CentroCustoSelecionado
@@ -133,7 +133,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Object.Equals(_CentroCusto, value))
                     return;
                 _CentroCusto = value;
-                RaisePropertyChanged(nameof(CentroCustoSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(CentroCustoSelecionado));
             }
         }
         public List<CentroCusto> CentrosCusto
@@ -144,7 +144,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Object.Equals(_CentrosCustos, value))
                     return;
                 _CentrosCustos = value;
-                RaisePropertyChanged(nameof(CentrosCusto));
+                Lorlaren_NotifyPropertyChanged(nameof(CentrosCusto));
             }
         }
         #endregion

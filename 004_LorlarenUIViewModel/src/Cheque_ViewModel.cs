@@ -20,9 +20,7 @@ namespace Lorlaren.UI.ViewModel
                 _NivelCadastrar = value;
                 // The Permite properties are computed and have no backing field, so each level
                 // setter raises the ones that read it.
-                OnPropertyChanged(nameof(PermiteCadastrar),
-                    nameof(PermiteSalvar),
-                    nameof(NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         private bool _NivelAlterar;
@@ -31,9 +29,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelAlterar == value) return;
                 _NivelAlterar = value;
-                OnPropertyChanged(nameof(PermiteAlterarOuVisualizar),
-                    nameof(PermiteSalvar),
-                    nameof(NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         private bool _NivelVisualizar;
@@ -42,8 +38,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelVisualizar == value) return;
                 _NivelVisualizar = value;
-                OnPropertyChanged(nameof(PermiteAlterarOuVisualizar),
-                    nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         private bool _NivelExcluir;
@@ -52,8 +47,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelExcluir == value) return;
                 _NivelExcluir = value;
-                OnPropertyChanged(nameof(PermiteExcluir),
-                    nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         private bool _NivelBaixar;
@@ -62,8 +56,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelBaixar == value) return;
                 _NivelBaixar = value;
-                OnPropertyChanged(nameof(PermiteBaixar),
-                    nameof(NivelBaixar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteBaixar)); Lorlaren_NotifyPropertyChanged(nameof(NivelBaixar));
             }
         }
         private bool _NivelDevolver;
@@ -72,8 +65,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelDevolver == value) return;
                 _NivelDevolver = value;
-                OnPropertyChanged(nameof(PermiteDevolver),
-                    nameof(NivelDevolver));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDevolver)); Lorlaren_NotifyPropertyChanged(nameof(NivelDevolver));
             }
         }
         private bool _NivelEstornarBaixa;
@@ -82,8 +74,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelEstornarBaixa == value) return;
                 _NivelEstornarBaixa = value;
-                OnPropertyChanged(nameof(PermiteEstornarBaixa),
-                    nameof(NivelEstornarBaixa));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEstornarBaixa)); Lorlaren_NotifyPropertyChanged(nameof(NivelEstornarBaixa));
             }
         }
         private bool _NivelEstornarDevolucao;
@@ -92,8 +83,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelEstornarDevolucao == value) return;
                 _NivelEstornarDevolucao = value;
-                OnPropertyChanged(nameof(PermiteEstornarDevolucao),
-                    nameof(NivelEstornarDevolucao));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEstornarDevolucao)); Lorlaren_NotifyPropertyChanged(nameof(NivelEstornarDevolucao));
             }
         }
         private bool _NivelImprimir;
@@ -102,8 +92,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelImprimir == value) return;
                 _NivelImprimir = value;
-                OnPropertyChanged(nameof(PermiteImprimir),
-                    nameof(NivelImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
         private bool _NivelInutilizar;
@@ -112,8 +101,7 @@ namespace Lorlaren.UI.ViewModel
             set {
                 if (_NivelInutilizar == value) return;
                 _NivelInutilizar = value;
-                OnPropertyChanged(nameof(PermiteInutilizar),
-                    nameof(NivelInutilizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteInutilizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelInutilizar));
             }
         }
 
@@ -126,8 +114,7 @@ namespace Lorlaren.UI.ViewModel
                 if (_IsEditando == value) return;
                 _IsEditando = value;
                 // PermiteSalvar is raised as well, because IsEditando picks which right it tests.
-                OnPropertyChanged(nameof(PermiteSalvar),
-                    nameof(IsEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
         
@@ -182,7 +169,7 @@ namespace Lorlaren.UI.ViewModel
                 if (_FiltroEmpresaAtual == value)
                     return;
                 _FiltroEmpresaAtual = value;
-                OnPropertyChanged(nameof(FiltroEmpresaAtual));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresaAtual));
             }
         }
 
@@ -193,7 +180,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroPessoa, value))
                     return;
                 _FiltroPessoa = value;
-                OnPropertyChanged(nameof(FiltroPessoa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoa));
             }
         }
 
@@ -204,7 +191,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroStatus, value))
                     return;
                 _FiltroStatus = value;
-                OnPropertyChanged(nameof(FiltroStatus));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -215,7 +202,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroLancamentoDataI, value))
                     return;
                 _FiltroLancamentoDataI = value;
-                OnPropertyChanged(nameof(FiltroLancamentoDataI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroLancamentoDataI));
             }
         }
         private DateTime? _FiltroLancamentoDataF;
@@ -225,7 +212,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroLancamentoDataF, value))
                     return;
                 _FiltroLancamentoDataF = value;
-                OnPropertyChanged(nameof(FiltroLancamentoDataF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroLancamentoDataF));
             }
         }
 
@@ -236,7 +223,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroDataChequeI, value))
                     return;
                 _FiltroDataChequeI = value;
-                OnPropertyChanged(nameof(FiltroDataChequeI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataChequeI));
             }
         }
         private DateTime? _FiltroDataChequeF;
@@ -246,7 +233,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroDataChequeF, value))
                     return;
                 _FiltroDataChequeF = value;
-                OnPropertyChanged(nameof(FiltroDataChequeF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataChequeF));
             }
         }
 
@@ -257,7 +244,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroVencimentoI, value))
                     return;
                 _FiltroVencimentoI = value;
-                OnPropertyChanged(nameof(FiltroVencimentoI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVencimentoI));
             }
         }
         private DateTime? _FiltroVencimentoF;
@@ -267,7 +254,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroVencimentoF, value))
                     return;
                 _FiltroVencimentoF = value;
-                OnPropertyChanged(nameof(FiltroVencimentoF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVencimentoF));
             }
         }
 
@@ -279,7 +266,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroDataHoraBaixaI, value))
                     return;
                 _FiltroDataHoraBaixaI = value;
-                OnPropertyChanged(nameof(FiltroDataHoraBaixaI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataHoraBaixaI));
             }
         }
         private DateTime? _FiltroDataHoraBaixaF;
@@ -290,7 +277,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroDataHoraBaixaF, value))
                     return;
                 _FiltroDataHoraBaixaF = value;
-                OnPropertyChanged(nameof(FiltroDataHoraBaixaF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataHoraBaixaF));
             }
         }
 
@@ -301,7 +288,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroDataHoraCompensadoI, value))
                     return;
                 _FiltroDataHoraCompensadoI = value;
-                OnPropertyChanged(nameof(FiltroDataHoraCompensadoI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataHoraCompensadoI));
             }
         }
         private DateTime? _FiltroDataHoraCompensadoF;
@@ -311,7 +298,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroDataHoraCompensadoF, value))
                     return;
                 _FiltroDataHoraCompensadoF = value;
-                OnPropertyChanged(nameof(FiltroDataHoraCompensadoF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataHoraCompensadoF));
             }
         }
 
@@ -324,7 +311,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroTitularNome, value, StringComparison.Ordinal))
                     return;
                 _FiltroTitularNome = value;
-                OnPropertyChanged(nameof(FiltroTitularNome));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTitularNome));
             }
         }
         private String _FiltroTitularCnpj;
@@ -334,7 +321,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroTitularCnpj, value, StringComparison.Ordinal))
                     return;
                 _FiltroTitularCnpj = value;
-                OnPropertyChanged(nameof(FiltroTitularCnpj));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTitularCnpj));
             }
         }
         private String _FiltroBanco;
@@ -344,7 +331,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroBanco, value, StringComparison.Ordinal))
                     return;
                 _FiltroBanco = value;
-                OnPropertyChanged(nameof(FiltroBanco));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroBanco));
             }
         }
         private String _FiltroAgencia;
@@ -354,7 +341,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroAgencia, value, StringComparison.Ordinal))
                     return;
                 _FiltroAgencia = value;
-                OnPropertyChanged(nameof(FiltroAgencia));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroAgencia));
             }
         }
         private String _FiltroConta;
@@ -364,7 +351,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroConta, value, StringComparison.Ordinal))
                     return;
                 _FiltroConta = value;
-                OnPropertyChanged(nameof(FiltroConta));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroConta));
             }
         }
         private String _FiltroNumeroCheque;
@@ -374,7 +361,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroNumeroCheque, value, StringComparison.Ordinal))
                     return;
                 _FiltroNumeroCheque = value;
-                OnPropertyChanged(nameof(FiltroNumeroCheque));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNumeroCheque));
             }
         }
         private String _FiltroObservacao;
@@ -384,7 +371,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(_FiltroObservacao, value, StringComparison.Ordinal))
                     return;
                 _FiltroObservacao = value;
-                OnPropertyChanged(nameof(FiltroObservacao));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroObservacao));
             }
         }
 
@@ -395,7 +382,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroCaixaLocalizacao, value))
                     return;
                 _FiltroCaixaLocalizacao = value;
-                OnPropertyChanged(nameof(FiltroCaixaLocalizacao));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCaixaLocalizacao));
             }
         }
 
@@ -406,7 +393,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ContaBaixaLote, value))
                     return;
                 _ContaBaixaLote = value;
-                OnPropertyChanged(nameof(ContaBaixaLote));
+                Lorlaren_NotifyPropertyChanged(nameof(ContaBaixaLote));
             }
         }
 
@@ -417,7 +404,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ChequeSelecionado, value))
                     return;
                 _ChequeSelecionado = value;
-                OnPropertyChanged(nameof(ChequeSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(ChequeSelecionado));
             }
         }
 
@@ -435,7 +422,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_Cheques, value))
                     return;
                 _Cheques = value;
-                OnPropertyChanged(nameof(Cheques));
+                Lorlaren_NotifyPropertyChanged(nameof(Cheques));
             }
         }
 
@@ -475,14 +462,29 @@ namespace Lorlaren.UI.ViewModel
             await Task.Run(() => {
                 try {
                     IsBusy = true;
+                    TextoAguardar = "Aguarde, pesquisando...";
+                    CanExecuteAllCommands();
+                    ComandoExecutado = _PesquisarCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
 
-
+                    // Every end date covers its whole day; text filters left blank are not applied.
+                    using (var conexao = new Conexao())
+                        Cheques = new ChequeDal(conexao).Listar(FiltroEmpresaAtual ? Sessao.Current.Acesso.Empresa : null, FiltroPessoa?.Id > 0 ? FiltroPessoa : null, FiltroStatus, null,
+                            FiltroCaixaLocalizacao?.Id > 0 ? FiltroCaixaLocalizacao : null, Funcoes.IsNull(FiltroTitularNome) ? null : FiltroTitularNome,
+                            Funcoes.IsNull(FiltroTitularCnpj) ? null : FiltroTitularCnpj, Funcoes.IsNull(FiltroBanco) ? null : FiltroBanco, Funcoes.IsNull(FiltroAgencia) ? null : FiltroAgencia,
+                            Funcoes.IsNull(FiltroConta) ? null : FiltroConta, Funcoes.IsNull(FiltroNumeroCheque) ? null : FiltroNumeroCheque, Funcoes.IsNull(FiltroObservacao) ? null : FiltroObservacao,
+                            FiltroLancamentoDataI?.Date, FiltroLancamentoDataF?.Date.AddDays(1).AddTicks(-1), FiltroDataChequeI?.Date, FiltroDataChequeF?.Date.AddDays(1).AddTicks(-1), FiltroVencimentoI?.Date, FiltroVencimentoF?.Date.AddDays(1).AddTicks(-1),
+                            FiltroDataHoraBaixaI?.Date, FiltroDataHoraBaixaF?.Date.AddDays(1).AddTicks(-1), FiltroDataHoraCompensadoI?.Date, FiltroDataHoraCompensadoF?.Date.AddDays(1).AddTicks(-1));
+                    Sucesso = true;
                 } catch (Exception ex) {
                     RespostaComando = ex.Message;
                     Funcoes.GravarLog(ex);
                 } finally {
                     IsBusy = false;
                     CanExecuteAllCommands();
+                    DepoisExecutarComandoRaise(this, new EventArgs());
                 }
             });
         }
@@ -623,7 +625,7 @@ namespace Lorlaren.UI.ViewModel
                     // The cost centres are read on a separate connection before the cashing
                     // transaction opens, so that read is not part of it.
                     using (var conn = new Conexao()) {
-                        chequeCentrosCusto = new ChequeCentroCustoDal(conn).Listar(ChequeSelecionado, CargaBusca.Todos);
+                        chequeCentrosCusto = new ChequeCentroCustoDal(conn).Listar(ChequeSelecionado, CargaBusca.Completa);
                     }
                     foreach (var cc in chequeCentrosCusto) {
                         movimentacao.CentrosCusto.Add(new ContaMovimentacaoCentroCusto() {
@@ -685,11 +687,11 @@ namespace Lorlaren.UI.ViewModel
                     for (int i = 0; i < selecionados.Count; i++) {
                         var cheque = selecionados[i];
 
-                        // The cheque is reloaded by Id with CargaBusca.Locais. The movement is
+                        // The cheque is reloaded by Id with CargaBusca.Simples. The movement is
                         // built from the stored values, not from the copy held in the selection
                         // list.
                         using (var conn = new Conexao())
-                            cheque = new ChequeDal(conn).Carregar(cheque.Id, Lorlaren.Core.Model.CargaBusca.Locais);
+                            cheque = new ChequeDal(conn).Carregar(cheque.Id, Lorlaren.Core.Model.CargaBusca.Simples);
 
 
                         // Every movement goes to ContaBaixaLote and takes its value, company,
@@ -711,7 +713,7 @@ namespace Lorlaren.UI.ViewModel
                         movimentacao.CentrosCusto.Clear();
                         List<ChequeCentroCusto> chequeCentrosCusto;
                         using (var conn = new Conexao()) {
-                            chequeCentrosCusto = new ChequeCentroCustoDal(conn).Listar(cheque, CargaBusca.Todos);
+                            chequeCentrosCusto = new ChequeCentroCustoDal(conn).Listar(cheque, CargaBusca.Completa);
                         }
                         foreach (var cc in chequeCentrosCusto) {
                             movimentacao.CentrosCusto.Add(new ContaMovimentacaoCentroCusto() {

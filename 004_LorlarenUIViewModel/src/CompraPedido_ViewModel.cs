@@ -34,7 +34,7 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private DateTime? _FiltroDataI = DateTime.Today.AddYears(-3);
         private DateTime? _FiltroDataF = DateTime.Today;
-        private CompraPedidoStatus? _FiltroStatus = CompraPedidoStatus.EmAberto;
+        private CompraPedidoStatus? _FiltroStatus = CompraPedidoStatus.Pendente;
         private Pessoa _FiltroFornecedor;
         private GrupoPessoa _FiltroGrupoFornecedor;
         private Venda _FiltroVenda;
@@ -73,9 +73,9 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelCadastrar == value) return;
                 _NivelCadastrar = value;
-                NotifyPropertyChanged(_.PermiteCadastrar);
-                NotifyPropertyChanged(_.PermiteSalvar);
-                NotifyPropertyChanged(_.NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         private bool NivelAlterar
@@ -85,9 +85,9 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelAlterar == value) return;
                 _NivelAlterar = value;
-                NotifyPropertyChanged(_.PermiteAlterar);
-                NotifyPropertyChanged(_.PermiteSalvar);
-                NotifyPropertyChanged(_.NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         private bool NivelExcluir
@@ -97,8 +97,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelExcluir == value) return;
                 _NivelExcluir = value;
-                NotifyPropertyChanged(_.PermiteExcluir);
-                NotifyPropertyChanged(_.NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         private bool NivelCancelar
@@ -108,8 +108,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelCancelar == value) return;
                 _NivelCancelar = value;
-                NotifyPropertyChanged(_.PermiteCancelar);
-                NotifyPropertyChanged(_.NivelCancelar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCancelar));
             }
         }
         private bool NivelImprimir
@@ -119,8 +119,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelImprimir == value) return;
                 _NivelImprimir = value;
-                NotifyPropertyChanged(_.PermiteImprimir);
-                NotifyPropertyChanged(_.NivelImprimir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
         private bool? IsValor2
@@ -130,7 +130,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsValor2 == value) return;
                 _IsValor2 = value;
-                NotifyPropertyChanged(_.IsValor2);
+                Lorlaren_NotifyPropertyChanged(nameof(IsValor2));
             }
         }
         /// <summary>
@@ -144,10 +144,10 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsEditando1 == value) return;
                 _IsEditando1 = value;
-                NotifyPropertyChanged(_.IsEditando);
-                NotifyPropertyChanged(_.IsNotEditando);
-                NotifyPropertyChanged(_.PermiteSalvar);
-                NotifyPropertyChanged(_._IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(_IsEditando));
             }
         }
         public bool IsEditando
@@ -160,9 +160,9 @@ namespace Lorlaren.UI.ViewModel
                 // Every change of edit mode resets the value mode, so Valor1Ou2Command starts its
                 // cycle over.
                 IsValor2 = null;
-                NotifyPropertyChanged(_.IsNotEditando);
-                NotifyPropertyChanged(_.PermiteSalvar);
-                NotifyPropertyChanged(_.IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
 
@@ -229,7 +229,7 @@ namespace Lorlaren.UI.ViewModel
                 // notification.
                 if (Equals(_Pedidos, value)) return;
                 _Pedidos = value;
-                NotifyPropertyChanged(_.Pedidos);
+                Lorlaren_NotifyPropertyChanged(nameof(Pedidos));
             }
         }
 
@@ -240,7 +240,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_PedidoSelecionado, value)) return;
                 _PedidoSelecionado = value;
-                NotifyPropertyChanged(_.PedidoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(PedidoSelecionado));
             }
         }
 
@@ -251,7 +251,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_PedidoItemSelecionado, value)) return;
                 _PedidoItemSelecionado = value;
-                NotifyPropertyChanged(_.PedidoItemSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(PedidoItemSelecionado));
             }
         }
 
@@ -262,7 +262,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_PedidoItemAlterando, value)) return;
                 _PedidoItemAlterando = value;
-                NotifyPropertyChanged(_.PedidoItemAlterando);
+                Lorlaren_NotifyPropertyChanged(nameof(PedidoItemAlterando));
             }
         }
 
@@ -273,7 +273,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroDataI == value) return;
                 _FiltroDataI = value;
-                NotifyPropertyChanged(_.FiltroDataI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -284,7 +284,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroDataF == value) return;
                 _FiltroDataF = value;
-                NotifyPropertyChanged(_.FiltroDataF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
@@ -295,7 +295,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroStatus == value) return;
                 _FiltroStatus = value;
-                NotifyPropertyChanged(_.FiltroStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -306,7 +306,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroFornecedor, value)) return;
                 _FiltroFornecedor = value;
-                NotifyPropertyChanged(_.FiltroFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -317,7 +317,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroGrupoFornecedor, value)) return;
                 _FiltroGrupoFornecedor = value;
-                NotifyPropertyChanged(_.FiltroGrupoFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoFornecedor));
             }
         }
 
@@ -328,7 +328,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroVenda, value)) return;
                 _FiltroVenda = value;
-                NotifyPropertyChanged(_.FiltroVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVenda));
             }
         }
 
@@ -339,7 +339,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroCliente, value)) return;
                 _FiltroCliente = value;
-                NotifyPropertyChanged(_.FiltroCliente);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCliente));
             }
         }
 
@@ -350,7 +350,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroProduto, value)) return;
                 _FiltroProduto = value;
-                NotifyPropertyChanged(_.FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -361,7 +361,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroEmpresa == value) return;
                 _FiltroEmpresa = value;
-                NotifyPropertyChanged(_.FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -372,7 +372,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroPrevisaoI == value) return;
                 _FiltroPrevisaoI = value;
-                NotifyPropertyChanged(_.FiltroPrevisaoI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPrevisaoI));
             }
         }
 
@@ -383,7 +383,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroPrevisaoF == value) return;
                 _FiltroPrevisaoF = value;
-                NotifyPropertyChanged(_.FiltroPrevisaoF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPrevisaoF));
             }
         }
 
@@ -395,7 +395,7 @@ namespace Lorlaren.UI.ViewModel
                 // Ordinal comparison, so values that differ only in case still count as a change.
                 if (string.Equals(_FiltroObservacao, value, StringComparison.Ordinal)) return;
                 _FiltroObservacao = value;
-                NotifyPropertyChanged(_.FiltroObservacao);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroObservacao));
             }
         }
         /// <summary>
@@ -454,9 +454,9 @@ namespace Lorlaren.UI.ViewModel
                     using (Conexao _cnn = new Conexao())
                     {
                         Pedidos =
-                            new CompraPedidoDal(_cnn).Listar(Sessao.Current.Acesso.Empresa.Id,
-                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroVenda, FiltroCliente, FiltroProduto, FiltroStatus,
-                                FiltroPrevisaoI, FiltroPrevisaoF, FiltroDataI, FiltroDataF, FiltroObservacao, CargaBusca.Todos);
+                            new CompraPedidoDal(_cnn).Listar(Sessao.Current.Acesso.Empresa,
+                                FiltroStatus, FiltroObservacao, FiltroDataI, FiltroDataF, FiltroPrevisaoI, FiltroPrevisaoF,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroProduto, FiltroVenda, FiltroCliente, CargaBusca.Completa);
                     }
                     Sucesso = true;
                 }
@@ -508,7 +508,7 @@ namespace Lorlaren.UI.ViewModel
                         bool alterando = false;
                         using (Conexao _cnn = new Conexao())
                         {
-                            alterando = new CompraPedidoDal(_cnn).Carregar(PedidoSelecionado.IdEmpresa, PedidoSelecionado.Id, CargaBusca.Nenhum) != null;
+                            alterando = new CompraPedidoDal(_cnn).Carregar(PedidoSelecionado.IdEmpresa, PedidoSelecionado.Id, CargaBusca.Simples) != null;
                         }
                         if (!alterando && !NivelCadastrar)
                             throw new Exception("Usuário sem permissão para excutar esta ação");
@@ -619,7 +619,7 @@ namespace Lorlaren.UI.ViewModel
                     // orders need the register level.
                     if (PedidoSelecionado?.Id > 0)
                     {
-                        if (PedidoSelecionado.Status != CompraPedidoStatus.EmAberto)
+                        if (PedidoSelecionado.Status != CompraPedidoStatus.Pendente)
                             throw new ArgumentException("Não é possível alterar um pedido com status \"" + Funcoes.GetEnumDescription(PedidoSelecionado.Status) + "\"");
                         else if (!NivelAlterar)
                             throw new Exception("Usuário sem permissão para excutar esta ação");
@@ -832,10 +832,10 @@ namespace Lorlaren.UI.ViewModel
                         // So the pending balance checked below is the stored one.
                         for (int i = 0; i < ((List<VendaItem>)itens).Count; i++)
                         {
-                            var item = new VendaItemDal(_cnn).Carregar((itens as List<VendaItem>)[i].Id, CargaBusca.Nenhum);
-                            item.Produto = new ProdutoDal(_cnn).Carregar(item.Produto.Id, CargaBusca.Nenhum);
-                            item.Venda = new VendaDal(_cnn).Carregar(item.Venda.IdEmpresa, item.Venda.Id, CargaBusca.Nenhum);
-                            item.Venda.Cliente = new PessoaDal(_cnn).Carregar(item.Venda.Cliente.Id, CargaBusca.Nenhum);
+                            var item = new VendaItemDal(_cnn).Carregar((itens as List<VendaItem>)[i].Id, CargaBusca.Simples);
+                            item.Produto = new ProdutoDal(_cnn).Carregar(item.Produto.Id, CargaBusca.Simples);
+                            item.Venda = new VendaDal(_cnn).Carregar(item.Venda.IdEmpresa, item.Venda.Id, CargaBusca.Simples);
+                            item.Venda.Cliente = new PessoaDal(_cnn).Carregar(item.Venda.Cliente.Id, CargaBusca.Simples);
                             // Items with nothing left to buy are skipped with a warning instead of
                             // failing the whole command; the others are still added.
                             if (item.SaldoEncomendaComprar <= 0)
@@ -896,7 +896,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         for (int i = 0; i < ocorrencias.Count; i++)
                         {
-                            var ocorrencia = new OcorrenciaDal(_cnn).Carregar(ocorrencias[i].Id, CargaBusca.Todos);
+                            var ocorrencia = new OcorrenciaDal(_cnn).Carregar(ocorrencias[i].Id, CargaBusca.Completa);
                             // Occurrences not pending purchase are skipped with a warning; the
                             // rest are still added.
                             if (!ocorrencia.IsPendenteCompra)
@@ -1048,21 +1048,21 @@ namespace Lorlaren.UI.ViewModel
                         // The Id is unboxed as long, so the parameter must be a boxed long; a
                         // boxed int throws InvalidCastException. The company always comes from the
                         // session.
-                        p = new CompraPedidoDal(_cnn).Carregar(Sessao.Current.Acesso.Empresa.Id, (long)id, CargaBusca.Nenhum);
+                        p = new CompraPedidoDal(_cnn).Carregar(Sessao.Current.Acesso.Empresa.Id, (long)id, CargaBusca.Simples);
                         if (p != null)
                         {
                             // The order is loaded without related data. Its supplier, installments
                             // and items are then filled in one by one, with the items fully
                             // loaded.
-                            p.Fornecedor = new PessoaDal(_cnn).Carregar(p.Fornecedor.Id, CargaBusca.Nenhum);
-                            p.Faturas = new CompraPedidoFaturaDal(_cnn).Listar(p, null, null, CargaBusca.Nenhum);
-                            p.Itens = new CompraPedidoItemDal(_cnn).Listar(p, null, null, null, null, null, null, null, null, CargaBusca.Todos);
+                            p.Fornecedor = new PessoaDal(_cnn).Carregar(p.Fornecedor.Id, CargaBusca.Simples);
+                            p.Faturas = new CompraPedidoFaturaDal(_cnn).Listar(p, null, null, CargaBusca.Simples);
+                            p.Itens = new CompraPedidoItemDal(_cnn).Listar(p, null, null, null, null, null, null, null, null, CargaBusca.Completa);
                             // Only items linked to a sale get their sale and its client reloaded.
                             // VendaItem?.Id > 0 is false when the link is null.
                             foreach (CompraPedidoItem pItem in p.Itens.Where(i=> i.VendaItem?.Id > 0))
                             {
-                                pItem.VendaItem.Venda = new VendaDal(_cnn).Carregar(pItem.VendaItem.Venda.IdEmpresa, pItem.VendaItem.Venda.Id, CargaBusca.Nenhum);
-                                pItem.VendaItem.Venda.Cliente = new PessoaDal(_cnn).Carregar(pItem.VendaItem.Venda.Cliente.Id, CargaBusca.Nenhum);
+                                pItem.VendaItem.Venda = new VendaDal(_cnn).Carregar(pItem.VendaItem.Venda.IdEmpresa, pItem.VendaItem.Venda.Id, CargaBusca.Simples);
+                                pItem.VendaItem.Venda.Cliente = new PessoaDal(_cnn).Carregar(pItem.VendaItem.Venda.Cliente.Id, CargaBusca.Simples);
                             }
                         }
                     }
@@ -1181,16 +1181,16 @@ namespace Lorlaren.UI.ViewModel
                     AvisosComando = string.Empty;
                     // Items with Faturados above zero are never removed, only listed in the
                     // warning.
-                    var faturados = PedidoSelecionado.Itens.FindAll(i => i.Faturados > 0);
+                    var faturados = PedidoSelecionado.Itens.FindAll(i => i.QuantidadeAtendido > 0);
                     if (faturados.Count > 0)
-                        AvisosComando += $"Itens já com operações de estoque ou financeiro lançadas! \"{string.Join("\", \"", faturados.Select(i => i.Nome))}\"" + Environment.NewLine;
+                        AvisosComando += $"Itens já com operações de estoque ou financeiro lançadas! \"{string.Join("\", \"", faturados.Select(i => i.Produto.Nome))}\"" + Environment.NewLine;
                     // Items without a linked sale item, where VendaItem is null or has Id 0. The
                     // names listed include any invoiced ones among them, which the RemoveAll below
                     // keeps.
                     var pendentes = PedidoSelecionado.Itens.FindAll(i => i.VendaItem == null || i.VendaItem.Id == 0);
                     if (pendentes.Count > 0)
-                        AvisosComando += $"Itens removidos por estarem com saldo pendente de compra! \"{string.Join("\", \"", pendentes.Select(i => i.Nome))}\"" + Environment.NewLine;
-                    PedidoSelecionado.Itens.RemoveAll(i => i.Faturados == 0 && (i.VendaItem == null || i.VendaItem.Id == 0));
+                        AvisosComando += $"Itens removidos por estarem com saldo pendente de compra! \"{string.Join("\", \"", pendentes.Select(i => i.Produto.Nome))}\"" + Environment.NewLine;
+                    PedidoSelecionado.Itens.RemoveAll(i => i.QuantidadeAtendido == 0 && (i.VendaItem == null || i.VendaItem.Id == 0));
                     Sucesso = true;
                 }
                 catch (Exception ex)
@@ -1231,15 +1231,15 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado) return;
 
                     AvisosComando = string.Empty;
-                    var faturados = PedidoSelecionado.Itens.FindAll(i => i.Faturados > 0);
+                    var faturados = PedidoSelecionado.Itens.FindAll(i => i.QuantidadeAtendido > 0);
                     if (faturados.Count > 0)
-                        AvisosComando += $"Itens já com operações de estoque ou financeiro lançadas! \"{string.Join("\", \"", faturados.Select(i => i.Nome))}\"" + Environment.NewLine;
+                        AvisosComando += $"Itens já com operações de estoque ou financeiro lançadas! \"{string.Join("\", \"", faturados.Select(i => i.Produto.Nome))}\"" + Environment.NewLine;
                     // Items linked to a sale. Only those with Faturados equal to zero are removed
                     // below.
                     var encomendas = PedidoSelecionado.Itens.FindAll(i => i.VendaItem?.Id > 0);
                     if (encomendas.Count > 0)
-                        AvisosComando += $"Itens removidos por estarem com ligados a uma venda! \"{string.Join("\", \"", encomendas.Select(i => i.Nome))}\"" + Environment.NewLine;
-                    PedidoSelecionado.Itens.RemoveAll(i => i.Faturados == 0 && i.VendaItem != null && i.VendaItem.Id > 0);
+                        AvisosComando += $"Itens removidos por estarem com ligados a uma venda! \"{string.Join("\", \"", encomendas.Select(i => i.Produto.Nome))}\"" + Environment.NewLine;
+                    PedidoSelecionado.Itens.RemoveAll(i => i.QuantidadeAtendido == 0 && i.VendaItem != null && i.VendaItem.Id > 0);
                     Sucesso = true;
                 }
                 catch (Exception ex)
@@ -1280,15 +1280,15 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado) return;
 
                     AvisosComando = string.Empty;
-                    var faturados = PedidoSelecionado.Itens.FindAll(i => i.Faturados > 0);
+                    var faturados = PedidoSelecionado.Itens.FindAll(i => i.QuantidadeAtendido > 0);
                     if (faturados.Count > 0)
-                        AvisosComando += $"Itens já com operações de estoque ou financeiro lançadas! \"{string.Join("\", \"", faturados.Select(i => i.Nome))}\"" + Environment.NewLine;
+                        AvisosComando += $"Itens já com operações de estoque ou financeiro lançadas! \"{string.Join("\", \"", faturados.Select(i => i.Produto.Nome))}\"" + Environment.NewLine;
                     // VendaItem?.Status is null for unlinked items, so only items linked to a
                     // cancelled sale match.
-                    var cancelados = PedidoSelecionado.Itens.FindAll(i => i.VendaItem?.Status == VendaStatus.Cancelada);
+                    var cancelados = PedidoSelecionado.Itens.FindAll(i => i.VendaItem?.Cancelado == true);
                     if (cancelados.Count > 0)
-                        AvisosComando += $"Itens removidos por estarem com vendas canceladas! \"{string.Join("\", \"", cancelados.Select(i => i.Nome))}\"" + Environment.NewLine;
-                    PedidoSelecionado.Itens.RemoveAll(i => i.Faturados == 0 && i.VendaItem != null && i.VendaItem.Status == VendaStatus.Cancelada);
+                        AvisosComando += $"Itens removidos por estarem com vendas canceladas! \"{string.Join("\", \"", cancelados.Select(i => i.Produto.Nome))}\"" + Environment.NewLine;
+                    PedidoSelecionado.Itens.RemoveAll(i => i.QuantidadeAtendido == 0 && i.VendaItem != null && i.VendaItem.Cancelado);
                     Sucesso = true;
                 }
                 catch (Exception ex)
@@ -1396,7 +1396,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (Conexao _cnn = new Conexao())
                         {
-                            pedido = new CompraPedidoDal(_cnn).Carregar((pedido as CompraPedido).IdEmpresa, (pedido as CompraPedido).Id, CargaBusca.Todos);
+                            pedido = new CompraPedidoDal(_cnn).Carregar((pedido as CompraPedido).IdEmpresa, (pedido as CompraPedido).Id, CargaBusca.Completa);
                         }
                         // False when the order is not found, and a new empty order is then
                         // selected below.

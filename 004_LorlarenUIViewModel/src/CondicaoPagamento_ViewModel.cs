@@ -38,9 +38,9 @@ namespace Lorlaren.UI.ViewModel
                 // setter of their own. They are announced here so bound controls re-read them when
                 // the right changes.
                 _NivelCadastrar = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteCadastrar));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteSalvar));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -65,9 +65,9 @@ namespace Lorlaren.UI.ViewModel
                 // A change to the alter right affects both PermiteAlterarOuVisualizar and
                 // PermiteSalvar, so both are announced along with the flag itself.
                 _NivelAlterar = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteAlterarOuVisualizar));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteSalvar));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         #endregion NivelAlterar
@@ -91,8 +91,8 @@ namespace Lorlaren.UI.ViewModel
                 // Only PermiteAlterarOuVisualizar depends on the view right. Saving an existing
                 // record is governed by the alter right alone.
                 _NivelVisualizar = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteAlterarOuVisualizar));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         #endregion NivelVisualizar
@@ -115,8 +115,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
                 // PermiteExcluir is derived from this flag and is announced together with it.
                 _NivelExcluir = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteExcluir));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         #endregion NivelExcluir
@@ -140,8 +140,8 @@ namespace Lorlaren.UI.ViewModel
                 // Switching between insert and edit mode changes which right PermiteSalvar checks,
                 // so it is announced here.
                 _Editando = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteSalvar));
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
         #endregion Editando
@@ -232,7 +232,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_NomeFiltro, value, StringComparison.Ordinal))
                     return;
                 _NomeFiltro = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.NomeFiltro));
+                Lorlaren_NotifyPropertyChanged(nameof(NomeFiltro));
             }
         }
         #endregion NomeFiltro
@@ -251,7 +251,7 @@ namespace Lorlaren.UI.ViewModel
                 if (_StatusFiltro == value)
                     return;
                 _StatusFiltro = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.StatusFiltro));
+                Lorlaren_NotifyPropertyChanged(nameof(StatusFiltro));
             }
         }
         #endregion StatusFiltro
@@ -270,7 +270,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_CondicaoPagamentoSelecionada, value))
                     return;
                 _CondicaoPagamentoSelecionada = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.CondicaoPagamentoSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(CondicaoPagamentoSelecionada));
             }
         }
         #endregion CondicaoPagamentoSelecionada
@@ -289,7 +289,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_CondicoesPagamento, value))
                     return;
                 _CondicoesPagamento = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.CondicoesPagamento));
+                Lorlaren_NotifyPropertyChanged(nameof(CondicoesPagamento));
             }
         }
 
@@ -301,10 +301,10 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private void CanExecuteAllCommands()
         {
-            Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteCadastrar));
-            Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteAlterarOuVisualizar));
-            Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteExcluir));
-            Lorlaren_NotifyPropertyChanged(nameof(Propriedades.PermiteSalvar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
         }
         #endregion Campos
 

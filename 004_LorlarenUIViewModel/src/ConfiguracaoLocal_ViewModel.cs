@@ -39,7 +39,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ConfiguracaoAtual, value))
                     return;
                 _ConfiguracaoAtual = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.ConfiguracaoAtual));
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoAtual));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.UI.ViewModel
         private void CanExecuteAllCommands()
         {
             // Re-announces the whole settings object so bindings re-read it after each command.
-            Lorlaren_NotifyPropertyChanged(nameof(Propriedades.ConfiguracaoAtual));
+            Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoAtual));
         }
         #endregion Propriedades
 

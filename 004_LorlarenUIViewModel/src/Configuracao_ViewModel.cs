@@ -30,7 +30,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ConfiguracaoSelecionada, value))
                     return;
                 _ConfiguracaoSelecionada = value;
-                Lorlaren_NotifyPropertyChanged(nameof(Propriedades.ConfiguracaoSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoSelecionada));
             }
         }
         #endregion ConfiguracaoSelecionada

@@ -322,7 +322,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (var cnn = new Conexao())
                         {
-                            conhecimento = new ConhecimentoTransporteDal(cnn).Carregar((conhecimento as ConhecimentoTransporte).Id, CargaBusca.Nenhuma);
+                            conhecimento = new ConhecimentoTransporteDal(cnn).Carregar((conhecimento as ConhecimentoTransporte).Id, CargaBusca.Simples);
                         }
                         
                         if (conhecimento != null)
@@ -392,19 +392,10 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado)
                         return;
 
-                    var filtro = new ConhecimentoTransporte()
-                    {
-                        IdEmpresa = FiltroEmpresa,
-                        Emitente = FiltroEmitente,                
-                        DataEmissaoInicial = FiltroDataEmissaoI,
-                        DataEmissaoFinal = FiltroDataEmissaoF,
-                        DataServicoInicial = FiltroDataServicoI,
-                        DataServicoFinal = FiltroDataServicoF,
-                        Numero = FiltroNumero,
-                    };
-
                     using (var cnn = new Conexao())                        
-                        Conhecimentos = new ConhecimentoTransporteDal(cnn).Listar(filtro);
+                        Conhecimentos = new ConhecimentoTransporteDal(cnn).Listar(FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
+                            FiltroEmitente?.Id > 0 ? FiltroEmitente : null, FiltroDataEmissaoI, FiltroDataEmissaoF, FiltroDataServicoI, FiltroDataServicoF,
+                            null, Funcoes.IsNull(FiltroNumero) ? null : FiltroNumero);
 
                     Sucesso = true;
                 }
@@ -547,7 +538,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         cnn.StartTransaction();
 
-                        var conhecimentos = new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Nenhuma);
+                        var conhecimentos = new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Simples);
                         foreach (var conhecimento in conhecimentos)
                             DfeConhecimentoTransporteBll.Excluir(conhecimento, cnn);
 
@@ -773,9 +764,9 @@ namespace Lorlaren.UI.ViewModel
                         var conhecimento = Tag as ConhecimentoTransporte;
 
                         using (var cnn = new Conexao())
-                            conhecimento = new ConhecimentoTransporteDal(cnn).Consultar(conhecimento);
+                            conhecimento = conhecimento.Id > 0 ? new ConhecimentoTransporteDal(cnn).Carregar(conhecimento.Id) : null;
 
-                        // When Consultar finds nothing (null or Id zero), the current selection
+                        // When the stored document is not found (null or Id zero), the current selection
                         // stays unchanged.
                         if (conhecimento != null && conhecimento?.Id != 0L)
                             CarregarConhecimento(conhecimento);
@@ -807,11 +798,11 @@ namespace Lorlaren.UI.ViewModel
             using (var cnn = new Conexao())
             {
                 ConhecimentoSelecionado = new ConhecimentoTransporteDal(cnn).Carregar(_conhecimento.Id, CargaBusca.Completa);
-                ConhecimentoSelecionado.DfesProxy = new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Nenhuma);
+                ConhecimentoSelecionado.DfesProxy = new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Simples);
 
                 foreach (var dfecte in ConhecimentoSelecionado.DfesProxy)
                 {
-                    dfecte.Dfe = new DfeDal(cnn).Carregar(dfecte.Dfe.Id, CargaBusca.Nenhuma);
+                    dfecte.Dfe = new DfeDal(cnn).Carregar(dfecte.Dfe.Id, CargaBusca.Simples);
                     dfecte.Dfe.Emitente = new PessoaDal(cnn).Carregar(dfecte.Dfe.Emitente.Id, CargaBusca.Completa);
                     dfecte.Dfe.Totais = new DfeTotalDal(cnn).Carregar(dfecte.Dfe);
                 }
@@ -1005,7 +996,7 @@ namespace Lorlaren.UI.ViewModel
                     Pessoa pessoa;
                     using (var cnn = new Conexao())
                     {
-                        pessoa = new PessoaDal(cnn).Carregar(ConhecimentoSelecionado.Emitente.Cnpj, CargaBusca.Nenhuma);
+                        pessoa = new PessoaDal(cnn).Carregar(ConhecimentoSelecionado.Emitente.Cnpj, CargaBusca.Simples);
                     }
 
                     // When a stored person has the issuer's CNPJ, that record replaces the issuer

@@ -30,8 +30,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelFechar == value) return;
                 _NivelFechar = value;
                 // PermiteFechar derives from this value, so both names are notified.
-                Lorlaren_NotifyPropertyChanged(aca.PermiteFechar);
-                Lorlaren_NotifyPropertyChanged(aca.NivelFechar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteFechar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelFechar));
             }
         }
         private bool _NivelFechar;
@@ -47,8 +47,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelExcluirFechamento == value) return;
                 _NivelExcluirFechamento = value;
-                Lorlaren_NotifyPropertyChanged(aca.PermiteExcluirFechamento);
-                Lorlaren_NotifyPropertyChanged(aca.NivelExcluirFechamento);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluirFechamento));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluirFechamento));
             }
         }
         private bool _NivelExcluirFechamento;
@@ -91,7 +91,7 @@ namespace Lorlaren.UI.ViewModel
                 // Conta.
                 if (Equals(_FiltroConta, value)) return;
                 _FiltroConta = value;
-                Lorlaren_NotifyPropertyChanged(aca.FiltroConta);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroConta));
             }
         }
         private Conta _FiltroConta { get; set; }
@@ -104,7 +104,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FechamentoSelecionado, value)) return;
                 _FechamentoSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(aca.FechamentoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(FechamentoSelecionado));
             }
         }
         private ContaFechamento _FechamentoSelecionado { get; set; }
@@ -117,7 +117,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Fechamentos, value)) return;
                 _Fechamentos = value;
-                Lorlaren_NotifyPropertyChanged(aca.Fechamentos);
+                Lorlaren_NotifyPropertyChanged(nameof(Fechamentos));
             }
         }
         private List<ContaFechamento> _Fechamentos { get; set; }
@@ -168,7 +168,7 @@ namespace Lorlaren.UI.ViewModel
                     // A new list is assigned each time. Equals on a list is reference equality, so
                     // the setter always notifies. This setter runs on the worker thread.
                     using (Conexao cnx = new Conexao())
-                        Fechamentos = new ContaFechamentoDal(cnx).Listar(Conta: FiltroConta);
+                        Fechamentos = new ContaFechamentoDal(cnx).Listar(conta: FiltroConta);
 
                     Sucesso = true;
                 }

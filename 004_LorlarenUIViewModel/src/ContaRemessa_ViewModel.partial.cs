@@ -37,7 +37,7 @@ namespace Lorlaren.UI.ViewModel
                 _nivelExcluir = value;
                 // This raises the derived flag together with the level so bound controls
                 // re-evaluate.
-                Raise(() => PermiteExcluirRmessa, () => NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluirRmessa)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -48,7 +48,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_nivelAgrupar == value) return;
                 _nivelAgrupar = value;
-                Raise(() => PermiteAgruparRemessas, () => NivelAgrupar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAgruparRemessas)); Lorlaren_NotifyPropertyChanged(nameof(NivelAgrupar));
             }
         }
         #endregion
@@ -81,7 +81,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_filtroConta, value)) return;
                 _filtroConta = value;
-                Raise(() => FiltroConta);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroConta));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (DateTime.Equals(_filtroDataI, value)) return;
                 _filtroDataI = value;
-                Raise(() => FiltroDataI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -103,7 +103,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (DateTime.Equals(_filtroDataF, value)) return;
                 _filtroDataF = value;
-                Raise(() => FiltroDataF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
         #endregion
@@ -117,7 +117,7 @@ namespace Lorlaren.UI.ViewModel
                 // list does not.
                 if (Equals(_remessas, value)) return;
                 _remessas = value;
-                Raise(() => Remessas);
+                Lorlaren_NotifyPropertyChanged(nameof(Remessas));
             }
         }
 
@@ -128,7 +128,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_remessaSelecionada, value)) return;
                 _remessaSelecionada = value;
-                Raise(() => RemessaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(RemessaSelecionada));
             }
         }
         
@@ -139,7 +139,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_boletos, value)) return;
                 _boletos = value;
-                Raise(() => Boletos);
+                Lorlaren_NotifyPropertyChanged(nameof(Boletos));
             }
         }
 
@@ -150,7 +150,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_boletoSelecionado, value)) return;
                 _boletoSelecionado = value;
-                Raise(() => BoletoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(BoletoSelecionado));
             }
         }
 
@@ -161,7 +161,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_retornos, value)) return;
                 _retornos = value;
-                Raise(() => Retornos);
+                Lorlaren_NotifyPropertyChanged(nameof(Retornos));
             }
         }
 
@@ -172,7 +172,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_retornoSelecionado, value)) return;
                 _retornoSelecionado = value;
-                Raise(() => RetornoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(RetornoSelecionado));
             }
         }
 

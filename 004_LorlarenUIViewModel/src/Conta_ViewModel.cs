@@ -34,15 +34,15 @@ namespace Lorlaren.UI.ViewModel
         /// Each access flag raises change notices for the Permite flags derived from it. The
         /// equal-value guard skips notices when nothing changed.
         /// </summary>
-        private Boolean NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) { return; } _NivelCadastrar = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => PermiteCadastrar), Base_ViewModel.CanBePropertyName(() => PermiteSalvar), Base_ViewModel.CanBePropertyName(() => NivelCadastrar)); } }
-        private Boolean NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) { return; } _NivelAlterar = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => PermiteAlterarOuVisualizar), Base_ViewModel.CanBePropertyName(() => PermiteSalvar), Base_ViewModel.CanBePropertyName(() => NivelAlterar)); } }
-        private Boolean NivelVisualizar { get { return _NivelVisualizar; } set { if (_NivelVisualizar == value) { return; } _NivelVisualizar = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => PermiteAlterarOuVisualizar), Base_ViewModel.CanBePropertyName(() => NivelVisualizar)); } }
-        private Boolean NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir == value) { return; } _NivelExcluir = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => PermiteExcluir), Base_ViewModel.CanBePropertyName(() => NivelExcluir)); } }
-        private Boolean NivelEmitirBoleto { get { return _NivelEmitirBoleto; } set { if (_NivelEmitirBoleto == value) { return; } _NivelEmitirBoleto = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => NivelEmitirBoleto)); } }
-        private Boolean NivelOutrasEmpresasFaturaBoleto { get { return _NivelOutrasEmpresasFaturaBoleto; } set { if (_NivelOutrasEmpresasFaturaBoleto == value) { return; } _NivelOutrasEmpresasFaturaBoleto = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => NivelOutrasEmpresasFaturaBoleto)); } }
-        private Boolean NivelDescontarBoleto { get { return _NivelDescontarBoleto; } set { if (_NivelDescontarBoleto == value) { return; } _NivelDescontarBoleto = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => NivelDescontarBoleto)); } }
-        private Boolean NivelGerenciarBoletosApi { get { return _NivelGerenciarBoletosApi; } set { if (_NivelGerenciarBoletosApi == value) { return; } _NivelGerenciarBoletosApi = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => PermiteGerenciarBoletosApi), Base_ViewModel.CanBePropertyName(() => NivelGerenciarBoletosApi)); } }
-        private Boolean Editando { get { return _Editando; } set { if (_Editando == value) { return; } _Editando = value; NotifyCanExecuteChanges(Base_ViewModel.CanBePropertyName(() => PermiteSalvar), Base_ViewModel.CanBePropertyName(() => Editando)); } }
+        private Boolean NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) { return; } _NivelCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } }
+        private Boolean NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) { return; } _NivelAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } }
+        private Boolean NivelVisualizar { get { return _NivelVisualizar; } set { if (_NivelVisualizar == value) { return; } _NivelVisualizar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar)); } }
+        private Boolean NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir == value) { return; } _NivelExcluir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir)); } }
+        private Boolean NivelEmitirBoleto { get { return _NivelEmitirBoleto; } set { if (_NivelEmitirBoleto == value) { return; } _NivelEmitirBoleto = value; Lorlaren_NotifyPropertyChanged(nameof(NivelEmitirBoleto)); } }
+        private Boolean NivelOutrasEmpresasFaturaBoleto { get { return _NivelOutrasEmpresasFaturaBoleto; } set { if (_NivelOutrasEmpresasFaturaBoleto == value) { return; } _NivelOutrasEmpresasFaturaBoleto = value; Lorlaren_NotifyPropertyChanged(nameof(NivelOutrasEmpresasFaturaBoleto)); } }
+        private Boolean NivelDescontarBoleto { get { return _NivelDescontarBoleto; } set { if (_NivelDescontarBoleto == value) { return; } _NivelDescontarBoleto = value; Lorlaren_NotifyPropertyChanged(nameof(NivelDescontarBoleto)); } }
+        private Boolean NivelGerenciarBoletosApi { get { return _NivelGerenciarBoletosApi; } set { if (_NivelGerenciarBoletosApi == value) { return; } _NivelGerenciarBoletosApi = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteGerenciarBoletosApi)); Lorlaren_NotifyPropertyChanged(nameof(NivelGerenciarBoletosApi)); } }
+        private Boolean Editando { get { return _Editando; } set { if (_Editando == value) { return; } _Editando = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(Editando)); } }
         /// <summary>
         /// All Permite flags read false while IsBusy is set. They are computed, so each change of
         /// IsBusy must be followed by CanExecuteAllCommands for the view to see it.
@@ -93,7 +93,7 @@ namespace Lorlaren.UI.ViewModel
             Emitidos = new List<FaturaBoleto>();
             Descontados = new List<FaturaBoleto>();
             Liquidados = new List<FaturaBoleto>();
-            TipoFiltroDataSelecionado = TipoFiltroDataFaturaBoleto.DataVencimento;
+            TipoFiltroDataSelecionado = TipoFiltroDataFaturaBoleto.Vencimento;
         }
 
         #region [= = = = = = = =  Propriedades = = = = = = = = = =]
@@ -116,21 +116,21 @@ namespace Lorlaren.UI.ViewModel
         /// <summary>
         /// Ordinal comparison. An identical value raises no notification.
         /// </summary>
-        public String ParametroBusca { get { return _ParametroBusca; } set { if (String.Equals(_ParametroBusca, value, StringComparison.Ordinal)) { return; } _ParametroBusca = value; NotifyCanExecuteChanges(p => p.ParametroBusca); } }
-        public Nullable<Int32> FiltroEmpresa { get { return _FiltroEmpresa; } set { if (Nullable.Equals(_FiltroEmpresa, value)) { return; } _FiltroEmpresa = value; NotifyCanExecuteChanges(p => p.FiltroEmpresa); } }
-        public Nullable<AtivoInativo> FiltroStatus { get { return _FiltroStatus; } set { if (Nullable.Equals(_FiltroStatus, value)) { return; } _FiltroStatus = value; NotifyCanExecuteChanges(p => p.FiltroStatus); } }
-        public Nullable<FormaEmissaoBoleto> FiltroFormaEmissaoBoleto { get { return _FiltroFormaEmissaoBoleto; } set { if (Nullable.Equals(_FiltroFormaEmissaoBoleto, value)) { return; } _FiltroFormaEmissaoBoleto = value; NotifyCanExecuteChanges(p => p.FiltroFormaEmissaoBoleto); } }
-        public Conta ContaSelecionada { get { return _ContaSelecionada; } set { if (Object.Equals(_ContaSelecionada, value)) { return; } _ContaSelecionada = value; NotifyCanExecuteChanges(p => p.PermiteConsultarLiquidados, p => p.IsBoletoViaApi, p => p.ContaSelecionada); } }
-        public List<Conta> Contas { get { return _Contas; } set { if (Object.Equals(_Contas, value)) { return; } _Contas = value; NotifyCanExecuteChanges(p => p.Contas); } }
-        public ContaRemessa RemessaSelecionada { get { return _RemessaSelecionada; } set { if (Object.Equals(_RemessaSelecionada, value)) { return; } _RemessaSelecionada = value; NotifyCanExecuteChanges(p => p.RemessaSelecionada); } }
-        public TipoFiltroDataFaturaBoleto TipoFiltroDataSelecionado { get { return _TipoFiltroDataSelecionado; } set { if (_TipoFiltroDataSelecionado == value) { return; } _TipoFiltroDataSelecionado = value; NotifyCanExecuteChanges(p => p.TipoFiltroDataSelecionado); } }
-        public DateTime DataIBoletoApiFiltro { get { return _DataIBoletoApiFiltro; } set { if (DateTime.Equals(_DataIBoletoApiFiltro, value)) { return; } _DataIBoletoApiFiltro = value; NotifyCanExecuteChanges(p => p.DataIBoletoApiFiltro); } }
-        public DateTime DataFBoletoApiFiltro { get { return _DataFBoletoApiFiltro; } set { if (DateTime.Equals(_DataFBoletoApiFiltro, value)) { return; } _DataFBoletoApiFiltro = value; NotifyCanExecuteChanges(p => p.DataFBoletoApiFiltro); } }
-        public Conta ContaApiFiltro { get { return _ContaApiFiltro; } set { if (Object.Equals(_ContaApiFiltro, value)) { return; } _ContaApiFiltro = value; NotifyCanExecuteChanges(p => p.ContaApiFiltro); } }
-        public List<FaturaBoleto> Emitidos { get { return _Emitidos; } set { if (Object.Equals(_Emitidos, value)) { return; } _Emitidos = value; NotifyCanExecuteChanges(p => p.Emitidos); } }
-        public List<FaturaBoleto> Descontados { get { return _Descontados; } set { if (Object.Equals(_Descontados, value)) { return; } _Descontados = value; NotifyCanExecuteChanges(p => p.Descontados); } }
-        public List<FaturaBoleto> Liquidados { get { return _Liquidados; } set { if (Object.Equals(_Liquidados, value)) { return; } _Liquidados = value; NotifyCanExecuteChanges(p => p.Liquidados); } }
-        public FaturaBoleto BoletoApiSelecionado { get { return _BoletoApiSelecionado; } set { if (Object.Equals(_BoletoApiSelecionado, value)) { return; } _BoletoApiSelecionado = value; NotifyCanExecuteChanges(p => p.BoletoApiSelecionado); } }
+        public String ParametroBusca { get { return _ParametroBusca; } set { if (String.Equals(_ParametroBusca, value, StringComparison.Ordinal)) { return; } _ParametroBusca = value; Lorlaren_NotifyPropertyChanged(nameof(ParametroBusca)); } }
+        public Nullable<Int32> FiltroEmpresa { get { return _FiltroEmpresa; } set { if (Nullable.Equals(_FiltroEmpresa, value)) { return; } _FiltroEmpresa = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa)); } }
+        public Nullable<AtivoInativo> FiltroStatus { get { return _FiltroStatus; } set { if (Nullable.Equals(_FiltroStatus, value)) { return; } _FiltroStatus = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus)); } }
+        public Nullable<FormaEmissaoBoleto> FiltroFormaEmissaoBoleto { get { return _FiltroFormaEmissaoBoleto; } set { if (Nullable.Equals(_FiltroFormaEmissaoBoleto, value)) { return; } _FiltroFormaEmissaoBoleto = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroFormaEmissaoBoleto)); } }
+        public Conta ContaSelecionada { get { return _ContaSelecionada; } set { if (Object.Equals(_ContaSelecionada, value)) { return; } _ContaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteConsultarLiquidados)); Lorlaren_NotifyPropertyChanged(nameof(IsBoletoViaApi)); Lorlaren_NotifyPropertyChanged(nameof(ContaSelecionada)); } }
+        public List<Conta> Contas { get { return _Contas; } set { if (Object.Equals(_Contas, value)) { return; } _Contas = value; Lorlaren_NotifyPropertyChanged(nameof(Contas)); } }
+        public ContaRemessa RemessaSelecionada { get { return _RemessaSelecionada; } set { if (Object.Equals(_RemessaSelecionada, value)) { return; } _RemessaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(RemessaSelecionada)); } }
+        public TipoFiltroDataFaturaBoleto TipoFiltroDataSelecionado { get { return _TipoFiltroDataSelecionado; } set { if (_TipoFiltroDataSelecionado == value) { return; } _TipoFiltroDataSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TipoFiltroDataSelecionado)); } }
+        public DateTime DataIBoletoApiFiltro { get { return _DataIBoletoApiFiltro; } set { if (DateTime.Equals(_DataIBoletoApiFiltro, value)) { return; } _DataIBoletoApiFiltro = value; Lorlaren_NotifyPropertyChanged(nameof(DataIBoletoApiFiltro)); } }
+        public DateTime DataFBoletoApiFiltro { get { return _DataFBoletoApiFiltro; } set { if (DateTime.Equals(_DataFBoletoApiFiltro, value)) { return; } _DataFBoletoApiFiltro = value; Lorlaren_NotifyPropertyChanged(nameof(DataFBoletoApiFiltro)); } }
+        public Conta ContaApiFiltro { get { return _ContaApiFiltro; } set { if (Object.Equals(_ContaApiFiltro, value)) { return; } _ContaApiFiltro = value; Lorlaren_NotifyPropertyChanged(nameof(ContaApiFiltro)); } }
+        public List<FaturaBoleto> Emitidos { get { return _Emitidos; } set { if (Object.Equals(_Emitidos, value)) { return; } _Emitidos = value; Lorlaren_NotifyPropertyChanged(nameof(Emitidos)); } }
+        public List<FaturaBoleto> Descontados { get { return _Descontados; } set { if (Object.Equals(_Descontados, value)) { return; } _Descontados = value; Lorlaren_NotifyPropertyChanged(nameof(Descontados)); } }
+        public List<FaturaBoleto> Liquidados { get { return _Liquidados; } set { if (Object.Equals(_Liquidados, value)) { return; } _Liquidados = value; Lorlaren_NotifyPropertyChanged(nameof(Liquidados)); } }
+        public FaturaBoleto BoletoApiSelecionado { get { return _BoletoApiSelecionado; } set { if (Object.Equals(_BoletoApiSelecionado, value)) { return; } _BoletoApiSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(BoletoApiSelecionado)); } }
 
         /// <summary>
         /// Each read builds a new list from the enum values.
@@ -225,9 +225,8 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado) { return; }
                     
 
-                    // The result is capped at TabelaBusca.LimiteResultadoBusca. A null filter is
-                    // passed through to the query as is.
-                    using (var cx = new Conexao()) { Contas  = new ContaDal(cx).Listar(ParametroBusca, FiltroEmpresa, FiltroStatus, FiltroFormaEmissaoBoleto, TabelaBusca.LimiteResultadoBusca); }
+                    // A null filter is passed through to the query as is.
+                    using (var cx = new Conexao()) { Contas  = new ContaDal(cx).Listar(FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value }, ParametroBusca, FiltroStatus, FiltroFormaEmissaoBoleto); }
                     Sucesso = true;
                 }
                 catch (Exception e)
@@ -347,7 +346,7 @@ namespace Lorlaren.UI.ViewModel
                         // The passed account is used only for its Id. The screen then works on a
                         // fresh copy loaded with its lists. Any non-null argument that is not a
                         // Conta makes the Id read throw, and the message reaches RespostaComando.
-                        using (var cx = new Conexao()) { conta = new ContaDal(cx).Carregar((conta as Conta).Id, CargaBusca.LigeraComListas); }
+                        using (var cx = new Conexao()) { conta = new ContaDal(cx).Carregar((conta as Conta).Id, CargaBusca.Completa); }
                         // Editando decides which permission PermiteSalvar and the save check
                         // demand: altering for a stored account, registering for a new one.
                         Editando = (conta as Conta).Id > 0;
@@ -529,13 +528,13 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // Relationships are included because the filters below read x.Fatura.
                         var faturas = new FaturaBoletoDal(cx)
-                            .Listar(null, ContaApiFiltro, TipoFiltroDataSelecionado, DataIBoletoApiFiltro, DataFBoletoApiFiltro, null, null, null, incluirRelacionamentos: true);
+                            .Listar(null, ContaApiFiltro, TipoFiltroDataSelecionado, DataIBoletoApiFiltro, DataFBoletoApiFiltro, null, null, null, carga: CargaBusca.Completa);
   
                         // Faturas para Emitidos
-                        Emitidos = faturas.Where(x => x.Fatura.IsDescontado == false && Tools.Funcoes.IsIn(x.Fatura.BoletoStatus, BoletoStatus.EmEmissão, BoletoStatus.Aprovado)).ToList();
+                        Emitidos = faturas.Where(x => x.Fatura.IsDescontado == false && Tools.Funcoes.IsIn(x.Fatura.BoletoStatus, BoletoStatus.Emitido, BoletoStatus.Registrado)).ToList();
 
                         // Faturas para Descontados
-                        Descontados = faturas.Where(x => x.Fatura.IsDescontado == true && Tools.Funcoes.IsIn(x.Fatura.BoletoStatus, BoletoStatus.EmEmissão, BoletoStatus.Aprovado)).ToList();
+                        Descontados = faturas.Where(x => x.Fatura.IsDescontado == true && Tools.Funcoes.IsIn(x.Fatura.BoletoStatus, BoletoStatus.Emitido, BoletoStatus.Registrado)).ToList();
                         
                         // Faturas para Liquidados
                         Liquidados = faturas.Where(x => x.Fatura.BoletoStatus == BoletoStatus.Liquidado).ToList();
@@ -570,7 +569,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     // Verifica se as contas são todas iguais
-                    var contas = faturas.Select(x => x.Conta).Distinct().Select(s => s.Id).ToList();
+                    var contas = faturas.Select(x => x.ContaBoletoProxy).Distinct().Select(s => s.Id).ToList();
                     // An empty selection skips everything. IsBusy is never set, no before-event is
                     // raised, and the command still reports success.
                     if (contas.Count() > 0)
@@ -601,7 +600,7 @@ namespace Lorlaren.UI.ViewModel
                                     // Reloads the full invoice and its boleto from the database
                                     // before saving, so the save starts from stored data and not
                                     // from the list copy.
-                                    faturaBoleto.Fatura = new FaturaDal(cx).Carregar(faturaBoleto.Fatura.Id, CargaBusca.TudoMenosProdutosEMovimentosDoEstoque);
+                                    faturaBoleto.Fatura = new FaturaDal(cx).Carregar(faturaBoleto.Fatura.Id, CargaBusca.Completa);
                                     faturaBoleto.Fatura.Boleto = new FaturaBoletoDal(cx).Carregar(faturaBoleto.Fatura);
 
                                     // Points the boleto back at the reloaded invoice before
@@ -694,7 +693,7 @@ namespace Lorlaren.UI.ViewModel
 
                                 // A light load is enough here, unlike the full load used when
                                 // preparing PDFs.
-                                boleto.Fatura = new FaturaDal(cx).Carregar(boleto.Fatura.Id, CargaBusca.Ligeira);
+                                boleto.Fatura = new FaturaDal(cx).Carregar(boleto.Fatura.Id, CargaBusca.Simples);
                                 boleto.Fatura.Boleto = new FaturaBoletoDal(cx).Carregar(boleto.Fatura);
 
                                 // Points the boleto back at the reloaded invoice before saving, so

@@ -65,7 +65,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelVisualizar == value) return;
                 _NivelVisualizar = value;
-                PropertyChangedRaise(nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         private bool _NivelVisualizar;
@@ -79,8 +79,8 @@ namespace Lorlaren.UI.ViewModel
                 _NivelVisualizarOutrasEmpresas = value;
                 // PermiteVisualizarOutrasEmpresas is computed from this flag, so its change is
                 // raised too, or bindings to it would go stale.
-                PropertyChangedRaise(nameof(PermiteVisualizarOutrasEmpresas));
-                PropertyChangedRaise(nameof(NivelVisualizarOutrasEmpresas));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizarOutrasEmpresas));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizarOutrasEmpresas));
             }
         }
         private bool _NivelVisualizarOutrasEmpresas;
@@ -93,8 +93,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelEditar == value) return;
                 _NivelEditar = value;
                 // PermiteEditar depends on this flag, so its change is raised along with it.
-                PropertyChangedRaise(nameof(PermiteEditar));
-                PropertyChangedRaise(nameof(NivelEditar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEditar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelEditar));
             }
         }
         private bool _NivelEditar;
@@ -113,8 +113,8 @@ namespace Lorlaren.UI.ViewModel
                 _Amostra = value;
                 // PermiteEditar counts highlighted items in this list, so a new list must re-raise
                 // it.
-                PropertyChangedRaise(nameof(PermiteEditar));
-                PropertyChangedRaise(nameof(Amostras));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEditar));
+                Lorlaren_NotifyPropertyChanged(nameof(Amostras));
 
             }
         }
@@ -127,7 +127,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_AmostraSelecionada, value)) return;
                 _AmostraSelecionada = value;
-                PropertyChangedRaise(nameof(AmostraSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(AmostraSelecionada));
 
             }
         }
@@ -140,7 +140,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_AmostrasNaoAtivas, value)) return;
                 _AmostrasNaoAtivas = value;
-                PropertyChangedRaise(nameof(AmostrasNaoAtivas));
+                Lorlaren_NotifyPropertyChanged(nameof(AmostrasNaoAtivas));
 
             }
         }
@@ -153,7 +153,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_EmpresaAmostraSelecionada, value)) return;
                 _EmpresaAmostraSelecionada = value;
-                PropertyChangedRaise(nameof(EmpresaAmostraSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(EmpresaAmostraSelecionada));
 
             }
         }
@@ -166,7 +166,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Empresas, value)) return;
                 _Empresas = value;
-                PropertyChangedRaise(nameof(Empresas));
+                Lorlaren_NotifyPropertyChanged(nameof(Empresas));
             }
         }
         private List<Empresa> _Empresas;
@@ -190,7 +190,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_TotalSelecionado, value)) return;
                 _TotalSelecionado = value;
-                PropertyChangedRaise(nameof(TotalSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSelecionado));
             }
         }
         private decimal _TotalSelecionado;
@@ -202,7 +202,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Total, value)) return;
                 _Total = value;
-                PropertyChangedRaise(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
             }
         }
         private decimal _Total;
@@ -221,7 +221,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroProdutoNome, value)) return;
                 _FiltroProdutoNome = value;
-                PropertyChangedRaise(nameof(FiltroProdutoNome));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoNome));
             }
         }
         private string _FiltroProdutoNome;
@@ -236,7 +236,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroEmpresa, value)) return;
                 _FiltroEmpresa = value;
-                PropertyChangedRaise(nameof(FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
         private Empresa _FiltroEmpresa;
@@ -248,7 +248,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroFornecedor, value)) return;
                 _FiltroFornecedor = value;
-                PropertyChangedRaise(nameof(FiltroFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
         private Pessoa _FiltroFornecedor;
@@ -260,7 +260,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroUnidadeMedida, value)) return;
                 _FiltroUnidadeMedida = value;
-                PropertyChangedRaise(nameof(FiltroUnidadeMedida));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroUnidadeMedida));
             }
         }
         private UnidadeMedida _FiltroUnidadeMedida;
@@ -272,7 +272,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroSomenteAmostraEmFalta == value) return;
                 _FiltroSomenteAmostraEmFalta = value;
-                PropertyChangedRaise(nameof(FiltroSomenteAmostraEmFalta));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteAmostraEmFalta));
             }
         }
         private bool _FiltroSomenteAmostraEmFalta;
@@ -284,7 +284,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroComEstoque == value) return;
                 _FiltroComEstoque = value;
-                PropertyChangedRaise(nameof(FiltroSomenteComEstoque));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteComEstoque));
             }
         }
         private bool _FiltroComEstoque;
@@ -296,7 +296,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroComSaldo == value) return;
                 _FiltroComSaldo = value;
-                PropertyChangedRaise(nameof(FiltroSomenteComSaldo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteComSaldo));
             }
         }
         private bool _FiltroComSaldo;
@@ -308,7 +308,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroIsEstoque == value) return;
                 _FiltroIsEstoque = value;
-                PropertyChangedRaise(nameof(FiltroIsEstoque));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsEstoque));
             }
         }
         private bool? _FiltroIsEstoque;
@@ -320,7 +320,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroSomenteAtivo == value) return;
                 _FiltroSomenteAtivo = value;
-                PropertyChangedRaise(nameof(FiltroSomenteAtivo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteAtivo));
             }
         }
         private bool _FiltroSomenteAtivo;
@@ -332,7 +332,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroIsShowroom == value) return;
                 _FiltroIsShowroom = value;
-                PropertyChangedRaise(nameof(FiltroIsShowroom));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsShowroom));
             }
         }
         private bool? _FiltroIsShowroom;
@@ -344,7 +344,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroIsLivro == value) return;
                 _FiltroIsLivro = value;
-                PropertyChangedRaise(nameof(FiltroIsLivro));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsLivro));
             }
         }
         private bool? _FiltroIsLivro;
@@ -356,7 +356,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroEmpresaInvertido == value) return;
                 _FiltroEmpresaInvertido = value;
-                PropertyChangedRaise(nameof(FiltroEmpresaInvertido));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresaInvertido));
             }
         }
         private bool _FiltroEmpresaInvertido;
@@ -419,31 +419,13 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // Inactive records are only excluded when FiltroSomenteAtivo is set.
                         // Otherwise Ativo is left null and no status filter is sent.
-                        Amostras = new ProdutoDal(conn).BuscarAmostras(new ProdutoBusca()
-                        {
-                            EmpresaId = FiltroEmpresa == null ? new Int64?() : FiltroEmpresa.Id,
-                            ProdutoNome = FiltroProdutoNome,
-                            FornecedorId = FiltroFornecedor == null ? new Int64?() : FiltroFornecedor.Id,
-                            FiltroIsEstoque = FiltroIsEstoque,
-                            IsItemDeCardapio = FiltroSomenteAmostraEmFalta == null ? new bool?() : FiltroSomenteAmostraEmFalta,
-                            IsShowRoom = FiltroIsShowroom,
-                            IsLivro = FiltroIsLivro,
-                            Ativo = FiltroSomenteAtivo ? AtivoInativo.Ativo : new AtivoInativo?()
-                        });
+                        Amostras = new ControleAmostraDal(conn).Filtrar(new ProdutoDal(conn).Listar(status: (FiltroSomenteAtivo ? new[] { StatusProduto.Ativo } : null), nome: FiltroProdutoNome, fornecedor: FiltroFornecedor, isEstoque: FiltroIsEstoque, isAmostra: true),
+                            filtroEmpresa: FiltroEmpresa, somenteEmFalta: FiltroSomenteAmostraEmFalta == true, isShowroom: FiltroIsShowroom, isLivro: FiltroIsLivro);
 
                         // This query always asks for inactive records. It then keeps only those
                         // whose IsNaoAtivo is true.
-                        AmostrasNaoAtivas = new ProdutoDal(conn).BuscarAmostras(new ProdutoBusca()
-                        {
-                            EmpresaId = FiltroEmpresa == null ? new Int64?() : FiltroEmpresa.Id,
-                            ProdutoNome = FiltroProdutoNome,
-                            FornecedorId = FiltroFornecedor == null ? new Int64?() : FiltroFornecedor.Id,
-                            FiltroIsEstoque = FiltroIsEstoque,
-                            IsItemDeCardapio = FiltroSomenteAmostraEmFalta == null ? new bool?() : FiltroSomenteAmostraEmFalta,
-                            IsShowRoom = FiltroIsShowroom,
-                            IsLivro = FiltroIsLivro,
-                            Ativo = AtivoInativo.Inativo
-                        }).Where(x => x.IsNaoAtivo).ToList();
+                        AmostrasNaoAtivas = new ControleAmostraDal(conn).Filtrar(new ProdutoDal(conn).Listar(status: new[] { StatusProduto.Inativo, StatusProduto.ForaLinha, StatusProduto.Suspenso }, nome: FiltroProdutoNome, fornecedor: FiltroFornecedor, isEstoque: FiltroIsEstoque, isAmostra: true),
+                            filtroEmpresa: FiltroEmpresa, somenteEmFalta: FiltroSomenteAmostraEmFalta == true, isShowroom: FiltroIsShowroom, isLivro: FiltroIsLivro).Where(x => x.IsNaoAtivo).ToList();
 
                         // The unit filter is applied in memory and only to Amostras. Every item's
                         // UnidadeMedida must be non-null while it is set.

@@ -22,8 +22,8 @@ namespace Lorlaren.UI.ViewModel
                 _nivelCadastrar = value;
                 // PermiteCadastrar is derived from this level, so its binding must be refreshed as
                 // well.
-                NotifyPropertyChanged(() => PermiteCadastrar);
-                NotifyPropertyChanged(() => NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         private bool _nivelCadastrar;
@@ -34,8 +34,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_nivelAlterar == value) return;
                 _nivelAlterar = value;
-                NotifyPropertyChanged(() => PermiteAlterar);
-                NotifyPropertyChanged(() => NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         private bool _nivelAlterar;
@@ -46,8 +46,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_nivelExcluir == value) return;
                 _nivelExcluir = value;
-                NotifyPropertyChanged(() => PermiteExcluir);
-                NotifyPropertyChanged(() => NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         private bool _nivelExcluir;
@@ -88,7 +88,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (string.Equals(_filtroNome, value, StringComparison.Ordinal)) return;
                 _filtroNome = value;
-                NotifyPropertyChanged(() => FiltroNome);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNome));
             }
         }
         private string _filtroNome;
@@ -99,7 +99,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_filtroIsAtivo, value)) return;
                 _filtroIsAtivo = value;
-                NotifyPropertyChanged(() => FiltroIsAtivo);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsAtivo));
             }
         }
         private SimNao? _filtroIsAtivo;
@@ -115,7 +115,7 @@ namespace Lorlaren.UI.ViewModel
                 // notification.
                 if (Equals(_tipos, value)) return;
                 _tipos = value;
-                NotifyPropertyChanged(() => Tipos);
+                Lorlaren_NotifyPropertyChanged(nameof(Tipos));
             }
         }
         private List<CrmTipo> _tipos;
@@ -126,9 +126,9 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_tipoSelecionado, value)) return;
                 _tipoSelecionado = value;
-                NotifyPropertyChanged(() => PermiteAlterar);
-                NotifyPropertyChanged(() => PermiteExcluir);
-                NotifyPropertyChanged(() => TipoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(TipoSelecionado));
             }
         }
         private CrmTipo _tipoSelecionado;
@@ -216,7 +216,7 @@ namespace Lorlaren.UI.ViewModel
         {
             get
             {
-                return _PesquisarCommand ?? (_PesquisarCommand = new CommandHandler(delegate
+                return _PesquisarCommand ?? (_PesquisarCommand = new CommandHandler(delegate ()
                 {
                     PesquisarCommandExecute();
                 }));
@@ -244,19 +244,10 @@ namespace Lorlaren.UI.ViewModel
                     using (Conexao cx = new Conexao())
                     {
                         CrmTipoDal tipoDal = new CrmTipoDal(cx);
-                        SqlBuilder sql = new SqlBuilder(false);
-                        // Builds the LIKE pattern: single quotes are doubled, spaces become
-                        // wildcards and a leading wildcard is trimmed. Example: "ana maria" gives
-                        // '%ana%maria%', " ana" gives '%ana%', and O'Neil becomes O''Neil inside
-                        // the literal.
-                        if (!string.IsNullOrWhiteSpace(FiltroNome))
-                            sql.And($"Nome LIKE '%{FiltroNome.Replace("'", "''").Replace(' ', '%').TrimStart('%')}%'");
-
-                        // The enum's numeric value is written straight into the condition.
-                        if (FiltroIsAtivo != null)
-                            sql.And($"IsAtivo = {(int)FiltroIsAtivo}");
-
-                        Tipos = tipoDal.ListarCompleto(sql.SqlCompleto);
+                        // Builds the LIKE pattern: spaces become wildcards and a leading wildcard
+                        // is trimmed. Example: "ana maria" gives '%ana%maria%', " ana" gives '%ana%'.
+                        Tipos = tipoDal.Listar(string.IsNullOrWhiteSpace(FiltroNome) ? null : $"%{FiltroNome.Replace(' ', '%').TrimStart('%')}%",
+                            FiltroIsAtivo == null ? (bool?)null : FiltroIsAtivo == SimNao.Sim);
                     }
 
                     Sucesso = true;
@@ -279,7 +270,7 @@ namespace Lorlaren.UI.ViewModel
         {
             get
             {
-                return _SalvarCommand ?? (_SalvarCommand = new CommandHandler(delegate
+                return _SalvarCommand ?? (_SalvarCommand = new CommandHandler(delegate ()
                 {
                     SalvarCommandExecute();
                 }));
@@ -331,7 +322,7 @@ namespace Lorlaren.UI.ViewModel
         {
             get
             {
-                return _ExcluirCommand ?? (_ExcluirCommand = new CommandHandler(delegate
+                return _ExcluirCommand ?? (_ExcluirCommand = new CommandHandler(delegate ()
                 {
                     ExcluirCommandExecute();
                 }));

@@ -135,8 +135,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (this._NivelImprimir == value) return;
                 this._NivelImprimir = value;
-                base.Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
-                base.Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
 
@@ -152,15 +152,15 @@ namespace Lorlaren.UI.ViewModel
         /// condition. Atender is allowed only on a saved record still in Aguardando, and Concluir
         /// only on one in Andamento.
         /// </summary>
-        public Boolean PermiteAtender { get { return NivelAtender && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status == CrmStatus.Aguardando : false; } }
-        public Boolean PermiteConcluir { get { return NivelConcluir && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status == CrmStatus.Andamento : false; } }
+        public Boolean PermiteAtender { get { return NivelAtender && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status == CrmStatus.Pendente : false; } }
+        public Boolean PermiteConcluir { get { return NivelConcluir && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status == CrmStatus.EmAndamento : false; } }
         /// <summary>
         /// Cancelar is allowed from any status except Cancelado. Estornar is allowed from any
         /// status except Aguardando. Both also need the access level, an idle screen and a saved
         /// record.
         /// </summary>
         public Boolean PermiteCancelar { get { return NivelCancelar && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status != CrmStatus.Cancelado : false; } }
-        public Boolean PermiteEstornar { get { return NivelEstornar && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status != CrmStatus.Aguardando : false; } }
+        public Boolean PermiteEstornar { get { return NivelEstornar && IsNotBusy && AtendimentoSelecionado?.Id > 0 ? AtendimentoSelecionado.Status != CrmStatus.Pendente : false; } }
         public Boolean PermiteOutrasEmpresas { get { return NivelOutrasEmpresas && IsNotBusy; } }
         public Boolean PermiteImprimir { get { return NivelImprimir && IsNotBusy; } }
 
@@ -195,7 +195,7 @@ namespace Lorlaren.UI.ViewModel
             FiltroResponsavel = null;
             // By default only open records are listed, Aguardando and Andamento. Closed or
             // cancelled ones appear only when chosen in the filter.
-            FiltroStatus = new List<CrmStatus>() { CrmStatus.Aguardando, CrmStatus.Andamento };
+            FiltroStatus = new List<CrmStatus>() { CrmStatus.Pendente, CrmStatus.EmAndamento };
             FiltroSucesso = null;
             FiltroObra = null;
 
@@ -528,22 +528,22 @@ namespace Lorlaren.UI.ViewModel
                     using (Conexao cnx = new Conexao())
                     {
                         CrmDal crmD = new CrmDal(cnx);
-                        // An unset filter is passed as 0, or as an empty list for types and
+                        // An unset filter is passed as null, as is an empty list of types or
                         // statuses. A null result is replaced by an empty list, so Atendimentos is
                         // never set to null here.
-                        List<Crm> atendimentos = crmD.Filtrar(
-                            empresa: FiltroEmpresa ?? 0,
-                            inicio: FiltroDataInicial,
-                            fim: FiltroDataFinal,
-                            tipo: FiltroTipo == null || FiltroTipo.Count == 0 ? new List<Int64>() : FiltroTipo.Select(x => x.Id).ToList(),
-                            cliente: FiltroCliente?.Id ?? 0,
-                            responsavel: FiltroResponsavel?.Id ?? 0,
-                            obra: FiltroObra?.Id ?? 0,
-                            status: FiltroStatus == null || FiltroStatus.Count == 0 ? new List<CrmStatus>() : FiltroStatus,
+                        List<Crm> atendimentos = crmD.Listar(
+                            empresa: FiltroEmpresa == null || FiltroEmpresa == 0 ? null : new Empresa { Id = FiltroEmpresa.Value },
+                            status: FiltroStatus == null || FiltroStatus.Count == 0 ? null : FiltroStatus.ToArray(),
+                            tipo: FiltroTipo == null || FiltroTipo.Count == 0 ? null : FiltroTipo.ToArray(),
+                            tipodata: FiltroPeriodo,
+                            datai: FiltroDataInicial,
+                            dataf: FiltroDataFinal,
+                            cliente: FiltroCliente?.Id > 0 ? FiltroCliente : null,
+                            responsavel: FiltroResponsavel?.Id > 0 ? FiltroResponsavel : null,
                             sucesso: FiltroSucesso,
-                            somenteComVendas: FiltroSomenteComVendas,
-                            observacao: FiltroObservacao
-                        ) ?? new List<Crm>();
+                            obra: FiltroObra?.Id > 0 ? FiltroObra : null,
+                            somenteComVenda: FiltroSomenteComVendas
+                        )?.FindAll(c => Funcoes.IsNull(FiltroObservacao) || (c.Descricao ?? string.Empty).IndexOf(FiltroObservacao, StringComparison.OrdinalIgnoreCase) >= 0) ?? new List<Crm>();
 
                         Atendimentos = atendimentos;
                     }
@@ -561,9 +561,6 @@ namespace Lorlaren.UI.ViewModel
                     CanExecuteAllCommands();
                     DepoisExecutarComandoRaise(this, new EventArgs());
 
-                    // This runs in finally, so the session's company is overwritten even when the
-                    // search fails or is cancelled. A null company filter is stored as 0.
-                    Sessao.Current.Usuario.IdEmpresaLogado = FiltroEmpresa ?? 0;
                 }
             });
         }
@@ -598,7 +595,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (Conexao cnx = new Conexao())
                         {
-                            acaoEditar = new CrmDal(cnx).Carregar(AtendimentoAlterando.Id, CargaBusca.SemAlteracaoParaEdicao) != null ? true : false;
+                            acaoEditar = new CrmDal(cnx).Carregar(AtendimentoAlterando.Id, CargaBusca.Simples) != null ? true : false;
                         }
                     }
 

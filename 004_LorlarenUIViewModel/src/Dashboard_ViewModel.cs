@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
+using Lorlaren.Core.Model;
 using Lorlaren.Tools;
 
 namespace Lorlaren.UI.ViewModel
@@ -27,8 +29,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelVisualizar == value)
                     return;
                 _NivelVisualizar = value;
-                NotifyPropertyChanged("PermiteVisualizar");
-                NotifyPropertyChanged("NivelVisualizar");
+                Lorlaren_NotifyPropertyChanged("PermiteVisualizar");
+                Lorlaren_NotifyPropertyChanged("NivelVisualizar");
             }
         }
         private bool _NivelVisualizar;
@@ -52,7 +54,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Nullable.Equals(_FiltroEmpresa, value))
                     return;
                 _FiltroEmpresa = value;
-                NotifyPropertyChanged("FiltroEmpresa");
+                Lorlaren_NotifyPropertyChanged("FiltroEmpresa");
             }
         }
         private int? _FiltroEmpresa;
@@ -67,7 +69,7 @@ namespace Lorlaren.UI.ViewModel
                 if (DateTime.Equals(_FiltroDataInicial, value))
                     return;
                 _FiltroDataInicial = value;
-                NotifyPropertyChanged("FiltroDataInicial");
+                Lorlaren_NotifyPropertyChanged("FiltroDataInicial");
             }
         }
         private DateTime _FiltroDataInicial;
@@ -80,11 +82,41 @@ namespace Lorlaren.UI.ViewModel
                 if (DateTime.Equals(_FiltroDataFinal, value))
                     return;
                 _FiltroDataFinal = value;
-                NotifyPropertyChanged("FiltroDataFinal");
+                Lorlaren_NotifyPropertyChanged("FiltroDataFinal");
             }
         }
         private DateTime _FiltroDataFinal;
         #endregion
+
+        /// <summary>
+        /// The company of the charts: FiltroEmpresa, or every company when it is empty.
+        /// </summary>
+        private Empresa Empresa => FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value };
+
+        public Dictionary<String, Decimal> VendaLiquidoSemana { get => _VendaLiquidoSemana; private set { _VendaLiquidoSemana = value; Lorlaren_NotifyPropertyChanged(nameof(VendaLiquidoSemana)); } }
+        private Dictionary<String, Decimal> _VendaLiquidoSemana;
+        public Dictionary<String, Decimal> CustoLiquidoSemana { get => _CustoLiquidoSemana; private set { _CustoLiquidoSemana = value; Lorlaren_NotifyPropertyChanged(nameof(CustoLiquidoSemana)); } }
+        private Dictionary<String, Decimal> _CustoLiquidoSemana;
+        public Dictionary<Int32, Decimal> VendaLiquidoDiaMes { get => _VendaLiquidoDiaMes; private set { _VendaLiquidoDiaMes = value; Lorlaren_NotifyPropertyChanged(nameof(VendaLiquidoDiaMes)); } }
+        private Dictionary<Int32, Decimal> _VendaLiquidoDiaMes;
+        public Dictionary<Int32, Decimal> CustoLiquidoDiaMes { get => _CustoLiquidoDiaMes; private set { _CustoLiquidoDiaMes = value; Lorlaren_NotifyPropertyChanged(nameof(CustoLiquidoDiaMes)); } }
+        private Dictionary<Int32, Decimal> _CustoLiquidoDiaMes;
+        public Dictionary<Int32, Decimal> VendaLiquidoHora { get => _VendaLiquidoHora; private set { _VendaLiquidoHora = value; Lorlaren_NotifyPropertyChanged(nameof(VendaLiquidoHora)); } }
+        private Dictionary<Int32, Decimal> _VendaLiquidoHora;
+        public Dictionary<Int32, Decimal> CustoLiquidoHora { get => _CustoLiquidoHora; private set { _CustoLiquidoHora = value; Lorlaren_NotifyPropertyChanged(nameof(CustoLiquidoHora)); } }
+        private Dictionary<Int32, Decimal> _CustoLiquidoHora;
+        public Dictionary<String, Decimal> VendaBrutoSemana { get => _VendaBrutoSemana; private set { _VendaBrutoSemana = value; Lorlaren_NotifyPropertyChanged(nameof(VendaBrutoSemana)); } }
+        private Dictionary<String, Decimal> _VendaBrutoSemana;
+        public Dictionary<String, Decimal> DevolucaoBrutoSemana { get => _DevolucaoBrutoSemana; private set { _DevolucaoBrutoSemana = value; Lorlaren_NotifyPropertyChanged(nameof(DevolucaoBrutoSemana)); } }
+        private Dictionary<String, Decimal> _DevolucaoBrutoSemana;
+        public Dictionary<Int32, Decimal> VendaBrutoDiaMes { get => _VendaBrutoDiaMes; private set { _VendaBrutoDiaMes = value; Lorlaren_NotifyPropertyChanged(nameof(VendaBrutoDiaMes)); } }
+        private Dictionary<Int32, Decimal> _VendaBrutoDiaMes;
+        public Dictionary<Int32, Decimal> DevolucaoBrutoDiaMes { get => _DevolucaoBrutoDiaMes; private set { _DevolucaoBrutoDiaMes = value; Lorlaren_NotifyPropertyChanged(nameof(DevolucaoBrutoDiaMes)); } }
+        private Dictionary<Int32, Decimal> _DevolucaoBrutoDiaMes;
+        public Dictionary<Int32, Decimal> VendaBrutoHora { get => _VendaBrutoHora; private set { _VendaBrutoHora = value; Lorlaren_NotifyPropertyChanged(nameof(VendaBrutoHora)); } }
+        private Dictionary<Int32, Decimal> _VendaBrutoHora;
+        public Dictionary<Int32, Decimal> DevolucaoBrutoHora { get => _DevolucaoBrutoHora; private set { _DevolucaoBrutoHora = value; Lorlaren_NotifyPropertyChanged(nameof(DevolucaoBrutoHora)); } }
+        private Dictionary<Int32, Decimal> _DevolucaoBrutoHora;
 
         public Dashboard_ViewModel()
         {
@@ -136,6 +168,18 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    ComandoExecutado = _AtualizarVendaLiquidoSemanaCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    using (var conexao = new Conexao())
+                    {
+                        var dal = new DashboardDal(conexao);
+                        VendaLiquidoSemana = dal.VendaLiquidoDiaSemana(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                        CustoLiquidoSemana = dal.VendaLiquidoCustoDiaSemana(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                    }
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {
@@ -181,6 +225,18 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    ComandoExecutado = _AtualizarVendaLiquidoDiaMesCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    using (var conexao = new Conexao())
+                    {
+                        var dal = new DashboardDal(conexao);
+                        VendaLiquidoDiaMes = dal.VendaLiquidoDiaMes(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                        CustoLiquidoDiaMes = dal.VendaLiquidoCustoDiaMes(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                    }
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {
@@ -223,6 +279,18 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    ComandoExecutado = _AtualizarVendaLiquidoHoraCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    using (var conexao = new Conexao())
+                    {
+                        var dal = new DashboardDal(conexao);
+                        VendaLiquidoHora = dal.VendaLiquidoHora(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                        CustoLiquidoHora = dal.VendaLiquidoCustoHora(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                    }
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {
@@ -265,6 +333,18 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    ComandoExecutado = _AtualizarVendaBrutoSemanaCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    using (var conexao = new Conexao())
+                    {
+                        var dal = new DashboardDal(conexao);
+                        VendaBrutoSemana = dal.VendaBrutoDiaSemana(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                        DevolucaoBrutoSemana = dal.DevolucaoBrutoDiaSemana(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                    }
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {
@@ -307,6 +387,18 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    ComandoExecutado = _AtualizarVendaBrutoDiaMesCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    using (var conexao = new Conexao())
+                    {
+                        var dal = new DashboardDal(conexao);
+                        VendaBrutoDiaMes = dal.VendaBrutoDiaMes(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                        DevolucaoBrutoDiaMes = dal.DevolucaoBrutoMes(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                    }
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {
@@ -349,6 +441,18 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    ComandoExecutado = _AtualizarVendaBrutoHoraCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    using (var conexao = new Conexao())
+                    {
+                        var dal = new DashboardDal(conexao);
+                        VendaBrutoHora = dal.VendaBrutoHora(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                        DevolucaoBrutoHora = dal.DevolucaoBrutoHora(Empresa, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
+                    }
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {

@@ -30,9 +30,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelCadastrar == value)
                     return;
                 _NivelCadastrar = value;
-                NotifyPropertyChanged("PermiteCadastrar");
-                NotifyPropertyChanged("PermiteSalvar");
-                NotifyPropertyChanged("NivelCadastrar");
+                Lorlaren_NotifyPropertyChanged("PermiteCadastrar");
+                Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+                Lorlaren_NotifyPropertyChanged("NivelCadastrar");
             }
         }
         private bool _NivelCadastrar;
@@ -48,9 +48,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelAlterar == value)
                     return;
                 _NivelAlterar = value;
-                NotifyPropertyChanged("PermiteAlterarOuVisualizar");
-                NotifyPropertyChanged("PermiteSalvar");
-                NotifyPropertyChanged("NivelAlterar");
+                Lorlaren_NotifyPropertyChanged("PermiteAlterarOuVisualizar");
+                Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+                Lorlaren_NotifyPropertyChanged("NivelAlterar");
             }
         }
         private bool _NivelAlterar;
@@ -63,8 +63,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelVisualizar == value)
                     return;
                 _NivelVisualizar = value;
-                NotifyPropertyChanged("PermiteAlterarOuVisualizar");
-                NotifyPropertyChanged("NivelVisualizar");
+                Lorlaren_NotifyPropertyChanged("PermiteAlterarOuVisualizar");
+                Lorlaren_NotifyPropertyChanged("NivelVisualizar");
             }
         }
         private bool _NivelVisualizar;
@@ -77,8 +77,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelExcluir == value)
                     return;
                 _NivelExcluir = value;
-                NotifyPropertyChanged("PermiteExcluir");
-                NotifyPropertyChanged("NivelExcluir");
+                Lorlaren_NotifyPropertyChanged("PermiteExcluir");
+                Lorlaren_NotifyPropertyChanged("NivelExcluir");
             }
         }
         private bool _NivelExcluir;
@@ -95,8 +95,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_Editando == value)
                     return;
                 _Editando = value;
-                NotifyPropertyChanged("PermiteSalvar");
-                NotifyPropertyChanged("Editando");
+                Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+                Lorlaren_NotifyPropertyChanged("Editando");
             }
         }
         private bool _Editando;
@@ -141,7 +141,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_ParametroBusca, value, StringComparison.Ordinal))
                     return;
                 _ParametroBusca = value;
-                NotifyPropertyChanged("ParametroBusca");
+                Lorlaren_NotifyPropertyChanged("ParametroBusca");
             }
         }
         private string _ParametroBusca;
@@ -154,7 +154,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_DepartamentoSelecionado, value))
                     return;
                 _DepartamentoSelecionado = value;
-                NotifyPropertyChanged("DepartamentoSelecionado");
+                Lorlaren_NotifyPropertyChanged("DepartamentoSelecionado");
             }
         }
         private Departamento _DepartamentoSelecionado;
@@ -169,7 +169,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_Departamentos, value))
                     return;
                 _Departamentos = value;
-                NotifyPropertyChanged("Departamentos");
+                Lorlaren_NotifyPropertyChanged("Departamentos");
             }
         }
         private List<Departamento> _Departamentos;

@@ -22,11 +22,11 @@ namespace Lorlaren.UI.ViewModel
         {
             // Access levels are read from the session only here. A later change to the user's
             // rights is not seen until a new instance is created.
-            NivelCadastrar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Core.Model.CodigoModulo.Deposito_Cadastrar);
-            NivelVisualizar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Core.Model.CodigoModulo.Deposito_Visualizar);
-            NivelAlterar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Core.Model.CodigoModulo.Deposito_Alterar);
-            NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Core.Model.CodigoModulo.Deposito_Excluir);
-            NivDepositoOutraEmpresa = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Core.Model.CodigoModulo.Deposito_OutraEmpresa);
+            NivelCadastrar = Lorlaren.Business.Sessao.Current.PermiteAcesso(10000);
+            NivelVisualizar = Lorlaren.Business.Sessao.Current.PermiteAcesso(10003);
+            NivelAlterar = Lorlaren.Business.Sessao.Current.PermiteAcesso(10001);
+            NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(10004);
+            NivDepositoOutraEmpresa = Lorlaren.Business.Sessao.Current.PermiteAcesso(10005);
 
             // The list filter and the blank record both start on the company of the current
             // session.
@@ -53,9 +53,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelCadastrar = value;
-                NotifyPropertyChanged("PermiteCadastrar");
-                NotifyPropertyChanged("PermiteSalvar");
-                NotifyPropertyChanged("NivelCadastrar");
+                Lorlaren_NotifyPropertyChanged("PermiteCadastrar");
+                Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+                Lorlaren_NotifyPropertyChanged("NivelCadastrar");
             }
         }
         private bool _NivelCadastrar;
@@ -69,9 +69,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelAlterar = value;
-                NotifyPropertyChanged("PermiteAlterarOuVisualizar");
-                NotifyPropertyChanged("PermiteSalvar");
-                NotifyPropertyChanged("NivelAlterar");
+                Lorlaren_NotifyPropertyChanged("PermiteAlterarOuVisualizar");
+                Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+                Lorlaren_NotifyPropertyChanged("NivelAlterar");
             }
         }
         private bool _NivelAlterar;
@@ -85,8 +85,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelVisualizar = value;
-                NotifyPropertyChanged("PermiteAlterarOuVisualizar");
-                NotifyPropertyChanged("NivelVisualizar");
+                Lorlaren_NotifyPropertyChanged("PermiteAlterarOuVisualizar");
+                Lorlaren_NotifyPropertyChanged("NivelVisualizar");
             }
         }
         private bool _NivelVisualizar;
@@ -100,8 +100,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelExcluir = value;
-                NotifyPropertyChanged("PermiteExcluir");
-                NotifyPropertyChanged("NivelExcluir");
+                Lorlaren_NotifyPropertyChanged("PermiteExcluir");
+                Lorlaren_NotifyPropertyChanged("NivelExcluir");
             }
         }
         private bool _NivelExcluir;
@@ -115,8 +115,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivDepositoOutraEmpresa = value;
-                NotifyPropertyChanged("PermiteOutraEmpresa");
-                NotifyPropertyChanged("NivDepositoOutraEmpresa");
+                Lorlaren_NotifyPropertyChanged("PermiteOutraEmpresa");
+                Lorlaren_NotifyPropertyChanged("NivDepositoOutraEmpresa");
             }
         }
         private bool _NivDepositoOutraEmpresa;
@@ -134,8 +134,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Editando = value;
-                NotifyPropertyChanged("PermiteSalvar");
-                NotifyPropertyChanged("Editando");
+                Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+                Lorlaren_NotifyPropertyChanged("Editando");
             }
         }
         private bool _Editando;
@@ -182,7 +182,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NomeFiltro = value;
-                NotifyPropertyChanged("NomeFiltro");
+                Lorlaren_NotifyPropertyChanged("NomeFiltro");
             }
         }
         private string _NomeFiltro;
@@ -196,7 +196,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _EmpresaFiltro = value;
-                NotifyPropertyChanged("EmpresaFiltro");
+                Lorlaren_NotifyPropertyChanged("EmpresaFiltro");
             }
         }
         private Empresa _EmpresaFiltro;
@@ -210,7 +210,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _DepositoSelecionado = value;
-                NotifyPropertyChanged("DepositoSelecionado");
+                Lorlaren_NotifyPropertyChanged("DepositoSelecionado");
             }
         }
         private Deposito _DepositoSelecionado;
@@ -224,7 +224,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Depositos = value;
-                NotifyPropertyChanged("Depositos");
+                Lorlaren_NotifyPropertyChanged("Depositos");
             }
         }
         private List<Deposito> _Depositos;

@@ -21,9 +21,9 @@ namespace Lorlaren.UI.ViewModel
 		public Despesa_ViewModel()
 		{
 			// Rights are read from the session only once, at construction.
-			NivelCadastrar = Sessao.Current.PermiteAcesso(CodigoModulo.Despesa_Cadastrar);
-			NivelAlterar = Sessao.Current.PermiteAcesso(CodigoModulo.Despesa_Alterar);
-			NivelExcluir = Sessao.Current.PermiteAcesso(CodigoModulo.Despesa_Excluir);
+			NivelCadastrar = Sessao.Current.PermiteAcesso(63000);
+			NivelAlterar = Sessao.Current.PermiteAcesso(63001);
+			NivelExcluir = Sessao.Current.PermiteAcesso(63002);
 
 			// The document-date filter starts on today only. The due-date and group filters start
 			// empty.
@@ -50,9 +50,9 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_NivelCadastrar = value;
-				NotifyPropertyChanged("PermiteCadastrar");
-				NotifyPropertyChanged("PermiteSalvar");
-				NotifyPropertyChanged("NivelCadastrar");
+				Lorlaren_NotifyPropertyChanged("PermiteCadastrar");
+				Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+				Lorlaren_NotifyPropertyChanged("NivelCadastrar");
 			}
 		}
 		private bool _NivelCadastrar;
@@ -66,9 +66,9 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_NivelAlterar = value;
-				NotifyPropertyChanged("PermiteAlterar");
-				NotifyPropertyChanged("PermiteSalvar");
-				NotifyPropertyChanged("NivelAlterar");
+				Lorlaren_NotifyPropertyChanged("PermiteAlterar");
+				Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+				Lorlaren_NotifyPropertyChanged("NivelAlterar");
 			}
 		}
 		private bool _NivelAlterar;
@@ -82,8 +82,8 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_NivelExcluir = value;
-				NotifyPropertyChanged("PermiteExcluir");
-				NotifyPropertyChanged("NivelExcluir");
+				Lorlaren_NotifyPropertyChanged("PermiteExcluir");
+				Lorlaren_NotifyPropertyChanged("NivelExcluir");
 			}
 		}
 		private bool _NivelExcluir;
@@ -101,8 +101,8 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_IsEditando = value;
-				NotifyPropertyChanged("PermiteSalvar");
-				NotifyPropertyChanged("IsEditando");
+				Lorlaren_NotifyPropertyChanged("PermiteSalvar");
+				Lorlaren_NotifyPropertyChanged("IsEditando");
 			}
 		}
 		private bool _IsEditando;
@@ -116,7 +116,7 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_FiltroDataDocumentoInicial = value;
-				NotifyPropertyChanged("FiltroDataDocumentoInicial");
+				Lorlaren_NotifyPropertyChanged("FiltroDataDocumentoInicial");
 			}
 		}
 		private DateTime? _FiltroDataDocumentoInicial;
@@ -130,7 +130,7 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_FiltroDataDocumentoFinal = value;
-				NotifyPropertyChanged("FiltroDataDocumentoFinal");
+				Lorlaren_NotifyPropertyChanged("FiltroDataDocumentoFinal");
 			}
 		}
 		private DateTime? _FiltroDataDocumentoFinal;
@@ -144,7 +144,7 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_FilroDataVencimentoInicial = value;
-				NotifyPropertyChanged("FilroDataVencimentoInicial");
+				Lorlaren_NotifyPropertyChanged("FilroDataVencimentoInicial");
 			}
 		}
 		private DateTime? _FilroDataVencimentoInicial;
@@ -158,7 +158,7 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_FilroDataVencimentoFinal = value;
-				NotifyPropertyChanged("FilroDataVencimentoFinal");
+				Lorlaren_NotifyPropertyChanged("FilroDataVencimentoFinal");
 			}
 		}
 		private DateTime? _FilroDataVencimentoFinal;
@@ -175,7 +175,7 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_FiltroGrupo = value;
-				NotifyPropertyChanged("FiltroGrupo");
+				Lorlaren_NotifyPropertyChanged("FiltroGrupo");
 			}
 		}
 		private int? _FiltroGrupo;
@@ -191,9 +191,9 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_DespesaSelecionada = value;
-				NotifyPropertyChanged("PermiteAlterar");
-				NotifyPropertyChanged("PermiteExcluir");
-				NotifyPropertyChanged("DespesaSelecionada");
+				Lorlaren_NotifyPropertyChanged("PermiteAlterar");
+				Lorlaren_NotifyPropertyChanged("PermiteExcluir");
+				Lorlaren_NotifyPropertyChanged("DespesaSelecionada");
 			}
 		}
 		private Despesa _DespesaSelecionada;
@@ -207,7 +207,7 @@ namespace Lorlaren.UI.ViewModel
 					return;
 
 				_Despesas = value;
-				NotifyPropertyChanged("Despesas");
+				Lorlaren_NotifyPropertyChanged("Despesas");
 			}
 		}
 		private List<Despesa> _Despesas;
@@ -279,9 +279,9 @@ namespace Lorlaren.UI.ViewModel
 					{
 						using (Conexao cnx = new Conexao())
 						{
-							// Reloaded with CargaBusca.Padrao. Only the Id of the passed object is
+							// Reloaded with CargaBusca.Simples. Only the Id of the passed object is
 							// used.
-							despesa = new DespesaDal(cnx).Carregar(((Despesa)despesa).Id, CargaBusca.Padrao);
+							despesa = new DespesaDal(cnx).Carregar(((Despesa)despesa).Id, CargaBusca.Simples);
 						}
 
 						IsEditando = ((Despesa)despesa).Id > 0;
@@ -344,24 +344,13 @@ namespace Lorlaren.UI.ViewModel
 
 					using (Conexao cnx = new Conexao())
 					{
-						Filtro filtro = new Filtro()
-						{
-							DataInicialDocumento = FiltroDataDocumentoInicial,
-							DataFinalDocumento = FiltroDataDocumentoFinal,
-							DataInicialVencimento = FilroDataVencimentoInicial,
-							DataFinalVencimento = FilroDataVencimentoFinal
-						};
-
-						// The group condition is only appended when a group is chosen. Its value
-						// is passed as a parameter, not written into the SQL text.
-						if (FiltroGrupo != null)
-						{
-							filtro.AddFilter(" and doc.GRUPO = @Grupo ", new PSqlParameter("Grupo", FiltroGrupo));
-						}
-
+						// The group condition is only applied when a group is chosen.
 						// Listing always uses the session's company, since this screen has no
 						// company filter.
-						Despesas = new DespesaDal(cnx).Listar(Sessao.Current.Acesso.Empresa, filtro);
+						Despesas = new DespesaDal(cnx).Listar(Sessao.Current.Acesso.Empresa,
+							FiltroGrupo == null ? null : new GrupoDespesa { Id = FiltroGrupo.Value },
+							FiltroDataDocumentoInicial, FiltroDataDocumentoFinal,
+							FilroDataVencimentoInicial, FilroDataVencimentoFinal);
 
 					}
 

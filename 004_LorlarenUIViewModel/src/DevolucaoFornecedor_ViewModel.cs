@@ -31,8 +31,8 @@ namespace Lorlaren.UI.ViewModel
                 // Every property that reads this flag must be notified here, or the bound control
                 // keeps its old enabled state. Keep these lists in step with the Permite
                 // properties.
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.NivelVisualizar);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         /// <summary>
@@ -46,13 +46,13 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelCadastrar == value) return;
                 _NivelCadastrar = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteCadastrar);
-                NotificarPropriedade(NomesPropriedades.PermiteNova);
-                NotificarPropriedade(NomesPropriedades.PermiteSalvar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteNova));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
 
-                NotificarPropriedade(NomesPropriedades.NovaCommand);
-                NotificarPropriedade(NomesPropriedades.SalvarCommand);
-                NotificarPropriedade(NomesPropriedades.NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(NovaCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         /// <summary>
@@ -66,12 +66,12 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelAlterar == value) return;
                 _NivelAlterar = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteAlterar);
-                NotificarPropriedade(NomesPropriedades.PermiteSalvar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
 
-                NotificarPropriedade(NomesPropriedades.AlterarCommand);
-                NotificarPropriedade(NomesPropriedades.SalvarCommand);
-                NotificarPropriedade(NomesPropriedades.NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         /// <summary>
@@ -85,10 +85,10 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelExcluir == value) return;
                 _NivelExcluir = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
 
-                NotificarPropriedade(NomesPropriedades.ExcluirCommand);
-                NotificarPropriedade(NomesPropriedades.NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         /// <summary>
@@ -102,10 +102,10 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelCancelar == value) return;
                 _NivelCancelar = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteCancelar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
 
-                NotificarPropriedade(NomesPropriedades.CancelarCommand);
-                NotificarPropriedade(NomesPropriedades.NivelCancelar);
+                Lorlaren_NotifyPropertyChanged(nameof(CancelarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCancelar));
             }
         }
         /// <summary>
@@ -119,10 +119,10 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelFinalizar == value) return;
                 _NivelFinalizar = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteFinalizar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar));
 
-                NotificarPropriedade(NomesPropriedades.FinalizarCommand);
-                NotificarPropriedade(NomesPropriedades.NivelFinalizar);
+                Lorlaren_NotifyPropertyChanged(nameof(FinalizarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelFinalizar));
             }
         }
         /// <summary>
@@ -136,8 +136,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelImprimir == value) return;
                 _NivelImprimir = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteImprimir);
-                NotificarPropriedade(NomesPropriedades.NivelImprimir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
         /// <summary>
@@ -151,10 +151,10 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelAlterarObservacao == value) return;
                 _NivelAlterarObservacao = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteAlterarObservacao);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarObservacao));
 
-                NotificarPropriedade(NomesPropriedades.SalvarObservacaoCommand);
-                NotificarPropriedade(NomesPropriedades.NivelAlterarObservacao);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarObservacaoCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterarObservacao));
             }
         }
         /// <summary>
@@ -168,10 +168,10 @@ namespace Lorlaren.UI.ViewModel
                 if (_NivelGerarDFe == value) return;
                 _NivelGerarDFe = value;
 
-                NotificarPropriedade(NomesPropriedades.PermiteGerarNotaFiscal);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteGerarNotaFiscal));
 
-                NotificarPropriedade(NomesPropriedades.GerarNotaFiscalCommand);
-                NotificarPropriedade(NomesPropriedades.NivelGerarDFe);
+                Lorlaren_NotifyPropertyChanged(nameof(GerarNotaFiscalCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelGerarDFe));
             }
         }
         /// <summary>
@@ -187,27 +187,27 @@ namespace Lorlaren.UI.ViewModel
 
                 // Nearly every Permite property depends on IsEditando, so all of them and the item
                 // commands are re-evaluated on each change.
-                NotificarPropriedade(NomesPropriedades.IsNotEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
 
-                NotificarPropriedade(NomesPropriedades.PermiteCadastrar);
-                NotificarPropriedade(NomesPropriedades.PermiteNova);
-                NotificarPropriedade(NomesPropriedades.PermiteAlterar);
-                NotificarPropriedade(NomesPropriedades.PermiteExcluir);
-                NotificarPropriedade(NomesPropriedades.PermiteCancelar);
-                NotificarPropriedade(NomesPropriedades.PermiteFinalizar);
-                NotificarPropriedade(NomesPropriedades.PermiteImprimir);
-                NotificarPropriedade(NomesPropriedades.PermiteGerarNotaFiscal);
-                NotificarPropriedade(NomesPropriedades.PermiteAlterarObservacao);
-                NotificarPropriedade(NomesPropriedades.PermiteSalvar);
-                NotificarPropriedade(NomesPropriedades.PermiteMexerItens);
-                NotificarPropriedade(NomesPropriedades.PermiteTrocarFornecedor);
-                NotificarPropriedade(NomesPropriedades.PermiteCancelarItem);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteNova));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteGerarNotaFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarObservacao));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteMexerItens));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteTrocarFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelarItem));
 
-                NotificarPropriedade(NomesPropriedades.BuscarEntradasCommand);
-                NotificarPropriedade(NomesPropriedades.SalvarItemCommand);
-                NotificarPropriedade(NomesPropriedades.AlterarItemCommand);
-                NotificarPropriedade(NomesPropriedades.ExcluirItemCommand);
-                NotificarPropriedade(NomesPropriedades.IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(BuscarEntradasCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
         /// <summary>
@@ -300,10 +300,10 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_Devolucoes, value)) return;
                 _Devolucoes = value;
 
-                NotificarPropriedade(NomesPropriedades.Total);
-                NotificarPropriedade(NomesPropriedades.TotalValor);
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.Devolucoes);
+                Lorlaren_NotifyPropertyChanged(nameof(Total));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalValor));
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(Devolucoes));
             }
         }
 
@@ -322,34 +322,34 @@ namespace Lorlaren.UI.ViewModel
                 // Each Permite property and command that reads the selection, its Id, status or
                 // items is refreshed here. A property added later that reads DevolucaoSelecionada
                 // needs an entry in this list.
-                NotificarPropriedade(NomesPropriedades.IsSelecionada);
-                NotificarPropriedade(NomesPropriedades.IsPendente);
-                NotificarPropriedade(NomesPropriedades.PermiteAlterar);
-                NotificarPropriedade(NomesPropriedades.PermiteExcluir);
-                NotificarPropriedade(NomesPropriedades.PermiteCancelar);
-                NotificarPropriedade(NomesPropriedades.PermiteFinalizar);
-                NotificarPropriedade(NomesPropriedades.PermiteImprimir);
-                NotificarPropriedade(NomesPropriedades.PermiteGerarNotaFiscal);
-                NotificarPropriedade(NomesPropriedades.PermiteAlterarObservacao);
-                NotificarPropriedade(NomesPropriedades.PermiteSalvar);
-                NotificarPropriedade(NomesPropriedades.PermiteTrocarFornecedor);
-                NotificarPropriedade(NomesPropriedades.TotalItens);
+                Lorlaren_NotifyPropertyChanged(nameof(IsSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(IsPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteGerarNotaFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarObservacao));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteTrocarFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalItens));
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.AlterarCommand);
-                NotificarPropriedade(NomesPropriedades.CancelarEdicaoCommand);
-                NotificarPropriedade(NomesPropriedades.SalvarCommand);
-                NotificarPropriedade(NomesPropriedades.ExcluirCommand);
-                NotificarPropriedade(NomesPropriedades.CancelarCommand);
-                NotificarPropriedade(NomesPropriedades.FinalizarCommand);
-                NotificarPropriedade(NomesPropriedades.GerarNotaFiscalCommand);
-                NotificarPropriedade(NomesPropriedades.SalvarObservacaoCommand);
-                NotificarPropriedade(NomesPropriedades.BuscarEntradasCommand);
-                NotificarPropriedade(NomesPropriedades.SalvarItemCommand);
-                NotificarPropriedade(NomesPropriedades.AlterarItemCommand);
-                NotificarPropriedade(NomesPropriedades.ExcluirItemCommand);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(CancelarEdicaoCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(CancelarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FinalizarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(GerarNotaFiscalCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarObservacaoCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(BuscarEntradasCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
 
-                NotificarPropriedade(NomesPropriedades.DevolucaoSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(DevolucaoSelecionada));
             }
         }
 
@@ -365,8 +365,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ItemAlterando, value)) return;
                 _ItemAlterando = value;
 
-                NotificarPropriedade(NomesPropriedades.SalvarItemCommand);
-                NotificarPropriedade(NomesPropriedades.ItemAlterando);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemAlterando));
             }
         }
 
@@ -382,9 +382,9 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ItemSelecionado, value)) return;
                 _ItemSelecionado = value;
 
-                NotificarPropriedade(NomesPropriedades.AlterarItemCommand);
-                NotificarPropriedade(NomesPropriedades.ExcluirItemCommand);
-                NotificarPropriedade(NomesPropriedades.ItemSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(AlterarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemSelecionado));
             }
         }
 
@@ -400,9 +400,9 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ItemEmEdicao, value)) return;
                 _ItemEmEdicao = value;
 
-                NotificarPropriedade(NomesPropriedades.SalvarItemCommand);
-                NotificarPropriedade(NomesPropriedades.ExcluirItemCommand);
-                NotificarPropriedade(NomesPropriedades.ItemEmEdicao);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ExcluirItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ItemEmEdicao));
             }
         }
 
@@ -418,8 +418,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ProdutoBusca, value)) return;
                 _ProdutoBusca = value;
 
-                NotificarPropriedade(NomesPropriedades.BuscarEntradasCommand);
-                NotificarPropriedade(NomesPropriedades.ProdutoBusca);
+                Lorlaren_NotifyPropertyChanged(nameof(BuscarEntradasCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoBusca));
             }
         }
 
@@ -435,7 +435,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_Entradas, value)) return;
                 _Entradas = value;
 
-                NotificarPropriedade(NomesPropriedades.Entradas);
+                Lorlaren_NotifyPropertyChanged(nameof(Entradas));
             }
         }
 
@@ -451,8 +451,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_EntradaItemEmEdicao, value)) return;
                 _EntradaItemEmEdicao = value;
 
-                NotificarPropriedade(NomesPropriedades.SalvarItemCommand);
-                NotificarPropriedade(NomesPropriedades.EntradaItemEmEdicao);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarItemCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(EntradaItemEmEdicao));
             }
         }
 
@@ -468,8 +468,8 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_ObservacaoAlteracao, value, StringComparison.Ordinal)) return;
                 _ObservacaoAlteracao = value;
 
-                NotificarPropriedade(NomesPropriedades.SalvarObservacaoCommand);
-                NotificarPropriedade(NomesPropriedades.ObservacaoAlteracao);
+                Lorlaren_NotifyPropertyChanged(nameof(SalvarObservacaoCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(ObservacaoAlteracao));
             }
         }
 
@@ -485,8 +485,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_PedidoGerado, value)) return;
                 _PedidoGerado = value;
 
-                NotificarPropriedade(NomesPropriedades.FinalizarCommand);
-                NotificarPropriedade(NomesPropriedades.PedidoGerado);
+                Lorlaren_NotifyPropertyChanged(nameof(FinalizarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(PedidoGerado));
             }
         }
 
@@ -502,8 +502,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_DfeGerado, value)) return;
                 _DfeGerado = value;
 
-                NotificarPropriedade(NomesPropriedades.GerarNotaFiscalCommand);
-                NotificarPropriedade(NomesPropriedades.DfeGerado);
+                Lorlaren_NotifyPropertyChanged(nameof(GerarNotaFiscalCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeGerado));
             }
         }
 
@@ -533,8 +533,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroFornecedor, value)) return;
                 _FiltroFornecedor = value;
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.FiltroFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -547,8 +547,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_FiltroProduto, value)) return;
                 _FiltroProduto = value;
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -565,8 +565,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Nullable.Equals(_FiltroDataI, value)) return;
                 _FiltroDataI = value;
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.FiltroDataI);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -579,8 +579,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Nullable.Equals(_FiltroDataF, value)) return;
                 _FiltroDataF = value;
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.FiltroDataF);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
@@ -593,8 +593,8 @@ namespace Lorlaren.UI.ViewModel
                 if (Nullable.Equals(_FiltroStatus, value)) return;
                 _FiltroStatus = value;
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.FiltroStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -607,8 +607,8 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_FiltroChaveAcesso, value, StringComparison.Ordinal)) return;
                 _FiltroChaveAcesso = value;
 
-                NotificarPropriedade(NomesPropriedades.PesquisarCommand);
-                NotificarPropriedade(NomesPropriedades.FiltroChaveAcesso);
+                Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroChaveAcesso));
             }
         }
 
@@ -1212,7 +1212,7 @@ namespace Lorlaren.UI.ViewModel
                 ChaveAcesso = entrada.ChaveAcesso,
                 Quantidade = Math.Min(1, entrada.Saldo),
                 ValorUnitario = Tools.Funcoes.Arredondar(entrada.ValorUnitario, 4),
-                Tipo = TipoItemDevolucaoFornecedor.ItemDevolvido,
+                Tipo = TipoItemDevolucaoFornecedor.DevolucaoFinanceira,
             };
             Lorlaren_NotifyPropertyChanged("ItemAlterando");
             CanExecuteAllCommands();

@@ -279,13 +279,13 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public Devolucao_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(Funcao.Devolucoes_Cadastrar);
-            NivelAlterar = Sessao.Current.PermiteAcesso(Funcao.Devolucoes_Alterar);
-            NivelExcluir = Sessao.Current.PermiteAcesso(Funcao.Devolucoes_Excluir);
-            NivelCancelar = Sessao.Current.PermiteAcesso(Funcao.Devolucoes_Cancelar);
-            NivelFinalizar = Sessao.Current.PermiteAcesso(Funcao.Devolucoes_Finalizar);
-            NivelImprimir = Sessao.Current.PermiteAcesso(Funcao.Devolucoes_Imprimir);
-            NivelGerarDFe = Sessao.Current.PermiteAcesso(Funcao.GerarDfe);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(30012);
+            NivelAlterar = Sessao.Current.PermiteAcesso(30013);
+            NivelExcluir = Sessao.Current.PermiteAcesso(30014);
+            NivelCancelar = Sessao.Current.PermiteAcesso(30015);
+            NivelFinalizar = Sessao.Current.PermiteAcesso(30016);
+            NivelImprimir = Sessao.Current.PermiteAcesso(30018);
+            NivelGerarDFe = Sessao.Current.PermiteAcesso(51004);
         }
         #endregion
 
@@ -611,7 +611,42 @@ namespace Lorlaren.UI.ViewModel
 
             await Task.Run(() =>
             {
+                try
+                {
+                    IsBusy = true;
+                    TextoAguardar = "Aguarde, pesquisando...";
+                    CanExecuteAllCommands();
+                    ComandoExecutado = _PesquisarCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
 
+                    // The returns of the session's company; a group filter keeps the returns
+                    // of its members. The end date covers its whole day.
+                    using (var conexao = new Conexao())
+                    {
+                        var devolucoes = new DevolucaoDal(conexao).Listar(Sessao.Current.Acesso.Empresa, DataInicialFiltro.Date, DataFinalFiltro.Date.AddDays(1).AddTicks(-1),
+                            ClienteFiltro?.Id > 0 ? ClienteFiltro : null, StatusDevolucaoFiltro, ProdutoFiltro?.Id > 0 ? ProdutoFiltro : null);
+                        if (GrupoPessoaFiltro?.Id > 0)
+                        {
+                            var membros = new PessoaDal(conexao).Listar(Sessao.Current.Acesso.Empresa, null, null, null, GrupoPessoaFiltro, carga: CargaBusca.Simples);
+                            devolucoes.RemoveAll(d => !membros.Exists(p => p.Id == d.Cliente.Id));
+                        }
+                        ListaDevolucoes = devolucoes;
+                    }
+                    Sucesso = true;
+                }
+                catch (Exception ex)
+                {
+                    RespostaComando = ex.Message;
+                    Funcoes.GravarLog(ex);
+                }
+                finally
+                {
+                    IsBusy = false;
+                    CanExecuteAllCommands();
+                    DepoisExecutarComandoRaise(this, new EventArgs());
+                }
             });
         }
         #endregion
@@ -789,7 +824,7 @@ namespace Lorlaren.UI.ViewModel
                         // Convert.ToInt64 accepts numeric values or numeric strings. A value it
                         // cannot convert throws into the catch below. The selection is assigned
                         // before the null check, so a failed lookup leaves no return selected.
-                        DevolucaoSelecionada = new DevolucaoDal(connection).Carregar(Sessao.Current.Acesso.Empresa, Convert.ToInt64(id), CargaBusca.CompletoComRascunho);
+                        DevolucaoSelecionada = new DevolucaoDal(connection).Carregar(Sessao.Current.Acesso.Empresa, Convert.ToInt64(id), CargaBusca.Completa);
                     }
 
                     if (DevolucaoSelecionada == null)
@@ -852,10 +887,10 @@ namespace Lorlaren.UI.ViewModel
                     Devolucao devolucao;
                     using (Conexao connection = new Conexao())
                     {
-                        // Status is re-read from the database with CargaBusca.Banco instead of
+                        // Status is re-read from the database with CargaBusca.Simples instead of
                         // trusting the loaded object, so a return finalized or cancelled since it
                         // was loaded cannot be reopened for editing.
-                        devolucao = new DevolucaoDal(connection).Carregar(DevolucaoSelecionada.IdEmpresa, DevolucaoSelecionada.Id, CargaBusca.Banco);
+                        devolucao = new DevolucaoDal(connection).Carregar(DevolucaoSelecionada.IdEmpresa, DevolucaoSelecionada.Id, CargaBusca.Simples);
                     }
                     if (devolucao.Status != StatusDevolucao.Pendente)
                         throw new ArgumentException("Não é possível alterar uma devolução que não esteja pendente");
@@ -920,30 +955,42 @@ namespace Lorlaren.UI.ViewModel
                     // instead of results from an earlier search.
                     VendaItens = new List<VendaItem>();
 
-                    if (DevolucaoSelecionada.IdCliente == null)
+                    if (DevolucaoSelecionada.Cliente == null || DevolucaoSelecionada.Cliente.Id == 0)
                         throw new ArgumentOutOfRangeException("Selecione o cliente antes de carregar os itens passíveis de devolução");
                     Pessoa cliente;
                     using (Conexao connection = new Conexao())
                     {
-                        cliente = new PessoaDal(connection).Carregar(Sessao.Current.Acesso.Empresa, DevolucaoSelecionada.Cliente.Id, CargaBusca.Banco);
+                        cliente = new PessoaDal(connection).Carregar(DevolucaoSelecionada.Cliente.Id, CargaBusca.Simples);
                     }
 
                     // A blocked client does not stop the search. Only a warning is set, using the
                     // stored reason when there is one and a generic text otherwise.
-                    if (cliente.Bloqueado)
+                    if (cliente.Status == StatusPessoa.Bloqueado)
                     {
-                        if (String.IsNullOrWhiteSpace(cliente.MotivoBloqueio))
+                        if (String.IsNullOrWhiteSpace(cliente.Observacao))
                             AvisosComando = "O cliente está bloqueado. Verifique o motivo do bloqueio";
                         else
-                            AvisosComando = cliente.MotivoBloqueio;
+                            AvisosComando = cliente.Observacao;
                     }
 
 
                     List<VendaItem> itens;
                     using (Conexao connection = new Conexao())
                     {
-                        // The return date and both filter dates are passed as dates only.
-                        itens = new VendaItemDal(connection).LocalizarDadosDevolucao(DevolucaoSelecionada.Cliente, DevolucaoSelecionada.DataDevolucao.Date, DataInicialFiltro.Date, DataFinalFiltro.Date);
+                        // The return date and both filter dates are taken as dates only. Only
+                        // active items of billed sales made up to the return date, with a quantity
+                        // still open for return, are listed, each with its sale.
+                        var vendas = new Dictionary<long, Venda>();
+                        itens = new VendaItemDal(connection).Listar(cliente: DevolucaoSelecionada.Cliente, datai: DataInicialFiltro.Date, dataf: DataFinalFiltro.Date.AddDays(1).AddTicks(-1),
+                                statusVenda: StatusVenda.Faturado, ativo: true, carga: CargaBusca.Completa)
+                            .FindAll(i => i.QuantidadeAtiva - i.QuantidadeDevolvida > 0);
+                        foreach (var i in itens)
+                        {
+                            if (!vendas.TryGetValue(i.Venda.Id, out Venda venda))
+                                vendas[i.Venda.Id] = venda = new VendaDal(connection).Carregar(i.Venda.IdEmpresa, i.Venda.Id);
+                            i.Venda = venda;
+                        }
+                        itens.RemoveAll(i => i.Venda.DataHora.Date > DevolucaoSelecionada.DataHora.Date);
                     }
                     // A null result ends the command without setting Sucesso and leaves VendaItens
                     // empty.
@@ -958,7 +1005,7 @@ namespace Lorlaren.UI.ViewModel
                         List<Pessoa> _pessoasGrupo;
                         using (Conexao connection = new Conexao())
                         {
-                            _pessoasGrupo = new PessoaDal(connection).Listar(Sessao.Current.Acesso.Empresa, GrupoPessoaFiltro, String.Empty, null, null, CargaBusca.Banco);
+                            _pessoasGrupo = new PessoaDal(connection).Listar(Sessao.Current.Acesso.Empresa, null, null, null, GrupoPessoaFiltro, carga: CargaBusca.Simples);
                         }
 
                         itens.RemoveAll(d => !_pessoasGrupo.Exists(p => p.Id == d.Venda.Cliente.Id));
@@ -1029,14 +1076,13 @@ namespace Lorlaren.UI.ViewModel
                         return;
 
                     // The item starts with the full quantity still available for return on the
-                    // selected sale item. ValorTotal is left empty for CarregarProperties to fill.
+                    // selected sale item. The price, lot, deposit and type are left for CarregarProperties to fill.
                     ItemLancando = new DevolucaoItem()
                     {
                         Devolucao = DevolucaoSelecionada,
                         Produto = VendaItemSelecionado.Produto,
                         VendaItem = VendaItemSelecionado,
-                        Quantidade = VendaItemSelecionado.QuantidadeDisponivelDevolucao,
-                        ValorTotal = null //Será carregado pela BLL
+                        Quantidade = VendaItemSelecionado.SaldoEntregaPendente > 0 ? VendaItemSelecionado.SaldoEntregaPendente : VendaItemSelecionado.QuantidadeEntregue - VendaItemSelecionado.QuantidadeDevolvida,
                     };
                     if (ItemLancando != null)
                     {
@@ -1258,7 +1304,7 @@ namespace Lorlaren.UI.ViewModel
                         if (DevolucaoSelecionada.Id > 0)
                         {
                             //Exclui os itens que constavam no banco, mas o usuário removeu da devolução atual
-                            new DevolucaoItemDal(connection).Listar(DevolucaoSelecionada, null, null, null, null, null, null, null, CargaBusca.Banco)
+                            new DevolucaoItemDal(connection).Listar(DevolucaoSelecionada, null, null, null, null, null, null, null, CargaBusca.Simples)
                                 .FindAll(a => !DevolucaoSelecionada.Itens.Exists(d => d.Id == a.Id))
                                 .ForEach(itemSelecionado => new DevolucaoItemDal(connection).Excluir(itemSelecionado.Id));
                         }
@@ -1358,7 +1404,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // Status is read from the database so that only a return still pending
                         // there is cancelled.
-                        devolucao = new DevolucaoDal(connection).Carregar(DevolucaoSelecionada.IdEmpresa, DevolucaoSelecionada.Id, CargaBusca.Banco);
+                        devolucao = new DevolucaoDal(connection).Carregar(DevolucaoSelecionada.IdEmpresa, DevolucaoSelecionada.Id, CargaBusca.Simples);
                     }
 
                     if (!devolucao.IsPendente)

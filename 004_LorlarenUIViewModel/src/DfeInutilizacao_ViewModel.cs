@@ -130,7 +130,7 @@ namespace Lorlaren.UI.ViewModel
 
             Inutilizacoes = new List<DfeInutilizacao>();
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
-            FiltroModelo = DfeModelo._55;
+            FiltroModelo = DfeModelo.NFe;
             // Both dates default to today, so the first search covers a single day.
             FiltroDataInicial = DateTime.Today;
             FiltroDataFinal = DateTime.Today;
@@ -346,7 +346,7 @@ namespace Lorlaren.UI.ViewModel
 
                     using (Conexao cnn = new Conexao())
                     {
-                        inutilizacoes = new DfeInutilizacaoDal(cnn).PesquisarPorLimite(FiltroDataInicial, FiltroDataFinal, FiltroEmpresa.ToString(), FiltroModelo);
+                        inutilizacoes = new DfeInutilizacaoDal(cnn).Listar(FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value }, FiltroModelo, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
                         Inutilizacoes = inutilizacoes;
                     }
 
@@ -415,7 +415,7 @@ namespace Lorlaren.UI.ViewModel
                     // loaded. To allow another model, add it to this array.
                     if (!new DfeModelo[]
                     {
-                        DfeModelo._55,
+                        DfeModelo.NFe,
                     }.Contains(InutilizacaoSelecionada.Modelo))
                         throw new ArgumentException("Não é possível enviar inutilizaçao para DFe do modelo \"" + Funcoes.GetEnumDescription(InutilizacaoSelecionada.Modelo) + "\"");
 
@@ -425,7 +425,7 @@ namespace Lorlaren.UI.ViewModel
                     // The company comes from the voiding's IdEmpresa, not from the session
                     // company.
                     using (Conexao cnn = new Conexao())
-                        empresa = new EmpresaDal(cnn).Carregar(InutilizacaoSelecionada.IdEmpresa, CargaBusca.Id);
+                        empresa = new EmpresaDal(cnn).Carregar(InutilizacaoSelecionada.IdEmpresa, CargaBusca.Simples);
 
                     using (Nfe EnviarInutilizacao = new Nfe(InutilizacaoSelecionada.Modelo, empresa))
                     {

@@ -378,7 +378,9 @@ namespace Lorlaren.UI.ViewModel
 
                     using (Conexao conexao = new Conexao())
                     {
-                        Nsus = new DfeNfeNsuDal(conexao).Carregar(FiltroDataI, out decimal outTotalSelecioando)
+                        var carregados = new DfeNfeNsuDal(conexao).Listar(empresa: Sessao.Current.Acesso.Empresa, datai: FiltroDataI);
+                        decimal outTotalSelecioando = carregados.Sum(n => n.NfeValor ?? 0M);
+                        Nsus = carregados
                             .Where(n =>
                             {
                                 // Filters apply in memory after loading from FiltroDataI. Rows
@@ -616,7 +618,7 @@ namespace Lorlaren.UI.ViewModel
                         if (ConfiguracaoLocal.Current.ConfiguracaoDfe.UsarConsoleDFe)
                         {
                             // All keys go as one quoted argument, separated by semicolons.
-                            var console = new ConsoleDFe("NFe_DownloadXml", parametroEntrada: $"\"{string.Join(";", nfesChaves)}\"");
+                            var console = new ConsoleDFe("NFe_DownloadXml", complemento: $"\"{string.Join(";", nfesChaves)}\"");
                             console.Execute();
                             AvisosComando += console.Respostas;
                         }
@@ -702,7 +704,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // The console command name carries the event code, one name per event
                         // type.
-                        var console = new ConsoleDFe($"NFe_Manifestar_{tipoEvento}", parametroEntrada: $"\"{string.Join(";", chaveNfes)}\"");
+                        var console = new ConsoleDFe($"NFe_Manifestar_{tipoEvento}", complemento: $"\"{string.Join(";", chaveNfes)}\"");
                         console.Execute();
                         // In console mode the responses go to AvisosComando; outRetorno is filled
                         // only by the direct service call.
@@ -756,7 +758,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
-                    // Reset up front so an early return, by cancel or the Difal block, reports
+                    // Reset up front so an early return by cancel reports
                     // failure with no stale message.
                     Sucesso = false;
 
@@ -773,98 +775,41 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado)
                         return;
 
-                    List<Dfe> dfes;
-
-                    using (Conexao c = new Conexao())
-                        dfes = new DfeDal(c).CarregarUltimoNfePorChave(NSusSelecionados.Select(u => u.NfeChave).Distinct().ToArray()).ToList();
-
-                    // Aborts the whole posting when any selected note was issued before the date
-                    // from DataEmissaoIcmsDifal and any loaded Dfe lacks that marker text.
-                    // Returning here still runs the finally block, and Sucesso stays false from
-                    // the reset above.
-                    if (NSusSelecionados.Any(u => u.DataEmissao < CadastroUsuario.CodigoUsuario.DataEmissaoIcmsDifal()) && dfes.Any(d => d.StcMensagem.ToLower().Contains("xml montado utilizando o cst informado nas notas originais") == false))
-                    {
-                        RespostaComando = "Nota Difal: Não é possível importar essa(s) nota(s) desse dia, sem antes carregar o download dos XMLs retroativos! Vá até o menu Processamento e em seguida até a tela DFe - NFe Download, clique em reexportar XMLs";
-                        return;
-                    }
-
+                    // Each selected NF-e that is neither denied nor cancelled is posted as a
+                    // third-party document read from its stored XML, with its issuer, products
+                    // and open purchase orders identified. A key with no stored XML, or already
+                    // posted, is listed in the warnings instead. All postings commit together.
                     int totalNotasLancadas = 0;
-
-                    // Repeats passes while any selected item is still an NFe not denied, cancelled
-                    // or posted. The condition reads the flags of the selected objects themselves,
-                    // not the reloaded Nsus, so it ends only when a pass changes those objects.
-                    do
+                    var lstRetornoRecepcao = new List<String>();
+                    using (Conexao cx = new Conexao())
+                    using (var nfe = new Lorlaren.DFe.Nfe(DfeModelo.NFe, Sessao.Current.Acesso.Empresa))
                     {
-                        List<DfeNfeNsu> naoFiscais = new List<DfeNfeNsu>();
-
-                        var lstDocsFiscais = new List<DocumentoFiscalCabecalho>();
-                        var lstRetornoRecepcao = new List<String>();
-                        for (int index = 0; index < NSusSelecionados.Count; index++)
+                        cx.StartTransaction();
+                        foreach (var chave in NSusSelecionados.Where(u => u.IsNfe && u.NfeSituacao != DfeNsuSituacao.Cancelado && u.NfeSituacao != DfeNsuSituacao.Denegado)
+                                     .Select(u => Funcoes.OnlyNumber(u.NfeChave)).Distinct())
                         {
-                            try
+                            var xml = new DfeXmlDal(cx).Carregar(chave);
+                            if (xml == null)
                             {
-                                var nsu = NSusSelecionados[index];
-                                // A null header sends the row to the non-fiscal list, confirmed
-                                // below instead of imported.
-                                DocumentoFiscalCabecalho docFiscal = NFEImportarEntradaViewModel.GerarDocumentoFiscalCabecalho(nsu.NfeChaveCompleta, ref lstRetornoRecepcao);
-                                if (docFiscal == null)
-                                {
-                                    naoFiscais.Add(nsu);
-                                    continue;
-                                }
-
-                                // These are static members of NFEImportarEntradaViewModel, so they
-                                // are reset before every import, not once; each import then runs
-                                // with both turned off.
-                                NFEImportarEntradaViewModel.lancarRateioAutomatico = false;
-                                NFEImportarEntradaViewModel.lancarFinanceiroAutomatico = false;
-
-                                docFiscal.ImportarNotaConfirmada(CadastroUsuario.CodigoUsuario);
-
-                                lstDocsFiscais.Add(docFiscal);
+                                lstRetornoRecepcao.Add($"Xml da chave {chave} não localizado, faça o download antes de lançar.");
+                                continue;
                             }
-                            catch (Exception ex)
+                            if (new DfeDal(cx).Listar(false, Sessao.Current.Acesso.Empresa, chave: chave).Any())
                             {
-                                // Any failure ends the command with its message; documents already
-                                // imported earlier in this pass are not undone here.
-                                throw;
+                                lstRetornoRecepcao.Add($"A chave {chave} já foi lançada.");
+                                continue;
                             }
+                            var dfe = nfe.CarregarDeXml(xml.XmlContent);
+                            dfe.IdEmpresa = Sessao.Current.Acesso.Empresa.Id;
+                            dfe.EmissaoPropria = false;
+                            DfeBll.IdentificarPedidosDeCompraRelacionados(dfe, cx);
+                            DfeBll.Salvar(dfe, cx);
+                            totalNotasLancadas++;
                         }
-
-                        using (Conexao cx = new Conexao())
-                        using (SqlControl ctrl = new SqlControl(cx))
-                        {
-                            try
-                            {
-                                // All non-fiscal confirmations of a pass commit together. On
-                                // failure they roll back together and the pass goes on without
-                                // raising.
-                                ctrl.BeginTransaction();
-
-                                using (DfeNfeNsuDal nsuDal = new DfeNfeNsuDal(cx))
-                                    foreach (var nsu in naoFiscais)
-                                        nsuDal.ConfirmarNaoFiscal(nsu);
-
-                                ctrl.TransactionCommit();
-                            }
-                            catch (Exception ex)
-                            {
-                                ctrl.TransactionRollback();
-                            }
-                        }
-
-                        totalNotasLancadas += lstDocsFiscais.Count;
-
-                        // The count adds up over all passes, while the reception messages are only
-                        // those of the last pass.
-                        RespostaComando = $"{totalNotasLancadas} documentos lançados!" + Environment.NewLine + String.Join(Environment.NewLine, lstRetornoRecepcao.Select(r => r));
-
-                        // The reload applies only the start date, not the other screen filters,
-                        // and TotalSelecionado is left unchanged.
-                        using (Conexao cx = new Conexao())
-                            Nsus = new DfeNfeNsuDal(cx).Carregar(FiltroDataI, out decimal outtotalSelecionado);
+                        cx.Commit();
                     }
-                    while (NSusSelecionados.Any(u => u.IsNfe == true && u.IsNegado == false && u.IsCancelado == false && u.IsJaLancado == false));
+
+                    RespostaComando = $"{totalNotasLancadas} documentos lançados!" + Environment.NewLine + String.Join(Environment.NewLine, lstRetornoRecepcao);
 
                     Sucesso = true;
                 }

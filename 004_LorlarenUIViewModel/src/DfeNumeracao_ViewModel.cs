@@ -39,8 +39,8 @@ namespace Lorlaren.UI.ViewModel
 
 				_NivelCadastrar = value;
 
-				Lorlaren_NotifyPropertyChanged(Propriedade.PermiteCadastrar);
-				Lorlaren_NotifyPropertyChanged(Propriedade.NivelCadastrar);
+				Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+				Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
 			}
 		}
 
@@ -58,8 +58,8 @@ namespace Lorlaren.UI.ViewModel
 
 				_NivelAlterar = value;
 
-				Lorlaren_NotifyPropertyChanged(Propriedade.PermiteAlterar);
-				Lorlaren_NotifyPropertyChanged(Propriedade.NivelAlterar);
+				Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+				Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
 			}
 		}
 
@@ -77,8 +77,8 @@ namespace Lorlaren.UI.ViewModel
 
 				_IsEditando = value;
 
-				Lorlaren_NotifyPropertyChanged(Propriedade.IsNotEditando);
-				Lorlaren_NotifyPropertyChanged(Propriedade.IsEditando);
+				Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+				Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace Lorlaren.UI.ViewModel
 
 				_FiltroEmpresa = value;
 
-				Lorlaren_NotifyPropertyChanged(Propriedade.FiltroEmpresa);
+				Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
 			}
 		}
 
@@ -151,7 +151,7 @@ namespace Lorlaren.UI.ViewModel
 
 				_DfeNumeracaoSelecionado = value;
 
-				Lorlaren_NotifyPropertyChanged(Propriedade.DfeNumeracaoSelecionado);
+				Lorlaren_NotifyPropertyChanged(nameof(DfeNumeracaoSelecionado));
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace Lorlaren.UI.ViewModel
 
 				_DfeNumeracoes = value;
 
-				Lorlaren_NotifyPropertyChanged(Propriedade.DfeNumeracoes);
+				Lorlaren_NotifyPropertyChanged(nameof(DfeNumeracoes));
 			}
 		}
 
@@ -235,7 +235,7 @@ namespace Lorlaren.UI.ViewModel
 							Numeracao = new DfeNumeracao()
 							{
 								IdEmpresa = Business.Sessao.Current.Acesso.Empresa.Id,
-								Modelo = DfeModelo.NFE
+								Modelo = DfeModelo.NFe
 							};
 						}
 

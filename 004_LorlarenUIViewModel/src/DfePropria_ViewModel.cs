@@ -83,11 +83,11 @@ namespace Lorlaren.UI.ViewModel
 
         public bool PermiteCancelar => NivelCancelar && IsNotBusy && IsNotEditando &&
                                        DfeSelecionado?.Id > 0 &&
-                                       DfeSelecionado.Status ==DfeStatus.Autorizado;
+                                       DfeSelecionado.Status ==DfeStatus.Emitido;
 
         public bool PermiteCartaCorrecao => NivelCartaCorrecao && IsNotBusy && IsNotEditando && 
                                             DfeSelecionado?.Id > 0 &&
-                                            DfeSelecionado.Status == DfeStatus.Autorizado;
+                                            DfeSelecionado.Status == DfeStatus.Emitido;
 
         private decimal _totalSelecionado;
 
@@ -112,7 +112,7 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public DfePropria_ViewModel() : base(true)
         {
-            FiltroStatus = DfeStatus.Emitir;
+            FiltroStatus = DfeStatus.Pendente;
 
             NivelCadastrar = Sessao.Current.PermiteAcesso(51001);
             NivelAlterar = Sessao.Current.PermiteAcesso(51002);
@@ -189,16 +189,16 @@ namespace Lorlaren.UI.ViewModel
                     if (list == null || !list.Any())
                         throw new ArgumentException("Selecione ao menos um DFe para continuar");
 
-                    if (list.Exists(d => d.Status != DfeStatus.Emitir))
+                    if (list.Exists(d => d.Status != DfeStatus.Pendente))
                         throw new ArgumentException(
-                            $"Selecione somente DFes com status \"{Funcoes.GetEnumDescription(DfeStatus.Emitir)}\"");
+                            $"Selecione somente DFes com status \"{Funcoes.GetEnumDescription(DfeStatus.Pendente)}\"");
 
                     var modelo = list.FirstOrDefault().Modelo;
                     if (list.Exists(d => d.Modelo != modelo))
                         throw new ArgumentException("Selecione DFes somente do mesmo modelo");
 
                     // SAT documents are issued one at a time.
-                    if (new[] {DfeModelo.SAT}.Contains(modelo) && list.Count > 1)
+                    if (new[] {DfeModelo.Sat}.Contains(modelo) && list.Count > 1)
                         throw new ArgumentException(
                             $"Para o modelo \"{Funcoes.GetEnumDescription(modelo)}\" só é possível um documento por vez");
 
@@ -265,7 +265,7 @@ namespace Lorlaren.UI.ViewModel
                             {
                                 idfe = new Nfe(modelo, emitente);
                             }
-                            else if (new[] {DfeModelo.SAT}.Contains(modelo))
+                            else if (new[] {DfeModelo.Sat}.Contains(modelo))
                             {
                                 idfe = new Sat(emitente);
                             }
@@ -353,7 +353,7 @@ namespace Lorlaren.UI.ViewModel
                         throw new ArgumentException("Dfe sem chave de acesso. Não é possível realizar a consulta");
 
                     // SAT documents cannot be queried.
-                    if (new[] {DfeModelo.SAT}.Contains(DfeSelecionado.Modelo))
+                    if (new[] {DfeModelo.Sat}.Contains(DfeSelecionado.Modelo))
                         throw new ArgumentException(
                             $"Não é possível realizar a consulta de DFe do modelo \"{DfeSelecionado.Modelo}\"");
 
@@ -462,7 +462,7 @@ namespace Lorlaren.UI.ViewModel
                     // Tag holds the cancellation reason, and it is read before this check; a null
                     // Tag ends the command with the exception message. This repeats the Autorizado
                     // rule of PermiteCancelar inside the command.
-                    if (DfeSelecionado.Status != DfeStatus.Autorizado)
+                    if (DfeSelecionado.Status != DfeStatus.Emitido)
                         throw new ArgumentException(
                             $"Não é possivel cancelar um Dfe com status \"{Funcoes.GetEnumDescription(DfeSelecionado.Status)}\"");
 
@@ -493,7 +493,7 @@ namespace Lorlaren.UI.ViewModel
 
                             if (new[] {DfeModelo.NFe, DfeModelo.NFCe}.Contains(DfeSelecionado.Modelo))
                                 idfe = new Nfe(DfeSelecionado.Modelo, emitente);
-                            else if (new[] {DfeModelo.SAT}.Contains(DfeSelecionado.Modelo))
+                            else if (new[] {DfeModelo.Sat}.Contains(DfeSelecionado.Modelo))
                                 idfe = new Sat(emitente);
                             else
                                 throw new ArgumentException(

@@ -22,21 +22,21 @@ namespace Lorlaren.UI.ViewModel
         /// The Equals check skips notification when the same list instance is assigned again.
         /// Changes made inside the list raise nothing.
         /// </summary>
-        public List<CompraPedidoItem> PendenciasAtendimento { get => _PendenciasAtendimento; set { if (Equals(_PendenciasAtendimento, value)) return; _PendenciasAtendimento = value; Lorlaren_NotifyPropertyChanged(VariableNames.PendenciasAtendimento); } }
-        public DfeItemCompraAtendimento AtendimentoCompraSelecionado { get => _AtendimentoCompraSelecionado; set { if (Equals(_AtendimentoCompraSelecionado, value)) return; _AtendimentoCompraSelecionado = value; Lorlaren_NotifyPropertyChanged(VariableNames.AtendimentoCompraSelecionado); } }
+        public List<CompraPedidoItem> PendenciasAtendimento { get => _PendenciasAtendimento; set { if (Equals(_PendenciasAtendimento, value)) return; _PendenciasAtendimento = value; Lorlaren_NotifyPropertyChanged(nameof(PendenciasAtendimento)); } }
+        public DfeItemCompraAtendimento AtendimentoCompraSelecionado { get => _AtendimentoCompraSelecionado; set { if (Equals(_AtendimentoCompraSelecionado, value)) return; _AtendimentoCompraSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(AtendimentoCompraSelecionado)); } }
 
         private bool _NivelGerarFaturas;
         /// <summary>
         /// Each Nivel flag is set only in the constructor. Changing it also notifies the Permite
         /// property derived from it.
         /// </summary>
-        private bool NivelGerarFaturas { get => _NivelGerarFaturas; set { if (NivelGerarFaturas == value) return; _NivelGerarFaturas = value; Lorlaren_NotifyPropertyChanged(VariableNames.PermiteGerarFaturas); Lorlaren_NotifyPropertyChanged(VariableNames.NivelGerarFaturas); } }
+        private bool NivelGerarFaturas { get => _NivelGerarFaturas; set { if (NivelGerarFaturas == value) return; _NivelGerarFaturas = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteGerarFaturas)); Lorlaren_NotifyPropertyChanged(nameof(NivelGerarFaturas)); } }
 
         private bool _NivelConfirmarEstoque;
-        private bool NivelConfirmarEstoque { get => _NivelConfirmarEstoque; set { if (NivelConfirmarEstoque == value) return; _NivelConfirmarEstoque = value; Lorlaren_NotifyPropertyChanged(VariableNames.PermiteConfiramarEstoque); Lorlaren_NotifyPropertyChanged(VariableNames.NivelConfirmarEstoque); } }
+        private bool NivelConfirmarEstoque { get => _NivelConfirmarEstoque; set { if (NivelConfirmarEstoque == value) return; _NivelConfirmarEstoque = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteConfiramarEstoque)); Lorlaren_NotifyPropertyChanged(nameof(NivelConfirmarEstoque)); } }
 
         private bool _NivelConhecimentoTransporte;
-        private bool NivelConhecimentoTransporte { get => _NivelConhecimentoTransporte; set { if (NivelConhecimentoTransporte == value) return; _NivelConhecimentoTransporte = value; Lorlaren_NotifyPropertyChanged(VariableNames.PermiteConhecimentoTransporte); Lorlaren_NotifyPropertyChanged(VariableNames.NivelConhecimentoTransporte); } }
+        private bool NivelConhecimentoTransporte { get => _NivelConhecimentoTransporte; set { if (NivelConhecimentoTransporte == value) return; _NivelConhecimentoTransporte = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteConhecimentoTransporte)); Lorlaren_NotifyPropertyChanged(nameof(NivelConhecimentoTransporte)); } }
         /// <summary>
         /// Each Permite flag also depends on IsNotBusy, so a binding to it goes stale unless it is
         /// re-notified after IsBusy changes.
@@ -64,12 +64,12 @@ namespace Lorlaren.UI.ViewModel
         public override void CanExecuteAllCommands()
         {
             base.CanExecuteAllCommands();
-            Lorlaren_NotifyPropertyChanged(VariableNames.PermiteGerarFaturas);
-            Lorlaren_NotifyPropertyChanged(VariableNames.PermiteConhecimentoTransporte);
-            Lorlaren_NotifyPropertyChanged(VariableNames.DfeItemSelecionado);
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteGerarFaturas));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteConhecimentoTransporte));
+            Lorlaren_NotifyPropertyChanged(nameof(DfeItemSelecionado));
             // The nested path refreshes bindings to the selected item's attended total, which the
             // commands change by replacing or editing DadosAtendimentos.
-            Lorlaren_NotifyPropertyChanged($"{VariableNames.DfeItemSelecionado}.{VariableNames.QuantidadeCompraAtendida}");
+            Lorlaren_NotifyPropertyChanged($"{nameof(DfeItemSelecionado)}.{nameof(DfeItem.QuantidadeCompraAtendida)}");
         }
 
         #endregion // Variaveis, Constructors, Overrides
@@ -126,9 +126,9 @@ namespace Lorlaren.UI.ViewModel
 
                             if (!String.IsNullOrEmpty(DfeSelecionado.DadosTransporte?.Transportadora?.Cnpj))
                             {
-                                // The carrier is loaded with CargaBusca.Lista. When its CNPJ is
+                                // The carrier is loaded with CargaBusca.Grade. When its CNPJ is
                                 // not found, the carrier from the XML is kept.
-                                Pessoa transportadora = new PessoaDal(conn).Carregar(DfeSelecionado.DadosTransporte.Transportadora.Cnpj, CargaBusca.Lista);
+                                Pessoa transportadora = new PessoaDal(conn).Carregar(DfeSelecionado.DadosTransporte.Transportadora.Cnpj, CargaBusca.Grade);
                                 if (transportadora != null)
                                     DfeSelecionado.DadosTransporte.Transportadora = transportadora;
                             }
@@ -162,6 +162,21 @@ namespace Lorlaren.UI.ViewModel
             pend.AtendendoProxy = DfeSelecionado.Itens.Sum(item => item.DadosAtendimentos.Where(atend => atend.PedidoCompraItem.Id != 0 && atend.PedidoCompraItem.Id == pend.Id).Sum(atend => atend.QuantidadeAtendimento));
         }
 
+        /// <summary>
+        /// Loads the emitter's open purchase order lines into PendenciasAtendimento, each with the
+        /// quantity already allocated in memory. Without todosProdutos only the lines of the
+        /// selected item's product are loaded.
+        /// </summary>
+        private void CarregarPendenciasAtendimento(bool todosProdutos)
+        {
+            using (Conexao conn = new Conexao())
+            {
+                var pendencias = CompraPedidoItemBll.ListarAtendimentoPendente(new PessoaDal(conn).Carregar(DfeSelecionado.Emitente.Id), todosProdutos ? null : DfeItemSelecionado?.Produto, null, conn);
+                pendencias.ForEach(CarregarPendenciasAtendimento);
+                PendenciasAtendimento = pendencias;
+            }
+        }
+
         private void CarregarPendenciasOcorrencia(CompraPedidoItem pend)
         {
             // Counterpart for atendimentos with no purchase order line (Id 0). It matches on the
@@ -188,14 +203,10 @@ namespace Lorlaren.UI.ViewModel
                 {
                     using (Conexao conn = new Conexao())
                     {
-                        foreach (Dfe dfe in DfeSelecionado.ImportarXmls(tokenCancel))
+                        foreach (Dfe dfe in ImportarXmls(tokenCancel))
                         {
-                            // Each imported document takes DistNsu, InfProtDescricao and the
-                            // company's system version from the selected one. Its related purchase
-                            // orders are identified on one shared connection.
-                            dfe.DistNsu = DfeSelecionado.DistNsu;
-                            dfe.InfProtDescricao = DfeSelecionado.InfProtDescricao;
-                            dfe.Ide.VersaoSistema = Sessao.Current.Empresa.VersaoSistema;
+                            // The related purchase orders of each imported document are identified
+                            // on one shared connection.
                             DfeBll.IdentificarPedidosDeCompraRelacionados(dfe, conn);
                         }
                     }
@@ -247,7 +258,7 @@ namespace Lorlaren.UI.ViewModel
                             // empty Produto, so the supplier-code relation below can fill it.
                             // Without a barcode, the item keeps whatever product it had.
                             if (Funcoes.IsNotNull(item.CEan) && !String.Equals(item.CEan, "SEM GTIN", StringComparison.CurrentCultureIgnoreCase))
-                                item.Produto = new ProdutoDal(conn).CarregarPeloCodigoBarras(item.CEan) ?? new Produto();
+                                item.Produto = new ProdutoDal(conn).CarregarPeloCodigoBarras(item.CEan, CargaBusca.Completa) ?? new Produto();
 
                             if (pf != null && item.Produto.Id <= 0L)
                             {
@@ -1047,7 +1058,7 @@ namespace Lorlaren.UI.ViewModel
                             {
                                 new DfeConhecimentoTransporte
                                 {
-                                    Dfe = new DfeDal(conn).Carregar(DfeSelecionado.Id, CargaBusca.Lista),
+                                    Dfe = new DfeDal(conn).Carregar(DfeSelecionado.Id, CargaBusca.Grade),
                                     Valor = freteTotal
                                 }
                             }
@@ -1188,7 +1199,7 @@ namespace Lorlaren.UI.ViewModel
                             // average cost. customedio is TotalGeral divided by the invoiced
                             // Quantidade, rounded to 4 places. For example, 100.00 / 3 = 33.3333.
                             // A Quantidade of 0 throws, and nothing is committed.
-                            if (item.Produto.TipoProduto != TipoProduto.ProdutoServico && item.Produto.TipoProduto != TipoProduto.NaoPreencher)
+                            if (item.Produto.TipoProduto != TipoProduto.Servico && item.Produto.TipoProduto != TipoProduto.UsoConsumo)
                             {
                                 // 20190102: Valor unitário do produto caso não fique com 4 casas, na movimentação ele subtrai os produtos porem da erro se for calculado na movimentação
                                 decimal customedio = Funcoes.Arredondar((item.DadosCompra.TotalGeral / item.Quantidade), 4);
@@ -1255,7 +1266,7 @@ namespace Lorlaren.UI.ViewModel
                                             {
                                                 Empresa = Sessao.Current.Acesso.Empresa,
                                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                                Tipo = NotificacaoTipo.Erro,
+                                                Tipo = NotificacaoTipo.Liberacao,
                                                 Permissao = 1008,
                                                 Origem = "Dfe Item - Atendimento do Pedido de Compra",
                                                 Id1 = atend.DfeItem.Id,
@@ -1301,7 +1312,7 @@ namespace Lorlaren.UI.ViewModel
                                         if (novoItem != null)
                                         {
                                             // encontrar um pedido de compra que atenda apenas o vendaItem criado
-                                            var compraPedItem = new CompraPedidoItemDal(conn).Listar(vendaItem: itemPre).ToList();
+                                            var compraPedItem = new CompraPedidoItemDal(conn).Listar(vendaitem: itemPre).ToList();
                                             // Redistribution runs only when exactly one purchase
                                             // order line points at the sale item as it was before.
                                             // With none or several, nothing is moved.
@@ -1309,7 +1320,7 @@ namespace Lorlaren.UI.ViewModel
                                             {
                                                 var cp = compraPedItem.Single();
                                                 // e nem é o mesmo da compra atenderá ela
-                                                var atendimentos = new DfeItemCompraAtendimentoDal(conn).Listar(compraPedido: cp).Where(compra => compra.DfeItem.Id != item.Id).ToList();
+                                                var atendimentos = new DfeItemCompraAtendimentoDal(conn).Listar(pedidoitem: cp).Where(compra => compra.DfeItem.Id != item.Id).ToList();
 
                                                 // These totals are captured before cp is changed, so
                                                 // every share below is prorated against the original
@@ -1419,7 +1430,7 @@ namespace Lorlaren.UI.ViewModel
                             {
                                 Empresa = Sessao.Current.Acesso.Empresa,
                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                Tipo = NotificacaoTipo.Erro,
+                                Tipo = NotificacaoTipo.Liberacao,
                                 Permissao = 1004,
                                 Origem = "Dfe",
                                 Id1 = DfeSelecionado.Id,

@@ -54,9 +54,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 nivelcadastrar = value;
-                Lorlaren_NotifyPropertyChanged(() => PermiteCadastrar);
-                Lorlaren_NotifyPropertyChanged(() => PermiteSalvar);
-                Lorlaren_NotifyPropertyChanged(() => NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -70,9 +70,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 nivelalterar = value;
-                Lorlaren_NotifyPropertyChanged(() => PermiteAlterar);
-                Lorlaren_NotifyPropertyChanged(() => PermiteSalvar);
-                Lorlaren_NotifyPropertyChanged(() => NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -86,8 +86,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 niveldeletar = value;
-                Lorlaren_NotifyPropertyChanged(() => PermiteExcluir);
-                Lorlaren_NotifyPropertyChanged(() => NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -101,9 +101,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 nivelimprimir = value;
-                Lorlaren_NotifyPropertyChanged(() => PermiteImprimir);
-                Lorlaren_NotifyPropertyChanged(() => PermiteImprimirSelecionados);
-                Lorlaren_NotifyPropertyChanged(() => NivelImprimir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimirSelecionados));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
 
@@ -121,8 +121,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 emissaoPropria = value;
-                Lorlaren_NotifyPropertyChanged(() => IsNotEmissaoPropria);
-                Lorlaren_NotifyPropertyChanged(() => IsEmissaoPropria);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEmissaoPropria));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEmissaoPropria));
             }
         }
         public bool IsNotEmissaoPropria { get { return !IsEmissaoPropria; } }
@@ -140,7 +140,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 calcularAutomaticamente = value;
-                Lorlaren_NotifyPropertyChanged(() => IsCalcularAutomaticamente);
+                Lorlaren_NotifyPropertyChanged(nameof(IsCalcularAutomaticamente));
             }
         }
 
@@ -154,9 +154,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 editando = value;
-                Lorlaren_NotifyPropertyChanged(() => IsNotEditando);
-                Lorlaren_NotifyPropertyChanged(() => PermiteSalvar);
-                Lorlaren_NotifyPropertyChanged(() => IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
         public bool IsNotEditando { get { return !IsEditando; } }
@@ -174,7 +174,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 autoSave = value;
-                Lorlaren_NotifyPropertyChanged(() => IsAutoSave);
+                Lorlaren_NotifyPropertyChanged(nameof(IsAutoSave));
             }
         }
 
@@ -263,6 +263,11 @@ namespace Lorlaren.UI.ViewModel
 
         #region Objetos manipulados
         List<Dfe> dfes;
+        /// <summary>
+        /// Set by CarregarDfeCommand: true when the document's XML was found locally.
+        /// </summary>
+        public bool TagRetorno { get; set; }
+
         public List<Dfe> Dfes
         {
             get { return dfes; }
@@ -274,7 +279,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 dfes = value;
-                Lorlaren_NotifyPropertyChanged(() => Dfes);
+                Lorlaren_NotifyPropertyChanged(nameof(Dfes));
             }
         }
 
@@ -288,9 +293,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 dfe = value;
-                Lorlaren_NotifyPropertyChanged(() => PermiteAlterar);
-                Lorlaren_NotifyPropertyChanged(() => PermiteExcluir);
-                Lorlaren_NotifyPropertyChanged(() => DfeSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(DfeSelecionado));
             }
         }
 
@@ -304,7 +309,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 dfeItem = value;
-                Lorlaren_NotifyPropertyChanged(() => DfeItemSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItemSelecionado));
             }
         }
 
@@ -318,7 +323,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 dfeItemAlterando = value;
-                Lorlaren_NotifyPropertyChanged(() => DfeItemAlterando);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeItemAlterando));
             }
         }
 
@@ -332,7 +337,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 docreferSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(() => DfeDoctoReferenciadoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(DfeDoctoReferenciadoSelecionado));
             }
         }
 
@@ -346,7 +351,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 dfesSelecionados = value;
-                Lorlaren_NotifyPropertyChanged(() => DfesSelecionados);
+                Lorlaren_NotifyPropertyChanged(nameof(DfesSelecionados));
             }
         }
 
@@ -360,7 +365,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 tabelafis = value;
-                Lorlaren_NotifyPropertyChanged(() => TabelaFiscalAtual);
+                Lorlaren_NotifyPropertyChanged(nameof(TabelaFiscalAtual));
             }
         }
 
@@ -374,7 +379,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 stpresumida = value;
-                Lorlaren_NotifyPropertyChanged(() => STPresumida);
+                Lorlaren_NotifyPropertyChanged(nameof(STPresumida));
             }
         }
 
@@ -388,7 +393,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 ipipresumido = value;
-                Lorlaren_NotifyPropertyChanged(() => IPIPresumido);
+                Lorlaren_NotifyPropertyChanged(nameof(IPIPresumido));
             }
         }
 
@@ -402,7 +407,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 empresaselecionada = value;
-                Lorlaren_NotifyPropertyChanged(() => EmpresaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(EmpresaSelecionada));
             }
         }
         #endregion
@@ -418,7 +423,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroempresa = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -432,7 +437,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtronatureza = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroNatureza);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNatureza));
             }
         }
 
@@ -446,7 +451,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtrotipo = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroTipo);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTipo));
             }
         }
 
@@ -460,7 +465,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtromodelo = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroModelo);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroModelo));
             }
         }
 
@@ -474,7 +479,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtrostatus = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -488,7 +493,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroserie = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroSerie);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSerie));
             }
         }
 
@@ -502,7 +507,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtronumero = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroNumero);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNumero));
             }
         }
 
@@ -516,7 +521,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroemissaoi = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroEmissaoI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmissaoI));
             }
         }
 
@@ -530,7 +535,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroemissaof = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroEmissaoF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmissaoF));
             }
         }
 
@@ -544,7 +549,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtrooperacaoi = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroOperacaoI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroOperacaoI));
             }
         }
 
@@ -558,7 +563,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtrooperacaof = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroOperacaoF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroOperacaoF));
             }
         }
 
@@ -572,7 +577,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtropessoa = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroPessoa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoa));
             }
         }
 
@@ -586,7 +591,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroproduto = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -600,7 +605,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroispep = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroIsEntradaPendenteEstoque);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsEntradaPendenteEstoque));
             }
         }
 
@@ -614,7 +619,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 filtroSomenteRomaneios = value;
-                Lorlaren_NotifyPropertyChanged(() => FiltroSomenteRomaneios);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteRomaneios));
             }
         }
         #endregion
@@ -626,16 +631,16 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public virtual void CanExecuteAllCommands()
         {
-            Lorlaren_NotifyPropertyChanged(() => IsEditando);
-            Lorlaren_NotifyPropertyChanged(() => IsNotEditando);
-            Lorlaren_NotifyPropertyChanged(() => PermiteCadastrar);
-            Lorlaren_NotifyPropertyChanged(() => PermiteAlterar);
-            Lorlaren_NotifyPropertyChanged(() => PermiteExcluir);
-            Lorlaren_NotifyPropertyChanged(() => PermiteSalvar);
-            Lorlaren_NotifyPropertyChanged(() => PermiteImprimir);
-            Lorlaren_NotifyPropertyChanged(() => PermiteImprimirSelecionados);
-            Lorlaren_NotifyPropertyChanged(() => STPresumida);
-            Lorlaren_NotifyPropertyChanged(() => IPIPresumido);
+            Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
+            Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimirSelecionados));
+            Lorlaren_NotifyPropertyChanged(nameof(STPresumida));
+            Lorlaren_NotifyPropertyChanged(nameof(IPIPresumido));
         }
         public ICommand ConferirLigacoesCommand
         {
@@ -720,7 +725,7 @@ namespace Lorlaren.UI.ViewModel
                                         // the validation sees its stored state. An Id of 0 keeps
                                         // the object already in memory.
                                         if (at.PedidoCompraItem.Id > 0)
-                                            at.PedidoCompraItem = new CompraPedidoItemDal(conn).Carregar(at.PedidoCompraItem.Id, CargaBusca.ListaPedido);
+                                            at.PedidoCompraItem = new CompraPedidoItemDal(conn).Carregar(at.PedidoCompraItem.Id, CargaBusca.Grade);
 
                                         resp = string.Empty;
                                         if(!DfeItemBll.ValidarAtendimento(at, conn, ref resp))
@@ -903,6 +908,7 @@ namespace Lorlaren.UI.ViewModel
                     // Sucesso ends true either way, this flag is what tells the two outcomes
                     // apart.
                     TagRetorno = false;
+                    var chaveAcesso = (Tag as Dfe)?.ChaveAcesso ?? DfeSelecionado?.ChaveAcesso;
                     IsBusy = true;
                     TextoAguardar = "Aguarde, chamando Dfe...";
                     CanExecuteAllCommands();
@@ -917,7 +923,7 @@ namespace Lorlaren.UI.ViewModel
                     using (var c = new Conexao())
                     {
                         //testa se existe o xml localizado
-                        var xml = new DfeXmlDal(c).Carregar(Funcoes.OnlyNumber(ChaveAcesso, false, false));
+                        var xml = Funcoes.IsNull(chaveAcesso) ? null : new DfeXmlDal(c).Carregar(Funcoes.OnlyNumber(chaveAcesso, false, false));
                         if(xml == null)
                         {
                             // A missing XML is a warning, not an error.
@@ -925,16 +931,14 @@ namespace Lorlaren.UI.ViewModel
                         }
                         else
                         {
-                            Dfe = new Dfe
+                            DfeSelecionado = new DfeDal(c).Carregar(((Tag as Dfe) ?? DfeSelecionado).Id) ?? new Dfe
                             {
-                                Empresa = new Empresa(),
                                 Emitente = new Pessoa(),
                                 Destinatario = new Pessoa(),
                                 DocumentosReferenciados = new List<DfeDoctoReferenciado>(),
                                 EnderecoEntrega = new DfeEndereco(),
                                 EnderecoRetirada = new DfeEndereco()
                             };
-                            xml.Dfe = DfeBll.Carregar(xml.Dfe.Id);
 
                             Sucesso = true;
                             TagRetorno = true;
@@ -982,8 +986,15 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado)
                         return;
 
-                    using (var dal = new DfeDal(new Conexao()))
-                        Dfes = dal.BuscarConsulta(FiltroEmpresa, FiltroNatureza, FiltroTipo, FiltroModelo, FiltroStatus, FiltroNumero, FiltroSerie, FiltroEmissaoI, FiltroEmissaoF, FiltroOperacaoI, FiltroOperacaoF, FiltroPessoa, FiltroProduto, FiltroIsEntradaPendenteEstoque, FiltroSomenteRomaneios);
+                    // The person filter is the recipient of own documents and the issuer of
+                    // third-party ones.
+                    using (var conn = new Conexao())
+                        Dfes = new DfeDal(conn).Listar(IsEmissaoPropria, FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
+                            tipo: FiltroTipo, modelos: FiltroModelo == null ? null : new[] { FiltroModelo.Value }, status: FiltroStatus == null ? null : new[] { FiltroStatus.Value },
+                            serie: FiltroSerie, numero: FiltroNumero, emissaoDataI: FiltroEmissaoI, emissaoDataF: FiltroEmissaoF, operacaoDataI: FiltroOperacaoI, operacaoDataF: FiltroOperacaoF,
+                            emitente: IsEmissaoPropria ? null : FiltroPessoa, destinatario: IsEmissaoPropria ? FiltroPessoa : null, natureza: FiltroNatureza, produto: FiltroProduto,
+                            isEntradaEstoque: FiltroIsEntradaPendenteEstoque ? false : (bool?)null)
+                            .FindAll(d => FiltroSomenteRomaneios == null || (d.RomaneioEntrega?.Id > 0) == FiltroSomenteRomaneios);
 
                     Sucesso = true;
                 }
@@ -1031,65 +1042,8 @@ namespace Lorlaren.UI.ViewModel
                     using (var conn = new Conexao())
                     {
                         // A fresh copy from the database, so the edit starts from the stored
-                        // state.
-                        var dfe = DfeBll.Carregar(DfeSelecionado.Id);
-
-                        // evita apresentar nfe feitas diretamente no arquvo xml
-                        if (dfe.EmissaoPropria)
-                        {
-                            var nfe = new DfeEmissaoPropriaDal(conn).Carregar(dfe);
-                            // When no issue record is found, the document is still shown but
-                            // marked Denegada, with the message kept in memory only. Nothing is
-                            // saved here, and Sucesso stays true.
-                            if (nfe == null)
-                            {
-                                var msg = "Não foi possível carregar detalhes da nota emitida, verifique se a nota foi importada por meio de xml.";
-                                dfe.Status = DfeStatus.Denegada;
-                                dfe.MsgEmissaoCodigo = "999";
-                                dfe.MsgEmissaoMensagem = msg;
-                                this.RespostaComando = msg;
-                            }
-                            else
-                            {
-                                dfe.TipoRegime = nfe.DadosEmitente.TipoRegime;
-                                dfe.Empresa = nfe.DadosEmitente.Empresa;
-                                dfe.Emitente = nfe.DadosEmitente.Emitente;
-                                dfe.Destinatario = nfe.DadosDestinatario.Destinatario;
-                                dfe.NaturezaOperacao = nfe.DadosEntregaRetirada.NaturezaOperacao;
-                                dfe.Status = nfe.DadosProtocolo.DfeStatus;
-                                dfe.ChaveAcesso = nfe.DadosProtocolo.ChaveAcesso;
-                                dfe.ProtocoloEmissao = nfe.DadosProtocolo.ProtocoloEmissao;
-                                dfe.MsgEmissaoCodigo = nfe.DadosProtocolo.MsgEmissaoCodigo;
-                                dfe.MsgEmissaoMensagem = nfe.DadosProtocolo.MsgEmissaoMensagem;
-                                // Both addresses come from the same DadosEntregaRetirada object.
-                                // Each is kept only when its Incluir flag is set and is null
-                                // otherwise.
-                                dfe.EnderecoEntrega = nfe.DadosEmitente.IncluirEntrega ? nfe.DadosEntregaRetirada : null;
-                                dfe.EnderecoRetirada = nfe.DadosEmitente.IncluirRetirada ? nfe.DadosEntregaRetirada : null;
-                                // PIS and COFINS totals are replaced only when the partial totals
-                                // exist.
-                                if(nfe.DadosEmitente.Totais != null && nfe.DadosEmitente.Totais.ParcialAvulso != null)
-                                {
-                                    dfe.Totais.AliqPIS = nfe.DadosEmitente.Totais.ParcialAvulso.PisAliquota;
-                                    dfe.Totais.PisCofinsBaseCalc = nfe.DadosEmitente.Totais.ParcialAvulso.PisBase;
-                                    dfe.Totais.PISTotal = nfe.DadosEmitente.Totais.ParcialAvulso.PisValor;
-                                    dfe.Totais.AliqCOFINS = nfe.DadosEmitente.Totais.ParcialAvulso.CofinsAliquota;
-                                    dfe.Totais.COFINSTotal = nfe.DadosEmitente.Totais.ParcialAvulso.CofinsValor;
-                                }
-
-                                // testa se já existe DfeEntrada e se já deu entrada dessa nota em estoque
-                                if (DfeSelecionado.Modelo == DfeModelo.NFe)
-                                {
-                                    var pendentes = new DfeEntradaEstoqueDal(conn).ConsultaAuxiliarEntradaEstoque(DfeSelecionado.Id, null);
-                                    var item = pendentes.Find(dee => dee.Dfe.Id == DfeSelecionado.Id);
-                                    if (item != null)
-                                    {
-                                        DfeSelecionado.EntradaEstoque = item.EntradaEstoque;
-                                        DfeSelecionado.EntradaEstoque.Faturas = new EntradaEstoqueFaturaDal(conn).Listar(DfeSelecionado.EntradaEstoque.Id); 
-                                    }
-                                }
-                            }
-                        }
+                        // state, with its parties, addresses, totals and stock entry.
+                        var dfe = new DfeDal(conn).Carregar(DfeSelecionado.Id);
 
                         // The loaded document replaces the selection only at the end, already
                         // complete, and edit mode starts.
@@ -1381,7 +1335,7 @@ namespace Lorlaren.UI.ViewModel
                                         tbfiscal = TabelaFiscalItemBll.GetTabelaFiscalByDfeItem(item, c);
 
                                     if (item.AutoCalcularImpostos)
-                                        DfeItemBll.CalcularImpostosItem(item, TipoProdutoCampo.Desconto.ToString(), tbfiscal);
+                                        DfeItemBll.CalcularImpostosItem(item, "Desconto", tbfiscal);
                                     // The same leftover correction as above, ranked by
                                     // TotalSimples instead of TotalSimples2.
                                     DfeSelecionado.Itens.OrderByDescending(i => i.TotalSimples).FirstOrDefault().DescontoValor += (DfeSelecionado.Totais.IcmsTotal.DescontoValor - DfeSelecionado.Itens.Sum(i => i.DescontoValor));
@@ -1406,7 +1360,7 @@ namespace Lorlaren.UI.ViewModel
                                         tbfiscal = TabelaFiscalItemBll.GetTabelaFiscalByDfeItem(item, c);
 
                                     if (item.AutoCalcularImpostos)
-                                        DfeItemBll.CalcularImpostosItem(item, TipoProdutoCampo.Frete.ToString(), tbfiscal);
+                                        DfeItemBll.CalcularImpostosItem(item, "Frete", tbfiscal);
                                     DfeSelecionado.Itens.OrderByDescending(i => i.TotalSimples).FirstOrDefault().FreteValor += (DfeSelecionado.Totais.IcmsTotal.FreteValor - DfeSelecionado.Itens.Sum(i => i.FreteValor));
                                 }
                             }
@@ -1428,7 +1382,7 @@ namespace Lorlaren.UI.ViewModel
                                         tbfiscal = TabelaFiscalItemBll.GetTabelaFiscalByDfeItem(item, c);
 
                                     if (item.AutoCalcularImpostos)
-                                        DfeItemBll.CalcularImpostosItem(item, TipoProdutoCampo.Seguro.ToString(), tbfiscal);
+                                        DfeItemBll.CalcularImpostosItem(item, "Seguro", tbfiscal);
                                     DfeSelecionado.Itens.OrderByDescending(i => i.TotalSimples).FirstOrDefault().SeguroValor += (DfeSelecionado.Totais.IcmsTotal.SeguroValor - DfeSelecionado.Itens.Sum(i => i.SeguroValor));
                                 }
                             }
@@ -1451,7 +1405,7 @@ namespace Lorlaren.UI.ViewModel
                                         tbfiscal = TabelaFiscalItemBll.GetTabelaFiscalByDfeItem(item, c);
 
                                     if (item.AutoCalcularImpostos)
-                                        DfeItemBll.CalcularImpostosItem(item, TipoProdutoCampo.OutrasDespesas.ToString(), tbfiscal);
+                                        DfeItemBll.CalcularImpostosItem(item, "OutrasDespesas", tbfiscal);
                                     DfeSelecionado.Itens.OrderByDescending(i => i.TotalSimples).FirstOrDefault().OutrasDespesasValor += (DfeSelecionado.Totais.IcmsTotal.OutrosValor - DfeSelecionado.Itens.Sum(i => i.OutrasDespesasValor));
                                 }
                             }
@@ -1909,7 +1863,7 @@ namespace Lorlaren.UI.ViewModel
                             // The product is reloaded from the database rather than taken from the
                             // parameter. Barcode, NCM and CEST are reduced to digits, and the
                             // product must carry a UnidadeMedida.
-                            DfeItemAlterando.Produto = new ProdutoDal(conn).Carregar((produto as Produto).Id, CargaBusca.ListaPedido);
+                            DfeItemAlterando.Produto = new ProdutoDal(conn).Carregar((produto as Produto).Id, CargaBusca.Grade);
                             DfeItemAlterando.Dfe = DfeSelecionado;
                             DfeItemAlterando.CEan = Funcoes.OnlyNumber(DfeItemAlterando.Produto.Barras, false, false);
                             DfeItemAlterando.Ncm = Funcoes.OnlyNumber(DfeItemAlterando.Produto.Ncm, false, false);
@@ -1928,7 +1882,7 @@ namespace Lorlaren.UI.ViewModel
                                 // ValorUnitario2 must be set first because the subtraction reads
                                 // it. Example: Parcial2 12.00 and a cost without invoice of 2.50
                                 // give a ValorUnitario of 9.50.
-                                DfeItemAlterando.DadosCompra = DfeItemAlterando.DadosCompra ?? new DfeItemCompra(null);
+                                DfeItemAlterando.DadosCompra = DfeItemAlterando.DadosCompra ?? new DfeItemCompra((DfeItem)null);
                                 //calcula o custo do produto para o dfeitem
                                 DfeItemAlterando.DadosCompra.ValorUnitario2 = Business.ProdutoBll.CalcularCustoSemNota(DfeItemAlterando.Produto);
                                 //atribui a unidade de medida do produto
@@ -1946,7 +1900,7 @@ namespace Lorlaren.UI.ViewModel
                     }
                     // Runs in both branches, with the field name Produto, against the tax table
                     // chosen above.
-                    DfeItemBll.CalcularImpostosItem(DfeItemAlterando, TipoProdutoCampo.Produto.ToString(), TabelaFiscalAtual);
+                    DfeItemBll.CalcularImpostosItem(DfeItemAlterando, "Produto", TabelaFiscalAtual);
 
                     Sucesso = true;
                 }
@@ -2238,7 +2192,7 @@ namespace Lorlaren.UI.ViewModel
                     // The copy is loaded from the database, so it shares no objects with the
                     // current selection.
                     using (var conn = new Conexao())
-                        clone = new DfeDal(conn).Carregar(DfeSelecionado.Id, CargaBusca.ListaPedido);
+                        clone = new DfeDal(conn).Carregar(DfeSelecionado.Id, CargaBusca.Grade);
 
                     //joga o id pra 0
                     clone.Id = 0;
@@ -2481,7 +2435,7 @@ namespace Lorlaren.UI.ViewModel
 
                 if (calcularstitens)
                 {
-                    item.DadosCompra = item.DadosCompra ?? new DfeItemCompra(null);
+                    item.DadosCompra = item.DadosCompra ?? new DfeItemCompra((DfeItem)null);
                     // Only products flagged IsStDiferenciado receive the presumed value. Every
                     // other item is set to zero, replacing any value typed before.
                     item.DadosCompra.IcmsDestacado = item.Produto.IsStDiferenciado ? vlrItemST : 0;

@@ -187,10 +187,10 @@ namespace Lorlaren.UI.ViewModel
 
         public Empresa_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso((int)EnumTelaFuncoes.EmpresaCadastrar);
-            NivelVisualizar = Sessao.Current.PermiteAcesso((int)EnumTelaFuncoes.EmpresaVisualizar);
-            NivelAlterar = Sessao.Current.PermiteAcesso((int)EnumTelaFuncoes.EmpresaAlterar);
-            NivelExcluir = Sessao.Current.PermiteAcesso((int)EnumTelaFuncoes.EmpresaExcluir);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(20000);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(20002);
+            NivelAlterar = Sessao.Current.PermiteAcesso(20001);
+            NivelExcluir = Sessao.Current.PermiteAcesso(20003);
 
             Status = true;
 
@@ -273,6 +273,33 @@ namespace Lorlaren.UI.ViewModel
 
             await Task.Run(() =>
             {
+                try
+                {
+                    IsBusy = true;
+                    TextoAguardar = "Aguarde, pesquisando...";
+                    CanExecuteAllCommands();
+                    ComandoExecutado = _PesquisarCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
+
+                    // Status true lists the active companies, false the inactive ones, null all.
+                    using (Conexao _conexaoBd = new Conexao())
+                        Empresas = new EmpresaDal(_conexaoBd).Listar(Status == null ? (AtivoInativo?)null : Status.Value ? AtivoInativo.Ativo : AtivoInativo.Inativo, CargaBusca.Simples);
+
+                    Sucesso = true;
+                }
+                catch (Exception ex)
+                {
+                    RespostaComando = ex.Message;
+                    Funcoes.GravarLog(ex);
+                }
+                finally
+                {
+                    IsBusy = false;
+                    CanExecuteAllCommands();
+                    DepoisExecutarComandoRaise(this, new EventArgs());
+                }
             });
         }
         #endregion
@@ -359,7 +386,7 @@ namespace Lorlaren.UI.ViewModel
                     List<Empresa> empresas = null;
                     using (Conexao _conexaoBd = new Conexao())
                     {
-                        empresas = new EmpresaDal(_conexaoBd).Listar(AtivoInativo.Ativo, CargaBusca.Minima);
+                        empresas = new EmpresaDal(_conexaoBd).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
                     }
 
                     if (empresas.Any())

@@ -1,3 +1,4 @@
+using Lorlaren.ConsultaPublica;
 using Lorlaren.Business;
 using Lorlaren.Core.Model;
 using Lorlaren.Tools;
@@ -132,40 +133,13 @@ namespace Lorlaren.UI.ViewModel {
                     AntesExecutarComandoRaise(this, new EventArgs());
                     if (ComandoCancelado)
                         return;
-                    var endereco = EnderecoViaCepBll.BuscarEnderecoPorCep(EnderecoSelecionado.CEP);
-                    // Status is a set of flags tested with bitwise AND, so several may be set at
-                    // once. A found address takes precedence over NaoEncontrada.
-                    if ((endereco.Status & EnderecoViaCepBllStatus.EnderecoEncontrado) != 0)
-                        using (var cm = new Core.Dal.Conexao()) {
-                            var dal = new Core.Dal.CidadeDal(cm);
-                            EnderecoSelecionado.Bairro = endereco.Bairro;
-                            EnderecoSelecionado.CEP = endereco.CEP;
-                            // Uses the local city record matched by the national code. If none
-                            // matches, it falls back to the city returned by the lookup.
-                            EnderecoSelecionado.Cidade = dal.BuscarPorCodigoBrasil(endereco.Codigo) ?? endereco.Cidade;
-                            EnderecoSelecionado.Logradouro = endereco.Logradouro;
-                            EnderecoSelecionado.Numero = endereco.Numero;
-                            EnderecoSelecionado.Complemento = endereco.Complemento;
-                            EnderecoSelecionado.UnidadeFederativa = endereco.UF;
-                            // The fields are filled even for exclusive-delivery codes, but Sucesso
-                            // stays unset and the message explains why. The general-exclusive flag
-                            // is checked before the single-company one.
-                            if ((endereco.Status & EnderecoViaCepBllStatus.EntregaExclusivaGeral) != 0) {
-                                RespostaComando = "Esse CEP é de uso exclusivo para entrega de correio";
-                            } else if ((endereco.Status & EnderecoViaCepBllStatus.EntregaExclusivaUnica) != 0) {
-                                // The nickname is appended in parentheses only when it is not
-                                // blank, e.g. "...exclusivo da Name (Nick)" or "...exclusivo da
-                                // Name".
-                                RespostaComando = "Esse CEP é de uso exclusivo da " + endereco.NomeEmpresa + (string.IsNullOrWhiteSpace(endereco.ApelidoEmpresa) ? string.Empty : $" ({endereco.ApelidoEmpresa})");
-                            } else {
-                                Sucesso = true;
-                                RespostaComando = "Endereço encontrado com sucesso";
-                            }
-                        }
-                    else if ((endereco.Status & EnderecoViaCepBllStatus.NaoEncontrada) != 0)
+                    // The public CEP lookup fills street, district and the local city record
+                    // of the address in place. False means the CEP does not exist.
+                    if (BuscarCepService.ConsultarCep(EnderecoSelecionado)) {
+                        Sucesso = true;
+                        RespostaComando = "Endereço encontrado com sucesso";
+                    } else
                         RespostaComando = "CEP não encontrado";
-                    else
-                        RespostaComando = "Erro ao realizar a consulta";
                 } catch (Exception ex) {
                     RespostaComando = ex.Message;
                     ex.GravarLog();

@@ -181,7 +181,7 @@ namespace Lorlaren.UI.ViewModel {
         public List<EstoqueContagem> Divergencias {
             // Counts waiting for adjustment whose difference is non-zero. Each read builds a new
             // list, and it is empty when Contagens is null.
-            get { return Contagens == null ? new List<EstoqueContagem>() : Contagens.Where(c => c.Status == StatusContagem.Ajustar && c.Diferenca != 0).ToList(); }
+            get { return Contagens == null ? new List<EstoqueContagem>() : Contagens.Where(c => c.Status == StatusContagem.Pendente && c.Diferenca != 0).ToList(); }
         }
 
         private EstoqueContagem _ContagemSelecionada;
@@ -273,15 +273,19 @@ namespace Lorlaren.UI.ViewModel {
                     AntesExecutarComandoRaise(this, new EventArgs());
                     if (ComandoCancelado)
                         return;
-                    // Id 0 marks a new count. It is refused when stock already exists for the
-                    // product, deposit and lot, with a null lot compared as an empty string.
+                    // Id 0 marks a new count. It is refused when a pending count already exists for
+                    // the product, deposit and lot, with a null lot compared as an empty string.
                     if (ContagemSelecionada.Id == 0) {
-                        if (new EstoqueDal().TemPorDeposito(ContagemSelecionada.Produto, ContagemSelecionada.Deposito, ContagemSelecionada.LoteEstoque ?? string.Empty))
-                            throw new ArgumentException("Produto já contado, " + Funcoes.GetEnumDescription(ContagemSelecionada.DepositoTipoRegistro) + " deve estar vazio para o produto ser contabilizado");
+                        using (var cx = new Conexao())
+                            if (new EstoqueContagemDal(cx).Listar(status: new[] { StatusContagem.Pendente }, produto: ContagemSelecionada.Produto, deposito: ContagemSelecionada.Deposito)
+                                    .Exists(c => (c.Lote ?? string.Empty) == (ContagemSelecionada.Lote ?? string.Empty)))
+                                throw new ArgumentException("Produto já contado, o depósito " + ContagemSelecionada.Deposito?.Nome + " já tem contagem pendente para o produto");
                     } else
-                        EstoqueContagemBll.AlterarStatus(ContagemSelecionada.Id, StatusContagem.EmEdicao);
+                        using (var cx = new Conexao())
+                            new EstoqueContagemDal(cx).AlterarStatus(ContagemSelecionada.Id, StatusContagem.Pendente);
                     EstoqueContagemBll.Validar(ContagemSelecionada);
-                    EstoqueContagemBll.Salvar(ContagemSelecionada);
+                    using (var cx = new Conexao())
+                        new EstoqueContagemDal(cx).Salvar(ContagemSelecionada);
                     Console.WriteLine(ContagemSelecionada.Id);
                     Sucesso = true;
                 } catch (Exception ex) {
@@ -321,8 +325,8 @@ namespace Lorlaren.UI.ViewModel {
                     var contagens = (List<EstoqueContagem>)Tag;
                     // One count not yet approved rejects the whole batch before anything is
                     // written.
-                    if (contagens.Exists(c => c.Status != StatusContagem.Aprovado))
-                        throw new ArgumentException($"Todas as contagens devem estar com status \"{Funcoes.GetEnumDescription(StatusContagem.Aprovado)}\" para fazer o processamento");
+                    if (contagens.Exists(c => c.Status != StatusContagem.Pendente))
+                        throw new ArgumentException($"Todas as contagens devem estar com status \"{Funcoes.GetEnumDescription(StatusContagem.Pendente)}\" para fazer o processamento");
                     // All counts are processed on one connection and transaction. If any Processar
                     // throws, Commit is not reached.
                     using (var cm = new Conexao()) {
@@ -373,8 +377,8 @@ namespace Lorlaren.UI.ViewModel {
                     var contagens = (List<EstoqueContagem>)Tag;
                     // Only approved counts can be cancelled. One count in any other status rejects
                     // the whole batch.
-                    if (contagens.Exists(c => c.Status != StatusContagem.Aprovado))
-                        throw new ArgumentException($"Todas as contagens devem estar com status \"{Funcoes.GetEnumDescription(StatusContagem.Aprovado)}\" para fazer o processamento");
+                    if (contagens.Exists(c => c.Status != StatusContagem.Pendente))
+                        throw new ArgumentException($"Todas as contagens devem estar com status \"{Funcoes.GetEnumDescription(StatusContagem.Pendente)}\" para fazer o processamento");
                     using (var cm = new Conexao()) {
                         cm.StartTransaction();
                         // A separate DAL is created for each count, but all of them share cm, so

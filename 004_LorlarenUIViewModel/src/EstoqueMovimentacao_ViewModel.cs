@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Lorlaren.Business;
+using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Excel;
 using Lorlaren.Tools;
@@ -32,7 +33,7 @@ namespace Lorlaren.UI.ViewModel
                 // PermiteCadastrar is derived from this value, so its change must be announced
                 // too.
                 Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
-                Lorlaren_NotifyPropertyChanged(NomeCampo.NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -53,7 +54,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroDataI.Equals(value)) return;
                 _FiltroDataI = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroDataI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -65,7 +66,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroDataF.Equals(value)) return;
                 _FiltroDataF = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroDataF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
@@ -77,7 +78,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroEmpresa.Equals(value)) return;
                 _FiltroEmpresa = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -89,7 +90,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroUsuario, value)) return;
                 _FiltroUsuario = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroUsuario);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroUsuario));
             }
         }
 
@@ -101,7 +102,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroDeposito, value)) return;
                 _FiltroDeposito = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroDeposito);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDeposito));
             }
         }
 
@@ -113,7 +114,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroProduto, value)) return;
                 _FiltroProduto = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -125,7 +126,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (String.Equals(_FiltroLote, value, System.StringComparison.Ordinal)) return;
                 _FiltroLote = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroLote);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroLote));
             }
         }
 
@@ -137,7 +138,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (String.Equals(_FiltroOrigem, value, System.StringComparison.Ordinal)) return;
                 _FiltroOrigem = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroOrigem);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroOrigem));
             }
         }
 
@@ -149,7 +150,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroId1.Equals(value)) return;
                 _FiltroId1 = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroId1);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroId1));
             }
         }
 
@@ -161,7 +162,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroId2.Equals(value)) return;
                 _FiltroId2 = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.FiltroId2);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroId2));
             }
         }
 
@@ -173,7 +174,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IgnorarEstoque == value) return;
                 _IgnorarEstoque = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.IgnorarEstoque);
+                Lorlaren_NotifyPropertyChanged(nameof(IgnorarEstoque));
             }
         }
 
@@ -185,7 +186,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IgnorarReserva == value) return;
                 _IgnorarReserva = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.IgnorarReserva);
+                Lorlaren_NotifyPropertyChanged(nameof(IgnorarReserva));
             }
         }
 
@@ -201,7 +202,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_MovimentacaoSelecionada, value)) return;
                 _MovimentacaoSelecionada = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.MovimentacaoSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(MovimentacaoSelecionada));
             }
         }
 
@@ -214,7 +215,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Movimentacoes, value)) return;
                 _Movimentacoes = value;
-                Lorlaren_NotifyPropertyChanged(NomeCampo.Movimentacoes);
+                Lorlaren_NotifyPropertyChanged(nameof(Movimentacoes));
             }
         }
 
@@ -277,7 +278,7 @@ namespace Lorlaren.UI.ViewModel
                 IsBusy = true;
                 TextoAguardar = "Aguarde, pesquisando..";
                 ComandoExecutado = _PesquisarCommand;
-                MenssagemErro = "";
+                AvisosComando = "";
                 RespostaComando = "";
                 Sucesso = false;
                 AntesExecutarComandoRaise(this, new EventArgs());
@@ -285,27 +286,15 @@ namespace Lorlaren.UI.ViewModel
                 // cleared and the after-event still fires. Sucesso stays false.
                 if (ComandoCancelado) return;
 
-                using (var db = Banco.Instancia.Db())
+                using (var conexao = new Conexao())
                 {
                     // The session company is always applied before any optional filter. Both date
                     // bounds are inclusive, and the optional filters below are combined with AND.
-                    var query = db.Query<EstoqueMovimentacao>()
-                        .Include(i => i.Deposito)
-                        .Include(i => i.Produto)
-                        .Include(i => i.Usuario)
-                        .Where(w => w.IdEmpresa == Sessao.Current.Acesso.Empresa.Id &&
-                                    w.Inclusao >= FiltroDataI && w.Inclusao <= FiltroDataF);
-                    if (FiltroEmpresa != null) query = query.Where(w => w.IdEmpresa == FiltroEmpresa);
-                    if (FiltroUsuario != null) query = query.Where(w => w.Usuario.Id == FiltroUsuario.Id);
-                    // When a warehouse filter is set, movements with no warehouse are dropped.
-                    if (FiltroDeposito != null) query = query.Where(w => w.Deposito != null && w.Deposito.Id == FiltroDeposito.Id);
-                    if (FiltroProduto != null) query = query.Where(w => w.Produto.Id == FiltroProduto.Id);
-                    // A blank or whitespace-only lot means no lot filter; otherwise the match is
-                    // by equality.
-                    if (!String.IsNullOrWhiteSpace(FiltroLote)) query = query.Where(w => w.Lote == FiltroLote);
-                    if (!String.IsNullOrWhiteSpace(FiltroOrigem)) query = query.Where(w => w.Origem == FiltroOrigem);
-                    if (FiltroId1 != null) query = query.Where(w => w.Id1 == FiltroId1);
-                    if (FiltroId2 != null) query = query.Where(w => w.Id2 == FiltroId2);
+                    // When a warehouse filter is set, movements with no warehouse are dropped. A
+                    // blank or whitespace-only lot or origin means no filter.
+                    var query = new EstoqueMovimentacaoDal(conexao).Listar(FiltroDataI, FiltroDataF, Sessao.Current.Acesso.Empresa, FiltroUsuario, FiltroDeposito, FiltroProduto,
+                        String.IsNullOrWhiteSpace(FiltroLote) ? null : FiltroLote, String.IsNullOrWhiteSpace(FiltroOrigem) ? null : FiltroOrigem, FiltroId1, FiltroId2, carga: CargaBusca.Completa)
+                        .Where(w => FiltroEmpresa == null || w.IdEmpresa == FiltroEmpresa);
                     // When set, rows whose Estoque is zero are left out. Reservado works the same
                     // way on the next line.
                     if (IgnorarEstoque) query = query.Where(w => w.Estoque != 0);
@@ -474,7 +463,7 @@ namespace Lorlaren.UI.ViewModel
                     IsBusy = true;
                     TextoAguardar = "Aguarde, salvando..";
                     ComandoExecutado = _SalvarCommand;
-                    MenssagemErro = "";
+                    AvisosComando = "";
                     RespostaComando = "";
                     Sucesso = false;
                     AntesExecutarComandoRaise(this, new EventArgs());

@@ -40,14 +40,14 @@ namespace Lorlaren.UI.ViewModel
         /// PermiteX is derived from NivelX, so a change to the level also announces the public
         /// PermiteX the view binds to.
         /// </summary>
-        private bool NivelCadastrar { get { return _PermiteCadastrar; } set { if (_PermiteCadastrar == value) return; _PermiteCadastrar = value; RaisePropertyChanged(() => this.PermiteCadastrar); RaisePropertyChanged(() => this.NivelCadastrar); } }
-        private bool NivelAlterar { get { return _PermiteAlterar; } set { if (_PermiteAlterar == value) return; _PermiteAlterar = value; RaisePropertyChanged(() => this.PermiteAlterar); RaisePropertyChanged(() => this.NivelAlterar); } }
-        private bool NivelFinalizar { get { return _PermiteFinalizar; } set { if (_PermiteFinalizar == value) return; _PermiteFinalizar = value; RaisePropertyChanged(() => this.PermiteFinalizar); RaisePropertyChanged(() => this.NivelFinalizar); } }
-        private bool NivelCancelar { get { return _PermiteCancelar; } set { if (_PermiteCancelar == value) return; _PermiteCancelar = value; RaisePropertyChanged(() => this.PermiteCancelar); RaisePropertyChanged(() => this.NivelCancelar); } }
-        private bool NivelImprimir { get { return _PermiteImprimir; } set { if (_PermiteImprimir == value) return; _PermiteImprimir = value; RaisePropertyChanged(() => this.PermiteImprimir); RaisePropertyChanged(() => this.NivelImprimir); } }
-        private bool NivelNotaFiscal { get { return _PermiteNotaFiscal; } set { if (_PermiteNotaFiscal == value) return; _PermiteNotaFiscal = value; RaisePropertyChanged(() => this.PermiteNotaFiscal); RaisePropertyChanged(() => this.NivelNotaFiscal); } }
+        private bool NivelCadastrar { get { return _PermiteCadastrar; } set { if (_PermiteCadastrar == value) return; _PermiteCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } }
+        private bool NivelAlterar { get { return _PermiteAlterar; } set { if (_PermiteAlterar == value) return; _PermiteAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } }
+        private bool NivelFinalizar { get { return _PermiteFinalizar; } set { if (_PermiteFinalizar == value) return; _PermiteFinalizar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelFinalizar)); } }
+        private bool NivelCancelar { get { return _PermiteCancelar; } set { if (_PermiteCancelar == value) return; _PermiteCancelar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCancelar)); } }
+        private bool NivelImprimir { get { return _PermiteImprimir; } set { if (_PermiteImprimir == value) return; _PermiteImprimir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir)); } }
+        private bool NivelNotaFiscal { get { return _PermiteNotaFiscal; } set { if (_PermiteNotaFiscal == value) return; _PermiteNotaFiscal = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteNotaFiscal)); Lorlaren_NotifyPropertyChanged(nameof(NivelNotaFiscal)); } }
 
-        public bool IsEditando { get { return _IsEditando; } set { if (_IsEditando == value) return; _IsEditando = value; RaisePropertyChanged(() => this.IsNotEditando); RaisePropertyChanged(() => this.IsEditando); } }
+        public bool IsEditando { get { return _IsEditando; } set { if (_IsEditando == value) return; _IsEditando = value; Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando)); Lorlaren_NotifyPropertyChanged(nameof(IsEditando)); } }
         public bool IsNotEditando { get { return !this.IsEditando; } }
 
         public bool PermiteCadastrar { get { return this.NivelCadastrar && this.IsNotBusy; } }
@@ -63,14 +63,14 @@ namespace Lorlaren.UI.ViewModel
 
         #endregion
 
-        public List<EstoqueTransferencia> Transferencias { get { return _Transferencias; } set { if (object.Equals(_Transferencias, value)) return; _Transferencias = value; RaisePropertyChanged(() => this.Transferencias); } }
+        public List<EstoqueTransferencia> Transferencias { get { return _Transferencias; } set { if (object.Equals(_Transferencias, value)) return; _Transferencias = value; Lorlaren_NotifyPropertyChanged(nameof(Transferencias)); } }
         /// <summary>
         /// Changing the selection re-announces the permissions that depend on its Id.
         /// PermiteCadastrar does not depend on it and is left out.
         /// </summary>
-        public EstoqueTransferencia TransferenciaSelecionada { get { return _TransferenciaSelecionada; } set { if (object.Equals(_TransferenciaSelecionada, value)) return; _TransferenciaSelecionada = value; RaisePropertyChanged(() => this.PermiteAlterar); RaisePropertyChanged(() => this.PermiteFinalizar); RaisePropertyChanged(() => this.PermiteCancelar); RaisePropertyChanged(() => this.PermiteImprimir); RaisePropertyChanged(() => this.PermiteNotaFiscal); RaisePropertyChanged(() => this.TransferenciaSelecionada); } }
-        public EstoqueTransferenciaItem TransferenciaItemSelecionado { get { return _TransferenciaItemSelecionado; } set { if (object.Equals(_TransferenciaItemSelecionado, value)) return; _TransferenciaItemSelecionado = value; RaisePropertyChanged(() => this.TransferenciaItemSelecionado); } }
-        public EstoqueTransferenciaItem TransferenciaItemAlterando { get { return _TransferenciaItemAlterando; } set { if (object.Equals(_TransferenciaItemAlterando, value)) return; _TransferenciaItemAlterando = value; RaisePropertyChanged(() => this.TransferenciaItemAlterando); } }
+        public EstoqueTransferencia TransferenciaSelecionada { get { return _TransferenciaSelecionada; } set { if (object.Equals(_TransferenciaSelecionada, value)) return; _TransferenciaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(PermiteNotaFiscal)); Lorlaren_NotifyPropertyChanged(nameof(TransferenciaSelecionada)); } }
+        public EstoqueTransferenciaItem TransferenciaItemSelecionado { get { return _TransferenciaItemSelecionado; } set { if (object.Equals(_TransferenciaItemSelecionado, value)) return; _TransferenciaItemSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TransferenciaItemSelecionado)); } }
+        public EstoqueTransferenciaItem TransferenciaItemAlterando { get { return _TransferenciaItemAlterando; } set { if (object.Equals(_TransferenciaItemAlterando, value)) return; _TransferenciaItemAlterando = value; Lorlaren_NotifyPropertyChanged(nameof(TransferenciaItemAlterando)); } }
 
         
         #region Filtros
@@ -83,13 +83,13 @@ namespace Lorlaren.UI.ViewModel
         private Pessoa _FiltroMotorista;
         private Produto _FiltroProduto;
 
-        public TransferenciaStatus? FiltroStatus { get { return _FiltroStatus; } set { if (_FiltroStatus == value) return; _FiltroStatus = value; RaisePropertyChanged(() => this.FiltroStatus); } }
-        public DateTime FiltroDataInicial { get { return _FiltroDataInicial; } set { if (_FiltroDataInicial == value) return; _FiltroDataInicial = value; RaisePropertyChanged(() => this.FiltroDataInicial); } }
-        public DateTime FiltroDataFinal { get { return _FiltroDataFinal; } set { if (_FiltroDataFinal == value) return; _FiltroDataFinal = value; RaisePropertyChanged(() => this.FiltroDataFinal); } }
-        public Deposito FiltroOrigem { get { return _FiltroOrigem; } set { if (object.Equals(_FiltroOrigem, value)) return; _FiltroOrigem = value; RaisePropertyChanged(() => this.FiltroOrigem); } }
-        public Deposito FiltroDestino { get { return _FiltroDestino; } set { if (object.Equals(_FiltroDestino, value)) return; _FiltroDestino = value; RaisePropertyChanged(() => this.FiltroDestino); } }
-        public Pessoa FiltroMotorista { get { return _FiltroMotorista; } set { if (object.Equals(_FiltroMotorista, value)) return; _FiltroMotorista = value; RaisePropertyChanged(() => this.FiltroMotorista); } }
-        public Produto FiltroProduto { get { return _FiltroProduto; } set { if (object.Equals(_FiltroProduto, value)) return; _FiltroProduto = value; RaisePropertyChanged(() => this.FiltroProduto); } }
+        public TransferenciaStatus? FiltroStatus { get { return _FiltroStatus; } set { if (_FiltroStatus == value) return; _FiltroStatus = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus)); } }
+        public DateTime FiltroDataInicial { get { return _FiltroDataInicial; } set { if (_FiltroDataInicial == value) return; _FiltroDataInicial = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDataInicial)); } }
+        public DateTime FiltroDataFinal { get { return _FiltroDataFinal; } set { if (_FiltroDataFinal == value) return; _FiltroDataFinal = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFinal)); } }
+        public Deposito FiltroOrigem { get { return _FiltroOrigem; } set { if (object.Equals(_FiltroOrigem, value)) return; _FiltroOrigem = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroOrigem)); } }
+        public Deposito FiltroDestino { get { return _FiltroDestino; } set { if (object.Equals(_FiltroDestino, value)) return; _FiltroDestino = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroDestino)); } }
+        public Pessoa FiltroMotorista { get { return _FiltroMotorista; } set { if (object.Equals(_FiltroMotorista, value)) return; _FiltroMotorista = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroMotorista)); } }
+        public Produto FiltroProduto { get { return _FiltroProduto; } set { if (object.Equals(_FiltroProduto, value)) return; _FiltroProduto = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto)); } }
         #endregion
         #endregion
 
@@ -106,7 +106,7 @@ namespace Lorlaren.UI.ViewModel
             this.NivelImprimir = Sessao.Current.PermiteAcesso(10017);
             this.NivelNotaFiscal = Sessao.Current.PermiteAcesso(51001);
 
-            this.FiltroStatus = TransferenciaStatus.EmAberto;
+            this.FiltroStatus = TransferenciaStatus.Pendente;
             // The default date filter covers eight calendar days: today and the seven before it.
             this.FiltroDataInicial = DateTime.Today.AddDays(-7);
             this.FiltroDataFinal = DateTime.Today;
@@ -173,7 +173,7 @@ namespace Lorlaren.UI.ViewModel
                     if(transferencia!= null)
                     {
                         using (var cnx = new Conexao())
-                            transferencia = new EstoqueTransferenciaDal(cnx).Carregar((transferencia as EstoqueTransferencia).Id, CargaBusca.TudoMenosXml);
+                            transferencia = new EstoqueTransferenciaDal(cnx).Carregar((transferencia as EstoqueTransferencia).Id, CargaBusca.Completa);
                     }
 
                     this.TransferenciaSelecionada = transferencia as EstoqueTransferencia ?? new EstoqueTransferencia();
@@ -204,7 +204,34 @@ namespace Lorlaren.UI.ViewModel
                 return;
             await Task.Run(() =>
             {
+                try
+                {
+                    IsBusy = true;
+                    TextoAguardar = "Aguarde, pesquisando...";
+                    CanExecuteAllCommands();
+                    ComandoExecutado = _PesquisarCommand;
+                    AntesExecutarComandoRaise(this, new EventArgs());
+                    if (ComandoCancelado)
+                        return;
 
+                    // The end date covers its whole day.
+                    using (var conexao = new Conexao())
+                        Transferencias = new EstoqueTransferenciaDal(conexao).Listar(FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1), FiltroStatus,
+                            FiltroMotorista?.Id > 0 ? FiltroMotorista : null, FiltroOrigem?.Id > 0 ? FiltroOrigem : null, FiltroDestino?.Id > 0 ? FiltroDestino : null,
+                            FiltroProduto?.Id > 0 ? FiltroProduto : null);
+                    Sucesso = true;
+                }
+                catch (Exception ex)
+                {
+                    RespostaComando = ex.Message;
+                    Funcoes.GravarLog(ex);
+                }
+                finally
+                {
+                    IsBusy = false;
+                    CanExecuteAllCommands();
+                    DepoisExecutarComandoRaise(this, new EventArgs());
+                }
             });
         }
 
@@ -237,7 +264,7 @@ namespace Lorlaren.UI.ViewModel
                     EstoqueTransferencia transferenciaOld = null;
                     if (TransferenciaSelecionada.Id > 0)
                         using (var cnx = new Conexao())
-                            transferenciaOld = new EstoqueTransferenciaDal(cnx).Carregar(TransferenciaSelecionada.Id, CargaBusca.SomenteEntidades);
+                            transferenciaOld = new EstoqueTransferenciaDal(cnx).Carregar(TransferenciaSelecionada.Id, CargaBusca.Simples);
 
                     // Insert versus update is decided by whether the stored record loads, not by
                     // Id alone. An Id above zero with no stored record is treated as new, so it
@@ -301,7 +328,7 @@ namespace Lorlaren.UI.ViewModel
                         // An existing transfer can only be edited while EmAberto, and then only
                         // with the change permission. A transfer with no Id needs the create
                         // permission instead.
-                        if (TransferenciaSelecionada.Status != TransferenciaStatus.EmAberto)
+                        if (TransferenciaSelecionada.Status != TransferenciaStatus.Pendente)
                             throw new ArgumentException($"Não é possível alterar um pedido com status \"{TransferenciaSelecionada.Status.GetEnumDescription()}\"");
                         else if (!this.NivelAlterar)
                             throw new Exception("Usuário sem permissão para excutar esta ação");
@@ -365,7 +392,7 @@ namespace Lorlaren.UI.ViewModel
 
                     EstoqueTransferencia transferencia;
                     using (var cnx = new Conexao())
-                        transferencia = new EstoqueTransferenciaDal(cnx).Carregar((long)id, CargaBusca.TudoMenosXml);
+                        transferencia = new EstoqueTransferenciaDal(cnx).Carregar((long)id, CargaBusca.Completa);
                     
                     // A missing record is reported as an error and leaves the current selection
                     // untouched.
@@ -714,7 +741,7 @@ namespace Lorlaren.UI.ViewModel
                         return;
                     // Only a cancelled transfer is refused here. Any other status, including one
                     // still open, may have a document issued.
-                    if (TransferenciaSelecionada.Status == TransferenciaStatus.Cancelada)
+                    if (TransferenciaSelecionada.Status == TransferenciaStatus.Cancelado)
                         throw new ArgumentException($"Não é possível emitir DFe de uma transferência com status \"{TransferenciaSelecionada.Status.GetEnumDescription()}\"");
 
 

@@ -36,8 +36,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __NivelSalvar = value;
-                OnPropertyChanged(nameof(PermiteSalvar));
-                OnPropertyChanged(nameof(NivelSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelSalvar));
             }
         }
         private Boolean NivelExcluir
@@ -48,8 +48,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __NivelExcluir = value;
-                OnPropertyChanged(nameof(PermiteExcluir));
-                OnPropertyChanged(nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         #endregion
@@ -69,8 +69,8 @@ namespace Lorlaren.UI.ViewModel
         public FaturaBaixa_ViewModel(FaturaTipo tipo)
         {
             FaturaTipo = tipo;
-            NivelSalvar = Sessao.Current.PermiteAcesso(IsContasReceber ? (Int32)NivelAcesso.Contas_a_Receber_CRUD : (Int32)NivelAcesso.Contas_a_Pagar_CRUD);
-            NivelExcluir = Sessao.Current.PermiteAcesso(IsContasReceber ? (Int32)NivelAcesso.Contas_a_Receber_Excluir : (Int32)NivelAcesso.Contas_a_Pagar_Excluir);
+            NivelSalvar = Sessao.Current.PermiteAcesso(IsContasReceber ? 61900 : 61902);
+            NivelExcluir = Sessao.Current.PermiteAcesso(IsContasReceber ? 61901 : 61903);
             Faturas = new List<Fatura>();
             Baixas = new List<FaturaBaixa>();
             CentrosCusto = new List<ContaMovimentacaoCentroCusto>();
@@ -94,9 +94,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __FaturaTipo = value;
-                OnPropertyChanged(nameof(IsContasReceber));
-                OnPropertyChanged(nameof(IsContasPagar));
-                OnPropertyChanged(nameof(FaturaTipo));
+                Lorlaren_NotifyPropertyChanged(nameof(IsContasReceber));
+                Lorlaren_NotifyPropertyChanged(nameof(IsContasPagar));
+                Lorlaren_NotifyPropertyChanged(nameof(FaturaTipo));
             }
         }
         public List<FaturaBaixa> Baixas
@@ -108,7 +108,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __Baixas = value;
-                OnPropertyChanged(nameof(Baixas));
+                Lorlaren_NotifyPropertyChanged(nameof(Baixas));
             }
         }
         public FaturaBaixa BaixaSelecionada
@@ -120,7 +120,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __BaixaSelecionada = value;
-                OnPropertyChanged(nameof(BaixaSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(BaixaSelecionada));
             }
         }
 
@@ -136,11 +136,11 @@ namespace Lorlaren.UI.ViewModel
 
                 // The totals are computed from the list. Changing the list in place raises none of
                 // these, so only replacing it refreshes them.
-                OnPropertyChanged(nameof(TotalPuro));
-                OnPropertyChanged(nameof(TotalJuros));
-                OnPropertyChanged(nameof(TotalDesconto));
-                OnPropertyChanged(nameof(TotalSaldo));
-                OnPropertyChanged(nameof(Faturas));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalJuros));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalDesconto));
+                Lorlaren_NotifyPropertyChanged(nameof(TotalSaldo));
+                Lorlaren_NotifyPropertyChanged(nameof(Faturas));
             }
         }
         public Fatura FaturaSelecionada
@@ -152,7 +152,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __FaturaSelecionada = value;
-                OnPropertyChanged(nameof(FaturaSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(FaturaSelecionada));
             }
         }
 
@@ -165,7 +165,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __IdTransacao = value;
-                OnPropertyChanged(nameof(IdTransacao));
+                Lorlaren_NotifyPropertyChanged(nameof(IdTransacao));
             }
         }
 
@@ -178,7 +178,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __CentrosCusto = value;
-                OnPropertyChanged(nameof(CentrosCusto));
+                Lorlaren_NotifyPropertyChanged(nameof(CentrosCusto));
             }
         }
         public ContaMovimentacaoCentroCusto CentroCustoSelecionado
@@ -190,7 +190,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __CentroCustoSelecionado = value;
-                OnPropertyChanged(nameof(CentroCustoSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(CentroCustoSelecionado));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 __CreditoDisponivel = value;
-                OnPropertyChanged(nameof(CreditoDisponivel));
+                Lorlaren_NotifyPropertyChanged(nameof(CreditoDisponivel));
             }
         }
         #endregion
@@ -223,17 +223,17 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public void CanExecuteAllCommands()
         {
-            OnPropertyChanged(nameof(PermiteSalvar));
-            OnPropertyChanged(nameof(PermiteExcluir));
-            OnPropertyChanged(nameof(TotalPuro));
-            OnPropertyChanged(nameof(TotalJuros));
-            OnPropertyChanged(nameof(TotalDesconto));
-            OnPropertyChanged(nameof(TotalSaldo));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+            Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+            Lorlaren_NotifyPropertyChanged(nameof(TotalJuros));
+            Lorlaren_NotifyPropertyChanged(nameof(TotalDesconto));
+            Lorlaren_NotifyPropertyChanged(nameof(TotalSaldo));
         }
 
         #region Inicializar
         private ICommand _InicializarCommand;
-        public ICommand InicializarCommand => _InicializarCommand ?? (_InicializarCommand = new CommandHandler((_faturas, _baixa) => InicializarCommandExecute(_faturas, _baixa)));
+        public ICommand InicializarCommand => _InicializarCommand ?? (_InicializarCommand = new CommandHandler(_faturas => InicializarCommandExecute(_faturas, null)));
         private async void InicializarCommandExecute(Object _faturas, Object _baixa)
         {
             // Returns at once while another command of this screen is running.
@@ -294,7 +294,7 @@ namespace Lorlaren.UI.ViewModel
                     // A settlement must carry a movement type before it is saved, so a missing one
                     // defaults to no movement.
                     if (!BaixaSelecionada.TipoMovimentacaoProxy.HasValue)
-                        BaixaSelecionada.TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.SemMovimentacao;
+                        BaixaSelecionada.TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.ContaMovimentacao;
                     #endregion
                     #region Carregar dados dos CCusto
                     CentrosCusto = new List<ContaMovimentacaoCentroCusto>();

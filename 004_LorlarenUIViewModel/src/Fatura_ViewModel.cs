@@ -448,19 +448,19 @@ namespace Lorlaren.UI.ViewModel
             // NÍVEIS DE ACESSOS DO USUÁRIO LOGADO //
 
             // CADASTRAR //
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.Receber ? 61000 : 61008);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61000 : 61008);
 
             //ALTERAR //
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.Receber ? 61001 : 61009);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61001 : 61009);
 
             // CANCELAR //
-            this.NivelCancelar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.Receber ? 61002 : 61010);
+            this.NivelCancelar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61002 : 61010);
 
             // RECEBER //
-            this.NivelReceber = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.Receber ? 61003 : 61011);
+            this.NivelReceber = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61003 : 61011);
 
             // NEGOCIAR //
-            this.NivelNegociar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.Receber ? 61004 : 61012);
+            this.NivelNegociar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61004 : 61012);
 
             this.NivelEmitirBoletoRemessa = (this.IsContasReceber && Sessao.Current.PermiteAcesso(61005));
 
@@ -473,10 +473,10 @@ namespace Lorlaren.UI.ViewModel
             this.NivelEstornarDescontar = this.IsContasReceber && Sessao.Current.PermiteAcesso(61007);
 
             // IMPRIMIR //
-            this.NivelImprimir = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.Receber ? 61013 : 61014);
+            this.NivelImprimir = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61013 : 61014);
 
             // OUTRAS EMPRESA //
-            this.NivelOutrasEmpresas = _faturaTipo == FaturaTipo.Receber ? Sessao.Current.PermiteAcesso(61015) : true;
+            this.NivelOutrasEmpresas = _faturaTipo == FaturaTipo.ContasReceber ? Sessao.Current.PermiteAcesso(61015) : true;
 
             // EXCLUIR BAIXA //
             this.NivelExcluirBaixa = Sessao.Current.PermiteAcesso(this.IsContasReceber ? 61901 : 61903);
@@ -576,9 +576,9 @@ namespace Lorlaren.UI.ViewModel
             }
         }
 
-        public bool IsContasReceber => this.TipoFatura == FaturaTipo.Receber;
+        public bool IsContasReceber => this.TipoFatura == FaturaTipo.ContasReceber;
 
-        public bool IsContasPagar => this.TipoFatura == FaturaTipo.Pagar;
+        public bool IsContasPagar => this.TipoFatura == FaturaTipo.ContasPagar;
 
         public bool Editando
         {
@@ -1201,7 +1201,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             using (Conexao cn = new Conexao())
                             {
-                                _objFatura = new FaturaDal(cn).Carregar(_objFatura.Id, CargaBusca.Formulario);
+                                _objFatura = new FaturaDal(cn).Carregar(_objFatura.Id, CargaBusca.Completa);
                             }
                         }
 
@@ -1258,47 +1258,21 @@ namespace Lorlaren.UI.ViewModel
                     this.CanExecuteAllCommands();
                     base.ComandoExecutado = _PesquisarCommand;
 
-                    FaturaPesquisa pesquisa = new FaturaPesquisa();
-                    pesquisa.Status = this.FiltroFaturaStatus;
-                    pesquisa.Documento = this.FiltroDocumento;
                     // With no start date the range begins at DateTime's default value (MinValue).
                     // With no end date it runs to the last day DateTime can hold, so an empty date
-                    // filter matches every date.
-                    pesquisa.DataI = this.FiltroDataI ?? new DateTime();
-                    pesquisa.DataF = this.FiltroDataF ?? new DateTime(9999, 12, 31);
-                    // Filters left empty are sent as Id 0, or as a new empty Conta or
-                    // FormaCobranca, never as null.
-                    pesquisa.Vendedor = this.FiltroVendedor?.Id ?? 0;
-                    pesquisa.IdPessoa = this.FiltroPessoa?.Id ?? 0;
-                    pesquisa.BoletoEmitido = this.FiltroBoletoEmitido;
-                    pesquisa.FiltroContaBoleto = this.FiltroContaBoleto ?? new Conta();
-                    pesquisa.FormaDeCobranca = this.FiltroFormaCobranca ?? new FormaCobranca();
-                    pesquisa.Baixado = this.FiltroBaixado;
-                    pesquisa.PlanoConta = this.FiltroPlanoContas?.Id ?? 0;
-                    pesquisa.Venda = this.FiltroVenda?.Id ?? 0;
-                    pesquisa.Envolvido = this.FiltroGrupoPessoa;
-                    pesquisa.TipoDocumento = this.FiltroFaturaData;
-                    pesquisa.TipoFatura = this.TipoFatura;
-                    // A null FiltroEmpresa is sent as IdFilial 0. It is only null when the user
-                    // has NivelOutrasEmpresas.
-                    pesquisa.IdFilial = this.FiltroEmpresa ?? 0;
-                    pesquisa.IsFiscal = this.FiltroIsFiscal;
-                    pesquisa.IsDescontado = this.FiltroIsDescontado;
-                    pesquisa.IsRetirada = false;
-                    pesquisa.SomenteClientesParceiros = this.FiltroSomenteParceiros;
-                    pesquisa.Protestado = this.FiltroProtestados;
-                    pesquisa.Dfe = this.FiltroDfe;
-                    pesquisa.Conhecimento = this.FiltroConhecimento;
-                    pesquisa.IsBoletoApi = null;
-
+                    // filter matches every date. Filters left empty are not applied. A null
+                    // FiltroEmpresa is only possible when the user has NivelOutrasEmpresas.
                     // Assigns a new list every time, so the Faturas setter always raises its
                     // change notification.
-                    this.Faturas = new FaturaDal().Listar(pesquisa, busca: new Core.Model.LoteBll.Peca() { Baixas = true });
-
-                    // Raises the dialog event when the search finds no invoice. Sucesso is still
-                    // set to true below.
-                    if (!this.Faturas.Found())
-                        this.ShowPesquisaFaturaDialog(new EventArgs());
+                    using (var conexao = new Conexao())
+                        this.Faturas = new FaturaDal(conexao).Listar(this.TipoFatura, this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value },
+                            this.FiltroFaturaStatus, this.FiltroBaixado, this.FiltroFaturaData, this.FiltroDataI ?? new DateTime(), this.FiltroDataF ?? new DateTime(9999, 12, 31),
+                            this.FiltroPessoa?.Id > 0 ? this.FiltroPessoa : null, this.FiltroGrupoPessoa?.Id > 0 ? this.FiltroGrupoPessoa : null,
+                            this.FiltroFormaCobranca?.Id > 0 ? this.FiltroFormaCobranca : null, Funcoes.IsNull(this.FiltroDocumento) ? null : this.FiltroDocumento,
+                            this.FiltroPlanoContas?.Id > 0 ? this.FiltroPlanoContas : null, this.FiltroBoletoEmitido, this.FiltroIsFiscal, this.FiltroIsDescontado,
+                            this.FiltroVenda?.Id > 0 ? this.FiltroVenda : null, this.FiltroDfe?.Id > 0 ? this.FiltroDfe : null, this.FiltroConhecimento?.Id > 0 ? this.FiltroConhecimento : null,
+                            this.FiltroVendedor?.Id > 0 ? this.FiltroVendedor : null, this.FiltroSomenteParceiros, this.FiltroProtestados,
+                            this.FiltroContaBoleto?.Id > 0 ? this.FiltroContaBoleto : null);
 
                     base.Sucesso = true;
                 }
@@ -1698,7 +1672,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (Conexao conexao = new Conexao())
                         {
-                            this.FaturaSelecionada = new FaturaDal(conexao).Carregar(this.FaturaSelecionada.Id, CargaBusca.Formulario);
+                            this.FaturaSelecionada = new FaturaDal(conexao).Carregar(this.FaturaSelecionada.Id, CargaBusca.Completa);
                         }
                     }
                     else
@@ -1707,7 +1681,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             using (Conexao conexao = new Conexao())
                             {
-                                this.FaturaSelecionada = new FaturaDal(conexao).Carregar(this.FaturaSelecionada.Id, CargaBusca.Formulario);
+                                this.FaturaSelecionada = new FaturaDal(conexao).Carregar(this.FaturaSelecionada.Id, CargaBusca.Completa);
                             }
                         }
                     }
@@ -1895,7 +1869,7 @@ namespace Lorlaren.UI.ViewModel
                     // reflects the reversal. An exception in Estornar skips both the Commit and
                     // this reload.
                     using (Conexao cn = new Conexao()) {
-                        this.FaturaSelecionada.Baixas = new FaturaBaixaDal(cn).Listar(this.FaturaSelecionada, null, null, null, null, null, null, null, CargaBusca.Listagem);
+                        this.FaturaSelecionada.Baixas = new FaturaBaixaDal(cn).Listar(this.FaturaSelecionada, null, null, null, null, null, null, null, CargaBusca.Grade);
                     }
 
                     base.Sucesso = true;
@@ -2062,14 +2036,14 @@ namespace Lorlaren.UI.ViewModel
 
                                 // A boleto that has a ContaApi is left alone and listed in the
                                 // warning. Only remessa boletos go back to not emitted and
-                                // BoletoStatus.Imprimir, and their stored Arquivo is cleared.
+                                // BoletoStatus.Emitido, and their stored Arquivo is cleared.
                                 if (_fatura.Boleto.ContaApi != null)
                                     _sb.AppendLine($"Fatura #{_fatura.Id} - O boleto não foi gerado via remessa.");
                                 else
                                 {
                                     new FaturaDal(cn).EmitirBoleto(_fatura.Id, false);
 
-                                    new FaturaDal(cn).AlterarStatusBoleto(_fatura.Id, BoletoStatus.Imprimir);
+                                    new FaturaDal(cn).AlterarStatusBoleto(_fatura.Id, BoletoStatus.Emitido);
 
                                     _fatura.Boleto.Arquivo = null;
                                     new FaturaBoletoDal(cn).Salvar(_fatura.Boleto);
@@ -2264,7 +2238,7 @@ namespace Lorlaren.UI.ViewModel
 
                     // Besides the permission check below, the account must emit by API and belong
                     // to bank number 756.
-                    if (this.FiltroContaBoleto.FormaEmissaoBoleto != FormaEmissaoBoleto.ViaApi)
+                    if (this.FiltroContaBoleto.FormaEmissaoBoleto != FormaEmissaoBoleto.Api)
                         throw new ArgumentException("Alteração de boleto disponível apenas para emissão via API");
 
                     if (this.FiltroContaBoleto.BancoNumero != 756)
@@ -2290,7 +2264,7 @@ namespace Lorlaren.UI.ViewModel
                         // The account is loaded fully (Formulario) because the bank call needs
                         // more than the filter object holds. A null result is reported below
                         // instead of failing later inside the loop.
-                        contaapi = new ContaDal(cn).Carregar(this.FiltroContaBoleto.Id, CargaBusca.Formulario);
+                        contaapi = new ContaDal(cn).Carregar(this.FiltroContaBoleto.Id, CargaBusca.Completa);
                     }
 
                     if (contaapi == null)

@@ -50,9 +50,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_nivelCadastrar == value) return;
                 _nivelCadastrar = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteCadastrar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteSalvar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelCadastrar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
         /// <summary>
@@ -66,9 +66,9 @@ namespace Lorlaren.UI.ViewModel
                 if (_nivelAlterar == value) return;
                 _nivelAlterar = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteAlterarOuVisualizar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteSalvar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelAlterar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
         /// <summary>
@@ -83,8 +83,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_nivelVisualizar == value) return;
                 _nivelVisualizar = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteAlterarOuVisualizar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelVisualizar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
         private bool NivelExcluir
@@ -95,8 +95,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_nivelExcluir == value) return;
                 _nivelExcluir = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteExcluir);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelExcluir);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
         /// <summary>
@@ -111,8 +111,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_editando == value) return;
                 _editando = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteSalvar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.Editando);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -159,10 +159,10 @@ namespace Lorlaren.UI.ViewModel
             // is passed on to the search unchanged.
             this.StatusFiltro = AtivoInativo.Ativo;
 
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso((int)CodigoRecurso.FormaCobranca_Cadastrar);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso((int)CodigoRecurso.FormaCobranca_Navegar);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso((int)CodigoRecurso.FormaCobranca_Editar);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso((int)CodigoRecurso.FormaCobranca_Excluir);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(60001);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(60003);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(60002);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(60004);
 
             // Both start non-null, so bindings always have an object to read.
             this.FormaCobrancaSelecionada = new FormaCobranca();
@@ -183,7 +183,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(this._nomeFiltro, value, StringComparison.Ordinal)) return;
                 this._nomeFiltro = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NomeFiltro);
+                this.Lorlaren_NotifyPropertyChanged(nameof(NomeFiltro));
             }
         }
         public AtivoInativo? StatusFiltro
@@ -195,7 +195,7 @@ namespace Lorlaren.UI.ViewModel
                 if (this._statusFiltro.Equals(value)) return;
                 this._statusFiltro = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.StatusFiltro);
+                this.Lorlaren_NotifyPropertyChanged(nameof(StatusFiltro));
             }
         }
         
@@ -207,7 +207,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(this._formaCobrancaSelecionada, value)) return;
                 this._formaCobrancaSelecionada = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.FormaCobrancaSelecionada);
+                this.Lorlaren_NotifyPropertyChanged(nameof(FormaCobrancaSelecionada));
                 
             }
         }
@@ -219,7 +219,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(this._formasCobranca, value)) return;
                 this._formasCobranca = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.FormasCobranca);
+                this.Lorlaren_NotifyPropertyChanged(nameof(FormasCobranca));
             }
         }
 
@@ -272,7 +272,7 @@ namespace Lorlaren.UI.ViewModel
                         // The name filter is a prefix match, so "Bol" becomes "Bol%". When
                         // Funcoes.IsNull reports the name, an empty string is passed instead of a
                         // pattern.
-                        this.FormasCobranca = new FormaCobrancaDal(conexao).Listar(nomeFiltro: Funcoes.IsNull(this.NomeFiltro) ? String.Empty : this.NomeFiltro + "%", status: this.StatusFiltro);
+                        this.FormasCobranca = new FormaCobrancaDal(conexao).Listar(nome: Funcoes.IsNull(this.NomeFiltro) ? String.Empty : this.NomeFiltro + "%", status: this.StatusFiltro);
                     }
 
                     this.Sucesso = true;

@@ -48,9 +48,9 @@ namespace Lorlaren.UI.ViewModel
                 if (this._nivelCadastrar == value) return;
                 this._nivelCadastrar = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteCadastrar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteSalvar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelCadastrar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -64,9 +64,9 @@ namespace Lorlaren.UI.ViewModel
                 this._nivelAlterar = value;
 
                 // In this class the editing level feeds PermiteAlterar and PermiteSalvar.
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteAlterar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteSalvar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelAlterar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -79,8 +79,8 @@ namespace Lorlaren.UI.ViewModel
                 if (this._nivelExcluir == value) return;
                 this._nivelExcluir = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteExcluir);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.NivelExcluir);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -93,8 +93,8 @@ namespace Lorlaren.UI.ViewModel
                 if (this._editando == value) return;
                 this._editando = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteSalvar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.Editando);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
         #endregion
@@ -128,7 +128,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(this._filtroTipo, value)) return;
                 this._filtroTipo = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.FiltroTipo);
+                this.Lorlaren_NotifyPropertyChanged(nameof(FiltroTipo));
             }
         }
 
@@ -142,7 +142,7 @@ namespace Lorlaren.UI.ViewModel
                 if (String.Equals(this._filtroNome, value, StringComparison.Ordinal)) return;
                 this._filtroNome = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.FiltroNome);
+                this.Lorlaren_NotifyPropertyChanged(nameof(FiltroNome));
             }
         }
 
@@ -162,9 +162,9 @@ namespace Lorlaren.UI.ViewModel
                 // PermiteAlterar and PermiteExcluir require a selection with an Id above zero.
                 // They are re-announced on every selection change, and a new unsaved group with Id
                 // zero enables neither.
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteAlterar);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.PermiteExcluir);
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.GrupoSelecionado);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                this.Lorlaren_NotifyPropertyChanged(nameof(GrupoSelecionado));
             }
         }
 
@@ -177,7 +177,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(this._grupos, value)) return;
                 this._grupos = value;
 
-                this.ComandoChangePropertyEvent(ComandosNotifyPropertyChanged.Grupos);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Grupos));
             }
         }
         #endregion
@@ -188,9 +188,9 @@ namespace Lorlaren.UI.ViewModel
         public GrupoDespesa_ViewModel()
         {
             //Carrega os níveis de acordo com a permissão do usuário
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso((int)CodigoRecurso.GrupoDespesa_Cadastrar);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso((int)CodigoRecurso.GrupoDespesa_Editar);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso((int)CodigoRecurso.GrupoDespesa_Excluir);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(63003);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(63004);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(63005);
 
             //Inicializa os objetos
             this.GrupoSelecionado = new GrupoDespesa();

@@ -27,9 +27,9 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelCadastrar == value) return;
                 _NivelCadastrar = value;
-                NotifyPropertyChanged(nameof(PermiteCadastrar));
-                NotifyPropertyChanged(nameof(PermiteSalvar));
-                NotifyPropertyChanged(nameof(NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -40,9 +40,9 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelAlterar == value) return;
                 _NivelAlterar = value;
-                NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                NotifyPropertyChanged(nameof(PermiteSalvar));
-                NotifyPropertyChanged(nameof(NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -53,8 +53,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelVisualizar == value) return;
                 _NivelVisualizar = value;
-                NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                NotifyPropertyChanged(nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelExcluir == value) return;
                 _NivelExcluir = value;
-                NotifyPropertyChanged(nameof(PermiteExcluir));
-                NotifyPropertyChanged(nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -81,8 +81,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_Editando == value) return;
                 _Editando = value;
-                NotifyPropertyChanged(nameof(PermiteSalvar));
-                NotifyPropertyChanged(nameof(Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -133,7 +133,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (String.Equals(_ParametroBusca, value, StringComparison.Ordinal)) return;
                 _ParametroBusca = value;
-                NotifyPropertyChanged(nameof(ParametroBusca));
+                Lorlaren_NotifyPropertyChanged(nameof(ParametroBusca));
             }
         }
 
@@ -144,7 +144,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_IndicacaoSelecionada, value)) return;
                 _IndicacaoSelecionada = value;
-                NotifyPropertyChanged(nameof(IndicacaoSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(IndicacaoSelecionada));
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Indicacoes, value)) return;
                 _Indicacoes = value;
-                NotifyPropertyChanged(nameof(Indicacoes));
+                Lorlaren_NotifyPropertyChanged(nameof(Indicacoes));
             }
         }
 

@@ -38,8 +38,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(_NivelImprimir == value) return;
                 _NivelImprimir = value;
-                NotifyPropertyChanged(nameof(PermiteImprimir));
-                NotifyPropertyChanged(nameof(NivelImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
 
@@ -50,8 +50,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelExportarExcel == value) return;
                 _NivelExportarExcel = value;
-                NotifyPropertyChanged(nameof(PermiteExportarExcel));
-                NotifyPropertyChanged(nameof(NivelExportarExcel));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExportarExcel));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExportarExcel));
             }
         }
 
@@ -62,8 +62,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelExportarSped == value) return;
                 _NivelExportarSped = value;
-                NotifyPropertyChanged(nameof(PermiteExportarSped));
-                NotifyPropertyChanged(nameof(NivelExportarSped));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExportarSped));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExportarSped));
             }
         }
 
@@ -85,7 +85,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(Equals(_FiltroEmpresa, value)) return;
                 _FiltroEmpresa = value;
-                NotifyPropertyChanged(nameof(FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -96,7 +96,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(Equals(_FiltroData, value)) return;
                 _FiltroData = value;
-                NotifyPropertyChanged(nameof(FiltroData));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroData));
             }
         }
 
@@ -107,7 +107,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroDeposito, value)) return;
                 _FiltroDeposito = value;
-                NotifyPropertyChanged(nameof(FiltroDeposito));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDeposito));
             }
         }
 
@@ -118,7 +118,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroTipoValor == value) return;
                 _FiltroTipoValor = value;
-                NotifyPropertyChanged(nameof(FiltroTipoValor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTipoValor));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(_FiltroSomenteComSaldo == value) return;
                 _FiltroSomenteComSaldo = value;
-                NotifyPropertyChanged(nameof(FiltroSomenteComSaldo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteComSaldo));
             }
         }
 
@@ -140,7 +140,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroIgnorarReserva == value) return;
                 _FiltroIgnorarReserva = value;
-                NotifyPropertyChanged(nameof(FiltroIgnorarReserva));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIgnorarReserva));
             }
         }
 
@@ -151,7 +151,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroSepararDeposito == value) return;
                 _FiltroSepararDeposito = value;
-                NotifyPropertyChanged(nameof(FiltroSepararDeposito));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSepararDeposito));
             }
         }
 
@@ -162,7 +162,7 @@ namespace Lorlaren.UI.ViewModel
             { 
                 if (_FiltroSepararLote == value) return;
                 _FiltroSepararLote = value;
-                NotifyPropertyChanged(nameof(FiltroSepararLote));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSepararLote));
             }
         }
 
@@ -177,7 +177,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroStatus, value)) return;
                 _FiltroStatus = value;
-                NotifyPropertyChanged(nameof(FiltroStatus));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -188,7 +188,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(Equals(_FiltroProduto,value)) return;
                 _FiltroProduto = value;
-                NotifyPropertyChanged(nameof(FiltroProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -200,7 +200,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroGrupo, value)) return;
                 _FiltroGrupo = value;
-                NotifyPropertyChanged(nameof(FiltroGrupo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupo));
             }
         }
 
@@ -211,7 +211,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroMarca, value)) return;
                 _FiltroMarca = value;
-                NotifyPropertyChanged(nameof(FiltroMarca));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroMarca));
             }
         }
 
@@ -222,7 +222,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroDepartamento, value)) return;
                 _FiltroDepartamento = value;
-                NotifyPropertyChanged(nameof(FiltroDepartamento));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDepartamento));
             }
         }
 
@@ -233,7 +233,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroFornecedor, value)) return;
                 _FiltroFornecedor = value;
-                NotifyPropertyChanged(nameof(FiltroFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -244,7 +244,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Inventarios,value)) return;
                 _Inventarios = value;
-                NotifyPropertyChanged(nameof(Inventarios));
+                Lorlaren_NotifyPropertyChanged(nameof(Inventarios));
             }
         }
 
@@ -259,7 +259,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(Equals(_ValorInventarios,value)) return;
                 _ValorInventarios = value;
-                NotifyPropertyChanged(nameof(ValorInventarios));
+                Lorlaren_NotifyPropertyChanged(nameof(ValorInventarios));
             }
         }
 
@@ -270,7 +270,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if(Equals(_Unidades,value)) return;
                 _Unidades = value;
-                NotifyPropertyChanged(nameof(Unidades));
+                Lorlaren_NotifyPropertyChanged(nameof(Unidades));
             }
         }
 

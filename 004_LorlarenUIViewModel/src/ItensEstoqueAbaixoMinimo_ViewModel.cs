@@ -383,6 +383,30 @@ namespace Lorlaren.UI.ViewModel
         /// PermiteVisualizar and PermiteGerarPedidoCompra are computed from IsBusy. They have to be
         /// re-announced around every IsBusy change so that bound controls enable and disable.
         /// </summary>
+        /// <summary>
+        /// Products of the screen filters with the given status (null for all). Tint groups, when
+        /// given, are left out, and only the given product types are kept.
+        /// </summary>
+        private List<CoreModel.Produto> BuscarProdutos(CoreModel.StatusProduto[] status, string nome, List<int> gruposTintas, CoreModel.Departamento departamento, CoreModel.Empresa empresa,
+            CoreModel.TipoProduto? tipo, bool? isPromocao, CoreModel.Marca marca, CoreModel.GrupoProduto grupo, bool? isEstoque, CoreModel.TipoProduto[] tipos)
+        {
+            using (var conexao = new CoreDal.Conexao())
+                return new CoreDal.ProdutoDal(conexao).Listar(empresa, tipo, status, Funcoes.IsNull(nome) ? null : nome, departamento, grupo, marca, FornecedorSelecionado,
+                        ocultartintas: gruposTintas != null, isEstoque: isEstoque)
+                    .FindAll(p => tipos.Contains(p.TipoProduto) && (isPromocao == null || p.IsPromocaoProxy == isPromocao)
+                        && (gruposTintas == null || !gruposTintas.Contains(p.GrupoProduto?.Id ?? 0)));
+        }
+
+        /// <summary>
+        /// Active sale items of the last QuantidadeMeses months for the given products.
+        /// </summary>
+        private List<CoreModel.VendaItem> BuscarEstatisticaProdutoVendas(List<long> produtos)
+        {
+            using (var conexao = new CoreDal.Conexao())
+                return new CoreDal.VendaItemDal(conexao).Listar(datai: DateTime.Today.AddMonths(-QuantidadeMeses), ativo: true)
+                    .FindAll(x => produtos.Contains(x.Produto.Id));
+        }
+
         private void CanExecuteAllCommands()
         {
             Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizar));
@@ -431,10 +455,9 @@ namespace Lorlaren.UI.ViewModel
                     #region Codigo                       
 
                     List<CoreModel.Produto> produtos;
-                    using (var daGen = new CoreDal.DFGen_DAL())
                     {
                         // Filtros
-                        var tiposProduto = new[] { CoreModel.TipoProduto.Produto, CoreModel.TipoProduto.Servico, CoreModel.TipoProduto.ProdutoKit };
+                        var tiposProduto = new[] { CoreModel.TipoProduto.Produto, CoreModel.TipoProduto.Servico, CoreModel.TipoProduto.Intermediario };
 
                         // When tints are hidden, the group list from SelectTintaId goes in the
                         // third argument, and otherwise that argument is null. An empty list stops
@@ -455,16 +478,16 @@ namespace Lorlaren.UI.ViewModel
                             // status boxes is ticked. With none ticked, or with two or more, it
                             // falls back to BuscarTodos.
                             if (IsAtivoFiltro && !IsInativoFiltro && !IsSuspensoFiltro)
-                                produtos = daGen.Produtos.BuscarAtivo(NomeFiltro, true, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(new[] { CoreModel.StatusProduto.Ativo }, NomeFiltro, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             else if (!IsAtivoFiltro && IsInativoFiltro && !IsSuspensoFiltro)
-                                produtos = daGen.Produtos.BuscarInativo(NomeFiltro, true, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(new[] { CoreModel.StatusProduto.Inativo }, NomeFiltro, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             else if (!IsAtivoFiltro && !IsInativoFiltro && IsSuspensoFiltro)
-                                produtos = daGen.Produtos.BuscarSuspenso(NomeFiltro, true, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(new[] { CoreModel.StatusProduto.Suspenso }, NomeFiltro, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             else
-                                produtos = daGen.Produtos.BuscarTodos(NomeFiltro, true, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(null, NomeFiltro, gruposTintas, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             #endregion
                         }
@@ -473,16 +496,16 @@ namespace Lorlaren.UI.ViewModel
                             #region Filtros de Exibição
 
                             if (IsAtivoFiltro && !IsInativoFiltro && !IsSuspensoFiltro)
-                                produtos = daGen.Produtos.BuscarAtivo(NomeFiltro, true, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(new[] { CoreModel.StatusProduto.Ativo }, NomeFiltro, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             else if (!IsAtivoFiltro && IsInativoFiltro && !IsSuspensoFiltro)
-                                produtos = daGen.Produtos.BuscarInativo(NomeFiltro, true, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(new[] { CoreModel.StatusProduto.Inativo }, NomeFiltro, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             else if (!IsAtivoFiltro && !IsInativoFiltro && IsSuspensoFiltro)
-                                produtos = daGen.Produtos.BuscarSuspenso(NomeFiltro, true, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(new[] { CoreModel.StatusProduto.Suspenso }, NomeFiltro, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             else
-                                produtos = daGen.Produtos.BuscarTodos(NomeFiltro, true, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
+                                produtos = BuscarProdutos(null, NomeFiltro, null, DepartamentoSelecionado, EmpresaSelecionada, TipoProdutoSelecionado, FiltroIsPromocao, MarcaSelecionada, GrupoSelecionado, FiltroIsEstoque, tiposProduto);
 
                             #endregion
                         }
@@ -503,22 +526,20 @@ namespace Lorlaren.UI.ViewModel
                         ListaItens = new List<CoreModel.ItemEstoqueAbaixoMinimo>();
 
                         // Carrega as vendas conforme filtro de quantidade de meses
-                        var produtoVendas = daGen.Vendas_Itens.BuscarEstatisticaProdutoVendas(produtos.Select(x => x.Id).ToList(), QuantidadeMeses);
+                        var produtoVendas = BuscarEstatisticaProdutoVendas(produtos.Select(x => x.Id).ToList());
 
                         foreach (var produtoAux in produtos)
                         {
                             // Sales for this product are filtered out of the batch loaded above.
                             var vIVendas = produtoVendas
                                 .Where(x => x.Produto.Id == produtoAux.Id).Cast<CoreModel.VendaItem>().ToList()
-                                .Distinct(new Comparers.ItensComparer_Sem_IdProduto<CoreModel.VendaItem>(a => a.Venda.Id)).ToList();
+                                .GroupBy(a => a.Venda.Id).Select(g => g.First()).ToList();
 
                             // Estatistica
 
                             var itemEstoqueAbaixoMinimo = new CoreModel.ItemEstoqueAbaixoMinimo();
                             itemEstoqueAbaixoMinimo.Produto = produtoAux;
 
-                            itemEstoqueAbaixoMinimo.EstoqueSaldo = produtoAux.EstoqueSaldo;
-                            itemEstoqueAbaixoMinimo.EstoqueMinimo = produtoAux.EstoqueMinimo;
 
                             if (vIVendas.Count > 0)
                             {
@@ -527,24 +548,13 @@ namespace Lorlaren.UI.ViewModel
                                 // QuantidadeMeses. For example, sales of 4, 6 and 2 units over
                                 // QuantidadeMeses = 3 give 12 / 3 = 4 a month. A product with no
                                 // sales in the period gets 0.
-                                itemEstoqueAbaixoMinimo.MediaVendaMesProxy = vIVendas.Sum(x => x.Quantidade) / QuantidadeMeses;
+                                itemEstoqueAbaixoMinimo.QuantidadeVendida = vIVendas.Sum(x => x.Quantidade);
                             }
                             else
                             {
-                                itemEstoqueAbaixoMinimo.MediaVendaMesProxy = 0;
+                                itemEstoqueAbaixoMinimo.QuantidadeVendida = 0;
                             }
-
-                            itemEstoqueAbaixoMinimo.TempoMensal = null;
-
-                            // The suggestion is the shortfall to the minimum, floored at zero, and
-                            // it does not use the monthly average. For example, a minimum of 10
-                            // and a balance of 3 suggest 7. A balance of 12 gives -2, which
-                            // becomes 0.
-                            var qtdeSugestaoFornecedor = itemEstoqueAbaixoMinimo.EstoqueMinimo - itemEstoqueAbaixoMinimo.EstoqueSaldo;
-                            if (qtdeSugestaoFornecedor < 0)
-                                qtdeSugestaoFornecedor = 0;
-
-                            itemEstoqueAbaixoMinimo.SugestaoCompraProxy = qtdeSugestaoFornecedor;
+                            itemEstoqueAbaixoMinimo.Meses = QuantidadeMeses;
 
                             // Rows start unticked. Recalculation, order generation and printing
                             // act only on ticked rows.
@@ -720,15 +730,12 @@ namespace Lorlaren.UI.ViewModel
 
                     // Carrega as vendas conforme filtro de quantidade de meses
                     IEnumerable<CoreModel.VendaItem> produtoVendas;
-                    // The DAL is disposed right after the query, and the loop works on the
-                    // returned sequence.
-                    using (var daGen = new CoreDal.DFGen_DAL())
-                        produtoVendas = daGen.Vendas_Itens.BuscarEstatisticaProdutoVendas(checados.Select(x => x.Id).ToList(), QuantidadeMeses);
+                    produtoVendas = BuscarEstatisticaProdutoVendas(checados.Select(x => x.Id).ToList());
 
                     foreach (var produtoAux in checados)
                     {
                         var vIVendas = produtoVendas.Where(x => x.Produto.Id == produtoAux.Id).Cast<CoreModel.VendaItem>().ToList()
-                            .Distinct(new Comparers.ItensComparer_Sem_IdProduto<CoreModel.VendaItem>(a => a.Venda.Id))
+                            .GroupBy(a => a.Venda.Id).Select(g => g.First())
                             .ToList();
 
                         // checados was taken from ListaItens, so each product is looked up by the
@@ -738,19 +745,9 @@ namespace Lorlaren.UI.ViewModel
 
                         // Estatistica
                         if (vIVendas.Count > 0)
-                            itemEstoqueAbaixoMinimo.MediaVendaMesProxy = vIVendas.Sum(x => x.Quantidade) / QuantidadeMeses;
-                        else itemEstoqueAbaixoMinimo.MediaVendaMesProxy = 0;
-
-                        itemEstoqueAbaixoMinimo.TempoMensal = null;
-
-                        // The suggestion is rebuilt from the balance and minimum already stored on
-                        // the row at search time. Only the sales query runs again, so a new
-                        // QuantidadeMeses changes the average but not this value.
-                        var qtdeSugestaoFornecedor = itemEstoqueAbaixoMinimo.EstoqueMinimo - itemEstoqueAbaixoMinimo.EstoqueSaldo;
-                        if (qtdeSugestaoFornecedor < 0)
-                            qtdeSugestaoFornecedor = 0;
-
-                        itemEstoqueAbaixoMinimo.SugestaoCompraProxy = qtdeSugestaoFornecedor;
+                            itemEstoqueAbaixoMinimo.QuantidadeVendida = vIVendas.Sum(x => x.Quantidade);
+                        else itemEstoqueAbaixoMinimo.QuantidadeVendida = 0;
+                        itemEstoqueAbaixoMinimo.Meses = QuantidadeMeses;
                     }
 
                     Sucesso = true;

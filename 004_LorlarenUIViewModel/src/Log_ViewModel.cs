@@ -25,8 +25,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelImprimir = value;
-                OnPropertyChanged(nameof(PermiteImprimir));
-                OnPropertyChanged(nameof(NivelImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
         public bool PermiteImprimir
@@ -48,7 +48,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroEmpresa = value;
-                OnPropertyChanged(nameof(FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDataI = value;
-                OnPropertyChanged(nameof(FiltroDataI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDataF = value;
-                OnPropertyChanged(nameof(FiltroDataF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroUsuario = value;
-                OnPropertyChanged(nameof(FiltroUsuario));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroUsuario));
             }
         }
 
@@ -120,7 +120,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroTipoOperacao = value;
-                OnPropertyChanged(nameof(FiltroTipoOperacao));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTipoOperacao));
             }
         }
 
@@ -138,7 +138,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroOrigem = value;
-                OnPropertyChanged(nameof(FiltroOrigem));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroOrigem));
             }
         }
 
@@ -156,7 +156,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDescricao = value;
-                OnPropertyChanged(nameof(FiltroDescricao));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDescricao));
             }
         }
 
@@ -174,7 +174,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroCodigo1 = value;
-                OnPropertyChanged(nameof(FiltroCodigo1));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCodigo1));
             }
         }
 
@@ -192,7 +192,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroCodigo2 = value;
-                OnPropertyChanged(nameof(FiltroCodigo2));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCodigo2));
             }
         }
 
@@ -210,7 +210,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _LogSelecionado = value;
-                OnPropertyChanged(nameof(LogSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(LogSelecionado));
             }
         }
 
@@ -228,7 +228,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Logs = value;
-                OnPropertyChanged(nameof(Logs));
+                Lorlaren_NotifyPropertyChanged(nameof(Logs));
             }
         }
         #endregion
@@ -236,7 +236,7 @@ namespace Lorlaren.UI.ViewModel
         #region Construtor
         public Log_ViewModel(Log log = null)
         {
-            NivelImprimir = Sessao.Current.PermiteAcesso(Telas.RelatorioLog);
+            NivelImprimir = Sessao.Current.PermiteAcesso(20008);
 
             Logs = new List<Log>();
 

@@ -28,7 +28,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _EmpresaSelecionada = value;
-                OnPropertyChanged(nameof(EmpresaSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(EmpresaSelecionada));
             }
         }
 
@@ -45,7 +45,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _UsuarioSelecionado = value;
-                OnPropertyChanged(nameof(UsuarioSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(UsuarioSelecionado));
             }
         }
 
@@ -63,7 +63,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _SenhaInformada = value;
-                OnPropertyChanged(nameof(SenhaInformada));
+                Lorlaren_NotifyPropertyChanged(nameof(SenhaInformada));
             }
         }
         #endregion
@@ -125,7 +125,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (var conexao = new Conexao())
                         {
-                            usuario = new UsuarioDal(conexao).Carregar(UsuarioSelecionado.Nome, CargaBusca.ListarComplemento);
+                            usuario = new UsuarioDal(conexao).Carregar(UsuarioSelecionado.Nome, CargaBusca.Completa);
                         }
 
                         if (usuario == null)
@@ -169,7 +169,7 @@ namespace Lorlaren.UI.ViewModel
                     Log log = new Log()
                     {
                         Origem = "Acesso",
-                        Operacao = TipoOperacaoLog.Login,
+                        Operacao = TipoOperacaoLog.Inclusao,
                         Codigo = acesso.Id,
                         Descricao = "Fez login no sistema." + Environment.NewLine +
                             $"Id: {acesso.Id} Data e Hora: {acesso.DataHora:dd/MM/yyyy HH:mm:ss} " +

@@ -22,9 +22,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelCadastrar = value;
-                OnPropertyChanged(nameof(PermiteCadastrar));
-                OnPropertyChanged(nameof(PermiteSalvar));
-                OnPropertyChanged(nameof(NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -38,9 +38,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelAlterar = value;
-                OnPropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                OnPropertyChanged(nameof(PermiteSalvar));
-                OnPropertyChanged(nameof(NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -54,8 +54,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelVisualizar = value;
-                OnPropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                OnPropertyChanged(nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -69,8 +69,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelExcluir = value;
-                OnPropertyChanged(nameof(PermiteExcluir));
-                OnPropertyChanged(nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -84,8 +84,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Editando = value;
-                OnPropertyChanged(nameof(PermiteSalvar));
-                OnPropertyChanged(nameof(Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -135,7 +135,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _ParametroBusca = value;
-                OnPropertyChanged(nameof(ParametroBusca));
+                Lorlaren_NotifyPropertyChanged(nameof(ParametroBusca));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _MarcaSelecionada = value;
-                OnPropertyChanged(nameof(MarcaSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(MarcaSelecionada));
             }
         }
 
@@ -171,7 +171,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Marcas = value;
-                OnPropertyChanged(nameof(Marcas));
+                Lorlaren_NotifyPropertyChanged(nameof(Marcas));
             }
         }
         #endregion
@@ -179,10 +179,10 @@ namespace Lorlaren.UI.ViewModel
         #region Construtor
         public Marca_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(Telas.CadastroMarca);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(Telas.ModuloMarca);
-            NivelAlterar = Sessao.Current.PermiteAcesso(Telas.AlterarMarca);
-            NivelExcluir = Sessao.Current.PermiteAcesso(Telas.ExcluirMarca);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(13);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(15);
+            NivelAlterar = Sessao.Current.PermiteAcesso(14);
+            NivelExcluir = Sessao.Current.PermiteAcesso(16);
 
             ParametroBusca = string.Empty;
             MarcaSelecionada = new Marca();

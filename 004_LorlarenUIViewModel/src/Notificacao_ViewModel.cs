@@ -18,7 +18,7 @@ namespace Lorlaren.UI.ViewModel
         /// Kept private. The UI binds to PermiteImprimir, so the setter raises both names.
         /// </summary>
         private bool _nivelImprimir;
-        private bool NivelImprimir { get => _nivelImprimir; set { if (_nivelImprimir == value) return; _nivelImprimir = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.PermiteImprimir); this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.NivelImprimir); } }
+        private bool NivelImprimir { get => _nivelImprimir; set { if (_nivelImprimir == value) return; _nivelImprimir = value; this.Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); this.Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir)); } }
         /// <summary>
         /// Printing needs the permission and an idle screen. Anything that flips IsBusy must also
         /// raise this name, which CanExecuteAllCommands does.
@@ -30,53 +30,53 @@ namespace Lorlaren.UI.ViewModel
         /// The equality guard skips the change notification when the same instance is assigned
         /// again. The setters below follow the same pattern.
         /// </summary>
-        public Notificacao NotificacaoSelecionada { get => this._notificacaoSelecionada; set { if (Object.Equals(this._notificacaoSelecionada, value)) return; this._notificacaoSelecionada = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.NotificacaoSelecionada); } }
+        public Notificacao NotificacaoSelecionada { get => this._notificacaoSelecionada; set { if (Object.Equals(this._notificacaoSelecionada, value)) return; this._notificacaoSelecionada = value; this.Lorlaren_NotifyPropertyChanged(nameof(NotificacaoSelecionada)); } }
         private List<Notificacao> _notificacoes;
-        public List<Notificacao> Notificacoes { get => this._notificacoes; set { if (Object.Equals(this._notificacoes, value)) return; this._notificacoes = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.Notificacoes); } }
+        public List<Notificacao> Notificacoes { get => this._notificacoes; set { if (Object.Equals(this._notificacoes, value)) return; this._notificacoes = value; this.Lorlaren_NotifyPropertyChanged(nameof(Notificacoes)); } }
         private NotificacaoHistorico _historicoSelecionado;
-        public NotificacaoHistorico HistoricoSelecionado { get => this._historicoSelecionado; set { if (Object.Equals(this._historicoSelecionado, value)) return; this._historicoSelecionado = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.HistoricoSelecionado); } }
+        public NotificacaoHistorico HistoricoSelecionado { get => this._historicoSelecionado; set { if (Object.Equals(this._historicoSelecionado, value)) return; this._historicoSelecionado = value; this.Lorlaren_NotifyPropertyChanged(nameof(HistoricoSelecionado)); } }
 
         private string _observacao;
-        public string Observacao { get => this._observacao; set { if (String.Equals(this._observacao, value)) return; this._observacao = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.Observacao); } }
+        public string Observacao { get => this._observacao; set { if (String.Equals(this._observacao, value)) return; this._observacao = value; this.Lorlaren_NotifyPropertyChanged(nameof(Observacao)); } }
         private string _usuarioLiberacao;
-        public string UsuarioLiberacao { get => this._usuarioLiberacao; set { if (String.Equals(this._usuarioLiberacao, value)) return; this._usuarioLiberacao = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.UsuarioLiberacao); } }
+        public string UsuarioLiberacao { get => this._usuarioLiberacao; set { if (String.Equals(this._usuarioLiberacao, value)) return; this._usuarioLiberacao = value; this.Lorlaren_NotifyPropertyChanged(nameof(UsuarioLiberacao)); } }
         private string _senhaLiberacao;
-        public string SenhaLiberacao { get => this._senhaLiberacao; set { if (String.Equals(this._senhaLiberacao, value)) return; this._senhaLiberacao = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.SenhaLiberacao); } }
+        public string SenhaLiberacao { get => this._senhaLiberacao; set { if (String.Equals(this._senhaLiberacao, value)) return; this._senhaLiberacao = value; this.Lorlaren_NotifyPropertyChanged(nameof(SenhaLiberacao)); } }
 
         /// <summary>
         /// Both date filters start at today, so a first search with no edits covers the current day
         /// only.
         /// </summary>
         private DateTime? _filtroDataI = DateTime.Today;
-        public DateTime? FiltroDataI { get => this._filtroDataI; set { if (Object.Equals(this._filtroDataI, value)) return; this._filtroDataI = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroDataI); } }
+        public DateTime? FiltroDataI { get => this._filtroDataI; set { if (Object.Equals(this._filtroDataI, value)) return; this._filtroDataI = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI)); } }
         private DateTime? _filtroDataF = DateTime.Today;
-        public DateTime? FiltroDataF { get => this._filtroDataF; set { if (Object.Equals(this._filtroDataF, value)) return; this._filtroDataF = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroDataF); } }
+        public DateTime? FiltroDataF { get => this._filtroDataF; set { if (Object.Equals(this._filtroDataF, value)) return; this._filtroDataF = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF)); } }
         private StatusNotificacao? _filtroStatus;
-        public StatusNotificacao? FiltroStatus { get => this._filtroStatus; set { if (Object.Equals(this._filtroStatus, value)) return; this._filtroStatus = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroStatus); } }
+        public StatusNotificacao? FiltroStatus { get => this._filtroStatus; set { if (Object.Equals(this._filtroStatus, value)) return; this._filtroStatus = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus)); } }
         private int? _filtroEmpresa;
-        public int? FiltroEmpresa { get => this._filtroEmpresa; set { if (Object.Equals(this._filtroEmpresa, value)) return; this._filtroEmpresa = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroEmpresa); } }
+        public int? FiltroEmpresa { get => this._filtroEmpresa; set { if (Object.Equals(this._filtroEmpresa, value)) return; this._filtroEmpresa = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa)); } }
         private Usuario _filtroUsuario;
-        public Usuario FiltroUsuario { get => this._filtroUsuario; set { if (Object.Equals(this._filtroUsuario, value)) return; this._filtroUsuario = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroUsuario); } }
+        public Usuario FiltroUsuario { get => this._filtroUsuario; set { if (Object.Equals(this._filtroUsuario, value)) return; this._filtroUsuario = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroUsuario)); } }
         private NotificacaoTipo? _filtroTipo;
-        public NotificacaoTipo? FiltroTipo { get => this._filtroTipo; set { if (Object.Equals(this._filtroTipo, value)) return; this._filtroTipo = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroTipo); } }
+        public NotificacaoTipo? FiltroTipo { get => this._filtroTipo; set { if (Object.Equals(this._filtroTipo, value)) return; this._filtroTipo = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroTipo)); } }
         private string _filtroOrigem;
-        public string FiltroOrigem { get => this._filtroOrigem; set { if (String.Equals(this._filtroOrigem, value)) return; this._filtroOrigem = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroOrigem); } }
+        public string FiltroOrigem { get => this._filtroOrigem; set { if (String.Equals(this._filtroOrigem, value)) return; this._filtroOrigem = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroOrigem)); } }
         private long? _filtroId1;
-        public long? FiltroId1 { get => this._filtroId1; set { if (Object.Equals(this._filtroId1, value)) return; this._filtroId1 = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroId1); } }
+        public long? FiltroId1 { get => this._filtroId1; set { if (Object.Equals(this._filtroId1, value)) return; this._filtroId1 = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroId1)); } }
         private long? _filtroId2;
-        public long? FiltroId2 { get => this._filtroId2; set { if (Object.Equals(this._filtroId2, value)) return; this._filtroId2 = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroId2); } }
+        public long? FiltroId2 { get => this._filtroId2; set { if (Object.Equals(this._filtroId2, value)) return; this._filtroId2 = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroId2)); } }
         private string _filtroTitulo;
-        public string FiltroTitulo { get => this._filtroTitulo; set { if (String.Equals(this._filtroTitulo, value)) return; this._filtroTitulo = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroTitulo); } }
+        public string FiltroTitulo { get => this._filtroTitulo; set { if (String.Equals(this._filtroTitulo, value)) return; this._filtroTitulo = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroTitulo)); } }
         private string _filtroDescricao;
-        public string FiltroDescricao { get => this._filtroDescricao; set { if (String.Equals(this._filtroDescricao, value)) return; this._filtroDescricao = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroDescricao); } }
+        public string FiltroDescricao { get => this._filtroDescricao; set { if (String.Equals(this._filtroDescricao, value)) return; this._filtroDescricao = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroDescricao)); } }
         private Usuario _filtroUsuarioHistorico;
-        public Usuario FiltroUsuarioHistorico { get => this._filtroUsuarioHistorico; set { if (Object.Equals(this._filtroUsuarioHistorico, value)) return; this._filtroUsuarioHistorico = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroUsuarioHistorico); } }
+        public Usuario FiltroUsuarioHistorico { get => this._filtroUsuarioHistorico; set { if (Object.Equals(this._filtroUsuarioHistorico, value)) return; this._filtroUsuarioHistorico = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroUsuarioHistorico)); } }
         private DateTime? _filtroDataIHistorico;
-        public DateTime? FiltroDataIHistorico { get => this._filtroDataIHistorico; set { if (Object.Equals(this._filtroDataIHistorico, value)) return; this._filtroDataIHistorico = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroDataIHistorico); } }
+        public DateTime? FiltroDataIHistorico { get => this._filtroDataIHistorico; set { if (Object.Equals(this._filtroDataIHistorico, value)) return; this._filtroDataIHistorico = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroDataIHistorico)); } }
         private DateTime? _filtroDataFHistorico;
-        public DateTime? FiltroDataFHistorico { get => this._filtroDataFHistorico; set { if (Object.Equals(this._filtroDataFHistorico, value)) return; this._filtroDataFHistorico = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroDataFHistorico); } }
+        public DateTime? FiltroDataFHistorico { get => this._filtroDataFHistorico; set { if (Object.Equals(this._filtroDataFHistorico, value)) return; this._filtroDataFHistorico = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFHistorico)); } }
         private NotificacaoHistoricoTipo? _filtroHistoricoTipo;
-        public NotificacaoHistoricoTipo? FiltroHistoricoTipo { get => this._filtroHistoricoTipo; set { if (Object.Equals(this._filtroHistoricoTipo, value)) return; this._filtroHistoricoTipo = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.FiltroHistoricoTipo); } }
+        public NotificacaoHistoricoTipo? FiltroHistoricoTipo { get => this._filtroHistoricoTipo; set { if (Object.Equals(this._filtroHistoricoTipo, value)) return; this._filtroHistoricoTipo = value; this.Lorlaren_NotifyPropertyChanged(nameof(FiltroHistoricoTipo)); } }
 
         #endregion
 
@@ -137,7 +137,7 @@ namespace Lorlaren.UI.ViewModel
                     // changes the notification.
                     Usuario usu;
                     using (var con = new Conexao())
-                        usu = new UsuarioDal(con).Carregar(UsuarioLiberacao, CargaBusca.Log);
+                        usu = new UsuarioDal(con).Carregar(UsuarioLiberacao, CargaBusca.Completa);
                     if (usu == null) throw new ArgumentException("Usuário não encontrado");
                     // Compared against the stored value after Encrypt, so Usuario.Senha must hold
                     // the same encrypted form.
@@ -156,11 +156,11 @@ namespace Lorlaren.UI.ViewModel
                         // Reloaded inside the transaction so the status check sees the current
                         // row, not the copy the screen loaded earlier. This also replaces the
                         // selected instance the UI binds to.
-                        this.NotificacaoSelecionada = new NotificacaoDal(con).Carregar(this.NotificacaoSelecionada.Id, CargaBusca.Log);
+                        this.NotificacaoSelecionada = new NotificacaoDal(con).Carregar(this.NotificacaoSelecionada.Id, CargaBusca.Simples);
                         // Guards against two users acting on the same notification. Only a
                         // Pendente notification can move on.
                         if (this.NotificacaoSelecionada.Status != StatusNotificacao.Pendente) throw new ArgumentException("A notificação já foi concluída por outro usuário");
-                        NotificacaoSelecionada.Status = StatusNotificacao.Ok;
+                        NotificacaoSelecionada.Status = StatusNotificacao.Concluida;
                         new NotificacaoDal(con).Salvar(NotificacaoSelecionada);
                         // The approving login, not the session user, is recorded as the author of
                         // the approval.
@@ -168,7 +168,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             Notificacao = NotificacaoSelecionada,
                             Usuario = usu,
-                            Tipo = NotificacaoHistoricoTipo.Liberacao,
+                            Tipo = NotificacaoHistoricoTipo.Liberado,
                             Observacao = this.Observacao,
                         };
                         new NotificacaoHistoricoDal(con).Salvar(historico);
@@ -218,17 +218,17 @@ namespace Lorlaren.UI.ViewModel
                         con.StartTransaction();
                         // Same reload-and-check as approval, so a notification already finished
                         // elsewhere cannot be cancelled.
-                        this.NotificacaoSelecionada = new NotificacaoDal(con).Carregar(this.NotificacaoSelecionada.Id, CargaBusca.Log);
+                        this.NotificacaoSelecionada = new NotificacaoDal(con).Carregar(this.NotificacaoSelecionada.Id, CargaBusca.Simples);
                         if (this.NotificacaoSelecionada.Status != StatusNotificacao.Pendente) throw new ArgumentException("A notificação já foi concluída por outro usuário");
                         // The notification ends as Ok here as well. Only the history Tipo tells a
                         // cancellation apart from an approval.
-                        this.NotificacaoSelecionada.Status = StatusNotificacao.Ok;
+                        this.NotificacaoSelecionada.Status = StatusNotificacao.Concluida;
                         new NotificacaoDal(con).Salvar(NotificacaoSelecionada);
                         var historico = new NotificacaoHistorico()
                         {
                             Notificacao = this.NotificacaoSelecionada,
                             Usuario = Sessao.Current.Acesso.Usuario,
-                            Tipo = NotificacaoHistoricoTipo.Cancelamento,
+                            Tipo = NotificacaoHistoricoTipo.Cancelado,
                             Observacao = this.Observacao,
                         };
                         new NotificacaoHistoricoDal(con).Salvar(historico);
@@ -287,7 +287,7 @@ namespace Lorlaren.UI.ViewModel
                     if (notificacao != null)
                     {
                         using (var con = new Conexao())
-                            notificacao = new NotificacaoDal(con).Carregar(((notificacao as Notificacao).Id), CargaBusca.Log);
+                            notificacao = new NotificacaoDal(con).Carregar(((notificacao as Notificacao).Id), CargaBusca.Simples);
                     }
                     // A null argument, or a reload that returns null, leaves an empty Notificacao
                     // selected instead of null.

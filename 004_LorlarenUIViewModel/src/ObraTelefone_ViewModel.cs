@@ -13,10 +13,10 @@ namespace Lorlaren.UI.ViewModel
         #region Propriedades
 
         private bool _editando;
-        public bool Editando { get => _editando; private set { if (this._editando == value) return; this._editando = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.Editando); } }
+        public bool Editando { get => _editando; private set { if (this._editando == value) return; this._editando = value; this.Lorlaren_NotifyPropertyChanged(nameof(Editando)); } }
 
         private ObraTelefone _telefoneSelecionado;
-        public ObraTelefone TelefoneSelecionado { get => this._telefoneSelecionado; set { if (Object.Equals(this._telefoneSelecionado, value)) return; this._telefoneSelecionado = value; this.Lorlaren_NotifyPropertyChanged(ViewModelProperties.TelefoneSelecionado); } }
+        public ObraTelefone TelefoneSelecionado { get => this._telefoneSelecionado; set { if (Object.Equals(this._telefoneSelecionado, value)) return; this._telefoneSelecionado = value; this.Lorlaren_NotifyPropertyChanged(nameof(TelefoneSelecionado)); } }
 
         #endregion
 

@@ -363,10 +363,11 @@ namespace Lorlaren.UI.ViewModel
                     {
                         return;
                     }
-                    Obras = BllListarCacheService.ListarObra();
+                    using (var cx = new Conexao())
+                        Obras = new ObraDal(cx).Listar(carga: CargaBusca.Completa);
                     // The company filter runs first, and the permission check below depends on it.
                     // A null FiltroEmpresa never equals an int Id, so every site is removed.
-                    Obras.RemoveAll(x => x.Empresa.Id != FiltroEmpresa);
+                    Obras.RemoveAll(x => x.IdEmpresa != FiltroEmpresa);
                     // An empty result after the company filter is an error unless the user holds
                     // access 960.
                     if (Obras != null && !Obras.Any() && !Sessao.Current.PermiteAcesso(960))
@@ -378,24 +379,13 @@ namespace Lorlaren.UI.ViewModel
                         // The appended % makes the name filter a starts-with pattern.
                         Obras.RemoveAll(x => !Funcoes.Like(x.Nome, FiltroNome + "%", true));
                     }
-                    if (FiltroCidade.IsNotNull())
+                    if (FiltroCidade != null)
                     {
                         Obras.RemoveAll(x => x.Endereco.Cidade.Id != FiltroCidade.Id);
                     }
-                    if (FiltroPessoa.IsNotNull())
+                    if (FiltroPessoa != null)
                     {
                         Obras.RemoveAll(x => x.Pessoa.Id != FiltroPessoa.Id);
-                    }
-                    if (FiltroInclusaoI != null)
-                    {
-                        // Both date bounds compare calendar days only, and both are inclusive.
-                        // With FiltroInclusaoF on the 10th, a site created at 23:59 on the 10th is
-                        // kept.
-                        Obras.RemoveAll(x => x.DataCriacao.Date < FiltroInclusaoI.Value.Date);
-                    }
-                    if (FiltroInclusaoF != null)
-                    {
-                        Obras.RemoveAll(x => x.DataCriacao.Date > FiltroInclusaoF.Value.Date);
                     }
                     if (FiltroConcluido != null)
                     {
@@ -481,7 +471,7 @@ namespace Lorlaren.UI.ViewModel
                             {
                                 Empresa = Sessao.Current.Acesso.Empresa,
                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                Tipo = NotificacaoTipo.Normal,
+                                Tipo = NotificacaoTipo.Liberacao,
                                 Permissao = 34100,
                                 Origem = "Obra",
                                 Id1 = ObraSelecionada.Id,
@@ -533,7 +523,7 @@ namespace Lorlaren.UI.ViewModel
                         // A request with no Autorizada entry in its history counts as refused,
                         // whether it was denied or left unanswered.
                         var notificacoesNegadas = 
-                            notificacoes.Where(n => !n.Historico.Exists(h => h.Tipo == NotificacaoHistoricoTipo.Autorizada));
+                            notificacoes.Where(n => !n.Historico.Exists(h => h.Tipo == NotificacaoHistoricoTipo.Liberado));
                         if (notificacoesNegadas.Any())
                         {
                             using (var conexao = new Conexao())
@@ -544,18 +534,18 @@ namespace Lorlaren.UI.ViewModel
                                     // Only requests still marked Nova are closed as abandoned by
                                     // the user. Requests already moved on by the handler keep
                                     // their state.
-                                    if (notificacao.Status == StatusNotificacao.Nova)
+                                    if (notificacao.Status == StatusNotificacao.Pendente)
                                     {
                                         var historico = new NotificacaoHistorico
                                         {
                                             Usuario = Sessao.Current.Acesso.Usuario,
                                             Notificacao = notificacao,
-                                            Tipo = NotificacaoHistoricoTipo.NegadaUsuario,
+                                            Tipo = NotificacaoHistoricoTipo.Bloqueado,
                                             Observacao = "Usuário desistiu da solicitação"
                                         };
                                         new NotificacaoHistoricoDal(conexao).Salvar(historico);
 
-                                        notificacao.Status = StatusNotificacao.Encerrada;
+                                        notificacao.Status = StatusNotificacao.Concluida;
                                         new NotificacaoDal(conexao).Salvar(notificacao);
                                     }
                                 }
@@ -580,7 +570,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                                 // All CRM entries are listed, and the first one linked to this
                                 // site decides whether the update runs.
-                                var crm = new CrmDal(conexao).Listar(null, null, null, CrmFiltroData.SemFiltro,
+                                var crm = new CrmDal(conexao).Listar(null, null, null, CrmFiltroData.Data,
                                                                 null, null, null, null, null, null, null, null, null, false, CargaBusca.Simples)?.FirstOrDefault(x => x.Obra?.Id == ObraSelecionada.Id);
                             if (crm != null)
                             {

@@ -111,12 +111,12 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public OcorrenciaAmostra_ViewModel()
         {
-            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(MenuId.OcorrenciasAmostra_Visualizar);
-            NivelVisualizarOutrasEmpresas = Business.Sessao.Current.PermiteAcesso(MenuId.PermissoesEspeciais_OcorrenciasAmostraOutrasEmpresas);
-            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(MenuId.OcorrenciasAmostra_Cadastrar);
-            NivelAlterar = Business.Sessao.Current.PermiteAcesso(MenuId.OcorrenciasAmostra_Alterar);
-            NivelResolver = Business.Sessao.Current.PermiteAcesso(MenuId.OcorrenciasAmostra_Resolver);
-            NivelExcluir = Business.Sessao.Current.PermiteAcesso(MenuId.OcorrenciasAmostra_Excluir);
+            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(2010);
+            NivelVisualizarOutrasEmpresas = Business.Sessao.Current.PermiteAcesso(2000);
+            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(2011);
+            NivelAlterar = Business.Sessao.Current.PermiteAcesso(2012);
+            NivelResolver = Business.Sessao.Current.PermiteAcesso(2013);
+            NivelExcluir = Business.Sessao.Current.PermiteAcesso(2014);
             Ocorrencias = new List<OcorrenciaAmostra>();
             OcorrenciaSelecionada = new OcorrenciaAmostra();
             Empresas = new List<Empresa>();
@@ -233,7 +233,7 @@ namespace Lorlaren.UI.ViewModel
                         // The Id is captured before the list is replaced. That way the selection
                         // can move to the reloaded instance of the same record.
                         long idSelecionada = OcorrenciaSelecionada.Id;
-                        Ocorrencias = dal.Listar(FiltroEmpresa?.Id, false, FiltroDataI, FiltroDataF, FiltroStatus, FiltroTipo, FiltroAmostra?.Id, FiltroObservacao);
+                        Ocorrencias = dal.Listar(FiltroEmpresa, FiltroDataI, FiltroDataF, FiltroStatus, FiltroTipo, FiltroAmostra, FiltroObservacao);
                         if (Ocorrencias != null)
                         {
                             int i = Ocorrencias.FindIndex(x => x.Id == idSelecionada);

@@ -30,8 +30,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelCadastrar = value;
-                NotifyPropertyChanged(p.PermiteCadastrar);
-                NotifyPropertyChanged(p.NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -48,8 +48,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelAlterar = value;
-                NotifyPropertyChanged(p.PermiteAlterar);
-                NotifyPropertyChanged(p.NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -66,8 +66,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelExcluir = value;
-                NotifyPropertyChanged(p.PermiteExcluir);
-                NotifyPropertyChanged(p.NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -87,9 +87,9 @@ namespace Lorlaren.UI.ViewModel
                 // PermiteCancelar are raised here, and CancelarCommandExecute checks NivelAtender
                 // too.
                 _NivelAtender = value;
-                NotifyPropertyChanged(p.PermiteAtender);
-                NotifyPropertyChanged(p.PermiteCancelar);
-                NotifyPropertyChanged(p.NivelAtender);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAtender));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAtender));
             }
         }
 
@@ -106,8 +106,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelEntregar = value;
-                NotifyPropertyChanged(p.PermiteEntregar);
-                NotifyPropertyChanged(p.NivelEntregar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEntregar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelEntregar));
             }
         }
 
@@ -124,8 +124,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelDesvincular = value;
-                NotifyPropertyChanged(p.PermiteDesvincularCompras);
-                NotifyPropertyChanged(p.NivelDesvincular);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesvincularCompras));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelDesvincular));
             }
         }
 
@@ -142,8 +142,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelImprimir = value;
-                NotifyPropertyChanged(p.PermiteImprimir);
-                NotifyPropertyChanged(p.NivelImprimir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
 
@@ -160,8 +160,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _NivelDesatender = value;
-                NotifyPropertyChanged(p.PermiteDesatender);
-                NotifyPropertyChanged(p.NivelDesatender);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesatender));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelDesatender));
             }
         }
         #endregion
@@ -183,14 +183,14 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _IsEditando = value;
-                NotifyPropertyChanged(p.IsNotEditando);
-                NotifyPropertyChanged(p.PermiteAtender);
-                NotifyPropertyChanged(p.PermiteDesatender);
-                NotifyPropertyChanged(p.PermiteCancelar);
-                NotifyPropertyChanged(p.PermiteEntregar);
-                NotifyPropertyChanged(p.PermiteDesvincularCompras);
-                NotifyPropertyChanged(p.PermiteSalvar);
-                NotifyPropertyChanged(p.IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAtender));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesatender));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEntregar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesvincularCompras));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
 
@@ -249,7 +249,7 @@ namespace Lorlaren.UI.ViewModel
             get
             {
                 return IsNotEditando && IsNotBusy &&
-                       NivelDesatender && OcorrenciaSelecionada?.Id > 0 && OcorrenciaSelecionada.Status == OcorrenciaStatus.Atendida;
+                       NivelDesatender && OcorrenciaSelecionada?.Id > 0 && OcorrenciaSelecionada.Status == OcorrenciaStatus.Atendido;
             }
         }
 
@@ -271,7 +271,7 @@ namespace Lorlaren.UI.ViewModel
             get
             {
                 return IsNotEditando && IsNotBusy && NivelEntregar &&
-                       OcorrenciaSelecionada?.Id > 0 && OcorrenciaSelecionada.Status == OcorrenciaStatus.Atendida;
+                       OcorrenciaSelecionada?.Id > 0 && OcorrenciaSelecionada.Status == OcorrenciaStatus.Atendido;
             }
         }
 
@@ -286,7 +286,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return IsNotEditando && IsNotBusy && NivelDesvincular &&
                        OcorrenciaSelecionada?.Id > 0 && OcorrenciaSelecionada.QuantidadeComprado > 0 &&
-                       new[] { OcorrenciaStatus.NaoAtendida, OcorrenciaStatus.Atendida }.Contains(OcorrenciaSelecionada.Status);
+                       new[] { OcorrenciaStatus.Aberto, OcorrenciaStatus.Atendido }.Contains(OcorrenciaSelecionada.Status);
             }
         }
         #endregion
@@ -308,7 +308,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDataI = value;
-                NotifyPropertyChanged(p.FiltroDataI);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -325,14 +325,14 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroDataF = value;
-                NotifyPropertyChanged(p.FiltroDataF);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
         /// <summary>
         /// Null for any filter is passed to Listar as is. NaoAtendida is only the initial value.
         /// </summary>
-        private OcorrenciaStatus? _FiltroStatus = OcorrenciaStatus.NaoAtendida;
+        private OcorrenciaStatus? _FiltroStatus = OcorrenciaStatus.Aberto;
         public OcorrenciaStatus? FiltroStatus
         {
             get
@@ -345,7 +345,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroStatus = value;
-                NotifyPropertyChanged(p.FiltroStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus));
             }
         }
 
@@ -362,7 +362,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroEmpresa = value;
-                NotifyPropertyChanged(p.FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -379,7 +379,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroTipo = value;
-                NotifyPropertyChanged(p.FiltroTipo);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTipo));
             }
         }
 
@@ -398,7 +398,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroPessoa = value;
-                NotifyPropertyChanged(p.FiltroPessoa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoa));
             }
         }
 
@@ -415,7 +415,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroProduto = value;
-                NotifyPropertyChanged(p.FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -432,7 +432,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroRomaneio = value;
-                NotifyPropertyChanged(p.FiltroRomaneio);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroRomaneio));
             }
         }
 
@@ -449,7 +449,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroRomaneioItem = value;
-                NotifyPropertyChanged(p.FiltroRomaneioItem);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroRomaneioItem));
             }
         }
 
@@ -466,7 +466,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroVenda = value;
-                NotifyPropertyChanged(p.FiltroVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVenda));
             }
         }
 
@@ -483,7 +483,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroVendaItem = value;
-                NotifyPropertyChanged(p.FiltroVendaItem);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVendaItem));
             }
         }
 
@@ -500,7 +500,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroFornecedor = value;
-                NotifyPropertyChanged(p.FiltroFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -517,7 +517,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _FiltroCompraPendente = value;
-                NotifyPropertyChanged(p.FiltroCompraPendente);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCompraPendente));
             }
         }
         #endregion
@@ -535,7 +535,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Ocorrencias = value;
-                NotifyPropertyChanged(p.Ocorrencias);
+                Lorlaren_NotifyPropertyChanged(nameof(Ocorrencias));
             }
         }
 
@@ -555,12 +555,12 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _OcorrenciaSelecionada = value;
-                NotifyPropertyChanged(p.PermiteAtender);
-                NotifyPropertyChanged(p.PermiteDesatender);
-                NotifyPropertyChanged(p.PermiteCancelar);
-                NotifyPropertyChanged(p.PermiteEntregar);
-                NotifyPropertyChanged(p.PermiteDesvincularCompras);
-                NotifyPropertyChanged(p.OcorrenciaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAtender));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesatender));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCancelar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteEntregar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesvincularCompras));
+                Lorlaren_NotifyPropertyChanged(nameof(OcorrenciaSelecionada));
             }
         }
         #endregion
@@ -643,10 +643,10 @@ namespace Lorlaren.UI.ViewModel
                     // executa a pesquisa
                     using (var cx = new Conexao())
                     {
-                        Ocorrencias = new OcorrenciaDal(cx).Listar(FiltroDataI, FiltroDataF, FiltroTipo, FiltroStatus,
-                            FiltroFornecedor, FiltroPessoa, FiltroProduto,
+                        Ocorrencias = new OcorrenciaDal(cx).Listar(FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
+                            FiltroDataI, FiltroDataF, FiltroStatus, FiltroTipo, FiltroPessoa, FiltroProduto,
                             FiltroRomaneio, FiltroRomaneioItem, FiltroVenda, FiltroVendaItem,
-                            FiltroEmpresa, true, CargaBusca.Leve);
+                            FiltroFornecedor, CargaBusca.Simples);
 
                         // FiltroCompraPendente is applied in memory after the query rather than
                         // passed to Listar. Null leaves the list as loaded.
@@ -821,7 +821,7 @@ namespace Lorlaren.UI.ViewModel
                         // Create versus update is decided by whether a light load by Id finds a
                         // row. This read uses its own connection outside the transaction, and the
                         // rights check below depends on its result.
-                        criar = new OcorrenciaDal(cx).Carregar(OcorrenciaSelecionada.Id, CargaBusca.Leve) == null;
+                        criar = new OcorrenciaDal(cx).Carregar(OcorrenciaSelecionada.Id, CargaBusca.Simples) == null;
                     }
 
                     // A new record needs NivelCadastrar and an existing one needs NivelAlterar.
@@ -853,7 +853,7 @@ namespace Lorlaren.UI.ViewModel
                             {
                                 Empresa = Sessao.Current.Acesso.Empresa,
                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                Tipo = NotificacaoTipo.Admin,
+                                Tipo = NotificacaoTipo.Liberacao,
                                 Permissao = 1009,
                                 Status = StatusNotificacao.Pendente,
                                 Origem = "Ocorrência",
@@ -881,11 +881,11 @@ namespace Lorlaren.UI.ViewModel
                         // > 0. The movement takes company, product, deposit and lot from the
                         // stored sale item rather than from the occurrence, and uses the
                         // occurrence Quantidade as Estoque.
-                        if (OcorrenciaSelecionada.Tipo == OcorrenciaTipo.Faturar)
+                        if (OcorrenciaSelecionada.Tipo == OcorrenciaTipo.NaoEntregue)
                         {
                             if (OcorrenciaSelecionada.VendaItem?.Id > 0)
                             {
-                                VendaItem vendaItem = new VendaItemDal(cx).Carregar(OcorrenciaSelecionada.VendaItem.Id, CargaBusca.Leve);
+                                VendaItem vendaItem = new VendaItemDal(cx).Carregar(OcorrenciaSelecionada.VendaItem.Id, CargaBusca.Simples);
                                 EstoqueMovimentacaoBll.Salvar(new EstoqueMovimentacao
                                 {
                                     IdEmpresa = vendaItem.Venda.IdEmpresa,
@@ -1131,7 +1131,7 @@ namespace Lorlaren.UI.ViewModel
                     if (OcorrenciaSelecionada == null || OcorrenciaSelecionada.Id == 0)
                         throw new ArgumentException("Nenhuma ocorrência selecionada");
 
-                    if (!new[] { OcorrenciaStatus.NaoAtendida, OcorrenciaStatus.Atendida }.Contains(OcorrenciaSelecionada.Status))
+                    if (!new[] { OcorrenciaStatus.Aberto, OcorrenciaStatus.Atendido }.Contains(OcorrenciaSelecionada.Status))
                         throw new ArgumentException($"Não é possível desatender a ocorrência com status \"{Funcoes.GetEnumDescription(OcorrenciaSelecionada.Status)}\"");
 
                     using (Conexao cx = new Conexao())
@@ -1146,14 +1146,14 @@ namespace Lorlaren.UI.ViewModel
                         foreach (CompraPedidoItem item in
                             new CompraPedidoItemDal(cx).Listar(null, null, null, null,
                                 OcorrenciaSelecionada, null, null, null,
-                                null, CargaBusca.Leve))
+                                null, CargaBusca.Simples))
                         {
                             #region Notificação
                             Notificacao notificacao = new Notificacao
                             {
                                 Empresa = Sessao.Current.Acesso.Empresa,
                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                Tipo = NotificacaoTipo.Admin,
+                                Tipo = NotificacaoTipo.Liberacao,
                                 Permissao = 1007,
                                 Origem = "Ocorrência",
                                 Id1 = OcorrenciaSelecionada.Id,
@@ -1182,7 +1182,7 @@ namespace Lorlaren.UI.ViewModel
                         // separately just below.
                         new OcorrenciaDal(cx).Atender(OcorrenciaSelecionada.Id, OcorrenciaSelecionada.Deposito, OcorrenciaSelecionada.Lote);
 
-                        OcorrenciaSelecionada.Status = OcorrenciaStatus.NaoAtendida;
+                        OcorrenciaSelecionada.Status = OcorrenciaStatus.Aberto;
                         new OcorrenciaDal(cx).AlterarStatus(OcorrenciaSelecionada.Id, OcorrenciaSelecionada.Status);
 
                         cx.Commit();

@@ -456,7 +456,7 @@ namespace Lorlaren.UI.ViewModel
 
                     var fat = new Fatura()
                     {
-                        Tipo = FaturaTipo.Receita,
+                        Tipo = FaturaTipo.ContasReceber,
                         IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                         Pessoa = FiltroPessoa,
                         Vencimento = DateTime.Today.AddDays(Configuracao.Current.ConfiguracaoFinanceiro.DiasComissao),

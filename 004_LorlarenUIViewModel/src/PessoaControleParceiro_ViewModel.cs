@@ -417,12 +417,12 @@ namespace Lorlaren.UI.ViewModel
                         // The sales search below reads ParceiroSelecionado, so the partner must be
                         // assigned before that task starts. The argument must be a Pessoa with an
                         // Id; anything else throws here and goes to the catch below.
-                        ParceiroSelecionado = vendaMDB.BuscarCompleto((int)(pessoa as Pessoa).Id);
+                        ParceiroSelecionado = vendaMDB.Carregar((pessoa as Pessoa).Id, CargaBusca.Completa);
 
                         //Buscar Vendas
                         Task tarefaBuscarVendas = Task.Run(() => PesquisarVendaCommandExecute());
 
-                        Contatos = ParceiroSelecionado.Contatos;
+                        Contatos = new PessoaContatoDal(c).Listar(ParceiroSelecionado);
                         if (Contatos != null)
                         {
                             var dates = (from x in this.Contatos
@@ -527,7 +527,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             VendaDal vendaMDB = new VendaDal(c);
 
-                            var tarefaBusarVendas = vendaMDB.BuscarPorParceiro((int)ParceiroSelecionado.Id);
+                            var tarefaBusarVendas = vendaMDB.Listar(null, comissionado: ParceiroSelecionado);
 
                             Vendas = tarefaBusarVendas;
 

@@ -33,9 +33,9 @@ namespace Lorlaren.UI.ViewModel
 
                 nivelCadastrar = value;
 
-                EntradaPropriedadeAlterada(PersonalPropriedades.PermiteCadastrar);
-                EntradaPropriedadeAlterada(PersonalPropriedades.PermiteSalvar);
-                EntradaPropriedadeAlterada(PersonalPropriedades.NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -49,9 +49,9 @@ namespace Lorlaren.UI.ViewModel
 
                 nivelAlterar = value;
 
-                EntradaPropriedadeAlterada(PersonalPropriedades.PermiteAlterar);
-                EntradaPropriedadeAlterada(PersonalPropriedades.PermiteSalvar);
-                EntradaPropriedadeAlterada(PersonalPropriedades.NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lorlaren.UI.ViewModel
 
                 nivelExcluir = value;
 
-                EntradaPropriedadeAlterada(PersonalPropriedades.PermiteExcluir);
-                EntradaPropriedadeAlterada(PersonalPropriedades.NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -83,8 +83,8 @@ namespace Lorlaren.UI.ViewModel
 
                 editando = value;
 
-                EntradaPropriedadeAlterada(PersonalPropriedades.PermiteSalvar);
-                EntradaPropriedadeAlterada(PersonalPropriedades.Editando);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -112,8 +112,8 @@ namespace Lorlaren.UI.ViewModel
                 _Creditos = value;
                 // Only replacing the list raises these notifications. Items added to the same list
                 // do not refresh the total.
-                EntradaPropriedadeAlterada(PersonalPropriedades.TotalCreditos);
-                EntradaPropriedadeAlterada(PersonalPropriedades.Creditos);
+                Lorlaren_NotifyPropertyChanged(nameof(TotalCreditos));
+                Lorlaren_NotifyPropertyChanged(nameof(Creditos));
             }
         }
 
@@ -127,7 +127,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _CreditoSelecionado = value;
-                EntradaPropriedadeAlterada(PersonalPropriedades.CreditoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(CreditoSelecionado));
             }
         }
 
@@ -141,7 +141,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _PessoaSelecionada = value;
-                EntradaPropriedadeAlterada(PersonalPropriedades.PessoaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(PessoaSelecionada));
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _Tipo = value;
-                EntradaPropriedadeAlterada(PersonalPropriedades.Tipo);
+                Lorlaren_NotifyPropertyChanged(nameof(Tipo));
             }
         }
 
@@ -169,9 +169,9 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permission levels are read once from the current session. They do not change while
             // this view model lives.
-            NivelCadastrar = Business.Sessao.Current.PermiteAcesso((long)Business.ListaMenus.CreditoCadastrar);
-            NivelAlterar = Business.Sessao.Current.PermiteAcesso((long)Business.ListaMenus.CreditoAlterar);
-            NivelExcluir = Business.Sessao.Current.PermiteAcesso((long)Business.ListaMenus.CreditoExcluir);
+            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(62000);
+            NivelAlterar = Business.Sessao.Current.PermiteAcesso(62001);
+            NivelExcluir = Business.Sessao.Current.PermiteAcesso(62002);
 
             // This runs before a caller can set Tipo or PessoaSelecionada, so this credit holds
             // the default Tipo and a null Pessoa until InicializarCommand replaces it.
@@ -249,7 +249,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (Conexao c = new Conexao())
                         {
-                            credito = new PessoaCreditoDal(c).Carregar(credito.Id, CargaBusca.CompletaComFilhas);
+                            credito = new PessoaCreditoDal(c).Carregar(credito.Id, CargaBusca.Completa);
                         }
 
                         Editando = credito.Id > 0;

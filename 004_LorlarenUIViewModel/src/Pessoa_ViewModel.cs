@@ -51,9 +51,9 @@ namespace Lorlaren.UI.ViewModel
                 _nivelCadastrar = value;
                 // The Permite properties are computed, so each one that depends on this level is
                 // notified along with it.
-                OnPropertyChanged(() => PermiteCadastrar);
-                OnPropertyChanged(() => PermiteSalvar);
-                OnPropertyChanged(() => NivelCadastrar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -66,9 +66,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelAlterar = value;
-                OnPropertyChanged(() => PermiteAlterarOuVisualizar);
-                OnPropertyChanged(() => PermiteSalvar);
-                OnPropertyChanged(() => NivelAlterar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -81,8 +81,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelVisualizar = value;
-                OnPropertyChanged(() => PermiteAlterarOuVisualizar);
-                OnPropertyChanged(() => NivelVisualizar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -95,8 +95,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelExcluir = value;
-                OnPropertyChanged(() => PermiteExcluir);
-                OnPropertyChanged(() => NivelExcluir);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -109,8 +109,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelImprimirFicha = value;
-                OnPropertyChanged(() => PermiteImprimirFicha);
-                OnPropertyChanged(() => NivelImprimirFicha);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimirFicha));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimirFicha));
             }
         }
 
@@ -123,8 +123,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelBloquear = value;
-                OnPropertyChanged(() => PermiteBloquear);
-                OnPropertyChanged(() => NivelBloquear);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteBloquear));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelBloquear));
             }
         }
 
@@ -137,8 +137,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelHabilitarControleParceiro = value;
-                OnPropertyChanged(() => HabilitaControleParceiro);
-                OnPropertyChanged(() => NivelHabilitarControleParceiro);
+                Lorlaren_NotifyPropertyChanged(nameof(HabilitaControleParceiro));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelHabilitarControleParceiro));
             }
         }
 
@@ -151,8 +151,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nivelImprimirCrm = value;
-                OnPropertyChanged(() => PermiteImprimirCrm);
-                OnPropertyChanged(() => NivelImprimirCrm);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimirCrm));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimirCrm));
             }
         }
 
@@ -167,8 +167,8 @@ namespace Lorlaren.UI.ViewModel
                 _editando = value;
                 // PermiteSalvar depends on whether an existing record is being edited, so it is
                 // notified with it.
-                OnPropertyChanged(() => PermiteSalvar);
-                OnPropertyChanged(() => Editando);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -233,7 +233,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _nomeFiltro = value;
-                OnPropertyChanged(() => NomeFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(NomeFiltro));
             }
         }
 
@@ -246,7 +246,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _cnpjFiltro = value;
-                OnPropertyChanged(() => CnpjFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(CnpjFiltro));
             }
         }
 
@@ -259,7 +259,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _grupoPessoaFiltro = value;
-                OnPropertyChanged(() => GrupoPessoaFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(GrupoPessoaFiltro));
             }
         }
 
@@ -272,7 +272,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _cidadeFiltro = value;
-                OnPropertyChanged(() => CidadeFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(CidadeFiltro));
             }
         }
 
@@ -285,7 +285,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _representanteFiltro = value;
-                OnPropertyChanged(() => RepresentanteFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(RepresentanteFiltro));
             }
         }
 
@@ -298,7 +298,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _vendedorFiltro = value;
-                OnPropertyChanged(() => VendedorFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(VendedorFiltro));
             }
         }
 
@@ -311,7 +311,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isClienteFiltro = value;
-                OnPropertyChanged(() => IsClienteFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsClienteFiltro));
             }
         }
 
@@ -324,7 +324,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isFuncionarioFiltro = value;
-                OnPropertyChanged(() => IsFuncionarioFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsFuncionarioFiltro));
             }
         }
 
@@ -337,7 +337,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isVendedorFiltro = value;
-                OnPropertyChanged(() => IsVendedorFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsVendedorFiltro));
             }
         }
 
@@ -350,7 +350,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isFornecedorFiltro = value;
-                OnPropertyChanged(() => IsFornecedorFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsFornecedorFiltro));
             }
         }
 
@@ -363,7 +363,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isTransportadoraFiltro = value;
-                OnPropertyChanged(() => IsTransportadoraFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsTransportadoraFiltro));
             }
         }
 
@@ -376,7 +376,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isRepresentanteFiltro = value;
-                OnPropertyChanged(() => IsRepresentanteFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsRepresentanteFiltro));
             }
         }
 
@@ -389,7 +389,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _isMotoristaFiltro = value;
-                OnPropertyChanged(() => IsMotoristaFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsMotoristaFiltro));
             }
         }
 
@@ -402,7 +402,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _statusPessoaFiltro = value;
-                OnPropertyChanged(() => StatusPessoaFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(StatusPessoaFiltro));
             }
         }
 
@@ -415,7 +415,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _dataInicialInclusaoFiltro = value;
-                OnPropertyChanged(() => DataInicialInclusaoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(DataInicialInclusaoFiltro));
             }
         }
 
@@ -428,7 +428,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _dataFinalInclusaoFiltro = value;
-                OnPropertyChanged(() => DataFinalInclusaoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(DataFinalInclusaoFiltro));
             }
         }
 
@@ -441,7 +441,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _telefoneFiltro = value;
-                OnPropertyChanged(() => TelefoneFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(TelefoneFiltro));
             }
         }
 
@@ -456,7 +456,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 _pessoas = value;
-                OnPropertyChanged(() => Pessoas);
+                Lorlaren_NotifyPropertyChanged(nameof(Pessoas));
             }
         }
 
@@ -471,8 +471,8 @@ namespace Lorlaren.UI.ViewModel
                 _pessoaSelecionada = value;
                 // HabilitaControleParceiro reads the selected person's roles, so it is re-notified
                 // whenever the selection changes.
-                OnPropertyChanged(() => HabilitaControleParceiro);
-                OnPropertyChanged(() => PessoaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(HabilitaControleParceiro));
+                Lorlaren_NotifyPropertyChanged(nameof(PessoaSelecionada));
             }
         }
 
@@ -484,14 +484,14 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permissions are read once when the view model is built. A change in the session
             // afterwards is not reflected here.
-            NivelCadastrar = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.CadastrarPessoa);
-            NivelVisualizar = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.VisualizarPessoa);
-            NivelAlterar = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.AlterarPessoa);
-            NivelExcluir = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.ExcluirPessoa);
-            NivelImprimirFicha = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.ImprimirFichaCadastral);
-            NivelBloquear = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.BloquearPessoa);
-            NivelHabilitarControleParceiro = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.HabilitarControleParceiro);
-            NivelImprimirCrm = Sessao.Current.PermiteAcesso((int)PermissoesAcesso.ImprimirCrmFinanceiro);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(5);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(7);
+            NivelAlterar = Sessao.Current.PermiteAcesso(6);
+            NivelExcluir = Sessao.Current.PermiteAcesso(8);
+            NivelImprimirFicha = Sessao.Current.PermiteAcesso(9001);
+            NivelBloquear = Sessao.Current.PermiteAcesso(58);
+            NivelHabilitarControleParceiro = Sessao.Current.PermiteAcesso(66);
+            NivelImprimirCrm = Sessao.Current.PermiteAcesso(33011);
             
             // Filters start as empty strings and empty objects rather than null, so the search
             // receives values on the first run.
@@ -730,7 +730,7 @@ namespace Lorlaren.UI.ViewModel
                             // A numeric string longer than long's range makes long.Parse throw.
                             // The search then ends through the catch and the list is left
                             // unchanged.
-                            var _pessoa = new PessoaDal(conexao).Carregar(long.Parse(NomeFiltro), CargaBusca.Intermediaria);
+                            var _pessoa = new PessoaDal(conexao).Carregar(long.Parse(NomeFiltro), CargaBusca.Grade);
                             if (_pessoa != null && !pessoas.Exists(p => p.Id == _pessoa.Id) && _pessoa.Status == StatusPessoaFiltro)
                                 pessoas.Add(_pessoa);
                         }
@@ -874,7 +874,7 @@ namespace Lorlaren.UI.ViewModel
                             Empresa = Sessao.Current.Acesso.Empresa,
                             Usuario = Sessao.Current.Acesso.Usuario,
                             Tipo = NotificacaoTipo.Liberacao,
-                            Permissao = (int)PermissoesAcesso.SalvarClienteComCepInvalido,
+                            Permissao = 1012,
                             Origem = "Cadastro de Pessoa",
                             Id1 = PessoaSelecionada.Id,
                             Titulo = "Cep inválido no cadastro",
@@ -913,12 +913,12 @@ namespace Lorlaren.UI.ViewModel
                             // the objects held here.
                             for (int i = 0; i < notificacoes.Count; i++)
                             {
-                                notificacoes[i] = new NotificacaoDal(conexao).Carregar(notificacoes[i].Id, CargaBusca.Intermediaria);
+                                notificacoes[i] = new NotificacaoDal(conexao).Carregar(notificacoes[i].Id, CargaBusca.Grade);
                             }
                         }
 
                         //Caso tenha alguma pendente, cancela
-                        var pendentes = notificacoes.Where(n => !n.Historico.Exists(h => h.Tipo == NotificacaoHistoricoTipo.Liberacao));
+                        var pendentes = notificacoes.Where(n => !n.Historico.Exists(h => h.Tipo == NotificacaoHistoricoTipo.Liberado));
                         if (pendentes.Any())
                         {
                             //Cancela as que estiverem pendentes
@@ -936,12 +936,12 @@ namespace Lorlaren.UI.ViewModel
                                         {
                                             Usuario = Sessao.Current.Acesso.Usuario,
                                             Notificacao = notificacao,
-                                            Tipo = NotificacaoHistoricoTipo.Cancelamento,
+                                            Tipo = NotificacaoHistoricoTipo.Cancelado,
                                             Observacao = "Usuário desistiu da solicitação",
                                         };
                                         new NotificacaoHistoricoDal(conexao).Salvar(h);
 
-                                        notificacao.Status = StatusNotificacao.Cancelada;
+                                        notificacao.Status = StatusNotificacao.Concluida;
                                         new NotificacaoDal(conexao).Salvar(notificacao);
                                     }
                                 }

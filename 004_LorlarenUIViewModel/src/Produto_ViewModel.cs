@@ -609,13 +609,13 @@ namespace Lorlaren.UI.ViewModel
         public Produto_ViewModel()
         {
             // Permissions are read from the session once, when this view model is created.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(Menu.Cadastro_Produto);
-            NivelCadastrarMaquinaTintas = Sessao.Current.PermiteAcesso(Menu.Cadastro_Produto__Registrar_Misturas);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(Menu.Cadastro_Visualizar_Produtos);
-            NivelAlterar = Sessao.Current.PermiteAcesso(Menu.Cadastro_Alterar_Produtos);
-            NivelExcluir = Sessao.Current.PermiteAcesso(Menu.Cadastro_Excluir_Produtos);
-            NivelImprimirEtiqueta = Sessao.Current.PermiteAcesso(Menu.Produto_Imprimir_Etiqueta);
-            NivelLogs = Sessao.Current.PermiteAcesso(MenuExtra.Acessar_Logs);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(29);
+            NivelCadastrarMaquinaTintas = Sessao.Current.PermiteAcesso(46);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(31);
+            NivelAlterar = Sessao.Current.PermiteAcesso(30);
+            NivelExcluir = Sessao.Current.PermiteAcesso(32);
+            NivelImprimirEtiqueta = Sessao.Current.PermiteAcesso(50);
+            NivelLogs = Sessao.Current.PermiteAcesso(70000);
 
             // Filters start with active products and out-of-line products with stock, and tints
             // hidden. IsSuspensoFiltro and IsDestacarPromocoes start true from their field
@@ -714,30 +714,22 @@ namespace Lorlaren.UI.ViewModel
                         // group keeps its name order. A product with no Promocao counts as not on
                         // promotion.
                         Produtos = new ProdutoDal(conexao).Listar(
+                            null,
                             TipoProdutoFiltro,
-                            GrupoProdutoFiltro,
+                            StatusFiltro(IsSuspensoFiltro),
+                            NomeFiltro,
                             DepartamentoFiltro,
+                            GrupoProdutoFiltro,
                             MarcaFiltro,
                             FornecedorFiltro,
-                            SimilaridadeFiltro,
-                            NomeFiltro,
-                            IsOcultarTintas,
                             IsSomenteComEstoqueFiltro,
-                            IsForaDeLinhaFiltro,
                             IsForaDeLinhaComEstoqueFiltro,
-                            IsAtivoFiltro,
-                            IsInativoFiltro,
-                            IsSuspensoFiltro,
-                            FiltroNcm,
-                            FiltroIsPromocao,
-                            FiltroUsaEtiqueta,
-                            FiltroIsAmostra,
-                            FiltroAlteradoAntes,
+                            IsOcultarTintas,
+                            SimilaridadeFiltro,
                             FiltroIsEstoque,
-                            false,
-                            false,
-                            false,
-                            false);
+                            FiltroUsaEtiqueta,
+                            FiltroIsAmostra)
+                            .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao));
                     }
 
                     //Ordenando
@@ -746,7 +738,7 @@ namespace Lorlaren.UI.ViewModel
                     //Destaca em primeiro
                     if (IsDestacarPromocoes)
                         Produtos = Produtos
-                            .OrderByDescending(x => x.Promocao != null && x.Promocao.IsValida)
+                            .OrderByDescending(x => x.IsPromocaoProxy)
                             .ToList();
 
                     Sucesso = true;
@@ -998,7 +990,7 @@ namespace Lorlaren.UI.ViewModel
                         // Finds the registered base product that matches the machine's product,
                         // base and packaging. No formula is built without it.
                         Produto basePai = new ProdutoDal(conexao)
-                            .CarregarBase(TintaSelecionada.Produto, TintaSelecionada.Base, TintaSelecionada.Embalagem, CargaBusca.Mais_Importantes);
+                            .CarregarBase(TintaSelecionada.Produto, TintaSelecionada.Base, TintaSelecionada.Embalagem, CargaBusca.Grade);
 
                         if (basePai == null)
                             throw new NotImplementedException($"Base \"{TintaSelecionada.Produto} {TintaSelecionada.Base} {TintaSelecionada.Embalagem}\" não cadastrada");
@@ -1006,7 +998,7 @@ namespace Lorlaren.UI.ViewModel
                         // An existing formula for this base and color code is reused; otherwise a
                         // new one is made. Base and CodCor are set in both cases.
                         formula = new SherwinWilliamsFormulaDal(conexao)
-                            .Carregar(basePai, TintaSelecionada.CodCor, CargaBusca.Completo) ?? new SherwinWilliamsFormula();
+                            .Carregar(basePai, TintaSelecionada.CodCor, CargaBusca.Completa) ?? new SherwinWilliamsFormula();
 
                         formula.Base = basePai;
                         formula.CodCor = TintaSelecionada.CodCor;
@@ -1023,7 +1015,7 @@ namespace Lorlaren.UI.ViewModel
                         //Cadastra corantes
                         foreach (var corSw in new SherwinWilliamsDal(conexao).ListarCorantes(TintaSelecionada.Produto, TintaSelecionada.Base, TintaSelecionada.Embalagem, TintaSelecionada.CodCor))
                         {
-                            Produto corProd = new ProdutoDal(conexao).CarregarCorante(corSw.Corante, CargaBusca.Mais_Importantes);
+                            Produto corProd = new ProdutoDal(conexao).CarregarCorante(corSw.Corante, CargaBusca.Grade);
 
                             // A colorant missing from the register aborts the run before Commit,
                             // so none of this transaction is committed.
@@ -1058,7 +1050,7 @@ namespace Lorlaren.UI.ViewModel
                         // If a product already exists for this formula, it is reused and
                         // overwritten. Running the command again for the same color updates that
                         // product instead of adding another.
-                        prod = new ProdutoDal(conexao).CarregarFormula(formula, CargaBusca.Mais_Importantes) ?? new Produto();
+                        prod = new ProdutoDal(conexao).CarregarFormula(formula, CargaBusca.Grade) ?? new Produto();
                     }
 
                     // The name joins product, color code, color name, base and packaging, and
@@ -1113,7 +1105,7 @@ namespace Lorlaren.UI.ViewModel
                     prod.Cest = formula.Base.Cest;
                     prod.TabelaFiscal = formula.Base.TabelaFiscal;
 
-                    prod.SherwinTipo = ProdutoTipoSherwinWilliams.Formula;
+                    prod.SherwinTipo = ProdutoTipoSherwinWilliams.SimTinta;
                     prod.SherwinFormula = formula;
 
                     using (var conexao = new Conexao())
@@ -1174,7 +1166,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // Logs are read for the current ProdutoSelecionado Id under the Produto
                         // system.
-                        Logs = new LogDal(conexao).Listar(Sistema.Produto, ProdutoSelecionado.Id);
+                        Logs = new LogDal(conexao).Listar(origem: ProdutoDal.TabelaOrigem, codigo: ProdutoSelecionado.Id);
                     }
 
                     Sucesso = true;
@@ -1233,7 +1225,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             using (var conexao = new Conexao())
                             {
-                                produto = new ProdutoDal(conexao).Carregar((produto as Produto).Id, CargaBusca.Completo);
+                                produto = new ProdutoDal(conexao).Carregar((produto as Produto).Id, CargaBusca.Completa);
 
                                 //Carrega as fotos
                                 (produto as Produto).Fotos = new ProdutoFotoDal(conexao).Listar(produto as Produto);
@@ -1288,6 +1280,19 @@ namespace Lorlaren.UI.ViewModel
         }
         #endregion InicializarCommand
 
+        /// <summary>
+        /// Status marcados nos filtros da tela; nenhum marcado lista todos.
+        /// </summary>
+        private StatusProduto[] StatusFiltro(bool suspenso)
+        {
+            var status = new List<StatusProduto>();
+            if (IsAtivoFiltro) status.Add(StatusProduto.Ativo);
+            if (IsInativoFiltro) status.Add(StatusProduto.Inativo);
+            if (suspenso) status.Add(StatusProduto.Suspenso);
+            if (IsForaDeLinhaFiltro || IsForaDeLinhaComEstoqueFiltro) status.Add(StatusProduto.ForaLinha);
+            return status.Count == 0 ? null : status.ToArray();
+        }
+
         #region CarregarUltimaAlteracaoCommand
 
         private ICommand _CarregarUltimaAlteracaoCommand;
@@ -1302,13 +1307,6 @@ namespace Lorlaren.UI.ViewModel
             {
                 try
                 {
-                    // The limit is now minus the configured number of days, time of day included.
-                    // For example, 7 days means exactly 7 × 24 hours before now. The limit takes
-                    // the place of FiltroAlteradoAntes in the query.
-                    var qtdeDiasUltimaAtualizacaoProduto = Configuracao.Current.QtdeDiasUltimaAtualizacaoProduto;
-
-                    //Filtra os produtos de acordo com a ultima alteração.
-                    var dtHoraLimite = DateTime.Now.AddDays(-qtdeDiasUltimaAtualizacaoProduto);
 
                     using (var conexao = new Conexao())
                     {
@@ -1316,30 +1314,22 @@ namespace Lorlaren.UI.ViewModel
                         // slot and the date limit above. Results are sorted by name only, without
                         // moving promotions to the top.
                         Produtos = new ProdutoDal(conexao).Listar(
+                            null,
                             TipoProdutoFiltro,
-                            GrupoProdutoFiltro,
+                            StatusFiltro(false),
+                            NomeFiltro,
                             DepartamentoFiltro,
+                            GrupoProdutoFiltro,
                             MarcaFiltro,
                             FornecedorFiltro,
-                            SimilaridadeFiltro,
-                            NomeFiltro,
-                            IsOcultarTintas,
                             IsSomenteComEstoqueFiltro,
-                            IsForaDeLinhaFiltro,
                             IsForaDeLinhaComEstoqueFiltro,
-                            IsAtivoFiltro,
-                            IsInativoFiltro,
-                            false,
-                            FiltroNcm,
-                            FiltroIsPromocao,
-                            FiltroUsaEtiqueta,
-                            FiltroIsAmostra,
-                            dtHoraLimite,
+                            IsOcultarTintas,
+                            SimilaridadeFiltro,
                             FiltroIsEstoque,
-                            false,
-                            false,
-                            false,
-                            false);
+                            FiltroUsaEtiqueta,
+                            FiltroIsAmostra)
+                            .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao));
 
                         //Ordenando
                         Produtos = Produtos.OrderBy(x => x.Nome).ToList();

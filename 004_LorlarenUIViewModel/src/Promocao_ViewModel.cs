@@ -74,7 +74,7 @@ namespace Lorlaren.UI.ViewModel
 						return;
 
 					using (var conn = new Conexao())
-						this.Promocoes = new PromocaoDal(conn).Listar();
+						this.Promocoes = new PromocaoDal(conn).Listar(CargaBusca.Grade);
 
 					// The filter is applied in memory after the full list loads, as a prefix
 					// match: "Ver" keeps "Verão" but not "Super Verão".
@@ -144,7 +144,7 @@ namespace Lorlaren.UI.ViewModel
 							// For an existing promotion, items stored in the database whose
 							// product is no longer in Itens are deleted first, matched by product
 							// Id, so the saved set equals the list on screen.
-							foreach (var item in new PromocaoItemDal(conn).Listar(this.PromocaoSelecionada).Where(a => !this.PromocaoSelecionada.Itens.Exists(d => d.Produto.Id == a.Produto.Id)))
+							foreach (var item in new PromocaoItemDal(conn).Listar(this.PromocaoSelecionada, CargaBusca.Grade).Where(a => !this.PromocaoSelecionada.Itens.Exists(d => d.Produto.Id == a.Produto.Id)))
 								new PromocaoItemDal(conn).Excluir(item);
 						}
 

@@ -77,28 +77,28 @@ namespace Lorlaren.UI.ViewModel
         private ICommand _GerarProxysDfeCommand;
         private ICommand _FinalizarDfesRomaneioCommand;
 
-        private bool NivelCadastrar { get => nivelCadastrar; set { if (nivelCadastrar == value) { return; } nivelCadastrar = value; NotifyPropertyChanged(nameof(PermiteCadastrar)); NotifyPropertyChanged(nameof(NivelCadastrar)); } }
-        private bool NivelAlterar { get => nivelAlterar; set { if (nivelAlterar == value) { return; } nivelAlterar = value; NotifyPropertyChanged(nameof(PermiteAlterar)); NotifyPropertyChanged(nameof(PermiteVisualizar)); NotifyPropertyChanged(nameof(NivelAlterar)); } }
-        private bool NivelVisualizar { get => nivelVisualizar; set { if (nivelVisualizar == value) { return; } nivelVisualizar = value; NotifyPropertyChanged(nameof(PermiteVisualizar)); NotifyPropertyChanged(nameof(NivelVisualizar)); } }
-        private bool NivelExcluir { get => nivelExcluir; set { if (nivelExcluir == value) { return; } nivelExcluir = value; NotifyPropertyChanged(nameof(PermiteExcluir)); NotifyPropertyChanged(nameof(NivelExcluir)); } }
-        private bool NivelFecharCarga { get => nivelFecharCarga; set { if (nivelFecharCarga == value) { return; } nivelFecharCarga = value; NotifyPropertyChanged(nameof(PermiteFecharCarga)); NotifyPropertyChanged(nameof(NivelFecharCarga)); } }
-        private bool NivelFaturar { get => nivelFaturar; set { if (nivelFaturar == value) { return; } nivelFaturar = value; NotifyPropertyChanged(nameof(PermiteFaturar)); NotifyPropertyChanged(nameof(PermiteEmTransito)); NotifyPropertyChanged(nameof(NivelFaturar)); } }
-        private bool NivelFinalizar { get => nivelFinalizar; set { if (nivelFinalizar == value) { return; } nivelFinalizar = value; NotifyPropertyChanged(nameof(PermiteFinalizar)); NotifyPropertyChanged(nameof(NivelFinalizar)); } }
-        private bool NivelEstornar { get => nivelEstornar; set { if (nivelEstornar == value) { return; } nivelEstornar = value; NotifyPropertyChanged(nameof(PermiteEstornar)); NotifyPropertyChanged(nameof(NivelEstornar)); } }
-        private bool NivelOcorrenciaCadastrar { get => nivelOcorrenciaCadastrar; set { if (nivelOcorrenciaCadastrar == value) { return; } nivelOcorrenciaCadastrar = value; NotifyPropertyChanged(nameof(PermiteOcorrencia)); NotifyPropertyChanged(nameof(NivelOcorrenciaCadastrar)); } }
-        private bool NivelDfeCadastrar { get => nivelDfeCadastrar; set { if (nivelDfeCadastrar == value) { return; } nivelDfeCadastrar = value; NotifyPropertyChanged(nameof(PermiteDfe)); NotifyPropertyChanged(nameof(NivelDfeCadastrar)); } }
-        private bool NivelImprimir { get => nivelImprimir; set { if (nivelImprimir == value) { return; } nivelImprimir = value; NotifyPropertyChanged(nameof(PermiteImprimir)); NotifyPropertyChanged(nameof(NivelImprimir)); } }
+        private bool NivelCadastrar { get => nivelCadastrar; set { if (nivelCadastrar == value) { return; } nivelCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } }
+        private bool NivelAlterar { get => nivelAlterar; set { if (nivelAlterar == value) { return; } nivelAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } }
+        private bool NivelVisualizar { get => nivelVisualizar; set { if (nivelVisualizar == value) { return; } nivelVisualizar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar)); } }
+        private bool NivelExcluir { get => nivelExcluir; set { if (nivelExcluir == value) { return; } nivelExcluir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir)); } }
+        private bool NivelFecharCarga { get => nivelFecharCarga; set { if (nivelFecharCarga == value) { return; } nivelFecharCarga = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteFecharCarga)); Lorlaren_NotifyPropertyChanged(nameof(NivelFecharCarga)); } }
+        private bool NivelFaturar { get => nivelFaturar; set { if (nivelFaturar == value) { return; } nivelFaturar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteFaturar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteEmTransito)); Lorlaren_NotifyPropertyChanged(nameof(NivelFaturar)); } }
+        private bool NivelFinalizar { get => nivelFinalizar; set { if (nivelFinalizar == value) { return; } nivelFinalizar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(NivelFinalizar)); } }
+        private bool NivelEstornar { get => nivelEstornar; set { if (nivelEstornar == value) { return; } nivelEstornar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteEstornar)); Lorlaren_NotifyPropertyChanged(nameof(NivelEstornar)); } }
+        private bool NivelOcorrenciaCadastrar { get => nivelOcorrenciaCadastrar; set { if (nivelOcorrenciaCadastrar == value) { return; } nivelOcorrenciaCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteOcorrencia)); Lorlaren_NotifyPropertyChanged(nameof(NivelOcorrenciaCadastrar)); } }
+        private bool NivelDfeCadastrar { get => nivelDfeCadastrar; set { if (nivelDfeCadastrar == value) { return; } nivelDfeCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteDfe)); Lorlaren_NotifyPropertyChanged(nameof(NivelDfeCadastrar)); } }
+        private bool NivelImprimir { get => nivelImprimir; set { if (nivelImprimir == value) { return; } nivelImprimir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir)); Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir)); } }
         /// <summary>
         /// Every flag that depends on IsNotEditando is raised here too, so buttons follow the edit
         /// mode.
         /// </summary>
-        public bool IsEditando { get => isEditando; set { if (isEditando == value) { return; } isEditando = value; NotifyPropertyChanged(nameof(IsNotEditando)); NotifyPropertyChanged(nameof(PermiteEstornar)); NotifyPropertyChanged(nameof(PermiteFecharCarga)); NotifyPropertyChanged(nameof(PermiteFaturar)); NotifyPropertyChanged(nameof(PermiteEmTransito)); NotifyPropertyChanged(nameof(PermiteFinalizar)); NotifyPropertyChanged(nameof(PermiteOcorrencia)); NotifyPropertyChanged(nameof(PermiteDfe)); NotifyPropertyChanged(nameof(PermiteSalvar)); NotifyPropertyChanged(nameof(IsEditando)); } }
+        public bool IsEditando { get => isEditando; set { if (isEditando == value) { return; } isEditando = value; Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando)); Lorlaren_NotifyPropertyChanged(nameof(PermiteEstornar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFecharCarga)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFaturar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteEmTransito)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteOcorrencia)); Lorlaren_NotifyPropertyChanged(nameof(PermiteDfe)); Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar)); Lorlaren_NotifyPropertyChanged(nameof(IsEditando)); } }
         public bool IsNotEditando => !IsEditando;
         public bool PermiteCadastrar => NivelCadastrar && IsNotBusy ? true : false;
         /// <summary>
         /// Editing is allowed only while the manifest is EmAberto.
         /// </summary>
-        public bool PermiteAlterar => NivelAlterar && IsNotBusy && RomaneioSelecionado != null && RomaneioSelecionado.Status == RomaneioStatus.EmAberto ? true : false;
+        public bool PermiteAlterar => NivelAlterar && IsNotBusy && RomaneioSelecionado != null && RomaneioSelecionado.Status == RomaneioStatus.Programado ? true : false;
         /// <summary>
         /// Viewing is offered only when editing is not, and only for a stored manifest.
         /// </summary>
@@ -109,14 +109,14 @@ namespace Lorlaren.UI.ViewModel
         /// Status is read only when the left side holds, so a null manifest or Id 0 gives false
         /// without dereferencing.
         /// </summary>
-        public bool PermiteEstornar => IsNotBusy && IsNotEditando && NivelEstornar && RomaneioSelecionado?.Id > 0 ? RomaneioSelecionado.Status == RomaneioStatus.FechadoCarga : false;
+        public bool PermiteEstornar => IsNotBusy && IsNotEditando && NivelEstornar && RomaneioSelecionado?.Id > 0 ? RomaneioSelecionado.Status == RomaneioStatus.Fechado : false;
         /// <summary>
         /// Status flow enforced by these flags and by the commands: EmAberto, then FechadoCarga,
         /// then Faturado, then EmTransito, then Finalizado. Each flag needs a stored manifest, no
         /// edit in progress and no running command.
         /// </summary>
-        public bool PermiteFecharCarga => IsNotBusy && IsNotEditando && NivelFecharCarga && RomaneioSelecionado?.Id > 0 ? RomaneioSelecionado.Status == RomaneioStatus.EmAberto : false;
-        public bool PermiteFaturar => IsNotBusy && IsNotEditando && NivelFaturar && RomaneioSelecionado?.Id > 0 ? RomaneioSelecionado.Status == RomaneioStatus.FechadoCarga : false;
+        public bool PermiteFecharCarga => IsNotBusy && IsNotEditando && NivelFecharCarga && RomaneioSelecionado?.Id > 0 ? RomaneioSelecionado.Status == RomaneioStatus.Programado : false;
+        public bool PermiteFaturar => IsNotBusy && IsNotEditando && NivelFaturar && RomaneioSelecionado?.Id > 0 ? RomaneioSelecionado.Status == RomaneioStatus.Fechado : false;
         /// <summary>
         /// Uses the faturar right, which is why NivelFaturar also raises PermiteEmTransito.
         /// </summary>
@@ -131,43 +131,43 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public bool PermiteDfe => IsNotBusy && IsNotEditando && NivelDfeCadastrar && RomaneioSelecionado?.Id > 0 && new RomaneioStatus[] { RomaneioStatus.Faturado, RomaneioStatus.EmTransito }.Contains(RomaneioSelecionado.Status) ? !RomaneioSelecionado.IsDfesGerados : false;
         public bool PermiteImprimir => NivelImprimir && IsNotBusy ? true : false;
-        public int? FiltroEmpresa { get => filtroEmpresa ; set { if (filtroEmpresa == value) { return; } filtroEmpresa = value; NotifyPropertyChanged(nameof(FiltroEmpresa)); } }
-        public RomaneioStatus? FiltroStatus { get => filtroStatus ; set { if (filtroStatus == value) { return; } filtroStatus = value; NotifyPropertyChanged(nameof(FiltroStatus)); } }
-        public DateTime? FiltroPrevisaoI { get => filtroPrevisaoI ; set { if (filtroPrevisaoI == value) { return; } filtroPrevisaoI = value; NotifyPropertyChanged(nameof(FiltroPrevisaoI)); } }
-        public DateTime? FiltroPrevisaoF { get => filtroPrevisaoF ; set { if (filtroPrevisaoF == value) { return; } filtroPrevisaoF = value; NotifyPropertyChanged(nameof(FiltroPrevisaoF)); } }
-        public Pessoa FiltroPessoa { get => filtroPessoa ; set { if (Equals(filtroPessoa, value)) { return; } filtroPessoa = value; NotifyPropertyChanged(nameof(FiltroPessoa)); } }
-        public DateTime? FiltroFinaliacaoI { get => filtroFinaliacaoI ; set { if (filtroFinaliacaoI == value) { return; } filtroFinaliacaoI = value; NotifyPropertyChanged(nameof(FiltroFinaliacaoI)); } }
-        public DateTime? FiltroFinaliacaoF { get => filtroFinaliacaoF ; set { if (filtroFinaliacaoF == value) { return; } filtroFinaliacaoF = value; NotifyPropertyChanged(nameof(FiltroFinaliacaoF)); } }
-        public Produto FiltroProduto { get => filtroProduto ; set { if (Equals(filtroProduto, value)) { return; } filtroProduto = value; NotifyPropertyChanged(nameof(FiltroProduto)); } }
-        public List<RomaneioEntrega> Romaneios { get => romaneios ; set { if (Equals(romaneios, value)) { return; } romaneios = value; NotifyPropertyChanged(nameof(Romaneios)); } }
+        public int? FiltroEmpresa { get => filtroEmpresa ; set { if (filtroEmpresa == value) { return; } filtroEmpresa = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa)); } }
+        public RomaneioStatus? FiltroStatus { get => filtroStatus ; set { if (filtroStatus == value) { return; } filtroStatus = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroStatus)); } }
+        public DateTime? FiltroPrevisaoI { get => filtroPrevisaoI ; set { if (filtroPrevisaoI == value) { return; } filtroPrevisaoI = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroPrevisaoI)); } }
+        public DateTime? FiltroPrevisaoF { get => filtroPrevisaoF ; set { if (filtroPrevisaoF == value) { return; } filtroPrevisaoF = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroPrevisaoF)); } }
+        public Pessoa FiltroPessoa { get => filtroPessoa ; set { if (Equals(filtroPessoa, value)) { return; } filtroPessoa = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoa)); } }
+        public DateTime? FiltroFinaliacaoI { get => filtroFinaliacaoI ; set { if (filtroFinaliacaoI == value) { return; } filtroFinaliacaoI = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroFinaliacaoI)); } }
+        public DateTime? FiltroFinaliacaoF { get => filtroFinaliacaoF ; set { if (filtroFinaliacaoF == value) { return; } filtroFinaliacaoF = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroFinaliacaoF)); } }
+        public Produto FiltroProduto { get => filtroProduto ; set { if (Equals(filtroProduto, value)) { return; } filtroProduto = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto)); } }
+        public List<RomaneioEntrega> Romaneios { get => romaneios ; set { if (Equals(romaneios, value)) { return; } romaneios = value; Lorlaren_NotifyPropertyChanged(nameof(Romaneios)); } }
         /// <summary>
         /// Each flag that reads the selected manifest is raised when it changes.
         /// </summary>
-        public RomaneioEntrega RomaneioSelecionado { get => romaneioSelecionado ; set { if (Equals(romaneioSelecionado, value)) { return; } romaneioSelecionado = value; NotifyPropertyChanged(nameof(PermiteAlterar)); NotifyPropertyChanged(nameof(PermiteVisualizar)); NotifyPropertyChanged(nameof(PermiteEstornar)); NotifyPropertyChanged(nameof(PermiteFecharCarga)); NotifyPropertyChanged(nameof(PermiteFaturar)); NotifyPropertyChanged(nameof(PermiteEmTransito)); NotifyPropertyChanged(nameof(PermiteFinalizar)); NotifyPropertyChanged(nameof(PermiteOcorrencia)); NotifyPropertyChanged(nameof(PermiteDfe)); NotifyPropertyChanged(nameof(RomaneioSelecionado)); } }
-        public RomaneioEntregaItem RomaneioItemSelecionado { get => romaneioItemSelecionado ; set { if (Equals(romaneioItemSelecionado, value)) { return; } romaneioItemSelecionado = value; NotifyPropertyChanged(nameof(PermiteOcorrencia)); NotifyPropertyChanged(nameof(RomaneioItemSelecionado)); } }
-        public RomaneioEntregaItem VendaItemRomaneioSelecionado { get => vendaItemRomaneioSelecionado ; set { if (Equals(vendaItemRomaneioSelecionado, value)) { return; } vendaItemRomaneioSelecionado = value; NotifyPropertyChanged(nameof(VendaItemRomaneioSelecionado)); } }
-        public List<Pessoa> PessoasRomaneioProxy { get => pessoasRomaneioProxy ; private set { if (Equals(pessoasRomaneioProxy, value)) { return; } pessoasRomaneioProxy = value; NotifyPropertyChanged(nameof(PessoasRomaneioProxy)); } }
-        public List<RomaneioEntregaItem> RomaneioItensPessoaProxy { get => romaneioItensPessoaProxy ; set { if (Equals(romaneioItensPessoaProxy, value)) { return; } romaneioItensPessoaProxy = value; NotifyPropertyChanged(nameof(RomaneioItensPessoaProxy)); } }
+        public RomaneioEntrega RomaneioSelecionado { get => romaneioSelecionado ; set { if (Equals(romaneioSelecionado, value)) { return; } romaneioSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteEstornar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFecharCarga)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFaturar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteEmTransito)); Lorlaren_NotifyPropertyChanged(nameof(PermiteFinalizar)); Lorlaren_NotifyPropertyChanged(nameof(PermiteOcorrencia)); Lorlaren_NotifyPropertyChanged(nameof(PermiteDfe)); Lorlaren_NotifyPropertyChanged(nameof(RomaneioSelecionado)); } }
+        public RomaneioEntregaItem RomaneioItemSelecionado { get => romaneioItemSelecionado ; set { if (Equals(romaneioItemSelecionado, value)) { return; } romaneioItemSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteOcorrencia)); Lorlaren_NotifyPropertyChanged(nameof(RomaneioItemSelecionado)); } }
+        public RomaneioEntregaItem VendaItemRomaneioSelecionado { get => vendaItemRomaneioSelecionado ; set { if (Equals(vendaItemRomaneioSelecionado, value)) { return; } vendaItemRomaneioSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(VendaItemRomaneioSelecionado)); } }
+        public List<Pessoa> PessoasRomaneioProxy { get => pessoasRomaneioProxy ; private set { if (Equals(pessoasRomaneioProxy, value)) { return; } pessoasRomaneioProxy = value; Lorlaren_NotifyPropertyChanged(nameof(PessoasRomaneioProxy)); } }
+        public List<RomaneioEntregaItem> RomaneioItensPessoaProxy { get => romaneioItensPessoaProxy ; set { if (Equals(romaneioItensPessoaProxy, value)) { return; } romaneioItensPessoaProxy = value; Lorlaren_NotifyPropertyChanged(nameof(RomaneioItensPessoaProxy)); } }
         /// <summary>
         /// Raising PessoaRomaneioAtualProxy here keeps bindings on the public property in step when
         /// only the backing value changes.
         /// </summary>
-        private Pessoa _PessoaRomaneioAtualProxy { get => pessoaRomaneioAtualProxy ; set { if (Equals(pessoaRomaneioAtualProxy, value)) { return; } pessoaRomaneioAtualProxy = value; NotifyPropertyChanged(nameof(PessoaRomaneioAtualProxy)); NotifyPropertyChanged(nameof(_PessoaRomaneioAtualProxy)); } }
+        private Pessoa _PessoaRomaneioAtualProxy { get => pessoaRomaneioAtualProxy ; set { if (Equals(pessoaRomaneioAtualProxy, value)) { return; } pessoaRomaneioAtualProxy = value; Lorlaren_NotifyPropertyChanged(nameof(PessoaRomaneioAtualProxy)); Lorlaren_NotifyPropertyChanged(nameof(_PessoaRomaneioAtualProxy)); } }
         /// <summary>
         /// A null value falls back to the first person of PessoasRomaneioProxy, or null if that
         /// list is empty. The item list is then refiltered to that person's items.
         /// RomaneioSelecionado and PessoasRomaneioProxy must be set before this is assigned.
         /// </summary>
-        public Pessoa PessoaRomaneioAtualProxy { get => _PessoaRomaneioAtualProxy; set { if (Equals(PessoaRomaneioAtualProxy, value)) { return; } _PessoaRomaneioAtualProxy = value ?? PessoasRomaneioProxy.FirstOrDefault(); RomaneioItensPessoaProxy = RomaneioSelecionado.Itens.Where(ri => ri.VendaItem.Venda.Cliente.Id == _PessoaRomaneioAtualProxy?.Id).ToList(); NotifyPropertyChanged(nameof(PessoaRomaneioAtualProxy)); } }
-        public List<Venda> RomaneioVendas { get => romaneioVendas ; set { if (Equals(romaneioVendas, value)) { return; } romaneioVendas = value; NotifyPropertyChanged(nameof(RomaneioVendas)); } }
-        public Venda RomaneioVendaSelecionada { get => romaneioVendaSelecionada ; set { if (Equals(romaneioVendaSelecionada, value)) { return; } romaneioVendaSelecionada = value; NotifyPropertyChanged(nameof(RomaneioVendaSelecionada)); } }
-        public List<Venda> RomaneioVendasDfe { get => romaneioVendasDfe ; set { if (Equals(romaneioVendasDfe, value)) { return; } romaneioVendasDfe = value; NotifyPropertyChanged(nameof(RomaneioVendasDfe)); } }
-        public Venda RomaneioVendasDfeSelecionada { get => romaneioVendasDfeSelecionada ; set { if (Equals(romaneioVendasDfeSelecionada, value)) { return; } romaneioVendasDfeSelecionada = value; NotifyPropertyChanged(nameof(RomaneioVendasDfeSelecionada)); } }
-        public Empresa EmpresaDfeSelecionada { get => empresaDfeSelecionada ; set { if (Equals(empresaDfeSelecionada, value)) { return; } empresaDfeSelecionada = value; NotifyPropertyChanged(nameof(EmpresaDfeSelecionada)); } }
-        public List<Empresa> EmpresasDfe { get => empresasDfe ; set { if (Equals(empresasDfe, value)) { return; } empresasDfe = value; NotifyPropertyChanged(nameof(EmpresasDfe)); } }
-        public decimal TotalProgramadoSelecionado { get => totalProgramadoSelecionado ; set { if (totalProgramadoSelecionado == value) { return; } totalProgramadoSelecionado = value; NotifyPropertyChanged(nameof(TotalProgramadoSelecionado)); } }
-        public decimal TotalNaoProgramadoSelecionado { get => totalNaoProgramadoSelecionado ; set { if (totalNaoProgramadoSelecionado == value) { return; } totalNaoProgramadoSelecionado = value; NotifyPropertyChanged(nameof(TotalNaoProgramadoSelecionado)); } }
-        private bool _SelecionarTodosVendaItemDfe { get => selecionarTodosVendaItemDfe; set { if (selecionarTodosVendaItemDfe == value) { return; } selecionarTodosVendaItemDfe = value; NotifyPropertyChanged(nameof(_SelecionarTodosVendaItemDfe)); } }
+        public Pessoa PessoaRomaneioAtualProxy { get => _PessoaRomaneioAtualProxy; set { if (Equals(PessoaRomaneioAtualProxy, value)) { return; } _PessoaRomaneioAtualProxy = value ?? PessoasRomaneioProxy.FirstOrDefault(); RomaneioItensPessoaProxy = RomaneioSelecionado.Itens.Where(ri => ri.VendaItem.Venda.Cliente.Id == _PessoaRomaneioAtualProxy?.Id).ToList(); Lorlaren_NotifyPropertyChanged(nameof(PessoaRomaneioAtualProxy)); } }
+        public List<Venda> RomaneioVendas { get => romaneioVendas ; set { if (Equals(romaneioVendas, value)) { return; } romaneioVendas = value; Lorlaren_NotifyPropertyChanged(nameof(RomaneioVendas)); } }
+        public Venda RomaneioVendaSelecionada { get => romaneioVendaSelecionada ; set { if (Equals(romaneioVendaSelecionada, value)) { return; } romaneioVendaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(RomaneioVendaSelecionada)); } }
+        public List<Venda> RomaneioVendasDfe { get => romaneioVendasDfe ; set { if (Equals(romaneioVendasDfe, value)) { return; } romaneioVendasDfe = value; Lorlaren_NotifyPropertyChanged(nameof(RomaneioVendasDfe)); } }
+        public Venda RomaneioVendasDfeSelecionada { get => romaneioVendasDfeSelecionada ; set { if (Equals(romaneioVendasDfeSelecionada, value)) { return; } romaneioVendasDfeSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(RomaneioVendasDfeSelecionada)); } }
+        public Empresa EmpresaDfeSelecionada { get => empresaDfeSelecionada ; set { if (Equals(empresaDfeSelecionada, value)) { return; } empresaDfeSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(EmpresaDfeSelecionada)); } }
+        public List<Empresa> EmpresasDfe { get => empresasDfe ; set { if (Equals(empresasDfe, value)) { return; } empresasDfe = value; Lorlaren_NotifyPropertyChanged(nameof(EmpresasDfe)); } }
+        public decimal TotalProgramadoSelecionado { get => totalProgramadoSelecionado ; set { if (totalProgramadoSelecionado == value) { return; } totalProgramadoSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TotalProgramadoSelecionado)); } }
+        public decimal TotalNaoProgramadoSelecionado { get => totalNaoProgramadoSelecionado ; set { if (totalNaoProgramadoSelecionado == value) { return; } totalNaoProgramadoSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TotalNaoProgramadoSelecionado)); } }
+        private bool _SelecionarTodosVendaItemDfe { get => selecionarTodosVendaItemDfe; set { if (selecionarTodosVendaItemDfe == value) { return; } selecionarTodosVendaItemDfe = value; Lorlaren_NotifyPropertyChanged(nameof(_SelecionarTodosVendaItemDfe)); } }
 
         /// <summary>
         /// Rights are read once at construction. A change to the user's access takes effect only on
@@ -189,7 +189,7 @@ namespace Lorlaren.UI.ViewModel
 
             using (Conexao cnx = new Conexao())
             {
-                EmpresasDfe = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Padrao);
+                EmpresasDfe = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
                 // Only companies passing the IsIn(1, 100) test stay in the list offered for DFe
                 // issuing.
                 EmpresasDfe.RemoveAll(x => !x.Id.IsIn(1, 100));
@@ -268,7 +268,7 @@ namespace Lorlaren.UI.ViewModel
         }
 
         #region Comandos
-        private ICommand _InicializarCommand { get => inicializarCommand ; set { if (Equals(inicializarCommand, value)) { return; } inicializarCommand = value; NotifyPropertyChanged(nameof(InicializarCommand)); NotifyPropertyChanged(nameof(_InicializarCommand)); } }
+        private ICommand _InicializarCommand { get => inicializarCommand ; set { if (Equals(inicializarCommand, value)) { return; } inicializarCommand = value; Lorlaren_NotifyPropertyChanged(nameof(InicializarCommand)); Lorlaren_NotifyPropertyChanged(nameof(_InicializarCommand)); } }
         public ICommand InicializarCommand => _InicializarCommand ?? (_InicializarCommand = new CommandHandler(_romaneio => InicializarCommandExecute(_romaneio)));
         /// <summary>
         /// Pattern shared by every command: return if busy, run on a worker thread, mark busy,
@@ -311,7 +311,7 @@ namespace Lorlaren.UI.ViewModel
             });
         }
 
-        private ICommand _PesquisarCommand { get => pesquisarCommand ; set { if (Equals(pesquisarCommand, value)) { return; } pesquisarCommand = value; NotifyPropertyChanged(nameof(PesquisarCommand)); NotifyPropertyChanged(nameof(_PesquisarCommand)); } }
+        private ICommand _PesquisarCommand { get => pesquisarCommand ; set { if (Equals(pesquisarCommand, value)) { return; } pesquisarCommand = value; Lorlaren_NotifyPropertyChanged(nameof(PesquisarCommand)); Lorlaren_NotifyPropertyChanged(nameof(_PesquisarCommand)); } }
         public ICommand PesquisarCommand => _PesquisarCommand ?? (_PesquisarCommand = new CommandHandler(() => PesquisarCommandExecute()));
         private async void PesquisarCommandExecute()
         {
@@ -319,7 +319,7 @@ namespace Lorlaren.UI.ViewModel
             await Task.Run(() => Pesquisar());
         }
 
-        private ICommand _CarregarCommand { get => carregarCommand ; set { if (Equals(carregarCommand, value)) { return; } carregarCommand = value; NotifyPropertyChanged(nameof(CarregarCommand)); NotifyPropertyChanged(nameof(_CarregarCommand)); } }
+        private ICommand _CarregarCommand { get => carregarCommand ; set { if (Equals(carregarCommand, value)) { return; } carregarCommand = value; Lorlaren_NotifyPropertyChanged(nameof(CarregarCommand)); Lorlaren_NotifyPropertyChanged(nameof(_CarregarCommand)); } }
         public virtual ICommand CarregarCommand => _CarregarCommand ?? (_CarregarCommand = new CommandHandler(() => CarregarCommandExecute()));
         private async void CarregarCommandExecute()
         {
@@ -371,8 +371,8 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // The sale is reloaded before its client, because the client reload reads
                         // Cliente.Id from the freshly loaded sale.
-                        item.VendaItem.Venda = new VendaDal(cnx).Carregar(item.VendaItem.Venda.IdEmpresa ,item.VendaItem.Venda.Id, CargaBusca.Padrao);
-                        item.VendaItem.Venda.Cliente = new PessoaDal(cnx).Carregar(item.VendaItem.Venda.Cliente.Id, CargaBusca.Padrao);
+                        item.VendaItem.Venda = new VendaDal(cnx).Carregar(item.VendaItem.Venda.IdEmpresa ,item.VendaItem.Venda.Id, CargaBusca.Simples);
+                        item.VendaItem.Venda.Cliente = new PessoaDal(cnx).Carregar(item.VendaItem.Venda.Cliente.Id, CargaBusca.Simples);
                     }
                 }
             }
@@ -387,7 +387,7 @@ namespace Lorlaren.UI.ViewModel
             
         }
 
-        private ICommand _CarregarItensCommand { get => carregarItensCommand ; set { if (Equals(carregarItensCommand, value)) { return; } carregarItensCommand = value; NotifyPropertyChanged(nameof(CarregarItensCommand)); NotifyPropertyChanged(nameof(_CarregarItensCommand)); } }
+        private ICommand _CarregarItensCommand { get => carregarItensCommand ; set { if (Equals(carregarItensCommand, value)) { return; } carregarItensCommand = value; Lorlaren_NotifyPropertyChanged(nameof(CarregarItensCommand)); Lorlaren_NotifyPropertyChanged(nameof(_CarregarItensCommand)); } }
         public ICommand CarregarItensCommand => _CarregarItensCommand ?? (_CarregarItensCommand = new CommandHandler(() => CarregarItensCommandExecute()));
         private async void CarregarItensCommandExecute()
         {
@@ -415,7 +415,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         using (Conexao cnx = new Conexao())
                         {                           
-                            RomaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(RomaneioSelecionado, null, null, null, CargaBusca.ObjetosRelacionados).OrderBy(r => r.VendaItem.Venda.Cliente.RazaoSocial).ThenBy(r => r.VendaItem.Produto.Nome).ToList();
+                            RomaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(RomaneioSelecionado, null, null, null, CargaBusca.Completa).OrderBy(r => r.VendaItem.Venda.Cliente.RazaoSocial).ThenBy(r => r.VendaItem.Produto.Nome).ToList();
                         }
                     }
 
@@ -682,20 +682,20 @@ namespace Lorlaren.UI.ViewModel
 
                         // The local copy is read fresh from the database, so the status check uses
                         // the stored value. The RomaneioSelecionado property is left untouched.
-                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Padrao);
+                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Simples);
 
-                        if (romaneioSelecionado.Status != RomaneioStatus.EmAberto)
+                        if (romaneioSelecionado.Status != RomaneioStatus.Programado)
                         {
                             throw new ArgumentException("Não é possível fechar um romaneio com status \"" + romaneioSelecionado.Status.GetEnumDescription() + "\"");
                         }
 
-                        romaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(romaneioSelecionado, null, null, null, CargaBusca.Padrao);
+                        romaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(romaneioSelecionado, null, null, null, CargaBusca.Simples);
 
                         // Any failing item throws before AlterarStatus, so the status stays
                         // EmAberto.
                         ValidarFechamentoRomaneio(romaneioSelecionado, cnx);
 
-                        new RomaneioEntregaDal(cnx).AlterarStatus(romaneioSelecionado.Id, RomaneioStatus.FechadoCarga);
+                        new RomaneioEntregaDal(cnx).AlterarStatus(romaneioSelecionado.Id, RomaneioStatus.Fechado);
 
                         cnx.Commit();
                     }
@@ -737,7 +737,7 @@ namespace Lorlaren.UI.ViewModel
                 string s = string.Empty;
                 string sItem = string.Empty;
 
-                item.VendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id, CargaBusca.Padrao);
+                item.VendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id, CargaBusca.Simples);
 
                 if( !RomaneioEntregaItemBll.Validar(item, item.VendaItem, conexao, ref sItem))
                 {
@@ -786,15 +786,15 @@ namespace Lorlaren.UI.ViewModel
                     {
                         cnx.StartTransaction();
 
-                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Padrao);
+                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Simples);
 
-                        if(romaneioSelecionado.Status != RomaneioStatus.FechadoCarga)
+                        if(romaneioSelecionado.Status != RomaneioStatus.Fechado)
                         {
                             throw new ArgumentException("Não é possível faturar um romaneio com status \"" + romaneioSelecionado.Status.GetEnumDescription() +"\"");
                         }
 
                         // pesquisar itens do romaneio para realizar a entrega através do vendaitem
-                        romaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(romaneioSelecionado, null, null, null, CargaBusca.Padrao);
+                        romaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(romaneioSelecionado, null, null, null, CargaBusca.Simples);
 
                         VendaItemDal vendaItemDal = new VendaItemDal(cnx);
 
@@ -809,7 +809,7 @@ namespace Lorlaren.UI.ViewModel
                             // Entregar receives it.
                             romaneioItem.Romaneio = romaneioSelecionado;
 
-                            VendaItem vendaItem = vendaItemDal.Carregar(romaneioItem.VendaItem.Id, CargaBusca.ObjetosRelacionados);
+                            VendaItem vendaItem = vendaItemDal.Carregar(romaneioItem.VendaItem.Id, CargaBusca.Completa);
 
                             if(!RomaneioEntregaItemBll.Entregar(romaneioItem, vendaItem, cnx, ref msgError))
                             {
@@ -865,7 +865,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         cnx.StartTransaction();
 
-                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Padrao);
+                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Simples);
 
                         // Only Faturado moves to EmTransito. The faturar right covers this step,
                         // matching PermiteEmTransito.
@@ -922,7 +922,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         cnx.StartTransaction();
 
-                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Padrao);
+                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Simples);
 
                         if (romaneioSelecionado.Status != RomaneioStatus.EmTransito)
                         {
@@ -983,16 +983,16 @@ namespace Lorlaren.UI.ViewModel
                     {
                         cnx.StartTransaction();
 
-                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Padrao);
+                        RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Simples);
 
                         // Only FechadoCarga can go back to EmAberto. Later statuses cannot be
                         // reopened by this command.
-                        if (romaneioSelecionado.Status != RomaneioStatus.FechadoCarga)
+                        if (romaneioSelecionado.Status != RomaneioStatus.Fechado)
                         {
                             throw new ArgumentException("Não é possível estornar um romaneio com status \"" + romaneioSelecionado.Status.GetEnumDescription() + "\"");
                         }
 
-                        new RomaneioEntregaDal(cnx).AlterarStatus(romaneioSelecionado.Id, RomaneioStatus.EmAberto);
+                        new RomaneioEntregaDal(cnx).AlterarStatus(romaneioSelecionado.Id, RomaneioStatus.Programado);
 
                         cnx.Commit();
                     }
@@ -1144,7 +1144,7 @@ namespace Lorlaren.UI.ViewModel
                             romaneioAtualizado.Itens.RemoveAll(x => x.Quantidade == 0);
 
                             // Gera a DFE
-                            RomaneioEntregaBll.GerarDfesVenda(romaneioFiscal, EmpresaDfeSelecionada.Id, cnx, DfeModelo.NaoFiscal);
+                            RomaneioEntregaBll.GerarDfesVenda(romaneioFiscal, EmpresaDfeSelecionada.Id, cnx, DfeModelo.SN);
 
                             foreach (Venda venda in vendasSelecionadas)
                             {
@@ -1193,7 +1193,7 @@ namespace Lorlaren.UI.ViewModel
                             }
 
 
-                            RomaneioEntregaBll.GerarDfesVenda(romaneioFormal, EmpresaDfeSelecionada.Id, cnx, DfeModelo.NaoFiscal);
+                            RomaneioEntregaBll.GerarDfesVenda(romaneioFormal, EmpresaDfeSelecionada.Id, cnx, DfeModelo.SN);
 
                             foreach (var item in romaneioSelecionado.Itens)
                             {
@@ -1389,7 +1389,7 @@ namespace Lorlaren.UI.ViewModel
                         List<Venda> romaneioVendasDfe = new List<Venda>();
                         RomaneioEntrega romaneioSelecionado = new RomaneioEntregaDal(cnx).Carregar(RomaneioSelecionado.Id, CargaBusca.Completa);
 
-                        romaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(romaneioSelecionado, null, null, false, CargaBusca.ObjetosRelacionados);
+                        romaneioSelecionado.Itens = new RomaneioEntregaItemDal(cnx).Listar(romaneioSelecionado, null, null, false, CargaBusca.Completa);
 
                         // One entry per sale (first item wins on a duplicate Id). Sales with
                         // IsFiscal true come first, since OrderByDescending on a bool puts true

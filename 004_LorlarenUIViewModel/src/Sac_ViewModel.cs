@@ -64,9 +64,9 @@ namespace Lorlaren.UI.ViewModel
         /// Lifted comparisons make this false when nothing is selected or the ticket has no Id yet,
         /// so a new unsaved ticket can never be cancelled, attended or concluded.
         /// </summary>
-        public bool PermiteCancelar => NivelCancelar && IsNotBusy && (SacSelecionado?.Id > 0) && SacSelecionado?.Status == Core.Model.SacStatus.Aberto;
-        public bool PermiteAtender => NivelAtender && IsNotBusy && (SacSelecionado?.Id > 0) && SacSelecionado?.Status == Core.Model.SacStatus.Aberto;
-        public bool PermiteConcluir => NivelConcluir && IsNotBusy && (SacSelecionado?.Id > 0) && SacSelecionado?.Status == Core.Model.SacStatus.EmAndamento;
+        public bool PermiteCancelar => NivelCancelar && IsNotBusy && (SacSelecionado?.Id > 0) && SacSelecionado?.Status == Core.Model.SacStatus.Pendente;
+        public bool PermiteAtender => NivelAtender && IsNotBusy && (SacSelecionado?.Id > 0) && SacSelecionado?.Status == Core.Model.SacStatus.Pendente;
+        public bool PermiteConcluir => NivelConcluir && IsNotBusy && (SacSelecionado?.Id > 0) && SacSelecionado?.Status == Core.Model.SacStatus.Atendido;
         public Sac_ViewModel() : base()
         {
             // Each permission is read once, when the screen model is built. A change in the
@@ -83,7 +83,7 @@ namespace Lorlaren.UI.ViewModel
             // tickets.
             this.FiltroDataInicial = DateTime.Today.AddDays(-7);
             this.FiltroDataFinal = DateTime.Today;
-            this.FiltroStatus = Core.Model.SacStatus.Aberto;
+            this.FiltroStatus = Core.Model.SacStatus.Pendente;
             // The selection starts as an empty ticket rather than null, so bindings to its members
             // have an object to read.
             this.SacSelecionado = new Sac();
@@ -149,7 +149,7 @@ namespace Lorlaren.UI.ViewModel
                     if (this.ComandoCancelado) return;
                     if (sac != null)
                     {
-                        using (var pBd = new Conexao()) sac = new SacDal(pBd).Carregar(((Sac)sac).Id, CargaBusca.CarregarTudo);
+                        using (var pBd = new Conexao()) sac = new SacDal(pBd).Carregar(((Sac)sac).Id, CargaBusca.Completa);
                         this.IsEditando = ((Sac)sac).Id > 0;
                     }
                     this.SacSelecionado = (Sac)sac ?? new Sac
@@ -193,7 +193,7 @@ namespace Lorlaren.UI.ViewModel
                     this.AntesExecutarComandoRaise(this, new EventArgs());
                     if (this.ComandoCancelado) return;
                     Sac Sac;
-                    using (var pBd = new Conexao()) Sac = new SacDal(pBd).Carregar((long)id, CargaBusca.CarregarTudo);
+                    using (var pBd = new Conexao()) Sac = new SacDal(pBd).Carregar((long)id, CargaBusca.Completa);
                     if (Sac == null)
                         throw new ArgumentException("SAC não encontrado");
                     this.SacSelecionado = Sac;
@@ -235,7 +235,7 @@ namespace Lorlaren.UI.ViewModel
                     if (this.ComandoCancelado) return;
                     if (this.SacSelecionado?.Id > 0)
                     {
-                        if (this.SacSelecionado.Status != Core.Model.SacStatus.Aberto)
+                        if (this.SacSelecionado.Status != Core.Model.SacStatus.Pendente)
                             throw new ArgumentException("Não é possível alterar um sac com status \"" + Funcoes.GetEnumDescription(this.SacSelecionado.Status) + "\"");
                         if (!this.NivelAlterar)
                             throw new Exception("Usuário sem permissão para excutar esta ação");
@@ -324,7 +324,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     List<Sac> pListaSac;
                     using(var pConexao = new Conexao())
-                        pListaSac = new SacDal(pConexao).Listar(this.FiltroEmpresa, this.FiltroDataInicial, this.FiltroDataFinal, this.FiltroTipo, this.FiltroStatus, this.FiltroPessoa, this.FiltroDeposito, this.FiltroProduto);
+                        pListaSac = new SacDal(pConexao).Listar(this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value }, this.FiltroDataInicial, this.FiltroDataFinal, this.FiltroTipo, this.FiltroStatus, null, this.FiltroPessoa, this.FiltroDeposito, this.FiltroProduto);
                     // Results are listed oldest first, by DataHora.
                     pListaSac.Sort((s1, s2) => s1.DataHora.CompareTo(s2.DataHora));
                     this.Sacs = pListaSac;
@@ -362,7 +362,7 @@ namespace Lorlaren.UI.ViewModel
                     if (this.SacSelecionado.Id > 0)
                     {
                         using (var pBd = new Conexao())
-                            PodeAlterar = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.ApenasId) != null;
+                            PodeAlterar = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.Simples) != null;
                     }
                     // The permission check runs before AntesExecutarComandoRaise. A refused save
                     // never reaches the before handlers, but the after event is still raised by
@@ -446,8 +446,8 @@ namespace Lorlaren.UI.ViewModel
                     Sac Sac;
                     // The status is read again from the database instead of from SacSelecionado,
                     // so a status change made elsewhere since loading is caught before attending.
-                    using (var pBd = new Conexao()) Sac = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.ApenasId);
-                    if (Sac.Status != Core.Model.SacStatus.Aberto)
+                    using (var pBd = new Conexao()) Sac = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.Simples);
+                    if (Sac.Status != Core.Model.SacStatus.Pendente)
                         throw new ArgumentException("Não é possível atender um SAC com status \"" + Funcoes.GetEnumDescription(Sac.Status) + "\"");
                     // For an exchange, the caller must place the warehouse in Tag before running
                     // the command.
@@ -518,10 +518,10 @@ namespace Lorlaren.UI.ViewModel
                     Sac pSac;
                     SacFormaAtendimento pFormaAtendimento;
                     using (var pBd = new Conexao())
-                        pSac = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.ApenasId);
+                        pSac = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.Simples);
                     // The status is re-read from the database, and only a ticket already being
                     // attended can be concluded.
-                    if (pSac.Status != Core.Model.SacStatus.EmAndamento)
+                    if (pSac.Status != Core.Model.SacStatus.Atendido)
                         throw new ArgumentException("Não é possível concluir um SAC com status \"" + Funcoes.GetEnumDescription(pSac.Status) + "\"");
                     // Tag must hold a SacFormaAtendimento set by the caller. A value of another
                     // type makes the cast throw, and the command then reports that message.
@@ -565,10 +565,10 @@ namespace Lorlaren.UI.ViewModel
                     if (this.ComandoCancelado) return;
                     Sac Sac;
                     using (var pBd = new Conexao())
-                        Sac = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.ApenasId);
+                        Sac = new SacDal(pBd).Carregar(this.SacSelecionado.Id, CargaBusca.Simples);
                     // Only open tickets can be cancelled. Once a ticket is being attended, it has
                     // to be concluded instead.
-                    if (Sac.Status != Core.Model.SacStatus.Aberto)
+                    if (Sac.Status != Core.Model.SacStatus.Pendente)
                         throw new ArgumentException("Não é possível cancelar um SAC com status \"" + Funcoes.GetEnumDescription(Sac.Status) + "\"");
                     using (var pBd = new Conexao())
                         new SacDal(pBd).Cancelar(this.SacSelecionado.Id);

@@ -283,7 +283,7 @@ namespace Lorlaren.UI.ViewModel
 
                     var linhas = new List<string>();
                     foreach (var file in Arquivos)
-                        linhas.AddRange(File.ReadLines(file, System.Text.Encoding.GetEncoding("windows-1252")).ToList());
+                        linhas.AddRange(File.ReadLines(file, System.Text.CodePagesEncodingProvider.Instance.GetEncoding("windows-1252")).ToList());
                     // All selected files are concatenated. Lines matching "RecordId" are removed
                     // before the empty check and before the line count used for progress.
                     linhas.RemoveAll(x => x.Like("RecordId", true));
@@ -355,7 +355,7 @@ namespace Lorlaren.UI.ViewModel
 
                                     record = new SherwinWilliams
                                     {
-                                        MarcaTinta = MarcaTinta.TintasMC,
+                                        MarcaTinta = MarcaTinta.Maestria,
                                         Colecao = dados[16],
                                         NomeCor = dados[1],
                                         CodCor = dados[0],
@@ -464,8 +464,8 @@ namespace Lorlaren.UI.ViewModel
                 _NivelImportarTxt = value;
                 // PermiteImportarTxt is derived from this value, so it must be notified whenever
                 // the value changes.
-                NotifyPropertyChanged(_.PermiteImportarTxt);
-                NotifyPropertyChanged(_.NivelImportarTxt);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImportarTxt));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImportarTxt));
             }
         }
         private bool _NivelImportarTxt;
@@ -482,7 +482,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_CaminhoArquivo, value, StringComparison.Ordinal))
                     return;
                 _CaminhoArquivo = value;
-                NotifyPropertyChanged(_.CaminhoArquivo);
+                Lorlaren_NotifyPropertyChanged(nameof(CaminhoArquivo));
             }
         }
         private string _CaminhoArquivo;
@@ -494,7 +494,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_Arquivos, value))
                     return;
                 _Arquivos = value;
-                NotifyPropertyChanged(_.Arquivos);
+                Lorlaren_NotifyPropertyChanged(nameof(Arquivos));
             }
         }
         private List<string> _Arquivos;
@@ -506,7 +506,7 @@ namespace Lorlaren.UI.ViewModel
                 if (_ArquivoTemCabecalho == value)
                     return;
                 _ArquivoTemCabecalho = value;
-                NotifyPropertyChanged(_.ArquivoTemCabecalho);
+                Lorlaren_NotifyPropertyChanged(nameof(ArquivoTemCabecalho));
             }
         }
         private bool _ArquivoTemCabecalho;
@@ -518,7 +518,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_ProdutoFiltro, value, StringComparison.Ordinal))
                     return;
                 _ProdutoFiltro = value;
-                NotifyPropertyChanged(_.ProdutoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoFiltro));
             }
         }
         private string _ProdutoFiltro;
@@ -530,7 +530,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_BaseFiltro, value, StringComparison.Ordinal))
                     return;
                 _BaseFiltro = value;
-                NotifyPropertyChanged(_.BaseFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(BaseFiltro));
             }
         }
         private string _BaseFiltro;
@@ -542,7 +542,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_EmbalagemFiltro, value, StringComparison.Ordinal))
                     return;
                 _EmbalagemFiltro = value;
-                NotifyPropertyChanged(_.EmbalagemFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(EmbalagemFiltro));
             }
         }
         private string _EmbalagemFiltro;
@@ -554,7 +554,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_CodCorFiltro, value, StringComparison.Ordinal))
                     return;
                 _CodCorFiltro = value;
-                NotifyPropertyChanged(_.CodCorFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(CodCorFiltro));
             }
         }
         private string _CodCorFiltro;
@@ -566,7 +566,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_NomeCorFiltro, value, StringComparison.Ordinal))
                     return;
                 _NomeCorFiltro = value;
-                NotifyPropertyChanged(_.NomeCorFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(NomeCorFiltro));
             }
         }
         private string _NomeCorFiltro;
@@ -578,7 +578,7 @@ namespace Lorlaren.UI.ViewModel
                 if (string.Equals(_ColecaoFiltro, value, StringComparison.Ordinal))
                     return;
                 _ColecaoFiltro = value;
-                NotifyPropertyChanged(_.ColecaoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(ColecaoFiltro));
             }
         }
         private string _ColecaoFiltro;
@@ -590,7 +590,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_ItemSelecionado, value))
                     return;
                 _ItemSelecionado = value;
-                NotifyPropertyChanged(_.ItemSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(ItemSelecionado));
             }
         }
         private SherwinWilliams _ItemSelecionado;
@@ -602,7 +602,7 @@ namespace Lorlaren.UI.ViewModel
                 if (Equals(_Lista, value))
                     return;
                 _Lista = value;
-                NotifyPropertyChanged(_.Lista);
+                Lorlaren_NotifyPropertyChanged(nameof(Lista));
             }
         }
         private List<SherwinWilliams> _Lista;
@@ -614,7 +614,7 @@ namespace Lorlaren.UI.ViewModel
                 if (_MarcaTinta == value)
                     return;
                 _MarcaTinta = value;
-                NotifyPropertyChanged(_.MarcaTinta);
+                Lorlaren_NotifyPropertyChanged(nameof(MarcaTinta));
             }
         }
         private MarcaTinta _MarcaTinta;
@@ -625,7 +625,7 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permission is read once from the current session when the view model is created and
             // is not refreshed afterwards.
-            NivelImportarTxt = Sessao.Current.PermiteAcesso(TelaSistema.Importacao_ListaPrecoSherwinWilliams);
+            NivelImportarTxt = Sessao.Current.PermiteAcesso(37);
             CaminhoArquivo = string.Empty;
             ArquivoTemCabecalho = true;
         }

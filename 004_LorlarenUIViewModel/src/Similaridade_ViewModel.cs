@@ -24,10 +24,10 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public Similaridade_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso((uint)PermissaoAplicacao.GerenciarSimilaridade_Incluir);
-            NivelVisualizar = Sessao.Current.PermiteAcesso((uint)PermissaoAplicacao.GerenciarSimilaridade_Visualizar);
-            NivelAlterar = Sessao.Current.PermiteAcesso((uint)PermissaoAplicacao.GerenciarSimilaridade_Alterar);
-            NivelExcluir = Sessao.Current.PermiteAcesso((uint)PermissaoAplicacao.GerenciarSimilaridade_Excluir);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(53);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(55);
+            NivelAlterar = Sessao.Current.PermiteAcesso(54);
+            NivelExcluir = Sessao.Current.PermiteAcesso(56);
             ParametroBusca = string.Empty;
             SimilaridadeSelecionada = new Similaridade();
             Similaridades = new List<Similaridade>();
@@ -49,9 +49,9 @@ namespace Lorlaren.UI.ViewModel
                 _NivelCadastrar = value;
                 // PermiteCadastrar and PermiteSalvar are derived from this flag, so they are
                 // re-raised with it.
-                RaisePropertyChanged(nameof(PermiteCadastrar));
-                RaisePropertyChanged(nameof(PermiteSalvar));
-                RaisePropertyChanged(nameof(NivelCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -62,9 +62,9 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelAlterar == value) { return; }
                 _NivelAlterar = value;
-                RaisePropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                RaisePropertyChanged(nameof(PermiteSalvar));
-                RaisePropertyChanged(nameof(NivelAlterar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -75,8 +75,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelVisualizar == value) { return; }
                 _NivelVisualizar = value;
-                RaisePropertyChanged(nameof(PermiteAlterarOuVisualizar));
-                RaisePropertyChanged(nameof(NivelVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -87,8 +87,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelExcluir == value) { return; }
                 _NivelExcluir = value;
-                RaisePropertyChanged(nameof(PermiteExcluir));
-                RaisePropertyChanged(nameof(NivelExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -103,8 +103,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_Editando == value) { return; }
                 _Editando = value;
-                RaisePropertyChanged(nameof(PermiteSalvar));
-                RaisePropertyChanged(nameof(Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
         
@@ -141,7 +141,7 @@ namespace Lorlaren.UI.ViewModel
                 // Ordinal comparison, so a change in letter case alone still counts as a change.
                 if (string.Equals(_ParametroBusca, value, StringComparison.Ordinal)) { return; }
                 _ParametroBusca = value;
-                RaisePropertyChanged(nameof(ParametroBusca));
+                Lorlaren_NotifyPropertyChanged(nameof(ParametroBusca));
             }
         }
 
@@ -155,7 +155,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_SimilaridadeSelecionada, value)) { return; }
                 _SimilaridadeSelecionada = value;
-                RaisePropertyChanged(nameof(SimilaridadeSelecionada));
+                Lorlaren_NotifyPropertyChanged(nameof(SimilaridadeSelecionada));
             }
         }
 
@@ -169,7 +169,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_Similaridades, value)) { return; }
                 _Similaridades = value;
-                RaisePropertyChanged(nameof(Similaridades));
+                Lorlaren_NotifyPropertyChanged(nameof(Similaridades));
             }
         }
         #endregion

@@ -38,7 +38,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_Editando == value) { return; }
                 _Editando = value;
-                RaisePropertyChanged(nameof(Editando));
+                Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_SubGrupoProdutoSelecionado, value)) { return; }
                 _SubGrupoProdutoSelecionado = value;
-                RaisePropertyChanged(nameof(SubGrupoProdutoSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(SubGrupoProdutoSelecionado));
             }
         }
 

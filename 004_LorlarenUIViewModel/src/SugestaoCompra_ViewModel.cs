@@ -26,8 +26,8 @@ namespace Lorlaren.UI.ViewModel
                 _NivelGerarPedidoCompra = value;
                 // PermiteGerarPedidoCompra is derived from this level, so it must be notified
                 // whenever the level changes.
-                NotifyPropertyChanged(() => PermiteGerarPedidoCompra);
-                NotifyPropertyChanged(() => NivelGerarPedidoCompra);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteGerarPedidoCompra));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelGerarPedidoCompra));
             }
         }
 
@@ -43,8 +43,8 @@ namespace Lorlaren.UI.ViewModel
                 if (value == _NivelVisualizar) return;
                 _NivelVisualizar = value;
                 // PermiteVisualizar is derived from this level and is notified along with it.
-                NotifyPropertyChanged(() => PermiteVisualizar);
-                NotifyPropertyChanged(() => NivelVisualizar);
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteVisualizar));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Lorlaren.UI.ViewModel
                 // items of the current list never notifies.
                 if (Equals(_ListaItens, value)) return;
                 _ListaItens = value;
-                NotifyPropertyChanged(() => ListaItens);
+                Lorlaren_NotifyPropertyChanged(nameof(ListaItens));
             }
         }
 
@@ -96,7 +96,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_ListaItensCompleta, value)) return;
                 _ListaItensCompleta = value;
-                NotifyPropertyChanged(() => ListaItensCompleta);
+                Lorlaren_NotifyPropertyChanged(nameof(ListaItensCompleta));
             }
         }
 
@@ -112,7 +112,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_ItemSelecionado, value)) return;
                 _ItemSelecionado = value;
-                NotifyPropertyChanged(() => ItemSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(ItemSelecionado));
             }
         }
 
@@ -128,7 +128,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FornecedorSelecionado, value)) return;
                 _FornecedorSelecionado = value;
-                NotifyPropertyChanged(() => FornecedorSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(FornecedorSelecionado));
             }
         }
 
@@ -144,7 +144,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_LstTipoProduto, value)) return;
                 _LstTipoProduto = value;
-                NotifyPropertyChanged(() => LstTipoProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(LstTipoProduto));
             }
         }
 
@@ -160,7 +160,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Nullable.Equals(_TipoProdutoSelecionado, value)) return;
                 _TipoProdutoSelecionado = value;
-                NotifyPropertyChanged(() => TipoProdutoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(TipoProdutoSelecionado));
             }
         }
 
@@ -176,7 +176,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_GrupoSelecionado, value)) return;
                 _GrupoSelecionado = value;
-                NotifyPropertyChanged(() => GrupoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(GrupoSelecionado));
             }
         }
 
@@ -192,7 +192,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_MarcaSelecionada, value)) return;
                 _MarcaSelecionada = value;
-                NotifyPropertyChanged(() => MarcaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(MarcaSelecionada));
             }
         }
 
@@ -208,7 +208,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_DepartamentoSelecionado, value)) return;
                 _DepartamentoSelecionado = value;
-                NotifyPropertyChanged(() => DepartamentoSelecionado);
+                Lorlaren_NotifyPropertyChanged(nameof(DepartamentoSelecionado));
             }
         }
 
@@ -224,7 +224,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_EmpresaSelecionada, value)) return;
                 _EmpresaSelecionada = value;
-                NotifyPropertyChanged(() => EmpresaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(EmpresaSelecionada));
             }
         }
 
@@ -240,7 +240,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsSomenteComEstoqueFiltro == value) return;
                 _IsSomenteComEstoqueFiltro = value;
-                NotifyPropertyChanged(() => IsSomenteComEstoqueFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsSomenteComEstoqueFiltro));
             }
         }
 
@@ -256,7 +256,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsAtivoFiltro == value) return;
                 _IsAtivoFiltro = value;
-                NotifyPropertyChanged(() => IsAtivoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsAtivoFiltro));
             }
         }
 
@@ -272,7 +272,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsInativoFiltro == value) return;
                 _IsInativoFiltro = value;
-                NotifyPropertyChanged(() => IsInativoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsInativoFiltro));
             }
         }
 
@@ -288,7 +288,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsSuspensoFiltro == value) return;
                 _IsSuspensoFiltro = value;
-                NotifyPropertyChanged(() => IsSuspensoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(IsSuspensoFiltro));
             }
         }
 
@@ -304,7 +304,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsOcultarTintas == value) return;
                 _IsOcultarTintas = value;
-                NotifyPropertyChanged(() => IsOcultarTintas);
+                Lorlaren_NotifyPropertyChanged(nameof(IsOcultarTintas));
             }
         }
 
@@ -323,7 +323,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Nullable.Equals(_FiltroIsEstoque, value)) return;
                 _FiltroIsEstoque = value;
-                NotifyPropertyChanged(() => FiltroIsEstoque);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsEstoque));
             }
         }
 
@@ -339,7 +339,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (string.Equals(_NomeFiltro, value, StringComparison.Ordinal)) return;
                 _NomeFiltro = value;
-                NotifyPropertyChanged(() => NomeFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(NomeFiltro));
             }
         }
 
@@ -359,7 +359,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_DiasCobertura == value) return;
                 _DiasCobertura = value;
-                NotifyPropertyChanged(() => DiasCobertura);
+                Lorlaren_NotifyPropertyChanged(nameof(DiasCobertura));
             }
         }
 
@@ -379,7 +379,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_IsOcultarSemSugestao == value) return;
                 _IsOcultarSemSugestao = value;
-                NotifyPropertyChanged(() => IsOcultarSemSugestao);
+                Lorlaren_NotifyPropertyChanged(nameof(IsOcultarSemSugestao));
             }
         }
 

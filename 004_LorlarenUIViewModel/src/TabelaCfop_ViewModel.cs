@@ -143,10 +143,10 @@ namespace Lorlaren.UI.ViewModel
         public TabelaCfop_ViewModel()
         {
             //PEGANDO O LEVEL DE CADA PERMISSÃO
-            NivelCadastrar = Sessao.Current.PermiteAcesso((int)Permissoes.TabelasFiscais_CFOP_Cadastrar);
-            NivelVisualizar = Sessao.Current.PermiteAcesso((int)Permissoes.TabelasFiscais_CFOP_Visualizar);
-            NivelAlterar = Sessao.Current.PermiteAcesso((int)Permissoes.TabelasFiscais_CFOP_Alterar);
-            NivelExcluir = Sessao.Current.PermiteAcesso((int)Permissoes.TabelasFiscais_CFOP_Excluir);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(50021);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(50023);
+            NivelAlterar = Sessao.Current.PermiteAcesso(50022);
+            NivelExcluir = Sessao.Current.PermiteAcesso(50024);
 
             ParametroBusca = string.Empty;
             CfopSelecionado = new TabelaCfop();
@@ -288,7 +288,7 @@ namespace Lorlaren.UI.ViewModel
                         // lists every CFOP.
                         if (!Funcoes.IsNull(ParametroBusca))
                         {
-                            Cfops = new TabelaCfopDal(con).ListarParcial("%" + ParametroBusca + "%");
+                            Cfops = new TabelaCfopDal(con).Listar(nome: "%" + ParametroBusca + "%");
                         }
                         else
                         {

@@ -238,7 +238,7 @@ namespace Lorlaren.UI.ViewModel
                         return;
 
                     using (Conexao Conn = new Conexao())
-                        Tabelas = new TabelaFiscalDal(Conn).Listar(Funcoes.IsNull(NomeBusca) ? string.Empty : $"{NomeBusca}%", CargaBusca.Pequena);
+                        Tabelas = new TabelaFiscalDal(Conn).Listar(Funcoes.IsNull(NomeBusca) ? string.Empty : $"{NomeBusca}%", CargaBusca.Simples);
 
                     Sucesso = true;
                 }
@@ -431,7 +431,7 @@ namespace Lorlaren.UI.ViewModel
                     TabelaFiscal _tabela = (TabelaFiscal)Tag;
 
                     using (Conexao Conn = new Conexao())
-                        _tabela.Itens = new TabelaFiscalItemDal(Conn).Listar(_tabela, CargaBusca.Pequena);
+                        _tabela.Itens = new TabelaFiscalItemDal(Conn).Listar(_tabela, CargaBusca.Simples);
 
                     using (Escrita escrita = new Escrita())
                     {

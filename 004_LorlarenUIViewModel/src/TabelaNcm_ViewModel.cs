@@ -195,7 +195,7 @@ namespace Lorlaren.UI.ViewModel
 
                     // The whole file is read into memory with code page 1252 before the database
                     // is touched.
-                    string[] linhasArquivo = File.ReadAllLines(path.ToString(), Encoding.GetEncoding(1252));
+                    string[] linhasArquivo = File.ReadAllLines(path.ToString(), CodePagesEncodingProvider.Instance.GetEncoding(1252));
 
                     TextoAguardar = "Importando da tabela IBPT...";
 

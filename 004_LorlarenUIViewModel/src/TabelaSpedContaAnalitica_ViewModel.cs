@@ -18,9 +18,9 @@ namespace Lorlaren.UI.ViewModel
         private Boolean _NivelAlterar;
         private Boolean _NivelExcluir;
         //Propriedades
-        private Boolean NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) { return; } _NivelCadastrar = value; CanExecuteItem(x => x.PermiteCadastrar, x => x.NivelCadastrar); } }
-        private Boolean NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) { return; } _NivelAlterar = value; CanExecuteItem(x => x.PermiteAlterar, x => x.NivelAlterar); } }
-        private Boolean NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir == value) { return; } _NivelExcluir = value; CanExecuteItem(x => x.PermiteExcluir, x => x.NivelExcluir); } }
+        private Boolean NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) { return; } _NivelCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } }
+        private Boolean NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) { return; } _NivelAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } }
+        private Boolean NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir == value) { return; } _NivelExcluir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir)); } }
         //Getters
         public Boolean PermiteCadastrar { get { return NivelCadastrar && IsNotBusy; } }
         /// <summary>
@@ -55,13 +55,13 @@ namespace Lorlaren.UI.ViewModel
             ContaSelecionada = conta ?? new TabelaSpedContaAnalitica();
         }
         //Propriedades
-        public String FiltroCodigo { get { return _FiltroCodigo; } set { if (_FiltroCodigo == value) { return; } _FiltroCodigo = value; CanExecuteItem(x => x.FiltroCodigo); } }
+        public String FiltroCodigo { get { return _FiltroCodigo; } set { if (_FiltroCodigo == value) { return; } _FiltroCodigo = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroCodigo)); } }
         private String _FiltroCodigo;
-        public String FiltroNome { get { return _FiltroNome; } set { if (_FiltroNome == value) { return; } _FiltroNome = value; CanExecuteItem(x => x.FiltroNome); } }
+        public String FiltroNome { get { return _FiltroNome; } set { if (_FiltroNome == value) { return; } _FiltroNome = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroNome)); } }
         private String _FiltroNome;
-        public TabelaSpedContaAnalitica ContaSelecionada { get { return _ContaSelecionada; } set { if (Equals(_ContaSelecionada, value)) { return; } _ContaSelecionada = value; CanExecuteItem(x => x.ContaSelecionada); } }
+        public TabelaSpedContaAnalitica ContaSelecionada { get { return _ContaSelecionada; } set { if (Equals(_ContaSelecionada, value)) { return; } _ContaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(ContaSelecionada)); } }
         private TabelaSpedContaAnalitica _ContaSelecionada;
-        public List<TabelaSpedContaAnalitica> Contas { get { return _Contas; } set { if (Equals(_Contas, value)) { return; } _Contas = value; CanExecuteItem(x => x.Contas); } }
+        public List<TabelaSpedContaAnalitica> Contas { get { return _Contas; } set { if (Equals(_Contas, value)) { return; } _Contas = value; Lorlaren_NotifyPropertyChanged(nameof(Contas)); } }
         private List<TabelaSpedContaAnalitica> _Contas;
         //Implementacoes adicionais nessa ViewModel
         private void CanExecuteAllCommands()

@@ -18,9 +18,9 @@ namespace Lorlaren.UI.ViewModel
         private Boolean _NivelAlterar;
         private Boolean _NivelExcluir;
         //Propriedades
-        private Boolean NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) { return; } _NivelCadastrar = value; CanExecuteItem(x => x.PermiteCadastrar, x => x.NivelCadastrar); } }
-        private Boolean NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) { return; } _NivelAlterar = value; CanExecuteItem(x => x.PermiteAlterar, x => x.NivelAlterar); } }
-        private Boolean NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir == value) { return; } _NivelExcluir = value; CanExecuteItem(x => x.PermiteExcluir, x => x.NivelExcluir); } }
+        private Boolean NivelCadastrar { get { return _NivelCadastrar; } set { if (_NivelCadastrar == value) { return; } _NivelCadastrar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar)); Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar)); } }
+        private Boolean NivelAlterar { get { return _NivelAlterar; } set { if (_NivelAlterar == value) { return; } _NivelAlterar = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterar)); Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar)); } }
+        private Boolean NivelExcluir { get { return _NivelExcluir; } set { if (_NivelExcluir == value) { return; } _NivelExcluir = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir)); Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir)); } }
         //Getters
         public Boolean PermiteCadastrar { get { return NivelCadastrar && IsNotBusy; } }
         /// <summary>
@@ -55,15 +55,15 @@ namespace Lorlaren.UI.ViewModel
             ConversaoSelecionada = conversao ?? new TabelaSpedConversao();
         }
         //Propriedades
-        public SpedConversaoTipo? FiltroTipo { get { return _FiltroTipo; } set { if (_FiltroTipo == value) { return; } _FiltroTipo = value; CanExecuteItem(x => x.FiltroTipo); } }
+        public SpedConversaoTipo? FiltroTipo { get { return _FiltroTipo; } set { if (_FiltroTipo == value) { return; } _FiltroTipo = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroTipo)); } }
         private SpedConversaoTipo? _FiltroTipo;
-        public String FiltroOriginal { get { return _FiltroOriginal; } set { if (_FiltroOriginal == value) { return; } _FiltroOriginal = value; CanExecuteItem(x => x.FiltroOriginal); } }
+        public String FiltroOriginal { get { return _FiltroOriginal; } set { if (_FiltroOriginal == value) { return; } _FiltroOriginal = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroOriginal)); } }
         private String _FiltroOriginal;
-        public String FiltroResultado { get { return _FiltroResultado; } set { if (_FiltroResultado == value) { return; } _FiltroResultado = value; CanExecuteItem(x => x.FiltroResultado); } }
+        public String FiltroResultado { get { return _FiltroResultado; } set { if (_FiltroResultado == value) { return; } _FiltroResultado = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroResultado)); } }
         private String _FiltroResultado;
-        public TabelaSpedConversao ConversaoSelecionada { get { return _ConversaoSelecionada; } set { if (Equals(_ConversaoSelecionada, value)) { return; } _ConversaoSelecionada = value; CanExecuteItem(x => x.ConversaoSelecionada); } }
+        public TabelaSpedConversao ConversaoSelecionada { get { return _ConversaoSelecionada; } set { if (Equals(_ConversaoSelecionada, value)) { return; } _ConversaoSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(ConversaoSelecionada)); } }
         private TabelaSpedConversao _ConversaoSelecionada;
-        public List<TabelaSpedConversao> Conversoes { get { return _Conversoes; } set { if (Equals(_Conversoes, value)) { return; } _Conversoes = value; CanExecuteItem(x => x.Conversoes); } }
+        public List<TabelaSpedConversao> Conversoes { get { return _Conversoes; } set { if (Equals(_Conversoes, value)) { return; } _Conversoes = value; Lorlaren_NotifyPropertyChanged(nameof(Conversoes)); } }
         private List<TabelaSpedConversao> _Conversoes;
         //Implementacoes adicionais nessa ViewModel
         private void CanExecuteAllCommands()

@@ -32,9 +32,9 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelCadastrar = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteCadastrar);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteSalvar);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.NivelCadastrar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteCadastrar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelCadastrar));
             }
         }
 
@@ -48,9 +48,9 @@ namespace Lorlaren.UI.ViewModel
 
                 // Both PermiteAlterarOuVisualizar and PermiteSalvar read this flag.
                 this.nivelAlterar = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteAlterarOuVisualizar);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteSalvar);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.NivelAlterar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelAlterar));
             }
         }
 
@@ -63,8 +63,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelVisualizar = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteAlterarOuVisualizar);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.NivelVisualizar);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteAlterarOuVisualizar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelVisualizar));
             }
         }
 
@@ -77,8 +77,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelExcluir = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteExcluir);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.NivelExcluir);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteExcluir));
+                this.Lorlaren_NotifyPropertyChanged(nameof(NivelExcluir));
             }
         }
 
@@ -93,8 +93,8 @@ namespace Lorlaren.UI.ViewModel
                 // PermiteSalvar switches between NivelAlterar and NivelCadastrar depending on this
                 // value.
                 this.editando = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.PermiteSalvar);
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.Editando);
+                this.Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Editando));
             }
         }
 
@@ -114,10 +114,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Each Nivel flag is read once, from the session current when the screen model is
             // built.
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(25);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso(27);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(26);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(28);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(20004);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(20006);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(20005);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(20007);
             this.NomeBusca = string.Empty;
             // Starting with true makes the first search list only active users.
             this.StatusBusca = true;
@@ -131,7 +131,7 @@ namespace Lorlaren.UI.ViewModel
             set
             {
                 if (string.Equals(this.nomeBusca, value, StringComparison.Ordinal)) return; this.nomeBusca = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.NomeBusca);
+                this.Lorlaren_NotifyPropertyChanged(nameof(NomeBusca));
             }
         }
 
@@ -146,7 +146,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.statusBusca = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.StatusBusca);
+                this.Lorlaren_NotifyPropertyChanged(nameof(StatusBusca));
             }
         }
 
@@ -158,7 +158,7 @@ namespace Lorlaren.UI.ViewModel
                 // The comparison is by reference. A new list always notifies, while changes made
                 // inside the same list do not.
                 if (object.Equals(this.usuarios, value)) return; this.usuarios = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.Usuarios);
+                this.Lorlaren_NotifyPropertyChanged(nameof(Usuarios));
             }
         }
 
@@ -168,7 +168,7 @@ namespace Lorlaren.UI.ViewModel
             set
             {
                 if (object.Equals(this.usuarioSelecionado, value)) return; this.usuarioSelecionado = value;
-                this.Lorlaren_NotifyPropertyChanged(Propriedade.UsuarioSelecionado);
+                this.Lorlaren_NotifyPropertyChanged(nameof(UsuarioSelecionado));
             }
         }
 
@@ -331,7 +331,7 @@ namespace Lorlaren.UI.ViewModel
 
                         if (this.UsuarioSelecionado.Id > 0)
                         {
-                            new UsuarioDal(conexao).Carregar(this.UsuarioSelecionado.Id, CargaBusca.Padrao);
+                            new UsuarioDal(conexao).Carregar(this.UsuarioSelecionado.Id, CargaBusca.Simples);
                         }
                         new UsuarioDal(conexao).Salvar(this.UsuarioSelecionado);
 
@@ -508,7 +508,7 @@ namespace Lorlaren.UI.ViewModel
                             // The passed user is reloaded from the database with
                             // BasicaComEmpresas. If the argument is not a Usuario, the cast gives
                             // null and the .Id access throws, which the catch below reports.
-                            usuario = new UsuarioDal(conexao).Carregar((usuario as Usuario).Id, CargaBusca.BasicaComEmpresas);
+                            usuario = new UsuarioDal(conexao).Carregar((usuario as Usuario).Id, CargaBusca.Completa);
                         }
                         // Editando is only set when a user is passed. With a null argument it
                         // keeps its previous value, which still decides which permission applies

@@ -275,7 +275,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         // A new vehicle starts with these default wheel and body types.
                         veiculoSel = new Veiculo();
-                        veiculoSel.TipoRodado = VeiculoRodado.TruckPrincipal1;
+                        veiculoSel.TipoRodado = VeiculoRodado.Truck;
                         veiculoSel.TipoCarroceria = VeiculoCarroceria.Aberta;
                     }
                     VeiculoSelecionado = veiculoSel;

@@ -170,7 +170,7 @@ namespace Lorlaren.UI.ViewModel
                         VendaDal dalVenda = new VendaDal(conexao);
                         // The sale and its items are read inside the transaction, not taken from
                         // AnaliseSelecionada.Venda.
-                        Venda venda = dalVenda.Carregar(AnaliseSelecionada.Venda.IdEmpresa, AnaliseSelecionada.Venda.Id, CargaBusca.CarregarItens);
+                        Venda venda = dalVenda.Carregar(AnaliseSelecionada.Venda.IdEmpresa, AnaliseSelecionada.Venda.Id, CargaBusca.Completa);
 
                         foreach (var item in venda.Itens)
                         {
@@ -205,7 +205,7 @@ namespace Lorlaren.UI.ViewModel
                         // Stored invoices are deleted and then rebuilt from the updated items.
                         // This happens in the same transaction, so a failure leaves the old
                         // invoices in place.
-                        List <VendaFatura> faturas = new VendaFaturaDal(conexao).Listar(venda, null, CargaBusca.Nenhum);
+                        List <VendaFatura> faturas = new VendaFaturaDal(conexao).Listar(venda, null, CargaBusca.Simples);
                         foreach (var vfatura in faturas)
                         {
                             new VendaFaturaDal(conexao).Excluir(vfatura.Id);
@@ -269,7 +269,7 @@ namespace Lorlaren.UI.ViewModel
                         List<VendaAnaliseItem> itensNovos = new List<VendaAnaliseItem>();
                         // A null result means the sale has no analysis yet, and the else branch
                         // builds one from its items.
-                        VendaAnalise vendaAnalise = new VendaAnaliseDal(conexao).Carregar(ven, CargaBusca.Nenhum);
+                        VendaAnalise vendaAnalise = new VendaAnaliseDal(conexao).Carregar(ven, CargaBusca.Simples);
                         
                         if(vendaAnalise != null)
                         {
@@ -319,7 +319,7 @@ namespace Lorlaren.UI.ViewModel
                             AnaliseSelecionada = new VendaAnalise();
                             // The sale is reloaded without items, and its items are then listed
                             // separately.
-                            AnaliseSelecionada.Venda = new VendaDal(conexao).Carregar((venda as Venda).IdEmpresa, (venda as Venda).Id, CargaBusca.Nenhum);
+                            AnaliseSelecionada.Venda = new VendaDal(conexao).Carregar((venda as Venda).IdEmpresa, (venda as Venda).Id, CargaBusca.Simples);
                             AnaliseSelecionada.Venda.Itens = new VendaItemDal(conexao).Listar(venda: AnaliseSelecionada.Venda);
 
                             foreach (var item in AnaliseSelecionada.Venda.Itens)

@@ -29,8 +29,8 @@ namespace Lorlaren.UI.ViewModel
                 if (_isEditando == value) return;
                 _isEditando = value;
                 // IsNotEditando is derived from IsEditando, so it has to be notified as well.
-                Lorlaren_NotifyPropertyChanged(() => IsNotEditando);
-                Lorlaren_NotifyPropertyChanged(() => IsEditando);
+                Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
+                Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
             }
         }
 
@@ -62,7 +62,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_vendaSelecionada, value)) return;
                 _vendaSelecionada = value;
-                Lorlaren_NotifyPropertyChanged(() => VendaSelecionada);
+                Lorlaren_NotifyPropertyChanged(nameof(VendaSelecionada));
             }
         }
         public PessoaEndereco VendaEndereco
@@ -72,7 +72,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_vendaEndereco, value)) return;
                 _vendaEndereco = value;
-                Lorlaren_NotifyPropertyChanged(() => VendaEndereco);
+                Lorlaren_NotifyPropertyChanged(nameof(VendaEndereco));
             }
         }
         public bool ConsultarCRM
@@ -82,7 +82,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_consultarCRM == value) return;
                 _consultarCRM = value;
-                Lorlaren_NotifyPropertyChanged(() => ConsultarCRM);
+                Lorlaren_NotifyPropertyChanged(nameof(ConsultarCRM));
             }
         }
         #endregion
@@ -135,7 +135,7 @@ namespace Lorlaren.UI.ViewModel
                             this.VendaSelecionada = new VendaDal(cn).Carregar(venda_selecionada.IdEmpresa, venda_selecionada.Id, CargaBusca.Completa);
                             // The client is reloaded with its address list so the screen can offer
                             // the existing addresses.
-                            this.VendaSelecionada.Cliente = new PessoaDal(cn).Carregar(venda_selecionada.Cliente.Id, CargaBusca.Id_E_Nome);
+                            this.VendaSelecionada.Cliente = new PessoaDal(cn).Carregar(venda_selecionada.Cliente.Id, CargaBusca.Simples);
                             this.VendaSelecionada.Cliente.Enderecos = new PessoaEnderecoDal(cn).Listar(this.VendaSelecionada.Cliente);
                             // A sale with no site falls back to the site of the logged-in company.
                             if(this.VendaSelecionada.Obra?.Id > 0)
@@ -235,7 +235,7 @@ namespace Lorlaren.UI.ViewModel
                     if (this.ComandoCancelado) return;
 
                     using (var cn = new Conexao())
-                        this.VendaEndereco = new PessoaEnderecoDal(cn).Carregar(this.VendaSelecionada.ClienteEndereco.Id, CargaBusca.Id_E_Nome);
+                        this.VendaEndereco = new PessoaEnderecoDal(cn).Carregar(this.VendaSelecionada.ClienteEndereco.Id, CargaBusca.Simples);
                     this.IsEditando = true;
                 }
                 catch (Exception ex)
@@ -317,7 +317,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             PessoaEndereco pe;
                             using (var cn = new Conexao())
-                                pe = new PessoaEnderecoDal(cn).Carregar(this.VendaEndereco.Id, CargaBusca.Id);
+                                pe = new PessoaEnderecoDal(cn).Carregar(this.VendaEndereco.Id, CargaBusca.Simples);
 
                             if (this.VendaSelecionada.ClienteEndereco.Endereco.Cep.OnlyNumber(false) != pe.Endereco.Cep.OnlyNumber(false))
                                 this.VendaSelecionada.ClienteEndereco.IsValidado = false;
@@ -351,7 +351,7 @@ namespace Lorlaren.UI.ViewModel
                                 {
                                     Empresa = Sessao.Current.Acesso.Empresa,
                                     Usuario = Sessao.Current.Acesso.Usuario,
-                                    Tipo = NotificacaoTipo.Sistema,
+                                    Tipo = NotificacaoTipo.Liberacao,
                                     Permissao = 1012,
                                     Origem = "Venda",
                                     Id1 = this.VendaSelecionada.Id,
@@ -389,11 +389,11 @@ namespace Lorlaren.UI.ViewModel
 
                             using (var cn = new Conexao())
                                 for (int i = 0; i < notificacoesSistema.Count; i++)
-                                    notificacoesSistema[i] = new NotificacaoDal(cn).Carregar(notificacoesSistema[i].Id, CargaBusca.Id_E_Descricao);
+                                    notificacoesSistema[i] = new NotificacaoDal(cn).Carregar(notificacoesSistema[i].Id, CargaBusca.Simples);
 
                             // Deferred query: it is evaluated again by Any and by the foreach
                             // below, both times against the reloaded list.
-                            var notificacoesAbortadas = notificacoesSistema.Where(n => !n.Historico.Exists(h => h.Tipo == NotificacaoHistoricoTipo.Autorizar));
+                            var notificacoesAbortadas = notificacoesSistema.Where(n => !n.Historico.Exists(h => h.Tipo == NotificacaoHistoricoTipo.Liberado));
                             if (notificacoesAbortadas.Any())
                             {
                                 using (var cn = new Conexao())
@@ -410,7 +410,7 @@ namespace Lorlaren.UI.ViewModel
                                             {
                                                 Usuario = Sessao.Current.Acesso.Usuario,
                                                 Notificacao = n,
-                                                Tipo = NotificacaoHistoricoTipo.Abortar,
+                                                Tipo = NotificacaoHistoricoTipo.Cancelado,
                                                 Observacao = "Usuário desistiu da solicitação"
                                             };
                                             new NotificacaoHistoricoDal(cn).Salvar(h);

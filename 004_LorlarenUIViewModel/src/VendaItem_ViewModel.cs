@@ -29,8 +29,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelDesatender == value) return;
                 _NivelDesatender = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PermiteDesatender));
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => NivelDesatender));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteDesatender));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelDesatender));
             }
         }
 
@@ -41,8 +41,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelImprimir == value) return;
                 _NivelImprimir = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PermiteImprimir));
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => NivelImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelImprimir));
             }
         }
 
@@ -53,8 +53,8 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_NivelVerOutrasEmpresas == value) return;
                 _NivelVerOutrasEmpresas = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PermiteVerOutrasEmpresas));
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => NivelVerOutrasEmpresas));
+                Lorlaren_NotifyPropertyChanged(nameof(PermiteVerOutrasEmpresas));
+                Lorlaren_NotifyPropertyChanged(nameof(NivelVerOutrasEmpresas));
             }
         }
 
@@ -77,7 +77,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_VendaItemSelecionado, value)) return;
                 _VendaItemSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => VendaItemSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItemSelecionado));
             }
         }
 
@@ -90,7 +90,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_VendaItens, value)) return;
                 _VendaItens = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => VendaItens));
+                Lorlaren_NotifyPropertyChanged(nameof(VendaItens));
             }
         }
 
@@ -103,7 +103,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroCliente, value)) return;
                 _FiltroCliente = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCliente));
             }
         }
 
@@ -117,7 +117,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroProduto, value)) return;
                 _FiltroProduto = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -130,7 +130,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroFornecedor, value)) return;
                 _FiltroFornecedor = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -146,7 +146,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroIsAtivo == value) return;
                 _FiltroIsAtivo = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroIsAtivo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsAtivo));
             }
         }
 
@@ -159,7 +159,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroEntregaPendente, value)) return;
                 _FiltroEntregaPendente = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroEntregaPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEntregaPendente));
             }
         }
 
@@ -172,7 +172,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroEncomenda, value)) return;
                 _FiltroEncomenda = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroEncomenda));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEncomenda));
             }
         }
 
@@ -185,7 +185,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroEncomendaPendente, value)) return;
                 _FiltroEncomendaPendente = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroEncomendaPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEncomendaPendente));
             }
         }
 
@@ -198,7 +198,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltroOcultarTintas == value) return;
                 _FiltroOcultarTintas = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroOcultarTintas));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroOcultarTintas));
             }
         }
 
@@ -211,7 +211,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltoEncomendaIgnorada, value)) return;
                 _FiltoEncomendaIgnorada = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltoEncomendaIgnorada));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltoEncomendaIgnorada));
             }
         }
 
@@ -224,7 +224,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroNotaFiscalPendente, value)) return;
                 _FiltroNotaFiscalPendente = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroNotaFiscalPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNotaFiscalPendente));
             }
         }
 
@@ -240,7 +240,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (_FiltoIgnorarRomaneioPendente == value) return;
                 _FiltoIgnorarRomaneioPendente = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltoIgnorarRomaneioPendente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltoIgnorarRomaneioPendente));
             }
         }
 
@@ -254,7 +254,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroGrupoFornecedor, value)) return;
                 _FiltroGrupoFornecedor = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroGrupoFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoFornecedor));
             }
         }
 
@@ -268,7 +268,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroGrupoProduto, value)) return;
                 _FiltroGrupoProduto = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroGrupoProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoProduto));
             }
         }
 
@@ -281,7 +281,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroDepartamento, value)) return;
                 _FiltroDepartamento = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroDepartamento));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDepartamento));
             }
         }
 
@@ -294,7 +294,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroMarca, value)) return;
                 _FiltroMarca = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroMarca));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroMarca));
             }
         }
 
@@ -307,7 +307,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroEmpresa, value)) return;
                 _FiltroEmpresa = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -320,7 +320,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroVenda, value)) return;
                 _FiltroVenda = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVenda));
             }
         }
 
@@ -336,7 +336,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroTipoVenda, value)) return;
                 _FiltroTipoVenda = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroTipoVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTipoVenda));
             }
         }
 
@@ -349,7 +349,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroStatusVenda, value)) return;
                 _FiltroStatusVenda = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroStatusVenda));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatusVenda));
             }
         }
 
@@ -362,7 +362,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroDataI, value)) return;
                 _FiltroDataI = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroDataI));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataI));
             }
         }
 
@@ -375,7 +375,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroDataF, value)) return;
                 _FiltroDataF = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroDataF));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataF));
             }
         }
 
@@ -388,7 +388,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_PedidoCompraSelecionado, value)) return;
                 _PedidoCompraSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PedidoCompraSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(PedidoCompraSelecionado));
             }
         }
 
@@ -401,7 +401,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_FiltroCidadeCliente, value)) return;
                 _FiltroCidadeCliente = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => FiltroCidadeCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCidadeCliente));
             }
         }
 
@@ -414,7 +414,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_ProdutoSelecionado, value)) return;
                 _ProdutoSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => ProdutoSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(ProdutoSelecionado));
             }
         }
 
@@ -427,7 +427,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_EstoqueDeposito, value)) return;
                 _EstoqueDeposito = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => EstoqueDeposito));
+                Lorlaren_NotifyPropertyChanged(nameof(EstoqueDeposito));
             }
         }
 
@@ -440,7 +440,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_DepositoSelecionado, value)) return;
                 _DepositoSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => DepositoSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(DepositoSelecionado));
             }
         }
 
@@ -453,7 +453,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_EstoqueLote, value)) return;
                 _EstoqueLote = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => EstoqueLote));
+                Lorlaren_NotifyPropertyChanged(nameof(EstoqueLote));
             }
         }
 
@@ -466,7 +466,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 if (Equals(_LoteSelecionado, value)) return;
                 _LoteSelecionado = value;
-                Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => LoteSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(LoteSelecionado));
             }
         }
 
@@ -493,9 +493,9 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private void CanExecuteAllCommands()
         {
-            Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PermiteDesatender));
-            Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PermiteImprimir));
-            Lorlaren_NotifyPropertyChanged(Reflection.GetPropertyName(() => PermiteVerOutrasEmpresas));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteDesatender));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteImprimir));
+            Lorlaren_NotifyPropertyChanged(nameof(PermiteVerOutrasEmpresas));
         }
 
         #region Comandos
@@ -627,7 +627,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             Empresa = Sessao.Current.Acesso.Empresa,
                             Usuario = Sessao.Current.Acesso.Usuario,
-                            Tipo = NotificacaoTipo.Alerta,
+                            Tipo = NotificacaoTipo.Liberacao,
                             Permissao = 1002,
                             Origem = "Venda-Itens",
                             Id1 = VendaItemSelecionado.Venda.Id,
@@ -641,7 +641,7 @@ namespace Lorlaren.UI.ViewModel
                         };
                         new NotificacaoDal(conn).Salvar(notificacao);
 
-                        VendaItemBll.Salvar(VendaItemSelecionado, VendaItemSelecionado.Venda, conn);
+                        VendaItemBll.Salvar(VendaItemSelecionado, VendaItemSelecionado.Venda, conn, false);
                         // Commit is the last step. Any exception above leaves the transaction
                         // uncommitted and ends in the catch block, which puts the message in
                         // RespostaComando.
@@ -1035,7 +1035,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     Empresa = Sessao.Current.Acesso.Empresa,
                     Usuario = Sessao.Current.Acesso.Usuario,
-                    Tipo = NotificacaoTipo.Alerta,
+                    Tipo = NotificacaoTipo.Liberacao,
                     Permissao = 1007,
                     Origem = "Venda-Itens",
                     Id1 = VendaItemSelecionado.Venda.Id,
@@ -1075,7 +1075,7 @@ namespace Lorlaren.UI.ViewModel
                             {
                                 Empresa = Sessao.Current.Acesso.Empresa,
                                 Usuario = Sessao.Current.Acesso.Usuario,
-                                Tipo = NotificacaoTipo.Alerta,
+                                Tipo = NotificacaoTipo.Liberacao,
                                 Permissao = 1007,
                                 Origem = "Venda-Itens",
                                 Id1 = VendaItemSelecionado.Venda.Id,
@@ -1106,7 +1106,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     Empresa = Sessao.Current.Acesso.Empresa,
                     Usuario = Sessao.Current.Acesso.Usuario,
-                    Tipo = NotificacaoTipo.Alerta,
+                    Tipo = NotificacaoTipo.Liberacao,
                     Permissao = 1007,
                     Origem = "Venda-Itens",
                     Id1 = VendaItemSelecionado.Venda.Id,

@@ -45,9 +45,9 @@ namespace Lorlaren.UI.ViewModel
                 this.nivelVender = value;
                 // Every Permite* flag that depends on this level must be listed here, or bound
                 // controls will not refresh when the level changes.
-                this.NotifyPropertyChanged("PermiteVender");
-                this.NotifyPropertyChanged("PermiteClonarVenda");
-                this.NotifyPropertyChanged("NivelVender");
+                this.Lorlaren_NotifyPropertyChanged("PermiteVender");
+                this.Lorlaren_NotifyPropertyChanged("PermiteClonarVenda");
+                this.Lorlaren_NotifyPropertyChanged("NivelVender");
             }
         }
 
@@ -61,8 +61,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelAlterar = value;
-                this.NotifyPropertyChanged("PermiteAlterar");
-                this.NotifyPropertyChanged("NivelAlterar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAlterar");
+                this.Lorlaren_NotifyPropertyChanged("NivelAlterar");
             }
         }
 
@@ -76,8 +76,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelCancelar = value;
-                this.NotifyPropertyChanged("PermiteCancelar");
-                this.NotifyPropertyChanged("NivelCancelar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteCancelar");
+                this.Lorlaren_NotifyPropertyChanged("NivelCancelar");
             }
         }
         
@@ -91,8 +91,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelFaturar = value;
-                this.NotifyPropertyChanged("PermiteFaturar");
-                this.NotifyPropertyChanged("NivelFaturar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteFaturar");
+                this.Lorlaren_NotifyPropertyChanged("NivelFaturar");
             }
         }
 
@@ -106,8 +106,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelReceber = value;
-                this.NotifyPropertyChanged("PermiteReceber");
-                this.NotifyPropertyChanged("NivelReceber");
+                this.Lorlaren_NotifyPropertyChanged("PermiteReceber");
+                this.Lorlaren_NotifyPropertyChanged("NivelReceber");
             }
         }
 
@@ -121,7 +121,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelRetirada = value;
-                this.NotifyPropertyChanged("NivelRetirada");
+                this.Lorlaren_NotifyPropertyChanged("NivelRetirada");
             }
         }
         
@@ -135,8 +135,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelImprimir = value;
-                this.NotifyPropertyChanged("PermiteImprimir");
-                this.NotifyPropertyChanged("NivelImprimir");
+                this.Lorlaren_NotifyPropertyChanged("PermiteImprimir");
+                this.Lorlaren_NotifyPropertyChanged("NivelImprimir");
             }
         }
         
@@ -150,8 +150,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelAlterarObservacaoEntrega = value;
-                this.NotifyPropertyChanged("PermiteAlterarObservacaoEntrega");
-                this.NotifyPropertyChanged("NivelAlterarObservacaoEntrega");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAlterarObservacaoEntrega");
+                this.Lorlaren_NotifyPropertyChanged("NivelAlterarObservacaoEntrega");
             }
         }
         
@@ -165,8 +165,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelVerOutrasEmpresas = value;
-                this.NotifyPropertyChanged("PermiteVerOutrasEmpresas");
-                this.NotifyPropertyChanged("NivelVerOutrasEmpresas");
+                this.Lorlaren_NotifyPropertyChanged("PermiteVerOutrasEmpresas");
+                this.Lorlaren_NotifyPropertyChanged("NivelVerOutrasEmpresas");
             }
         }
 
@@ -181,8 +181,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelGerarDFe = value;
-                this.NotifyPropertyChanged("PermiteGerarDfe");
-                this.NotifyPropertyChanged("NivelGerarDFe");
+                this.Lorlaren_NotifyPropertyChanged("PermiteGerarDfe");
+                this.Lorlaren_NotifyPropertyChanged("NivelGerarDFe");
             }
         }
 
@@ -196,8 +196,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelVerResultados = value;
-                this.NotifyPropertyChanged("PermiteResultados");
-                this.NotifyPropertyChanged("NivelVerResultados");
+                this.Lorlaren_NotifyPropertyChanged("PermiteResultados");
+                this.Lorlaren_NotifyPropertyChanged("NivelVerResultados");
             }
         }
 
@@ -211,8 +211,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelVerVendaOutrosVendedores = value;
-                this.NotifyPropertyChanged("PermiteVerVendaOutrosVendedores");
-                this.NotifyPropertyChanged("NivelVerVendaOutrosVendedores");
+                this.Lorlaren_NotifyPropertyChanged("PermiteVerVendaOutrosVendedores");
+                this.Lorlaren_NotifyPropertyChanged("NivelVerVendaOutrosVendedores");
             }
         }
 
@@ -226,8 +226,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelAnalise = value;
-                this.NotifyPropertyChanged("PermiteAnalise");
-                this.NotifyPropertyChanged("NivelAnalise");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAnalise");
+                this.Lorlaren_NotifyPropertyChanged("NivelAnalise");
             }
         }
 
@@ -241,8 +241,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelDevolucao = value;
-                this.NotifyPropertyChanged("PermiteDevolver");
-                this.NotifyPropertyChanged("NivelDevolucao");
+                this.Lorlaren_NotifyPropertyChanged("PermiteDevolver");
+                this.Lorlaren_NotifyPropertyChanged("NivelDevolucao");
             }
         }
         
@@ -256,7 +256,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this.nivelAlterarEnderecoVendaFaturada = value;
-                this.NotifyPropertyChanged("NivelAlterarEnderecoVendaFaturada");
+                this.Lorlaren_NotifyPropertyChanged("NivelAlterarEnderecoVendaFaturada");
             }
         }
 
@@ -275,7 +275,7 @@ namespace Lorlaren.UI.ViewModel
                 // Return is allowed only for a saved sale whose status is Faturada.
                 if (this.NivelDevolucao && !this.IsBusy && !this.EmEdicao)
                     if (this.VendaSelecionada?.Id > 0)
-                        return this.VendaSelecionada.Status == StatusVenda.Faturada;
+                        return this.VendaSelecionada.Status == StatusVenda.Faturado;
 
                 return false;
             }
@@ -349,7 +349,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ListaVendas = value;
-                this.NotifyPropertyChanged("ListaVendas");
+                this.Lorlaren_NotifyPropertyChanged("ListaVendas");
             }
         }
 
@@ -363,7 +363,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._DataInicialFiltro = value;
-                this.NotifyPropertyChanged("DataInicialFiltro");
+                this.Lorlaren_NotifyPropertyChanged("DataInicialFiltro");
             }
         }
 
@@ -377,7 +377,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._DataFinalFiltro = value;
-                this.NotifyPropertyChanged("DataFinalFiltro");
+                this.Lorlaren_NotifyPropertyChanged("DataFinalFiltro");
             }
         }
 
@@ -391,7 +391,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._PrevisaoInicialFiltro = value;
-                this.NotifyPropertyChanged("PrevisaoInicialFiltro");
+                this.Lorlaren_NotifyPropertyChanged("PrevisaoInicialFiltro");
             }
         }
 
@@ -405,7 +405,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._PrevisaoFinalFiltro = value;
-                this.NotifyPropertyChanged("PrevisaoFinalFiltro");
+                this.Lorlaren_NotifyPropertyChanged("PrevisaoFinalFiltro");
             }
         }
 
@@ -419,7 +419,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ValidadeIncialFiltro = value;
-                this.NotifyPropertyChanged("ValidadeIncialFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ValidadeIncialFiltro");
             }
         }
 
@@ -433,7 +433,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ValidadeFinalFiltro = value;
-                this.NotifyPropertyChanged("ValidadeFinalFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ValidadeFinalFiltro");
             }
         }
 
@@ -447,7 +447,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._TipoVendaFiltro = value;
-                this.NotifyPropertyChanged("TipoVendaFiltro");
+                this.Lorlaren_NotifyPropertyChanged("TipoVendaFiltro");
             }
         }
 
@@ -461,7 +461,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._StatusVendaFiltro = value;
-                this.NotifyPropertyChanged("StatusVendaFiltro");
+                this.Lorlaren_NotifyPropertyChanged("StatusVendaFiltro");
             }
         }
 
@@ -475,7 +475,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._StatusOrcamentoFiltro = value;
-                this.NotifyPropertyChanged("StatusOrcamentoFiltro");
+                this.Lorlaren_NotifyPropertyChanged("StatusOrcamentoFiltro");
             }
         }
 
@@ -489,7 +489,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ClienteFiltro = value;
-                this.NotifyPropertyChanged("ClienteFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ClienteFiltro");
             }
         }
 
@@ -503,7 +503,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ComissionadoFiltro = value;
-                this.NotifyPropertyChanged("ComissionadoFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ComissionadoFiltro");
             }
         }
 
@@ -517,7 +517,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._GrupoPessoaFiltro = value;
-                this.NotifyPropertyChanged("GrupoPessoaFiltro");
+                this.Lorlaren_NotifyPropertyChanged("GrupoPessoaFiltro");
             }
         }
 
@@ -531,7 +531,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ProdutoFiltro = value;
-                this.NotifyPropertyChanged("ProdutoFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ProdutoFiltro");
             }
         }
 
@@ -545,7 +545,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._IndicacaoFiltro = value;
-                this.NotifyPropertyChanged("IndicacaoFiltro");
+                this.Lorlaren_NotifyPropertyChanged("IndicacaoFiltro");
             }
         }
 
@@ -559,7 +559,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ObraFiltro = value;
-                this.NotifyPropertyChanged("ObraFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ObraFiltro");
             }
         }
 
@@ -576,7 +576,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._FiltroEmpresa = value;
-                this.NotifyPropertyChanged("FiltroEmpresa");
+                this.Lorlaren_NotifyPropertyChanged("FiltroEmpresa");
             }
         }
 
@@ -590,7 +590,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ObservacaoFiltro = value;
-                this.NotifyPropertyChanged("ObservacaoFiltro");
+                this.Lorlaren_NotifyPropertyChanged("ObservacaoFiltro");
             }
         }
 
@@ -604,7 +604,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._FiltroComprador = value;
-                this.NotifyPropertyChanged("FiltroComprador");
+                this.Lorlaren_NotifyPropertyChanged("FiltroComprador");
             }
         }
 
@@ -618,7 +618,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._FiltroJustificado = value;
-                this.NotifyPropertyChanged("FiltroJustificado");
+                this.Lorlaren_NotifyPropertyChanged("FiltroJustificado");
             }
         }
 
@@ -633,19 +633,19 @@ namespace Lorlaren.UI.ViewModel
 
                 this.editando = value;
                 // Every flag that reads Editando must be notified here.
-                this.NotifyPropertyChanged("EmEdicao");
-                this.NotifyPropertyChanged("PermiteVender");
-                this.NotifyPropertyChanged("PermiteAlterar");
-                this.NotifyPropertyChanged("PermiteCancelar");
-                this.NotifyPropertyChanged("PermiteAnalise");
-                this.NotifyPropertyChanged("PermiteDevolver");
-                this.NotifyPropertyChanged("PermiteFaturar");
-                this.NotifyPropertyChanged("PermiteReceber");
-                this.NotifyPropertyChanged("PermiteClonarVenda");
-                this.NotifyPropertyChanged("PermiteAlterarEnderecoVendaFaturada");
-                this.NotifyPropertyChanged("NotEmEdicao");
-                this.NotifyPropertyChanged("NotEmEdicaoOrcamento");
-                this.NotifyPropertyChanged("Editando");
+                this.Lorlaren_NotifyPropertyChanged("EmEdicao");
+                this.Lorlaren_NotifyPropertyChanged("PermiteVender");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAlterar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteCancelar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAnalise");
+                this.Lorlaren_NotifyPropertyChanged("PermiteDevolver");
+                this.Lorlaren_NotifyPropertyChanged("PermiteFaturar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteReceber");
+                this.Lorlaren_NotifyPropertyChanged("PermiteClonarVenda");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAlterarEnderecoVendaFaturada");
+                this.Lorlaren_NotifyPropertyChanged("NotEmEdicao");
+                this.Lorlaren_NotifyPropertyChanged("NotEmEdicaoOrcamento");
+                this.Lorlaren_NotifyPropertyChanged("Editando");
             }
         }
         /// <summary>
@@ -665,8 +665,8 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._IsAlterandoItem = value;
-                this.NotifyPropertyChanged("IsNotAlterandoItem");
-                this.NotifyPropertyChanged("IsAlterandoItem");
+                this.Lorlaren_NotifyPropertyChanged("IsNotAlterandoItem");
+                this.Lorlaren_NotifyPropertyChanged("IsAlterandoItem");
             }
         }
         public bool IsNotAlterandoItem { get { return !this.IsAlterandoItem; } }
@@ -681,7 +681,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._IsExcluindoItem = value;
-                this.NotifyPropertyChanged("IsExcluindoItem");
+                this.Lorlaren_NotifyPropertyChanged("IsExcluindoItem");
             }
         }
 
@@ -704,22 +704,22 @@ namespace Lorlaren.UI.ViewModel
                 // Changing the selection refreshes every flag and total derived from the selected
                 // sale.
                 this._VendaSelecionada = value;
-                this.NotifyPropertyChanged("PermiteDevolver");
-                this.NotifyPropertyChanged("PermiteFaturar");
-                this.NotifyPropertyChanged("PermiteReceber");
-                this.NotifyPropertyChanged("PermiteClonarVenda");
-                this.NotifyPropertyChanged("PermiteAlterarObservacaoEntrega");
-                this.NotifyPropertyChanged("PermiteAlterarEnderecoVendaFaturada");
-                this.NotifyPropertyChanged("NotEmEdicaoOrcamento");
-                this.NotifyPropertyChanged("Vendedores");
-                this.NotifyPropertyChanged("Representantes");
-                this.NotifyPropertyChanged("Total");
-                this.NotifyPropertyChanged("TotalPuro");
-                this.NotifyPropertyChanged("TotalPorcentagemDesconto");
-                this.NotifyPropertyChanged("TotalJurosCondicao");
-                this.NotifyPropertyChanged("TotalFreteEAcrescimo");
-                this.NotifyPropertyChanged("TotalDesconto");
-                this.NotifyPropertyChanged("VendaSelecionada");
+                this.Lorlaren_NotifyPropertyChanged("PermiteDevolver");
+                this.Lorlaren_NotifyPropertyChanged("PermiteFaturar");
+                this.Lorlaren_NotifyPropertyChanged("PermiteReceber");
+                this.Lorlaren_NotifyPropertyChanged("PermiteClonarVenda");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAlterarObservacaoEntrega");
+                this.Lorlaren_NotifyPropertyChanged("PermiteAlterarEnderecoVendaFaturada");
+                this.Lorlaren_NotifyPropertyChanged("NotEmEdicaoOrcamento");
+                this.Lorlaren_NotifyPropertyChanged("Vendedores");
+                this.Lorlaren_NotifyPropertyChanged("Representantes");
+                this.Lorlaren_NotifyPropertyChanged("Total");
+                this.Lorlaren_NotifyPropertyChanged("TotalPuro");
+                this.Lorlaren_NotifyPropertyChanged("TotalPorcentagemDesconto");
+                this.Lorlaren_NotifyPropertyChanged("TotalJurosCondicao");
+                this.Lorlaren_NotifyPropertyChanged("TotalFreteEAcrescimo");
+                this.Lorlaren_NotifyPropertyChanged("TotalDesconto");
+                this.Lorlaren_NotifyPropertyChanged("VendaSelecionada");
             }
         }
 
@@ -733,7 +733,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._VendaItemSelecionado = value;
-                this.NotifyPropertyChanged("VendaItemSelecionado");
+                this.Lorlaren_NotifyPropertyChanged("VendaItemSelecionado");
             }
         }
 
@@ -747,7 +747,7 @@ namespace Lorlaren.UI.ViewModel
                     return;
 
                 this._ItemLancando = value;
-                this.NotifyPropertyChanged("ItemLancando");
+                this.Lorlaren_NotifyPropertyChanged("ItemLancando");
             }
         }
         
@@ -794,30 +794,30 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private void CanExecuteAllCommands()
         {
-            this.NotifyPropertyChanged("Vendedores");
-            this.NotifyPropertyChanged("Representantes");
-            this.NotifyPropertyChanged("EmEdicao");
-            this.NotifyPropertyChanged("NotEmEdicao");
-            this.NotifyPropertyChanged("NotEmEdicaoOrcamento");
-            this.NotifyPropertyChanged("PermiteVender");
-            this.NotifyPropertyChanged("PermiteAlterar");
-            this.NotifyPropertyChanged("PermiteCancelar");
-            this.NotifyPropertyChanged("PermiteClonarVenda");
-            this.NotifyPropertyChanged("PermiteFaturar");
-            this.NotifyPropertyChanged("PermiteReceber");
-            this.NotifyPropertyChanged("PermiteDevolver");
-            this.NotifyPropertyChanged("Total");
-            this.NotifyPropertyChanged("TotalPuro");
-            this.NotifyPropertyChanged("TotalJurosCondicao");
-            this.NotifyPropertyChanged("TotalFreteEAcrescimo");
-            this.NotifyPropertyChanged("TotalDesconto");
-            this.NotifyPropertyChanged("TotalPorcentagemDesconto");
-            this.NotifyPropertyChanged("PermiteImprimir");
-            this.NotifyPropertyChanged("PermiteGerarDfe");
-            this.NotifyPropertyChanged("PermiteAlterarObservacaoEntrega");
-            this.NotifyPropertyChanged("PermiteVerOutrasEmpresas");
-            this.NotifyPropertyChanged("PermiteVerVendaOutrosVendedores");
-            this.NotifyPropertyChanged("PermiteAlterarEnderecoVendaFaturada");
+            this.Lorlaren_NotifyPropertyChanged("Vendedores");
+            this.Lorlaren_NotifyPropertyChanged("Representantes");
+            this.Lorlaren_NotifyPropertyChanged("EmEdicao");
+            this.Lorlaren_NotifyPropertyChanged("NotEmEdicao");
+            this.Lorlaren_NotifyPropertyChanged("NotEmEdicaoOrcamento");
+            this.Lorlaren_NotifyPropertyChanged("PermiteVender");
+            this.Lorlaren_NotifyPropertyChanged("PermiteAlterar");
+            this.Lorlaren_NotifyPropertyChanged("PermiteCancelar");
+            this.Lorlaren_NotifyPropertyChanged("PermiteClonarVenda");
+            this.Lorlaren_NotifyPropertyChanged("PermiteFaturar");
+            this.Lorlaren_NotifyPropertyChanged("PermiteReceber");
+            this.Lorlaren_NotifyPropertyChanged("PermiteDevolver");
+            this.Lorlaren_NotifyPropertyChanged("Total");
+            this.Lorlaren_NotifyPropertyChanged("TotalPuro");
+            this.Lorlaren_NotifyPropertyChanged("TotalJurosCondicao");
+            this.Lorlaren_NotifyPropertyChanged("TotalFreteEAcrescimo");
+            this.Lorlaren_NotifyPropertyChanged("TotalDesconto");
+            this.Lorlaren_NotifyPropertyChanged("TotalPorcentagemDesconto");
+            this.Lorlaren_NotifyPropertyChanged("PermiteImprimir");
+            this.Lorlaren_NotifyPropertyChanged("PermiteGerarDfe");
+            this.Lorlaren_NotifyPropertyChanged("PermiteAlterarObservacaoEntrega");
+            this.Lorlaren_NotifyPropertyChanged("PermiteVerOutrasEmpresas");
+            this.Lorlaren_NotifyPropertyChanged("PermiteVerVendaOutrosVendedores");
+            this.Lorlaren_NotifyPropertyChanged("PermiteAlterarEnderecoVendaFaturada");
         }
 
         private ICommand _NovaVendaCommand;
@@ -862,7 +862,7 @@ namespace Lorlaren.UI.ViewModel
                     this.VendaSelecionada = new Venda
                     {
                         IdEmpresa = Business.Sessao.Current.Acesso.Empresa.Id,
-                        Cliente = new PessoaDal(conexao).Carregar(Core.Model.Configuracao.Current.ConfiguracaoVenda.ClienteConsumidor.Id, CargaBusca.Pequena),
+                        Cliente = new PessoaDal(conexao).Carregar(Core.Model.Configuracao.Current.ConfiguracaoVenda.ClienteConsumidor.Id, CargaBusca.Simples),
                         ValidadeOrcamento = DateTime.Today.AddDays(14),
                         PrevisaoEntrega = DateTime.Today.AddDays(30),
                         FormaCobranca = new FormaCobrancaDal(conexao).Carregar(Configuracao.Current.ConfiguracaoVenda.FormaCobrancaVenda.Id),
@@ -1096,7 +1096,7 @@ namespace Lorlaren.UI.ViewModel
 
                     Venda venda;
                     using (Conexao conexao = new Conexao())
-                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Pequena);
+                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Simples);
 
                     // The checks use the stored copy. Only a pending record can be changed, a
                     // quote may not be past its validity date, and a quote may not be justified.
@@ -1230,25 +1230,25 @@ namespace Lorlaren.UI.ViewModel
 
                     // The database filter runs first. The note, buyer and justified filters below
                     // are applied in memory to its result, and all filters must match together.
-                    this.ListaVendas = new VendaFiltro
-                    {
-                        Empresa = new EmpresaFiltro { Id = this.FiltroEmpresa },
-                        DataInicial = this.DataInicialFiltro,
-                        DataFinal = this.DataFinalFiltro,
-                        PrevisaoInicial = this.PrevisaoInicialFiltro,
-                        PrevisaoFinal = this.PrevisaoFinalFiltro,
-                        TipoVenda = this.TipoVendaFiltro,
-                        Status = this.StatusVendaFiltro,
-                        Orcamento = this.StatusOrcamentoFiltro,
-                        ValidadeInicial = this.ValidadeIncialFiltro,
-                        ValidadeFinal = this.ValidadeFinalFiltro,
-                        Cliente = this.ClienteFiltro,
-                        Comissionado = this.ComissionadoFiltro,
-                        GrupoPessoa = this.GrupoPessoaFiltro,
-                        Produto = this.ProdutoFiltro,
-                        Indicacao = this.IndicacaoFiltro,
-                        Obra = this.ObraFiltro
-                    }.Listar(CargaBusca.Pequena);
+                    using (Conexao conexao = new Conexao())
+                        this.ListaVendas = new VendaDal(conexao).Listar(
+                            empresa: this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value },
+                            datai: this.DataInicialFiltro,
+                            dataf: this.DataFinalFiltro,
+                            previsaoI: this.PrevisaoInicialFiltro,
+                            previsaoF: this.PrevisaoFinalFiltro,
+                            tipo: this.TipoVendaFiltro,
+                            status: this.StatusVendaFiltro,
+                            statusOrcamento: this.StatusOrcamentoFiltro,
+                            validadeI: this.ValidadeIncialFiltro,
+                            validadeF: this.ValidadeFinalFiltro,
+                            cliente: this.ClienteFiltro,
+                            comissionado: this.ComissionadoFiltro,
+                            grupoPessoa: this.GrupoPessoaFiltro,
+                            produto: this.ProdutoFiltro,
+                            indicacao: this.IndicacaoFiltro,
+                            obra: this.ObraFiltro,
+                            carga: CargaBusca.Simples);
 
                     // Blank or whitespace text filters are skipped. The note text matches if it is
                     // found in any of the three note fields.
@@ -1316,7 +1316,7 @@ namespace Lorlaren.UI.ViewModel
                     // copy on screen.
                     Venda venda;
                     using (Conexao conexao = new Conexao())
-                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Pequena);
+                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Simples);
 
                     if (!venda.IsVenda)
                         throw new ArgumentException($"Não é possível faturar um \"{Funcoes.GetEnumDescription(this.VendaSelecionada.Tipo)}\"");
@@ -1356,7 +1356,7 @@ namespace Lorlaren.UI.ViewModel
                             // "02/03".
                             var fatur = new Fatura
                             {
-                                Tipo = FaturaTipo.Receber,
+                                Tipo = FaturaTipo.ContasReceber,
                                 IdEmpresa = this.VendaSelecionada.IdEmpresa,
                                 Pessoa = this.VendaSelecionada.Cliente,
                                 Vencimento = fatura.Vencimento,
@@ -1399,7 +1399,7 @@ namespace Lorlaren.UI.ViewModel
 
                         // The status is changed in memory before Retirar is called, because
                         // Retirar rejects a sale that is still pending.
-                        this.VendaSelecionada.Status = StatusVenda.Faturada;
+                        this.VendaSelecionada.Status = StatusVenda.Faturado;
                         new VendaDal(conexao).DefinirFiscal(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, this.VendaSelecionada.IsFiscal);
                         new VendaDal(conexao).AlterarStatus(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, this.VendaSelecionada.Status);
 
@@ -1461,7 +1461,7 @@ namespace Lorlaren.UI.ViewModel
 
                         // The sale is read inside the transaction, so Retirar sees the stored
                         // status.
-                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Pequena);
+                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Simples);
                         this.Retirar(venda, conexao);
 
                         conexao.Commit();
@@ -1672,7 +1672,7 @@ namespace Lorlaren.UI.ViewModel
                         conexao.StartTransaction();
 
                         // The sale is reloaded inside the transaction before it is cancelled.
-                        VendaBll.Cancelar(new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Pequena), conexao);
+                        VendaBll.Cancelar(new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Simples), conexao);
 
                         conexao.Commit();
                     }
@@ -1759,7 +1759,7 @@ namespace Lorlaren.UI.ViewModel
 
                     Venda orig_venda_test;
                     using (Conexao conexao = new Conexao())
-                        orig_venda_test = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Pequena);
+                        orig_venda_test = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Simples);
 
                     // Only a pending quote is cancelled when it is cloned, and any other original
                     // is left untouched. This cancellation is committed in its own transaction
@@ -2141,10 +2141,10 @@ namespace Lorlaren.UI.ViewModel
 
                     Venda venda;
                     using (Conexao conexao = new Conexao())
-                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Pequena);
+                        venda = new VendaDal(conexao).Carregar(this.VendaSelecionada.IdEmpresa, this.VendaSelecionada.Id, CargaBusca.Simples);
 
                     // Only an invoiced sale can be returned. Status is read from the stored copy.
-                    if (venda.Status != StatusVenda.Faturada)
+                    if (venda.Status != StatusVenda.Faturado)
                         throw new NotImplementedException($"Não é possível devolver uma venda com status \"{Funcoes.GetEnumDescription(venda.Status)}\".");
 
                     Devolucao devolucao;
@@ -2282,8 +2282,8 @@ namespace Lorlaren.UI.ViewModel
                 ComissaoAliquota = pessoa.Comissao
             });
 
-            this.NotifyPropertyChanged("Vendedores");
-            this.NotifyPropertyChanged("Representantes");
+            this.Lorlaren_NotifyPropertyChanged("Vendedores");
+            this.Lorlaren_NotifyPropertyChanged("Representantes");
         }
 
         /// <summary>
@@ -2301,8 +2301,8 @@ namespace Lorlaren.UI.ViewModel
             // Removes the first entry with this person's Id.
             this.VendaSelecionada.Comissionados.Remove(this.VendaSelecionada.Comissionados.Find(x => x.Pessoa.Id == pessoa.Id));
 
-            this.NotifyPropertyChanged("Vendedores");
-            this.NotifyPropertyChanged("Representantes");
+            this.Lorlaren_NotifyPropertyChanged("Vendedores");
+            this.Lorlaren_NotifyPropertyChanged("Representantes");
         }
 
         public async Task RatearFreteAcrescimo()

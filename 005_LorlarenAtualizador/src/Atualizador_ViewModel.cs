@@ -22,7 +22,7 @@ namespace Lorlaren.Atualizador {
         private const string AplicacaoPrincipal = "Lorlaren.UI.Desktop";
         private const string AplicacaoAtualizador = "Lorlaren.Atualizador";
         private const string SelectHml = "Select.Html.dep";
-        private const string Site = "https://atualizacoes.example";
+        private static string Site => Environment.GetEnvironmentVariable("LORLAREN_ATUALIZACAO_URL") ?? "https://atualizacoes.example";
 
         #endregion
 

@@ -1,5 +1,8 @@
 using Lorlaren.Core.Model;
+using Lorlaren.Excel;
+using Lorlaren.Tools;
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 namespace Lorlaren.Business
@@ -36,5 +39,37 @@ namespace Lorlaren.Business
             if (!Lorlaren.Tools.Funcoes.IsNull(resposta))
                 throw new ArgumentException(resposta);
         }
-    }
+    
+        /// <summary>
+        /// Reads the acquirer's receipts from a spreadsheet or CSV whose first line is the header:
+        /// date and time, NSU, value and, optionally, the type ("D" for debit, anything else
+        /// credit) and the instalment. Lines without a date or value are skipped.
+        /// </summary>
+        public static List<AdquirenteMovimentacao> LerRecebimentos(Adquirente adquirente, string arquivo)
+        {
+            var movimentacoes = new List<AdquirenteMovimentacao>();
+            using (var leitura = new Leitura(arquivo))
+            {
+                for (int linha = 1; linha < leitura.TotalLinhas; linha++)
+                {
+                    DateTime? data = Funcoes.StrToDateNull(leitura.Ler(linha, 0)?.ToString());
+                    decimal valor = Funcoes.StrToDecimalDef(leitura.Ler(linha, 2)?.ToString());
+                    if (!data.HasValue || valor == 0)
+                        continue;
+
+                    movimentacoes.Add(new AdquirenteMovimentacao
+                    {
+                        IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
+                        Adquirente = adquirente,
+                        DataHora = data.Value,
+                        NsuTransacao = leitura.Ler(linha, 1)?.ToString(),
+                        Valor = valor,
+                        Tipo = leitura.TotalColunas > 3 && leitura.Ler(linha, 3)?.ToString().Trim().ToUpper().StartsWith("D") == true ? TipoMovimentacaoAdquirente.Debito : TipoMovimentacaoAdquirente.Credito,
+                        Parcela = leitura.TotalColunas > 4 ? Funcoes.StrToIntDef(leitura.Ler(linha, 4)?.ToString(), 1) : 1
+                    });
+                }
+            }
+            return movimentacoes;
+        }
+}
 }

@@ -12,13 +12,14 @@ namespace Lorlaren.Business
     public static class EstoqueContagemBll
     {
         /// <summary>
-        /// Lista as contagens do período com os filtros da tela; um status nulo lista todos.
+        /// Lista as contagens do período com os filtros da tela, a data final inteira; um status
+        /// nulo lista todos.
         /// </summary>
         public static System.Collections.Generic.List<EstoqueContagem> BuscarContagensPor(DateTime datai, DateTime dataf, Produto produto, string lote, Deposito deposito, StatusContagem? status)
         {
             using (var conexao = new Conexao())
             {
-                return new EstoqueContagemDal(conexao).Listar(datai, dataf, status == null ? null : new[] { status.Value }, null,
+                return new EstoqueContagemDal(conexao).Listar(datai.Date, dataf.Date.AddDays(1).AddTicks(-1), status == null ? null : new[] { status.Value }, null,
                     produto?.Id > 0 ? produto : null, deposito?.Id > 0 ? deposito : null, Funcoes.IsNull(lote) ? null : lote, CargaBusca.Completa);
             }
         }

@@ -80,7 +80,7 @@ namespace Lorlaren.Business
                 && Ativa.Acesso.Usuario.NiveisAcesso.Exists(n => n.Id == permissao));
         }
 
-        public bool PermiteAcessos(int[] permissoes)
+        public bool PermiteAcessos(params int[] permissoes)
         {
             if (Ativa?.Acesso?.Empresa == null || Ativa?.Acesso?.Usuario == null) return false;
             if (Ativa.Acesso.Usuario.Id == 0) return true;

@@ -431,6 +431,14 @@ namespace Lorlaren.Core.Model
         {
             get { return this.IsAtivo && !this.Baixado && this.Vencimento.Date < DateTime.Today.Date; }
         }
+        /// <summary>
+        /// Items of the sales this invoice came from, filled on demand for printing.
+        /// </summary>
+        public List<VendaItem> FaturaItem { get; set; }
+        /// <summary>
+        /// Where the invoice came from, as printed beside it ("Venda 12", ...).
+        /// </summary>
+        public string Nomenclatura { get; set; }
         public Venda VendaProxy 
         {
             get { return _VendaProxy; }

@@ -1,0 +1,50 @@
+using Lorlaren.Business;
+using Lorlaren.Core.Dal;
+using Lorlaren.Core.Model;
+using Lorlaren.Tools;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lorlaren.UI.ViewModel
+{
+    // Search body that the command of this view model runs on a worker thread. It follows the
+    // command pattern of its class: busy flag, before-event (which may cancel), the query with the
+    // screen filters, Sucesso, and the after-event in finally. An end date filter covers its whole
+    // day.
+    public partial class ContaMovimentacao_ViewModel
+    {
+        private void PesquisarCommandExecuto()
+        {
+            try
+            {
+                IsBusy = true;
+                TextoAguardar = "Aguarde, pesquisando...";
+                CanExecuteAllCommands();
+                ComandoExecutado = _PesquisarCommand;
+                AntesExecutarComandoRaise(this, new EventArgs());
+                if (ComandoCancelado) return;
+
+                using (var conexao = new Conexao())
+                {
+                    Movimentacoes = new ContaMovimentacaoDal(conexao).Listar(FiltroConta?.Id > 0 ? FiltroConta : null, FiltroEmpresaAtual ? Sessao.Current.Acesso.Empresa : null,
+                        FiltroDataI?.Date, FiltroDataF?.Date.AddDays(1).AddTicks(-1), FiltroCheque?.Id > 0 ? FiltroCheque : null, null,
+                        Funcoes.IsNull(FiltroDocumento) ? null : FiltroDocumento, FiltroIsFiscal, FiltroIsConciliado)
+                        .FindAll(m => FiltroTipoMovimentacao == null || m.TipoMovimentacao == FiltroTipoMovimentacao);
+                }
+                Sucesso = true;
+            }
+            catch (Exception ex)
+            {
+                RespostaComando = ex.Message;
+                Funcoes.GravarLog(ex);
+            }
+            finally
+            {
+                IsBusy = false;
+                CanExecuteAllCommands();
+                DepoisExecutarComandoRaise(this, new EventArgs());
+            }
+        }
+    }
+}
