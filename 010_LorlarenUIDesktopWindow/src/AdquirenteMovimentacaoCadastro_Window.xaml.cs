@@ -32,7 +32,7 @@ namespace Lorlaren.UI.Desktop.Window
             
             // The handler named AntesExecutarComando is attached to the DepoisExecutarComando
             // event, so it runs first and copies the picked date into the model.
-            modelo.DepoisExecutarComando += AntesExecutarComando;
+            modelo.AntesExecutarComando += AntesExecutarComando;
             modelo.DepoisExecutarComando += DepoisExecutarComando;
             TxtDataHora.SelectedDateTime = modelo.MovimentacaoSelecionada.DataHora.DateTime;
             DataContext = modelo;

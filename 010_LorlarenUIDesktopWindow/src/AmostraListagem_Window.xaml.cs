@@ -107,7 +107,7 @@ namespace Lorlaren.UI.Desktop.Window
 			{
 				// StatusDestino is set by PrepararAlterarStatus before the command runs, so the
 				// wording matches the chosen action.
-				string txtStatus = contexto.StatusDestino == AmostraStatus.CANCELADO ? "Cancelar" : "Reativar";
+				string txtStatus = contexto.StatusDestino == AmostraStatus.Cancelado ? "Cancelar" : "Reativar";
 				MessageBoxResult confirmarStatus = LorlarenMessageBox.LorlarenBox.Show(string.Format("Deseja {0} a entrada de amostra Id {1}?", txtStatus.ToLower(), contexto.AmostraSelecionada.Id), txtStatus, MessageBoxButton.YesNo, MessageBoxImage.Question);
 				contexto.ComandoCancelado = confirmarStatus != MessageBoxResult.Yes;
 			}
@@ -209,14 +209,14 @@ namespace Lorlaren.UI.Desktop.Window
 			#region Cancelar Entrada
 			if (sender == BtnCancelarEntrada)
 			{
-				ExecutarAlterarStatus(contexto, AmostraStatus.CANCELADO);
+				ExecutarAlterarStatus(contexto, AmostraStatus.Cancelado);
 			}
 			#endregion
 
 			#region Reativar
 			if (sender == BtnReativar)
 			{
-                ExecutarAlterarStatus(contexto, AmostraStatus.ATIVO);
+                ExecutarAlterarStatus(contexto, AmostraStatus.Ativo);
 			}
 			#endregion
 

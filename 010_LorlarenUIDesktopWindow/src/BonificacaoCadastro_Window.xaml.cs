@@ -257,13 +257,13 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         using (var conexao = new Conexao())
                         {
-                            pessoa = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtClienteId.Text, 0), CargaBusca.Internapeloid);
+                            pessoa = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtClienteId.Text, 0), CargaBusca.Simples);
                             var numeros = Funcoes.OnlyNumber(TxtClienteId.Text);
                             if (pessoa == null)
                             {
                                 if (numeros.Length == 11 || numeros.Length == 14)
                                 {
-                                    pessoa = new PessoaDal(conexao).Carregar(numeros, CargaBusca.Internapeloid);
+                                    pessoa = new PessoaDal(conexao).Carregar(numeros, CargaBusca.Simples);
                                 }
                             }
                         }
@@ -426,21 +426,21 @@ namespace Lorlaren.UI.Desktop.Window
                 return;
             using (var rpt = new BonificacaoRpt())
             {
-                if (acao == AcaoRelatorio.GerarArquivoPDF)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == AcaoRelatorio.EnviarPorEmail)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"Bonificacao_{contexto.BonificacaoSelecionada.Id:N0}");
                 }
                 rpt.Acao = acao;
                 rpt.Imprimir(contexto.BonificacaoSelecionada);
-                if (rpt.Acao == AcaoRelatorio.Imprimir)
+                if (rpt.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Bonificação - Impressão", rpt.PathPrepared);
                 }
-                else if (acao == AcaoRelatorio.EnviarPorEmail)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     var atributos = new Email_Window.AtributosEnvioEmail();
                     // The recipient is left blank for the user to fill in on the e-mail screen.

@@ -188,7 +188,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // Text made only of digits is tried first as a person id.
                     if (this.TxtPessoaId.Text.OnlyNumber(false, false) == this.TxtPessoaId.Text.Trim())
                     {
-                        pessoa = new PessoaDal(conexao).Carregar(this.TxtPessoaId.Text.StrToLongDef(0), CargaBusca.Basica);
+                        pessoa = new PessoaDal(conexao).Carregar(this.TxtPessoaId.Text.StrToLongDef(0), CargaBusca.Simples);
                     }
 
                     // If that fails, the digits are tried as a CPF (11) or CNPJ (14). For example,
@@ -199,7 +199,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         if (doc.Length == 11 || doc.Length == 14)
                         {
-                            pessoa = new PessoaDal(conexao).Carregar(doc, CargaBusca.Basica);
+                            pessoa = new PessoaDal(conexao).Carregar(doc, CargaBusca.Simples);
                         }
                     }
                 }

@@ -516,15 +516,15 @@ namespace Lorlaren.UI.Desktop.Window
 
                     // Cancelling the output choice leaves before anything is printed. PDF asks the
                     // user for a file path; e-mail gets a new PDF path that is attached below.
-                    if (acao == AcaoRelatorio.Cancelado)
+                    if (acao == AcaoRelatorio.Cancelar)
                     {
                         return;
                     }
-                    else if (acao == AcaoRelatorio.Pdf)
+                    else if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         r.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (acao == AcaoRelatorio.Email)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         r.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Cheque");
                     }
@@ -536,7 +536,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Cheque - Relatório", r.PathPrepared);
                     }
-                    else if (acao == AcaoRelatorio.Email)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         var objEmail = new Email_Window.AtributosEnvioEmail();
                         objEmail.Assunto = "[" + Sessao.Current.Acesso.Empresa.NomeFantasia + "] Cheque";
@@ -629,7 +629,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     using (var c = new Conexao())
                     {
-                        contexto.ChequeSelecionado = new ChequeDal(c).Carregar(contexto.ChequeSelecionado.Id, CargaBusca.Todos);
+                        contexto.ChequeSelecionado = new ChequeDal(c).Carregar(contexto.ChequeSelecionado.Id, CargaBusca.Completa);
                     }
 
                     var movimentacao = new ContaMovimentacao()

@@ -217,7 +217,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
             }
 
-            var novaAba = PantherTabs.Instancia.AbrirAba(typeof(CidadeCadastro_Window), lastTag: cidadeEditar);
+            var novaAba = PantherTabs.Instancia.AbrirAba(typeof(CidadeCadastro_Window), objTag: cidadeEditar);
             AbasAguardando.Add(novaAba);
         }
 

@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
@@ -341,6 +340,23 @@ namespace Lorlaren.UI.Desktop.Window
 
         #region Métodos
 
+        /// <summary>
+        /// Shows in LblOcorrencias how many occurrences of the order's supplier still wait for a
+        /// purchase.
+        /// </summary>
+        private void CarregarOcorrenciasPendentes()
+        {
+            CompraPedido_ViewModel vm = this.DataContext as CompraPedido_ViewModel;
+            if (vm.PedidoSelecionado?.Fornecedor == null || vm.PedidoSelecionado.Fornecedor.Id == 0)
+            {
+                return;
+            }
+            using (var conexao = new Conexao())
+            {
+                LblOcorrencias.Text = new OcorrenciaDal(conexao).Listar(fornecedor: vm.PedidoSelecionado.Fornecedor).Count(o => o.IsPendenteCompra).ToString();
+            }
+        }
+
         private void FiltrarPendentes()
         {
             CompraPedido_ViewModel vm = this.DataContext as CompraPedido_ViewModel;
@@ -439,14 +455,14 @@ namespace Lorlaren.UI.Desktop.Window
                     // id lookup and is searched as "12345678909".
                     if (TxtFornecedorId.Text.OnlyNumber(false, false) == TxtFornecedorId.Text.Trim())
                     {
-                        busca = new PessoaDal(conn).Carregar(TxtFornecedorId.Text.StrToLongDef(0), CargaBusca.Leve);
+                        busca = new PessoaDal(conn).Carregar(TxtFornecedorId.Text.StrToLongDef(0), CargaBusca.Simples);
                     }
                     string busca_cpfcnpj = TxtFornecedorId.Text.OnlyNumber(false, false);
                     if (busca == null)
                     {
                         if (busca_cpfcnpj.Length == 11 || busca_cpfcnpj.Length == 14)
                         {
-                            busca = new PessoaDal(conn).Carregar(busca_cpfcnpj, CargaBusca.Leve);
+                            busca = new PessoaDal(conn).Carregar(busca_cpfcnpj, CargaBusca.Simples);
                         }
                     }
                 }
@@ -590,7 +606,7 @@ namespace Lorlaren.UI.Desktop.Window
             // the Fornecedor object on the order, and it happens even if the user then cancels.
             using (Conexao conn = new Conexao())
             {
-                vm.PedidoSelecionado.Fornecedor = new PessoaDal(conn).Carregar(vm.PedidoSelecionado.Fornecedor.Id, CargaBusca.Leve);
+                vm.PedidoSelecionado.Fornecedor = new PessoaDal(conn).Carregar(vm.PedidoSelecionado.Fornecedor.Id, CargaBusca.Simples);
                 vm.PedidoSelecionado.Fornecedor.Enderecos = new PessoaEnderecoDal(conn).Listar(vm.PedidoSelecionado.Fornecedor);
                 vm.PedidoSelecionado.Fornecedor.Telefones = new PessoaTelefoneDal(conn).Listar(vm.PedidoSelecionado.Fornecedor);
             }
@@ -601,11 +617,11 @@ namespace Lorlaren.UI.Desktop.Window
             }
             using (CompraPedidoRpt relCompraPedido = new CompraPedidoRpt())
             {
-                if (acao == AcaoRelatorio.ExportarPDF)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     relCompraPedido.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == AcaoRelatorio.EnviarPorEmail)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     // IdEmpresa is zero-padded to three digits and Id uses group separators.
                     // Example: IdEmpresa 7 and Id 12345 give "PedidoCompra_007-12,345" in en-US
@@ -621,7 +637,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Pedido de Compra - Impressão", relCompraPedido.PathPrepared);
                 }
-                else if (acao == AcaoRelatorio.EnviarPorEmail)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail email = new Email_Window.AtributosEnvioEmail();
                     email.Destinatario = vm.PedidoSelecionado.Fornecedor.Email;

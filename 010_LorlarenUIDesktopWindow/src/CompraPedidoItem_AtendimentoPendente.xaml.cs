@@ -3,7 +3,6 @@ using LorlarenMessageBox;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.UI.Desktop.Funcionalidades;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using System;

@@ -3,7 +3,6 @@ using MaterialDesignThemes.Wpf;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Report;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
@@ -286,7 +285,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         using (Conexao conn = new Conexao())
                         {
-                            viewModel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewModel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Padrao);
+                            viewModel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewModel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Simples);
                         }
                     }
                 }
@@ -361,7 +360,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 viewmodel.PedidoSelecionado = new CompraPedidoDal(conn).Carregar(viewmodel.PedidoSelecionado.IdEmpresa, viewmodel.PedidoSelecionado.Id);
 
-                viewmodel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewmodel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.PadraoCampos);
+                viewmodel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewmodel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Simples);
 
                 viewmodel.PedidoSelecionado.Fornecedor = new PessoaDal(conn).Carregar(viewmodel.PedidoSelecionado.Fornecedor.Id);
 
@@ -373,7 +372,7 @@ namespace Lorlaren.UI.Desktop.Window
             AcaoRelatorio? acao = FuncoesDesktop.GetAcaoRelatorio();
 
             // Nenhum means the user chose no action.
-            if (acao == AcaoRelatorio.Nenhum)
+            if (acao == AcaoRelatorio.Nenhuma)
                 return;
 
             using (CompraPedidoRpt report = new CompraPedidoRpt())
@@ -381,9 +380,9 @@ namespace Lorlaren.UI.Desktop.Window
                 // GerarPdf asks the user for a path. ExportarPDF builds one for the e-mail
                 // attachment: with IdEmpresa 7 and Id 12345 under pt-BR formatting the name is
                 // "PedidoCompra_007-12.345".
-                if (acao == AcaoRelatorio.GerarPdf)
+                if (acao == AcaoRelatorio.ExportarPdf)
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                else if (acao == AcaoRelatorio.ExportarPDF)
+                else if (acao == AcaoRelatorio.ExportarPdf)
                     report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("PedidoCompra_{0:D3}-{1:N0}", viewmodel.PedidoSelecionado.IdEmpresa, viewmodel.PedidoSelecionado.Id));
 
                 report.Acao = (AcaoRelatorio)acao;
@@ -391,9 +390,9 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // Imprimir opens a preview tab on the prepared report. ExportarPDF opens an e-mail
                 // tab addressed to the supplier with the PDF attached.
-                if (report.Acao == AcaoRelatorio.Imprimir)
+                if (report.Acao == AcaoRelatorio.Visualizar)
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Pedido de Compra - Impressão", report.PathPrepared);
-                else if (acao == AcaoRelatorio.ExportarPDF)
+                else if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     Email_Window.AtributosEnvioEmail emailClass = new Email_Window.AtributosEnvioEmail()
                     {
@@ -431,7 +430,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     using (Conexao conn = new Conexao())
                     {
-                        viewModel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewModel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Padrao);
+                        viewModel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewModel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Simples);
                     }
                 }
             }

@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using LorlarenMessageBox;
 using Lorlaren.Core.Model;
-using Lorlaren.UI.Desktop.Controls;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using System;

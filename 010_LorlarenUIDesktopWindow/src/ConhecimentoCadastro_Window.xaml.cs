@@ -150,7 +150,7 @@ namespace Lorlaren.UI.Desktop.Window
                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
                         =>
                     {
-                        PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Pagar", FaturaTipo.ContaPagar, contexto.ConhecimentoSelecionado);
+                        PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Pagar", FaturaTipo.ContasPagar, contexto.ConhecimentoSelecionado);
                     }));
 
                     return;
@@ -200,7 +200,7 @@ namespace Lorlaren.UI.Desktop.Window
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(()
                         =>
                 {
-                    PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), "Contas a Pagar", FaturaTipo.ContaPagar, contexto.ConhecimentoSelecionado);
+                    PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), "Contas a Pagar", FaturaTipo.ContasPagar, contexto.ConhecimentoSelecionado);
                 }));
             }
             else if (contexto.ComandoExecutado == contexto.RatearValorFreteCommand)

@@ -185,7 +185,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // Text made only of digits is tried as an id first. Text with punctuation
                     // skips this and goes straight to the document-number lookup.
                     if (Funcoes.OnlyNumber(TxtPessoaId.Text) == TxtPessoaId.Text.Trim())
-                        pessoa = new PessoaDal(conn).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text), CargaBusca.SomenteBasico);
+                        pessoa = new PessoaDal(conn).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text), CargaBusca.Simples);
 
                     var cnpj = Funcoes.OnlyNumber(TxtPessoaId.Text);
 
@@ -194,7 +194,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // Only 11 or 14 digits are tried as a document number. For example, "123"
                         // with no person of id 123 finds nothing here and opens the search dialog.
                         if (cnpj.Length == 11 || cnpj.Length == 14)
-                            pessoa = new PessoaDal(conn).Carregar(cnpj, CargaBusca.SomenteBasico);
+                            pessoa = new PessoaDal(conn).Carregar(cnpj, CargaBusca.Simples);
                     }
                 }
 

@@ -49,7 +49,7 @@ namespace Lorlaren.UI.Desktop.Window
             Conta conta = PantherTabs.Instancia.LastTag as Conta;
             // The account filter is pre-filled only when the last tab tag is an account that
             // issues through the API. Any other tag is ignored.
-            if (conta != null && conta.FormaEmissaoBoleto == FormaEmissaoBoleto.API)
+            if (conta != null && conta.FormaEmissaoBoleto == FormaEmissaoBoleto.Api)
             {
                 (DataContext as Conta_ViewModel).ContaApiFiltro = conta;
             }
@@ -234,10 +234,10 @@ namespace Lorlaren.UI.Desktop.Window
                                         //INFORMAÇOES
                                         boleto.Fatura = new FaturaDal(cx).Carregar(boleto.Fatura.Id);
                                         //INFORMAÇOES
-                                        Empresa empresa = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.TudoNivel2);
+                                        Empresa empresa = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.Completa);
                                         // The boleto's Fatura was just reloaded, so these ids come
                                         // from the stored invoice, not the grid row.
-                                        Pessoa pessoa = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.TudoNivel2);
+                                        Pessoa pessoa = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.Completa);
 
                                         boleto.Arquivo = boletoRpt.GerarPdf(boleto, empresa, pessoa);
                                         new FaturaBoletoDal(cx).SalvarArquivo(boleto.Fatura.Id, boleto.Arquivo);
@@ -264,9 +264,9 @@ namespace Lorlaren.UI.Desktop.Window
                                         using (Conexao cx = new Conexao())
                                         {
                                             //INFORMAÇOES
-                                            Empresa empresa = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.TudoNivel2);
+                                            Empresa empresa = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.Completa);
                                             //INFORMAÇOES
-                                            Pessoa pessoa = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.TudoNivel2);
+                                            Pessoa pessoa = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.Completa);
 
                                             boleto.Arquivo = boletoRpt.GerarPdf(boleto, empresa, pessoa);
                                             new FaturaBoletoDal(cx).SalvarArquivo(boleto.Fatura.Id, boleto.Arquivo);
@@ -422,7 +422,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 child = new ContaListagem_Window();
                 // The picker lists only accounts with the API issue mode.
-                child._FormaEmissaoBoleto = FormaEmissaoBoleto.API;
+                child._FormaEmissaoBoleto = FormaEmissaoBoleto.Api;
                 child.ShowDialog();
                 // Tag stays null when the picker closes without a choice, and the filter is left
                 // unchanged.
@@ -433,7 +433,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         // The chosen account is reloaded at level-2 depth instead of using the
                         // picker's object.
-                        contexto.ContaApiFiltro = new ContaDal(cx).Carregar(contaSelecionado.Id, CargaBusca.TudoNivel2);
+                        contexto.ContaApiFiltro = new ContaDal(cx).Carregar(contaSelecionado.Id, CargaBusca.Completa);
                     }
                 }
             }
@@ -461,8 +461,8 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 //INFORMAÇOES
                 contexto.BoletoApiSelecionado.Fatura = new FaturaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.Id);
-                empresa = new EmpresaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.IdEmpresa, CargaBusca.TudoNivel2);
-                pessoa = new PessoaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.Pessoa.Id, CargaBusca.TudoNivel2);
+                empresa = new EmpresaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.IdEmpresa, CargaBusca.Completa);
+                pessoa = new PessoaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.Pessoa.Id, CargaBusca.Completa);
             }
             // With bank number 748 and a file already present, the stored PDF is reused. Otherwise
             // the boleto is reloaded from the database and checked again.
@@ -489,7 +489,7 @@ namespace Lorlaren.UI.Desktop.Window
             //----------------------------------
             AcaoRelatorio acaoRelatorio = FuncoesDesktop.GetAcaoRelatorio();
             // Nenhum means the user chose no action. The PDF prepared above stays saved.
-            if (acaoRelatorio == AcaoRelatorio.Nenhum) { return; }
+            if (acaoRelatorio == AcaoRelatorio.Nenhuma) { return; }
 
             using (BoletoRpt rel = new BoletoRpt())
             {
@@ -502,7 +502,7 @@ namespace Lorlaren.UI.Desktop.Window
                         //----------------------------------
                         //PREVIEW
                         //----------------------------------
-                        case AcaoRelatorio.VisualizarImpressao:
+                        case AcaoRelatorio.Visualizar:
                             rel.Imprimir(contexto.BoletoApiSelecionado, empresa, pessoa);
                             PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), " Boleto Bancário - Impressão", rel.PathPrepared);
                             break;
@@ -510,7 +510,7 @@ namespace Lorlaren.UI.Desktop.Window
                         //----------------------------------
                         //EXPORTAR
                         //----------------------------------
-                        case AcaoRelatorio.VisualizarExportacao:
+                        case AcaoRelatorio.ExportarPdf:
                             // The export path comes from a save dialog. Imprimir writes to it, and
                             // the shell then opens the result.
                             rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
@@ -526,7 +526,7 @@ namespace Lorlaren.UI.Desktop.Window
                         //----------------------------------
                         //DIRETO NA IMPRESSORA
                         //----------------------------------
-                        case AcaoRelatorio.ImprimirDireto:
+                        case AcaoRelatorio.Imprimir:
                             rel.Imprimir(contexto.BoletoApiSelecionado, empresa, pessoa);
                             break;
                         case AcaoRelatorio.EnviarEmail:
@@ -597,8 +597,8 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         //INFORMAÇOES
                         contexto.BoletoApiSelecionado.Fatura = new FaturaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.Id);
-                        Empresa empresa = new EmpresaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.IdEmpresa, CargaBusca.TudoNivel2);
-                        Pessoa pessoa = new PessoaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.Pessoa.Id, CargaBusca.TudoNivel2);
+                        Empresa empresa = new EmpresaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.IdEmpresa, CargaBusca.Completa);
+                        Pessoa pessoa = new PessoaDal(cx).Carregar(contexto.BoletoApiSelecionado.Fatura.Pessoa.Id, CargaBusca.Completa);
 
                         contexto.BoletoApiSelecionado.Arquivo = boletoRpt.GerarPdf(contexto.BoletoApiSelecionado, empresa, pessoa);
                         new FaturaBoletoDal(cx).SalvarArquivo(contexto.BoletoApiSelecionado.Fatura.Id, contexto.BoletoApiSelecionado.Arquivo);

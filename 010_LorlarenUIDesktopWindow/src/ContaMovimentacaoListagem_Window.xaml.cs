@@ -274,8 +274,8 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         using (var rep = new ContaRemessaRpt())
                         {
-                            rep.Acao = AcaoRelatorio.Preview;
-                            rep.ImprimirRetorno(ret);
+                            rep.Acao = AcaoRelatorio.Visualizar;
+                            rep.ImprimirRetorno(ret, null);
                             PantherTabs.Instancia.AbrirAba(typeof(Window.VisualizadorRelatorio_Window), "Retorno Bancário - Impressão", rep.PathPrepared);
                         }
                     }));
@@ -543,16 +543,16 @@ namespace Lorlaren.UI.Desktop.Window
 
                     var acao = FuncoesDesktop.GetAcaoRelatorio();
                     // NenhumaAcao means the choice of output was dismissed.
-                    if (acao == AcaoRelatorio.NenhumaAcao)
+                    if (acao == AcaoRelatorio.Nenhuma)
                     {
                         return;
                     }
 
-                    if (acao == AcaoRelatorio.SalvarPdf)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         rep.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (acao == AcaoRelatorio.EnviarPdfPorEmail)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         rep.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Conta Movimentação");
                     }
@@ -562,11 +562,11 @@ namespace Lorlaren.UI.Desktop.Window
 
                     // A preview opens in a viewer tab, and an email opens a compose tab with the
                     // exported PDF attached. Other actions need no further tab.
-                    if (rep.Acao == AcaoRelatorio.Preview)
+                    if (rep.Acao == AcaoRelatorio.Visualizar)
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(Window.VisualizadorRelatorio_Window), "Conta Movimentação - Relatório", rep.PathPrepared);
                     }
-                    else if (acao == AcaoRelatorio.EnviarPdfPorEmail)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail()
                         {

@@ -197,12 +197,12 @@ namespace Lorlaren.UI.Desktop.Window
             if (_acao == Reports.ReportClass.AcaoRelatorio.Cancelar) return;
             using var _relatorio = new Reports.ReportClass.ContaRemessaRpt();
             _relatorio.Acao = _acao;
-            _relatorio.ImprimirRemessa(_viewModel.RemessaSelecionada);
+            _relatorio.ImprimirRemessa(_viewModel.RemessaSelecionada, null);
             if (_relatorio.Acao == Reports.ReportClass.AcaoRelatorio.Imprimir)
             {
                 PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Remessa Bancária - Impressão", _relatorio.PathPrepared);
             }
-            else if (_acao == Reports.ReportClass.AcaoRelatorio.Email)
+            else if (_acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
             {
                 var _email = new Email_Window.AtributosEnvioEmail();
                 _email.Assunto = $"[{Business.Sessao.Current.Acesso.Empresa.NomeFantasia}] Remessa Bancária";
@@ -323,12 +323,12 @@ namespace Lorlaren.UI.Desktop.Window
 
             using var _relatorio = new Reports.ReportClass.ContaRemessaRpt();
             _relatorio.Acao = _acao;
-            _relatorio.ImprimirRetorno(_viewModel.RetornoSelecionado);
+            _relatorio.ImprimirRetorno(_viewModel.RetornoSelecionado, null);
             if (_relatorio.Acao == Reports.ReportClass.AcaoRelatorio.Imprimir)
             {
                 PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Retorno Bancário - Impressão", _relatorio.PathPrepared);
             }
-            else if (_acao == Reports.ReportClass.AcaoRelatorio.Email)
+            else if (_acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
             {
                 var _email = new Email_Window.AtributosEnvioEmail();
                 _email.Assunto = $"[{Business.Sessao.Current.Acesso.Empresa.NomeFantasia}] Retorno Bancário";

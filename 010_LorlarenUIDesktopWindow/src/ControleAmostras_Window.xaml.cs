@@ -1,10 +1,7 @@
 using OpenAC.Net.Core.Extensions;
 using Lorlaren.Business;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.LorlarenModel.Interface;
-using Lorlaren.Core.LorlarenModel.Enums;
 using Lorlaren.Reports.ReportClass;
-using Lorlaren.UI.Desktop.Relatorio;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using System;
@@ -14,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using TomsToolbox.Essentials;
 
 namespace Lorlaren.UI.Desktop.Window
 {
@@ -52,7 +48,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Access is read once at load, so a rights change shows only after the window loads
             // again.
-            BtnOcorrencias.Visibility = Sessao.Current.PermiteAcesso(2010L) ? Visibility.Visible : Visibility.Collapsed;// ACESSO OCORRENCIA AMOSTRA;
+            BtnOcorrencias.Visibility = Sessao.Current.PermiteAcesso(2010) ? Visibility.Visible : Visibility.Collapsed;// ACESSO OCORRENCIA AMOSTRA;
         }
 
         private void AntesExecutarComando(object sender, EventArgs e)
@@ -213,9 +209,9 @@ namespace Lorlaren.UI.Desktop.Window
                             AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
                             if (acao == AcaoRelatorio.Cancelar)
                                 return;
-                            else if (acao == AcaoRelatorio.Salvar)
+                            else if (acao == AcaoRelatorio.ExportarPdf)
                                  relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                            else if(acao == AcaoRelatorio.Email)
+                            else if(acao == AcaoRelatorio.EnviarEmail)
                                 relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(nomeDoArquivoPdf);
 
                             anexo.Add(relatorio.PathExportar);
@@ -231,9 +227,9 @@ namespace Lorlaren.UI.Desktop.Window
 
                             // On Imprimir, the prepared report opens in a viewer tab. On Email, an
                             // e-mail tab opens with the exported PDF as the attachment.
-                            if (relatorio.Acao == AcaoRelatorio.Imprimir)
+                            if (relatorio.Acao == AcaoRelatorio.Visualizar)
                                 PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), nomeDoArquivoPdf + " - Relatório", relatorio.PathPrepared);
-                            else if (acao == AcaoRelatorio.Email)
+                            else if (acao == AcaoRelatorio.EnviarEmail)
                             {
                                 Email_Window.AtributosEnvioEmail dados = new Email_Window.AtributosEnvioEmail();
                                 dados.Assunto = assuntoMail;

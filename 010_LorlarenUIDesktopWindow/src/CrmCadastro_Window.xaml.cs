@@ -74,7 +74,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // and its 11 digits go to the tax number lookup below.
                     if (Funcoes.OnlyNumber(TxtClienteId.Text) == TxtClienteId.Text.Trim())
                     {
-                        entidade = new PessoaDal(conn).Carregar(Funcoes.StrToLongDef(TxtClienteId.Text), CargaBusca.Mínima);
+                        entidade = new PessoaDal(conn).Carregar(Funcoes.StrToLongDef(TxtClienteId.Text), CargaBusca.Simples);
                     }
 
                     var cpfCnpj = Funcoes.OnlyNumber(TxtClienteId.Text);
@@ -85,7 +85,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // valid code therefore gets a second try.
                         if ((cpfCnpj.Length == 11) || (cpfCnpj.Length == 14))
                         {
-                            entidade = new PessoaDal(conn).Carregar(cpfCnpj, CargaBusca.Mínima);
+                            entidade = new PessoaDal(conn).Carregar(cpfCnpj, CargaBusca.Simples);
                         }
                     }
                 }
@@ -137,7 +137,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     if (Funcoes.OnlyNumber(TxtResposnsavelId.Text) == TxtResposnsavelId.Text.Trim())
                     {
-                        entidade = new PessoaDal(conn).Carregar(Funcoes.StrToLongDef(TxtResposnsavelId.Text), CargaBusca.Mínima);
+                        entidade = new PessoaDal(conn).Carregar(Funcoes.StrToLongDef(TxtResposnsavelId.Text), CargaBusca.Simples);
                     }
 
                     var cpfCnpj = Funcoes.OnlyNumber(TxtResposnsavelId.Text);
@@ -145,7 +145,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         if (cpfCnpj.Length == 11 || cpfCnpj.Length == 14)
                         {
-                            entidade = new PessoaDal(conn).Carregar(cpfCnpj, CargaBusca.Mínima);
+                            entidade = new PessoaDal(conn).Carregar(cpfCnpj, CargaBusca.Simples);
                         }
                     }
                 }

@@ -61,7 +61,7 @@ namespace Lorlaren.UI.Desktop.Window
                 CheckStatusEmAndamento.IsChecked = true;
                 CheckStatusConcluido.IsChecked = true;
 
-                ultimoFiltro.FiltroPeriodo = CrmFiltroData.Hoje;
+                ultimoFiltro.FiltroPeriodo = CrmFiltroData.Data;
                 ultimoFiltro.FiltroDataInicial = DateTime.MinValue;
                 ultimoFiltro.FiltroDataFinal = DateTime.MaxValue;
                 ultimoFiltro.FiltroStatus = new List<CrmStatus>() { CrmStatus.Pendente, CrmStatus.EmAndamento, CrmStatus.Concluido };
@@ -189,17 +189,17 @@ namespace Lorlaren.UI.Desktop.Window
                     // id first. If nothing is found and the digits number 11 or 14, try the digit
                     // string. For example, "12345678901" is tried as id 12345678901 and then as an
                     // 11-digit string.
-                    if (TxtClienteId.Text.OnlyNumber(strict: false) == TxtClienteId.Text.Trim())
+                    if (TxtClienteId.Text.OnlyNumber() == TxtClienteId.Text.Trim())
                     {
-                        p = new PessoaDal(cnx).Carregar(TxtClienteId.Text.StrToLongDef(), CargaBusca.SoCabecalho);
+                        p = new PessoaDal(cnx).Carregar(TxtClienteId.Text.StrToLongDef(), CargaBusca.Simples);
                     }
 
-                    string numero = TxtClienteId.Text.OnlyNumber(strict: false);
+                    string numero = TxtClienteId.Text.OnlyNumber();
                     if (p == null)
                     {
                         if (new int[] { 11, 14 }.Contains(numero.Length))
                         {
-                            p = new PessoaDal(cnx).Carregar(numero, CargaBusca.SoCabecalho);
+                            p = new PessoaDal(cnx).Carregar(numero, CargaBusca.Simples);
                         }
                     }
                 }
@@ -236,17 +236,17 @@ namespace Lorlaren.UI.Desktop.Window
                 // or 14-digit string.
                 using (Conexao cnx = new Conexao())
                 {
-                    if (TxtResposnsavelId.Text.OnlyNumber(strict: false) == TxtResposnsavelId.Text.Trim())
+                    if (TxtResposnsavelId.Text.OnlyNumber() == TxtResposnsavelId.Text.Trim())
                     {
-                        p = new PessoaDal(cnx).Carregar(TxtResposnsavelId.Text.StrToLongDef(), CargaBusca.SoCabecalho);
+                        p = new PessoaDal(cnx).Carregar(TxtResposnsavelId.Text.StrToLongDef(), CargaBusca.Simples);
                     }
 
-                    string numero = TxtResposnsavelId.Text.OnlyNumber(strict: false);
+                    string numero = TxtResposnsavelId.Text.OnlyNumber();
                     if (p == null)
                     {
                         if (new int[] { 11, 14 }.Contains(numero.Length))
                         {
-                            p = new PessoaDal(cnx).Carregar(numero, CargaBusca.SoCabecalho);
+                            p = new PessoaDal(cnx).Carregar(numero, CargaBusca.Simples);
                         }
                     }
                 }
@@ -342,7 +342,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // The full record is reloaded from the database. The grid row is only used for
                     // its Id.
-                    contexto.AtendimentoAlterando = new CrmDal(cnx).Carregar(contexto.AtendimentoSelecionado.Id, CargaBusca.DocumentoCompleto);
+                    contexto.AtendimentoAlterando = new CrmDal(cnx).Carregar(contexto.AtendimentoSelecionado.Id, CargaBusca.Completa);
                 }
             }
             else
@@ -375,15 +375,15 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             AcaoRelatorio acaoRelatorio;
-            if ((acaoRelatorio = FuncoesDesktop.GetAcaoRelatorio()) == AcaoRelatorio.cancelar) return;
+            if ((acaoRelatorio = FuncoesDesktop.GetAcaoRelatorio()) == AcaoRelatorio.Cancelar) return;
 
             using (var rel = new CrmRpt())
             {
-                if (acaoRelatorio == AcaoRelatorio.GerarPdf)//Pdf
+                if (acaoRelatorio == AcaoRelatorio.ExportarPdf)//Pdf
                 {
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acaoRelatorio == AcaoRelatorio.EmailStart)
+                else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                 {
                     // The file name and subject use AtendimentoSelecionado, so a row must be
                     // selected for email. {1:N0} adds the culture's group separator. IdEmpresa 7
@@ -394,11 +394,11 @@ namespace Lorlaren.UI.Desktop.Window
                 rel.Acao = acaoRelatorio;
                 rel.Listagem(selecionados);
 
-                if (rel.Acao == AcaoRelatorio.Imprimir)
+                if (rel.Acao == AcaoRelatorio.Visualizar)
                 {
                     Shared.PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "CRM - Impressão", rel.PathPrepared);
                 }
-                else if (acaoRelatorio == AcaoRelatorio.EmailStart)//Email
+                else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)//Email
                 {
                     var attr = new Email_Window.AtributosEnvioEmail
                     {

@@ -10,10 +10,7 @@ using Lorlaren.Core.Model;
 
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Desktop.Shared.Extensions;
 
-using Lorlaren.UI.Desktop.Util;
-using Lorlaren.UI.Desktop.Validations;
 using Lorlaren.UI.ViewModel;
 using MahApps.Metro.Controls;
 using MaterialDesignThemes.Wpf;

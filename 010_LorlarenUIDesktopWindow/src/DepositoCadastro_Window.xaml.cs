@@ -7,9 +7,7 @@ using System.Windows.Threading;
 using Lorlaren.Tools;
 
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Desktop.Shared.Extensions;
 
-using Lorlaren.UI.Desktop.Validations;
 using Lorlaren.UI.ViewModel;
 using MahApps.Metro.Controls;
 

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LorlarenMessageBox;
-using Lorlaren.Core.Model.Enum;
 using Lorlaren.Business;
 
 namespace Lorlaren.UI.Desktop.Window

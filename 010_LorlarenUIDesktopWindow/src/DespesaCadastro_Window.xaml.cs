@@ -10,10 +10,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using LorlarenMessageBox;
-using Lorlaren.Core.Model.Enum;
 using Lorlaren.Business;
-using Lorlaren.Business.Ambiente;
-using Lorlaren.Tools.Extensoes;
 
 namespace Lorlaren.UI.Desktop.Window
 {

@@ -318,7 +318,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // and goes straight to the CPF/CNPJ lookup.
                         if (Funcoes.OnlyNumber(TxtClienteId.Text, false, false) == TxtClienteId.Text.Trim())
                         {
-                            Cliente = new PessoaDal(cDal).Carregar(Funcoes.StrToLongDef(TxtClienteId.Text, 0), CargaBusca.Id);
+                            Cliente = new PessoaDal(cDal).Carregar(Funcoes.StrToLongDef(TxtClienteId.Text, 0), CargaBusca.Simples);
                         }
 
                         // Se nao achou pelo código, tenta buscar pelo CPF / CNPJ
@@ -329,7 +329,7 @@ namespace Lorlaren.UI.Desktop.Window
                             // that length is tried first as a code and then as a document.
                             if (NumeroLimpo.Length == 11 || NumeroLimpo.Length == 14)
                             {
-                                Cliente = new PessoaDal(cDal).Carregar(NumeroLimpo, CargaBusca.Id);
+                                Cliente = new PessoaDal(cDal).Carregar(NumeroLimpo, CargaBusca.Simples);
                             }
                         }
                     }
@@ -371,7 +371,7 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             // Products are searched only by an all-digit code. Any other text goes
                             // straight to the listing.
-                            Produto = new ProdutoDal(pDal).Pesquisar(TxtProdutoId.Text, CargaBusca.Id);
+                            Produto = new ProdutoDal(pDal).Pesquisar(TxtProdutoId.Text, CargaBusca.Simples);
                         }
                     }
 
@@ -475,7 +475,7 @@ namespace Lorlaren.UI.Desktop.Window
                 // The Venda is reloaded after the item because its IdEmpresa and Id are read from
                 // the item just loaded with CargaBusca.Completa.
                 context.VendaItemSelecionado = new VendaItemDal(cDal).Carregar(context.VendaItemSelecionado.Id, CargaBusca.Completa);
-                context.VendaItemSelecionado.Venda = new VendaDal(cDal).Carregar(context.VendaItemSelecionado.Venda.IdEmpresa, context.VendaItemSelecionado.Venda.Id, CargaBusca.Id);
+                context.VendaItemSelecionado.Venda = new VendaDal(cDal).Carregar(context.VendaItemSelecionado.Venda.IdEmpresa, context.VendaItemSelecionado.Venda.Id, CargaBusca.Simples);
             }
 
             // Executando o refresh no datasource dos depositos para pegar o mais atualizado possivel
@@ -604,24 +604,24 @@ namespace Lorlaren.UI.Desktop.Window
 
             using (DevolucaoRpt rel = new DevolucaoRpt())
             {
-                if (acao == AcaoRelatorio.PDF)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     // PDF asks the user for a path. Email generates a file named after the return
                     // Id and attaches it below.
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"Devolucao_{contexto.DevolucaoSelecionada.Id}");
                 }
 
                 rel.Acao = acao;
                 rel.Imprimir(contexto.DevolucaoSelecionada);
-                if (rel.Acao == AcaoRelatorio.Preview)
+                if (rel.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Devolução - Impressão", rel.PathPrepared, null);
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail attr = new Email_Window.AtributosEnvioEmail();
                     attr.Destinatario = contexto.DevolucaoSelecionada.Cliente.Email;

@@ -507,11 +507,11 @@ namespace Lorlaren.UI.Desktop.Window
                     // Only all-digit text is tried as a product code. Anything not found that way,
                     // including digit strings, is then tried as a barcode.
                     if (texto.OnlyNumber(false) == texto)
-                        produto = new ProdutoDal(conn).Carregar(id, CargaBusca.Nenhum);
+                        produto = new ProdutoDal(conn).Carregar(id, CargaBusca.Simples);
 
                     // Não achou? Tenta como código de barras.
                     if (produto == null)
-                        produto = new ProdutoDal(conn).CarregarPeloCodigoBarras(texto);
+                        produto = new ProdutoDal(conn).CarregarPeloCodigoBarras(texto, CargaBusca.Completa);
                 }
 
                 if (produto != null)
@@ -647,15 +647,15 @@ namespace Lorlaren.UI.Desktop.Window
 
                 Reports.ReportClass.AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
                 // Nenhum means no action was chosen, so nothing is printed.
-                if (acao == Reports.ReportClass.AcaoRelatorio.Nenhum)
+                if (acao == Reports.ReportClass.AcaoRelatorio.Nenhuma)
                     return;
 
                 using (Reports.ReportClass.DevolucaoFornecedorRpt report = new Reports.ReportClass.DevolucaoFornecedorRpt())
                 {
-                    if (acao == Reports.ReportClass.AcaoRelatorio.Exportar)
+                    if (acao == Reports.ReportClass.AcaoRelatorio.ExportarPdf)
                         report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
 
-                    else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarPorEmail)
+                    else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                         report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"DevolucaoFornecedor_{carga.IdEmpresa:D3}-{carga.Id}");
 
                     report.Acao = acao;
@@ -665,7 +665,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"Devolução ao Fornecedor {carga.Id:N0} - Impressão", report.PathPrepared);
                     }
-                    else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarPorEmail)
+                    else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                     {
                         Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail();
                         atributos.Destinatario = carga.Fornecedor.Email;
@@ -733,12 +733,12 @@ namespace Lorlaren.UI.Desktop.Window
                     // overload. Text with punctuation skips the code lookup but still gets the
                     // second try.
                     if (somenteNumeros == texto)
-                        pessoa = new PessoaDal(conn).Carregar(texto.StrToLongDef(0), CargaBusca.Nenhum);
+                        pessoa = new PessoaDal(conn).Carregar(texto.StrToLongDef(0), CargaBusca.Simples);
 
                     if (pessoa == null)
                     {
                         if (somenteNumeros.Length == 11 || somenteNumeros.Length == 14)
-                            pessoa = new PessoaDal(conn).Carregar(somenteNumeros, CargaBusca.Nenhum);
+                            pessoa = new PessoaDal(conn).Carregar(somenteNumeros, CargaBusca.Simples);
                     }
                 }
 

@@ -321,7 +321,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     using (var c = new Core.Dal.Conexao())
                     {
-                        contexto.DevolucaoSelecionada.Itens = new Core.Dal.DevolucaoItemDal(c).Listar(contexto.DevolucaoSelecionada, null, null, null, null, null, null, null, CargaBusca.Nenhum);
+                        contexto.DevolucaoSelecionada.Itens = new Core.Dal.DevolucaoItemDal(c).Listar(contexto.DevolucaoSelecionada, null, null, null, null, null, null, null, CargaBusca.Simples);
                     }
                 }
             }
@@ -357,7 +357,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
             //Pergunta o que deseja fazer
             var acao = FuncoesDesktop.GetAcaoRelatorio();
-            if (acao == AcaoRelatorio.Nenhum)
+            if (acao == AcaoRelatorio.Nenhuma)
                 return;
             //Carrega a classe inteira
             await Task.Run(() =>
@@ -368,7 +368,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // The selected return is replaced by a fully loaded copy, so the report and
                     // the email address below read complete data.
-                    contexto.DevolucaoSelecionada = new Core.Dal.DevolucaoDal(c).Carregar(contexto.DevolucaoSelecionada.IdEmpresa, contexto.DevolucaoSelecionada.Id, CargaBusca.Tudo);
+                    contexto.DevolucaoSelecionada = new Core.Dal.DevolucaoDal(c).Carregar(contexto.DevolucaoSelecionada.IdEmpresa, contexto.DevolucaoSelecionada.Id, CargaBusca.Completa);
                 }
                 contexto.IsBusy = false;
             });
@@ -376,7 +376,7 @@ namespace Lorlaren.UI.Desktop.Window
             using (var rel = new DevolucaoRpt())
             {
                 //Tratamento dependendo da opcao escolhida
-                if (acao == AcaoRelatorio.SalvarPDF)
+                if (acao == AcaoRelatorio.ExportarPdf)
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (acao == AcaoRelatorio.EnviarEmail)
                     rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"Devolucao_{contexto.DevolucaoSelecionada.Id}");
@@ -386,7 +386,7 @@ namespace Lorlaren.UI.Desktop.Window
                 //Dispara a impressao
                 rel.Imprimir(contexto.DevolucaoSelecionada);
 
-                if (rel.Acao == AcaoRelatorio.VisualizarTela)
+                if (rel.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Devolução - Impressão", rel.PathPrepared);
                 }

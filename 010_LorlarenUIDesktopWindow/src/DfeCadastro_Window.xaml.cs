@@ -5,7 +5,6 @@ using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Desktop.UserControl;
 using Lorlaren.UI.ViewModel;
 using LorlarenMessageBox;
 using System;
@@ -289,7 +288,7 @@ namespace Lorlaren.UI.Desktop.Window
                     contexto.ComandoCancelado = true;
                     System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                     {
-                        PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Pagar", FaturaTipo.Pagamento, contexto.DfeSelecionado);
+                        PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Pagar", FaturaTipo.ContasPagar, contexto.DfeSelecionado);
                     }));
                     return;
                 }
@@ -310,7 +309,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // NFC-e cancellation only asks for confirmation. Other models need a
                     // justification, and empty or dismissed input cancels.
-                    if (contexto.DfeSelecionado.Modelo == DfeModelo.NFCE)
+                    if (contexto.DfeSelecionado.Modelo == DfeModelo.NFCe)
                     {
                         contexto.ComandoCancelado = LorlarenBox.Show("Deseja cancelar o documento atual?", "Cancelar DFe", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No;
                     }
@@ -513,7 +512,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         // The N0 format inserts the culture's group separator, so number 1234
                         // shows as "1.234" or "1,234" in the tab title.
-                        PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), $"Contas a Pagar - NFe no {contexto.DfeSelecionado.Numero:N0} - Valor 1", FaturaTipo.Pagamento, contexto.DfeSelecionado);
+                        PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), $"Contas a Pagar - NFe no {contexto.DfeSelecionado.Numero:N0} - Valor 1", FaturaTipo.ContasPagar, contexto.DfeSelecionado);
                     }));
 
                     // Each Thread.Sleep blocks the calling thread for one second. With all three
@@ -527,9 +526,9 @@ namespace Lorlaren.UI.Desktop.Window
                     System.Threading.Thread.Sleep(1000);
                     System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                     {
-                        PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), $"Contas a Pagar - NFe no {contexto.DfeSelecionado.Numero:N0} - ST Dif.", FaturaTipo.Pagamento, new Fatura()
+                        PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), $"Contas a Pagar - NFe no {contexto.DfeSelecionado.Numero:N0} - ST Dif.", FaturaTipo.ContasPagar, new Fatura()
                         {
-                            Tipo = FaturaTipo.Pagamento,
+                            Tipo = FaturaTipo.ContasPagar,
                             IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                             Pessoa = contexto.DfeSelecionado.Emitente,
                             Vencimento = contexto.DfeSelecionado.DataHoraEmissaoProxy.AddDays(30),
@@ -552,9 +551,9 @@ namespace Lorlaren.UI.Desktop.Window
                     System.Threading.Thread.Sleep(1000);
                     System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                     {
-                        PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), $"Contas a Pagar - NFe no {contexto.DfeSelecionado.Numero:N0} - Valor 2", FaturaTipo.Pagamento, new Fatura()
+                        PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), $"Contas a Pagar - NFe no {contexto.DfeSelecionado.Numero:N0} - Valor 2", FaturaTipo.ContasPagar, new Fatura()
                         {
-                            Tipo = FaturaTipo.Pagamento,
+                            Tipo = FaturaTipo.ContasPagar,
                             IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                             Pessoa = contexto.DfeSelecionado.Emitente,
                             Vencimento = contexto.DfeSelecionado.DataHoraEmissaoProxy.AddDays(30),
@@ -598,7 +597,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     // Aguarda processar
                     contexto.AguardarRespostaCommand();
-                    if (contexto.DfeSelecionado.Status != DfeStatus.Gravada)
+                    if (contexto.DfeSelecionado.Status != DfeStatus.Pendente)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                         {
@@ -715,13 +714,13 @@ namespace Lorlaren.UI.Desktop.Window
                             // tried as a document number. Punctuated text skips the Id lookup and
                             // uses its digits only.
                             if (Lorlaren.Tools.Funcoes.OnlyNumber(TxtEmitenteId.Text, false, false) == TxtEmitenteId.Text.Trim())
-                                pessoa = new PessoaDal(db).Carregar(Lorlaren.Tools.Funcoes.StrToLongDef(TxtEmitenteId.Text, 0), CargaBusca.Id);
+                                pessoa = new PessoaDal(db).Carregar(Lorlaren.Tools.Funcoes.StrToLongDef(TxtEmitenteId.Text, 0), CargaBusca.Simples);
 
                             string cpfcnpj = Lorlaren.Tools.Funcoes.OnlyNumber(TxtEmitenteId.Text, false, false);
                             if (pessoa == null)
                             {
                                 if (cpfcnpj.Length == 11 || cpfcnpj.Length == 14)
-                                    pessoa = new PessoaDal(db).Carregar(cpfcnpj, CargaBusca.Id);
+                                    pessoa = new PessoaDal(db).Carregar(cpfcnpj, CargaBusca.Simples);
 
                             }
                         }
@@ -758,14 +757,14 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             // Id
                             if (Lorlaren.Tools.Funcoes.OnlyNumber(TxtDestinatarioId.Text, false, false) == TxtDestinatarioId.Text.Trim())
-                                pessoa = new PessoaDal(db).Carregar(Lorlaren.Tools.Funcoes.StrToLongDef(TxtDestinatarioId.Text, 0), CargaBusca.Id);
+                                pessoa = new PessoaDal(db).Carregar(Lorlaren.Tools.Funcoes.StrToLongDef(TxtDestinatarioId.Text, 0), CargaBusca.Simples);
 
                             // Cpf/Cnpj
                             string cpfcnpj = Lorlaren.Tools.Funcoes.OnlyNumber(TxtDestinatarioId.Text, false, false);
                             if (pessoa == null)
                             {
                                 if (cpfcnpj.Length == 11 || cpfcnpj.Length == 14)
-                                    pessoa = new PessoaDal(db).Carregar(cpfcnpj, CargaBusca.Id);
+                                    pessoa = new PessoaDal(db).Carregar(cpfcnpj, CargaBusca.Simples);
                             }
                         }
 
@@ -798,13 +797,13 @@ namespace Lorlaren.UI.Desktop.Window
                         using (var db = new Conexao())
                         {
                             if (Lorlaren.Tools.Funcoes.OnlyNumber(TxtTransportadoraId.Text, false, false) == TxtTransportadoraId.Text.Trim())
-                                pessoa = new PessoaDal(db).Carregar(Lorlaren.Tools.Funcoes.StrToLongDef(TxtTransportadoraId.Text, 0), CargaBusca.Id);
+                                pessoa = new PessoaDal(db).Carregar(Lorlaren.Tools.Funcoes.StrToLongDef(TxtTransportadoraId.Text, 0), CargaBusca.Simples);
 
                             string cpfcnpj = Lorlaren.Tools.Funcoes.OnlyNumber(TxtTransportadoraId.Text, false, false);
                             if (pessoa == null)
                             {
                                 if (cpfcnpj.Length == 11 || cpfcnpj.Length == 14)
-                                    pessoa = new PessoaDal(db).Carregar(cpfcnpj, CargaBusca.Id);
+                                    pessoa = new PessoaDal(db).Carregar(cpfcnpj, CargaBusca.Simples);
                             }
                         }
 

@@ -44,7 +44,7 @@ namespace Lorlaren.UI.Desktop.Window
 				FuncoesDesktop.SetarFoco(TxtEmitenteId);
 			}
 
-			CmbModelo.SelectedItem = DfeModelo._55;
+			CmbModelo.SelectedItem = DfeModelo.NFe;
 			// Série and Número start at 0. Confirming with Número still 0 is refused.
 			TxtSerie.Value = 0;
 			TxtNumero.Value = 0;
@@ -143,7 +143,7 @@ namespace Lorlaren.UI.Desktop.Window
 						// Busca pelo ID da pessoa
 						if (Funcoes.OnlyNumber(TxtEmitenteId.Text) == TxtEmitenteId.Text.Trim())
 						{
-							emitente = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtEmitenteId.Text), Lorlaren.Core.Model.CargaBusca.BuscarNaNuvem);
+							emitente = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtEmitenteId.Text), Lorlaren.Core.Model.CargaBusca.Completa);
 						}
 
 						// Busca pelo CPF / CNPJ
@@ -152,7 +152,7 @@ namespace Lorlaren.UI.Desktop.Window
 						{
 							if (cpfCnpj.Length == 11 || cpfCnpj.Length == 14)
 							{
-								emitente = new PessoaDal(conexao).Carregar(cpfCnpj, Lorlaren.Core.Model.CargaBusca.BuscarNaNuvem);
+								emitente = new PessoaDal(conexao).Carregar(cpfCnpj, Lorlaren.Core.Model.CargaBusca.Completa);
 							}
 						}
 					}
@@ -220,7 +220,7 @@ namespace Lorlaren.UI.Desktop.Window
 						// Busca pelo ID da pessoa
 						if (Funcoes.OnlyNumber(TxtDestinatarioId.Text) == TxtDestinatarioId.Text.Trim())
 						{
-							destinatario = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtDestinatarioId.Text), Lorlaren.Core.Model.CargaBusca.BuscarNaNuvem);
+							destinatario = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtDestinatarioId.Text), Lorlaren.Core.Model.CargaBusca.Completa);
 						}
 
 						// Busca pelo CPF / CNPJ
@@ -229,7 +229,7 @@ namespace Lorlaren.UI.Desktop.Window
 						{
 							if (cpfCnpj.Length == 11 || cpfCnpj.Length == 14)
 							{
-								destinatario = new PessoaDal(conexao).Carregar(cpfCnpj, Lorlaren.Core.Model.CargaBusca.BuscarNaNuvem);
+								destinatario = new PessoaDal(conexao).Carregar(cpfCnpj, Lorlaren.Core.Model.CargaBusca.Completa);
 							}
 						}
 					}

@@ -454,11 +454,11 @@ namespace Lorlaren.UI.Desktop.Window
 
             DfeRpt report = new DfeRpt();
 
-            if (acao == AcaoRelatorio.Exportar)
+            if (acao == AcaoRelatorio.ExportarPdf)
             {
                 report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
             }
-            else if (acao == AcaoRelatorio.Email)
+            else if (acao == AcaoRelatorio.EnviarEmail)
             {
                 report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Atendiemntos nfe no " + contexto.DfeSelecionado.Numero.ToString("N0"));
             }
@@ -466,11 +466,11 @@ namespace Lorlaren.UI.Desktop.Window
             report.Acao = acao;
             report.ListagemAtendimento(contexto.DfeSelecionado);
 
-            if (report.Acao == AcaoRelatorio.Imprimir)
+            if (report.Acao == AcaoRelatorio.Visualizar)
             {
                 PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Atendiemntos nfe no " + contexto.DfeSelecionado.Numero.ToString("N0") + " - Impressão", report.PathPrepared);
             }
-            else if (acao == AcaoRelatorio.Email)
+            else if (acao == AcaoRelatorio.EnviarEmail)
             {
                 var atributos = new Email_Window.AtributosEnvioEmail
                 {

@@ -28,7 +28,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // The handler is attached right after the view model is created, so no command
             // finishes before this window is listening.
-            this.DataContext = new DfeInutilizacao_ViewModel();
+            this.DataContext = new DfeInutilizacao_ViewModel(null);
             (this.DataContext as DfeInutilizacao_ViewModel).DepoisExecutarComando += DepoisExecutarComando;
         }
 

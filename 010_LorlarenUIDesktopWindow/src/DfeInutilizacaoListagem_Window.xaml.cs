@@ -29,7 +29,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             // Both handlers are attached before any command runs so search and export results
             // reach this window.
-            this.DataContext = new DfeInutilizacao_ViewModel();
+            this.DataContext = new DfeInutilizacao_ViewModel(null);
             (this.DataContext as DfeInutilizacao_ViewModel).AntesExecutarComando += AntesExecutarComando;
             (this.DataContext as DfeInutilizacao_ViewModel).DepoisExecutarComando += DepoisExecutarComando;
             AbasAguardando = new List<string>();

@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls.Dialogs;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
@@ -374,7 +373,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void CalcularImposto_Event(object sender, RoutedEventArgs e)
         {
-            ((this.DataContext as Dfe_ViewModel).CalculaItemAlterandoCommand.Execute((sender as FrameworkElement).Tag));
+            (this.DataContext as Dfe_ViewModel).CalculaItemAlterandoCommand.Execute((sender as FrameworkElement).Tag);
         }
 
         private void TxtProdutoId_GotFocus(object sender, RoutedEventArgs e)
@@ -464,7 +463,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CalcularIcmsDestacado(Dfe_ViewModel contexto)
         {
-           if (contexto.DfeSelecionado.Modelo == ModeloDocumento.NaoExisteMaisNaNota) return; // Inventario
+           if (contexto.DfeSelecionado.Modelo == DfeModelo.SN) return; // Inventario
            if (contexto.DfeItemSelecionado.DadosCompra != null)
            {
                 // A null Produto makes the lifted comparison false, so items without a product

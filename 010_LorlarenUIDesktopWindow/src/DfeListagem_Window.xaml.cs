@@ -187,7 +187,7 @@ namespace Lorlaren.UI.Desktop.Window
             else if (contexto is DfeTerceiro_ViewModel && (contexto as DfeTerceiro_ViewModel).ComandoExecutado == (contexto as DfeTerceiro_ViewModel).GerarFaturasCommand)
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate {
-                    PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), "Contas a Pagar", FaturaTipo.Pagar, contexto.DfeSelecionado);
+                    PantherTabs.Instancia.AbrirAba(typeof(FaturaGerarParcelas_Window), "Contas a Pagar", FaturaTipo.ContasPagar, contexto.DfeSelecionado);
                 }));
             }
             else if (contexto is DfeTerceiro_ViewModel && (contexto as DfeTerceiro_ViewModel).ComandoExecutado == (contexto as DfeTerceiro_ViewModel).ConhecimentoTransporteCommand)
@@ -247,12 +247,12 @@ namespace Lorlaren.UI.Desktop.Window
                         // example, "123.456.789-01" is not all digits, so it skips the Id lookup
                         // and is searched as the 11-digit "12345678901".
                         if (Funcoes.OnlyNumber(TxtPessoaId.Text) == TxtPessoaId.Text.Trim())
-                            pessoa = new PessoaDal(c).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text), CargaBusca.Resumida);
+                            pessoa = new PessoaDal(c).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text), CargaBusca.Simples);
                         string doc = Funcoes.OnlyNumber(TxtPessoaId.Text);
                         if (pessoa == null)
                         {
                             if (doc.Length == 11 || doc.Length == 14)
-                                pessoa = new PessoaDal(c).Carregar(doc, CargaBusca.Resumida);
+                                pessoa = new PessoaDal(c).Carregar(doc, CargaBusca.Simples);
                         }
                     }
                     if (pessoa != null)
@@ -432,15 +432,15 @@ namespace Lorlaren.UI.Desktop.Window
                         return;
                     using (DfeRpt rel = new DfeRpt())
                     {
-                        if (acaoRel == AcaoRelatorio.Salvar)
+                        if (acaoRel == AcaoRelatorio.ExportarPdf)
                             rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                        else if (acaoRel == AcaoRelatorio.Email)
+                        else if (acaoRel == AcaoRelatorio.EnviarEmail)
                             rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"DFe no. {contexto.DfeSelecionado.Numero:N0}");
                         rel.Acao = acaoRel;
                         rel.Imprimir(contexto.DfeSelecionado);
                         if (rel.Acao == AcaoRelatorio.Visualizar)
                             PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"DFe no. {contexto.DfeSelecionado.Numero:N0} - Impressão", rel.PathPrepared);
-                        else if (acaoRel == AcaoRelatorio.Email)
+                        else if (acaoRel == AcaoRelatorio.EnviarEmail)
                         {
                             Email_Window.AtributosEnvioEmail att = new Email_Window.AtributosEnvioEmail();
                             // The email goes to the recipient's address on the loaded document.
@@ -475,9 +475,9 @@ namespace Lorlaren.UI.Desktop.Window
                             dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
                             // A single checked document that is not Transmitida stops the whole
                             // batch before anything prints. An empty selection prints nothing.
-                            if (dfes.Exists(d => d.Status != DfeStatus.Transmitida))
+                            if (dfes.Exists(d => d.Status != DfeStatus.Emitido))
                             {
-                                LorlarenMessageBox.LorlarenBox.Show("Selecione somente documentos com status \"" + Funcoes.GetEnumDescription(DfeStatus.Transmitida) + "\" para imprimir em lista", "Imprimir", MessageBoxButton.OK, MessageBoxImage.Information, null);
+                                LorlarenMessageBox.LorlarenBox.Show("Selecione somente documentos com status \"" + Funcoes.GetEnumDescription(DfeStatus.Emitido) + "\" para imprimir em lista", "Imprimir", MessageBoxButton.OK, MessageBoxImage.Information, null);
                                 return;
                             }
                         }

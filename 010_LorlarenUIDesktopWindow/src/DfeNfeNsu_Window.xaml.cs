@@ -6,7 +6,6 @@ using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
-using Lorlaren.UI.Desktop.Shared.MVVM;
 using Lorlaren.UI.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -345,25 +344,25 @@ namespace Lorlaren.UI.Desktop.Window
 
             // NaoImprimir means the user chose no output.
             var acao = FuncoesDesktop.GetAcaoRelatorio();
-            if (acao == AcaoRelatorio.NaoImprimir) return;
+            if (acao == AcaoRelatorio.Cancelar) return;
 
             using (DfeRpt rpt = new DfeRpt())
             {
                 if (acao == AcaoRelatorio.ExportarPdf)
                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                else if (acao == AcaoRelatorio.EnvioEmail)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                     rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(xml.ChaveAcesso);
 
                 rpt.Acao = acao;
                 // The cancelled flag makes the report print the invoice as cancelled.
-                rpt.ImprimirNFe(xml.XmlContent, contexto.NsuSelecionado.NfeSituacao == DfeNsuSituacao.Cancelada, false, false);
+                rpt.ImprimirNFe(xml.XmlContent, contexto.NsuSelecionado.NfeSituacao == DfeNsuSituacao.Cancelado, false, false);
 
                 if (rpt.Acao == AcaoRelatorio.Visualizar)
                 {
                     // On-screen viewing opens the prepared report in its own tab.
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"NFe N. {contexto.NsuSelecionado.NfeNumero.Value:N0} - Impressão", rpt.PathPrepared);
                 }
-                else if (acao == AcaoRelatorio.EnvioEmail)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail();
                     atributos.Assunto = $"[{Sessao.Current.Acesso.Empresa.NomeFantasia}] NFe N. {contexto.NsuSelecionado.NfeNumero.Value:N0}";

@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using Lorlaren.Core.Model;
 using Lorlaren.Tools;
-using Lorlaren.UI.Desktop.LorlarenMessageBox;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using System;
@@ -13,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using LorlarenMessageBox;
 
 namespace Lorlaren.UI.Desktop.Window
 {

@@ -192,7 +192,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
             }
 
-            var titulo = PantherTabs.Instancia.AbrirAba(typeof(EmpresaCadastro_Window), entidade: entidade);
+            var titulo = PantherTabs.Instancia.AbrirAba(typeof(EmpresaCadastro_Window), objTag: entidade);
             // The tab title is recorded so AoFecharUmaAba refreshes this list when that tab
             // closes.
             AbasAguardando.Add(titulo);

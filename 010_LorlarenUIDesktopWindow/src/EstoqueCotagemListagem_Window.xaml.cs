@@ -181,13 +181,13 @@ namespace Lorlaren.UI.Desktop.Window
 
                 var acao = FuncoesDesktop.GetAcaoRelatorio();
                 // NaoPreencher means no report action was chosen, so nothing is produced.
-                if (acao.Equals(AcaoRelatorio.NaoPreencher))
+                if (acao.Equals(AcaoRelatorio.Cancelar))
                     return;
 
                 using (EstoqueContagemRpt relatorio = new EstoqueContagemRpt())
                 {
                     #region "Pré-preenche o caminho para exportar"
-                    if (acao == AcaoRelatorio.Exportar)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
 
@@ -195,7 +195,7 @@ namespace Lorlaren.UI.Desktop.Window
                         if (relatorio.PathExportar.IsNull())
                             return;
                     }
-                    else if(acao == AcaoRelatorio.VisualizarHtml)
+                    else if(acao == AcaoRelatorio.Visualizar)
                     {
                         // Writes a PDF to the session temp folder under a new Guid name, so
                         // repeated sends do not overwrite each other. This file becomes the e-mail
@@ -216,7 +216,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // disposed when the using block ends.
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Contagem de Estoque - Impressão de Divergências", relatorio.PathPrepared);
                     }
-                    else if(acao == AcaoRelatorio.VisualizarHtml)
+                    else if(acao == AcaoRelatorio.Visualizar)
                     {
                         var email = new Email_Window.AtributosEnvioEmail();
                         // Leaves the recipient blank for the user to fill in the e-mail tab.

@@ -1,6 +1,5 @@
 using MaterialDesignThemes.Wpf;
 using Lorlaren.Business;
-using Lorlaren.Core.Enumerador;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
@@ -270,14 +269,14 @@ namespace Lorlaren.UI.Desktop.Window
 
                 AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
                 // Nenhum ends the print here; the using block still disposes the report.
-                if (acao == AcaoRelatorio.Nenhum)
+                if (acao == AcaoRelatorio.Nenhuma)
                     return;
 
                 // Saving asks for a PDF path. E-mail gets a new PDF path, which is attached
                 // further down.
-                if (acao == AcaoRelatorio.Salvar)
+                if (acao == AcaoRelatorio.ExportarPdf)
                     relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                     relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Movimentação de Estoque");
 
                 relatorio.Acao = acao;
@@ -286,12 +285,12 @@ namespace Lorlaren.UI.Desktop.Window
                 // Only the preview opens the viewer tab, which uses PathPrepared. Other actions
                 // end after ImprimirMovimentacoes, except e-mail, which goes on to open the e-mail
                 // tab.
-                if (relatorio.Acao == AcaoRelatorio.Visualizacao)
+                if (relatorio.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Movimentação de Estoque - Relatório", relatorio.PathPrepared);
                     return;
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     AtributosEnvioEmail atributos = new AtributosEnvioEmail();
                     atributos.Assunto = string.Format("Movimentação de Estoque Dia: {0} Empresa: {1}", DateTime.Now, Sessao.Current.Acesso.Empresa.NomeFantasia);

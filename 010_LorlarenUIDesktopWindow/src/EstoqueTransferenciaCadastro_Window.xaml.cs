@@ -421,9 +421,9 @@ namespace Lorlaren.UI.Desktop.Window
                 // PDF asks the user for a path. E-mail writes to a generated file whose name uses
                 // N0 grouping, for example Id 12345 gives "Transferencia_12,345" or
                 // "Transferencia_12.345" depending on culture.
-                if (acaoRelatorio == AcaoRelatorio.PDF)
+                if (acaoRelatorio == AcaoRelatorio.ExportarPdf)
                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                else if (acaoRelatorio == AcaoRelatorio.Email)
+                else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                     rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(String.Format("Transferencia_{0:N0}", viewModel.TransferenciaSelecionada.Id));
 
                 rpt.Acao = acaoRelatorio;
@@ -431,7 +431,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                 if (rpt.Acao == AcaoRelatorio.Visualizar)
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Transfererência- Impressão", rpt.PathPrepared);
-                else if (acaoRelatorio == AcaoRelatorio.Email)
+                else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail atributosEmail = new Email_Window.AtributosEnvioEmail();
                     // The recipient is left empty for the user to fill in the e-mail tab.

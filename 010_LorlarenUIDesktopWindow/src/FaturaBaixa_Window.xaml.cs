@@ -135,7 +135,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 }
                                 using (var _reportClass = new FaturaBaixaRpt())
                                 {
-                                    _reportClass.Acao = Reports.ReportClass.AcaoRelatorio.ImpressoraTermica;
+                                    _reportClass.Acao = Reports.ReportClass.AcaoRelatorio.Imprimir;
                                     _reportClass.ImprimirRecibo(baixa);
                                 }
                             }
@@ -328,7 +328,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (!cheques.Any()) { return; }
                     // Every selected cheque must be open; one that is not rejects the whole
                     // selection.
-                    if (cheques.Exists(chq => chq.Status != ChequeStatus.Aberto))
+                    if (cheques.Exists(chq => chq.Status != StatusCheque.Aberto))
                     {
                         LorlarenMessageBox.LorlarenBox.Show("Não é possível usar um cheque com status diferente de aberto para baixar uma fatura", "Baixar com cheque de terceiros", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
@@ -340,7 +340,7 @@ namespace Lorlaren.UI.Desktop.Window
                         FaturaBaixa fBaixa = new FaturaBaixa()
                         {
                             IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
-                            TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.Entrada,
+                            TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.Cheque,
                             DataHoraProxy = DateTime.Now,
                             Cheque = item
                         };
@@ -358,7 +358,7 @@ namespace Lorlaren.UI.Desktop.Window
             FaturaBaixa pagamento = new FaturaBaixa()
             {
                 IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
-                TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.Saida,
+                TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.ContaMovimentacao,
                 DataHoraProxy = DateTime.Now,
                 DocumentoProxy = contexto.Faturas.Count == 1 ? contexto.Faturas.FirstOrDefault().Documento : string.Empty,
                 Valor = contexto.Faturas.Sum(f => f.ValorAberto) - contexto.Baixas.Sum(b => b.Valor)

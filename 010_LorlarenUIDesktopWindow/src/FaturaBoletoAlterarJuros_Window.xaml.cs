@@ -1,6 +1,4 @@
 using MahApps.Metro.Controls;
-using Lorlaren.Boleto.Comum;
-using Lorlaren.Core.Data.Repository;
 using System.Windows;
 using System.Windows.Input;
 

@@ -1,6 +1,5 @@
 using Lorlaren.Business;
 using Lorlaren.Core;
-using Lorlaren.Core.Interface;
 using Lorlaren.Core.Model;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
@@ -20,7 +19,7 @@ namespace Lorlaren.UI.Desktop.Window
     /// <summary>
     /// Interação lógica para FaturaCadastro_Window.xaml
     /// </summary>
-    public partial class FaturaCadastro_Window : Window, IPantherWindow
+    public partial class FaturaCadastro_Window : MahApps.Metro.Controls.MetroWindow, IPantherWindow
     {
         public bool GravarMovimentacao { get; set; } = true;
 
@@ -190,7 +189,7 @@ namespace Lorlaren.UI.Desktop.Window
                 window.TextoPesquisa = TxtPessoaId.Text;
                 window.SomenteAtivos = true;
                 // Entrada invoices search clients; every other type searches suppliers.
-                window._TipoDePessoaBusca = fatura_ViewModel.TipoFatura == FaturaTipo.Entrada ? PessoaListagem_Window.TipoDePessoaBusca.CLIENTE : PessoaListagem_Window.TipoDePessoaBusca.FORNECEDOR;
+                window._TipoDePessoaBusca = fatura_ViewModel.TipoFatura == FaturaTipo.ContasReceber ? PessoaListagem_Window.TipoDePessoaBusca.Cliente : PessoaListagem_Window.TipoDePessoaBusca.Fornecedor;
                 window.ShowDialog();
 
                 // A null Tag means the dialog closed without a choice, so the current value stays.

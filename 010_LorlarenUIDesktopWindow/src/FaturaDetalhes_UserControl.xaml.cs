@@ -87,20 +87,20 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnImprimirVenda_Click(object sender, RoutedEventArgs e)
         {
             Fatura_ViewModel contexto = ((Fatura_ViewModel)this.DataContext);
-            ReportClass.AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
+            AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
             // Nenhum means no output was chosen, so no report is built.
-            if (acao == ReportClass.AcaoRelatorio.Nenhum)
+            if (acao == AcaoRelatorio.Nenhuma)
             {
                 return;
             }
 
             using (VendaRpt rel = new VendaRpt())
             {
-                if (acao == ReportClass.AcaoRelatorio.ExportarPdf)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == ReportClass.AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     // The file name is the sale type description, an underscore and the sale id.
                     // The same path is attached to the e-mail below.
@@ -113,11 +113,11 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // Preview opens the prepared file in a new tab. E-mail opens a compose tab with
                 // the exported file attached.
-                if (rel.Acao == ReportClass.AcaoRelatorio.Visualizar)
+                if (rel.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), contexto.FaturaSelecionada.VendaProxy.Tipo.GetEnumDescription() + " - Impressão", rel.PathPrepared);
                 }
-                else if (acao == ReportClass.AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail atributosEnvioEmail = new Email_Window.AtributosEnvioEmail();
 
@@ -192,12 +192,12 @@ namespace Lorlaren.UI.Desktop.Window
             // Id 0 counts as no payment, the same as null.
             if (contexto.BaixaSelecionada == null || contexto.BaixaSelecionada.Id == 0)
             {
-                Lorlaren.UI.Desktop.LorlarenMessageBox.LorlarenBox.Show("Nenhuma baixa selecionada para impressão", "Comando não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                LorlarenMessageBox.LorlarenBox.Show("Nenhuma baixa selecionada para impressão", "Comando não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
             // The receipt always goes straight to printing, with no action chooser.
-            ReportClass.AcaoRelatorio acao = ReportClass.AcaoRelatorio.Imprimir;
+            AcaoRelatorio acao = AcaoRelatorio.Imprimir;
 
             using (FaturaBaixaRpt rel = new FaturaBaixaRpt())
             {
@@ -216,12 +216,12 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (contexto.FaturaSelecionada == null || contexto.FaturaSelecionada.Id == 0)
             {
-                Lorlaren.UI.Desktop.LorlarenMessageBox.LorlarenBox.Show("Nenhuma fatura selecionada para impressão", "Comando não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                LorlarenMessageBox.LorlarenBox.Show("Nenhuma fatura selecionada para impressão", "Comando não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
-            ReportClass.AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-            if (acao == ReportClass.AcaoRelatorio.Nenhum)
+            AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
+            if (acao == AcaoRelatorio.Nenhuma)
             {
                 return;
             }
@@ -235,11 +235,11 @@ namespace Lorlaren.UI.Desktop.Window
 
             using (FaturaBaixaRpt rel = new FaturaBaixaRpt())
             {
-                if (acao == ReportClass.AcaoRelatorio.ExportarPdf)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == ReportClass.AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"Baixas da Fatura {contexto.FaturaSelecionada.Id:N0}");
                 }
@@ -248,12 +248,12 @@ namespace Lorlaren.UI.Desktop.Window
                 rel.Acao = acao;
                 rel.ImprimirListagem(contexto.FaturaSelecionada.Baixas);
 
-                if (rel.Acao == ReportClass.AcaoRelatorio.Visualizar)
+                if (rel.Acao == AcaoRelatorio.Visualizar)
                 {
                     // The title renders like "Baixas da Fatura 1.234- Impressão".
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"Baixas da Fatura {contexto.FaturaSelecionada.Id:N0}- Impressão", rel.PathPrepared);
                 }
-                else if (acao == ReportClass.AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail atributosEnvioEmail = new Email_Window.AtributosEnvioEmail();
                     atributosEnvioEmail.Destinatario = contexto.FaturaSelecionada.Pessoa.Email;
@@ -305,8 +305,8 @@ namespace Lorlaren.UI.Desktop.Window
                         using (BoletoRpt rel = new BoletoRpt())
                         using (Conexao cx = new Conexao())
                         {
-                            var empresa = new EmpresaDal(cx).Carregar(contexto.FaturaSelecionada.IdEmpresa, CargaBusca.Media);
-                            var pessoa = new PessoaDal(cx).Carregar(contexto.FaturaSelecionada.Pessoa.Id, CargaBusca.Media);
+                            var empresa = new EmpresaDal(cx).Carregar(contexto.FaturaSelecionada.IdEmpresa, CargaBusca.Completa);
+                            var pessoa = new PessoaDal(cx).Carregar(contexto.FaturaSelecionada.Pessoa.Id, CargaBusca.Completa);
                             boleto.Arquivo = rel.GerarPdf(boleto, empresa, pessoa);
                             new FaturaBoletoDal(cx).SalvarArquivo(boleto.Fatura.Id, boleto.Arquivo);
                         }
@@ -374,12 +374,12 @@ namespace Lorlaren.UI.Desktop.Window
                 }
 
                 //se o boleto esta "não emitido" mas esta emitido o boleto ou tem um boleto anexado a fatura
-                if (contexto.FaturaSelecionada.BoletoStatus == BoletoStatus.NaoEmitido && (boleto != null || contexto.FaturaSelecionada.BoletoEmitido))
+                if (contexto.FaturaSelecionada.BoletoStatus == BoletoStatus.SemBoleto && (boleto != null || contexto.FaturaSelecionada.BoletoEmitido))
                 {
                     using (Conexao cx = new Conexao())
                     {
-                        new FaturaDal(cx).AlterarStatusBoleto(contexto.FaturaSelecionada.Id, BoletoStatus.EmAberto);
-                        contexto.FaturaSelecionada.BoletoStatus = BoletoStatus.EmAberto;
+                        new FaturaDal(cx).AlterarStatusBoleto(contexto.FaturaSelecionada.Id, BoletoStatus.Emitido);
+                        contexto.FaturaSelecionada.BoletoStatus = BoletoStatus.Emitido;
                     }
                 }
                 // Reloads the stored file before deciding whether to generate one.
@@ -397,15 +397,15 @@ namespace Lorlaren.UI.Desktop.Window
                         using (BoletoRpt rel = new BoletoRpt())
                         using (Conexao cx = new Conexao())
                         {
-                            var empresa = new EmpresaDal(cx).Carregar(contexto.FaturaSelecionada.IdEmpresa, CargaBusca.Media);
-                            var pessoa = new PessoaDal(cx).Carregar(contexto.FaturaSelecionada.Pessoa.Id, CargaBusca.Media);
+                            var empresa = new EmpresaDal(cx).Carregar(contexto.FaturaSelecionada.IdEmpresa, CargaBusca.Completa);
+                            var pessoa = new PessoaDal(cx).Carregar(contexto.FaturaSelecionada.Pessoa.Id, CargaBusca.Completa);
                             boleto.Arquivo = rel.GerarPdf(boleto, empresa, pessoa);
                             new FaturaBoletoDal(cx).SalvarArquivo(boleto.Fatura.Id, boleto.Arquivo);
                         }
                     }));
                 }
 
-                Lorlaren.UI.Desktop.LorlarenMessageBox.LorlarenBox.Show("Problemas corrigidos com sucesso", "Processo finalizado", MessageBoxButton.OK, MessageBoxImage.Information);
+                LorlarenMessageBox.LorlarenBox.Show("Problemas corrigidos com sucesso", "Processo finalizado", MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
             return;

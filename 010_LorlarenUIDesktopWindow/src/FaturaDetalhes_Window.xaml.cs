@@ -43,7 +43,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (contexto.Sucesso == false)
             {
-                Lorlaren.UI.Desktop.LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 

@@ -1,6 +1,5 @@
 using Lorlaren.Business;
 using Lorlaren.Core.Model;
-using Lorlaren.UI.Desktop.Reports;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using System;
@@ -316,11 +315,11 @@ namespace Lorlaren.UI.Desktop.Window
                 using (var conexao = new Core.Dal.Conexao())
                 {
                     if (Funcoes.OnlyNumber(TxtPessoaId.Text, false, false) == TxtPessoaId.Text.Trim())
-                        pessoa = new Core.Dal.PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text, 0), CargaBusca.Id);
+                        pessoa = new Core.Dal.PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text, 0), CargaBusca.Simples);
 
                     var text = Funcoes.OnlyNumber(TxtPessoaId.Text, false, false);
                     if (pessoa == null && (text.Length == 11 || text.Length ==14))
-                        pessoa = new Core.Dal.PessoaDal(conexao).Carregar(text, CargaBusca.Id);
+                        pessoa = new Core.Dal.PessoaDal(conexao).Carregar(text, CargaBusca.Simples);
                 }
 
                 if (pessoa != null)
@@ -394,7 +393,7 @@ namespace Lorlaren.UI.Desktop.Window
                 pesquisar.TextoPesquisa = TxtPessoaId.Text;
                 pesquisar.SomenteAtivos = true;
                 // Receivables search clients; every other type searches suppliers.
-                pesquisar._TipoDePessoaBusca = contexto.TipoDeFatura == FaturaTipo.Receber ? PessoaListagem_Window.TipoDePessoaBusca.Cliente : PessoaListagem_Window.TipoDePessoaBusca.Fornecedor;
+                pesquisar._TipoDePessoaBusca = contexto.TipoDeFatura == FaturaTipo.ContasReceber ? PessoaListagem_Window.TipoDePessoaBusca.Cliente : PessoaListagem_Window.TipoDePessoaBusca.Fornecedor;
                 pesquisar.ShowDialog();
 
                 if (pesquisar.Tag != null)

@@ -383,7 +383,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                         using (ContaRemessaRpt report = new ContaRemessaRpt())
                         {
-                            report.Acao = AcaoRelatorio.Preenchido;
+                            report.Acao = AcaoRelatorio.Visualizar;
                             report.ImprimirRemessa(contexto.RemessaGerada, pasta);
                         }
                     }
@@ -398,8 +398,8 @@ namespace Lorlaren.UI.Desktop.Window
                             {
                                 using (Conexao cx = new Conexao())
                                 {
-                                    Empresa emp = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.Media);
-                                    Pessoa pes = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.Media);
+                                    Empresa emp = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.Completa);
+                                    Pessoa pes = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.Completa);
                                     boleto.Arquivo = rpt.GerarPdf(boleto, emp, pes);
                                     // The rendered PDF is stored so that later queries and exports
                                     // reuse it instead of rendering it again.
@@ -438,8 +438,8 @@ namespace Lorlaren.UI.Desktop.Window
                                {
                                    using (Conexao cx = new Conexao())
                                    {
-                                       Empresa emp = new EmpresaDal(cx).Carregar(contexto.FaturaSelecionada.IdEmpresa, CargaBusca.Media);
-                                       Pessoa pes = new PessoaDal(cx).Carregar(contexto.FaturaSelecionada.Pessoa.Id, CargaBusca.Media);
+                                       Empresa emp = new EmpresaDal(cx).Carregar(contexto.FaturaSelecionada.IdEmpresa, CargaBusca.Completa);
+                                       Pessoa pes = new PessoaDal(cx).Carregar(contexto.FaturaSelecionada.Pessoa.Id, CargaBusca.Completa);
                                        contexto.FaturaSelecionada.Boleto.Arquivo = boleto.GerarPdf(contexto.FaturaSelecionada.Boleto, emp, pes);
                                        new FaturaBoletoDal(cx).SalvarArquivo(contexto.FaturaSelecionada.Id, contexto.FaturaSelecionada.Boleto.Arquivo);
                                    }
@@ -478,14 +478,14 @@ namespace Lorlaren.UI.Desktop.Window
                     if (Funcoes.OnlyNumber(TxtPessoaId.Text) == TxtPessoaId.Text.Trim())
                     {
                         // StrToLongDef falls back to 0 when the text does not parse.
-                        item = new PessoaDal(cx).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text, 0), CargaBusca.Grande);
+                        item = new PessoaDal(cx).Carregar(Funcoes.StrToLongDef(TxtPessoaId.Text, 0), CargaBusca.Completa);
                     }
                     String cpfCnpj = Funcoes.OnlyNumber(TxtPessoaId.Text);
                     if (item == null)
                     {
                         if (cpfCnpj.Length == 11 || cpfCnpj.Length == 14)
                         {
-                            item = new PessoaDal(cx).Carregar(cpfCnpj, CargaBusca.Grande);
+                            item = new PessoaDal(cx).Carregar(cpfCnpj, CargaBusca.Completa);
                         }
                     }
                 }
@@ -526,7 +526,7 @@ namespace Lorlaren.UI.Desktop.Window
                 listagem.TextoPesquisa = TxtPessoaId.Text;
                 // Receivables search among customers; any other invoice type searches among
                 // suppliers.
-                listagem._TipoDePessoaBusca = contexto.TipoFatura == FaturaTipo.Receber
+                listagem._TipoDePessoaBusca = contexto.TipoFatura == FaturaTipo.ContasReceber
                                                 ? PessoaListagem_Window.TipoDePessoaBusca.Cliente
                                                 : PessoaListagem_Window.TipoDePessoaBusca.Fornecedor;
                 listagem.ShowDialog();
@@ -589,7 +589,7 @@ namespace Lorlaren.UI.Desktop.Window
             else if (sender == TxtContaBoleto || sender == BtnContaBoleto)
             {
                 ContaListagem_Window listagem = new ContaListagem_Window();
-                listagem.TipoFiltro = TipoConta.Receber;
+                listagem.TipoFiltro = TipoConta.ContaBancaria;
                 listagem.ShowDialog();
                 if (listagem.Tag != null)
                 {
@@ -961,12 +961,12 @@ namespace Lorlaren.UI.Desktop.Window
                 }
 
                 AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-                if (acao == AcaoRelatorio.Cancelado) { return; }
-                if (acao == AcaoRelatorio.Pdf)
+                if (acao == AcaoRelatorio.Cancelar) { return; }
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("faturas");
                 }
@@ -998,11 +998,11 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // A filled report opens in the viewer tab. E-mail opens a message tab with the
                 // exported PDF attached and a subject of the form "[NomeFantasia] Faturas".
-                if (report.Acao == AcaoRelatorio.Preenchido)
+                if (report.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Faturas - Relatório", report.PathPrepared);
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail();
                     atributos.Assunto = "[" + Sessao.Current.Acesso.Empresa.NomeFantasia + "] Faturas";
@@ -1037,7 +1037,7 @@ namespace Lorlaren.UI.Desktop.Window
                     return;
                 }
                 ContaListagem_Window winListagem = new ContaListagem_Window();
-                winListagem.TipoFiltro = TipoConta.Receber;
+                winListagem.TipoFiltro = TipoConta.ContaBancaria;
                 winListagem.ShowDialog();
                 if (winListagem.Tag == null) { return; }
                 (((Fatura_ViewModel)DataContext).EmitirBoletosCommand as Tools.CommandHandler).Execute(winListagem.Tag, selecionadas);
@@ -1098,8 +1098,8 @@ namespace Lorlaren.UI.Desktop.Window
                             {
                                 using (BoletoRpt rpt = new BoletoRpt())
                                 {
-                                    Empresa emp = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.Media);
-                                    Pessoa pes = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.Media);
+                                    Empresa emp = new EmpresaDal(cx).Carregar(boleto.Fatura.IdEmpresa, CargaBusca.Completa);
+                                    Pessoa pes = new PessoaDal(cx).Carregar(boleto.Fatura.Pessoa.Id, CargaBusca.Completa);
                                     boleto.Arquivo = rpt.GerarPdf(boleto, emp, pes);
                                     new FaturaBoletoDal(cx).SalvarArquivo(boleto.Fatura.Id, boleto.Arquivo);
                                 }

@@ -2,7 +2,6 @@ using MahApps.Metro.Controls;
 using LorlarenMessageBox;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Utils;
 using Lorlaren.Reports;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
@@ -15,6 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Schema;
+using Lorlaren.Business;
 
 namespace Lorlaren.UI.Desktop.Window
 {

@@ -311,9 +311,9 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // Only the PDF actions need a file path. A plain PDF export asks the user for it,
                 // while PDF plus e-mail gets a generated path.
-                if (AcaoRelatorio == AcaoRelatorio.ExportarPDF)
+                if (AcaoRelatorio == AcaoRelatorio.ExportarPdf)
                     InventarioReport.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                else if (AcaoRelatorio == AcaoRelatorio.ExportarPDFeEmail)
+                else if (AcaoRelatorio == AcaoRelatorio.EnviarEmail)
                     InventarioReport.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Inventário");
 
                 InventarioReport.Acao = AcaoRelatorio;
@@ -324,7 +324,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Inventário - Relatório", InventarioReport.PathPrepared);
                 }
-                else if (AcaoRelatorio == AcaoRelatorio.ExportarPDFeEmail)
+                else if (AcaoRelatorio == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail metodo = new Email_Window.AtributosEnvioEmail();
                     // The subject uses the default DateTime format and the company of the current

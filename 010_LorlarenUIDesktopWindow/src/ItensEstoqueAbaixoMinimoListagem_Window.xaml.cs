@@ -98,7 +98,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         if (!contexto.Sucesso)
                         {
-                            LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, Titulo: "Falha ao processar", icon: MessageBoxImage.Asterisk);
+                            LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, caption: "Falha ao processar", icon: MessageBoxImage.Asterisk);
                         }
                         // Tag holds the order created by the command. Its tab opens whenever Tag
                         // is set, regardless of Sucesso, so the failure message can come before an
@@ -134,7 +134,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 rpt.SetarParametro("Filtros", "");
                                 rpt.Titulo = "Itens Abaixo do Estoque Mínimo";
 
-                                if (acaoRelatorio == AcaoRelatorio.Visualizar_PDF)
+                                if (acaoRelatorio == AcaoRelatorio.Visualizar)
                                 {
                                     // If SalvarArquivo returns no path, the method returns before
                                     // anything is generated.
@@ -144,7 +144,7 @@ namespace Lorlaren.UI.Desktop.Window
                                         return;
                                     }
                                 }
-                                else if (acaoRelatorio == AcaoRelatorio.Email)
+                                else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                                 {
                                     // A new Guid for each e-mail keeps repeated sends from
                                     // overwriting an earlier attachment in the temp folder.
@@ -160,7 +160,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 {
                                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"Listagem de Itens Abaixo do Estoque Mínimo - Impressão", rpt.PathPrepared);
                                 }
-                                else if (acaoRelatorio == AcaoRelatorio.Email)
+                                else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                                 {
                                     var email = new Email_Window.AtributosEnvioEmail();
                                     email.Destinatario = "";

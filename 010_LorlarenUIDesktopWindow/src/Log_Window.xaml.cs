@@ -219,11 +219,11 @@ namespace Lorlaren.UI.Desktop.Window
                 relatorio.SetarParametro("Titulo", "Histórico/Logs - " + DateTime.Now.ToString("dd/MM/yyyy"));
                 AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
                 if (acao == AcaoRelatorio.Cancelar) return;
-                if (acao == AcaoRelatorio.SalvarPdf)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Histórico/Logs");
                 }
@@ -236,7 +236,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Histórico/Logs - Relatório", relatorio.PathPrepared, null);
                 }
-                else if (acao == AcaoRelatorio.Email)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail emailAtrib = new Email_Window.AtributosEnvioEmail();
                     emailAtrib.Assunto = string.Format("Histórico/Logs Dia: {0} Empresa: {1}", DateTime.Now, Sessao.Current.Acesso.Empresa.NomeFantasia);

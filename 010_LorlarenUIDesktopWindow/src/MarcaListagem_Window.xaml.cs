@@ -2,7 +2,6 @@ using MahApps.Metro.Controls;
 using Notification.Wpf;
 using Lorlaren.Tools;
 using Lorlaren.Core.Model;
-using Lorlaren.UI.Desktop.Controle;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using LorlarenMessageBox;
@@ -41,7 +40,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Users who may view but not edit get the edit button relabelled as "Visualizar". It
             // still opens the same editor.
-            if (!Lorlaren.Business.Sessao.Current.PermiteAcesso(EUsuarioPermissao.MARCA_EDITAR) && Lorlaren.Business.Sessao.Current.PermiteAcesso(EUsuarioPermissao.MARCA_VISUALIZAR))
+            if (!Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivMarcaAlterar) && Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivMarcaVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.EyeOutline;
                 BtnAlterar_Texto.Text = "Visualizar";

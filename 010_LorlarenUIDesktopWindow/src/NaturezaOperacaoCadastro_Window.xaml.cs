@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using Lorlaren.Tools;
 using Lorlaren.Core.Model;
-using Lorlaren.UI.Desktop.Controle;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using LorlarenMessageBox;

@@ -294,12 +294,12 @@ namespace Lorlaren.UI.Desktop.Window
             var acao = FuncoesDesktop.GetAcaoRelatorio();
 
             // Nenhum aborts before anything is exported.
-            if (acao == Reports.ReportClass.AcaoRelatorio.Nenhum)
+            if (acao == Reports.ReportClass.AcaoRelatorio.Nenhuma)
                 return;
 
-            if (acao == Reports.ReportClass.AcaoRelatorio.SalvarPDF)
+            if (acao == Reports.ReportClass.AcaoRelatorio.ExportarPdf)
                 rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-            else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarPorEmail)
+            else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                 rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Central de Notificação");
 
             // Acao must be set before Imprimir, which reads it to decide between preview and
@@ -308,11 +308,11 @@ namespace Lorlaren.UI.Desktop.Window
             rpt.Imprimir(dados);
 
             // Gerando impressão
-            if (rpt.Acao == Reports.ReportClass.AcaoRelatorio.Normal)
+            if (rpt.Acao == Reports.ReportClass.AcaoRelatorio.Visualizar)
             {
                 PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Central de Notificação - Relatório", rpt.PathPrepared);
             }
-            else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarPorEmail)
+            else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
             {
                 var dataEnviar = new Email_Window.AtributosEnvioEmail
                 {

@@ -53,7 +53,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                         // If Carregar throws, concluido stays false and the finally block still
                         // waits before the next try.
-                        concluido = notificacao.Status == StatusNotificacao.LiberadoSucesso;
+                        concluido = notificacao.Status == StatusNotificacao.Concluida;
                         if (concluido)
                             break;
                     }

@@ -176,7 +176,7 @@ namespace Lorlaren.UI.Desktop.Window
                         notificacao = dal.Carregar(notificacao.Id);
                     }
                     // Notifications in any other status are skipped without a prompt.
-                    if (notificacao.Status == StatusNotificacao.AguardandoLiberacao)
+                    if (notificacao.Status == StatusNotificacao.Pendente)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
                            new Action(() =>

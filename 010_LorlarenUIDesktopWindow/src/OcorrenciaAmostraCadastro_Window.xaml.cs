@@ -251,7 +251,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 using (Conexao conexao = new Conexao())
                 {
-                    Produto produto = new ProdutoDal(conexao).Carregar(id, CargaBusca.PorId);
+                    Produto produto = new ProdutoDal(conexao).Carregar(id, CargaBusca.Simples);
                     if (produto is null)
                     {
                         LorlarenMessageBox.LorlarenBox.Show($"Produto Id {id} não encontrado", "Produto não encontrado", MessageBoxButton.OK, MessageBoxImage.Exclamation);

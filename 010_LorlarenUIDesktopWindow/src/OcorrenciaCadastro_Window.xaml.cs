@@ -141,7 +141,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // document lookup with 11 digits.
                         if (TxtPessoa.Text.OnlyNumber(false, false) == TxtPessoa.Text.Trim())
                         {
-                            pessoa = new PessoaDal(conn).Carregar(TxtPessoa.Text.StrToLongDef(0), CargaBusca.CodWeb);
+                            pessoa = new PessoaDal(conn).Carregar(TxtPessoa.Text.StrToLongDef(0), CargaBusca.Simples);
                         }
 
                         var texto = TxtPessoa.Text.OnlyNumber(false, false);
@@ -149,7 +149,7 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             // Only 11- or 14-digit values are tried as a document number.
                             if (texto.Length == 11 || texto.Length == 14)
-                                pessoa = new PessoaDal(conn).Carregar(texto, CargaBusca.CodWeb);
+                                pessoa = new PessoaDal(conn).Carregar(texto, CargaBusca.Simples);
                         }
                     }
 
@@ -180,7 +180,7 @@ namespace Lorlaren.UI.Desktop.Window
                 Produto produto;
                 using (Conexao conn = new Conexao())
                 {
-                    produto = new ProdutoDal(conn).Pesquisar(TxtProduto.Text, CargaBusca.CodWeb);
+                    produto = new ProdutoDal(conn).Pesquisar(TxtProduto.Text, CargaBusca.Simples);
                 }
 
                 // With no product match, the picker opens with the typed text.

@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using MaterialDesignThemes.Wpf;
 using Lorlaren.Business;
-using Lorlaren.Core.Contracts;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
@@ -60,7 +59,7 @@ namespace Lorlaren.UI.Desktop.Window
             if (PantherTabs.Instancia.LastTag is Pessoa)
             {
                 (base.DataContext as Ocorrencia_ViewModel).FiltroFornecedor = PantherTabs.Instancia.LastTag as Pessoa;
-                (base.DataContext as Ocorrencia_ViewModel).FiltroStatus = OcorrenciaStatus.Iniciada;
+                (base.DataContext as Ocorrencia_ViewModel).FiltroStatus = OcorrenciaStatus.Aberto;
                 (base.DataContext as Ocorrencia_ViewModel).FiltroCompraPendente = true;
                 // Unchecking the toggle collapses the whole button panel through BoolToVis,
                 // Selecionar included.
@@ -166,7 +165,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     using (Conexao cx = new Conexao())
                     {
-                        EstoqueListagemDeposito.Produto = new ProdutoDal(cx).Carregar(contexto.OcorrenciaSelecionada.Produto.Id, CargaBusca.Pesquisa);
+                        EstoqueListagemDeposito.Produto = new ProdutoDal(cx).Carregar(contexto.OcorrenciaSelecionada.Produto.Id, CargaBusca.Completa);
                     }
 
                     EstoqueListagemDeposito.Quantidade = contexto.OcorrenciaSelecionada.Quantidade;
@@ -348,8 +347,8 @@ namespace Lorlaren.UI.Desktop.Window
 
                     using (OcorrenciaRpt Report = new OcorrenciaRpt())
                     {
-                        if (Acao == AcaoRelatorio.Exportar) Report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                        else if (Acao == AcaoRelatorio.Enviar) Report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Ocorrências");
+                        if (Acao == AcaoRelatorio.ExportarPdf) Report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        else if (Acao == AcaoRelatorio.EnviarEmail) Report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Ocorrências");
 
                         // Parametros
                         var objImprimir = FuncoesDesktop.GetItemsOrdenados<Ocorrencia>(GradeResultado.Items, true);
@@ -365,7 +364,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 item.Pessoa.Enderecos = new PessoaEnderecoDal(cx).Listar(item.Pessoa);
 
                                 // Carrega dados para exportar
-                                if (item.VendaItem?.Id > 0) item.VendaItem.Venda = new VendaDal(cx).Carregar(item.VendaItem.Venda.IdEmpresa, item.VendaItem.Venda.Id, CargaBusca.Pesquisa);
+                                if (item.VendaItem?.Id > 0) item.VendaItem.Venda = new VendaDal(cx).Carregar(item.VendaItem.Venda.IdEmpresa, item.VendaItem.Venda.Id, CargaBusca.Completa);
                             }
                         }
 
@@ -379,7 +378,7 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Ocorrência(s) - Impressão", Report.PathPrepared, null);
                         }
-                        else if (Acao == AcaoRelatorio.Enviar)
+                        else if (Acao == AcaoRelatorio.EnviarEmail)
                         {
                             Email_Window.AtributosEnvioEmail item = new Email_Window.AtributosEnvioEmail();
                             item.Destinatario = contexto.OcorrenciaSelecionada.Pessoa.Email;

@@ -65,7 +65,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // With view access but no edit permission, the edit button is relabelled Visualizar.
             // It still opens the same form.
-            if (!Sessao.Current.PermiteAcesso((int)Enumerator.AcessoSistemaOperacao.PessoaAutorizadoAlterar) && Sessao.Current.PermiteAcesso((int)Enumerator.AcessoSistemaOperacao.PessoaAutorizadoAcessar))
+            if (!Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPessoaAutorizadoAlterar) && Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPessoaAutorizadoVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
                 BtnAlterar_Texto.Text = "Visualizar";

@@ -5,7 +5,6 @@ using Lorlaren.Core.Model;
 using Lorlaren.Reports;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Validation;
 using Lorlaren.UI.ViewModel;
 using LorlarenMessageBox;
 using System;
@@ -120,7 +119,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // no longer Enviada) is skipped instead of asking the supervisor again.
                         noti = new NotificacaoDal(cnx).Carregar(noti.Id);
                     }
-                    if (noti.Status == StatusNotificacao.Enviada)
+                    if (noti.Status == StatusNotificacao.Pendente)
                     {
                         // ChildLiberacao is a UI element, so it is filled and opened through the
                         // dispatcher rather than from the thread running this handler.
@@ -173,7 +172,7 @@ namespace Lorlaren.UI.Desktop.Window
                 // The Sefaz lookup only applies to a CNPJ, so for a natural person (CPF) the
                 // command is cancelled; DepoisExecutarComando then returns without showing an
                 // error.
-                if (contexto.PessoaSelecionada.TipoPessoa == TipoPessoa.Física)
+                if (contexto.PessoaSelecionada.TipoPessoa == TipoPessoa.Fisica)
                     contexto.ComandoCancelado = true;
             }
             else if (contexto.ComandoExecutado == contexto.SalvarCommand)
@@ -237,7 +236,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (contexto.PessoaSelecionada.IsCliente)
                     {
                         Obra obra = new Obra();
-                        if (!new ObraDal(cnx).Listar(PessoaSelecionada: contexto.PessoaSelecionada).Any())
+                        if (!new ObraDal(cnx).Listar(pessoa: contexto.PessoaSelecionada).Any())
                         {
                             PessoaEndereco pessoaEndereco = contexto.PessoaSelecionada.EnderecoPrincipal;
                             obra = new Obra()
@@ -293,7 +292,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             // Labels follow the person type; the F2 Sefaz hint is shown only for a legal entity,
             // the only case where the lookup runs.
-            bool isJuridica = ((Pessoa_ViewModel)DataContext).PessoaSelecionada.TipoPessoa == TipoPessoa.Jurídica;
+            bool isJuridica = ((Pessoa_ViewModel)DataContext).PessoaSelecionada.TipoPessoa == TipoPessoa.Juridica;
             LblCnpj.Text = isJuridica ? "Cnpj (F2 - Buscar na Sefaz)" : "CPF";
             LblIe.Text = isJuridica ? "Incrição Estadual" : "RG";
             LblRazaoSocial.Text = isJuridica ? "Razão Social" : "Nome Completo";

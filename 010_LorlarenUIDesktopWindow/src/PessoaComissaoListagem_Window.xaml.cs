@@ -268,7 +268,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {                    
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Comissões - Relatório", rpt.PathPrepared);
                 }
-                else if (acao == AcaoRelatorio.EmailArquivo)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     // The e-mail is addressed to the filtered person, with the exported report
                     // file attached.

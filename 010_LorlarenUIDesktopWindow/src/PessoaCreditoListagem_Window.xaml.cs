@@ -50,7 +50,7 @@ namespace Lorlaren.UI.Desktop.Window
             Contexto.DepoisExecutarComando += DepoisExecutarComando;
             // An explicit invoice type wins. Otherwise a customer gets VENDA and anyone else
             // COMPRA. The Pessoa is read only when no type was passed.
-            Contexto.Tipo = _TipoFatura != null ? _TipoFatura.Value : Pessoa.IsCliente ? FaturaTipo.VENDA : FaturaTipo.COMPRA;
+            Contexto.Tipo = _TipoFatura != null ? _TipoFatura.Value : Pessoa.IsCliente ? FaturaTipo.ContasReceber : FaturaTipo.ContasPagar;
             Contexto.PessoaSelecionada = Pessoa;
 
             this.DataContext = Contexto;
@@ -221,7 +221,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 var Acao = FuncoesDesktop.GetAcaoRelatorio();
                 // NENHUM means no action was chosen, so nothing is loaded.
-                if (Acao == AcaoRelatorio.NENHUM) return;
+                if (Acao == AcaoRelatorio.Nenhuma) return;
 
                 // Recarrega dados da devolução completa
                 await Task.Run(() => {
@@ -239,16 +239,16 @@ namespace Lorlaren.UI.Desktop.Window
 
                 using (var Relatorio = new DevolucaoRpt())
                 {
-                    if (Acao == AcaoRelatorio.PDF)
+                    if (Acao == AcaoRelatorio.ExportarPdf)
                         Relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                    else if (Acao == AcaoRelatorio.EMAIL)
+                    else if (Acao == AcaoRelatorio.EnviarEmail)
                         Relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("Devolucao_{0}", ((PessoaCredito)Contexto.CreditoSelecionado).Devolucao.Id));
                     Relatorio.Acao = Acao;
                     Relatorio.Imprimir((Devolucao)Contexto.CreditoSelecionado.Devolucao);
 
-                    if (Relatorio.Acao == AcaoRelatorio.VISUALIZAR)
+                    if (Relatorio.Acao == AcaoRelatorio.Visualizar)
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Créditos - Relatório", Relatorio.PathPrepared);
-                    else if (Acao == AcaoRelatorio.EMAIL)
+                    else if (Acao == AcaoRelatorio.EnviarEmail)
                     {
                         var DadosEnvio = new Email_Window.AtributosEnvioEmail
                         {

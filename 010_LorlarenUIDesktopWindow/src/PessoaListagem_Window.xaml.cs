@@ -118,8 +118,8 @@ namespace Lorlaren.UI.Desktop.Window
             #region PANTHER-1309
             // A user who may consult but not alter still gets this button. It is relabelled
             // "Visualizar" and still opens the registration tab with the selected person.
-            if (!Business.Sessao.Current.PermiteAcesso((int)Core.Model.Perfil.Funcionalidade.Pessoas_Alterar)
-                && Business.Sessao.Current.PermiteAcesso((int)Core.Model.Perfil.Funcionalidade.Pessoas_Consultar))
+            if (!Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaAlterar)
+                && Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Magnify;
                 BtnAlterar_Texto.Text = "Visualizar";
@@ -576,7 +576,7 @@ namespace Lorlaren.UI.Desktop.Window
                     List<Crm> ListaCrm;
                     using (Conexao conn = new Conexao())
                     {
-                        ListaCrm = new CrmDal(conn).Listar(null, null, null, CrmFiltroData.Atual, null, null,
+                        ListaCrm = new CrmDal(conn).Listar(null, null, null, CrmFiltroData.Data, null, null,
                                                                 contexto.PessoaSelecionada);
                     }
 
@@ -626,7 +626,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
             }
             // The uuid is tracked so that closing the registration tab runs the search again.
-            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaCadastro_Window), parametro: pessoa);
+            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaCadastro_Window), objTag: pessoa);
             AbasAguardando.Add(uuid);
         }
 
@@ -638,7 +638,7 @@ namespace Lorlaren.UI.Desktop.Window
                 LorlarenMessageBox.LorlarenBox.Show("Nenhum registro selecionado", "Nenhum registor selecionado", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            PantherTabs.Instancia.AbrirAba(typeof(PessoaAutorizadoListagem_Window), parametro: pessoaSelecionada);
+            PantherTabs.Instancia.AbrirAba(typeof(PessoaAutorizadoListagem_Window), objTag: pessoaSelecionada);
         }
 
         private void BtnCredito_Click(object sender, RoutedEventArgs e)
@@ -649,7 +649,7 @@ namespace Lorlaren.UI.Desktop.Window
                 LorlarenMessageBox.LorlarenBox.Show("Nenhum registro selecionado", "Nenhum registor selecionado", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            PantherTabs.Instancia.AbrirAba(typeof(PessoaCreditoListagem_Window), parametro: pessoaSelecionada);
+            PantherTabs.Instancia.AbrirAba(typeof(PessoaCreditoListagem_Window), objTag: pessoaSelecionada);
         }
 
         private void BtnSelecionar_Click(object sender, RoutedEventArgs e)
@@ -702,20 +702,20 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 // The person is reloaded from the database before printing, and the result
                 // replaces PessoaSelecionada in the view model.
-                contexto.PessoaSelecionada = new PessoaDal(conn).Carregar(contexto.PessoaSelecionada.Id, CargaBusca.Rapida);
+                contexto.PessoaSelecionada = new PessoaDal(conn).Carregar(contexto.PessoaSelecionada.Id, CargaBusca.Simples);
             }
             #endregion
 
             // NaoDefinido means the user made no choice of output, so nothing is printed.
             AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-            if (acao == AcaoRelatorio.NaoDefinido)
+            if (acao == AcaoRelatorio.Nenhuma)
             {
                 return;
             }
 
             using (PessoaRpt report = new PessoaRpt())
             {
-                if (acao == AcaoRelatorio.ExportarPDF)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     // An empty path means the save dialog was cancelled.
@@ -734,7 +734,7 @@ namespace Lorlaren.UI.Desktop.Window
                 report.Acao = acao;
                 report.FichaCadastral(contexto.PessoaSelecionada);
                 #region Acao
-                if (acao == AcaoRelatorio.ExibirNaTela)
+                if (acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"Ficha cadastral{contexto.PessoaSelecionada.Id:N0}- Impressão", report.PathPrepared);
                 }
@@ -783,14 +783,14 @@ namespace Lorlaren.UI.Desktop.Window
                 return;
             }
             AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-            if (acao == AcaoRelatorio.NaoDefinido)
+            if (acao == AcaoRelatorio.Nenhuma)
             {
                 return;
             }
 
             using (CrmRpt report = new CrmRpt())
             {
-                if (acao == AcaoRelatorio.ExportarPDF)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
@@ -804,7 +804,7 @@ namespace Lorlaren.UI.Desktop.Window
                 report.Listagem(items);
 
                 #region Acao
-                if (report.Acao == AcaoRelatorio.ExibirNaTela)
+                if (report.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "CRM - Impressão", report.PathPrepared);
                 }
@@ -838,7 +838,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             Pessoa_ViewModel contexto = (Pessoa_ViewModel)DataContext;
             // The tab is tracked so that closing it refreshes the list.
-            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaControleParceiro_Window), parametro: contexto.PessoaSelecionada);
+            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaControleParceiro_Window), objTag: contexto.PessoaSelecionada);
             AbasAguardando.Add(uuid);
         }
         #endregion 

@@ -41,7 +41,7 @@ namespace Lorlaren.UI.Desktop.Window
             BtnSelecionar.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
             BtnSair.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
 
-            if (!Sessao.Current.PermiteAcesso((int)Lorlaren.Core.Enumerator.TipoAccesso.Financeiro_CentroCusto_Editar) && Sessao.Current.PermiteAcesso((int)Lorlaren.Core.Enumerator.TipoAccesso.Financeiro_CentroCusto_Visualizar))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCentroCustoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCentroCustoVisualizar))
             {
                 BtnAlterar_Icone.Kind = (MaterialDesignThemes.Wpf.PackIconKind)947;
                 BtnAlterar_Texto.Text = "Visualizar";

@@ -1,8 +1,6 @@
-using MahApps.Metro.Controls.Dialogs;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Printing.Impl;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
@@ -59,7 +57,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Setting the freight type raises SelectionChanged, which applies the matching format
             // to TxtFrete.
-            CmbTipoFrete.SelectedItem = TipoFreteProduto.Tipo_Cif;
+            CmbTipoFrete.SelectedItem = TipoFreteProduto.Porcentagem;
 
             #region Empresas amostra
             using (Conexao conexao = new Conexao())
@@ -355,7 +353,7 @@ namespace Lorlaren.UI.Desktop.Window
             // The display format follows the mode: currency for "R$" and percentage otherwise.
             // Freight shows currency only for FOB.
             TxtCompraValor.StringFormat = (RdbValorCompra_Real.IsChecked.Value ? "C2" : "{}{0:N2} %");
-            TxtFrete.StringFormat = ((TipoFreteProduto)CmbTipoFrete.SelectedItem == TipoFreteProduto.Tipo_Fob ? "C2" : "{}{0:N2} %");
+            TxtFrete.StringFormat = ((TipoFreteProduto)CmbTipoFrete.SelectedItem == TipoFreteProduto.Valor ? "C2" : "{}{0:N2} %");
             TxtVendaValor.StringFormat = (RdbVendaValor_Real.IsChecked.Value ? "C2" : "{}{0:N2} %");
         }
 
@@ -963,7 +961,7 @@ namespace Lorlaren.UI.Desktop.Window
                                     // The group is reloaded with its foreign keys so the "(Antes)"
                                     // grid shows a name. Subgroup is reloaded only when the
                                     // product has one.
-                                    produto.GrupoProduto = new GrupoProdutoDal(conexao).Carregar(produto.GrupoProduto.Id, CargaBusca.LoadForeignKey);
+                                    produto.GrupoProduto = new GrupoProdutoDal(conexao).Carregar(produto.GrupoProduto.Id, CargaBusca.Completa);
                                     if ((produto.SubGrupoProduto != null) && (produto.SubGrupoProduto?.Id > 0))
                                     {
                                         produto.SubGrupoProduto = new SubGrupoProdutoDal(conexao).Carregar(produto.SubGrupoProduto.Id);
@@ -1271,7 +1269,7 @@ namespace Lorlaren.UI.Desktop.Window
                             // A supplier relation is inserted only when none exists yet for this
                             // product and supplier, so running the same change twice does not
                             // duplicate it.
-                            if (incluifornecedor && !new ProdutoFornecedorDal(conexao).Listar(i.Depois, i.FornecedorIncluir, null, CargaBusca.Iluminado).Any())
+                            if (incluifornecedor && !new ProdutoFornecedorDal(conexao).Listar(i.Depois, i.FornecedorIncluir, null, CargaBusca.Grade).Any())
                             {
                                 ProdutoFornecedor relacao = new ProdutoFornecedor()
                                 {
@@ -1288,7 +1286,7 @@ namespace Lorlaren.UI.Desktop.Window
                             {
                                 // Every relation found between the product and that supplier is
                                 // deleted, not only the first.
-                                foreach (var relacao in new ProdutoFornecedorDal(conexao).Listar(i.Depois, i.FornecedorRemover, null, CargaBusca.Iluminado))
+                                foreach (var relacao in new ProdutoFornecedorDal(conexao).Listar(i.Depois, i.FornecedorRemover, null, CargaBusca.Grade))
                                 {
                                     new ProdutoFornecedorDal(conexao).Excluir(relacao.Id);
                                 }

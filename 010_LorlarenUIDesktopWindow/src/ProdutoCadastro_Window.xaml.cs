@@ -5,7 +5,6 @@ using Lorlaren.Core.Model;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
-using Lorlaren.UI.ViewModel.Fiscal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -405,7 +404,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     var dao = new GrupoProdutoDal(conn);
 
-                    (DataContext as Produto_ViewModel).ProdutoSelecionado.GrupoProduto = dao.Carregar(sub.Id, Core.Model.CargaBusca.Leve);
+                    (DataContext as Produto_ViewModel).ProdutoSelecionado.GrupoProduto = dao.Carregar(sub.Id, Core.Model.CargaBusca.Simples);
                 }
             }
         }
@@ -470,7 +469,7 @@ namespace Lorlaren.UI.Desktop.Window
             decimal parcial1 = 0, parcial2 = 0, parcialDescontoDiferenciado = 0, parcialIpi = 0, parcialIcms = 0, valorFrete = 0, porcentagemFrete = 0;
             // All outputs start at 0 and are filled by reference. The labels and the freight text
             // below read them, so this must run first.
-            ProdutoBll.CalcularCusto(produto, ref parcial1, ref parcial2, ref parcialDescontoDiferenciado, ref parcialIpi, ref parcialIcms, ref valorFrete, ref porcentagemFrete);
+            ProdutoBll.CalcularCusto(produto, out parcial1, out parcial2, out parcialDescontoDiferenciado, out parcialIpi, out parcialIcms, out valorFrete, out porcentagemFrete);
 
             LblParcial1.Text = $"Parcial 1: {parcial1:C4}";
             LblParcial2.Text = $"Parcial 2: {parcial2:C4}";
@@ -487,7 +486,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 LblFrete.Text = valorFrete.ToString("C2");
             }
-            if (viewModel.ProdutoSelecionado.CustoTipoFrete == TipoFreteProduto.Reais)
+            if (viewModel.ProdutoSelecionado.CustoTipoFrete == TipoFreteProduto.Valor)
             {
                 // Example: freight 5 over a third partial of 50 gives "10,00 %". A zero base shows
                 // 0.

@@ -143,7 +143,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // Labels allow only preview or print. PDF and e-mail throw here, inside
                     // ExecuteSafe.
-                    if (acao == AcaoRelatorio.SalvarPdf)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         throw new ArgumentException("Não é possível salvar uma etiqueta em pdf");
                     }

@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Lorlaren.Tools;
 using System.Windows;
 

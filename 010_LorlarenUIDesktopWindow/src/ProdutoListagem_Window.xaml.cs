@@ -2,10 +2,8 @@ using Lorlaren.Business;
 using Lorlaren.Core;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.Reports.Report;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Desktop.Window.Utilitario;
 using Lorlaren.UI.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -546,11 +544,11 @@ namespace Lorlaren.UI.Desktop.Window
                 // Permissions are read once on the UI thread. The same flags decide which tabs
                 // show, which histories are queried, and which grids are assigned. Unpermitted
                 // lists stay null and are never bound.
-                bool permitecusto = Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_HISTORICO_CUSTO);
-                bool permitecompra = Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_HISTORICO_COMPRA);
-                bool permitevenda = Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_HISTORICO_VENDA);
-                bool permitedevolucao = Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_HISTORICO_DEVOLUCAO);
-                TabLogs.Visibility = Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_LOG) ? Visibility.Visible : Visibility.Collapsed;
+                bool permitecusto = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoHistoricoCustoMedio);
+                bool permitecompra = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoHistoricoCompras);
+                bool permitevenda = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoHistoricoVendas);
+                bool permitedevolucao = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoHistoricoDevolucao);
+                TabLogs.Visibility = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGerencialLogs) ? Visibility.Visible : Visibility.Collapsed;
 
                 TabCustoMedio.Visibility = permitecusto ? Visibility.Visible : Visibility.Collapsed;
                 TabCompras.Visibility = permitecompra ? Visibility.Visible : Visibility.Collapsed;
@@ -565,28 +563,28 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         VendaItemDal vendaItemDal = new VendaItemDal(conexao);
 
-                        List<VendaItem> encomenda = vendaItemDal.ListarEncomendasPendente(produto);
+                        List<VendaItem> encomenda = vendaItemDal.Listar(produto: produto, encomendaPendente: true);
 
-                        List<VendaItem> entregas = vendaItemDal.ListarEntregasPendente(produto);
+                        List<VendaItem> entregas = vendaItemDal.Listar(produto: produto, entregaPendente: true);
 
                         CompraPedidoItemDal compraItemDal = new CompraPedidoItemDal(conexao);
-                        List<CompraPedidoItem> compraspendentes = compraItemDal.ListarPendentes(produto);
+                        List<CompraPedidoItem> compraspendentes = compraItemDal.Listar(produto: produto, isAtendido: false);
 
-                        PainelOcorrenciaDal ocorrenciaDal = new PainelOcorrenciaDal(conexao);
-                        List<Ocorrencia> ocorrencias = ocorrenciaDal.Listar(produto).OrderByDescending(o => o.Id).ToList();
+                        OcorrenciaDal ocorrenciaDal = new OcorrenciaDal(conexao);
+                        List<Ocorrencia> ocorrencias = ocorrenciaDal.Listar(produto: produto).OrderByDescending(o => o.Id).ToList();
 
                         List<ProdutoCustoMedio> historiocusto = null;
                         if (permitecusto)
                         {
                             ProdutoCustoMedioDal custoMedioDal = new ProdutoCustoMedioDal(conexao);
-                            historiocusto = custoMedioDal.ListarHistorico(produto).OrderByDescending(custo => custo.DataHora).ToList();
+                            historiocusto = custoMedioDal.Listar(produto).OrderByDescending(custo => custo.DataHora).ToList();
                         }
 
                         List<DfeItem> historicocompra = null;
                         if (permitecompra)
                         {
                             DfeItemDal dfeItemDal = new DfeItemDal(conexao);
-                            historicocompra = dfeItemDal.ListarHistorico(produto).OrderByDescending(item => item.Dfe.DataHoraEmissao).ToList();
+                            historicocompra = dfeItemDal.Listar(isEmissaoPropria: false, produto: produto, dadosnota: true).OrderByDescending(item => item.Dfe.DataHoraEmissao).ToList();
                         }
 
                         List<Venda> historicovenda = null;
@@ -595,16 +593,16 @@ namespace Lorlaren.UI.Desktop.Window
                             // Each sold item becomes its own Venda row carrying that item's
                             // quantity and total. A sale with two lines of this product shows up
                             // twice.
-                            historicovenda = new VendaItemDal(conexao).ListarHistorico(produto).Select(item => new Venda() { Id = item.Venda.Id, DataHora = item.Venda.DataHora, Funcionario = item.Venda.Funcionario, Cliente = item.Venda.Cliente, QuantidadeTotal = item.Quantidade, TotalVenda = item.ValorTotal, Cancelada = item.Venda.Cancelada, IsFechado = item.Venda.IsFechado }).OrderByDescending(v => v.DataHora).ToList();
+                            historicovenda = new VendaItemDal(conexao).Listar(produto: produto).Select(item => new Venda() { Id = item.Venda.Id, DataHora = item.Venda.DataHora, Cliente = item.Venda.Cliente, Total = item.Total, Status = item.Venda.Status }).OrderByDescending(v => v.DataHora).ToList();
                         }
 
                         List<DevolucaoItem> historicodevolucao = null;
                         if (permitedevolucao)
                         {
-                            historicodevolucao = new DevolucaoItemDal(conexao).ListarHistoricoPorProduto(produto).OrderByDescending(d => d.Devolucao.DataHora).ToList();
+                            historicodevolucao = new DevolucaoItemDal(conexao).Listar(produto: produto).OrderByDescending(d => d.Devolucao.DataHora).ToList();
                         }
 
-                        List<EstoqueTransferencia > transferencias = new EstoqueTransferenciaDal(conexao).ListarHistorico(produto);
+                        List<EstoqueTransferencia > transferencias = new EstoqueTransferenciaDal(conexao).Listar(DateTimeOffset.MinValue, DateTimeOffset.MaxValue, produto: produto);
 
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
                         {
@@ -657,7 +655,7 @@ namespace Lorlaren.UI.Desktop.Window
             if (GradeEntregasPendentes.SelectedItem == null) return;
 
             // Without the permission the double click is ignored silently.
-            if (!Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_VENDA_ITEM)) return;
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemListagem)) return;
 
             PantherTabs.Instancia.AbrirAba(typeof(VendaItemListagem_Window), null, (VendaItem)GradeEntregasPendentes.SelectedItem);
         }
@@ -666,7 +664,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             if (GradeEncomendaPendentes.SelectedItem == null) return;
 
-            if (!Sessao.Current.PermiteAcesso((int)Enumerados.EnumAcao.VER_VENDA_ITEM)) return;
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemListagem)) return;
 
             PantherTabs.Instancia.AbrirAba(typeof(VendaItemListagem_Window), null, (VendaItem)GradeEncomendaPendentes.SelectedItem);
         }

@@ -75,7 +75,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     List<Promocao> promocoesConsulta = new List<Promocao>();
                     List<PromocaoItem> itensRemover = new List<PromocaoItem>();
-                    promocoesConsulta = new PromocaoDal(conexao).Listar();
+                    promocoesConsulta = new PromocaoDal(conexao).Listar(CargaBusca.Grade);
 
                     // Leaves out the promotion being edited so its own items are not taken as
                     // conflicts. A new promotion (no Id or Id 0) has nothing to leave out.
@@ -89,7 +89,7 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             // Reloaded on every pass, so a link deleted by an earlier answer is no
                             // longer found.
-                            p.Itens = new PromocaoItemDal(conexao).Listar(p);
+                            p.Itens = new PromocaoItemDal(conexao).Listar(p, CargaBusca.Grade);
                             if (p.Itens.Exists(x => x.Produto.Id == itemAtual.Produto.Id))
                             {
 

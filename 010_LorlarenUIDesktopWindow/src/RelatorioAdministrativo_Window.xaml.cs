@@ -1,9 +1,7 @@
 using MahApps.Metro.SimpleChildWindow;
 using Notification.Wpf;
-using Notification.Wpf.Constants;
 using Lorlaren.Business;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Util;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Reports.ViewModel;
 using Lorlaren.UI.Desktop.Shared;
@@ -60,11 +58,11 @@ namespace Lorlaren.UI.Desktop.Window
                     AcaoRelatorio p = FuncoesDesktop.GetAcaoRelatorio();
                     // Only Arquivo and Email get an export path. For any other action PathExportar
                     // keeps its previous value, but Tag is still set to the chosen action.
-                    if (p == AcaoRelatorio.Arquivo)
+                    if (p == AcaoRelatorio.ExportarPdf)
                     {
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (p == AcaoRelatorio.Email)
+                    else if (p == AcaoRelatorio.EnviarEmail)
                     {
                         // The generated file name carries the report title, e.g. "Relatório -
                         // Clientes".
@@ -93,7 +91,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         // This branches on TheReport.Acao rather than on Tag. Arquivo has no
                         // branch, so no tab opens for it.
-                        if (contexto.TheReport.Acao == AcaoRelatorio.Tela)
+                        if (contexto.TheReport.Acao == AcaoRelatorio.Visualizar)
                         {
                             // The viewer tab receives the prepared report's path as its argument.
                             PantherTabs.Instancia.AbrirAba(
@@ -101,7 +99,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 "Relatório - " + contexto.RelatorioSelecionado.Titulo,
                                 contexto.TheReport.PathPrepared);
                         }
-                        else if (contexto.TheReport.Acao == AcaoRelatorio.Email)
+                        else if (contexto.TheReport.Acao == AcaoRelatorio.EnviarEmail)
                         {
                             Email_Window.AtributosEnvioEmail emailInfo = new Email_Window.AtributosEnvioEmail();
                             // The subject is "[" + trade name + "] " + title, e.g. "[Matriz]

@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls.Dialogs;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Reports.ViewModel;
@@ -82,11 +81,11 @@ namespace Lorlaren.UI.Desktop.Window
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate ()
                 {
                     AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-                    if (acao == AcaoRelatorio.Salvar)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (acao == AcaoRelatorio.Email)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         contexto.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Relatório - " + contexto.RelatorioSelecionado.Titulo);
                     }
@@ -123,7 +122,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Relatório - " + contexto.RelatorioSelecionado.Titulo, contexto.TheReport.PathPrepared);
                     }
-                    else if (contexto.TheReport.Acao == AcaoRelatorio.Email)
+                    else if (contexto.TheReport.Acao == AcaoRelatorio.EnviarEmail)
                     {
                         Email_Window.AtributosEnvioEmail novoEmail = new Email_Window.AtributosEnvioEmail();
                         // The subject is the session company's trade name in brackets, then the

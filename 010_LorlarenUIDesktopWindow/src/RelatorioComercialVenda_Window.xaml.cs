@@ -2,12 +2,12 @@ using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Reports.ViewModel;
 using Lorlaren.UI.Desktop.Shared;
-using PanteraMessageBox;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using LorlarenMessageBox;
 
 namespace Lorlaren.UI.Desktop.Window
 {
@@ -70,13 +70,13 @@ namespace Lorlaren.UI.Desktop.Window
                     AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
 
 
-                    if (acao == AcaoRelatorio.ExportarPDF)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         // Only the PDF and e-mail actions get a path. Other actions leave
                         // PathExportar unchanged.
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (acao == AcaoRelatorio.EnviarPorEmail)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         contexto.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"Relatório - {contexto.RelatorioSelecionado.Titulo}");
                     }
@@ -107,13 +107,13 @@ namespace Lorlaren.UI.Desktop.Window
                     // This branch reads TheReport.Acao, not the Tag set before the command ran.
                     // The return skips the e-mail branch. Actions other than viewing or e-mail
                     // open no tab here.
-                    if (contexto.TheReport.Acao == AcaoRelatorio.VisualizarPDF)
+                    if (contexto.TheReport.Acao == AcaoRelatorio.Visualizar)
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"Relatório - {contexto.RelatorioSelecionado.Titulo}", contexto.TheReport.PathPrepared);
                         return;
                     }
 
-                    if (contexto.TheReport.Acao == AcaoRelatorio.EnviarPorEmail)
+                    if (contexto.TheReport.Acao == AcaoRelatorio.EnviarEmail)
                     {
                         Email_Window.AtributosEnvioEmail parametros = new Email_Window.AtributosEnvioEmail();
 

@@ -52,11 +52,11 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     AcaoRelatorio Acao = FuncoesDesktop.GetAcaoRelatorio();
 
-                    if (Acao == AcaoRelatorio.Gerar_PDF)
+                    if (Acao == AcaoRelatorio.ExportarPdf)
                     {
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (Acao == AcaoRelatorio.Enviar_Email)
+                    else if (Acao == AcaoRelatorio.EnviarEmail)
                     {
                         contexto.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Relatório - " + contexto.RelatorioSelecionado.Titulo);
                     }
@@ -87,7 +87,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(Lorlaren.UI.Desktop.Window.VisualizadorRelatorio_Window), "Relatório - " + contexto.RelatorioSelecionado.Titulo, contexto.TheReport.PathPrepared, null);
                     }
-                    else if (contexto.TheReport.Acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.Enviar_Email)
+                    else if (contexto.TheReport.Acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                     {
                         Lorlaren.UI.Desktop.Window.Email_Window.AtributosEnvioEmail atributos = new Lorlaren.UI.Desktop.Window.Email_Window.AtributosEnvioEmail();
 

@@ -1,11 +1,9 @@
 using MahApps.Metro.Controls;
-using Lorlaren.Core.Exceptions;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Reports.ViewModel;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Desktop.Shared.Controls;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -63,9 +61,9 @@ namespace Lorlaren.UI.Desktop.Window
 
 					// Only export and e-mail need a PDF path; preview leaves PathExportar as it
 					// was.
-					if (acao == AcaoRelatorio.Exportar)
+					if (acao == AcaoRelatorio.ExportarPdf)
 						contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-					else if (acao == AcaoRelatorio.Email)
+					else if (acao == AcaoRelatorio.EnviarEmail)
 						contexto.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Relatório - " + contexto.RelatorioSelecionado.Titulo);
 
 					// Tag carries the chosen action into the command.
@@ -95,7 +93,7 @@ namespace Lorlaren.UI.Desktop.Window
 					{
 						PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Relatório - " + contexto.RelatorioSelecionado.Titulo, contexto.TheReport.PathPrepared, null);
 					}
-					else if (contexto.TheReport.Acao == AcaoRelatorio.Email)
+					else if (contexto.TheReport.Acao == AcaoRelatorio.EnviarEmail)
 					{
 						var atributosEmail = new Email_Window.AtributosEnvioEmail
 						{

@@ -49,11 +49,11 @@ public partial class RelatorioGerencial_Window : IPantherWindow
                 var acao = FuncoesDesktop.GetAcaoRelatorio();
                 // PathExportar is set only for export and e-mail; for other actions it keeps
                 // whatever value it already had.
-                if (acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.Exportar)
+                if (acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.ExportarPdf)
                 {
                     contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.Email)
+                else if (acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                 {
                     contexto.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Relatório - " + contexto.RelatorioSelecionado.Titulo);
                 }
@@ -81,7 +81,7 @@ public partial class RelatorioGerencial_Window : IPantherWindow
                 // The action read here is the one on TheReport after the command ran.
                 if (contexto.TheReport.Acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.Visualizar)
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Relatório - " + contexto.RelatorioSelecionado.Titulo, contexto.TheReport.PathPrepared);
-                else if (contexto.TheReport.Acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.Email)
+                else if (contexto.TheReport.Acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail emailAtributos = new Email_Window.AtributosEnvioEmail();
                     // For example, trade name "Loja A" and title "Vendas" give the subject "[Loja

@@ -147,7 +147,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                 if (contexto.ComandoCancelado)
                     return;
-                // Items are reloaded with CargaBusca.Padrao so each VendaItem has its Deposito
+                // Items are reloaded with CargaBusca.Simples so each VendaItem has its Deposito
                 // filled in before the filter below. This connection is closed before any dialog
                 // opens.
                 List<RomaneioEntregaItem> itens;
@@ -157,7 +157,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     foreach (RomaneioEntregaItem item in itens)
                     {
-                        item.VendaItem = new VendaItemDal(cn).Carregar(item.VendaItem.Id, CargaBusca.Padrao);
+                        item.VendaItem = new VendaItemDal(cn).Carregar(item.VendaItem.Id, CargaBusca.Simples);
                     }
                 }
 
@@ -171,8 +171,8 @@ namespace Lorlaren.UI.Desktop.Window
                     VendaItem_ViewModel vendacontexto = new VendaItem_ViewModel();
                     using (Conexao cn = new Conexao())
                     {
-                        vendacontexto.VendaItemSelecionado = new VendaItemDal(cn).Carregar(item.VendaItem.Id, CargaBusca.ItensPlus);
-                        vendacontexto.VendaItemSelecionado.Venda = new VendaDal(cn).Carregar(vendacontexto.VendaItemSelecionado.Venda.IdEmpresa, vendacontexto.VendaItemSelecionado.Venda.Id, CargaBusca.Minimo);
+                        vendacontexto.VendaItemSelecionado = new VendaItemDal(cn).Carregar(item.VendaItem.Id, CargaBusca.Completa);
+                        vendacontexto.VendaItemSelecionado.Venda = new VendaDal(cn).Carregar(vendacontexto.VendaItemSelecionado.Venda.IdEmpresa, vendacontexto.VendaItemSelecionado.Venda.Id, CargaBusca.Simples);
                     }
                     // Dispatcher.Invoke runs the modal picker on the UI thread and waits for it to
                     // return. A null Tag means the picker was dismissed; only that item's save is
@@ -223,7 +223,7 @@ namespace Lorlaren.UI.Desktop.Window
                 // No confirmation is asked when the load is already FINALIZADO. Otherwise the
                 // message states that the load goes to EM TRÂNSITO while pending items can still
                 // be issued.
-                if (contexto.RomaneioSelecionado.Status != RomaneioStatus.FINALIZADO)
+                if (contexto.RomaneioSelecionado.Status != RomaneioStatus.Finalizado)
                     contexto.ComandoCancelado = LorlarenMessageBox.LorlarenBox.Show($"Você realmente deseja finalizar a emissão de DFE do romaneio {contexto.RomaneioSelecionado.Id}?{Environment.NewLine}O mesmo irá para *EM TRÂNSITO* mas ainda será possível gerar DFE dos itens pendentes.", "Finalizar Emissão Dfe Romaneio", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes;
             }
         }
@@ -424,7 +424,7 @@ namespace Lorlaren.UI.Desktop.Window
                     }
                     // Editing is allowed only while the load is EMCARREGAMENTO; viewing is allowed
                     // at any status.
-                    if (sender == BtnAlterar && romaneioSelecionado.Status != RomaneioStatus.EMCARREGAMENTO)
+                    if (sender == BtnAlterar && romaneioSelecionado.Status != RomaneioStatus.Fechado)
                     {
                         LorlarenMessageBox.LorlarenBox.Show("Não é possivel alterar um romaneio de entrega com status \"" + romaneioSelecionado.Status.GetEnumDescription() + "\".", "Alterar romaneio de entrega", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;
@@ -494,7 +494,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 // NENHUM means the user dismissed the choice of report action.
                 AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-                if (acao == AcaoRelatorio.NENHUM)
+                if (acao == AcaoRelatorio.Nenhuma)
                 {
                     return;
                 }
@@ -509,7 +509,7 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             if (sender == MenuImprimirRomaneio || sender == MenuImprimirPedidoVenda)
                             {
-                                _romaneioEntrega = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.ItensPlus);
+                                _romaneioEntrega = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.Completa);
                                 List<Venda> vendas = new List<Venda>();
                                 // Each sale is loaded once per IdEmpresa and Id pair, because the
                                 // same Id can exist under different companies. All items of that
@@ -520,8 +520,8 @@ namespace Lorlaren.UI.Desktop.Window
                                     if (!vendas.Exists(v => v.Id == item.VendaItem.Venda.Id && v.IdEmpresa == item.VendaItem.Venda.IdEmpresa))
                                     {
                                         Venda venda = new VendaDal(cn).Carregar(item.VendaItem.Venda.IdEmpresa, item.VendaItem.Venda.Id);
-                                        venda.Cliente = new PessoaDal(cn).Carregar(venda.Cliente.Id, CargaBusca.ItensPlus);
-                                        venda.ClienteEndereco = new PessoaEnderecoDal(cn).Carregar(venda.ClienteEndereco.Id, CargaBusca.ItensPlus);
+                                        venda.Cliente = new PessoaDal(cn).Carregar(venda.Cliente.Id, CargaBusca.Completa);
+                                        venda.ClienteEndereco = new PessoaEnderecoDal(cn).Carregar(venda.ClienteEndereco.Id, CargaBusca.Completa);
                                         vendas.Add(venda);
                                     }
                                     item.VendaItem.Venda = vendas.Find(v => v.Id == item.VendaItem.Venda.Id && v.IdEmpresa == item.VendaItem.Venda.IdEmpresa);
@@ -543,7 +543,7 @@ namespace Lorlaren.UI.Desktop.Window
                             {
                                 // For the picking list, the selected load in the view model is
                                 // replaced by the fully loaded copy.
-                                contexto.RomaneioSelecionado = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.ItensPlus);
+                                contexto.RomaneioSelecionado = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.Completa);
                                 _romaneioEntrega = new RomaneioEntrega(contexto.RomaneioSelecionado);
                                 _romaneioEntrega.Itens = new List<RomaneioEntregaItem>();
                                 foreach (var item in contexto.RomaneioSelecionado.Itens)
@@ -583,11 +583,11 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 using (RomaneioEntregaRpt relatorio = new RomaneioEntregaRpt())
                 {
-                    if (acao == AcaoRelatorio.SALVAR_PDF)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
-                    else if (acao == AcaoRelatorio.SALVAR_PDF_EMAIL)
+                    else if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"RomaneioEntrega_{contexto.RomaneioSelecionado.Id}");
                     }
@@ -607,12 +607,12 @@ namespace Lorlaren.UI.Desktop.Window
 
                     // The viewer tab is opened only for VISUALIZAR. The email tab is opened only
                     // for SALVAR_PDF_EMAIL, with the exported PDF attached.
-                    if (relatorio.Acao == AcaoRelatorio.VISUALIZAR)
+                    if (relatorio.Acao == AcaoRelatorio.Visualizar)
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"RomaneioEntrega {contexto.RomaneioSelecionado.Id} - Impressão", relatorio.PathPrepared);
                     }
                     else
-                    if (acao == AcaoRelatorio.SALVAR_PDF_EMAIL)
+                    if (acao == AcaoRelatorio.EnviarEmail)
                     {
                         Email_Window.AtributosEnvioEmail atributosEmail = new Email_Window.AtributosEnvioEmail();
                         // ":N0" formats the Id with group separators and no decimals; under en-US,
@@ -649,7 +649,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-            if (acao == AcaoRelatorio.NENHUM)
+            if (acao == AcaoRelatorio.Nenhuma)
             {
                 return;
             }
@@ -678,12 +678,12 @@ namespace Lorlaren.UI.Desktop.Window
                                     // The chosen action is kept in _acao because rel.Acao is
                                     // overwritten below with combined flags for the save actions.
                                     AcaoRelatorio _acao = acao;
-                                    if (acao == AcaoRelatorio.SALVAR_PDF)
+                                    if (acao == AcaoRelatorio.ExportarPdf)
                                     {
                                         rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF", vendaSelecionada.Id.ToString());
-                                        rel.Acao = AcaoRelatorio.SALVAR_HTML | AcaoRelatorio.SALVAR_PDF;
+                                        rel.Acao = AcaoRelatorio.ExportarPdf | AcaoRelatorio.ExportarPdf;
                                     }
-                                    else if (acao == AcaoRelatorio.SALVAR_PDF_EMAIL)
+                                    else if (acao == AcaoRelatorio.EnviarEmail)
                                     {
                                         // With one selected sale, the email PDF path is created
                                         // only once. With more than one, a new path is created for
@@ -692,31 +692,31 @@ namespace Lorlaren.UI.Desktop.Window
                                         {
                                             rel.PathExportar = pathPdf = FuncoesDesktop.GetNovoPathPdfEmail($"Pedidos_{_romaneioEntrega.Id}");
                                         }
-                                        rel.Acao = AcaoRelatorio.SALVAR_HTML | AcaoRelatorio.SALVAR_PDF;
+                                        rel.Acao = AcaoRelatorio.ExportarPdf | AcaoRelatorio.ExportarPdf;
                                     }
-                                    else if (acao == AcaoRelatorio.ENVIAR_IMPRESSORA || acao == AcaoRelatorio.VISUALIZAR)
+                                    else if (acao == AcaoRelatorio.Imprimir || acao == AcaoRelatorio.Visualizar)
                                     {
                                         rel.Acao = acao;
                                     }
 
-                                    List<VendaItem> itens = new VendaItemDal().Listar(vendaSelecionada.Id);
+                                    List<VendaItem> itens = new VendaItemDal(cn).Listar(venda: vendaSelecionada);
                                     // A sale is printed only when it has items.
                                     if (itens.Any())
                                     {
                                         rel.Imprimir(_venda, _romaneioEntrega);
                                     }
-                                    if (_acao == AcaoRelatorio.VISUALIZAR)
+                                    if (_acao == AcaoRelatorio.Visualizar)
                                     {
                                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), $"Venda {vendaSelecionada.Id} - Impressão", rel.PathPrepared);
                                     }
                                     else
-                                    if (acao == AcaoRelatorio.SALVAR_PDF_EMAIL && selecionados.IndexOf(vendaSelecionada) == (selecionados.Count - 1))
+                                    if (acao == AcaoRelatorio.EnviarEmail && selecionados.IndexOf(vendaSelecionada) == (selecionados.Count - 1))
                                     {
                                         Email_Window.AtributosEnvioEmail atributosEmail = new Email_Window.AtributosEnvioEmail();
                                         atributosEmail.Assunto = $"[{Sessao.Current.Acesso.Empresa.NomeFantasia}] Pedidos No. RE {_romaneioEntrega.Id}";
                                         // Each selected sale's client primary email is added as a
                                         // copy recipient.
-                                        atributosEmail.Cc = new List<string>(selecionados.Select(x => x.Cliente.EmailPrincipal.Texto));
+                                        atributosEmail.Destinatario = string.Join(";", selecionados.Select(x => x.Cliente.Email));
                                         atributosEmail.Anexos = new List<string>() { rel.PathExportar };
                                         PantherTabs.Instancia.AbrirAba(typeof(Email_Window), $"Enviar Email - Pedidos No. RE {_romaneioEntrega.Id}", atributosEmail);
                                     }
@@ -771,12 +771,12 @@ namespace Lorlaren.UI.Desktop.Window
 
                 using (Conexao cn = new Conexao())
                 {
-                    var resultado = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.ItensPlus);
+                    var resultado = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.Completa);
 
                     // The status is read from a freshly loaded record, not from the grid row. DFes
                     // can be generated only when the load is FINALIZADO or EMTRANSITO, and only
                     // once, as IsDfesGerados shows.
-                    if (resultado.Status != RomaneioStatus.FINALIZADO && resultado.Status != RomaneioStatus.EMTRANSITO)
+                    if (resultado.Status != RomaneioStatus.Finalizado && resultado.Status != RomaneioStatus.EmTransito)
                     {
                         LorlarenMessageBox.LorlarenBox.Show($"Não é possível gerar DFes de um romaneio com status \"" + contexto.RomaneioSelecionado.Status.GetEnumDescription() + "\"", "Erro ao processar", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;

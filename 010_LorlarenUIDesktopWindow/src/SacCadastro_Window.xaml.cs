@@ -121,7 +121,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // A return needs a destination warehouse. Closing the warehouse list without a
                     // choice cancels the command; otherwise the choice is passed to the view model
                     // through Tag.
-                    if (!contexto.ComandoCancelado && contexto.SacSelecionado.Tipo == SacTipo.Devolucao)
+                    if (!contexto.ComandoCancelado && contexto.SacSelecionado.Tipo == SacTipo.Troca)
                     {
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                         {
@@ -475,12 +475,12 @@ namespace Lorlaren.UI.Desktop.Window
 
             AcaoRelatorio acaoRelatorio = FuncoesDesktop.GetAcaoRelatorio();
 
-            if (acaoRelatorio == AcaoRelatorio.Nenhum)
+            if (acaoRelatorio == AcaoRelatorio.Nenhuma)
                 return;
 
             using (SacRpt report = new SacRpt())
             {
-                if (acaoRelatorio == AcaoRelatorio.ExportarPDF)
+                if (acaoRelatorio == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
@@ -494,7 +494,7 @@ namespace Lorlaren.UI.Desktop.Window
                 report.Acao = acaoRelatorio;
                 report.Imprimir(contexto.SacSelecionado);
 
-                if (report.Acao == AcaoRelatorio.VisualizarRelatorio)
+                if (report.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "SAC - Impressão", report.PathPrepared);
                 }

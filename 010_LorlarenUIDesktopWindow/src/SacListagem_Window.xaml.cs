@@ -101,19 +101,19 @@ namespace Lorlaren.UI.Desktop.Window
                     _TipoDePessoaBusca = PessoaListagem_Window.TipoDePessoaBusca.Cliente
                 };
                 win.ShowDialog();
-                if (win.Tag.IsNotNull()) contexto.FiltroPessoa = (Core.Model.Pessoa)win.Tag;
+                if (win.Tag != null) contexto.FiltroPessoa = (Core.Model.Pessoa)win.Tag;
             }
             else if (sender == TxtProduto || sender == BtnProduto)
             {
                 ProdutoListagem_Window win = new();
                 win.ShowDialog();
-                if (win.Tag.IsNotNull()) contexto.FiltroProduto = (Core.Model.Produto)win.Tag;
+                if (win.Tag != null) contexto.FiltroProduto = (Core.Model.Produto)win.Tag;
             }
             else if (sender == TxtDeposito || sender == BtnDestino)
             {
                 DepositoListagem_Window win = new();
                 win.ShowDialog();
-                if (win.Tag.IsNotNull()) contexto.FiltroDeposito = (Core.Model.Deposito)win.Tag;
+                if (win.Tag != null) contexto.FiltroDeposito = (Core.Model.Deposito)win.Tag;
             }
         }
         private void DataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -120,7 +120,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (LorlarenMessageBox.LorlarenBox.Show("O .txt importado é da Sherwin-Williams?", "Atenção", 
                     MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
                      contexto.MarcaTinta = Core.Model.MarcaTinta.SherwinWilliams;
-                else contexto.MarcaTinta = Core.Model.MarcaTinta.Suvinil;
+                else contexto.MarcaTinta = Core.Model.MarcaTinta.Maestria;
                 // The import always receives exactly the one chosen file.
                 contexto.Arquivos = new() { contexto.CaminhoArquivo };
             }

@@ -99,7 +99,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // The tab is opened through the dispatcher so it is created on the UI
                         // thread.
                         Application.Current.Dispatcher.Invoke(new Action(() => {
-                            PantherTabs.Instancia.AbrirAba(typeof(CompraPedidoCadastro_Window), tag: pedido);
+                            PantherTabs.Instancia.AbrirAba(typeof(CompraPedidoCadastro_Window), objTag: pedido);
                         }));
                     }
                 }
@@ -131,7 +131,7 @@ namespace Lorlaren.UI.Desktop.Window
                             rpt.Titulo = "Sugestão de Compra";
                             switch (acao)
                             {
-                                case AcaoRelatorio.ImprimirPDF:
+                                case AcaoRelatorio.ExportarPdf:
                                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                                     // An empty path means the save dialog was cancelled; returning
                                     // here disposes the report without generating anything.

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using static Lorlaren.Tools.Funcoes;
 
 namespace Lorlaren.UI.Desktop.Window
 {
@@ -41,12 +40,12 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public new void OnInitialized(Object sender, System.Windows.RoutedEventArgs e)
         {
-            BtnCadastrar.Visibility = !IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
-            BtnAlterar.Visibility = !IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
-            BtnClonar.Visibility = !IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
-            BtnExcluir.Visibility = !IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
-            BtnSelecionar.Visibility = IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
-            BtnSair.Visibility = IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnCadastrar.Visibility = !Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnAlterar.Visibility = !Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnClonar.Visibility = !Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnExcluir.Visibility = !Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnSelecionar.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnSair.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
 
             // Without permission 50006 but with 50007, the edit button is relabelled to only view
             // the record.
@@ -67,7 +66,7 @@ namespace Lorlaren.UI.Desktop.Window
             PantherTabs.Instancia.AoFecharUmaAba += AoFecharUmaAba;
 
             (this.DataContext as TabelaFiscal_ViewModel).NomeBusca = TextoPesquisa;
-            if (!IsNull(TextoPesquisa))
+            if (!Funcoes.IsNull(TextoPesquisa))
             {
                 (this.DataContext as TabelaFiscal_ViewModel).PesquisarCommand.Execute(null);
             }
@@ -272,7 +271,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 // The items are stored on the selected entity itself, which the flyout grid binds
                 // to through TabelaSelecionada.Itens.
-                registroDetalhe.Itens = new TabelaFiscalItemDal(conexao).Listar(registroDetalhe, CargaBusca.Todos);
+                registroDetalhe.Itens = new TabelaFiscalItemDal(conexao).Listar(registroDetalhe, CargaBusca.Completa);
             }
 
             PanelDetalhes.IsOpen = true;
@@ -342,7 +341,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             String caminhoArquivo = FuncoesDesktop.SalvarArquivo("xlsx");
-            if (IsNull(caminhoArquivo))
+            if (Funcoes.IsNull(caminhoArquivo))
                 return;
 
             // The export command takes the table to export from the view model's Tag, so Tag must

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using static Lorlaren.Tools.Funcoes;
 
 namespace Lorlaren.UI.Desktop.Window
 {
@@ -42,8 +41,8 @@ namespace Lorlaren.UI.Desktop.Window
         public new void OnInitialized(Object sender, System.Windows.RoutedEventArgs e)
         {
             // Only selecting and exiting depend on the tab id; importing is always shown.
-            BtnSelecionar.Visibility = IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
-            BtnSair.Visibility = IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnSelecionar.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
+            BtnSair.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
 
             this.DataContext = new TabelaNcm_ViewModel();
             (this.DataContext as TabelaNcm_ViewModel).AntesExecutarComando += AntesExecutarComando;
@@ -126,7 +125,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             String caminhoArquivo = FuncoesDesktop.SelecionarArquivo("Arquivo CSV", new String[] { "csv" });
             // A null or empty path means the file dialog was cancelled.
-            if (IsNull(caminhoArquivo))
+            if (Funcoes.IsNull(caminhoArquivo))
                 return;
 
             (this.DataContext as TabelaNcm_ViewModel).ImportarTabelaCommand.Execute(caminhoArquivo);

@@ -37,8 +37,8 @@ namespace Lorlaren.UI.Desktop.Window
 
             // A user who may view but not confirm sees an eye icon and "Visualizar". The button
             // still opens the same edit screen.
-            if (!Lorlaren.Business.Sessao.Current.PermiteAcesso((int)Class.Models.Usuario.Permissao.ConfirmarParametrizacoes) 
-                && Lorlaren.Business.Sessao.Current.PermiteAcesso((int)Class.Models.Usuario.Permissao.VisualizarParametrizacoes) )
+            if (!Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivUnidadeMedidaAlterar) 
+                && Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivUnidadeMedidaVisualizar) )
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
                 BtnAlterar_Texto.Text = "Visualizar";

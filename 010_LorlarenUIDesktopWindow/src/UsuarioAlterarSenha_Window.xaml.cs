@@ -1,4 +1,3 @@
-using Lorlaren.Class.Models;
 using Lorlaren.Core.Dal;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;

@@ -117,7 +117,7 @@ namespace Lorlaren.UI.Desktop.Window
                         contexto.UsuarioSelecionado.Modulos.Add(Modulo.Fiscal);
 
                     if (ChbModuloGestao.IsChecked.Value)
-                        contexto.UsuarioSelecionado.Modulos.Add(Modulo.Gestao);
+                        contexto.UsuarioSelecionado.Modulos.Add(Modulo.Gerencial);
 
                     
                     // Desktop - Botões
@@ -230,7 +230,7 @@ namespace Lorlaren.UI.Desktop.Window
                     ChbModuloEstoque.IsChecked = contexto.UsuarioSelecionado.Modulos.Contains(Modulo.Estoque);
                     ChbModuloFinanceiro.IsChecked = contexto.UsuarioSelecionado.Modulos.Contains(Modulo.Financeiro);
                     ChbModuloFiscal.IsChecked = contexto.UsuarioSelecionado.Modulos.Contains(Modulo.Fiscal);
-                    ChbModuloGestao.IsChecked = contexto.UsuarioSelecionado.Modulos.Contains(Modulo.Gestao);
+                    ChbModuloGestao.IsChecked = contexto.UsuarioSelecionado.Modulos.Contains(Modulo.Gerencial);
 
                     List<ClasseSource> source;
 
@@ -238,7 +238,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         // Only active companies are listed, so companies that are now inactive do
                         // not appear and are lost on the next save.
-                        source = ClasseSource.GetSource(new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.BuscaOtimizada), false);
+                        source = ClasseSource.GetSource(new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.Grade), false);
                     }
 
                     source.ForEach(x => x.Checado = contexto.UsuarioSelecionado.Empresas.Contains((x.Content as Empresa).Id));
@@ -465,7 +465,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // The selected row is reloaded with BuscaCompleta so that permissions,
                     // companies, modules and buttons come from a full load.
-                    usuarioCarregado = new UsuarioDal(conexao).Carregar(usuarioCarregado.Id, CargaBusca.BuscaCompleta);
+                    usuarioCarregado = new UsuarioDal(conexao).Carregar(usuarioCarregado.Id, CargaBusca.Completa);
                 }
 
                 // Only permissions, companies, desktop buttons and modules are copied. Name,

@@ -9,8 +9,6 @@ using Core = Lorlaren.Core.Model;
 using Dal = Lorlaren.Core.Dal;
 using Lorlaren.Tools;
 using Lorlaren.Business;
-using Services = Lorlaren.Core.Services;
-using Enum = Lorlaren.Tools.Enums;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using MahApps.Metro.Controls;
@@ -238,7 +236,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             Veiculo_ViewModel vm = (this.DataContext as Veiculo_ViewModel);
-            Core.Veiculo veiculo = null;
+            Core.Model.Veiculo veiculo = null;
             // The edit button shares this handler. A null vehicle opens the registration tab
             // empty, for a new record.
             if (sender == this.BtnAlterar)
@@ -259,7 +257,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnSelecionar_Click(object sender, RoutedEventArgs e)
         {
-            Core.Veiculo value = (this.DataContext as Veiculo_ViewModel).VeiculoSelecionado;
+            Core.Model.Veiculo value = (this.DataContext as Veiculo_ViewModel).VeiculoSelecionado;
             if (value == null || value.Id == 0)
             {
                 LorlarenMessageBox.LorlarenBox.Show("Selecione um veículo para continuar", "Nenhuma veículo selecionado", MessageBoxButton.OK, MessageBoxImage.Warning);

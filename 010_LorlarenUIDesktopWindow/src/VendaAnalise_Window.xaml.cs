@@ -10,8 +10,6 @@ using Core = Lorlaren.Core.Model;
 using Dal = Lorlaren.Core.Dal;
 using Lorlaren.Tools;
 using Lorlaren.Business;
-using Services = Lorlaren.Core.Services;
-using Enum = Lorlaren.Tools.Enums;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
 using MahApps.Metro.Controls;
@@ -37,7 +35,7 @@ namespace Lorlaren.UI.Desktop.Window
             (this.DataContext as VendaAnalise_ViewModel).AntesExecutarComando += AntesExecutarComando;
             (this.DataContext as VendaAnalise_ViewModel).DepoisExecutarComando += DepoisExecutarComando;
 
-            (this.DataContext as VendaAnalise_ViewModel).CarregarCommand.Execute((Core.Venda)PantherTabs.Instancia.LastTag);
+            (this.DataContext as VendaAnalise_ViewModel).CarregarCommand.Execute((Core.Model.Venda)PantherTabs.Instancia.LastTag);
         }
 
         public void PantherPreviewKeyDown(object sender, KeyEventArgs e)
@@ -103,11 +101,11 @@ namespace Lorlaren.UI.Desktop.Window
                 // and not the copy loaded when the screen opened.
                 using (Dal.Conexao conn = new Dal.Conexao())
                 {
-                    vm.AnaliseSelecionada.Venda = new Dal.VendaDal(conn).Carregar(vm.AnaliseSelecionada.Venda.IdEmpresa, vm.AnaliseSelecionada.Venda.Id, Core.CargaBusca.Fechamento);
+                    vm.AnaliseSelecionada.Venda = new Dal.VendaDal(conn).Carregar(vm.AnaliseSelecionada.Venda.IdEmpresa, vm.AnaliseSelecionada.Venda.Id, Core.Model.CargaBusca.Completa);
                 }
 
                 // Only pending sales or quotes can receive the analysis.
-                if (vm.AnaliseSelecionada.Venda.Status != Core.StatusVenda.Pendente)
+                if (vm.AnaliseSelecionada.Venda.Status != Core.Model.StatusVenda.Pendente)
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Análise não pode ser aplicada em venda/orçamento que não estão pendentes", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
                     vm.ComandoCancelado = true;

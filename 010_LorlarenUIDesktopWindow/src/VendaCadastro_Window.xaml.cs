@@ -363,7 +363,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // opening the child.
                         not = new NotificacaoDal(cnx).Carregar(not.Id);
                     }
-                    if (not.Status == StatusNotificacao.Aguardando)
+                    if (not.Status == StatusNotificacao.Pendente)
                     {
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                         {
@@ -554,7 +554,7 @@ namespace Lorlaren.UI.Desktop.Window
                     return;
                 using (var report = new VendaRpt())
                 {
-                    if (acao == AcaoRelatorio.ExportarPDF)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                         report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     else if (acao == AcaoRelatorio.EnviarEmail)
                         report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(contexto.VendaSelecionada.Tipo.GetEnumDescription() + "_" + contexto.VendaSelecionada.Id.ToString());
@@ -731,7 +731,7 @@ namespace Lorlaren.UI.Desktop.Window
                 contexto.VendaSelecionada.ClienteEndereco = null;
                 return;
             }
-            if (pessoa.Status == StatusPessoa.Inativo || pessoa.Status == StatusPessoa.Excluido)
+            if (pessoa.Status == StatusPessoa.Inativo || pessoa.Status == StatusPessoa.Inativo)
             {
                 LorlarenMessageBox.LorlarenBox.Show("O cliente selecionado não está \"Ativo\". Não é possível prosseguir", "Cliente não está ativo", MessageBoxButton.OK, MessageBoxImage.Warning);
                 FuncoesDesktop.SetarFoco(TxtClienteId);
@@ -1175,7 +1175,7 @@ namespace Lorlaren.UI.Desktop.Window
             var contexto = (Venda_ViewModel)this.DataContext;
             if (contexto == null || contexto.IsBusy)
                 return;
-            if (contexto.EmEdicao || contexto.VendaSelecionada == null || contexto.VendaSelecionada.Id == 0 || contexto.VendaItemSelecionado == null || contexto.VendaItemSelecionado.Id == 0 || contexto.VendaSelecionada.Tipo != TipoVenda.Presencial || contexto.VendaSelecionada.Status != StatusVenda.NormalFinalizada)
+            if (contexto.EmEdicao || contexto.VendaSelecionada == null || contexto.VendaSelecionada.Id == 0 || contexto.VendaItemSelecionado == null || contexto.VendaItemSelecionado.Id == 0 || contexto.VendaSelecionada.Tipo != TipoVenda.Venda || contexto.VendaSelecionada.Status != StatusVenda.Faturado)
                 return;
             PanelDetalhesEntrega.IsOpen = true;
             System.Threading.Tasks.Task.Run(() =>

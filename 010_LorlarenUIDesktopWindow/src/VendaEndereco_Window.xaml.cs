@@ -5,13 +5,13 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using BoletoNetCore.Util;
+using Lorlaren.Tools;
 using MahApps.Metro.Controls;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.UI.Desktop.Shared;
 using Lorlaren.UI.ViewModel;
-using TomsToolbox.Essentials;
 using static LorlarenMessageBox.LorlarenBox;
 using Clipboard = System.Windows.Clipboard;
 
@@ -145,7 +145,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                         if (contexto.VendaSelecionada.Obra.Concluido)
                         {
-                            Show("A obra selecionada está concluída, selecione outra obra finalizar o processo", "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning, null);
+                            LorlarenMessageBox.LorlarenBox.Show("A obra selecionada está concluída, selecione outra obra finalizar o processo", "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning, null);
                             // Returning here leaves only the Task lambda: the address combo is not
                             // filled, and IsBusy is still reset after the await.
                             return;
@@ -182,13 +182,13 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 if (!contexto.Sucesso)
                 {
-                    Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    Show("Endereço e obra selecionados com sucesso", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
+                    LorlarenMessageBox.LorlarenBox.Show("Endereço e obra selecionados com sucesso", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
                     this.Close();
                 }));
             }
@@ -320,7 +320,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 {
                                     // Asks only when the matching site differs from the current
                                     // one; Obra?.Id covers a sale with no site yet.
-                                    if (obra.Id != contexto.VendaSelecionada.Obra?.Id && Show("Foi encontrada uma obra com o mesmo endereço. Deseja alterar a obra selecionada?", "Alterar Obra", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                                    if (obra.Id != contexto.VendaSelecionada.Obra?.Id && LorlarenMessageBox.LorlarenBox.Show("Foi encontrada uma obra com o mesmo endereço. Deseja alterar a obra selecionada?", "Alterar Obra", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                                     {
                                         ComboObra.SelectedItem = obras.Find(x => x.Id == obra.Id);
                                     }

@@ -1,7 +1,6 @@
 #region Usings
 
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
@@ -219,7 +218,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // The grid row may be stale, so the full item and its Venda are reloaded.
                     // Venda is keyed by both IdEmpresa and Id.
                     contexto.VendaItemSelecionado = new VendaItemDal(conexao).Carregar(contexto.VendaItemSelecionado.Id, CargaBusca.Completa);
-                    contexto.VendaItemSelecionado.Venda = new VendaDal(conexao).Carregar(contexto.VendaItemSelecionado.Venda.IdEmpresa, contexto.VendaItemSelecionado.Venda.Id, CargaBusca.Parcial);
+                    contexto.VendaItemSelecionado.Venda = new VendaDal(conexao).Carregar(contexto.VendaItemSelecionado.Venda.IdEmpresa, contexto.VendaItemSelecionado.Venda.Id, CargaBusca.Grade);
                 }
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate ()
                 {
@@ -536,8 +535,8 @@ namespace Lorlaren.UI.Desktop.Window
                 using (Conexao conexao = new Conexao())
                 {
                     // Only PossuiLote is needed here, so the product is loaded with
-                    // CargaBusca.Inexistente.
-                    produto = new ProdutoDal(conexao).Carregar(contexto.VendaItemSelecionado.Produto.Id, CargaBusca.Inexistente);
+                    // CargaBusca.Simples.
+                    produto = new ProdutoDal(conexao).Carregar(contexto.VendaItemSelecionado.Produto.Id, CargaBusca.Simples);
                 }
                 if (!produto.PossuiLote)
                 {
@@ -751,7 +750,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (sender == BtnImprimir)
                 {
                     AcaoRelatorio acao = FuncoesDesktop.GetAcaoRelatorio();
-                    if (acao == AcaoRelatorio.Nenhum)
+                    if (acao == AcaoRelatorio.Nenhuma)
                     {
                         return;
                     }
@@ -761,9 +760,9 @@ namespace Lorlaren.UI.Desktop.Window
                         rpt.Acao = acao;
                         rpt.SetarParametro("Titulo", "Listagem de Itens Vendidos");
                         rpt.SetarParametro("Filtros", "Registros selecionados manualmente");
-                        if (acao == AcaoRelatorio.Salvar)
+                        if (acao == AcaoRelatorio.ExportarPdf)
                         { rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF"); }
-                        else if (acao == AcaoRelatorio.Email)
+                        else if (acao == AcaoRelatorio.EnviarEmail)
                         { rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Itens Venddos"); }
 
                         rpt.ImprimirListagemA4(itens);
@@ -772,7 +771,7 @@ namespace Lorlaren.UI.Desktop.Window
                         {
                             PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Itens Vendidos - Relatório", rpt.PathPrepared);
                         }
-                        else if (acao == AcaoRelatorio.Email)
+                        else if (acao == AcaoRelatorio.EnviarEmail)
                         {
                             Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail
                             {
@@ -875,7 +874,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     if (Funcoes.OnlyNumber(TxtFornecedorId.Text, false, false) == TxtFornecedorId.Text.Trim())
                     {
-                        pessoa = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtFornecedorId.Text, 0), CargaBusca.Inexistente);
+                        pessoa = new PessoaDal(conexao).Carregar(Funcoes.StrToLongDef(TxtFornecedorId.Text, 0), CargaBusca.Simples);
                     }
                     string numerogeral = Funcoes.OnlyNumber(TxtFornecedorId.Text, false, false);
                     if (pessoa == null)
@@ -885,7 +884,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // by that number, while "12345" tries Id 12345 only.
                         if (numerogeral.Length == 11 || numerogeral.Length == 14)
                         {
-                            pessoa = new PessoaDal(conexao).Carregar(numerogeral, CargaBusca.Inexistente);
+                            pessoa = new PessoaDal(conexao).Carregar(numerogeral, CargaBusca.Simples);
                         }
                     }
                 }

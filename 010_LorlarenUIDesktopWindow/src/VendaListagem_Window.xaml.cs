@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Model.DTO;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
@@ -395,11 +394,11 @@ namespace Lorlaren.UI.Desktop.Window
 
             using (var relatorio = new VendaRpt())
             {
-                if (acao == AcaoRelatorio.SalvarArquivo)
+                if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 }
-                else if (acao == AcaoRelatorio.EmailAnexo)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     // The file is named "<type description>_<Id>".
                     relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("{0}_{1}", Funcoes.GetEnumDescription(contexto.VendaSelecionada.Tipo), contexto.VendaSelecionada.Id));
@@ -408,11 +407,11 @@ namespace Lorlaren.UI.Desktop.Window
                 relatorio.SetarParametro("NomeReduzido", imprimirNomeReduzido);
                 relatorio.Acao = acao;
                 relatorio.Imprimir(contexto.VendaSelecionada);
-                if (relatorio.Acao == AcaoRelatorio.VisualizarArquivo)
+                if (relatorio.Acao == AcaoRelatorio.Visualizar)
                 {
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), Funcoes.GetEnumDescription(contexto.VendaSelecionada.Tipo) + " - Impressão", relatorio.PathPrepared);
                 }
-                else if (acao == AcaoRelatorio.EmailAnexo)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     var attr = new Email_Window.AtributosEnvioEmail();
                     attr.Destinatario = contexto.VendaSelecionada.Cliente.Email;

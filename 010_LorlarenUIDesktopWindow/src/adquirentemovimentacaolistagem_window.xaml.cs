@@ -2,7 +2,6 @@ using MahApps.Metro.Controls;
 using MaterialDesignThemes.Wpf;
 using Lorlaren.Business;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Model.Filters;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
 using Lorlaren.UI.Desktop.Shared;
@@ -249,7 +248,7 @@ namespace Lorlaren.UI.Desktop.Window
                         return;
                     }
 
-                    if (acao == AcaoRelatorio.GerarPdf)
+                    if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     }
@@ -262,7 +261,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     report.ImprimirMovimentacoes(Movimentacoes);
 
-                    if (report.Acao == AcaoRelatorio.Imprimir)
+                    if (report.Acao == AcaoRelatorio.Visualizar)
                     {
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Adquirente Movimentação - Relatório", report.PathPrepared);
                     }

@@ -1,4 +1,3 @@
-using MaterialDesignColors;
 using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
@@ -6,12 +5,8 @@ using System.Windows;
 using System.Windows.Input;
 using Lorlaren.Business;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Model.Validation;
 using Lorlaren.Tools;
-using Lorlaren.Tools.Extensions;
-using Lorlaren.UI.Desktop.Control;
 using Lorlaren.UI.ViewModel;
-using static Lorlaren.Business.Path;
 using Lorlaren.UI.Desktop.Shared;
 
 namespace Lorlaren.UI.Desktop.Window

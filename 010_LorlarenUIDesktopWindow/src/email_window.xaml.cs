@@ -1,16 +1,12 @@
-using MaterialDesignColors;
 using MaterialDesignThemes.Wpf;
 using System;
 using System.Windows;
 using System.Windows.Input;
 using Lorlaren.Business;
-using Lorlaren.Business.Util;
 using Lorlaren.Tools;
 using Lorlaren.UI.ViewModel;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.Core.Enums;
 using Lorlaren.Core.Model;
-using Lorlaren.Tools.Extensions;
 using System.Collections.Generic;
 
 namespace Lorlaren.UI.Desktop.Window

@@ -172,7 +172,7 @@ namespace Lorlaren.UI.Desktop.Window
                 contexto.CarregarCommand.Execute(null);
 
             else if (new ICommand[] { contexto.InicializarCommand }.Contains(contexto.ComandoExecutado))
-                contexto.IsEditando = contexto.RomaneioSelecionado.Status == RomaneioStatus.Iniciado;
+                contexto.IsEditando = contexto.RomaneioSelecionado.Status == RomaneioStatus.Programado;
 
             // This is a separate if, not part of the chain above. Removing a client refreshes all
             // three grids.
@@ -280,7 +280,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // id on the loaded item. The dialog then works on current data rather than the
                     // copy in the grid.
                     contextoItem.VendaItemSelecionado = new Core.Dal.VendaItemDal(conexao).Carregar(contextoItem.VendaItemSelecionado.Id, CargaBusca.Completa);
-                    contextoItem.VendaItemSelecionado.Venda = new Core.Dal.VendaDal(conexao).Carregar(contextoItem.VendaItemSelecionado.Venda.IdEmpresa, contextoItem.VendaItemSelecionado.Venda.Id, CargaBusca.Normal);
+                    contextoItem.VendaItemSelecionado.Venda = new Core.Dal.VendaDal(conexao).Carregar(contextoItem.VendaItemSelecionado.Venda.IdEmpresa, contextoItem.VendaItemSelecionado.Venda.Id, CargaBusca.Simples);
                 }
 
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)delegate {

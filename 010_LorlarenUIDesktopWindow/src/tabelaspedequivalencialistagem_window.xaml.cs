@@ -124,7 +124,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Alterar passes the selected row as the parameter; Cadastrar passes null. The new tab
             // id is kept so its closing refreshes this list.
-            string uuid = PantherTabs.Instancia.AbrirAba(typeof(TabelaSpedEquivalenciaCadastro_Window), parametro: sender == BtnAlterar ? vm.EquivalenciaSelecionada : null);
+            string uuid = PantherTabs.Instancia.AbrirAba(typeof(TabelaSpedEquivalenciaCadastro_Window), objTag: sender == BtnAlterar ? vm.EquivalenciaSelecionada : null);
             AbasAguardando.Add(uuid);
         }
 

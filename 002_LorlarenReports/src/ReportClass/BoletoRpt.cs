@@ -262,8 +262,8 @@ namespace Lorlaren.Reports.ReportClass
 
                             // Old principal entries are removed so the payer keeps a single
                             // principal address.
-                            pagador.Enderecos.RemoveAll(e => e.Tipo == TipoEndereco.Principal);
-                            pagador.Enderecos.Add(new PessoaEndereco { Tipo = TipoEndereco.Principal, Endereco = new Endereco { Logradouro = consulta.PagadorLogradouro, Numero = consulta.PagadorNumero, Bairro = consulta.PagadorBairro, Cep = consulta.PagadorCep, Cidade = cidade } });
+                            pagador.Enderecos.RemoveAll(e => e.Tipo == TipoEndereco.Padrao);
+                            pagador.Enderecos.Add(new PessoaEndereco { Tipo = TipoEndereco.Padrao, Endereco = new Endereco { Logradouro = consulta.PagadorLogradouro, Numero = consulta.PagadorNumero, Bairro = consulta.PagadorBairro, Cep = consulta.PagadorCep, Cidade = cidade } });
                         }
                     }
                 }

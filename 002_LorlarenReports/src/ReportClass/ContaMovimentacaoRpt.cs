@@ -86,7 +86,7 @@ namespace Lorlaren.Reports.ReportClass
                 }
                 else
                 {
-                    relBase.Load(new MemoryStream(Resources.rptContaMovimentacao_termica));
+                    relBase.Load(new MemoryStream(Resources.rptContaTransferencia_termica));
                 }
 
                 this.Executar(relBase);

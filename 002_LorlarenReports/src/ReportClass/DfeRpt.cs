@@ -40,7 +40,7 @@ namespace Lorlaren.Reports.ReportClass
                 case DfeModelo.NFCe:
                     ImprimirNFCe(dfe);
                     break;
-                case DfeModelo.SAT:
+                case DfeModelo.Sat:
                     throw new NotImplementedException("SAT descontinuado");
             }
         }
@@ -54,7 +54,7 @@ namespace Lorlaren.Reports.ReportClass
             // A document still being processed has no stored XML, so for a preview the XML is
             // built from the database record instead of loaded by access key. That preview carries
             // no authorisation protocol.
-            if (dfe.Status == DfeStatus.Processando)
+            if (dfe.Status == DfeStatus.Pendente)
             {
                 // Only NFe can be previewed. Any other model reaching this public method while
                 // still processing throws.
@@ -64,7 +64,7 @@ namespace Lorlaren.Reports.ReportClass
 
                     using (var contexto = new Conexao())
                     {
-                        empresa = new EmpresaDal(contexto).Carregar(dfe.IdEmpresa, CargaBusca.Minimo);
+                        empresa = new EmpresaDal(contexto).Carregar(dfe.IdEmpresa, CargaBusca.Simples);
                     }
 
                     // The Nfe object is needed only for its service configuration while the XML is
@@ -289,9 +289,9 @@ namespace Lorlaren.Reports.ReportClass
                 nFCePrinter.Logotipo = Sessao.Current.Acesso.Empresa.LogotipoRelatorioTermica;
                 nFCePrinter.Impressora = ConfiguracaoLocal.Current.ConfiguracaoImpressao.ImpressoraTermica;
                 nFCePrinter.UsarBarrasComoCodigo = false;
-                // Only the Epson TM20 model uses the ESC/POS protocol. Every other model gets
+                // Only the EscPos model uses the ESC/POS protocol. Every other model gets
                 // EscBema.
-                nFCePrinter.Protocolo = ConfiguracaoLocal.Current.ConfiguracaoImpressao.ModeloEscPos == ModeloEscPos.EpsonTm20rc ? ProtocoloEscPos.EscPos : ProtocoloEscPos.EscBema;
+                nFCePrinter.Protocolo = ConfiguracaoLocal.Current.ConfiguracaoImpressao.ModeloEscPos == ModeloEscPos.EscPos ? ProtocoloEscPos.EscPos : ProtocoloEscPos.EscBema;
                 nFCePrinter.DocumentoCancelado = doctoCancelado;
 
                 nFCePrinter.Imprimir(xml);
@@ -540,7 +540,7 @@ namespace Lorlaren.Reports.ReportClass
                 }
                 else
                 {
-                    report.Load(new MemoryStream(Resources.rptBase_A4));
+                    report.Load(new MemoryStream(Resources.rptNotaPropriaAgrupado));
                 }
 
                 Executar(report);

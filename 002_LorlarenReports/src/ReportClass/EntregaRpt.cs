@@ -54,7 +54,7 @@ namespace Lorlaren.Reports.ReportClass
                 }
                 else
                 {
-                    report.Load(new MemoryStream(Resources.rptEntregas_A4));
+                    report.Load(new MemoryStream(Resources.rptEntregasSemNotaFiscal_A4));
                 }
 
                 Executar(report);
@@ -76,7 +76,7 @@ namespace Lorlaren.Reports.ReportClass
                 }
                 else
                 {
-                    report.Load(new MemoryStream(Resources.rptEntregas_A4));
+                    report.Load(new MemoryStream(Resources.EntregasProgramadoXNaoProgramado_A4));
                 }
 
                 Executar(report);

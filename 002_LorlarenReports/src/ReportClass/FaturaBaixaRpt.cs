@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using FastReport;
 using FastReport.Data;
 using Lorlaren.Tools;
@@ -62,6 +63,29 @@ namespace Lorlaren.Reports.ReportClass
                 // loaded layout declares.
                 rel.SetParameterValue("CreditoDisponivel", creditoDisponivel);
                 Executar(rel);
+            }
+        }
+
+        /// <summary>
+        /// Receipt of one settlement: gathers the settlements of its transaction, their payment
+        /// kinds, the payer's open invoices and credit balance, and prints them with the receipt
+        /// above. The posting user is the session's.
+        /// </summary>
+        public void ImprimirRecibo(Core.Model.FaturaBaixa baixa)
+        {
+            using (var conexao = new Core.Dal.Conexao())
+            {
+                var baixas = new Core.Dal.FaturaBaixaDal(conexao).Listar(idTransacao: baixa.IdTransacao, carga: Core.Model.CargaBusca.Completa);
+                var fatura = new Core.Dal.FaturaDal(conexao).Carregar(baixas.First().Fatura.Id);
+                var pessoa = new Core.Dal.PessoaDal(conexao).Carregar(fatura.Pessoa.Id, Core.Model.CargaBusca.Simples);
+                ImprimirRecibo(pessoa, Business.Sessao.Current.Acesso.Usuario,
+                    new Core.Dal.PessoaCreditoDal(conexao).Saldo(pessoa, fatura.Tipo),
+                    baixas.Where(b => b.ContaMovimentacao?.Id > 0).Select(b => b.ContaMovimentacao).ToList(),
+                    baixas.Where(b => b.AdquirenteMovimentacao?.Id > 0).Select(b => b.AdquirenteMovimentacao).ToList(),
+                    baixas.Where(b => b.Cheque?.Id > 0).Select(b => b.Cheque).ToList(),
+                    baixas.Where(b => b.PessoaCredito?.Id > 0).Select(b => b.PessoaCredito).ToList(),
+                    baixas,
+                    new Core.Dal.FaturaDal(conexao).Listar(fatura.Tipo, pessoa: pessoa, isBaixado: false));
             }
         }
 

@@ -5,6 +5,7 @@ using Gerene.DFe.EscPos;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
+using Lorlaren.Tools;
 using Lorlaren.Reports.Properties;
 using System.Collections.Generic;
 using System.IO;
@@ -74,9 +75,7 @@ namespace Lorlaren.Reports.ReportClass
                 }
                 else
                 {
-                    // There is no dedicated built-in label layout: without the file in the reports
-                    // folder, the generic base A4 layout is loaded.
-                    report.Load(new MemoryStream(Resources.rptBase_A4));
+                    report.Load(new MemoryStream(Resources.rptEtiquetaProduto));
                 }
 
                 Executar(report);
@@ -134,8 +133,7 @@ namespace Lorlaren.Reports.ReportClass
                 }
                 else
                 {
-                    // The same base-layout fallback as EtiquetaProduto.
-                    report.Load(new MemoryStream(Resources.rptBase_A4));
+                    report.Load(new MemoryStream(Resources.rptEtiquetaProdutoAmostra));
                 }
 
                 Executar(report);

@@ -43,6 +43,32 @@ namespace Lorlaren.Reports.ReportClass
         }
 
 
+        /// <summary>
+        /// The sale printed for a delivery run: the run goes in as its own one-row source beside
+        /// the sale.
+        /// </summary>
+        public void Imprimir(Venda venda, RomaneioEntrega romaneio)
+        {
+            IsImpressaoTermica = false;
+            using (var report = GetReport())
+            {
+                report.RegisterData(new[] { venda }, "Venda");
+                report.GetDataSource("Venda").Enabled = true;
+                report.RegisterData(new[] { romaneio }, "RomaneioEntrega");
+                report.GetDataSource("RomaneioEntrega").Enabled = true;
+
+                if (File.Exists(Path.Combine(ConfiguracaoLocal.Current.ConfiguracaoImpressao.PathReports, "rptvenda_A4.frx")))
+                {
+                    report.Load(Path.Combine(ConfiguracaoLocal.Current.ConfiguracaoImpressao.PathReports, "rptvenda_A4.frx"));
+                }
+                else
+                {
+                    report.Load(new MemoryStream(Properties.Resources.rptvenda_A4));
+                }
+                Executar(report);
+            }
+        }
+
         public void ImprimirTag(Venda venda)
         {
             // The tag and the pickup slip use thermal mode, while the A4 sale uses A4 mode.

@@ -47,13 +47,13 @@ namespace Lorlaren.Reports.ViewModel
         /// </summary>
         private Model.AtivoInativo? _FiltroPessoaAtivoInativo = Model.AtivoInativo.Ativo;
 
-        private Model.StatusPessoa? _FiltroStatusPessoa = Model.StatusPessoa.Aprovado;
+        private Model.StatusPessoa? _FiltroStatusPessoa = Model.StatusPessoa.Ativo;
 
         private bool _FiltroProdutoIsAtivo = true;
 
         private bool _FiltroProdutoIsOcultarTinta;
 
-        private Model.TipoProduto? _FiltroProdutoTipo = Model.TipoProduto.Pecas;
+        private Model.TipoProduto? _FiltroProdutoTipo = Model.TipoProduto.Produto;
 
         /// <summary>
         /// This is evaluated once, when the view model is built, so it holds the session's company
@@ -111,7 +111,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_FiltroEmpresa.Equals(value))
                 {
                     _FiltroEmpresa = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroEmpresa.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
                 }
             }
         }
@@ -129,7 +129,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroPessoaGrupoPessoa, value))
                 {
                     _FiltroPessoaGrupoPessoa = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaGrupoPessoa.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaGrupoPessoa));
                 }
             }
         }
@@ -145,7 +145,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroPessoaCidade, value))
                 {
                     _FiltroPessoaCidade = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaCidade.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaCidade));
                 }
             }
         }
@@ -161,7 +161,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroPessoaRepresentante, value))
                 {
                     _FiltroPessoaRepresentante = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaRepresentante.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaRepresentante));
                 }
             }
         }
@@ -177,7 +177,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroPessoaVendedor, value))
                 {
                     _FiltroPessoaVendedor = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaVendedor.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaVendedor));
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsCliente != value)
                 {
                     _FiltroPessoaIsCliente = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsCliente.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsCliente));
                 }
             }
         }
@@ -209,7 +209,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsFuncionario != value)
                 {
                     _FiltroPessoaIsFuncionario = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsFuncionario.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsFuncionario));
                 }
             }
         }
@@ -225,7 +225,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsVendedor != value)
                 {
                     _FiltroPessoaIsVendedor = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsVendedor.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsVendedor));
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsFornecedor != value)
                 {
                     _FiltroPessoaIsFornecedor = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsFornecedor.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsFornecedor));
                 }
             }
         }
@@ -257,7 +257,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsTransportadora != value)
                 {
                     _FiltroPessoaIsTransportadora = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsTransportadora.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsTransportadora));
                 }
             }
         }
@@ -273,7 +273,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsRepresentante != value)
                 {
                     _FiltroPessoaIsRepresentante = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsRepresentante.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsRepresentante));
                 }
             }
         }
@@ -289,7 +289,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPessoaIsMotorista != value)
                 {
                     _FiltroPessoaIsMotorista = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaIsMotorista.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaIsMotorista));
                 }
             }
         }
@@ -305,7 +305,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_FiltroPessoaAtivoInativo.Equals(value))
                 {
                     _FiltroPessoaAtivoInativo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaAtivoInativo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaAtivoInativo));
                 }
             }
         }
@@ -321,7 +321,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_FiltroStatusPessoa.Equals(value))
                 {
                     _FiltroStatusPessoa = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroStatusPessoa.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroStatusPessoa));
                 }
             }
         }
@@ -337,7 +337,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroPessoaFicha, value))
                 {
                     _FiltroPessoaFicha = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroPessoaFicha.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaFicha));
                 }
             }
         }
@@ -353,7 +353,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProdutoIsSomenteComEstoque != value)
                 {
                     _FiltroProdutoIsSomenteComEstoque = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoIsSomenteComEstoque.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoIsSomenteComEstoque));
                 }
             }
         }
@@ -369,7 +369,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProdutoIsAtivo != value)
                 {
                     _FiltroProdutoIsAtivo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoIsAtivo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoIsAtivo));
                 }
             }
         }
@@ -385,7 +385,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProdutoIsForaDeLinha != value)
                 {
                     _FiltroProdutoIsForaDeLinha = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoIsForaDeLinha.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoIsForaDeLinha));
                 }
             }
         }
@@ -401,7 +401,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProdutoIsInativo != value)
                 {
                     _FiltroProdutoIsInativo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoIsInativo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoIsInativo));
                 }
             }
         }
@@ -417,7 +417,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProdutoIsOcultarTinta != value)
                 {
                     _FiltroProdutoIsOcultarTinta = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoIsOcultarTinta.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoIsOcultarTinta));
                 }
             }
         }
@@ -433,7 +433,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_FiltroProdutoTipo.Equals(value))
                 {
                     _FiltroProdutoTipo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoTipo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoTipo));
                 }
             }
         }
@@ -449,7 +449,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroProdutoDepartamento, value))
                 {
                     _FiltroProdutoDepartamento = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoDepartamento.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoDepartamento));
                 }
             }
         }
@@ -465,7 +465,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroProdutoGrupo, value))
                 {
                     _FiltroProdutoGrupo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoGrupo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoGrupo));
                     // The subgroup selection and its list are cleared first, so a subgroup of the
                     // previous group doesn't stay in the product filter.
                     FiltroProdutoListaSubGrupo = null;
@@ -494,7 +494,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroProdutoMarca, value))
                 {
                     _FiltroProdutoMarca = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoMarca.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoMarca));
                 }
             }
         }
@@ -510,7 +510,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroProdutoFornecedor, value))
                 {
                     _FiltroProdutoFornecedor = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoFornecedor.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoFornecedor));
                 }
             }
         }
@@ -526,7 +526,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroProdutoSubGrupo, value))
                 {
                     _FiltroProdutoSubGrupo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoSubGrupo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoSubGrupo));
                 }
             }
         }
@@ -544,7 +544,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroProdutoListaSubGrupo, value))
                 {
                     _FiltroProdutoListaSubGrupo = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroProdutoListaSubGrupo.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoListaSubGrupo));
                 }
             }
         }
@@ -564,7 +564,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_AniversarioI.Equals(value))
                 {
                     _AniversarioI = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.AniversarioI.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(AniversarioI));
                 }
             }
         }
@@ -580,7 +580,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_AniversarioF.Equals(value))
                 {
                     _AniversarioF = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.AniversarioF.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(AniversarioF));
                 }
             }
         }
@@ -600,7 +600,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_DataInclusaoI.Equals(value))
                 {
                     _DataInclusaoI = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.DataInclusaoI.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(DataInclusaoI));
                 }
             }
         }
@@ -616,7 +616,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!_DataInclusaoF.Equals(value))
                 {
                     _DataInclusaoF = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.DataInclusaoF.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(DataInclusaoF));
                 }
             }
         }
@@ -632,7 +632,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (!object.Equals(_FiltroIndicacao, value))
                 {
                     _FiltroIndicacao = value;
-                    Do_PropertyChanged(Enumeradores.NomePropriedadeRelatorioAdministrativo.FiltroIndicacao.Dump());
+                    Lorlaren_NotifyPropertyChanged(nameof(FiltroIndicacao));
                 }
             }
         }
@@ -657,6 +657,11 @@ namespace Lorlaren.Reports.ViewModel
                 Id = 9001,
                 Titulo = "Pessoa - Ficha Cadastral"
             });
+            Relatorios.Add(new Relatorio
+            {
+                Id = (int)Enumeradores.AcaoRelatorio_ViewModel.RelatorioProdutoListaSimples,
+                Titulo = "Produtos - Listagem Simples"
+            });
         }
 
         /// <summary>
@@ -664,6 +669,15 @@ namespace Lorlaren.Reports.ViewModel
         /// UI thread has run them. The database queries run on the calling thread. Creation comes
         /// first, so TheReport is set before the data is handed over.
         /// </summary>
+        /// <summary>
+        /// The company the person listings search: the one in FiltroEmpresa, or every company when
+        /// it is cleared.
+        /// </summary>
+        private Model.Empresa Do_PesquisarEmpresa()
+        {
+            return FiltroEmpresa.HasValue ? new Model.Empresa { Id = FiltroEmpresa.Value } : null;
+        }
+
         protected override void Imprimir(AcaoRelatorio acao)
         {
             switch (RelatorioSelecionado.Id)
@@ -694,30 +708,19 @@ namespace Lorlaren.Reports.ViewModel
                             // entered, year included. People without a birth date are dropped only
                             // when the range is set.
                             pessoas = (
-                                from pes in new PessoaDal(db).Listar(
-                                    empresaLogada: Do_PesquisarEmpresa(),
-                                    tipoCliente: FiltroPessoaIsCliente ? (Lorlaren.Business.Enumeradores.TipoCliente?)Lorlaren.Business.Enumeradores.TipoCliente.Todos : null
-                                    , tipoVendedor: FiltroPessoaIsVendedor ? (Lorlaren.Business.Enumeradores.TipoVendedor?)Lorlaren.Business.Enumeradores.TipoVendedor.Interno : null
-                                    , isFornecedor: FiltroPessoaIsFornecedor
-                                    , isTransportadora: FiltroPessoaIsTransportadora
-                                    , isRepresentante: FiltroPessoaIsRepresentante
-                                    , isFuncionario: FiltroPessoaIsFuncionario
-                                    , isMotorista: FiltroPessoaIsMotorista
-                                    , bcDados: db
-                                    , ativoInativoRepresentante: FiltroPessoaAtivoInativo
-                                    , grupoPessoa: FiltroPessoaGrupoPessoa
-                                    , representante: FiltroPessoaRepresentante
-                                    , vendedor: FiltroPessoaVendedor
-                                    , cidade: FiltroPessoaCidade
-                                    , status: FiltroStatusPessoa
-                                    )
+                                from pes in new PessoaDal(db).Listar(Do_PesquisarEmpresa(), FiltroStatusPessoa
+                                    , grupo: FiltroPessoaGrupoPessoa, cidade: FiltroPessoaCidade
+                                    , respresentante: FiltroPessoaRepresentante, vendedor: FiltroPessoaVendedor
+                                    , isCliente: FiltroPessoaIsCliente, isFuncionario: FiltroPessoaIsFuncionario, isVendedor: FiltroPessoaIsVendedor
+                                    , isFornecedor: FiltroPessoaIsFornecedor, isTransportadora: FiltroPessoaIsTransportadora
+                                    , isRepresentante: FiltroPessoaIsRepresentante, isMotorista: FiltroPessoaIsMotorista)
 
                                 where (!FiltroPessoaIsRepresentante || pes.IsRepresentante)
-                                      && (!FiltroPessoaIsCliente || pes.TipoCliente == Enumeradores.TipoCliente.Todos)
-                                      && (!FiltroPessoaIsVendedor || pes.TipoVendedor == Enumeradores.TipoVendedor.Interno)
-                                      && (FiltroPessoaAtivoInativo == null || FiltroPessoaAtivoInativo.Value == pes.Status)
+                                      && (!FiltroPessoaIsCliente || pes.IsCliente)
+                                      && (!FiltroPessoaIsVendedor || pes.IsVendedor)
+                                      && (FiltroPessoaAtivoInativo == null || (FiltroPessoaAtivoInativo.Value == Model.AtivoInativo.Ativo) == pes.IsAtivo)
                                       && (FiltroIndicacao == null || (pes.Indicacao != null && pes.Indicacao.Id == FiltroIndicacao.Id))
-                                      && (FiltroStatusPessoa == Enumeradores.StatusPessoa.Todos || (FiltroStatusPessoa != null && pes.Aprovado == FiltroStatusPessoa))
+                                      && (FiltroStatusPessoa == null || (FiltroStatusPessoa != null && pes.Status == FiltroStatusPessoa))
                                       && (AniversarioI == null || AniversarioF == null || (pes.DataNascimento != null && Funcoes.IsBetween(new DateTime(DateTime.Today.Year, pes.DataNascimento.Value.Month, 1).AddDays(pes.DataNascimento.Value.Day - 1), this.AniversarioI.Value, this.AniversarioF.Value)))
                                 select pes
                                 ).ToList();
@@ -757,23 +760,13 @@ namespace Lorlaren.Reports.ViewModel
                             // birthday checks of the simple listing are not repeated. People with
                             // no primary e-mail are left out, and the rest are trimmed before
                             // validation, so only the address itself is checked.
-                            pessoasInvalidas = new PessoaDal(db).Listar(
-                                FiltroEmpresa
-                                , FiltroPessoaIsCliente ? (Lorlaren.Business.Enumeradores.TipoCliente?)Lorlaren.Business.Enumeradores.TipoCliente.Todos : null
-                                , FiltroPessoaIsVendedor ? (Lorlaren.Business.Enumeradores.TipoVendedor?)Lorlaren.Business.Enumeradores.TipoVendedor.Interno : null
-                                , isFornecedor: FiltroPessoaIsFornecedor
-                                , isTransportadora: FiltroPessoaIsTransportadora
-                                , isRepresentante: FiltroPessoaIsRepresentante
-                                , isFuncionario: FiltroPessoaIsFuncionario
-                                , isMotorista: FiltroPessoaIsMotorista
-                                , bcDados: db
-                                , ativoInativoRepresentante: FiltroPessoaAtivoInativo
-                                , grupoPessoa: FiltroPessoaGrupoPessoa
-                                , representante: FiltroPessoaRepresentante
-                                , vendedor: FiltroPessoaVendedor
-                                , cidade: FiltroPessoaCidade
-                                , status: FiltroStatusPessoa
-                                ).Where(p => !string.IsNullOrEmpty(p.EmailPrincipal) && Funcoes.IsInvalidEmail(p.EmailPrincipal.Trim())).ToList();
+                            pessoasInvalidas = new PessoaDal(db).Listar(FiltroEmpresa.HasValue ? new Model.Empresa { Id = FiltroEmpresa.Value } : null, FiltroStatusPessoa
+                                , grupo: FiltroPessoaGrupoPessoa, cidade: FiltroPessoaCidade
+                                , respresentante: FiltroPessoaRepresentante, vendedor: FiltroPessoaVendedor
+                                , isCliente: FiltroPessoaIsCliente, isFuncionario: FiltroPessoaIsFuncionario, isVendedor: FiltroPessoaIsVendedor
+                                , isFornecedor: FiltroPessoaIsFornecedor, isTransportadora: FiltroPessoaIsTransportadora
+                                , isRepresentante: FiltroPessoaIsRepresentante, isMotorista: FiltroPessoaIsMotorista
+                                ).Where(p => !string.IsNullOrEmpty(p.Email) && !p.Email.Trim().ValidarEmailRegex()).ToList();
                         };
 
                         Application.Current.Dispatcher.Invoke(() =>
@@ -817,26 +810,24 @@ namespace Lorlaren.Reports.ViewModel
                         List<Model.Produto> produtos = null;
                         using (var db = new Conexao())
                         {
-                            // The company comes from the session, not from FiltroEmpresa. The
-                            // three status flags are alternatives: a product passes if its status
-                            // is one that is switched on, so with all three off the list is empty.
-                            // Inclusion dates compare whole days, inclusive. For example, a range
-                            // of 1 Mar to 31 Mar keeps a product created on 31 Mar at 23:59.
+                            // The company comes from the session, not from FiltroEmpresa; the
+                            // supplier is filtered by the DAL. The three status flags are
+                            // alternatives: a product passes if its status is one that is switched
+                            // on, so with all three off the list is empty. Products carry no
+                            // inclusion date, so DataInclusaoI/F do not filter them.
                             produtos = (
                                 from pro in new ProdutoDal(db).Listar(
-                                    empresaLogada: Sessao.Current.Acesso.Empresa,
-                                    tipoProduto: FiltroProdutoTipo)
-                                where ((FiltroProdutoIsAtivo && pro.StatusProduto == Model.StatusProduto.Ativo) ||
-                                      (FiltroProdutoIsForaDeLinha && pro.StatusProduto == Model.StatusProduto.ForaDeLinha) ||
-                                      (FiltroProdutoIsInativo && pro.StatusProduto == Model.StatusProduto.Inativo))
-                                      && (FiltroProdutoIsOcultarTinta == false || pro.ProdutoUnidade.SimplificarEstoque == false)
+                                    empresa: Sessao.Current.Acesso.Empresa,
+                                    tipo: FiltroProdutoTipo, fornecedor: FiltroProdutoFornecedor)
+                                where ((FiltroProdutoIsAtivo && pro.Status == Model.StatusProduto.Ativo) ||
+                                      (FiltroProdutoIsForaDeLinha && pro.Status == Model.StatusProduto.ForaLinha) ||
+                                      (FiltroProdutoIsInativo && pro.Status == Model.StatusProduto.Inativo))
+                                      && (FiltroProdutoIsOcultarTinta == false || pro.IsTinta == false)
                                       && (FiltroProdutoIsSomenteComEstoque == false || pro.EstoqueSaldo > 0)
                                       && (FiltroProdutoDepartamento == null || pro.Departamento.Id == FiltroProdutoDepartamento.Id)
                                       && (FiltroProdutoGrupo == null || pro.GrupoProduto.Id == FiltroProdutoGrupo.Id)
                                       && (FiltroProdutoSubGrupo == null || pro.SubGrupoProduto.Id == FiltroProdutoSubGrupo.Id)
                                       && (FiltroProdutoMarca == null || pro.Marca.Id == FiltroProdutoMarca.Id)
-                                      && (FiltroProdutoFornecedor == null || (pro.Fornecedor != null && pro.Fornecedor.Id == FiltroProdutoFornecedor.Id))
-                                      && ((DataInclusaoI == null && DataInclusaoF == null) || (DataInclusaoI != null && DataInclusaoF != null && pro.DataCriacao.Date >= DataInclusaoI.Value.Date && pro.DataCriacao.Date <= DataInclusaoF.Value.Date))
                                 select pro).ToList();
 
                         };
@@ -849,13 +840,6 @@ namespace Lorlaren.Reports.ViewModel
 
                     break;
             }
-
-            // An id without a case leaves TheReport null, so nothing prints, since TheReport is
-            // cleared after every run. Clearing it also keeps the next run from reusing a report
-            // built for other filters.
-            if (TheReport != null)
-                TheReport.Imprimir(acao);
-            TheReport = null;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Lorlaren.Reports.ViewModel
 {
     /// <summary>
     /// This view model holds the purchase report filters and the list of purchase reports.
-    /// ExecutarRelatorio picks the query and report class from RelatorioSelecionado.Id.
+    /// Imprimir picks the query and report class from RelatorioSelecionado.Id.
     /// </summary>
     public sealed class RelatorioComercialCompra_ViewModel : Relatorio_ViewModel
     {
@@ -35,7 +35,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroEmpresa == value)
                     return;
                 _FiltroEmpresa = value;
-                RaisePropertyChanged(() => FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroDataInicial == value)
                     return;
                 _FiltroDataInicial = value;
-                RaisePropertyChanged(() => FiltroDataInicial);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataInicial));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroDataFinal == value)
                     return;
                 _FiltroDataFinal = value;
-                RaisePropertyChanged(() => FiltroDataFinal);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFinal));
             }
         }
 
@@ -79,7 +79,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsFiscal == value)
                     return;
                 _FiltroIsFiscal = value;
-                RaisePropertyChanged(() => FiltroIsFiscal);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsFiscal));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsEntradaPendente == value)
                     return;
                 _FiltroIsEntradaPendente = value;
-                RaisePropertyChanged(() => FiltroIsEntradaPendente);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsEntradaPendente));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroGrupoFornecedor == value)
                     return;
                 _FiltroGrupoFornecedor = value;
-                RaisePropertyChanged(() => FiltroGrupoFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoFornecedor));
             }
         }
 
@@ -118,7 +118,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroFornecedor == value)
                     return;
                 _FiltroFornecedor = value;
-                RaisePropertyChanged(() => FiltroFornecedor);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -131,7 +131,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProduto == value)
                     return;
                 _FiltroProduto = value;
-                RaisePropertyChanged(() => FiltroProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -144,7 +144,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroDepartamento == value)
                     return;
                 _FiltroDepartamento = value;
-                RaisePropertyChanged(() => FiltroDepartamento);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDepartamento));
             }
         }
 
@@ -157,7 +157,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroMarca == value)
                     return;
                 _FiltroMarca = value;
-                RaisePropertyChanged(() => FiltroMarca);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroMarca));
             }
         }
 
@@ -170,7 +170,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroModeloDfe == value)
                     return;
                 _FiltroModeloDfe = value;
-                RaisePropertyChanged(() => FiltroModeloDfe);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroModeloDfe));
             }
         }
 
@@ -183,7 +183,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroPedidoStatus == value)
                     return;
                 _FiltroPedidoStatus = value;
-                RaisePropertyChanged(() => FiltroPedidoStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPedidoStatus));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroDfePeriodoFiltro == value)
                     return;
                 _FiltroDfePeriodoFiltro = value;
-                RaisePropertyChanged(() => FiltroDfePeriodoFiltro);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDfePeriodoFiltro));
             }
         }
 
@@ -214,7 +214,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroProdutoListaSubGrupo == value)
                     return;
                 _FiltroProdutoListaSubGrupo = value;
-                RaisePropertyChanged(() => FiltroProdutoListaSubGrupo);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoListaSubGrupo));
             }
         }
 
@@ -227,7 +227,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroSubGrupoProduto == value)
                     return;
                 _FiltroSubGrupoProduto = value;
-                RaisePropertyChanged(() => FiltroSubGrupoProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSubGrupoProduto));
             }
         }
 
@@ -240,7 +240,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroGrupoProduto == value)
                     return;
                 _FiltroGrupoProduto = value;
-                RaisePropertyChanged(() => FiltroGrupoProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoProduto));
                 // Both subgroup values are cleared before the reload so that a subgroup from the
                 // previous group never stays selected. Going through the setters also raises
                 // change notifications for both.
@@ -265,7 +265,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroEmitente == value)
                     return;
                 _FiltroEmitente = value;
-                RaisePropertyChanged(() => FiltroEmitente);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmitente));
             }
         }
 
@@ -278,7 +278,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroTipoProduto == value)
                     return;
                 _FiltroTipoProduto = value;
-                RaisePropertyChanged(() => FiltroTipoProduto);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroTipoProduto));
             }
         }
 
@@ -289,7 +289,7 @@ namespace Lorlaren.Reports.ViewModel
         {
             #region Compras
 
-            // SetarFiltro and ExecutarRelatorio match these Ids by literal value, so changing an
+            // SetarFiltro and Imprimir match these Ids by literal value, so changing an
             // Id here must be mirrored in both.
             Relatorios.Add(new Relatorio
             {
@@ -453,7 +453,7 @@ namespace Lorlaren.Reports.ViewModel
         /// This builds the filter summary first, then runs the query and fills the report for the
         /// selected id.
         /// </summary>
-        public override void ExecutarRelatorio(ReportClass.AcaoRelatorio acao)
+        protected override void Imprimir(ReportClass.AcaoRelatorio acao)
         {
             // Each filter segment ends in " | ". Trim only removes the final space, so "Empresa:
             // 001 | " becomes "Empresa: 001 |".
@@ -464,13 +464,13 @@ namespace Lorlaren.Reports.ViewModel
             // grouping block at the end only sees ids not handled above.
             if (new int[] { 49001, 49002 }.Contains(RelatorioSelecionado.Id))
             {
-                List<CompraPedidoItem> registros;
+                List<CompraPedido> registros;
 
                 using (Conexao cnn = new Conexao())
                 {
-                    // FiltroModeloDfe.Value throws InvalidOperationException when no model is
-                    // chosen. Every report branch here requires a model.
-                    registros = new CompraPedidoItemDal(cnn).ListarPorFiltros(FiltroDataInicial, FiltroDataFinal, FiltroModeloDfe.Value, FiltroEmpresa, FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroProduto, FiltroPedidoStatus);
+                    // Orders of the period; the whole last day counts.
+                    registros = new CompraPedidoDal(cnn).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroPedidoStatus, datai: FiltroDataInicial.Date, dataf: FiltroDataFinal.Date.AddDays(1).AddTicks(-1),
+                        fornecedor: FiltroFornecedor, grupofornecedor: FiltroGrupoFornecedor, produto: FiltroProduto);
                 }
                 // A new report object replaces TheReport on every run, and its action and export
                 // path are set before the data is listed.
@@ -483,9 +483,9 @@ namespace Lorlaren.Reports.ViewModel
                 TheReport.SetarParametro("Analitico", RelatorioSelecionado.Id == 49002);
 
                 // The product-type filter is applied in memory after the query, not passed to the
-                // DAL. Each row's Produto is read here.
+                // DAL: an order is kept when one of its items is of that type.
                 if (FiltroTipoProduto.HasValue)
-                    registros = registros.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).ToList();
+                    registros = registros.Where(x => x.Itens.Exists(i => i.Produto.TipoProduto == FiltroTipoProduto.Value)).ToList();
 
                 (TheReport as CompraPedidoRpt).Listagem(registros);
                 return;
@@ -502,9 +502,8 @@ namespace Lorlaren.Reports.ViewModel
                 List<Dfe> registros;
                 using (Conexao cnn = new Conexao())
                 {
-                    // FiltroEmpresa.Value throws when the company is cleared. The other catalogue
-                    // filters are passed as nullable ids.
-                    registros = new DfeDal(cnn).ListarPorFiltros(FiltroDataInicial, FiltroDataFinal, FiltroModeloDfe.Value, FiltroEmpresa.Value, FiltroFornecedor.Id, FiltroDfePeriodoFiltro, Dfe.EnumDfeTransacao.EntradaTerceiro, FiltroIsFiscal, FiltroIsEntradaPendente, FiltroGrupoFornecedor?.Id, FiltroMarca?.Id, FiltroDepartamento?.Id, FiltroGrupoProduto?.Id, FiltroProduto?.Id);
+                    // A cleared company lists every company's documents.
+                    registros = ListarEntradas(cnn);
                 }
                 TheReport = new DfeRpt();
                 TheReport.Acao = acao;
@@ -515,7 +514,7 @@ namespace Lorlaren.Reports.ViewModel
                 TheReport.SetarParametro("Analitico", RelatorioSelecionado.Id == 49004);
 
                 if (FiltroTipoProduto.HasValue)
-                    registros = registros.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).ToList();
+                    registros = registros.Where(x => x.Itens.Exists(i => i.Produto?.TipoProduto == FiltroTipoProduto.Value)).ToList();
 
                 (TheReport as DfeRpt).ListagemTerceiros(registros);
                 return;
@@ -529,7 +528,7 @@ namespace Lorlaren.Reports.ViewModel
                 List<NotaTerceiroAgrupado> registros;
                 using (Conexao cnn = new Conexao())
                 {
-                    registros = new DfeDal(cnn).ListarPorFiltros(FiltroDataInicial, FiltroDataFinal, FiltroModeloDfe.Value, FiltroEmpresa.Value, FiltroFornecedor.Id, FiltroDfePeriodoFiltro, Dfe.EnumDfeTransacao.EntradaTerceiro, FiltroIsFiscal, FiltroIsEntradaPendente, FiltroGrupoFornecedor?.Id, FiltroMarca?.Id, FiltroDepartamento?.Id, FiltroGrupoProduto?.Id, FiltroProduto?.Id).AgruparPorFornecedor();
+                    registros = ListarCompras(cnn, RelatorioComprasAgrupador.Emitente);
                 }
 
                 TheReport = new RelatorioComercialCompraRpt();
@@ -538,14 +537,6 @@ namespace Lorlaren.Reports.ViewModel
                 TheReport.SetarParametro("Titulo", RelatorioSelecionado.Titulo);
                 TheReport.SetarParametro("Percentual", RelatorioSelecionado.Titulo);
                 TheReport.SetarParametro("Filtros", filtro.Trim());
-
-                // With a product-type filter, rows are filtered and then regrouped by supplier.
-                // Id, Emissao, Marca and Numero come from the first row of each group, and the
-                // three totals are summed. For example, two rows for one supplier with TotalGeral
-                // 100 and 50 become one row of 150. The grouping key is an anonymous type, so
-                // suppliers match through Pessoa's Equals.
-                if (FiltroTipoProduto.HasValue)
-                    registros = registros.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).GroupBy(x => new { x.Pessoa }).Select(y => new NotaTerceiroAgrupado { Id = y.First().Id, Emissao = y.First().Emissao, Marca = y.First().Marca, Numero = y.First().Numero, Pessoa = y.First().Pessoa, TotalGeral = y.Sum(x => x.TotalGeral), TotalICMSSubst = y.Sum(x => x.TotalICMSSubst), TotalIPI = y.Sum(x => x.TotalIPI) }).ToList();
 
                 (TheReport as RelatorioComercialCompraRpt).Listagem(registros);
                 return;
@@ -557,8 +548,8 @@ namespace Lorlaren.Reports.ViewModel
                 using (Conexao cnn = new Conexao())
                 {
                     // Transport documents are filtered by issuer and never by supplier. A null
-                    // issuer passes a null id.
-                    conhecimentos = new Core.Dal.ConhecimentoTransporteDal(cnn).ListarPorFiltros(FiltroDataInicial, FiltroDataFinal, FiltroModeloDfe.Value, FiltroEmpresa.Value, FiltroEmitente?.Id, FiltroDfePeriodoFiltro);
+                    // issuer applies no filter.
+                    conhecimentos = new Core.Dal.ConhecimentoTransporteDal(cnn).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroEmitente, FiltroDataInicial.Date, FiltroDataFinal.Date.AddDays(1).AddTicks(-1));
                 }
 
                 TheReport = new ConhecimentoTransporteRpt();
@@ -576,10 +567,10 @@ namespace Lorlaren.Reports.ViewModel
                 if (FiltroFornecedor == null)
                     FiltroFornecedor = new Pessoa();
 
-                List<Dfe> registros;
+                List<NotaTerceiroAgrupado> registros;
                 using (Conexao cnn = new Conexao())
                 {
-                    registros = new DfeDal(cnn).ListarPorFiltros(FiltroDataInicial, FiltroDataFinal, FiltroModeloDfe.Value, FiltroEmpresa.Value, FiltroFornecedor.Id, FiltroDfePeriodoFiltro, Dfe.EnumDfeTransacao.EntradaTerceiro, FiltroIsFiscal, FiltroIsEntradaPendente, FiltroGrupoFornecedor?.Id, FiltroMarca?.Id, FiltroDepartamento?.Id, FiltroGrupoProduto?.Id, FiltroProduto?.Id);
+                    registros = ListarCompras(cnn, RelatorioComprasAgrupador.Produto);
                 }
                 // This branch sets no Titulo parameter, unlike the others.
                 TheReport = new RelatorioComercialCompraRpt();
@@ -587,68 +578,47 @@ namespace Lorlaren.Reports.ViewModel
                 TheReport.PathExportar = PathExportar;
                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                if (FiltroTipoProduto.HasValue)
-                    registros = registros.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).ToList();
-
-                (TheReport as RelatorioComercialCompraRpt).ListagemProduto(registros);
+                (TheReport as RelatorioComercialCompraRpt).Listagem(registros);
                 return;
-            }
-
-            // dfes starts empty, so an id outside the list below gives an empty grouping rather
-            // than null.
-            var dfes = new List<Dfe>();
-
-            if (new int[] { 49003, 49004, 49005, 49006, 49007, 49009, 49008, 49011, 49012 }.Contains(RelatorioSelecionado.Id))
-            {
-                if (FiltroFornecedor == null)
-                    FiltroFornecedor = new Pessoa();
-
-                using (Conexao cnn = new Conexao())
-                {
-                    dfes = new DfeDal(cnn).ListarPorFiltros(FiltroDataInicial, FiltroDataFinal, FiltroModeloDfe.Value, FiltroEmpresa.Value, FiltroFornecedor.Id, FiltroDfePeriodoFiltro, Dfe.EnumDfeTransacao.EntradaTerceiro, FiltroIsFiscal, FiltroIsEntradaPendente, FiltroGrupoFornecedor?.Id);
-                }
             }
 
             // This stays empty for an id with no case, so the report still receives a list.
             List<NotaTerceiroAgrupado> registrosAgrupados = new List<NotaTerceiroAgrupado>();
             string tituloAuxiliar = null;
+            RelatorioComprasAgrupador? agrupador = null;
             switch (RelatorioSelecionado.Id)
             {
                 case 49005:
                     tituloAuxiliar = "Modelo";
-                    registrosAgrupados = dfes.AgruparPorModelo();
-                    // When a product type is chosen, the grouping is recomputed from the filtered
-                    // rows and replaces the unfiltered result above. The same pattern repeats for
-                    // each case.
-                    if (FiltroTipoProduto.HasValue)
-                        registrosAgrupados = dfes.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).AgruparPorModelo();
+                    agrupador = RelatorioComprasAgrupador.Modelo;
                     break;
                 case 49006:
                     tituloAuxiliar = "CFOP";
-                    registrosAgrupados = dfes.AgruparPorCfop();
-                    if (FiltroTipoProduto.HasValue)
-                        registrosAgrupados = dfes.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).AgruparPorCfop();
+                    agrupador = RelatorioComprasAgrupador.Cfop;
                     break;
                 case 49007:
                     tituloAuxiliar = "NCM";
-                    registrosAgrupados = dfes.AgruparPorNcm();
-                    if (FiltroTipoProduto.HasValue)
-                        registrosAgrupados = dfes.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).AgruparPorNcm();
+                    agrupador = RelatorioComprasAgrupador.Ncm;
                     break;
                 // 49008 and 49012 share the same grouping and auxiliary title.
                 case 49008:
                 case 49012:
                     tituloAuxiliar = "Marca";
-                    registrosAgrupados = dfes.AgruparPorMarca();
-                    if (FiltroTipoProduto.HasValue)
-                        registrosAgrupados = dfes.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).AgruparPorMarca();
+                    agrupador = RelatorioComprasAgrupador.Marca;
                     break;
                 case 49011:
                     tituloAuxiliar = "Similaridade";
-                    registrosAgrupados = dfes.AgruparPorSimilaridade();
-                    if (FiltroTipoProduto.HasValue)
-                        registrosAgrupados = dfes.Where(x => x.Produto.TipoProduto == FiltroTipoProduto.Value).AgruparPorSimilaridade();
+                    agrupador = RelatorioComprasAgrupador.Similaridade;
                     break;
+            }
+
+            // The product type, when chosen, is applied by the grouped query itself.
+            if (agrupador.HasValue)
+            {
+                using (Conexao cnn = new Conexao())
+                {
+                    registrosAgrupados = ListarCompras(cnn, agrupador.Value);
+                }
             }
 
             TheReport = new RelatorioComercialCompraRpt();
@@ -660,6 +630,30 @@ namespace Lorlaren.Reports.ViewModel
 
             (TheReport as RelatorioComercialCompraRpt).Listagem(registrosAgrupados);
             return;
+        }
+
+        /// <summary>
+        /// Third-party documents received, with the screen's filters. The whole last day counts.
+        /// </summary>
+        private List<Dfe> ListarEntradas(Conexao cnn)
+        {
+            DateTimeOffset? inicio = FiltroDataInicial.Date, fim = FiltroDataFinal.Date.AddDays(1).AddTicks(-1);
+            bool porEmissao = FiltroDfePeriodoFiltro == DfePeriodoFiltro.Emissao;
+            return new DfeDal(cnn).Listar(false, FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, modelos: FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null,
+                emissaoDataI: porEmissao ? inicio : null, emissaoDataF: porEmissao ? fim : null,
+                operacaoDataI: porEmissao ? null : inicio, operacaoDataF: porEmissao ? null : fim,
+                emitente: FiltroFornecedor, grupoemitente: FiltroGrupoFornecedor, produto: FiltroProduto,
+                isEntradaEstoque: FiltroIsEntradaPendente.HasValue ? !FiltroIsEntradaPendente.Value : (bool?)null, carga: CargaBusca.Completa);
+        }
+
+        /// <summary>
+        /// Purchases grouped by the given key, with the screen's filters.
+        /// </summary>
+        private List<NotaTerceiroAgrupado> ListarCompras(Conexao cnn, RelatorioComprasAgrupador agrupador)
+        {
+            return new RelatorioComercialCompraDal(cnn).ListarCompras(agrupador, FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null, FiltroDfePeriodoFiltro,
+                FiltroDataInicial, FiltroDataFinal, FiltroFornecedor?.Id > 0 ? FiltroFornecedor : null, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento,
+                FiltroProduto, FiltroGrupoProduto, FiltroTipoProduto);
         }
     }
 }

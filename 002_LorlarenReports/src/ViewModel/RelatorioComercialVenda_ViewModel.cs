@@ -3,7 +3,6 @@ using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
-using Lorlaren.Reports.ViewModel.Interface;
 using Lorlaren.Tools;
 using System;
 using System.Collections.Generic;
@@ -227,7 +226,7 @@ namespace Lorlaren.Reports.ViewModel
         }
 
         // Inicializa com o tipo de venda normal
-        private TipoVenda? _FiltroTipoVenda = TipoVenda.Normal;
+        private TipoVenda? _FiltroTipoVenda = TipoVenda.Venda;
         public TipoVenda? FiltroTipoVenda
         {
             get { return _FiltroTipoVenda; }
@@ -240,7 +239,7 @@ namespace Lorlaren.Reports.ViewModel
         }
 
         // Inicializa com status finalizada
-        private StatusVenda? _FiltroStatusVenda = StatusVenda.Finalizada;
+        private StatusVenda? _FiltroStatusVenda = StatusVenda.Faturado;
         public StatusVenda? FiltroStatusVenda
         {
             get { return _FiltroStatusVenda; }
@@ -297,7 +296,7 @@ namespace Lorlaren.Reports.ViewModel
         }
 
         // Inicializa com status finalizada
-        private StatusDevolucao? _FiltroStatusDevolucao = StatusDevolucao.Finalizada;
+        private StatusDevolucao? _FiltroStatusDevolucao = StatusDevolucao.Finalizado;
         public StatusDevolucao? FiltroStatusDevolucao
         {
             get { return _FiltroStatusDevolucao; }
@@ -739,7 +738,21 @@ namespace Lorlaren.Reports.ViewModel
             // property is read from that thread. Because the method is async void, an exception
             // thrown here does not reach the command. It is rethrown on the context that was
             // captured when the method started.
-            await Task.Run(() =>
+            try { await Task.Run(() => Gerar(path)); } finally { IsBusy = false; }
+        }
+
+        /// <summary>
+        /// The window's Print builds the selected report here, with the action chosen there.
+        /// </summary>
+        protected override void Imprimir(AcaoRelatorio acao)
+        {
+            Gerar(acao.ToString());
+        }
+
+        /// <summary>
+        /// Builds the selected report; path is the name of the AcaoRelatorio to take.
+        /// </summary>
+        private void Gerar(object path)
             {
                 // Inicializa propriedade busy do controle
                 IsBusy = true;
@@ -924,22 +937,22 @@ namespace Lorlaren.Reports.ViewModel
                     case 39001: // Vendas Analítico
                         {
                             // Lista armazenada
-                            var vendas = VendaDal.Current.RelatorioVenda(FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroTipoVenda,
-                                FiltroStatusVenda, FiltroEmpresa, FiltroFormaCobranca?.Id, FiltroCondicaoPagamento?.Id, FiltroIsFiscal,
-                                IsExibirPessoaFisica, FiltroComissionado?.Id, FiltroCliente?.Id, FiltroGrupoCliente?.Id, FiltroProduto?.Id,
-                                FiltroDepartamento?.Id, FiltroMarca?.Id, FiltroGrupoProduto?.Id, FiltroSubGrupoProduto?.Id, FiltroFornecedor?.Id,
-                                FiltroGrupoFornecedor?.Id, FiltroStatusProduto, FiltroTipoProduto, FiltroIsTinta, FiltroProdutosAmostras,
-                                FiltroStatusOrcamento, FiltroIndicacao?.Id, null, null);
+                            List<Venda> vendas;
+                            List<Devolucao> devolucoes;
+                            using (var cx = new Conexao())
+                            {
+                                // Complete sales, since the passes below read their items, forma and condição.
+                                vendas = new VendaDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroTipoVenda, FiltroStatusVenda, FiltroDataInicial, FiltroDataFinal.AddDays(1),
+                                    cliente: FiltroCliente, grupoPessoa: FiltroGrupoCliente, produto: FiltroProduto, comissionado: FiltroComissionado,
+                                    statusOrcamento: FiltroStatusOrcamento, indicacao: FiltroIndicacao, carga: CargaBusca.Completa);
 
                             // Returns are fetched for the same period and filters and handed to
                             // Listagem together with the sales. The RemoveAll passes that follow
                             // act only on vendas, so the returns list keeps whatever the query
                             // gave back.
-                            var devolucoes = DevolucaoDal.Current.RelatorioDevolucao(FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroStatusDevolucao, FiltroEmpresa, false,
-                                IsExibirPessoaFisica, FiltroComissionado?.Id, FiltroCliente?.Id, FiltroGrupoCliente?.Id, FiltroProduto?.Id,
-                                FiltroDepartamento?.Id, FiltroMarca?.Id, FiltroGrupoProduto?.Id, FiltroSubGrupoProduto?.Id, FiltroFornecedor?.Id,
-                                FiltroGrupoFornecedor?.Id, FiltroStatusProduto, FiltroTipoProduto, FiltroIsTinta, FiltroProdutosAmostras,
-                                FiltroIndicacao?.Id);
+                                devolucoes = new DevolucaoDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroStatusDevolucao,
+                                    FiltroProduto, FiltroComissionado, FiltroIndicacao);
+                            }
 
                             // Aplica filtro de forma cobrança
                             if (FiltroFormaCobranca != null)
@@ -1006,18 +1019,18 @@ namespace Lorlaren.Reports.ViewModel
                             if (FiltroIsTinta.HasValue)
                             {
                                 // With true, a sale is kept only if every item's SherwinTipo
-                                // equals ProdutoTipoSherwinWilliams.Produto. With false, a single
+                                // equals ProdutoTipoSherwinWilliams.Nao. With false, a single
                                 // item with that value is enough to drop the sale, so only sales
                                 // with none of them remain.
                                 if (FiltroIsTinta.Value)
                                 {
                                     // Remove todos os produtos diferente
-                                    vendas.RemoveAll(v => v.Itens.Exists(i => i.Produto.SherwinTipo != ProdutoTipoSherwinWilliams.Produto));
+                                    vendas.RemoveAll(v => v.Itens.Exists(i => i.Produto.SherwinTipo != ProdutoTipoSherwinWilliams.Nao));
                                 }
                                 else // Exibe os produtos de tinta
                                 {
                                     // Remove todos os produtos diferente
-                                    vendas.RemoveAll(v => v.Itens.Exists(i => i.Produto.SherwinTipo == ProdutoTipoSherwinWilliams.Produto));
+                                    vendas.RemoveAll(v => v.Itens.Exists(i => i.Produto.SherwinTipo == ProdutoTipoSherwinWilliams.Nao));
                                 }
                             }
                             // Grupo Produto
@@ -1143,12 +1156,9 @@ namespace Lorlaren.Reports.ViewModel
                         break;
                     case 39027: // Venda Saldo Forma de Cobrança
 
-                        var lista = VendaDal.Current.RelatorioVendaFormaCobranca(FiltroDataInicial, FiltroDataFinal.AddDays(1),
-                            FiltroTipoVenda, FiltroStatusVenda, FiltroEmpresa, FiltroIsFiscal, IsExibirPessoaFisica,
-                            FiltroComissionado?.Id, FiltroGrupoCliente?.Id, FiltroCliente?.Id, FiltroProduto?.Id, FiltroDepartamento?.Id,
-                            FiltroMarca?.Id, FiltroGrupoProduto?.Id, FiltroSubGrupoProduto?.Id, FiltroFornecedor?.Id,
-                            FiltroGrupoFornecedor?.Id, FiltroStatusProduto, FiltroTipoProduto, FiltroIsTinta, FiltroProdutosAmostras,
-                            FiltroStatusOrcamento, FiltroIndicacao?.Id, null, null);
+                        List<VendaFormaCobranca> lista;
+                        using (var cx = new Conexao())
+                            lista = new RelatorioComercialVendaDal(cx).VendaPorFormaCobranca(FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null);
 
                         // 39027 uses its own grouped query by forma de cobrança. Its list goes
                         // straight to VendasFormaCobranca without the in-memory passes used by
@@ -1208,12 +1218,10 @@ namespace Lorlaren.Reports.ViewModel
                         // Returns are queried with the same day-after end date as the sales
                         // reports. The false argument sits where the sales case of
                         // RelatorioDevolucao also passes false.
-                        var lstDevolucao = DevolucaoDal.Current.RelatorioDevolucao(FiltroDataInicial, FiltroDataFinal.AddDays(1),
-                            FiltroStatusDevolucao, FiltroEmpresa, false,
-                            IsExibirPessoaFisica, FiltroComissionado?.Id, FiltroCliente?.Id, FiltroGrupoCliente?.Id, FiltroProduto?.Id,
-                            FiltroDepartamento?.Id, FiltroMarca?.Id, FiltroGrupoProduto?.Id, FiltroSubGrupoProduto?.Id, FiltroFornecedor?.Id,
-                            FiltroGrupoFornecedor?.Id, FiltroStatusProduto, FiltroTipoProduto, FiltroIsTinta, FiltroProdutosAmostras,
-                            FiltroIndicacao?.Id);
+                        List<Devolucao> lstDevolucao;
+                        using (var cx = new Conexao())
+                            lstDevolucao = new DevolucaoDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroStatusDevolucao,
+                                FiltroProduto, FiltroComissionado, FiltroIndicacao);
 
                         // Inicializa o relatório
                         TheReport = new DevolucaoRpt
@@ -1331,8 +1339,11 @@ namespace Lorlaren.Reports.ViewModel
                         // Pending deliveries are sorted by the sale's date and time, oldest first,
                         // before printing. Each item must reference its Venda for the sort to
                         // work.
-                        List<VendaItem> itens = VendaItemDal.Current.ListarEntregasPendentes(FiltroDataInicial, FiltroDataFinal, FiltroEmpresa, null, IsExibirPessoaFisica, FiltroCliente?.Id, FiltroGrupoCliente?.Id, FiltroProduto?.Id,
-                            FiltroFornecedor?.Id, FiltroGrupoFornecedor?.Id, FiltroDepartamento?.Id);
+                        List<VendaItem> itens;
+                        using (var cx = new Conexao())
+                            itens = new VendaItemDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, cliente: FiltroCliente, grupocliente: FiltroGrupoCliente, produto: FiltroProduto,
+                                fornecedor: FiltroFornecedor, grupofornecedor: FiltroGrupoFornecedor, departamento: FiltroDepartamento, carga: CargaBusca.Completa,
+                                datai: FiltroDataInicial, dataf: FiltroDataFinal, entregaPendente: true);
 
                         TheReport = new VendaItemRpt
                         {
@@ -1389,10 +1400,10 @@ namespace Lorlaren.Reports.ViewModel
                     case 39020: // Bonificações Analitico
                         // The three nulls fill positions this screen leaves unfiltered.
                         // Commissioned seller is not among the filters passed here.
-                        List<Bonificacao> bonificacoes = BonificacaoDal.Current.RelatorioBonificacao(FiltroDataInicial, FiltroDataFinal, FiltroEmpresa, null, IsExibirPessoaFisica, null, null, null,
-                            FiltroCliente?.Id, FiltroGrupoCliente?.Id, FiltroProduto?.Id, FiltroDepartamento?.Id, FiltroMarca?.Id,
-                            FiltroGrupoProduto?.Id, FiltroSubGrupoProduto?.Id, FiltroFornecedor?.Id, FiltroGrupoFornecedor?.Id,
-                            FiltroProdutosComEstoque, FiltroProdutosComSaldo, FiltroStatusBonificacao, FiltroIsEmitidoBonificacao, FiltroIndicacao?.Id);
+                        List<Bonificacao> bonificacoes;
+                        using (var cx = new Conexao())
+                            bonificacoes = new BonificacaoDal(cx).Listar(FiltroDataInicial, FiltroDataFinal, FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroCliente, FiltroProduto,
+                                FiltroIsEmitidoBonificacao, FiltroStatusBonificacao, FiltroIndicacao);
 
                         TheReport = new BonificacaoRpt
                         {
@@ -1447,8 +1458,7 @@ namespace Lorlaren.Reports.ViewModel
                         TheReport.SetarParametro("Filtros", filtro.Trim());
                         break;
                 }
-            });
-        }
+            }
         #endregion
 
         /// <summary>

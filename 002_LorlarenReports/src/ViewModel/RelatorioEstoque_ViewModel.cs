@@ -52,7 +52,7 @@ namespace Lorlaren.Reports.ViewModel
                             // minimum: with a minimum of 10, a balance of 9.5 is listed but 10 is
                             // not.
                             produtos = (from pro in new ProdutoDal(c).Listar(
-                                     tipoProduto: TipoProduto.Pecas,
+                                     tipo: TipoProduto.Produto,
                                      status: new[] { StatusProduto.Ativo })
                                         where pro.EstoqueMinimo > (decimal)0 && pro.EstoqueSaldo < pro.EstoqueMinimo
                                         select pro).ToList();

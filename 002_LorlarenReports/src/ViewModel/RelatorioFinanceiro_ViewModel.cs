@@ -1,10 +1,8 @@
 using ClosedXML.Excel;
-using Ext.Utils;
 using Microsoft.Win32;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
-using Lorlaren.Core.Util;
 using Lorlaren.Reports;
 using Lorlaren.Reports.ReportClass;
 using Lorlaren.Tools;
@@ -20,13 +18,13 @@ namespace Lorlaren.Reports.ViewModel
 {
     /// <summary>
     /// View model for the financial report screen. The constructor fills the report list,
-    /// SetarFiltro turns the current filters into summary text, and ExportarExcelCommandExecute
+    /// SetarFiltro turns the current filters into summary text, and Imprimir
     /// builds the chosen report on a worker task.
     /// </summary>
     public sealed class RelatorioFinanceiro_ViewModel : Relatorio_ViewModel
     {
         /// <summary>
-        /// Each Id added here needs a matching case in ExportarExcelCommandExecute to produce
+        /// Each Id added here needs a matching case in Imprimir to produce
         /// output. It also needs entries in SetarFiltro's Id lists for its filters to appear in the
         /// summary.
         /// </summary>
@@ -66,7 +64,7 @@ namespace Lorlaren.Reports.ViewModel
 
         /// <summary>
         /// Null means this filter is not set, and SetarFiltro adds the Baixado segment only when a
-        /// value exists. Every setter below returns early on an unchanged value, so NotifyTheChange
+        /// value exists. Every setter below returns early on an unchanged value, so Lorlaren_NotifyPropertyChanged
         /// fires only on real changes.
         /// </summary>
         private bool? _FiltroIsBaixado;
@@ -78,7 +76,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsBaixado == value)
                     return;
                 _FiltroIsBaixado = value;
-                NotifyTheChange(x => x.FiltroIsBaixado);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsBaixado));
             }
         }
 
@@ -96,15 +94,15 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroEmpresa == value)
                     return;
                 _FiltroEmpresa = value;
-                NotifyTheChange(x => x.FiltroEmpresa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
         /// <summary>
-        /// Starts as Aberto, so the status segment appears in list reports until the user clears
+        /// Starts as Ativo, so the status segment appears in list reports until the user clears
         /// it.
         /// </summary>
-        private FaturaStatus? _FiltroFaturaStatus = FaturaStatus.Aberto;
+        private FaturaStatus? _FiltroFaturaStatus = FaturaStatus.Ativo;
         public FaturaStatus? FiltroFaturaStatus
         {
             get { return _FiltroFaturaStatus; }
@@ -113,7 +111,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroFaturaStatus == value)
                     return;
                 _FiltroFaturaStatus = value;
-                NotifyTheChange(x => x.FiltroFaturaStatus);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFaturaStatus));
             }
         }
 
@@ -126,7 +124,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroFaturaData == value)
                     return;
                 _FiltroFaturaData = value;
-                NotifyTheChange(x => x.FiltroFaturaData);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFaturaData));
             }
         }
 
@@ -143,7 +141,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroDataInicial == value)
                     return;
                 _FiltroDataInicial = value;
-                NotifyTheChange(x => x.FiltroDataInicial);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataInicial));
             }
         }
 
@@ -156,7 +154,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroDataFinal == value)
                     return;
                 _FiltroDataFinal = value;
-                NotifyTheChange(x => x.FiltroDataFinal);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFinal));
             }
         }
 
@@ -171,7 +169,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroPessoa, value))
                     return;
                 _FiltroPessoa = value;
-                NotifyTheChange(x => x.FiltroPessoa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoa));
             }
         }
 
@@ -184,7 +182,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroGrupoPessoa, value))
                     return;
                 _FiltroGrupoPessoa = value;
-                NotifyTheChange(x => x.FiltroGrupoPessoa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoPessoa));
             }
         }
 
@@ -197,7 +195,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroFormaCobranca, value))
                     return;
                 _FiltroFormaCobranca = value;
-                NotifyTheChange(x => x.FiltroFormaCobranca);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFormaCobranca));
             }
         }
 
@@ -212,7 +210,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (string.Equals(_FiltroDocumento, value, StringComparison.Ordinal))
                     return;
                 _FiltroDocumento = value;
-                NotifyTheChange(x => x.FiltroDocumento);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDocumento));
             }
         }
 
@@ -225,7 +223,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroPlanoContas, value))
                     return;
                 _FiltroPlanoContas = value;
-                NotifyTheChange(x => x.FiltroPlanoContas);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPlanoContas));
             }
         }
 
@@ -238,7 +236,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsBoletoEmitido == value)
                     return;
                 _FiltroIsBoletoEmitido = value;
-                NotifyTheChange(x => x.FiltroIsBoletoEmitido);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsBoletoEmitido));
             }
         }
 
@@ -251,7 +249,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsProgramado == value)
                     return;
                 _FiltroIsProgramado = value;
-                NotifyTheChange(x => x.FiltroIsProgramado);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsProgramado));
             }
         }
 
@@ -264,7 +262,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsDescontado == value)
                     return;
                 _FiltroIsDescontado = value;
-                NotifyTheChange(x => x.FiltroIsDescontado);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsDescontado));
             }
         }
 
@@ -277,7 +275,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIsConciliado == value)
                     return;
                 _FiltroIsConciliado = value;
-                NotifyTheChange(x => x.FiltroIsConciliado);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsConciliado));
             }
         }
 
@@ -290,7 +288,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroVenda, value))
                     return;
                 _FiltroVenda = value;
-                NotifyTheChange(x => x.FiltroVenda);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroVenda));
             }
         }
 
@@ -303,7 +301,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroDfe, value))
                     return;
                 _FiltroDfe = value;
-                NotifyTheChange(x => x.FiltroDfe);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDfe));
             }
         }
 
@@ -316,7 +314,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroConhecimentoTransporte, value))
                     return;
                 _FiltroConhecimentoTransporte = value;
-                NotifyTheChange(x => x.FiltroConhecimentoTransporte);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroConhecimentoTransporte));
             }
         }
 
@@ -329,7 +327,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroComissionado, value))
                     return;
                 _FiltroComissionado = value;
-                NotifyTheChange(x => x.FiltroComissionado);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroComissionado));
             }
         }
 
@@ -342,7 +340,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroFatura, value))
                     return;
                 _FiltroFatura = value;
-                NotifyTheChange(x => x.FiltroFatura);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFatura));
             }
         }
 
@@ -355,7 +353,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (_FiltroIdTransacao == value)
                     return;
                 _FiltroIdTransacao = value;
-                NotifyTheChange(x => x.FiltroIdTransacao);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIdTransacao));
             }
         }
 
@@ -368,7 +366,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroContaMovimentacao, value))
                     return;
                 _FiltroContaMovimentacao = value;
-                NotifyTheChange(x => x.FiltroContaMovimentacao);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroContaMovimentacao));
             }
         }
 
@@ -381,7 +379,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroAdquirenteMovimentacao, value))
                     return;
                 _FiltroAdquirenteMovimentacao = value;
-                NotifyTheChange(x => x.FiltroAdquirenteMovimentacao);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroAdquirenteMovimentacao));
             }
         }
 
@@ -394,7 +392,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroCheque, value))
                     return;
                 _FiltroCheque = value;
-                NotifyTheChange(x => x.FiltroCheque);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCheque));
             }
         }
 
@@ -407,7 +405,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_FiltroPessoaCredito, value))
                     return;
                 _FiltroPessoaCredito = value;
-                NotifyTheChange(x => x.FiltroPessoaCredito);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroPessoaCredito));
             }
         }
 
@@ -421,7 +419,7 @@ namespace Lorlaren.Reports.ViewModel
                     return;
 
                 _FiltroContaCaixa = value;
-                NotifyTheChange(x => x.FiltroContaCaixa);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroContaCaixa));
             }
         }
 
@@ -439,12 +437,12 @@ namespace Lorlaren.Reports.ViewModel
                     return;
 
                 _FiltroSomenteComMovimentacao = value;
-                NotifyTheChange(x => x.FiltroSomenteComMovimentacao);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteComMovimentacao));
             }
         }
 
         /// <summary>
-        /// Used only by the day-balance report, passed straight to FechamentoRelatorio.
+        /// Used only by the day-balance report, to keep only the closings with a balance.
         /// </summary>
         private bool _FiltroSomenteComSaldo;
         public bool FiltroSomenteComSaldo
@@ -456,7 +454,7 @@ namespace Lorlaren.Reports.ViewModel
                     return;
 
                 _FiltroSomenteComSaldo = value;
-                NotifyTheChange(x => x.FiltroSomenteComSaldo);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSomenteComSaldo));
             }
         }
 
@@ -474,7 +472,7 @@ namespace Lorlaren.Reports.ViewModel
                     return;
 
                 _FiltroDias = value;
-                NotifyTheChange(x => x.FiltroDias);
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDias));
             }
         }
 
@@ -764,6 +762,32 @@ namespace Lorlaren.Reports.ViewModel
                 filtro += string.Format("Dias: {0} | ", FiltroDias);
             }
         }
+
+        /// <summary>
+        /// The D.R.E lines, one per plano de contas used in the period: active invoices due in it
+        /// (total and still open, receivable and payable), cheques due in it (total and still
+        /// open) and the account movements made in it.
+        /// </summary>
+        private static List<PlanoContaMovimentacao> MovimentacaoPorPlanoConta(Conexao cx, Empresa empresa, DateTime datai, DateTime dataf)
+        {
+            var receber = new FaturaDal(cx).Listar(FaturaTipo.ContasReceber, empresa, FaturaStatus.Ativo, filtroData: FaturaFiltroData.Vencimento, datai: datai, dataf: dataf);
+            var pagar = new FaturaDal(cx).Listar(FaturaTipo.ContasPagar, empresa, FaturaStatus.Ativo, filtroData: FaturaFiltroData.Vencimento, datai: datai, dataf: dataf);
+            var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: datai, vencimentoDataF: dataf);
+            var movimentacoes = new ContaMovimentacaoDal(cx).Listar(empresa: empresa, datai: datai, dataf: dataf);
+
+            return receber.Select(f => f.PlanoConta.Id).Concat(pagar.Select(f => f.PlanoConta.Id)).Concat(cheques.Select(c => c.PlanoConta.Id)).Concat(movimentacoes.Select(m => m.PlanoConta.Id))
+                .Distinct().Select(id => new PlanoContaMovimentacao
+                {
+                    PlanoConta = new PlanoContaDal(cx).Carregar(id),
+                    ReceberTotal = receber.Where(f => f.PlanoConta.Id == id).Sum(f => f.Valor),
+                    ReceberSaldo = receber.Where(f => f.PlanoConta.Id == id).Sum(f => f.ValorAberto),
+                    ChequeTotal = cheques.Where(c => c.PlanoConta.Id == id).Sum(c => c.Valor),
+                    ChequeAberto = cheques.Where(c => c.PlanoConta.Id == id && c.Status == StatusCheque.Aberto).Sum(c => c.Valor),
+                    PagarTotal = pagar.Where(f => f.PlanoConta.Id == id).Sum(f => f.Valor),
+                    PagarSaldo = pagar.Where(f => f.PlanoConta.Id == id).Sum(f => f.ValorAberto),
+                    Movimentado = movimentacoes.Where(m => m.PlanoConta.Id == id).Sum(m => m.Valor),
+                }).OrderBy(p => p.PlanoConta.Numero).ToList();
+        }
         #endregion
 
         #region Comando Relatorio
@@ -786,22 +810,41 @@ namespace Lorlaren.Reports.ViewModel
                 IsBusy = true;
                 try
                 {
-                    string filtro = "";
-                    // The summary is built once, before branching, from the filters SetarFiltro
-                    // lists for the selected report. Every case except the credit and Excel ones
-                    // passes it trimmed as the "Filtros" parameter.
-                    SetarFiltro(ref filtro);
-
                     var acao = AcaoRelatorio.Visualizar;
-                    // A blank or non-string parameter switches to SalvarComo and points
+                    // A blank or non-string parameter switches to ExportarPdf and points
                     // PathExportar at a PDF in the temp directory, named from the title with
                     // spaces turned into underscores. Any other value keeps Visualizar and leaves
                     // PathExportar as it was.
                     if (string.IsNullOrWhiteSpace(path as string))
                     {
-                        acao = AcaoRelatorio.SalvarComo;
-                        PathExportar = Diretorio.TempDirectory() + "\\" + RelatorioSelecionado.Titulo.RemoverCaracteresEspeciais().Replace(" ", "_") + ".pdf";
+                        acao = AcaoRelatorio.ExportarPdf;
+                        PathExportar = Sessao.Current.Temp + "\\" + RelatorioSelecionado.Titulo.RemoverAcentos(true).Replace(" ", "_") + ".pdf";
                     }
+                    Imprimir(acao);
+                }
+                finally
+                {
+                    // IsBusy is cleared in finally so a failing query or render does not leave the
+                    // screen busy. The exception itself still surfaces from the await.
+                    IsBusy = false;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Builds the selected report for the chosen action: the window's Print comes here with
+        /// the action picked there, the export command with the one it works out from its path.
+        /// </summary>
+        protected override void Imprimir(AcaoRelatorio acao)
+        {
+                    string filtro = "";
+                    // The summary is built once, before branching, from the filters SetarFiltro
+                    // lists for the selected report. Every case except the credit and Excel ones
+                    // passes it trimmed as the "Filtros" parameter.
+                    SetarFiltro(ref filtro);
+                    var empresa = FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null;
+                    // Movements, settlements and closings carry a time: the whole last day counts.
+                    DateTime? fim = FiltroDataFinal?.Date.AddDays(1).AddTicks(-1);
 
                     // Ids are stored as int and cast back to TipoRelatorio here. The switch has no
                     // default, so a report registered in the constructor without a case below
@@ -817,10 +860,10 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
                                 // Invoices go to the A4 listing ordered by Vencimento.
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, FiltroFaturaData, FiltroDataInicial, FiltroDataFinal, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca, FiltroDocumento, FiltroFaturaStatus, FiltroPlanoContas, FiltroIsProgramado, FiltroIsConciliado);
+                                var faturas = new FaturaDal(cx).Listar(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaPagar ? FaturaTipo.ContasPagar : FaturaTipo.ContasReceber, empresa, FiltroFaturaStatus, null, FiltroFaturaData, FiltroDataInicial, fim, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca, FiltroDocumento, FiltroPlanoContas, isFiscal: FiltroIsProgramado);
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirListagemA4(faturas.OrderBy(x => x.Vencimento), false);
                             }
@@ -835,13 +878,13 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                // Payable settlements pass 2 and receivable ones pass 1. The rows
-                                // are then listed by DataHora.
-                                var baixas = fb.BaixaRelatorio(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaBaixaPagar ? 2 : 1, FiltroEmpresa, FiltroFaturaData, FiltroDataInicial, FiltroDataFinal, FiltroIsBaixado, FiltroPessoa, FiltroFormaCobranca, FiltroDocumento, FiltroPlanoContas, FiltroIsProgramado, FiltroIsConciliado);
+                                // Payable settlements list ContasPagar and receivable ones
+                                // ContasReceber. The rows are then listed by DataHora.
+                                var baixas = new FaturaBaixaDal(cx).Listar(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaBaixaPagar ? FaturaTipo.ContasPagar : FaturaTipo.ContasReceber, FiltroDataInicial.Value, fim.Value, empresa, FiltroFormaCobranca, FiltroPessoa, FiltroPlanoContas, documento: FiltroDocumento);
                                 if (FiltroIsProgramado.HasValue)
-                                    baixas = baixas.Where(bx => bx.Fatura.IsFiscal = FiltroIsProgramado.Value).ToList();
+                                    baixas = baixas.Where(bx => bx.Fatura.IsFiscal == FiltroIsProgramado.Value).ToList();
 
                                 (TheReport as FaturaBaixaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaBaixaRpt).ImprimirListagem(baixas.OrderBy(x => x.DataHora).ToList());
@@ -857,12 +900,12 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                // Receivable reports pass 1 and payable ones pass 2. The grouped
-                                // output is ordered by Nome, and the same pattern repeats for the
-                                // other open-balance cases below.
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, (RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberCliente ? 1 : 2), FiltroIsBaixado, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca);
+                                // Receivable reports sum ContasReceber and payable ones ContasPagar.
+                                // The grouped output is ordered by Nome, and the same pattern
+                                // repeats for the other open-balance cases below.
+                                var faturas = new RelatorioFinanceiroDal(cx).ListarSaldos(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberCliente ? FaturaTipo.ContasReceber : FaturaTipo.ContasPagar, RelatorioFinanceiroAgrupador.Pessoa, empresa, formacobranca: FiltroFormaCobranca);
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirAgrupadoA4(faturas.OrderBy(x => x.Nome));
                             }
@@ -877,9 +920,9 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (ContaMovimentacaoBLL mov = new ContaMovimentacaoBLL())
+                            using (var cx = new Conexao())
                             {
-                                var movimentacoes = mov.MovimentacaoRelatorio(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
                                 (TheReport as ContaMovimentacaoRpt).Agrupador = RelatorioSelecionado.Id == (long)TipoRelatorio.ContaMovimentacaoCaixaAnalitico ? "Conta" : "PlanoContas";
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).ListagemAgrupada(movimentacoes);
@@ -894,11 +937,13 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (ContaFechamentoBLL mov = new ContaFechamentoBLL())
+                            using (var cx = new Conexao())
                             {
                                 // This is the only case that uses FiltroContaCaixa and
-                                // FiltroSomenteComSaldo.
-                                var fechamentos = mov.FechamentoRelatorio(FiltroEmpresa, FiltroContaCaixa, FiltroDataInicial, FiltroDataFinal, FiltroSomenteComSaldo);
+                                // FiltroSomenteComSaldo: the closings of that account (of every
+                                // account when none is chosen) within the period.
+                                var fechamentos = (FiltroContaCaixa != null ? new List<Conta> { FiltroContaCaixa } : new ContaDal(cx).Listar(empresa)).SelectMany(c => new ContaFechamentoDal(cx).Listar(c))
+                                    .Where(f => f.DataHora.Date >= FiltroDataInicial && f.DataHora.Date <= FiltroDataFinal && (!FiltroSomenteComSaldo || f.SaldoA != 0)).ToList();
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).ListagemSaldo(fechamentos);
                             }
@@ -912,9 +957,9 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (ContaMovimentacaoBLL mov = new ContaMovimentacaoBLL())
+                            using (var cx = new Conexao())
                             {
-                                var movimentacoes = mov.MovimentacaoRelatorio(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).LivroCaixa(movimentacoes);
                             }
@@ -930,9 +975,9 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (ContaMovimentacaoBLL mov = new ContaMovimentacaoBLL())
+                            using (var cx = new Conexao())
                             {
-                                var movimentacoes = mov.MovimentacaoRelatorio(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao);
+                                var movimentacoes = new PessoaComissaoDal(cx).Listar(datai: FiltroDataInicial, dataf: fim, fatura: FiltroFatura, empresa: empresa);
                                 // The data decides whether the partners layout is used, not which
                                 // of the two commission reports was picked. Only the first
                                 // movement's Origem is checked, lowercased and with accents
@@ -954,22 +999,21 @@ namespace Lorlaren.Reports.ViewModel
                                 }
                                 // FiltroEmpresa must have a value here, because casting a null
                                 // int? to int throws InvalidOperationException.
-                                var comis = new PessoaComissaoBLL().BuscarLista(new[] { (int)FiltroEmpresa }, true, null, null, null, null, null, null, null, null, null);
+                                var comis = new PessoaDal(cx).Listar(new Empresa { Id = (int)FiltroEmpresa }, isCliente: false, isFuncionario: false, isFornecedor: false, isTransportadora: false, isMotorista: false);
                                 var sintetico = new List<PessoaComissaoSintetico>();
                                 foreach (var comiss in comis)
                                 {
-                                    // Passivo adds up a person's positive values and Ativo the
-                                    // negative ones, so Ativo is never above zero and zero values
+                                    // Entradas adds up a person's positive values and Saidas the
+                                    // negative ones, so Saidas is never above zero and zero values
                                     // count in neither. For example, movements of 100, 50 and -30
-                                    // give PassivoPeriodo 150 and AtivoPeriodo -30. The
-                                    // previous-period fields are always 0 here.
+                                    // give Entradas 150 and Saidas -30. SaldoInicial is always 0
+                                    // here.
                                     sintetico.Add(new PessoaComissaoSintetico()
                                     {
-                                        Pessoa = comiss.Pessoa,
-                                        PassivoAnterior = 0,
-                                        AtivoAnterior = 0,
-                                        PassivoPeriodo = movimentacoes.Where(r => r.Pessoa.Id == comiss.Pessoa.Id && r.Valor > 0).Sum(r => r.Valor),
-                                        AtivoPeriodo = movimentacoes.Where(r => r.Pessoa.Id == comiss.Pessoa.Id && r.Valor < 0).Sum(r => r.Valor)
+                                        Pessoa = comiss,
+                                        SaldoInicial = 0,
+                                        Entradas = movimentacoes.Where(r => r.Pessoa.Id == comiss.Id && r.Valor > 0).Sum(r => r.Valor),
+                                        Saidas = movimentacoes.Where(r => r.Pessoa.Id == comiss.Id && r.Valor < 0).Sum(r => r.Valor)
                                     });
                                 }
                                 // This filter runs after the sums. Every commissioned person is
@@ -990,9 +1034,7 @@ namespace Lorlaren.Reports.ViewModel
                             break;
 
                         case TipoRelatorio.ContaMovimentacaoFluxoCaixa:
-                            using (ContaMovimentacaoBLL mbll = new ContaMovimentacaoBLL())
-                            using (ChequeBLL cbll = new ChequeBLL())
-                            using (InventarioBLL ibll = new InventarioBLL())
+                            using (var cx = new Conexao())
                             {
                                 TheReport = new ContaMovimentacaoRpt
                                 {
@@ -1001,15 +1043,13 @@ namespace Lorlaren.Reports.ViewModel
                                 };
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                                var movimentacoes = mbll.MovimentacaoRelatorio(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao);
-                                var fluxos = mbll.FluxoCaixa(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas);
-                                // Cheques come from four queries appended into one list:
-                                // receivable, then payable. Each is queried once for the period
-                                // and once with no start date up to FiltroDataFinal.
-                                var cheques = cbll.RelatorioReceber(3, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, null, null, null, null);
-                                cheques.AddRange(cbll.RelatorioReceber(3, FiltroEmpresa, null, FiltroDataFinal, null, null, null, null));
-                                cheques.AddRange(cbll.RelatorioPagar(3, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, null, null, null, null));
-                                cheques.AddRange(cbll.RelatorioPagar(3, FiltroEmpresa, null, FiltroDataFinal, null, null, null, null));
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
+                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value);
+                                // Cheques (all received) come from two queries appended into one
+                                // list: once due in the period and once with no start date up to
+                                // FiltroDataFinal.
+                                var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
+                                cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
 
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).RelatorioFluxoCaixa(fluxos, cheques);
@@ -1017,9 +1057,7 @@ namespace Lorlaren.Reports.ViewModel
                             break;
 
                         case TipoRelatorio.ContaMovimentacaoDRE:
-                            using (ContaMovimentacaoBLL mbll = new ContaMovimentacaoBLL())
-                            using (ChequeBLL cbll = new ChequeBLL())
-                            using (InventarioBLL ibll = new InventarioBLL())
+                            using (var cx = new Conexao())
                             {
                                 TheReport = new ContaMovimentacaoRpt
                                 {
@@ -1028,20 +1066,16 @@ namespace Lorlaren.Reports.ViewModel
                                 };
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                                var movimentacoes = mbll.MovimentacaoRelatorio(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao);
-                                var fluxos = mbll.FluxoCaixa(FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas);
-                                var cheques = cbll.RelatorioReceber(3, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, null, null, null, null);
-                                cheques.AddRange(cbll.RelatorioReceber(3, FiltroEmpresa, null, FiltroDataFinal, null, null, null, null));
-                                cheques.AddRange(cbll.RelatorioPagar(3, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, null, null, null, null));
-                                cheques.AddRange(cbll.RelatorioPagar(3, FiltroEmpresa, null, FiltroDataFinal, null, null, null, null));
-                                // The first argument is always true in this branch, because only
-                                // the D.R.E report reaches it.
-                                var planomovimentacoes = mbll.MovimentacaoPorPlanoConta(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaMovimentacaoDRE, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroFatura, FiltroIdTransacao);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
+                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value);
+                                var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
+                                cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
+                                var planomovimentacoes = MovimentacaoPorPlanoConta(cx, empresa, FiltroDataInicial.Value, fim.Value);
                                 // Opening stock is read for the day before the start date and
                                 // closing stock for the final date itself, so the two totals
                                 // bracket the period. Both dates must have a value.
-                                var estoqueanterior = ibll.InventarioEstoqueNaData(FiltroEmpresa, FiltroDataInicial.Value.Subtract(TimeSpan.FromDays(1)));
-                                var novoestoque = ibll.InventarioEstoqueNaData(FiltroEmpresa, FiltroDataFinal.Value);
+                                var estoqueanterior = InventarioBll.Listar(cx, FiltroDataInicial.Value.Subtract(TimeSpan.FromDays(1)), empresa);
+                                var novoestoque = InventarioBll.Listar(cx, FiltroDataFinal.Value, empresa);
 
                                 // Each stock total is summed and passed through Funcoes.Arredondar
                                 // with 2 before being handed to the report as a parameter.
@@ -1062,9 +1096,9 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, FiltroFaturaData, FiltroDataInicial, FiltroDataFinal, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca, FiltroDocumento, FiltroFaturaStatus, FiltroPlanoContas, FiltroIsProgramado, FiltroIsConciliado);
+                                var faturas = new FaturaDal(cx).Listar(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaPagarCentroCusto ? FaturaTipo.ContasPagar : FaturaTipo.ContasReceber, empresa, FiltroFaturaStatus, null, FiltroFaturaData, FiltroDataInicial, fim, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca, FiltroDocumento, FiltroPlanoContas, isFiscal: FiltroIsProgramado, carga: CargaBusca.Completa);
 
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirListagemComCentroCusto(faturas.OrderBy(x => x.Vencimento));
@@ -1072,8 +1106,7 @@ namespace Lorlaren.Reports.ViewModel
                             break;
 
                         case TipoRelatorio.ContaMovimentacaoFluxoCaixaAnalitico:
-                            using (ContaMovimentacaoBLL mbll = new ContaMovimentacaoBLL())
-                            using (ChequeBLL cbll = new ChequeBLL())
+                            using (var cx = new Conexao())
                             {
                                 TheReport = new ContaMovimentacaoRpt
                                 {
@@ -1081,14 +1114,12 @@ namespace Lorlaren.Reports.ViewModel
                                     PathExportar = PathExportar
                                 };
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
-                                // Movements and flow pass null as the start date here. Two of the
-                                // four cheque queries below still pass FiltroDataInicial.
-                                var movs = mbll.MovimentacaoRelatorio(FiltroEmpresa, null, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao);
-                                var fluxos = mbll.FluxoCaixa(FiltroEmpresa, null, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas);
-                                var cheques = cbll.RelatorioReceber(3, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, null, null, null, null);
-                                cheques.AddRange(cbll.RelatorioReceber(3, FiltroEmpresa, null, FiltroDataFinal, null, null, null, null));
-                                cheques.AddRange(cbll.RelatorioPagar(3, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, null, null, null, null));
-                                cheques.AddRange(cbll.RelatorioPagar(3, FiltroEmpresa, null, FiltroDataFinal, null, null, null, null));
+                                // Movements and flow have no start date here. One of the two
+                                // cheque queries below still passes FiltroDataInicial.
+                                var movs = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, null, fim, plano: FiltroPlanoContas);
+                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, DateTimeOffset.MinValue, fim.Value);
+                                var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
+                                cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
 
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).RelatorioFluxoCaixaAnalitico(fluxos, cheques, movs);
@@ -1096,9 +1127,7 @@ namespace Lorlaren.Reports.ViewModel
                             break;
 
                         case TipoRelatorio.ContaMovimentacaoExportarExcel:
-                            using (var mbll = new ContaMovimentacaoBLL())
-                            using (var cbll = new ChequeBLL())
-                            using (var ibll = new InventarioBLL())
+                            using (var cx = new Conexao())
                             using (var wb = new XLWorkbook())
                             {
                                 #region Estrutura
@@ -1147,17 +1176,17 @@ namespace Lorlaren.Reports.ViewModel
                                 var wsPrintInfo = wsReportInfo.CellBelow();
                                 wsPrintInfo.FormulaA1 = "=&\"Data: \"&TEXT(TODAY(),\"dd/MM/yyyy\")" +
                                     "&\"    Hora: \"&CELL(\"filename\")" +
-                                    "&\"    Usuário: " + ClienteAppConfig.NomeUsuarioPadrao.ToUpper() + "\"";
+                                    "&\"    Usuário: " + Sessao.Current.Acesso.Usuario.Nome.ToUpper() + "\"";
 
                                 var wsCurrRow = wsPrintInfo.CellBelow();
                                 wsCurrRow.FormulaA1 = "=&\"Página: \"&PAGE()&\"/\"&NUMPAGES()";
                                 #endregion
 
                                 // Saldo Anterior
-                                var dataFechamento = new ContaFechamentoBLL().Buscar(0, 0, FiltroDataInicial.Value.Subtract(TimeSpan.FromDays(1)));
+                                var dataFechamento = FiltroContaCaixa == null ? null : new ContaFechamentoDal(cx).Listar(FiltroContaCaixa).FindLast(f => f.DataHora.Date <= FiltroDataInicial.Value.Subtract(TimeSpan.FromDays(1)));
                                 decimal SaldoAnterior = 0;
                                 if (dataFechamento != null)
-                                    SaldoAnterior = dataFechamento.Saldo;
+                                    SaldoAnterior = dataFechamento.SaldoA;
 
                                 // Entradas - Pagamentos de entrada e recebimento de vendas nas faturas
 
@@ -1211,7 +1240,7 @@ namespace Lorlaren.Reports.ViewModel
                                 }
 
                                 // Dados da tabela de entradas
-                                var dadosEntradas = mbll.MovimentacaoEntradaCaixa(false, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao, FiltroPessoa, FiltroVenda, FiltroDfe);
+                                var dadosEntradas = new FaturaBaixaDal(cx).Listar(FaturaTipo.ContasReceber, FiltroDataInicial.Value, fim.Value, empresa, FiltroFormaCobranca, FiltroPessoa, FiltroPlanoContas);
                                 if (FiltroSomenteComMovimentacao)
                                 {
                                     // Entry rows are shaded on even counts, so the 2nd, 4th and
@@ -1231,34 +1260,34 @@ namespace Lorlaren.Reports.ViewModel
                                         // With no PlanoConta both parts are null, and the
                                         // concatenation gives a single space rather than an empty
                                         // cell.
-                                        wsCurrCell.Value = movimentacao.PlanoConta?.Nome + " " + movimentacao.PlanoConta?.Numero; // PlanoConta
+                                        wsCurrCell.Value = movimentacao.Fatura.PlanoConta?.Nome + " " + movimentacao.Fatura.PlanoConta?.Numero; // PlanoConta
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Data; // Data
+                                        wsCurrCell.Value = movimentacao.DataHoraProxy; // Data
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Origem; // Origem
+                                        wsCurrCell.Value = movimentacao.OrigemProxy; // Origem
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Vencimento; // Vencimento
+                                        wsCurrCell.Value = movimentacao.Fatura.Vencimento; // Vencimento
                                         wsCurrCell = wsCurrCell.CellRight();
                                         wsCurrCell.Value = movimentacao.Valor; // Valor 
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Juros; // Juros
+                                        wsCurrCell.Value = movimentacao.Fatura.Juros; // Juros
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Conta?.Nome; // Conta
+                                        wsCurrCell.Value = movimentacao.ContaMovimentacao?.Conta?.Nome; // Conta
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Id; // Transação
+                                        wsCurrCell.Value = movimentacao.IdTransacao; // Transação
                                         wsCurrCell = wsCurrCell.CellRight();
                                         // Fatura may be null, but when it is set its Pessoa must
                                         // be set too, because only Fatura is null-checked on this
                                         // line.
                                         wsCurrCell.Value = movimentacao.Fatura?.Pessoa.RazaoSocial; // Pessoa
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.Venda?.Id; // VendaNumero
+                                        wsCurrCell.Value = movimentacao.Fatura?.VendaProxy?.Id; // VendaNumero
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.DfeNota?.Numero; // Nota Fiscal
+                                        wsCurrCell.Value = movimentacao.Fatura?.DfeProxy?.Numero; // Nota Fiscal
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.NumeroDocumento; // DocumentoOrigem
+                                        wsCurrCell.Value = movimentacao.Fatura?.Documento; // DocumentoOrigem
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.Historico; // Historico
+                                        wsCurrCell.Value = movimentacao.Fatura?.Descricao; // Historico
                                         index++;
                                         if (index % 2 == 0)
                                         {
@@ -1370,7 +1399,7 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.WorksheetRow().Style.Fill.SetBackgroundColor(XLColor.FromArgb(0xC7C7C7));
                                 }
                                 // Dados dos pagamentos de saídas
-                                var dadosSaidas = mbll.MovimentacaoSaidaCaixa(false, FiltroEmpresa, FiltroDataInicial, FiltroDataFinal, FiltroContaMovimentacao, FiltroFormaCobranca, FiltroPlanoContas, FiltroFatura, FiltroIdTransacao, FiltroPessoa, FiltroVenda, FiltroDfe);
+                                var dadosSaidas = new FaturaBaixaDal(cx).Listar(FaturaTipo.ContasPagar, FiltroDataInicial.Value, fim.Value, empresa, FiltroFormaCobranca, FiltroPessoa, FiltroPlanoContas);
                                 if (FiltroSomenteComMovimentacao)
                                 {
 
@@ -1384,31 +1413,31 @@ namespace Lorlaren.Reports.ViewModel
                                         var currRow = wsCurrCell.WorksheetRow();
                                         currRow.Style = inputCellStyle;
 
-                                        wsCurrCell.Value = movimentacao.PlanoConta?.Nome + " " + movimentacao.PlanoConta?.Numero; // PlanoConta
+                                        wsCurrCell.Value = movimentacao.Fatura.PlanoConta?.Nome + " " + movimentacao.Fatura.PlanoConta?.Numero; // PlanoConta
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Data; // Data
+                                        wsCurrCell.Value = movimentacao.DataHoraProxy; // Data
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Origem; // Origem
+                                        wsCurrCell.Value = movimentacao.OrigemProxy; // Origem
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Vencimento; // Vencimento
+                                        wsCurrCell.Value = movimentacao.Fatura.Vencimento; // Vencimento
                                         wsCurrCell = wsCurrCell.CellRight();
                                         wsCurrCell.Value = movimentacao.Valor; // Valor 
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Juros; // Juros
+                                        wsCurrCell.Value = movimentacao.Fatura.Juros; // Juros
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Conta?.Nome; // Conta
+                                        wsCurrCell.Value = movimentacao.ContaMovimentacao?.Conta?.Nome; // Conta
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Id; // Transação
+                                        wsCurrCell.Value = movimentacao.IdTransacao; // Transação
                                         wsCurrCell = wsCurrCell.CellRight();
                                         wsCurrCell.Value = movimentacao.Fatura?.Pessoa.RazaoSocial; // Pessoa
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.Venda?.Id; // VendaNumero
+                                        wsCurrCell.Value = movimentacao.Fatura?.VendaProxy?.Id; // VendaNumero
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.DfeNota?.Numero; // Nota Fiscal
+                                        wsCurrCell.Value = movimentacao.Fatura?.DfeProxy?.Numero; // Nota Fiscal
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.NumeroDocumento; // DocumentoOrigem
+                                        wsCurrCell.Value = movimentacao.Fatura?.Documento; // DocumentoOrigem
                                         wsCurrCell = wsCurrCell.CellRight();
-                                        wsCurrCell.Value = movimentacao.Fatura?.Historico; // Historico
+                                        wsCurrCell.Value = movimentacao.Fatura?.Descricao; // Historico
 
                                         isPair = !isPair;
                                         if (isPair)
@@ -1493,13 +1522,18 @@ namespace Lorlaren.Reports.ViewModel
                                 // This branch never uses acao, PathExportar or TheReport, so the
                                 // workbook reaches disk only through this dialog. The sheet is
                                 // fully built before the dialog opens, and cancelling discards it.
+                                // The dialog, a WPF type, is kept in its own method, so the other
+                                // reports run without loading WPF.
+                                Salvar();
+                                void Salvar()
+                                {
                                 SaveFileDialog save = new SaveFileDialog();
                                 save.Filter = "Arquivo Excel | *.xlsx";
                                 save.OverwritePrompt = true;
                                 // The suggested name is the title after
-                                // RemoverCaracteresEspeciais, with spaces turned into underscores
+                                // RemoverAcentos, with spaces turned into underscores
                                 // and the .xlsx extension added.
-                                save.FileName = RelatorioSelecionado.Titulo.RemoverCaracteresEspeciais().Replace(" ", "_") + ".xlsx";
+                                save.FileName = RelatorioSelecionado.Titulo.RemoverAcentos(true).Replace(" ", "_") + ".xlsx";
 
                                 // ShowDialog returns bool?, and only true saves the file and opens
                                 // it in its default application. OverwritePrompt makes the dialog
@@ -1507,7 +1541,8 @@ namespace Lorlaren.Reports.ViewModel
                                 if ((bool)save.ShowDialog())
                                 {
                                     wb.SaveAs(save.FileName);
-                                    Diretorio.OpenDefaultApplication(save.FileName);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(save.FileName) { UseShellExecute = true });
+                                }
                                 }
                             }
                             break;
@@ -1521,9 +1556,9 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, (RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberFormaCobranca ? 1 : 2), FiltroIsBaixado, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca);
+                                var faturas = new RelatorioFinanceiroDal(cx).ListarSaldos(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberFormaCobranca ? FaturaTipo.ContasReceber : FaturaTipo.ContasPagar, RelatorioFinanceiroAgrupador.FormaCobranca, empresa, formacobranca: FiltroFormaCobranca);
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirAgrupadoA4(faturas.OrderBy(x => x.Nome));
                             }
@@ -1538,9 +1573,9 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, (RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberPlanoConta ? 1 : 2), FiltroIsBaixado, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca);
+                                var faturas = new RelatorioFinanceiroDal(cx).ListarSaldos(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberPlanoConta ? FaturaTipo.ContasReceber : FaturaTipo.ContasPagar, RelatorioFinanceiroAgrupador.PlanoContas, empresa, formacobranca: FiltroFormaCobranca);
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirAgrupadoA4(faturas.OrderBy(x => x.Nome));
                             }
@@ -1554,11 +1589,11 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                // Only a receivable version of this report exists, so 1 is passed
-                                // directly.
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, 1, FiltroIsBaixado, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca);
+                                // Only a receivable version of this report exists, so ContasReceber
+                                // is passed directly.
+                                var faturas = new RelatorioFinanceiroDal(cx).ListarSaldos(FaturaTipo.ContasReceber, RelatorioFinanceiroAgrupador.Vendedor, empresa, formacobranca: FiltroFormaCobranca);
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirAgrupadoA4(faturas.OrderBy(x => x.Nome));
                             }
@@ -1573,11 +1608,10 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (FaturaBLL fb = new FaturaBLL())
+                            using (var cx = new Conexao())
                             {
-                                // FiltroDias is passed in addition to the usual filters, so the
-                                // default of 180 applies unless the user changes it.
-                                var faturas = fb.FaturaRelatorio(FiltroEmpresa, FiltroDias, (RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberAtrasoCliente ? 1 : 2), FiltroIsBaixado, FiltroPessoa, FiltroGrupoPessoa, FiltroFormaCobranca);
+                                // Only the invoices already overdue are summed, per person.
+                                var faturas = new RelatorioFinanceiroDal(cx).ListarSaldos(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberAtrasoCliente ? FaturaTipo.ContasReceber : FaturaTipo.ContasPagar, RelatorioFinanceiroAgrupador.Pessoa, empresa, formacobranca: FiltroFormaCobranca, isAtrasado: true);
                                 (TheReport as FaturaRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as FaturaRpt).ImprimirAgrupadoA4(faturas.OrderBy(x => x.Nome));
                             }
@@ -1592,12 +1626,11 @@ namespace Lorlaren.Reports.ViewModel
                             };
                             TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                            using (PessoaComissaoBLL pc = new PessoaComissaoBLL())
+                            using (var cx = new Conexao())
                             {
                                 // As above, FiltroEmpresa must have a value for the int cast.
                                 // FiltroDias sets the day threshold.
-                                var pessoacomissao = pc.PessoaComissaoMaxVenda(new[] { (int)FiltroEmpresa },
-                                    FiltroComissionado, FiltroGrupoPessoa, FiltroDias, false);
+                                var pessoacomissao = new RelatorioFinanceiroDal(cx).NaoComissionadosXDias(new Empresa { Id = (int)FiltroEmpresa }, FiltroDias);
 
                                 TheReport.SetarParametro("Titulo", RelatorioSelecionado.Titulo);
                                 (TheReport as PessoaComissaoRpt).ListagemNaoComissionadosXDias(pessoacomissao);
@@ -1610,25 +1643,17 @@ namespace Lorlaren.Reports.ViewModel
                                 Acao = acao,
                                 PathExportar = PathExportar,
                             };
-                            using (PessoaCreditoBLL pc = new PessoaCreditoBLL())
+                            using (var cx = new Conexao())
                             {
                                 // FiltroPessoa is the only filter that narrows this report, and
                                 // the credit type is chosen from the report Id. Unlike the other
                                 // cases, no Filtros parameter is set.
-                                var saldos = pc.PessoaCreditoAgrupado(FiltroPessoa?.Id, RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberCredito ? Lorlaren.Core.Model.PessoaCreditoTipo.Receber : Lorlaren.Core.Model.PessoaCreditoTipo.Pagar);
+                                var saldos = new RelatorioFinanceiroDal(cx).SaldoCreditos(RelatorioSelecionado.Id == (long)TipoRelatorio.ContaSaldoReceberCredito ? FaturaTipo.ContasReceber : FaturaTipo.ContasPagar).FindAll(s => !(FiltroPessoa?.Id > 0) || s.Pessoa.Id == FiltroPessoa.Id);
                                 (TheReport as PessoaCreditoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as PessoaCreditoRpt).RelatorioSaldoCreditos(saldos);
                             }
                             break;
                     }
-                }
-                finally
-                {
-                    // IsBusy is cleared in finally so a failing query or render does not leave the
-                    // screen busy. The exception itself still surfaces from the await.
-                    IsBusy = false;
-                }
-            });
         }
         #endregion
     }

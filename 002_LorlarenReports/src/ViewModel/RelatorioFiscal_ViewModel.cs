@@ -54,7 +54,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroEmpresa = value;
 
-                OnPropertyChanged(nameof(FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroModeloDfe = value;
 
-                OnPropertyChanged(nameof(FiltroModeloDfe));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroModeloDfe));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroStatusDfe = value;
 
-                OnPropertyChanged(nameof(FiltroStatusDfe));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroStatusDfe));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDfePeriodoFiltro = value;
 
-                OnPropertyChanged(nameof(FiltroDfePeriodoFiltro));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDfePeriodoFiltro));
             }
         }
 
@@ -117,7 +117,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDataInicial = value;
 
-                OnPropertyChanged(nameof(FiltroDataInicial));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataInicial));
             }
         }
 
@@ -132,7 +132,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDataFinal = value;
 
-                OnPropertyChanged(nameof(FiltroDataFinal));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFinal));
             }
         }
 
@@ -147,7 +147,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroCliente = value;
 
-                OnPropertyChanged(nameof(FiltroCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCliente));
             }
         }
 
@@ -162,7 +162,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroGrupoCliente = value;
 
-                OnPropertyChanged(nameof(FiltroGrupoCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoCliente));
             }
         }
 
@@ -177,7 +177,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroProduto = value;
 
-                OnPropertyChanged(nameof(FiltroProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProduto));
             }
         }
 
@@ -192,7 +192,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDepartamento = value;
 
-                OnPropertyChanged(nameof(FiltroDepartamento));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDepartamento));
             }
         }
 
@@ -207,7 +207,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroMarca = value;
 
-                OnPropertyChanged(nameof(FiltroMarca));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroMarca));
             }
         }
 
@@ -222,7 +222,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroNaturezaOperacao = value;
 
-                OnPropertyChanged(nameof(FiltroNaturezaOperacao));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroNaturezaOperacao));
             }
         }
 
@@ -237,7 +237,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroProdutoListaSubGrupo = value;
 
-                OnPropertyChanged(nameof(FiltroProdutoListaSubGrupo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoListaSubGrupo));
             }
         }
 
@@ -252,7 +252,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroSubGrupoProduto = value;
 
-                OnPropertyChanged(nameof(FiltroSubGrupoProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSubGrupoProduto));
             }
         }
 
@@ -271,7 +271,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroGrupoProduto = value;
 
-                OnPropertyChanged(nameof(FiltroGrupoProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoProduto));
 
                 // These resets happen before the reload, so the list is null while the query runs.
                 // If the query throws, the list stays null rather than holding the old group's
@@ -383,6 +383,29 @@ namespace Lorlaren.Reports.ViewModel
         #region Relatorios
 
         /// <summary>
+        /// The grouping key of each aggregated report.
+        /// </summary>
+        private static readonly Dictionary<int, RelatorioFiscalAgrupador> Agrupadores = new Dictionary<int, RelatorioFiscalAgrupador>
+        {
+            { 59002, RelatorioFiscalAgrupador.Modelo },
+            { 59003, RelatorioFiscalAgrupador.Cfop },
+            { 59004, RelatorioFiscalAgrupador.Ncm },
+            { 59005, RelatorioFiscalAgrupador.Marca },
+            { 59006, RelatorioFiscalAgrupador.Empresa },
+        };
+
+        /// <summary>
+        /// The aggregated reports group; the others list the documents.
+        /// </summary>
+        protected override void Imprimir(AcaoRelatorio acao)
+        {
+            if (Agrupadores.ContainsKey(RelatorioSelecionado.Id))
+                ListagemAgrupada(acao);
+            else
+                ListagemPropria(acao);
+        }
+
+        /// <summary>
         /// Used for the per-document listings. Report 59001 sets Analitico to true, and 59007 is
         /// sent to the inputs-versus-outputs layout.
         /// </summary>
@@ -407,21 +430,15 @@ namespace Lorlaren.Reports.ViewModel
             using (var conexao = new Conexao())
             {
                 var dalDfe = new DfeDal(conexao);
-                dfes = dalDfe.Listar(new DfeConsulta
-                {
-                    IdEmpresa = FiltroEmpresa,
-                    Modelo = FiltroModeloDfe,
-                    Status = FiltroStatusDfe,
-                    DataInicial = FiltroDataInicial,
-                    DataFinal = FiltroDataFinal,
-                    PeriodoFiltro = FiltroDfePeriodoFiltro,
-                    IdPessoa = FiltroCliente == null ? (long?)null : FiltroCliente.Id,
-                    GrupoPessoa = FiltroGrupoCliente,
-                    IdMarca = FiltroMarca == null ? (int?)null : FiltroMarca.Id,
-                    Departamento = FiltroDepartamento,
-                    IdProduto = FiltroProduto == null ? null : new long?[] { FiltroProduto.Id },
-                    GrupoProduto = FiltroGrupoProduto == null ? null : new[] { FiltroGrupoProduto },
-                });
+                // Emission or operation dates, as the period filter says; the whole last day counts.
+                DateTimeOffset? inicio = FiltroDataInicial.Date, fim = FiltroDataFinal.Date.AddDays(1).AddTicks(-1);
+                bool porEmissao = FiltroDfePeriodoFiltro == DfePeriodoFiltro.Emissao;
+                dfes = dalDfe.Listar(true, FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null,
+                    modelos: FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null,
+                    status: FiltroStatusDfe.HasValue ? new[] { FiltroStatusDfe.Value } : null,
+                    emissaoDataI: porEmissao ? inicio : null, emissaoDataF: porEmissao ? fim : null,
+                    operacaoDataI: porEmissao ? null : inicio, operacaoDataF: porEmissao ? null : fim,
+                    destinatario: FiltroCliente, grupodestinatario: FiltroGrupoCliente, produto: FiltroProduto);
             }
 
             TheReport.SetarParametro("Titulo", this.RelatorioSelecionado.Titulo);
@@ -438,8 +455,8 @@ namespace Lorlaren.Reports.ViewModel
         }
 
         /// <summary>
-        /// Aggregated listing over the same filters as ListagemPropria. The grouping key is always
-        /// Status, whatever report is selected. No Analitico parameter is set here.
+        /// Aggregated listing over the same filters as ListagemPropria, grouped by the selected
+        /// report's key (Agrupadores). No Analitico parameter is set here.
         /// </summary>
         public void ListagemAgrupada(AcaoRelatorio acao)
         {
@@ -458,24 +475,9 @@ namespace Lorlaren.Reports.ViewModel
 
             using (var conexao = new Conexao())
             {
-                var dalDfe = new DfeDal(conexao);
-                registros = dalDfe.ListarAgrupado(new DfeConsulta
-                {
-                    IdEmpresa = FiltroEmpresa,
-                    Modelo = FiltroModeloDfe,
-                    Status = FiltroStatusDfe,
-                    DataInicial = FiltroDataInicial,
-                    DataFinal = FiltroDataFinal,
-                    PeriodoFiltro = FiltroDfePeriodoFiltro,
-                    IdPessoa = FiltroCliente == null ? (long?)null : FiltroCliente.Id,
-                    GrupoPessoa = FiltroGrupoCliente,
-                    IdMarca = FiltroMarca == null ? (int?)null : FiltroMarca.Id,
-                    Departamento = FiltroDepartamento,
-                    IdProduto = FiltroProduto == null ? null : new long?[] { FiltroProduto.Id },
-                    GrupoProduto = FiltroGrupoProduto == null ? null : new[] { FiltroGrupoProduto }
-                },
-                    new[] { DfeAgrupador.Status }
-                );
+                registros = new RelatorioFiscalDal(conexao).ListarAgrupado(Agrupadores[RelatorioSelecionado.Id], FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null,
+                    FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null, FiltroDfePeriodoFiltro, FiltroDataInicial, FiltroDataFinal,
+                    FiltroCliente, FiltroGrupoCliente, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto);
             }
 
             // The title is set after the query, so if the query fails the report is left without a

@@ -118,7 +118,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroEmpresa = value;
 
-                OnPropertyChanged(nameof(FiltroEmpresa));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroEmpresa));
             }
         }
 
@@ -133,7 +133,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDataInicial = value;
 
-                OnPropertyChanged(nameof(FiltroDataInicial));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataInicial));
             }
         }
 
@@ -148,7 +148,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDataFinal = value;
 
-                OnPropertyChanged(nameof(FiltroDataFinal));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDataFinal));
             }
         }
 
@@ -163,7 +163,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroIsFiscal = value;
 
-                OnPropertyChanged(nameof(FiltroIsFiscal));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIsFiscal));
             }
         }
 
@@ -181,7 +181,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroIgnorarDevolucao = value;
 
-                OnPropertyChanged(nameof(FiltroIgnorarDevolucao));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroIgnorarDevolucao));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroComissionado = value;
 
-                OnPropertyChanged(nameof(FiltroComissionado));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroComissionado));
             }
         }
 
@@ -211,7 +211,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroCliente = value;
 
-                OnPropertyChanged(nameof(FiltroCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroCliente));
             }
         }
 
@@ -226,7 +226,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroGrupoCliente = value;
 
-                OnPropertyChanged(nameof(FiltroGrupoCliente));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoCliente));
             }
         }
 
@@ -241,7 +241,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroGrupoFornecedor = value;
 
-                OnPropertyChanged(nameof(FiltroGrupoFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoFornecedor));
             }
         }
 
@@ -256,7 +256,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroFornecedor = value;
 
-                OnPropertyChanged(nameof(FiltroFornecedor));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroFornecedor));
             }
         }
 
@@ -271,7 +271,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroDepartamento = value;
 
-                OnPropertyChanged(nameof(FiltroDepartamento));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroDepartamento));
             }
         }
 
@@ -287,7 +287,7 @@ namespace Lorlaren.Reports.ViewModel
                 }
                 _FiltroMarca = value;
 
-                OnPropertyChanged(nameof(FiltroMarca));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroMarca));
             }
         }
 
@@ -303,7 +303,7 @@ namespace Lorlaren.Reports.ViewModel
                 }
                 _FiltroProdutoListaSubGrupo = value;
 
-                OnPropertyChanged(nameof(FiltroProdutoListaSubGrupo));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroProdutoListaSubGrupo));
             }
         }
 
@@ -319,7 +319,7 @@ namespace Lorlaren.Reports.ViewModel
                 }
                 _FiltroSubGrupoProduto = value;
 
-                OnPropertyChanged(nameof(FiltroSubGrupoProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroSubGrupoProduto));
             }
         }
 
@@ -334,7 +334,7 @@ namespace Lorlaren.Reports.ViewModel
 
                 _FiltroGrupoProduto = value;
 
-                OnPropertyChanged(nameof(FiltroGrupoProduto));
+                Lorlaren_NotifyPropertyChanged(nameof(FiltroGrupoProduto));
 
                 // As in the fiscal screen, the subgroup list and selection are cleared before the
                 // reload, so they never refer to the previous group.
@@ -443,6 +443,15 @@ namespace Lorlaren.Reports.ViewModel
         #region Relatorios
 
         /// <summary>
+        /// Runs the report selected on the screen; 79000 is the only one.
+        /// </summary>
+        protected override void Imprimir(AcaoRelatorio acao)
+        {
+            if (RelatorioSelecionado.Id == 79000)
+                RelatorioResultadoVenda(acao);
+        }
+
+        /// <summary>
         /// Runs the query, flattens the sale items and aggregates them by product. The title is
         /// assigned on the report object rather than passed as a parameter.
         /// </summary>
@@ -464,24 +473,11 @@ namespace Lorlaren.Reports.ViewModel
 
             using (var conexao = new Conexao())
             {
-                var dalVenda = new VendaDal(conexao);
-                var listaVenda = dalVenda.Listar(new VendaConsulta
-                {
-                    IdEmpresa = FiltroEmpresa,
-                    IsFiscal = FiltroIsFiscal,
-                    DataInicial = FiltroDataInicial,
-                    DataFinal = FiltroDataFinal,
-                    IdComissionado = FiltroComissionado == null ? (long?)null : FiltroComissionado.Id,
-                    IdPessoa = FiltroCliente == null ? (long?)null : FiltroCliente.Id,
-                    GrupoPessoa = FiltroGrupoCliente,
-                    IdMarca = FiltroMarca == null ? (int?)null : FiltroMarca.Id,
-                    Departamento = FiltroDepartamento,
-                    GrupoProduto = FiltroGrupoProduto == null ? null : new[] { FiltroGrupoProduto },
-                }, true);
-
-                // Items from every sale are merged, so a product sold in several sales ends up in
-                // a single row.
-                var listaItens = listaVenda.SelectMany(a => a.VendaItens).ToList();
+                // Items of every sale in the filters, so a product sold in several sales ends up
+                // in a single row.
+                var listaItens = new VendaItemDal(conexao).Listar(empresa: FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null,
+                    cliente: FiltroCliente, grupocliente: FiltroGrupoCliente, grupoproduto: FiltroGrupoProduto, marca: FiltroMarca, departamento: FiltroDepartamento,
+                    comissionado: FiltroComissionado, carga: CargaBusca.Grade, datai: FiltroDataInicial.Date, dataf: FiltroDataFinal.Date.AddDays(1).AddTicks(-1), isFiscal: FiltroIsFiscal);
 
                 // Aggregation finishes inside the using block, so the report receives in-memory
                 // rows only.

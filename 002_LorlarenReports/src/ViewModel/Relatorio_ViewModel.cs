@@ -38,7 +38,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_Relatorios, value))
                     return;
                 _Relatorios = value;
-                OnPropertyChanged(nameof(Relatorios));
+                Lorlaren_NotifyPropertyChanged(nameof(Relatorios));
             }
         }
 
@@ -52,8 +52,8 @@ namespace Lorlaren.Reports.ViewModel
                 _RelatorioSelecionado = value;
                 // IsPermitidoImprimir depends on the selection, so it is raised here as well as in
                 // CanExecuteAllCommands.
-                OnPropertyChanged(nameof(IsPermitidoImprimir));
-                OnPropertyChanged(nameof(RelatorioSelecionado));
+                Lorlaren_NotifyPropertyChanged(nameof(IsPermitidoImprimir));
+                Lorlaren_NotifyPropertyChanged(nameof(RelatorioSelecionado));
                 CanExecuteAllCommands();
             }
         }
@@ -66,7 +66,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (string.Equals(_PathExportar, value, StringComparison.Ordinal))
                     return;
                 _PathExportar = value;
-                OnPropertyChanged(nameof(PathExportar));
+                Lorlaren_NotifyPropertyChanged(nameof(PathExportar));
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lorlaren.Reports.ViewModel
                 if (Equals(_TheReport, value))
                     return;
                 _TheReport = value;
-                OnPropertyChanged(nameof(TheReport));
+                Lorlaren_NotifyPropertyChanged(nameof(TheReport));
             }
         }
 

@@ -74,7 +74,7 @@ namespace Lorlaren.UI.Desktop
                 using (var conexao = new Conexao())
                 {
                     // Replaces the Id-only placeholder with the company loaded from the database.
-                    contexto.EmpresaSelecionada = new EmpresaDal(conexao).Carregar(contexto.EmpresaSelecionada.Id, CargaBusca.SomenteBuscaCasoNull);
+                    contexto.EmpresaSelecionada = new EmpresaDal(conexao).Carregar(contexto.EmpresaSelecionada.Id, CargaBusca.Completa);
                 }
 
                 // PasswordBox.Password cannot be bound, so it is copied into the view model here.

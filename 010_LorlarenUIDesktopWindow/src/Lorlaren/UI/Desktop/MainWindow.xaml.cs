@@ -141,7 +141,7 @@ namespace Lorlaren.UI.Desktop
 
             using (Core.Dal.Conexao c = new Core.Dal.Conexao())
             {
-                lista = new EmpresaDal(c).Listar(AtivoInativo.Ativo, CargaBusca.ListaCompleta);
+                lista = new EmpresaDal(c).Listar(AtivoInativo.Ativo, CargaBusca.Completa);
             }
 
             if (!lista.Any())
@@ -153,7 +153,7 @@ namespace Lorlaren.UI.Desktop
             // there is still none, the app exits.
             using (Core.Dal.Conexao c = new Core.Dal.Conexao())
             {
-                lista = new EmpresaDal(c).Listar(AtivoInativo.Ativo, CargaBusca.ListaCompleta);
+                lista = new EmpresaDal(c).Listar(AtivoInativo.Ativo, CargaBusca.Completa);
             }
 
             if (!lista.Any())

@@ -5,7 +5,6 @@ using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports;
 using Lorlaren.UI.Desktop.Shared;
-using Lorlaren.UI.Desktop.Shared.Classes;
 using Lorlaren.UI.Desktop.Window;
 using Lorlaren.UI.ViewModel;
 using Lorlaren.Tools;
@@ -71,8 +70,8 @@ namespace Lorlaren.UI.Desktop
                                     MenuModuloAdministrativo.Visibility = Sessao.Current.PermiteModulo(Modulo.Administrativo) ? Visibility.Visible : Visibility.Collapsed;
                                     MenuModuloFinanceiro.Visibility = Sessao.Current.PermiteModulo(Modulo.Financeiro) ? Visibility.Visible : Visibility.Collapsed;
                                     MenuModuloFiscal.Visibility = Sessao.Current.PermiteModulo(Modulo.Fiscal) ? Visibility.Visible : Visibility.Collapsed;
-                                    MenuModuloComercialCompra.Visibility = Sessao.Current.PermiteModulo(Modulo.Comercial_Compra) ? Visibility.Visible : Visibility.Collapsed;
-                                    MenuModuloComercialVenda.Visibility = Sessao.Current.PermiteModulo(Modulo.Comercial_Vendas) ? Visibility.Visible : Visibility.Collapsed;
+                                    MenuModuloComercialCompra.Visibility = Sessao.Current.PermiteModulo(Modulo.ComercialCompra) ? Visibility.Visible : Visibility.Collapsed;
+                                    MenuModuloComercialVenda.Visibility = Sessao.Current.PermiteModulo(Modulo.ComercialVenda) ? Visibility.Visible : Visibility.Collapsed;
                                     MenuModuloFiscal.Visibility = Sessao.Current.PermiteModulo(Modulo.Fiscal) ? Visibility.Visible : Visibility.Collapsed;
                                     MenuModuloEstoque.Visibility = Sessao.Current.PermiteModulo(Modulo.Estoque) ? Visibility.Visible : Visibility.Collapsed;
                                     MenuModuloGerencial.Visibility = Sessao.Current.PermiteModulo(Modulo.Gerencial) ? Visibility.Visible : Visibility.Collapsed;
@@ -124,7 +123,7 @@ namespace Lorlaren.UI.Desktop
                                 // Liberacao B, Automatica C] becomes [B, A, C]. The shared list is
                                 // replaced whole on each pass, never changed in place.
                                 FuncoesDesktop.Pendencias = new NotificacaoDal(conn).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario,
-                                    CargaBusca.Minima).OrderBy(pend => pend.Tipo != NotificacaoTipo.Liberacao ? 1 : 0).ToList();
+                                    CargaBusca.Simples).OrderBy(pend => pend.Tipo != NotificacaoTipo.Liberacao ? 1 : 0).ToList();
                             }
 
                             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
@@ -175,7 +174,7 @@ namespace Lorlaren.UI.Desktop
             using (Conexao conn = new Conexao())
             {
                 lstNotificacoes = new NotificacaoDal(conn).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario,
-                                CargaBusca.Minima);
+                                CargaBusca.Simples);
             }
 
             ListaNotificacao.ItemsSource = lstNotificacoes;
@@ -239,9 +238,9 @@ namespace Lorlaren.UI.Desktop
                     NotificacaoHistorico notificacaoHistorico = new NotificacaoHistorico()
                     {
                         Notificacao = notificacao,
-                        Tipo = sender == BtnLiberacaoLiberar ? NotificacaoHistoricoTipo.Liberacao :
-                                                           (sender == BtnLiberacaoBloquear ? NotificacaoHistoricoTipo.Bloqueio :
-                                                             (sender == BtnLiberacaoLido ? NotificacaoHistoricoTipo.Manual : NotificacaoHistoricoTipo.Ignorar)),
+                        Tipo = sender == BtnLiberacaoLiberar ? NotificacaoHistoricoTipo.Liberado :
+                                                           (sender == BtnLiberacaoBloquear ? NotificacaoHistoricoTipo.Bloqueado :
+                                                             (sender == BtnLiberacaoLido ? NotificacaoHistoricoTipo.Lido : NotificacaoHistoricoTipo.Ignorado)),
                         Usuario = Sessao.Current.Acesso.Usuario,
                         Observacao = motivo
                     };
@@ -250,9 +249,9 @@ namespace Lorlaren.UI.Desktop
 
                     // Ignorar writes history but leaves the notification open, so it comes back on
                     // the next poll. Every other action sets it to Encerrado.
-                    if (notificacaoHistorico.Tipo != NotificacaoHistoricoTipo.Ignorar)
+                    if (notificacaoHistorico.Tipo != NotificacaoHistoricoTipo.Ignorado)
                     {
-                        notificacao.Status = StatusNotificacao.Encerrado;
+                        notificacao.Status = StatusNotificacao.Concluida;
                         new NotificacaoDal(conn).Salvar(notificacao);
                     }
 
@@ -465,11 +464,11 @@ namespace Lorlaren.UI.Desktop
         {
             // The same listing window serves both contas a receber and contas a pagar. The
             // FaturaTipo argument and the title choose which one opens.
-            PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Receber", FaturaTipo.Receber);
+            PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Receber", FaturaTipo.ContasReceber);
         }
         private void MenuContasPagar_Click(object sender, RoutedEventArgs e)
         {
-            PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Pagar", FaturaTipo.Pagar);
+            PantherTabs.Instancia.AbrirAba(typeof(FaturaListagem_Window), "Contas a Pagar", FaturaTipo.ContasPagar);
         }
         private void MenuAdquirente_Click(object sender, RoutedEventArgs e)
         {
@@ -1079,7 +1078,7 @@ namespace Lorlaren.UI.Desktop
         /// </summary>
         private void BtnMarcarNotificacoes_Click(object sender, RoutedEventArgs e)
         {
-            ((List<Notificacao>)ListaNotificacao.ItemsSource).Where(x => x.Tipo == NotificacaoTipo.Automatica).ToList().ForEach(x => x.IsLendoProxy = true);
+            ((List<Notificacao>)ListaNotificacao.ItemsSource).Where(x => x.Tipo == NotificacaoTipo.Notificacao).ToList().ForEach(x => x.IsLendoProxy = true);
         }
 
         /// <summary>
@@ -1102,7 +1101,7 @@ namespace Lorlaren.UI.Desktop
             // Where is lazy. The filter runs inside the foreach in the transaction below, so it
             // uses the checkbox states of that moment. Changing Status inside the loop does not
             // alter the list being enumerated.
-            var notificacoes = ((List<Notificacao>)ListaNotificacao.ItemsSource).Where(x => x.IsLendoProxy && x.Tipo == NotificacaoTipo.Automatica);
+            var notificacoes = ((List<Notificacao>)ListaNotificacao.ItemsSource).Where(x => x.IsLendoProxy && x.Tipo == NotificacaoTipo.Notificacao);
 
             // All selected items are closed in one transaction, each with a Manual history record,
             // and Commit comes only after all of them. With nothing selected, the transaction
@@ -1114,13 +1113,13 @@ namespace Lorlaren.UI.Desktop
                     conn.StartTransaction();
                     foreach (var notificacao in notificacoes)
                     {
-                        notificacao.Status = StatusNotificacao.Encerrado;
+                        notificacao.Status = StatusNotificacao.Concluida;
 
                         NotificacaoHistorico notificacaoHistorico = new NotificacaoHistorico()
                         {
                             Notificacao = notificacao,
                             Usuario = Sessao.Current.Acesso.Usuario,
-                            Tipo = NotificacaoHistoricoTipo.Manual,
+                            Tipo = NotificacaoHistoricoTipo.Lido,
                             Observacao = "Lido (multiplos)"
                         };
                         new NotificacaoHistoricoDal(conn).Salvar(notificacaoHistorico);
@@ -1136,7 +1135,7 @@ namespace Lorlaren.UI.Desktop
             using (Conexao conn = new Conexao())
             {
                 lstNotificacoes = new NotificacaoDal(conn).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario,
-                                CargaBusca.Minima);
+                                CargaBusca.Simples);
             }
             ListaNotificacao.ItemsSource = lstNotificacoes;
         }

@@ -38,7 +38,7 @@ namespace Lorlaren.UI.Desktop.Shared
         #endregion
         #region Methodos
 
-        public void SetMenuContent(Window window)
+        public void SetMenuContent(System.Windows.Window window)
         {
             tabPrincipal.Content = window.Content;
             // This control's Content is the TabControl.
@@ -65,7 +65,7 @@ namespace Lorlaren.UI.Desktop.Shared
                 object window = Activator.CreateInstance(windowType);
                 // The padding spaces are removed again by Trim when the text is copied into the
                 // window title.
-                string header = "  " + (String.IsNullOrEmpty(title) ? (window as Window).Title : title) + " ";
+                string header = "  " + (String.IsNullOrEmpty(title) ? (window as System.Windows.Window).Title : title) + " ";
                 Grid grid = new Grid();
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
@@ -101,7 +101,7 @@ namespace Lorlaren.UI.Desktop.Shared
                 tabItem.Header = grid;
                 // The content is moved out of the window before it is closed. The window itself is
                 // never shown.
-                tabItem.Content = (window as Window).Content;
+                tabItem.Content = (window as System.Windows.Window).Content;
                 var tabItemContent = tabItem.Content;
                 // One wrapping Border is unwrapped so date pickers and focus reach the inner
                 // Panel.
@@ -121,7 +121,7 @@ namespace Lorlaren.UI.Desktop.Shared
                 tabItem.Focusable = false;
                 tabItem.MouseDown += tabPrincipal_MouseDown;
                 tabItem.Padding = new Thickness(1, 0, 0, 0);
-                (window as Window).Close();
+                (window as System.Windows.Window).Close();
                 tabControl.Items.Add(tabItem);
                 tabControl.Items.Refresh();
                 tabItem.IsSelected = true;
@@ -331,7 +331,7 @@ namespace Lorlaren.UI.Desktop.Shared
             // DragMove throws unless the left button is pressed, hence this check.
             if (Mouse.LeftButton == MouseButtonState.Pressed)
             {
-                (((tabControl.Parent as UserControl).Parent as Grid).Parent as Window).DragMove();
+                (((tabControl.Parent as UserControl).Parent as Grid).Parent as System.Windows.Window).DragMove();
             }
         }
 
