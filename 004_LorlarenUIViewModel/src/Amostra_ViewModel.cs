@@ -776,11 +776,11 @@ namespace Lorlaren.UI.ViewModel
                         // session's store, whatever FiltroEmpresa holds.
                         var empresaFiltro = NivelVisualizarOutrasEmpresas ? FiltroEmpresa : Sessao.Current.Acesso.Empresa;
                         Amostras = new AmostraDal(conexao).Listar(empresaFiltro,
-                            null,
+                            FiltroFornecedor?.Id > 0 ? FiltroFornecedor : null,
                             FiltroDataI,
                             FiltroDataF,
                             FiltroStatus,
-                            null,
+                            Funcoes.IsNull(FiltroNumeroNota) ? null : FiltroNumeroNota,
                             FiltroProduto,
                             CargaBusca.Simples);
                     }

@@ -215,7 +215,7 @@ namespace Lorlaren.UI.ViewModel
             NivelExcluir = Sessao.Current.PermiteAcesso(40003);
             NivelCancelar = Sessao.Current.PermiteAcesso(40004);
             NivelImprimir = Sessao.Current.PermiteAcesso(40006);
-            PedidoSelecionado = new CompraPedido();
+            PedidoSelecionado = new CompraPedido() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };
             PedidoItemSelecionado = PedidoSelecionado.Itens.FirstOrDefault();
             Pedidos = new List<CompraPedido>();
         }

@@ -922,6 +922,17 @@ namespace Lorlaren.UI.ViewModel
 
                     using (var c = new Conexao())
                     {
+                        // The stored document (the one in Tag, or the selected one) is loaded
+                        // whole.
+                        DfeSelecionado = new DfeDal(c).Carregar(((Tag as Dfe) ?? DfeSelecionado).Id) ?? new Dfe
+                        {
+                            Emitente = new Pessoa(),
+                            Destinatario = new Pessoa(),
+                            DocumentosReferenciados = new List<DfeDoctoReferenciado>(),
+                            EnderecoEntrega = new DfeEndereco(),
+                            EnderecoRetirada = new DfeEndereco()
+                        };
+
                         //testa se existe o xml localizado
                         var xml = Funcoes.IsNull(chaveAcesso) ? null : new DfeXmlDal(c).Carregar(Funcoes.OnlyNumber(chaveAcesso, false, false));
                         if(xml == null)
@@ -931,16 +942,6 @@ namespace Lorlaren.UI.ViewModel
                         }
                         else
                         {
-                            DfeSelecionado = new DfeDal(c).Carregar(((Tag as Dfe) ?? DfeSelecionado).Id) ?? new Dfe
-                            {
-                                Emitente = new Pessoa(),
-                                Destinatario = new Pessoa(),
-                                DocumentosReferenciados = new List<DfeDoctoReferenciado>(),
-                                EnderecoEntrega = new DfeEndereco(),
-                                EnderecoRetirada = new DfeEndereco()
-                            };
-
-                            Sucesso = true;
                             TagRetorno = true;
                         }
                     }

@@ -717,19 +717,20 @@ namespace Lorlaren.UI.ViewModel
                             null,
                             TipoProdutoFiltro,
                             StatusFiltro(IsSuspensoFiltro),
-                            NomeFiltro,
+                            Funcoes.IsNull(NomeFiltro) ? null : NomeFiltro + "%",
                             DepartamentoFiltro,
                             GrupoProdutoFiltro,
                             MarcaFiltro,
                             FornecedorFiltro,
                             IsSomenteComEstoqueFiltro,
-                            IsForaDeLinhaComEstoqueFiltro,
+                            false,
                             IsOcultarTintas,
                             SimilaridadeFiltro,
                             FiltroIsEstoque,
                             FiltroUsaEtiqueta,
                             FiltroIsAmostra)
-                            .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao));
+                            .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao)
+                                && (p.Status != StatusProduto.ForaLinha || IsForaDeLinhaFiltro || p.EstoqueSaldo > 0));
                     }
 
                     //Ordenando
@@ -1317,19 +1318,20 @@ namespace Lorlaren.UI.ViewModel
                             null,
                             TipoProdutoFiltro,
                             StatusFiltro(false),
-                            NomeFiltro,
+                            Funcoes.IsNull(NomeFiltro) ? null : NomeFiltro + "%",
                             DepartamentoFiltro,
                             GrupoProdutoFiltro,
                             MarcaFiltro,
                             FornecedorFiltro,
                             IsSomenteComEstoqueFiltro,
-                            IsForaDeLinhaComEstoqueFiltro,
+                            false,
                             IsOcultarTintas,
                             SimilaridadeFiltro,
                             FiltroIsEstoque,
                             FiltroUsaEtiqueta,
                             FiltroIsAmostra)
-                            .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao));
+                            .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao)
+                                && (p.Status != StatusProduto.ForaLinha || IsForaDeLinhaFiltro || p.EstoqueSaldo > 0));
 
                         //Ordenando
                         Produtos = Produtos.OrderBy(x => x.Nome).ToList();

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Lorlaren.Core.Dal;
+using Lorlaren.Core.Model;
+using Xunit;
+using static Lorlaren.UI.ViewModel.Tests.ViewModelFixture;
+
+namespace Lorlaren.UI.ViewModel.Tests
+{
+    [Collection("ViewModel")]
+    public class AdministrativoTests
+    {
+        readonly ViewModelFixture _f;
+        public AdministrativoTests(ViewModelFixture f) { _f = f; }
+
+        [Fact]
+        public void Marcas()
+        {
+            var vm = new Marca_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.MarcaSelecionada,
+                "O nome/descrição não pode ficar em branco", m => m.Nome = Unico("Marca"), m => vm.ParametroBusca = m.Nome, () => vm.Marcas, m => m.Id);
+        }
+
+        [Fact]
+        public void GruposDePessoas()
+        {
+            var vm = new GrupoPessoa_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.GrupoSelecionado,
+                "O nome/descrição não pode ficar em branco", g => g.Nome = Unico("Grupo"), g => vm.ParametroBusca = g.Nome, () => vm.Grupos, g => g.Id);
+        }
+
+        [Fact]
+        public void Cidades()
+        {
+            var vm = new Cidade_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.CidadeSelecionada,
+                "O nome não pode ficar em branco", c => { c.Nome = Unico("Cidade"); c.Uf = UnidadeFederativa.MG; c.Ibge = 3106200; },
+                c => vm.ParametroBusca = c.Nome, () => vm.Cidades, c => c.Id);
+        }
+
+        [Fact]
+        public void Indicacoes()
+        {
+            var vm = new Indicacao_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.IndicacaoSelecionada,
+                "O nome/descrição não pode ficar em branco", i => i.Nome = Unico("Indicacao"), i => vm.ParametroBusca = i.Nome, () => vm.Indicacoes, i => i.Id);
+        }
+
+        [Fact]
+        public void GruposDeProdutos()
+        {
+            var vm = new GrupoProduto_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.GrupoSelecionado,
+                "O nome/descrição não pode ficar em branco", g => g.Nome = Unico("Grupo"), g => vm.ParametroBusca = g.Nome, () => vm.Grupos, g => g.Id);
+        }
+
+        [Fact]
+        public void Departamentos()
+        {
+            var vm = new Departamento_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.DepartamentoSelecionado,
+                "O nome/descrição não pode ficar em branco", d => d.Nome = Unico("Departamento"), d => vm.ParametroBusca = d.Nome, () => vm.Departamentos, d => d.Id);
+        }
+
+        [Fact]
+        public void Similaridades()
+        {
+            var vm = new Similaridade_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.SimilaridadeSelecionada,
+                "O nome/descrição não pode ficar em branco", s => s.Nome = Unico("Similaridade"), s => vm.ParametroBusca = s.Nome, () => vm.Similaridades, s => s.Id);
+        }
+
+        [Fact]
+        public void UnidadesDeMedida()
+        {
+            var vm = new UnidadeMedida_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.UnidadeMedidaSelecionada,
+                "A sigla não pode ficar em branco", u => { u.Sigla = "CX"; u.Nome = Unico("Caixa"); }, u => vm.ParametroBusca = u.Nome, () => vm.Unidades, u => u.Id);
+        }
+
+        [Fact]
+        public void Veiculos()
+        {
+            var vm = new Veiculo_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.VeiculoSelecionado,
+                "A placa não pode ficar em branco", v => { v.Placa = "T" + Unico("").Trim().Substring(0, 6).ToUpper(); v.Uf = UnidadeFederativa.SP; v.IsAtivo = AtivoInativo.Ativo; },
+                v => vm.FiltroPlaca = v.Placa, () => vm.Veiculos, v => v.Id);
+        }
+            [Fact]
+        public void Pessoas()
+        {
+            var vm = new Pessoa_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.PessoaSelecionada.RazaoSocial = Unico("Pessoa");
+            vm.PessoaSelecionada.NomeFantasia = vm.PessoaSelecionada.RazaoSocial;
+            Comando.Falha(vm, vm.SalvarCommand, "Selecione ao menos um \"tipo\" de pessoa");
+            vm.PessoaSelecionada.IsCliente = true;
+            vm.PessoaSelecionada.TipoPessoa = TipoPessoa.Fisica;
+            vm.PessoaSelecionada.Cnpj = "52998224725";
+            vm.PessoaSelecionada.Email = "cliente@exemplo.com.br";
+            vm.PessoaSelecionada.Telefones = new List<Telefone> { new Telefone { Nome = "Celular", Numero = "11999990000" } };
+            var indicacao = new Indicacao { Nome = Unico("Indicacao") };
+            using (var cx = new Conexao()) new IndicacaoDal(cx).Salvar(indicacao);
+            vm.PessoaSelecionada.Indicacao = indicacao;
+            // An address already validated is saved without the public CEP lookup.
+            vm.PessoaSelecionada.Enderecos = new List<PessoaEndereco> { new PessoaEndereco { Tipo = TipoEndereco.Padrao, IsValidado = true, Endereco = new Endereco { Logradouro = "Rua B", Numero = "2", Bairro = "Centro", Cep = "01001000", Cidade = _f.Cidade } } };
+            Comando.Ok(vm, vm.SalvarCommand);
+            var pessoa = vm.PessoaSelecionada;
+
+            vm.NomeFiltro = pessoa.RazaoSocial;
+            vm.IsClienteFiltro = true;
+            vm.StatusPessoaFiltro = StatusPessoa.Ativo;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(pessoa.Id, Assert.Single(vm.Pessoas).Id);
+
+            Comando.Ok(vm, vm.InicializarCommand, pessoa);
+            Assert.Equal("Rua B", Assert.Single(vm.PessoaSelecionada.Enderecos).Endereco.Logradouro);
+            Comando.Ok(vm, vm.AlterarStatusCommand);
+            vm.StatusPessoaFiltro = StatusPessoa.Bloqueado;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Single(vm.Pessoas);
+        }
+
+        [Fact]
+        public void Produtos()
+        {
+            var vm = new Produto_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            var p = vm.ProdutoSelecionado;
+            p.Nome = Unico("Tinta"); p.UnidadeMedida = _f.Unidade; p.Departamento = _f.Departamento; p.GrupoProduto = _f.Grupo; p.TabelaFiscal = _f.TabelaFiscal;
+            p.MultiploVenda = 1; p.VendaValor = 25m; p.CustoFinal = 15m; p.Status = StatusProduto.Ativo;
+            p.Fornecedores = new List<ProdutoFornecedor> { new ProdutoFornecedor { Fornecedor = _f.NovaPessoa(fornecedor: true), CodigoFornecedor = "F-1", UnidadeMedida = _f.Unidade, MultiploCompra = 1, ConversaoUnidade = 1 } };
+            Comando.Falha(vm, vm.SalvarCommand, "O Ncm é obrigatório");
+            p.Ncm = "32081010";
+            Comando.Ok(vm, vm.SalvarCommand);
+            var produto = vm.ProdutoSelecionado;
+
+            vm.NomeFiltro = produto.Nome;
+            vm.IsAtivoFiltro = true;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(25m, Assert.Single(vm.Produtos).VendaValor);
+            vm.FiltroNcm = "3209";
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Produtos);
+        }
+
+        /// <summary>Alteração em Massa: ProdutoAlteracaoMassa_Window lists with Produto_ViewModel and saves each product changed.</summary>
+        [Fact]
+        public void AlteracaoEmMassa()
+        {
+            var a = _f.NovoProduto(fornecedor: true);
+            var b = _f.NovoProduto(fornecedor: true);
+            var vm = new Produto_ViewModel { NomeFiltro = "Produto", IsAtivoFiltro = true, GrupoProdutoFiltro = _f.Grupo };
+            Comando.Ok(vm, vm.PesquisarCommand);
+            foreach (var produto in vm.Produtos.Where(x => x.Id == a.Id || x.Id == b.Id).ToList())
+            {
+                Comando.Ok(vm, vm.InicializarCommand, produto);
+                vm.ProdutoSelecionado.VendaValor = 12m;
+                vm.ProdutoSelecionado.Ncm = "32081010";
+                Comando.Ok(vm, vm.SalvarCommand);
+            }
+            using (var cx = new Conexao())
+            {
+                Assert.Equal(12m, new ProdutoDal(cx).Carregar(a.Id).VendaValor);
+                Assert.Equal(12m, new ProdutoDal(cx).Carregar(b.Id).VendaValor);
+            }
+        }
+
+        /// <summary>Promoções: PromocaoListagem_Window drives Promocao_ViewModel.</summary>
+        [Fact]
+        public void Promocoes()
+        {
+            var produto = _f.NovoProduto();
+            var vm = new Promocao_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.PromocaoSelecionada.Nome = Unico("Promocao");
+            vm.PromocaoSelecionada.Inicio = DateTime.Today;
+            vm.PromocaoSelecionada.Fim = DateTime.Today.AddDays(7);
+            Comando.Falha(vm, vm.SalvarCommand, "A promoção deve ter ao menos um item");
+            vm.PromocaoItemSelecionado = new PromocaoItem { Produto = produto, Valor = 8m };
+            Comando.Ok(vm, vm.AdicionarProdutoCommand);
+            Comando.Ok(vm, vm.SalvarCommand);
+            vm.NomeFiltro = vm.PromocaoSelecionada.Nome;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            var promocao = Assert.Single(vm.Promocoes);
+            using (var cx = new Conexao())
+                Assert.Equal(8m, new PromocaoItemDal(cx).Carregar(new ProdutoDal(cx).Carregar(produto.Id)).Valor);
+        }
+            /// <summary>Tintas Sherwin-Williams: the colour catalogue TXT is imported and listed.</summary>
+        [Fact]
+        public void TintasSherwinWilliams()
+        {
+            var vm = new SherwinWilliams_ViewModel { MarcaTinta = MarcaTinta.SherwinWilliams };
+            var vazio = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            System.IO.File.WriteAllText(vazio, string.Empty);
+            vm.Arquivos = new List<string> { vazio };
+            Comando.Falha(vm, vm.ImportarTxtCommand, "O arquivo selecionado não contem dados");
+
+            var arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            System.IO.File.WriteAllLines(arquivo, new[]
+            {
+                "Colecao;CodCor;NomeCor;MsgAviso;Produto;Base;Embalagem;Capacidade;Corante;Oncas;Mls",
+                "\"Cores 2025\";\"SW6258\";\"Tricorn Black\";\"\";\"METALATEX\";\"B4\";\"GALAO\";\"3.6\";\"B1\";\"1Y12\";\"45.5\"",
+                "\"Cores 2025\";\"SW6258\";\"Tricorn Black\";\"\";\"METALATEX\";\"B4\";\"GALAO\";\"3.6\";\"L1\";\"0Y06\";\"3.25\"",
+            }, System.Text.CodePagesEncodingProvider.Instance.GetEncoding(1252));
+            vm.Arquivos = new List<string> { arquivo };
+            Comando.Ok(vm, vm.ImportarTxtCommand);
+            vm.ProdutoFiltro = "METALATEX";
+            vm.CodCorFiltro = "SW6258";
+            Comando.Ok(vm, vm.ListarCatalogoCommand);
+            Assert.Contains(vm.Lista, c => c.NomeCor == "Tricorn Black");
+        }
+    }
+}

@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Lorlaren.Core.Dal;
+using Lorlaren.Core.Model;
+using Xunit;
+using static Lorlaren.UI.ViewModel.Tests.ViewModelFixture;
+
+namespace Lorlaren.UI.ViewModel.Tests
+{
+    [Collection("ViewModel")]
+    public class CompraTests
+    {
+        readonly ViewModelFixture _f;
+        public CompraTests(ViewModelFixture f) { _f = f; }
+
+        [Fact]
+        public void ProdutosVendidos()
+        {
+            var cliente = _f.NovoCliente();
+            var produto = _f.NovoProduto(estoque: 5);
+            var venda = VendaTests.Vender(_f, cliente, produto, 2);
+            var vm = new VendaItem_ViewModel { FiltroCliente = cliente, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today, FiltroEmpresa = _f.Empresa.Id };
+            Comando.Ok(vm, vm.PesquisarCommand);
+            var item = Assert.Single(vm.VendaItens);
+            Assert.Equal(produto.Id, item.Produto.Id);
+            Assert.Equal(2m, item.Quantidade);
+            vm.FiltroProduto = _f.NovoProduto();
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.VendaItens);
+        }
+
+        /// <summary>Pedido de Compra and Pesquisar Pedidos: CompraPedido_ViewModel.</summary>
+        [Fact]
+        public void PedidoDeCompra()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var produto = _f.NovoProduto();
+            // As CompraPedidoCadastro_Window opens a new order.
+            var vm = new CompraPedido_ViewModel();
+            Comando.Ok(vm, vm.IniciarEdicaoCommand);
+            vm.PedidoSelecionado.Fornecedor = fornecedor;
+            Comando.Falha(vm, vm.SalvarCommand, "O pedido deve ter ao menos um item");
+            vm.Tag = new List<Produto> { produto };
+            Comando.Ok(vm, vm.AdicionarProdutoCommand);
+            var item = Assert.Single(vm.PedidoSelecionado.Itens);
+            item.Quantidade = 4;
+            item.ValorUnitario = 6m;
+            Comando.Ok(vm, vm.SalvarCommand);
+            Assert.True(vm.PedidoSelecionado.Id > 0);
+
+            var pesquisa = new CompraPedido_ViewModel { FiltroFornecedor = fornecedor, FiltroStatus = CompraPedidoStatus.Pendente, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today.AddDays(1) };
+            Comando.Ok(pesquisa, pesquisa.PesquisarCommand);
+            var pedido = Assert.Single(pesquisa.Pedidos);
+            Assert.Equal(4m, Assert.Single(pedido.Itens).Quantidade);
+        }
+
+        /// <summary>A third-party invoice already stored, as an entry of goods leaves it.</summary>
+        internal Dfe NovaEntrada(Pessoa emitente)
+        {
+            var natureza = new NaturezaOperacao { Nome = Unico("Compra"), EntradaSaida = EntradaSaida.Entrada };
+            var dfe = Lorlaren.Business.DfeBll.Novo(_f.Empresa.Id, false);
+            dfe.NaturezaOperacao = natureza;
+            dfe.Modelo = DfeModelo.NFe; dfe.Serie = 1; dfe.Numero = new Random().Next(1, 999999); dfe.Status = DfeStatus.Emitido;
+            dfe.Emitente = emitente; dfe.DataHoraEmissao = DateTimeOffset.Now; dfe.DataHoraOperacao = DateTimeOffset.Now;
+            using (var cx = new Conexao())
+            {
+                new NaturezaOperacaoDal(cx).Salvar(natureza);
+                cx.StartTransaction();
+                Lorlaren.Business.DfeBll.Salvar(dfe, cx);
+                cx.Commit();
+            }
+            return dfe;
+        }
+
+        /// <summary>An NF-e access key (model 55) with its check digit.</summary>
+        static string Chave(long numero)
+        {
+            string chave = "35" + DateTime.Today.ToString("yyMM") + "11222333000181" + "55" + "001" + numero.ToString("000000000") + "1" + new Random().Next(10000000, 99999999);
+            int soma = 0, peso = 2;
+            for (int i = chave.Length - 1; i >= 0; i--, peso = peso == 9 ? 2 : peso + 1)
+                soma += (chave[i] - '0') * peso;
+            int dv = 11 - soma % 11;
+            return chave + (dv >= 10 ? 0 : dv);
+        }
+
+        /// <summary>A stored third-party invoice with one item of the product, its quantity converted to stock units.</summary>
+        internal Dfe NovaEntrada(Pessoa emitente, Produto produto, decimal quantidade)
+        {
+            var natureza = new NaturezaOperacao { Nome = Unico("Compra"), EntradaSaida = EntradaSaida.Entrada };
+            var dfe = Lorlaren.Business.DfeBll.Novo(_f.Empresa.Id, false);
+            dfe.NaturezaOperacao = natureza;
+            dfe.Modelo = DfeModelo.NFe; dfe.Serie = 1; dfe.Numero = new Random().Next(1, 999999); dfe.Status = DfeStatus.Emitido;
+            dfe.Emitente = emitente; dfe.DataHoraEmissao = DateTimeOffset.Now; dfe.DataHoraOperacao = DateTimeOffset.Now;
+            dfe.ChaveAcesso = Chave(dfe.Numero);
+            using (var cx = new Conexao())
+            {
+                produto = new ProdutoDal(cx).Carregar(produto.Id);
+                produto.UnidadeMedida = _f.Unidade;
+                var item = Lorlaren.Business.DfeItemBll.Novo(dfe, produto);
+                item.Quantidade = quantidade;
+                item.ValorUnitario = 6m;
+                item.Cfop = 1102;
+                item.DadosCompra = new DfeItemCompra(item) { Conversao = 1, UnidadeMedida = _f.Unidade };
+                dfe.Itens.Add(item);
+                Lorlaren.Business.DfeBll.CalcularTotais(dfe);
+                new NaturezaOperacaoDal(cx).Salvar(natureza);
+                cx.StartTransaction();
+                Lorlaren.Business.DfeBll.Salvar(dfe, cx);
+                cx.Commit();
+            }
+            return dfe;
+        }
+
+        /// <summary>Entrada em Estoque: DfeEntradaEstoque_Window loads the invoice and puts each item into a depósito.</summary>
+        [Fact]
+        public void EntradaEmEstoque()
+        {
+            var produto = _f.NovoProduto();
+            var dfe = NovaEntrada(_f.NovaPessoa(fornecedor: true), produto, 5);
+            var vm = new DfeTerceiro_ViewModel { Tag = dfe };
+            Comando.Ok(vm, vm.CarregarDfeCommand);
+            var item = Assert.Single(vm.DfeSelecionado.Itens);
+            Comando.Falha(vm, vm.SalvarEntradaEstoqueCommand, "A quantidade da entrada em estoque é diferente da quantidade convertida");
+            item.Estoques = new List<DfeItemEstoque> { new DfeItemEstoque { DfeItem = item, Deposito = _f.Deposito, Quantidade = 5 } };
+            vm.DfeSelecionado.EntradaEstoque = new DfeEntradaEstoque { Dfe = vm.DfeSelecionado };
+            Comando.Ok(vm, vm.SalvarEntradaEstoqueCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(5m, new EstoqueDal(cx).Carregar(produto, _f.Deposito, null).Quantidade);
+            Comando.Falha(vm, vm.SalvarEntradaEstoqueCommand, "Já foi dado entrada no documento selecionado");
+        }
+
+        /// <summary>
+        /// Devolução ao Fornecedor and Pesquisar Devoluções: goods received on an invoice go back
+        /// to the supplier, and the invoice's balance left to return follows.
+        /// </summary>
+        [Fact]
+        public void DevolucaoAoFornecedor()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var produto = _f.NovoProduto();
+            var dfe = NovaEntrada(fornecedor, produto, 5);
+            var entrada = new DfeTerceiro_ViewModel { Tag = dfe };
+            Comando.Ok(entrada, entrada.CarregarDfeCommand);
+            Assert.Single(entrada.DfeSelecionado.Itens).Estoques = new List<DfeItemEstoque> { new DfeItemEstoque { DfeItem = entrada.DfeSelecionado.Itens[0], Deposito = _f.Deposito, Quantidade = 5 } };
+            entrada.DfeSelecionado.EntradaEstoque = new DfeEntradaEstoque { Dfe = entrada.DfeSelecionado };
+            Comando.Ok(entrada, entrada.SalvarEntradaEstoqueCommand);
+
+            // The return records its responsible user, so a user with the return levels does it.
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev123", 45001, 45002, 45003, 45004, 45005, 45006, 45007, 45008);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "dev123" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+            var vm = new DevolucaoFornecedor_ViewModel();
+            Comando.Ok(vm, vm.NovaCommand);
+            vm.DevolucaoSelecionada.Fornecedor = fornecedor;
+            var natureza = new NaturezaOperacao { Nome = Unico("Devolução de compra"), EntradaSaida = EntradaSaida.Saida };
+            using (var cx = new Conexao()) new NaturezaOperacaoDal(cx).Salvar(natureza);
+            vm.DevolucaoSelecionada.NaturezaOperacao = natureza;
+            Comando.Falha(vm, vm.BuscarEntradasCommand, "Informe o produto que vai ser devolvido");
+            vm.ProdutoBusca = produto;
+            Comando.Ok(vm, vm.BuscarEntradasCommand);
+            Assert.Equal(string.Empty, vm.LancarEntrada(Assert.Single(vm.Entradas)));
+            vm.ItemAlterando.Quantidade = 2;
+            Comando.Ok(vm, vm.SalvarItemCommand);
+            Comando.Ok(vm, vm.SalvarCommand);
+            Comando.Ok(vm, vm.FinalizarCommand);
+            // The invoice keeps the 3 units not returned.
+            var outra = new DevolucaoFornecedor_ViewModel();
+            Comando.Ok(outra, outra.NovaCommand);
+            outra.DevolucaoSelecionada.Fornecedor = fornecedor;
+            outra.ProdutoBusca = produto;
+            Comando.Ok(outra, outra.BuscarEntradasCommand);
+            Assert.Equal(3m, Assert.Single(outra.Entradas).Saldo);
+
+            vm.FiltroFornecedor = fornecedor;
+            vm.FiltroDataI = DateTime.Today;
+            vm.FiltroDataF = DateTime.Today;
+            vm.FiltroStatus = null;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(StatusDevolucaoFornecedor.Finalizado, Assert.Single(vm.Devolucoes).Status);
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
+        }
+
+        [Fact]
+        public void ConhecimentoDeTransporte()
+        {
+            var transportadora = _f.NovaPessoa(fornecedor: true);
+            var vm = new ConhecimentoTransporte_ViewModel();
+            Comando.Ok(vm, vm.CadastrarCommand);
+            var c = vm.ConhecimentoSelecionado;
+            c.Serie = "1"; c.Numero = new Random().Next(1000, 99999).ToString(); c.DataDocumento = DateTime.Today; c.DataServico = DateTime.Today;
+            c.Cfop = 1353; c.ValorServico = 70m; c.ValorDocumento = 70m; c.IcmsCst = "00"; c.CidadeOrigem = _f.Cidade; c.CidadeDestino = _f.Cidade;
+            Comando.Falha(vm, vm.SalvarCommand, "Emitente não informado");
+            c.Emitente = transportadora;
+            Comando.Falha(vm, vm.SalvarCommand, "O valor do frete dos DFes ligado ao conhecimento deve ser igual ao valor do serviço");
+            c.DfesProxy = new List<DfeConhecimentoTransporte> { new DfeConhecimentoTransporte { Dfe = NovaEntrada(transportadora), Valor = 70m } };
+            Comando.Ok(vm, vm.SalvarCommand);
+            vm.FiltroEmitente = transportadora;
+            vm.FiltroEmpresa = _f.Empresa.Id;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(70m, Assert.Single(vm.Conhecimentos).ValorServico);
+        }
+
+        /// <summary>Consultar NSUs lists the distribution records of the company.</summary>
+        [Fact]
+        public void ConsultarNsus()
+        {
+            var nsu = new DfeNfeNsu { IdEmpresa = _f.Empresa.Id, Nsu = new Random().Next(1, 999999), DataHoraConsulta = DateTimeOffset.Now, IsNfe = true,
+                EmitenteCnpj = "11222333000181", EmienteRazaoSocial = "Fornecedor Tintas", NfeChave = "35250111222333000181550010000012341000012345", NfeNumero = 1234, NfeValor = 300m, NfeEmissao = DateTimeOffset.Now };
+            using (var cx = new Conexao()) new DfeNfeNsuDal(cx).Salvar(nsu);
+            var vm = new DfeNfeNsu_ViewModel { FiltroDataI = DateTime.Today };
+            vm.FiltroEmitente = "tintas";
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Contains(vm.Nsus, n => n.NfeNumero == 1234);
+            vm.FiltroNumero = 9999999;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Nsus);
+        }
+
+        /// <summary>Consultar Entradas: DfeListagem_Window lists third-party documents through DfeTerceiro_ViewModel.</summary>
+        [Fact]
+        public void ConsultarEntradas()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var entrada = NovaEntrada(fornecedor);
+            var vm = new DfeTerceiro_ViewModel { FiltroEmpresa = _f.Empresa.Id, FiltroPessoa = fornecedor, FiltroEmissaoI = DateTime.Today, FiltroEmissaoF = DateTime.Today.AddDays(1) };
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(entrada.Id, Assert.Single(vm.Dfes).Id);
+            var proprias = new DfePropria_ViewModel { FiltroEmpresa = _f.Empresa.Id, FiltroPessoa = fornecedor };
+            Comando.Ok(proprias, proprias.PesquisarCommand);
+            Assert.Empty(proprias.Dfes);
+        }
+
+        /// <summary>Entrada Manual: DfeCadastro_Window starts a third-party document and validates it on save.</summary>
+        [Fact]
+        public void EntradaManual()
+        {
+            var vm = new DfeTerceiro_ViewModel();
+            Comando.Ok(vm, vm.CadastrarCommand);
+            Assert.False(vm.DfeSelecionado.EmissaoPropria);
+            Assert.Equal(DfeTipo.Entrada, vm.DfeSelecionado.Tipo);
+            Comando.Falha(vm, vm.SalvarDfeCommand, "O emitente não foi selecionado");
+            vm.DfeSelecionado.Emitente = _f.NovaPessoa(fornecedor: true);
+            Comando.Falha(vm, vm.SalvarDfeCommand, "Nenhum item foi adicionado ao DFe");
+        }
+    }
+
+    [Collection("ViewModel")]
+    public class FiscalDocumentosTests
+    {
+        readonly ViewModelFixture _f;
+        public FiscalDocumentosTests(ViewModelFixture f) { _f = f; }
+
+        [Fact]
+        public void Inutilizacao()
+        {
+            var vm = new DfeInutilizacao_ViewModel(null) { FiltroEmpresa = _f.Empresa.Id, FiltroDataInicial = DateTime.Today, FiltroDataFinal = DateTime.Today };
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Inutilizacoes);
+            vm.InutilizacaoSelecionada = new DfeInutilizacao { IdEmpresa = _f.Empresa.Id, Modelo = DfeModelo.Sat, Serie = 1, NumeroInicial = 5, NumeroFinal = 6, Justificativa = "Numeração pulada por falha" };
+            Comando.Falha(vm, vm.InutilizarCommand, "Não é possível enviar inutilizaçao para DFe do modelo");
+        }
+
+        /// <summary>Escrituração Fiscal: an EFD ICMS/IPI file of a period with no movement.</summary>
+        [Fact]
+        public void EscrituracaoFiscal()
+        {
+            var arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            var vm = new Escrituracao_ViewModel { TipoArquivo = TipoEscrituracao.SpedFiscal, DataInicial = new DateTime(2020, 1, 1), DataFinal = new DateTime(2020, 1, 31), CaminhoArquivo = arquivo };
+            Comando.Ok(vm, vm.GerarArquivoCommand);
+            var linhas = File.ReadAllLines(arquivo);
+            Assert.StartsWith("|0000|", linhas.First());
+            Assert.StartsWith("|9999|", linhas.Last());
+        }
+    }
+
+    [Collection("ViewModel")]
+    public class DfePropriaTests
+    {
+        readonly ViewModelFixture _f;
+        public DfePropriaTests(ViewModelFixture f) { _f = f; }
+
+        /// <summary>Gerenciar DFes / DFe Avulso: an own document is started and refused without recipient.</summary>
+        [Fact]
+        public void DfeAvulso()
+        {
+            var vm = new DfePropria_ViewModel();
+            Comando.Ok(vm, vm.CadastrarCommand);
+            Assert.True(vm.DfeSelecionado.EmissaoPropria);
+            Assert.Equal(DfeTipo.Saida, vm.DfeSelecionado.Tipo);
+            Comando.Falha(vm, vm.SalvarDfeCommand, "O destinatário não foi selecionado");
+            vm.FiltroEmpresa = _f.Empresa.Id;
+            vm.FiltroStatus = null;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.DoesNotContain(vm.Dfes, d => !d.EmissaoPropria);
+        }
+    }
+}

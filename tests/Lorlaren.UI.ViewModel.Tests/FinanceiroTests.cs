@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Lorlaren.Core.Dal;
+using Lorlaren.Core.Model;
+using Xunit;
+using static Lorlaren.UI.ViewModel.Tests.ViewModelFixture;
+
+namespace Lorlaren.UI.ViewModel.Tests
+{
+    [Collection("ViewModel")]
+    public class FinanceiroTests
+    {
+        readonly ViewModelFixture _f;
+        public FinanceiroTests(ViewModelFixture f) { _f = f; }
+
+        [Fact]
+        public void FormasDeCobranca()
+        {
+            var vm = new FormaCobranca_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.FormaCobrancaSelecionada,
+                "O nome não pode ficar em branco", c => { c.Nome = Unico("Forma"); c.Status = AtivoInativo.Ativo; },
+                c => { vm.NomeFiltro = c.Nome; vm.StatusFiltro = null; }, () => vm.FormasCobranca, c => c.Id);
+        }
+
+        [Fact]
+        public void CondicoesDePagamento()
+        {
+            var vm = new CondicaoPagamento_ViewModel();
+            var condicao = Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, null, () => vm.CondicaoPagamentoSelecionada,
+                "O nome não pode ficar em branco", c => { c.Nome = Unico("Condicao"); c.Parcelas = "30.60"; c.Juros = 2; c.Status = AtivoInativo.Ativo; },
+                c => { vm.NomeFiltro = c.Nome; vm.StatusFiltro = null; }, () => vm.CondicoesPagamento, c => c.Id);
+            Assert.Equal("30.60", condicao.Parcelas);
+            Assert.Equal(2m, condicao.Juros);
+        }
+
+        [Fact]
+        public void CentrosDeCusto()
+        {
+            var vm = new CentroCusto_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.CentroCustoSelecionado,
+                "O nome/descrição não pode ficar em branco", c => c.Nome = Unico("Centro"), c => vm.ParametroBusca = c.Nome, () => vm.CentrosCusto, c => c.Id);
+        }
+
+        [Fact]
+        public void PlanoDeContas()
+        {
+            var vm = new PlanoConta_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.PlanoContaSelecionado,
+                "O número não pode ficar em branco", p => { p.Numero = "07"; p.Nome = Unico("Plano"); p.IsMovimentacao = false; },
+                p => { vm.NomeFiltro = p.Nome; vm.IsMovimentacaoFiltro = null; }, () => vm.PlanosConta, p => p.Id);
+        }
+
+        [Fact]
+        public void Adquirentes()
+        {
+            var vm = new Adquirente_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.AdquirenteSelecionado,
+                "O nome não pode ficar em branco", a => { a.Nome = Unico("ADQUIRENTE").ToUpper(); a.IdEmpresa = _f.Empresa.Id; a.Pessoa = _f.NovaPessoa(fornecedor: true); },
+                a => vm.NomeFiltro = a.Nome, () => vm.Adquirentes, a => a.Id);
+        }
+
+        [Fact]
+        public void GruposDeDespesa()
+        {
+            var vm = new GrupoDespesa_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.GrupoSelecionado,
+                "O nome não pode ficar em branco", g => { g.Nome = Unico("Despesa"); g.Tipo = TipoGrupoDespesa.EnergiaEletrica; },
+                g => { vm.FiltroNome = g.Nome; vm.FiltroTipo = null; }, () => vm.Grupos, g => g.Id);
+        }
+            /// <summary>A cash account of the test company, saved through Conta_ViewModel.</summary>
+        internal static Conta NovoCaixa(ViewModelFixture f)
+        {
+            var vm = new Conta_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.ContaSelecionada.Nome = Unico("Caixa");
+            vm.ContaSelecionada.Tipo = TipoConta.Caixa;
+            vm.ContaSelecionada.Status = AtivoInativo.Ativo;
+            Comando.Ok(vm, vm.SalvarCommand);
+            return vm.ContaSelecionada;
+        }
+
+        ContaMovimentacao_ViewModel Movimentar(Conta conta, decimal valor, DateTime data)
+        {
+            var vm = new ContaMovimentacao_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            var m = vm.MovimentacaoSelecionada;
+            m.Conta = conta; m.IdEmpresa = _f.Empresa.Id; m.PlanoConta = _f.Plano; m.Documento = Unico("Doc"); m.Valor = valor; m.DataHora = data;
+            Comando.Executar(vm, vm.SalvarCommand);
+            return vm;
+        }
+
+        [Fact]
+        public void ContasECaixas()
+        {
+            var vm = new Conta_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, null, () => vm.ContaSelecionada,
+                "O nome não pode ficar em branco", c => { c.Nome = Unico("Caixa"); c.Tipo = TipoConta.Caixa; c.Status = AtivoInativo.Ativo; },
+                c => vm.ParametroBusca = c.Nome, () => vm.Contas, c => c.Id);
+            var banco = new Conta_ViewModel();
+            Comando.Ok(banco, banco.InicializarCommand);
+            banco.ContaSelecionada.Nome = Unico("Banco");
+            banco.ContaSelecionada.Tipo = TipoConta.ContaBancaria;
+            Comando.Falha(banco, banco.SalvarCommand, "O número do banco não pode ser zero");
+        }
+
+        /// <summary>
+        /// Movimentação de Contas: movements in a cash account, then its closing
+        /// (ContaFechamento_ViewModel); after the closing a movement dated before it is refused.
+        /// </summary>
+        [Fact]
+        public void MovimentacaoEFechamentoDeContas()
+        {
+            var caixa = NovoCaixa(_f);
+            Assert.True(Movimentar(caixa, 50m, DateTime.Now.AddHours(-2)).Sucesso);
+            var vm = new ContaMovimentacao_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.MovimentacaoSelecionada.Conta = caixa;
+            vm.MovimentacaoSelecionada.PlanoConta = _f.Plano;
+            vm.MovimentacaoSelecionada.Valor = 10m;
+            Comando.Falha(vm, vm.SalvarCommand, "O documento não pode ficar em branco");
+            Assert.True(Movimentar(caixa, -20m, DateTime.Now.AddHours(-1)).Sucesso);
+
+            vm.FiltroConta = caixa;
+            vm.FiltroDataI = DateTime.Today.AddDays(-1);
+            vm.FiltroDataF = DateTime.Today;
+            vm.FiltroEmpresaAtual = true;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(30m, vm.Movimentacoes.Sum(m => m.Valor));
+
+            var fechamento = new ContaFechamento_ViewModel();
+            fechamento.FechamentoSelecionado = new ContaFechamento { DataHora = DateTimeOffset.Now };
+            Comando.Falha(fechamento, fechamento.IncluirFechamentoCommand, "A conta/caixa não foi selecionada");
+            fechamento.FechamentoSelecionado = new ContaFechamento { Conta = caixa, DataHora = DateTimeOffset.Now };
+            Comando.Ok(fechamento, fechamento.IncluirFechamentoCommand);
+            fechamento.FiltroConta = caixa;
+            Comando.Ok(fechamento, fechamento.ListarFechamentos);
+            Assert.Single(fechamento.Fechamentos);
+
+            Assert.Contains("Existe um fechamento para a conta/caixa", Movimentar(caixa, 5m, DateTime.Now.AddHours(-3)).RespostaComando);
+        }
+
+        Fatura NovaFatura(FaturaTipo tipo, Pessoa pessoa, decimal valor)
+        {
+            var vm = new Fatura_ViewModel(tipo);
+            Comando.Ok(vm, vm.InicializarCommand);
+            var f = vm.FaturaSelecionada;
+            f.Tipo = tipo; f.Pessoa = pessoa; f.FormaCobranca = _f.Forma; f.PlanoConta = _f.Plano; f.Documento = Unico("Doc"); f.Parcela = 1;
+            f.Valor = valor; f.Vencimento = DateTime.Today.AddDays(10); f.Descricao = "Teste";
+            Comando.Ok(vm, vm.SalvarCommand);
+            return vm.FaturaSelecionada;
+        }
+
+        /// <summary>Contas a Receber: register, search, then settle it into a cash account.</summary>
+        [Fact]
+        public void ContasAReceber()
+        {
+            var cliente = _f.NovaPessoa();
+            var vm = new Fatura_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(vm, vm.InicializarCommand);
+            Comando.Falha(vm, vm.SalvarCommand, "A pessoa não foi selecionada");
+            var fatura = NovaFatura(FaturaTipo.ContasReceber, cliente, 80m);
+
+            vm.FiltroPessoa = cliente;
+            vm.FiltroFaturaStatus = FaturaStatus.Ativo;
+            vm.FiltroDataI = null;
+            vm.FiltroDataF = null;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(fatura.Id, Assert.Single(vm.Faturas).Id);
+
+            var caixa = NovoCaixa(_f);
+            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(baixa, baixa.InicializarCommand, vm.Faturas);
+            Assert.Equal(80m, baixa.BaixaSelecionada.Valor);
+            baixa.BaixaSelecionada.ContaMovimentacao = new ContaMovimentacao { Conta = caixa, Valor = 80m, Documento = fatura.Documento };
+            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+
+            vm.FiltroBaixado = true;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(0m, Assert.Single(vm.Faturas).ValorAberto);
+            var mov = new ContaMovimentacao_ViewModel { FiltroConta = caixa, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today };
+            Comando.Ok(mov, mov.PesquisarCommand);
+            Assert.Equal(80m, Assert.Single(mov.Movimentacoes).Valor);
+        }
+
+        [Fact]
+        public void ContasAPagar()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var vm = new Fatura_ViewModel(FaturaTipo.ContasPagar);
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.FaturaSelecionada.Pessoa = fornecedor;
+            Comando.Falha(vm, vm.SalvarCommand, "A forma de cobrança não foi selecionada");
+            var fatura = NovaFatura(FaturaTipo.ContasPagar, fornecedor, 35m);
+            vm.FiltroPessoa = fornecedor;
+            vm.FiltroFaturaStatus = FaturaStatus.Ativo;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(FaturaTipo.ContasPagar, Assert.Single(vm.Faturas).Tipo);
+            var receber = new Fatura_ViewModel(FaturaTipo.ContasReceber) { FiltroPessoa = fornecedor, FiltroFaturaStatus = FaturaStatus.Ativo };
+            Comando.Ok(receber, receber.PesquisarCommand);
+            Assert.Empty(receber.Faturas);
+        }
+
+        [Fact]
+        public void Despesas()
+        {
+            var grupo = new GrupoDespesa { Nome = Unico("Grupo"), Tipo = TipoGrupoDespesa.Agua };
+            using (var cx = new Conexao()) new GrupoDespesaDal(cx).Salvar(grupo);
+            var vm = new Despesa_ViewModel();
+            Cadastro.Executar(vm, vm.InicializarCommand, vm.SalvarCommand, vm.PesquisarCommand, vm.ExcluirCommand, () => vm.DespesaSelecionada,
+                "O grupo não foi selecionado",
+                d => { d.Grupo = grupo; d.Pessoa = _f.NovaPessoa(fornecedor: true); d.IdEmpresa = _f.Empresa.Id; d.Numero = 123; d.DataDocumento = DateTime.Today; d.DataVencimento = DateTime.Today; d.Valor = 99m; },
+                d => { vm.FiltroGrupo = grupo.Id; vm.FiltroDataDocumentoInicial = DateTime.Today; vm.FiltroDataDocumentoFinal = DateTime.Today.AddDays(1); }, () => vm.Despesas, d => d.Id);
+        }
+
+        [Fact]
+        public void Comissoes()
+        {
+            var vendedor = _f.NovaPessoa();
+            var vm = new PessoaComissao_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.ComissaoSelecionada.Pessoa = vendedor;
+            Comando.Falha(vm, vm.SalvarCommand, "A origem é obrigatória");
+            vm.ComissaoSelecionada.Origem = "Manual";
+            vm.ComissaoSelecionada.Descricao = "Comissão avulsa";
+            vm.ComissaoSelecionada.Valor = 12.5m;
+            Comando.Ok(vm, vm.SalvarCommand);
+            vm.FiltroPessoa = vendedor;
+            vm.FiltroDataI = DateTime.Today;
+            vm.FiltroDataF = DateTime.Today;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(12.5m, Assert.Single(vm.Comissoes).Valor);
+        }
+
+        [Fact]
+        public void Cheques()
+        {
+            var emitente = _f.NovaPessoa();
+            var vm = new Cheque_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            Comando.Falha(vm, vm.SalvarCommand, "Nenhuma pessoa foi relacionada ao cheque");
+            var c = vm.ChequeSelecionado;
+            c.IdEmpresa = _f.Empresa.Id; c.Pessoa = emitente; c.BancoNumero = "001"; c.Agencia = "1234"; c.NumeroConta = "55555"; c.Numero = "000777";
+            c.TitularNome = emitente.RazaoSocial; c.TitularCnpj = "52998224725"; c.DataCheque = DateTime.Today; c.Vencimento = DateTime.Today.AddDays(30); c.Valor = 150m;
+            c.CaixaLocalizacao = NovoCaixa(_f); c.PlanoConta = _f.Plano;
+            Comando.Ok(vm, vm.SalvarCommand);
+            vm.FiltroPessoa = emitente;
+            vm.FiltroEmpresaAtual = true;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(150m, Assert.Single(vm.Cheques).Valor);
+        }
+
+        /// <summary>Movimentação de Adquirentes: AdquirenteMovimentacaoListagem_Window drives AdquirenteMovimentacao_ViewModel.</summary>
+        [Fact]
+        public void MovimentacaoDeAdquirentes()
+        {
+            var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
+            using (var cx = new Conexao()) new AdquirenteDal(cx).Salvar(adquirente);
+            var vm = new AdquirenteMovimentacao_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.MovimentacaoSelecionada.Adquirente = adquirente;
+            vm.MovimentacaoSelecionada.Valor = 42m;
+            vm.MovimentacaoSelecionada.DataHora = DateTimeOffset.Now;
+            Comando.Falha(vm, vm.SalvarCommand, "O NSU da transação não foi preenchido");
+            string nsu = Unico("").Trim();
+            vm.MovimentacaoSelecionada.NsuTransacao = nsu;
+            Comando.Ok(vm, vm.SalvarCommand);
+            vm.FiltroAdquirente = adquirente;
+            vm.FiltroNsu = nsu;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(42m, Assert.Single(vm.Movimentacoes).Valor);
+        }
+    }
+}
