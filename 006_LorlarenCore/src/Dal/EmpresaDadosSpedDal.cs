@@ -90,8 +90,8 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// Also needs ContadorEndereco and its Cidade to be non-null. Only the city Id is logged,
-        /// not its name.
+        /// Also needs ContadorEndereco to be non-null; a company without the accountant's city
+        /// logs it empty. Only the city Id is logged, not its name.
         /// </summary>
         private string LogString(EmpresaDadosSped dadossped)
         {
@@ -105,7 +105,7 @@ namespace Lorlaren.Core.Dal
                    string.Format("Cep: {0} Bairro: {1} Cidade: {2}{3}",
                                   dadossped.ContadorEndereco.Cep.FormatoCep(),
                                   dadossped.ContadorEndereco.Bairro,
-                                  dadossped.ContadorEndereco.Cidade.Id,
+                                  dadossped.ContadorEndereco.Cidade?.Id,
                                   Environment.NewLine) +
                    "Telefone: " + dadossped.ContadorTelefone.FormatoTelefone() + " Fax: " + dadossped.ContadorFax.FormatoTelefone() +
                    " E-mail:" + dadossped.ContadorEmail;

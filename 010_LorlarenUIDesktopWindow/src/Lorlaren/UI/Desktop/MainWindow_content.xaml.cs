@@ -325,6 +325,7 @@ namespace Lorlaren.UI.Desktop
             Notificacao notificacao = (Notificacao)ChildNotificacao.Tag;
             Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail();
             atributos.Destinatario = string.Empty;
+            atributos.Anexos = new List<string>();
             atributos.Assunto = Funcoes.GetEnumDescription(notificacao.Tipo) ?? "";
             atributos.Mensagem = notificacao.Descricao;
 
