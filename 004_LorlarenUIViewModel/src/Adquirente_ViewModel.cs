@@ -111,6 +111,10 @@ namespace Lorlaren.UI.ViewModel
 
             // The company filter starts as the logged-in company.
             this.FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
+            using (Conexao cnx = new Conexao())
+            {
+                Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
+            }
 
             // Cria instancia vazia para receber os dados da tela
             this.AdquirenteSelecionado = new Core.Model.Adquirente { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };
@@ -139,6 +143,8 @@ namespace Lorlaren.UI.ViewModel
         }
 
         private int? _FiltroEmpresa;
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
         public int? FiltroEmpresa
         {
             get

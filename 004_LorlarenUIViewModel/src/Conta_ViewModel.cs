@@ -81,6 +81,10 @@ namespace Lorlaren.UI.ViewModel
             // By default the search shows active accounts of the current company, and a new
             // account belongs to that company.
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
+            using (Conexao cnx = new Conexao())
+            {
+                Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
+            }
             FiltroStatus = AtivoInativo.Ativo;
             ParametroBusca = String.Empty;
             ContaSelecionada = new Conta() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };
@@ -122,6 +126,8 @@ namespace Lorlaren.UI.ViewModel
         public Nullable<FormaEmissaoBoleto> FiltroFormaEmissaoBoleto { get { return _FiltroFormaEmissaoBoleto; } set { if (Nullable.Equals(_FiltroFormaEmissaoBoleto, value)) { return; } _FiltroFormaEmissaoBoleto = value; Lorlaren_NotifyPropertyChanged(nameof(FiltroFormaEmissaoBoleto)); } }
         public Conta ContaSelecionada { get { return _ContaSelecionada; } set { if (Object.Equals(_ContaSelecionada, value)) { return; } _ContaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(PermiteConsultarLiquidados)); Lorlaren_NotifyPropertyChanged(nameof(IsBoletoViaApi)); Lorlaren_NotifyPropertyChanged(nameof(ContaSelecionada)); } }
         public List<Conta> Contas { get { return _Contas; } set { if (Object.Equals(_Contas, value)) { return; } _Contas = value; Lorlaren_NotifyPropertyChanged(nameof(Contas)); } }
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
         public ContaRemessa RemessaSelecionada { get { return _RemessaSelecionada; } set { if (Object.Equals(_RemessaSelecionada, value)) { return; } _RemessaSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(RemessaSelecionada)); } }
         public TipoFiltroDataFaturaBoleto TipoFiltroDataSelecionado { get { return _TipoFiltroDataSelecionado; } set { if (_TipoFiltroDataSelecionado == value) { return; } _TipoFiltroDataSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TipoFiltroDataSelecionado)); } }
         public DateTime DataIBoletoApiFiltro { get { return _DataIBoletoApiFiltro; } set { if (DateTime.Equals(_DataIBoletoApiFiltro, value)) { return; } _DataIBoletoApiFiltro = value; Lorlaren_NotifyPropertyChanged(nameof(DataIBoletoApiFiltro)); } }

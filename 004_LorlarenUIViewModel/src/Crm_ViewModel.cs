@@ -185,6 +185,11 @@ namespace Lorlaren.UI.ViewModel
 
             // Filtro
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
+            using (Conexao cnx = new Conexao())
+            {
+                Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
+                Tipos = new CrmTipoDal(cnx).Listar(null);
+            }
             FiltroDataInicial = DateTime.Today.AddDays(-15);
             // AddDays(31) lands on midnight 31 days ahead, and minus one second gives 23:59:59 of
             // the 30th day after today. With the start 15 days back, the default window covers 46
@@ -219,6 +224,10 @@ namespace Lorlaren.UI.ViewModel
         #region Propriedades da ViewModel
 
         private Int32? _FiltroEmpresa;
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
+        public List<CrmTipo> Tipos { get { return _Tipos; } set { if (Object.Equals(_Tipos, value)) { return; } _Tipos = value; Lorlaren_NotifyPropertyChanged(nameof(Tipos)); } }
+        private List<CrmTipo> _Tipos;
         public Int32? FiltroEmpresa
         {
             get { return this._FiltroEmpresa; }

@@ -28,9 +28,14 @@ namespace Lorlaren.UI.ViewModel
             NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(10004);
             NivDepositoOutraEmpresa = Lorlaren.Business.Sessao.Current.PermiteAcesso(10005);
 
+            using (Conexao cnx = new Conexao())
+            {
+                Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
+            }
+
             // The list filter and the blank record both start on the company of the current
-            // session.
-            EmpresaFiltro = Sessao.Current.Acesso.Empresa;
+            // session; the filter takes its instance from Empresas, so the combo shows it.
+            EmpresaFiltro = Empresas.Find(x => x.Id == Sessao.Current.Acesso.Empresa.Id) ?? Sessao.Current.Acesso.Empresa;
             DepositoSelecionado = new Deposito() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };
             Depositos = new List<Deposito>();
         }
@@ -200,6 +205,9 @@ namespace Lorlaren.UI.ViewModel
             }
         }
         private Empresa _EmpresaFiltro;
+
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
 
         public Deposito DepositoSelecionado
         {

@@ -212,6 +212,9 @@ namespace Lorlaren.UI.ViewModel
 		}
 		private List<Despesa> _Despesas;
 
+		public List<GrupoDespesa> Grupos { get { return _Grupos; } set { if (Object.Equals(_Grupos, value)) { return; } _Grupos = value; Lorlaren_NotifyPropertyChanged(nameof(Grupos)); } }
+		private List<GrupoDespesa> _Grupos;
+
 		public bool PermiteCadastrar
 		{
 			get { return NivelCadastrar && IsNotBusy; }
@@ -275,6 +278,11 @@ namespace Lorlaren.UI.ViewModel
 					if (ComandoCancelado)
 						return;
 
+					using (Conexao cnx = new Conexao())
+					{
+						Grupos = new GrupoDespesaDal(cnx).Listar();
+					}
+
 					if (despesa != null)
 					{
 						using (Conexao cnx = new Conexao())
@@ -283,6 +291,8 @@ namespace Lorlaren.UI.ViewModel
 							// used.
 							despesa = new DespesaDal(cnx).Carregar(((Despesa)despesa).Id, CargaBusca.Simples);
 						}
+						// The group combo matches items by reference, so the group is taken from Grupos.
+						((Despesa)despesa).Grupo = Grupos.Find(x => x.Id == ((Despesa)despesa).Grupo?.Id) ?? ((Despesa)despesa).Grupo;
 
 						IsEditando = ((Despesa)despesa).Id > 0;
 					}

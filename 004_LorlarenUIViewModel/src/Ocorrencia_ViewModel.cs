@@ -350,6 +350,8 @@ namespace Lorlaren.UI.ViewModel
         }
 
         private int? _FiltroEmpresa;
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
         public int? FiltroEmpresa
         {
             get
@@ -578,6 +580,10 @@ namespace Lorlaren.UI.ViewModel
             NivelDesvincular = Sessao.Current.PermiteAcesso(32006);
             NivelImprimir = Sessao.Current.PermiteAcesso(32007);
             NivelDesatender = Sessao.Current.PermiteAcesso(32008);
+            using (Conexao cnx = new Conexao())
+            {
+                Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
+            }
 
             Ocorrencias = new List<Ocorrencia>();
             // A non-null selection from the start lets commands such as Carregar and Salvar read

@@ -445,6 +445,9 @@ namespace Lorlaren.UI.ViewModel
             }
         }
 
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
+
         public List<Pessoa> Pessoas
         {
             get { return _pessoas; }
@@ -594,6 +597,11 @@ namespace Lorlaren.UI.ViewModel
                             }
                         }
                         Editando = (pessoa as Pessoa).Id > 0;
+                    }
+
+                    using (var conexao = new Conexao())
+                    {
+                        Empresas = new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
                     }
 
                     // A null argument opens the screen on an empty person with IdEmpresa left

@@ -165,6 +165,8 @@ namespace Lorlaren.UI.ViewModel
         public Venda RomaneioVendasDfeSelecionada { get => romaneioVendasDfeSelecionada ; set { if (Equals(romaneioVendasDfeSelecionada, value)) { return; } romaneioVendasDfeSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(RomaneioVendasDfeSelecionada)); } }
         public Empresa EmpresaDfeSelecionada { get => empresaDfeSelecionada ; set { if (Equals(empresaDfeSelecionada, value)) { return; } empresaDfeSelecionada = value; Lorlaren_NotifyPropertyChanged(nameof(EmpresaDfeSelecionada)); } }
         public List<Empresa> EmpresasDfe { get => empresasDfe ; set { if (Equals(empresasDfe, value)) { return; } empresasDfe = value; Lorlaren_NotifyPropertyChanged(nameof(EmpresasDfe)); } }
+        public List<Empresa> Empresas { get { return _Empresas; } set { if (Object.Equals(_Empresas, value)) { return; } _Empresas = value; Lorlaren_NotifyPropertyChanged(nameof(Empresas)); } }
+        private List<Empresa> _Empresas;
         public decimal TotalProgramadoSelecionado { get => totalProgramadoSelecionado ; set { if (totalProgramadoSelecionado == value) { return; } totalProgramadoSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TotalProgramadoSelecionado)); } }
         public decimal TotalNaoProgramadoSelecionado { get => totalNaoProgramadoSelecionado ; set { if (totalNaoProgramadoSelecionado == value) { return; } totalNaoProgramadoSelecionado = value; Lorlaren_NotifyPropertyChanged(nameof(TotalNaoProgramadoSelecionado)); } }
         private bool _SelecionarTodosVendaItemDfe { get => selecionarTodosVendaItemDfe; set { if (selecionarTodosVendaItemDfe == value) { return; } selecionarTodosVendaItemDfe = value; Lorlaren_NotifyPropertyChanged(nameof(_SelecionarTodosVendaItemDfe)); } }
@@ -189,6 +191,7 @@ namespace Lorlaren.UI.ViewModel
 
             using (Conexao cnx = new Conexao())
             {
+                Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
                 EmpresasDfe = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
                 // Only companies passing the IsIn(1, 100) test stay in the list offered for DFe
                 // issuing.

@@ -98,5 +98,14 @@ namespace Lorlaren.UI.Desktop.Resources
                 return new DepositoDal(conexao).Listar(Sessao.Current.Acesso.Empresa, null);
             }
         }
+
+        /// <summary>The active companies, for the company filters.</summary>
+        public static List<Empresa> Empresas()
+        {
+            using (var conexao = new Conexao())
+            {
+                return new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
+            }
+        }
     }
 }
