@@ -713,8 +713,8 @@ namespace Lorlaren.Reports.ViewModel
 
         private ICommand _ExportarExcelCommand;
         /// <summary>
-        /// The command is created once on first access, then reused. Its parameter is the action
-        /// name later parsed into AcaoRelatorio.
+        /// The command is created once on first access, then reused. Its parameter is the path the
+        /// window saved the .xlsx to.
         /// </summary>
         public ICommand ExportarExcelCommand =>
             _ExportarExcelCommand ?? (_ExportarExcelCommand = new CommandHandler(path =>
@@ -738,7 +738,8 @@ namespace Lorlaren.Reports.ViewModel
             // property is read from that thread. Because the method is async void, an exception
             // thrown here does not reach the command. It is rethrown on the context that was
             // captured when the method started.
-            try { await Task.Run(() => Gerar(path)); } finally { IsBusy = false; }
+            // The saved path keeps Visualizar, as in RelatorioFinanceiro_ViewModel.
+            try { await Task.Run(() => Imprimir(AcaoRelatorio.Visualizar)); } finally { IsBusy = false; }
         }
 
         /// <summary>
