@@ -195,7 +195,7 @@ namespace Lorlaren.UI.Desktop.Window
                         if (relatorio.PathExportar.IsNull())
                             return;
                     }
-                    else if(acao == AcaoRelatorio.Visualizar)
+                    else if(acao == AcaoRelatorio.EnviarEmail)
                     {
                         // Writes a PDF to the session temp folder under a new Guid name, so
                         // repeated sends do not overwrite each other. This file becomes the e-mail
@@ -216,7 +216,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // disposed when the using block ends.
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Contagem de Estoque - Impressão de Divergências", relatorio.PathPrepared);
                     }
-                    else if(acao == AcaoRelatorio.Visualizar)
+                    else if(acao == AcaoRelatorio.EnviarEmail)
                     {
                         var email = new Email_Window.AtributosEnvioEmail();
                         // Leaves the recipient blank for the user to fill in the e-mail tab.

@@ -172,7 +172,7 @@ namespace Lorlaren.UI.Desktop.Window
 				if ((DataContext as Promocao_ViewModel).PromocaoSelecionada != null)
 				{
 					using (Conexao conexao = new Conexao())
-						(DataContext as Promocao_ViewModel).PromocaoSelecionada.Itens = new PromocaoItemDal(conexao).Listar((DataContext as Promocao_ViewModel).PromocaoSelecionada, CargaBusca.Simples);
+						(DataContext as Promocao_ViewModel).PromocaoSelecionada.Itens = new PromocaoItemDal(conexao).Listar((DataContext as Promocao_ViewModel).PromocaoSelecionada, CargaBusca.Grade);
 					GradeItens.Items.Refresh();
 					PanelProdutos.IsOpen = true;
 				}

@@ -8,7 +8,8 @@ namespace Lorlaren.UI.Desktop.Window
     public partial class ProdutoCustoMedio_Window : UserControl
     {
         /// <summary>
-        /// Placeholder for average cost; its constructor only loads the XAML.
+        /// Lists the Custos of the ProdutoCustoMedio_ViewModel the caller sets as DataContext; the
+        /// constructor only loads the XAML.
         /// </summary>
         public ProdutoCustoMedio_Window()
         {

@@ -446,6 +446,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (PanelDetalhes.IsOpen)
                 {
                     GradeEntregasPendentes.ItemsSource = null;
+                    GradePedidoCompra.ItemsSource = null;
                     // Each history tab is shown, and its grid filled, only when PermiteAcesso
                     // allows it.
                     bool permitevenda = Sessao.Current.PermiteAcesso(57);
@@ -456,11 +457,22 @@ namespace Lorlaren.UI.Desktop.Window
                     List<VendaItem> entregas = null;
                     List<Venda> historicovenda = null;
                     List<DevolucaoItem> historicodevolucao = null;
-                    // Task.Run only queues the action back on the dispatcher at Background
-                    // priority. The await can resume, and the finally can run, before the grids
-                    // are filled.
+                    List<CompraPedidoItem> compraspendentes = null;
+                    // The lists load on the worker thread; the grids are then filled by an action
+                    // queued on the dispatcher at Background priority. The await can resume, and
+                    // the finally can run, before the grids are filled.
                     await Task.Run(() =>
                     {
+                        Produto produto = contexto.VendaItemSelecionado.Produto;
+                        using (Conexao conexao = new Conexao())
+                        {
+                            entregas = new VendaItemDal(conexao).Listar(produto: produto, entregaPendente: true);
+                            compraspendentes = new CompraPedidoItemDal(conexao).Listar(produto: produto, isAtendido: false);
+                            if (permitevenda)
+                                historicovenda = new VendaItemDal(conexao).Listar(produto: produto).Select(item => new Venda() { Id = item.Venda.Id, DataHora = item.Venda.DataHora, Cliente = item.Venda.Cliente, Total = item.Total, Status = item.Venda.Status }).ToList();
+                            if (permitedevolucao)
+                                historicodevolucao = new DevolucaoItemDal(conexao).Listar(produto: produto);
+                        }
                         Action action = () =>
                         {
                             using (Conexao conexao = new Conexao())
@@ -486,6 +498,7 @@ namespace Lorlaren.UI.Desktop.Window
                             }
 
                             GradeEntregasPendentes.ItemsSource = entregas;
+                            GradePedidoCompra.ItemsSource = compraspendentes;
                             if (permitevenda)
                                 GradeVendas.ItemsSource = historicovenda.OrderByDescending(v => v.DataHora);
                             if (permitedevolucao)
