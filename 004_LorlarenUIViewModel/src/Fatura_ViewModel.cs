@@ -1686,6 +1686,16 @@ namespace Lorlaren.UI.ViewModel
                         }
                     }
 
+                    // The details also list the invoice's settlements and negotiations.
+                    if (this.FaturaSelecionada?.Id > 0)
+                    {
+                        using (Conexao conexao = new Conexao())
+                        {
+                            this.FaturaSelecionada.Baixas = new FaturaBaixaDal(conexao).Listar(this.FaturaSelecionada, null, null, null, null, null, null, null, CargaBusca.Grade);
+                            this.FaturaSelecionada.Negociacoes = new NegociacaoFaturaDal(conexao).Listar(null, this.FaturaSelecionada, null, CargaBusca.Completa);
+                        }
+                    }
+
                     base.Sucesso = true;
                 }
                 catch (Exception ex)

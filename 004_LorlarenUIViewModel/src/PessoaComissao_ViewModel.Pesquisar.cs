@@ -33,6 +33,7 @@ namespace Lorlaren.UI.ViewModel
                 using (var conexao = new Conexao())
                 {
                     Comissoes = new PessoaComissaoDal(conexao).Listar(pessoa, FiltroDataI.Date, FiltroDataF.Date.AddDays(1).AddTicks(-1));
+                    SaldoDisponivel = pessoa == null ? 0 : new PessoaComissaoDal(conexao).GetSaldo(pessoa, DateTimeOffset.Now);
                 }
                 Sucesso = true;
             }

@@ -206,7 +206,7 @@ namespace Lorlaren.UI.ViewModel
 
         public decimal SaldoDisponivel
         {
-            private get { return mSaldoDisponivel; }
+            get { return mSaldoDisponivel; }
             set
             {
                 if (decimal.Equals(mSaldoDisponivel, value))

@@ -1248,7 +1248,7 @@ namespace Lorlaren.UI.ViewModel
                             produto: this.ProdutoFiltro,
                             indicacao: this.IndicacaoFiltro,
                             obra: this.ObraFiltro,
-                            carga: CargaBusca.Simples);
+                            carga: CargaBusca.Grade);
 
                     // Blank or whitespace text filters are skipped. The note text matches if it is
                     // found in any of the three note fields.

@@ -1,3 +1,4 @@
+using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Excel;
 using Lorlaren.Tools;
@@ -42,31 +43,24 @@ namespace Lorlaren.Business
     
         /// <summary>
         /// Reads the acquirer's receipts from a spreadsheet or CSV whose first line is the header:
-        /// date and time, NSU, value and, optionally, the type ("D" for debit, anything else
-        /// credit) and the instalment. Lines without a date or value are skipped.
+        /// date and time, NSU and value. Lines without a date, value or NSU are skipped; each other
+        /// line gives the acquirer's stored movements of the company with that NSU.
         /// </summary>
         public static List<AdquirenteMovimentacao> LerRecebimentos(Adquirente adquirente, string arquivo)
         {
             var movimentacoes = new List<AdquirenteMovimentacao>();
             using (var leitura = new Leitura(arquivo))
+            using (var conexao = new Conexao())
             {
                 for (int linha = 1; linha < leitura.TotalLinhas; linha++)
                 {
                     DateTime? data = Funcoes.StrToDateNull(leitura.Ler(linha, 0)?.ToString());
                     decimal valor = Funcoes.StrToDecimalDef(leitura.Ler(linha, 2)?.ToString());
-                    if (!data.HasValue || valor == 0)
+                    string nsu = leitura.Ler(linha, 1)?.ToString();
+                    if (!data.HasValue || valor == 0 || nsu.IsNull())
                         continue;
 
-                    movimentacoes.Add(new AdquirenteMovimentacao
-                    {
-                        IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
-                        Adquirente = adquirente,
-                        DataHora = data.Value,
-                        NsuTransacao = leitura.Ler(linha, 1)?.ToString(),
-                        Valor = valor,
-                        Tipo = leitura.TotalColunas > 3 && leitura.Ler(linha, 3)?.ToString().Trim().ToUpper().StartsWith("D") == true ? TipoMovimentacaoAdquirente.Debito : TipoMovimentacaoAdquirente.Credito,
-                        Parcela = leitura.TotalColunas > 4 ? Funcoes.StrToIntDef(leitura.Ler(linha, 4)?.ToString(), 1) : 1
-                    });
+                    movimentacoes.AddRange(new AdquirenteMovimentacaoDal(conexao).Listar(Sessao.Current.Acesso.Empresa, adquirente, nsu: nsu));
                 }
             }
             return movimentacoes;

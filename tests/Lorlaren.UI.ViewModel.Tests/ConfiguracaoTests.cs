@@ -149,8 +149,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         public GerencialTests(ViewModelFixture f) { _f = f; }
 
         /// <summary>
-        /// The history lists what the users did (the listing joins each entry to its user, so
-        /// the sysadmin's own entries are not among them).
+        /// The history lists what the users did.
         /// </summary>
         [Fact]
         public void Historico()
