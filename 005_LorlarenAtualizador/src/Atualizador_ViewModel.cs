@@ -305,7 +305,7 @@ namespace Lorlaren.Atualizador {
             }
 
             this.TextoAtualizacao = "Extraindo novos arquivos...";
-            ZipFile.ExtractToDirectory(this._PathDownload, AppDomain.CurrentDomain.BaseDirectory);
+            ZipFile.ExtractToDirectory(this._PathDownload, AppDomain.CurrentDomain.BaseDirectory, true);
 
             this.TextoAtualizacao = "Substituição concluída";
             this.AtualizacaoRealizada = true;

@@ -174,14 +174,17 @@ namespace BancosServer
 
         /// <summary>
         /// 44 digits: bank, currency 9, check digit, due factor, value in cents, and a 25-digit free
-        /// field made of the nosso número and the account. The due factor counts days from 07/10/1997,
-        /// restarting at 1000 on 22/02/2025.
+        /// field made of the nosso número and the account (Bradesco's: agency 4, carteira 2, nosso
+        /// número 11, account 7 and "0"). The due factor counts days from 07/10/1997, restarting at
+        /// 1000 on 22/02/2025.
         /// </summary>
         private static string CodigoBarras(Titulo titulo)
         {
             var corte = new DateTime(2025, 2, 22);
             var fator = titulo.Vencimento >= corte ? (titulo.Vencimento - corte).Days + 1000 : (titulo.Vencimento - new DateTime(1997, 10, 7)).Days;
-            var campoLivre = (Digitos(titulo.NossoNumero).PadLeft(11, '0') + Digitos(titulo.Conta).PadLeft(14, '0'));
+            var campoLivre = titulo.Banco == Bradesco
+                ? titulo.Conta.Substring(0, 4) + titulo.Produto.ToString("00") + Digitos(titulo.NossoNumero).PadLeft(11, '0') + titulo.Conta.Substring(4) + "0"
+                : (Digitos(titulo.NossoNumero).PadLeft(11, '0') + Digitos(titulo.Conta).PadLeft(14, '0'));
             campoLivre = campoLivre.Substring(campoLivre.Length - 25);
             var semDv = titulo.Banco.ToString("000") + "9" + (fator % 10000).ToString("0000") + ((long)Math.Round(titulo.Valor * 100)).ToString("0000000000") + campoLivre;
             int soma = 0, peso = 2;

@@ -17,7 +17,7 @@ namespace Lorlaren.Atualizador.Tests
     /// runs from, AppDomain.CurrentDomain.BaseDirectory) against the test database and the local
     /// stand-in of the update site, reached through LORLAREN_ATUALIZACAO_URL.
     /// </summary>
-    public sealed class AtualizadorTests : IAsyncLifetime
+    public sealed partial class AtualizadorTests : IAsyncLifetime
     {
         string _raiz, _programa, _pasta;
         SiteAtualizacao _site;
