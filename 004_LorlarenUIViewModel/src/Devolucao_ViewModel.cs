@@ -956,7 +956,7 @@ namespace Lorlaren.UI.ViewModel
                     VendaItens = new List<VendaItem>();
 
                     if (DevolucaoSelecionada.Cliente == null || DevolucaoSelecionada.Cliente.Id == 0)
-                        throw new ArgumentOutOfRangeException("Selecione o cliente antes de carregar os itens passíveis de devolução");
+                        throw new ArgumentException("Selecione o cliente antes de carregar os itens passíveis de devolução");
                     Pessoa cliente;
                     using (Conexao connection = new Conexao())
                     {

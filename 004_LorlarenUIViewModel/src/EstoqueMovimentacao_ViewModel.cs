@@ -469,6 +469,12 @@ namespace Lorlaren.UI.ViewModel
                     AntesExecutarComandoRaise(this, new EventArgs());
                     if (ComandoCancelado) return;
 
+                    using (var conexao = new Conexao())
+                    {
+                        conexao.StartTransaction();
+                        EstoqueMovimentacaoBll.Salvar(MovimentacaoSelecionada, conexao);
+                        conexao.Commit();
+                    }
                     Sucesso = true;
                 }
                 catch (Exception ex)

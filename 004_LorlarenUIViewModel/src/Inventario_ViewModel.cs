@@ -455,6 +455,7 @@ namespace Lorlaren.UI.ViewModel
                         SomenteInventario = true
                     })
                     {
+                        spedFiscal.GerarArquivo(path);
                     }
 
                     Sucesso = true;

@@ -393,6 +393,7 @@ namespace Lorlaren.UI.ViewModel
             using (var conexao = new CoreDal.Conexao())
                 return new CoreDal.ProdutoDal(conexao).Listar(empresa, tipo, status, Funcoes.IsNull(nome) ? null : nome, departamento, grupo, marca, FornecedorSelecionado,
                         ocultartintas: gruposTintas != null, isEstoque: isEstoque)
+                    .CarregarPromocao(conexao)
                     .FindAll(p => tipos.Contains(p.TipoProduto) && (isPromocao == null || p.IsPromocaoProxy == isPromocao)
                         && (gruposTintas == null || !gruposTintas.Contains(p.GrupoProduto?.Id ?? 0)));
         }

@@ -729,6 +729,7 @@ namespace Lorlaren.UI.ViewModel
                             FiltroIsEstoque,
                             FiltroUsaEtiqueta,
                             FiltroIsAmostra)
+                            .CarregarPromocao(conexao)
                             .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao)
                                 && (p.Status != StatusProduto.ForaLinha || IsForaDeLinhaFiltro || p.EstoqueSaldo > 0));
                     }
@@ -1330,6 +1331,7 @@ namespace Lorlaren.UI.ViewModel
                             FiltroIsEstoque,
                             FiltroUsaEtiqueta,
                             FiltroIsAmostra)
+                            .CarregarPromocao(conexao)
                             .FindAll(p => (Funcoes.IsNull(FiltroNcm) || (p.Ncm ?? string.Empty).StartsWith(FiltroNcm)) && (FiltroIsPromocao == null || p.IsPromocaoProxy == FiltroIsPromocao)
                                 && (p.Status != StatusProduto.ForaLinha || IsForaDeLinhaFiltro || p.EstoqueSaldo > 0));
 

@@ -448,39 +448,40 @@ namespace Lorlaren.UI.ViewModel
                         int row = 1;
 
                         escrita.IsCabecalho = true;
-                        escrita.Escrever(1, row, "# ID");
-                        escrita.Escrever(2, row, "Nome");
+                        escrita.Escrever(row, 1, "# ID");
+                        escrita.Escrever(row, 2, "Nome");
 
-                        escrita.Escrever(4, row, "Empresa");
-                        escrita.Escrever(5, row, "Natureza Operação");
-                        escrita.Escrever(6, row, "UF");
-                        escrita.Escrever(7, row, "Reg. Tributário");
-                        escrita.Escrever(8, row, "Contrib. Icms");
-                        escrita.Escrever(9, row, "CFOP");
-                        escrita.Escrever(10, row, "Icms [CST]");
-                        escrita.Escrever(11, row, "Icms [Red.] %");
-                        escrita.Escrever(12, row, "Icms [Aliq.] %");
-                        escrita.Escrever(13, row, "Pis [CST]");
-                        escrita.Escrever(14, row, "Pis [Aliq.] %");
-                        escrita.Escrever(15, row, "Cofins [CST]");
-                        escrita.Escrever(16, row, "Cofins [Aliq.] %");
-                        escrita.Escrever(17, row, "Icms [Aliq. Interna] %");
-                        escrita.Escrever(18, row, "Icms [Mot. Deson.] %");
-                        escrita.Escrever(19, row, "Icms [Aliq. Dife.] %");
-                        escrita.Escrever(20, row, "Icms [Aliq. Cred.] %");
-                        escrita.Escrever(21, row, "Icms ST [Iva] %");
-                        escrita.Escrever(22, row, "Icms ST [Red.] %");
-                        escrita.Escrever(23, row, "Icms ST [Aliq.] %");
-                        escrita.Escrever(24, row, "Fcp");
-                        escrita.Escrever(25, row, "Fcp Interno");
-                        escrita.Escrever(26, row, "Fcp St");
-                        escrita.Escrever(27, row, "Fcp St Interno");
-                        escrita.Escrever(28, row, "Pst");
-                        escrita.Escrever(29, row, "Icms Efet. [Red.] %");
-                        escrita.Escrever(30, row, "Icms Efet. [Aliq.] %");
-                        escrita.Escrever(31, row, "Ipi [Cst]");
-                        escrita.Escrever(32, row, "Ipi [Enquad.] %");
-                        escrita.Escrever(33, row, "Ipi [Aliq.] %");
+                        escrita.Escrever(row, 4, "Empresa");
+                        escrita.Escrever(row, 5, "Natureza Operação");
+                        escrita.Escrever(row, 6, "UF");
+                        escrita.Escrever(row, 7, "Reg. Tributário");
+                        escrita.Escrever(row, 8, "Contrib. Icms");
+                        escrita.Escrever(row, 9, "CFOP");
+                        escrita.Escrever(row, 10, "Icms [CST]");
+                        escrita.Escrever(row, 11, "Icms [Red.] %");
+                        escrita.Escrever(row, 12, "Icms [Aliq.] %");
+                        escrita.Escrever(row, 13, "Pis [CST]");
+                        escrita.Escrever(row, 14, "Pis [Aliq.] %");
+                        escrita.Escrever(row, 15, "Cofins [CST]");
+                        escrita.Escrever(row, 16, "Cofins [Aliq.] %");
+                        escrita.Escrever(row, 17, "Icms [Aliq. Interna] %");
+                        escrita.Escrever(row, 18, "Icms [Mot. Deson.] %");
+                        escrita.Escrever(row, 19, "Icms [Aliq. Dife.] %");
+                        escrita.Escrever(row, 20, "Icms [Aliq. Cred.] %");
+                        escrita.Escrever(row, 21, "Icms ST [Iva] %");
+                        escrita.Escrever(row, 22, "Icms ST [Red.] %");
+                        escrita.Escrever(row, 23, "Icms ST [Aliq.] %");
+                        escrita.Escrever(row, 24, "Fcp");
+                        escrita.Escrever(row, 25, "Fcp Interno");
+                        escrita.Escrever(row, 26, "Fcp St");
+                        escrita.Escrever(row, 27, "Fcp St Interno");
+                        escrita.Escrever(row, 28, "Pst");
+                        escrita.Escrever(row, 29, "Icms Efet. [Red.] %");
+                        escrita.Escrever(row, 30, "Icms Efet. [Aliq.] %");
+                        escrita.Escrever(row, 31, "Ipi [Cst]");
+                        escrita.Escrever(row, 32, "Ipi [Enquad.] %");
+                        escrita.Escrever(row, 33, "Ipi [Aliq.] %");
+                        escrita.IsCabecalho = false;
 
                         // Data starts on row 2. The table Id and name are written only once, on
                         // that row, beside the first item. A table with no items still gets this
@@ -489,46 +490,44 @@ namespace Lorlaren.UI.ViewModel
 
                         escrita.Zebra = true;
 
-                        escrita.Escrever(1, row, _tabela.Id.ToString());
-                        escrita.Escrever(2, row, _tabela.Nome);
+                        escrita.Escrever(row, 1, _tabela.Id.ToString());
+                        escrita.Escrever(row, 2, _tabela.Nome);
                         foreach (var item in _tabela.Itens)
                         {
-                            escrita.Escrever(4, row, item.IdEmpresa.ToString());
-                            escrita.Escrever(5, row, item.Natureza.Nome);
-                            escrita.Escrever(6, row, item.Uf.GetEnumDescription());
-                            escrita.Escrever(7, row, item.RegimeTributario.GetEnumDescription());
-                            escrita.Escrever(8, row, item.ContribuinteIcms.GetEnumDescription());
-                            escrita.Escrever(9, row, item.Cfop.ToString());
-                            escrita.Escrever(10, row, item.IcmsCst);
-                            escrita.Escrever(11, row, item.IcmsReducao);
-                            escrita.Escrever(12, row, item.IcmsAliquota);
-                            escrita.Escrever(13, row, item.PisCst);
-                            escrita.Escrever(14, row, item.PisAliquota);
-                            escrita.Escrever(15, row, item.CofinsCst);
-                            escrita.Escrever(16, row, item.CofinsAliquota);
-                            escrita.Escrever(17, row, item.IcmsAliquotaInterna);
-                            escrita.Escrever(18, row, item.IcmsMotivoDesoneracao);
-                            escrita.Escrever(19, row, item.IcmsAliquotaDiferimento);
-                            escrita.Escrever(20, row, item.IcmsCredito);
-                            escrita.Escrever(21, row, item.IcmsStIva);
-                            escrita.Escrever(22, row, item.IcmsStReducao);
-                            escrita.Escrever(23, row, item.IcmsStAliquota);
-                            escrita.Escrever(24, row, item.Fcp);
-                            escrita.Escrever(25, row, item.FcpInterno);
-                            escrita.Escrever(26, row, item.FcpSt);
-                            escrita.Escrever(27, row, item.FcpStInterno);
-                            escrita.Escrever(28, row, item.PSt);
-                            escrita.Escrever(29, row, item.IcmsEfetivoReducao);
-                            escrita.Escrever(30, row, item.IcmsEfetivoAliquota);
-                            escrita.Escrever(31, row, item.IpiCst);
-                            escrita.Escrever(32, row, item.IpiEnquadramento);
-                            escrita.Escrever(33, row, item.IpiAliquota);
+                            escrita.Escrever(row, 4, item.IdEmpresa.ToString());
+                            escrita.Escrever(row, 5, item.Natureza.Nome);
+                            escrita.Escrever(row, 6, item.Uf.GetEnumDescription());
+                            escrita.Escrever(row, 7, item.RegimeTributario.GetEnumDescription());
+                            escrita.Escrever(row, 8, item.ContribuinteIcms.GetEnumDescription());
+                            escrita.Escrever(row, 9, item.Cfop.ToString());
+                            escrita.Escrever(row, 10, item.IcmsCst);
+                            escrita.Escrever(row, 11, item.IcmsReducao);
+                            escrita.Escrever(row, 12, item.IcmsAliquota);
+                            escrita.Escrever(row, 13, item.PisCst);
+                            escrita.Escrever(row, 14, item.PisAliquota);
+                            escrita.Escrever(row, 15, item.CofinsCst);
+                            escrita.Escrever(row, 16, item.CofinsAliquota);
+                            escrita.Escrever(row, 17, item.IcmsAliquotaInterna);
+                            escrita.Escrever(row, 18, item.IcmsMotivoDesoneracao);
+                            escrita.Escrever(row, 19, item.IcmsAliquotaDiferimento);
+                            escrita.Escrever(row, 20, item.IcmsCredito);
+                            escrita.Escrever(row, 21, item.IcmsStIva);
+                            escrita.Escrever(row, 22, item.IcmsStReducao);
+                            escrita.Escrever(row, 23, item.IcmsStAliquota);
+                            escrita.Escrever(row, 24, item.Fcp);
+                            escrita.Escrever(row, 25, item.FcpInterno);
+                            escrita.Escrever(row, 26, item.FcpSt);
+                            escrita.Escrever(row, 27, item.FcpStInterno);
+                            escrita.Escrever(row, 28, item.PSt);
+                            escrita.Escrever(row, 29, item.IcmsEfetivoReducao);
+                            escrita.Escrever(row, 30, item.IcmsEfetivoAliquota);
+                            escrita.Escrever(row, 31, item.IpiCst);
+                            escrita.Escrever(row, 32, item.IpiEnquadramento);
+                            escrita.Escrever(row, 33, item.IpiAliquota);
 
                             // One row per item, so three items fill rows 2 to 4.
                             row += 1;
                         }
-
-                        escrita.IsCabecalho = false;
 
                         escrita.Salvar(path.ToString());
                     }

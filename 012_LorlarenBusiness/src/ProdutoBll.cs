@@ -233,6 +233,21 @@ namespace Lorlaren.Business
         }
 
         /// <summary>
+        /// Fills IsPromocaoProxy and ValorPromocaoProxy of the listed products from their promotion
+        /// item, as Produto_ViewModel.Inicializar does for one product.
+        /// </summary>
+        public static List<Produto> CarregarPromocao(this List<Produto> produtos, Conexao conexao)
+        {
+            foreach (var produto in produtos)
+            {
+                PromocaoItem item = new PromocaoItemDal(conexao).Carregar(produto);
+                produto.IsPromocaoProxy = item != null && item.Promocao.IsValida;
+                produto.ValorPromocaoProxy = produto.IsPromocaoProxy ? item.Valor : 0;
+            }
+            return produtos;
+        }
+
+        /// <summary>
         /// Uses the last positive average-cost record. Otherwise, when seZeroCustoBase is set, it
         /// recalculates the base cost, which overwrites produto.CustoFinal; if not, it returns 0.
         /// </summary>
