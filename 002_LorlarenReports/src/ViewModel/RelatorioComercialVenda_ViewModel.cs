@@ -1082,6 +1082,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Vendedor, false));
                         break;
                     case 39003: // Venda Saldo por Marca
                                 // Nova venda
@@ -1093,6 +1095,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Marca, false));
                         break;
                     case 39004: // Venda Saldo por Produto
                                 // Nova venda
@@ -1104,6 +1108,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Produto, false));
                         break;
                     case 39005: // Venda Saldo por Grupo de Produto
                     case 39021: // Venda Saldo por Subgrupo de Produto
@@ -1116,10 +1122,21 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(relatorioSelecionado.Id == 39005 ? RelatorioVendaAgrupador.GrupoProduto : RelatorioVendaAgrupador.SubGrupoProduto, false));
                         break;
                     case 39015: // Venda Saldo Informações Parceiro
                         // Nova venda
-
+                        TheReport = new VendaRpt
+                        {
+                            Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
+                            // Passa o path do controle
+                            PathExportar = PathExportar
+                        };
+                        // Passa o filtro
+                        TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Parceiro, false));
                         break;
                     case 39017: // Venda Saldo por Empresa
                                 // Nova venda
@@ -1131,6 +1148,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Empresa, false));
                         break;
                     case 39022: // Venda Saldo por Departamento
                         // Nova venda
@@ -1142,6 +1161,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Departamento, false));
                         break;
                     case 39035: // Venda Saldo por Indicação
                                 // Nova venda
@@ -1153,6 +1174,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Indicacao, false));
                         break;
                     case 39027: // Venda Saldo Forma de Cobrança
 
@@ -1186,6 +1209,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas2(ListarAgrupado(RelatorioVendaAgrupador.GrupoSubGrupoProduto, false));
                         break;
 
 
@@ -1248,6 +1273,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Vendedor, true));
                         break;
                     case 39010: // Devolução Saldo por Marca
                                 // Nova venda
@@ -1259,6 +1286,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Marca, true));
                         break;
                     case 39011: // Devolução Saldo por Produto
                                 // Nova venda
@@ -1270,6 +1299,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Produto, true));
                         break;
                     case 39012: // Devolução Saldo por Grupo de Produto
                     case 39023: // Devolução Saldo por Subgrupo de Produto
@@ -1282,10 +1313,21 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(relatorioSelecionado.Id == 39012 ? RelatorioVendaAgrupador.GrupoProduto : RelatorioVendaAgrupador.SubGrupoProduto, true));
                         break;
                     case 39016: // Devolução Saldo Informações Parceiro
                                 // Nova venda
-
+                        TheReport = new DevolucaoRpt
+                        {
+                            Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
+                            // Passa o path do controle
+                            PathExportar = PathExportar
+                        };
+                        // Passa o filtro
+                        TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Parceiro, true));
                         break;
                     case 39018: // Devolução Saldo por Empresa
                                 // Nova venda
@@ -1297,6 +1339,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Empresa, true));
                         break;
                     case 39024: // Devolução Saldo por Departamento
                                 // Nova venda
@@ -1308,6 +1352,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Departamento, true));
                         break;
                     case 39029: // Devolução Saldo por Grupos e Subgrupos de Produto
                                 // Nova venda
@@ -1319,12 +1365,14 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas2(ListarAgrupado(RelatorioVendaAgrupador.GrupoSubGrupoProduto, true));
                         break;
                     #endregion
                     #region Produto
                     case 39006: // Produtos não vendidos a mais de ... dias 
                                 // Nova venda
-                        TheReport = new VendaItemRpt
+                        TheReport = new ProdutoRpt
                         {
                             Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
                             // Passa o path do controle
@@ -1332,6 +1380,11 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<Produto> produtos;
+                        using (var cx = new Conexao())
+                            produtos = new RelatorioComercialVendaDal(cx).ProdutosNaoVendidosDias(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDias, FiltroProdutosComEstoque);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((ProdutoRpt)TheReport).Listagem(produtos);
                         break;
                     #endregion
                     #region Entrega
@@ -1360,7 +1413,7 @@ namespace Lorlaren.Reports.ViewModel
                     case 39014: // Entregas realizadas
 
                         // Inicializa o relatório
-                        TheReport = new ProdutoRpt
+                        TheReport = new EntregaRpt
                         {
                             Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
                             // Passa o path do controle
@@ -1368,6 +1421,12 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioEntregaRealizada> realizadas;
+                        using (var cx = new Conexao())
+                            realizadas = new RelatorioComercialVendaDal(cx).EntregasRealizadas(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroComissionado, FiltroCliente, FiltroGrupoCliente,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((EntregaRpt)TheReport).Listagem(realizadas);
                         break;
                     case 39032: // Entregas pendentes de nota
 
@@ -1380,6 +1439,12 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioEntregaSemNotaFiscal> semNota;
+                        using (var cx = new Conexao())
+                            semNota = new RelatorioComercialVendaDal(cx).EntregasSemNotaFiscal(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroComissionado, FiltroCliente, FiltroGrupoCliente,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((EntregaRpt)TheReport).ListagemSemNF(semNota);
                         break;
                     case 39033: // Programado x Não programado
 
@@ -1392,6 +1457,12 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioEntregaProgramadoXNaoProgramado> programadas;
+                        using (var cx = new Conexao())
+                            programadas = new RelatorioComercialVendaDal(cx).EntregasProgramadoXNaoProgramado(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroComissionado, FiltroCliente, FiltroGrupoCliente,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((EntregaRpt)TheReport).ListagemProgramadoXNaoProgramado(programadas);
                         break;
 
                     #endregion
@@ -1432,6 +1503,11 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioParceiro> parceiros;
+                        using (var cx = new Conexao())
+                            parceiros = new RelatorioComercialVendaDal(cx).ParceirosNaoVenderamDias(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDias);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).ListagemParceirosXDias(parceiros);
                         break;
                     case 39031: // Parceiro comprou e não venderam a mais de x dias
                         TheReport = new VendaRpt
@@ -1442,6 +1518,11 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioParceiro> parceirosCompra;
+                        using (var cx = new Conexao())
+                            parceirosCompra = new RelatorioComercialVendaDal(cx).ParceirosNaoCompraramDias(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDias);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).ListagemParceirosXDias(parceirosCompra);
                         break;
 
 
@@ -1460,6 +1541,27 @@ namespace Lorlaren.Reports.ViewModel
                 }
             }
         #endregion
+
+        /// <summary>
+        /// Sales (or, with devolucao, returns) of the screen's filters grouped by agrupador, the whole
+        /// last day included. Agrupar splits a row shared by several ids among them and gives each
+        /// its share of the total; CarregarNomes then names each row.
+        /// </summary>
+        private List<RelatorioVendaAgrupada> ListarAgrupado(RelatorioVendaAgrupador agrupador, bool devolucao)
+        {
+            using (var cx = new Conexao())
+            {
+                var dal = new RelatorioComercialVendaDal(cx);
+                var empresa = FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null;
+                var lista = RelatorioVendaAgrupada.Agrupar(devolucao
+                    ? dal.DevolucaoAgrupada(agrupador, empresa, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroGrupoCliente, FiltroComissionado, FiltroFornecedor, FiltroGrupoFornecedor,
+                        FiltroProduto, FiltroMarca, FiltroDepartamento, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao)
+                    : dal.VendaAgrupada(agrupador, empresa, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroGrupoCliente, FiltroComissionado, FiltroFornecedor, FiltroGrupoFornecedor,
+                        FiltroProduto, FiltroMarca, FiltroDepartamento, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao));
+                dal.CarregarNomes(agrupador, lista);
+                return lista;
+            }
+        }
 
         /// <summary>
         /// Appends the same filter summary as the export command, with the same pieces in the same
