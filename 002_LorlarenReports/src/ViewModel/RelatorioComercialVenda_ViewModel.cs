@@ -1083,6 +1083,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Vendedor, false));
                         break;
                     case 39003: // Venda Saldo por Marca
                                 // Nova venda
@@ -1094,6 +1096,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Marca, false));
                         break;
                     case 39004: // Venda Saldo por Produto
                                 // Nova venda
@@ -1105,6 +1109,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Produto, false));
                         break;
                     case 39005: // Venda Saldo por Grupo de Produto
                     case 39021: // Venda Saldo por Subgrupo de Produto
@@ -1117,10 +1123,21 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(relatorioSelecionado.Id == 39005 ? RelatorioVendaAgrupador.GrupoProduto : RelatorioVendaAgrupador.SubGrupoProduto, false));
                         break;
                     case 39015: // Venda Saldo Informações Parceiro
                         // Nova venda
-
+                        TheReport = new VendaRpt
+                        {
+                            Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
+                            // Passa o path do controle
+                            PathExportar = PathExportar
+                        };
+                        // Passa o filtro
+                        TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Parceiro, false));
                         break;
                     case 39017: // Venda Saldo por Empresa
                                 // Nova venda
@@ -1132,6 +1149,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Empresa, false));
                         break;
                     case 39022: // Venda Saldo por Departamento
                         // Nova venda
@@ -1143,6 +1162,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Departamento, false));
                         break;
                     case 39035: // Venda Saldo por Indicação
                                 // Nova venda
@@ -1154,6 +1175,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Indicacao, false));
                         break;
                     case 39027: // Venda Saldo Forma de Cobrança
 
@@ -1187,6 +1210,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAgrupadas2(ListarAgrupado(RelatorioVendaAgrupador.GrupoSubGrupoProduto, false));
                         break;
 
 
@@ -1249,6 +1274,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Vendedor, true));
                         break;
                     case 39010: // Devolução Saldo por Marca
                                 // Nova venda
@@ -1260,6 +1287,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Marca, true));
                         break;
                     case 39011: // Devolução Saldo por Produto
                                 // Nova venda
@@ -1271,6 +1300,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Produto, true));
                         break;
                     case 39012: // Devolução Saldo por Grupo de Produto
                     case 39023: // Devolução Saldo por Subgrupo de Produto
@@ -1283,10 +1314,21 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(relatorioSelecionado.Id == 39012 ? RelatorioVendaAgrupador.GrupoProduto : RelatorioVendaAgrupador.SubGrupoProduto, true));
                         break;
                     case 39016: // Devolução Saldo Informações Parceiro
                                 // Nova venda
-
+                        TheReport = new DevolucaoRpt
+                        {
+                            Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
+                            // Passa o path do controle
+                            PathExportar = PathExportar
+                        };
+                        // Passa o filtro
+                        TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Parceiro, true));
                         break;
                     case 39018: // Devolução Saldo por Empresa
                                 // Nova venda
@@ -1298,6 +1340,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Empresa, true));
                         break;
                     case 39024: // Devolução Saldo por Departamento
                                 // Nova venda
@@ -1309,6 +1353,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas(ListarAgrupado(RelatorioVendaAgrupador.Departamento, true));
                         break;
                     case 39029: // Devolução Saldo por Grupos e Subgrupos de Produto
                                 // Nova venda
@@ -1320,12 +1366,14 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((DevolucaoRpt)TheReport).DevolucoesAgrupadas2(ListarAgrupado(RelatorioVendaAgrupador.GrupoSubGrupoProduto, true));
                         break;
                     #endregion
                     #region Produto
                     case 39006: // Produtos não vendidos a mais de ... dias 
                                 // Nova venda
-                        TheReport = new VendaItemRpt
+                        TheReport = new ProdutoRpt
                         {
                             Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
                             // Passa o path do controle
@@ -1333,6 +1381,11 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<Produto> produtos;
+                        using (var cx = new Conexao())
+                            produtos = new RelatorioComercialVendaDal(cx).ProdutosNaoVendidosDias(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDias, FiltroProdutosComEstoque);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((ProdutoRpt)TheReport).Listagem(produtos);
                         break;
                     #endregion
                     #region Entrega
@@ -1361,7 +1414,7 @@ namespace Lorlaren.Reports.ViewModel
                     case 39014: // Entregas realizadas
 
                         // Inicializa o relatório
-                        TheReport = new ProdutoRpt
+                        TheReport = new EntregaRpt
                         {
                             Acao = (ReportClass.AcaoRelatorio)Enum.Parse(typeof(ReportClass.AcaoRelatorio), path.ToString()),
                             // Passa o path do controle
@@ -1369,6 +1422,12 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioEntregaRealizada> realizadas;
+                        using (var cx = new Conexao())
+                            realizadas = new RelatorioComercialVendaDal(cx).EntregasRealizadas(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroComissionado, FiltroCliente, FiltroGrupoCliente,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((EntregaRpt)TheReport).Listagem(realizadas);
                         break;
                     case 39032: // Entregas pendentes de nota
 
@@ -1381,6 +1440,12 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioEntregaSemNotaFiscal> semNota;
+                        using (var cx = new Conexao())
+                            semNota = new RelatorioComercialVendaDal(cx).EntregasSemNotaFiscal(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroComissionado, FiltroCliente, FiltroGrupoCliente,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((EntregaRpt)TheReport).ListagemSemNF(semNota);
                         break;
                     case 39033: // Programado x Não programado
 
@@ -1393,6 +1458,12 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioEntregaProgramadoXNaoProgramado> programadas;
+                        using (var cx = new Conexao())
+                            programadas = new RelatorioComercialVendaDal(cx).EntregasProgramadoXNaoProgramado(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroComissionado, FiltroCliente, FiltroGrupoCliente,
+                                FiltroFornecedor, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((EntregaRpt)TheReport).ListagemProgramadoXNaoProgramado(programadas);
                         break;
 
                     #endregion
@@ -1433,6 +1504,11 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioParceiro> parceiros;
+                        using (var cx = new Conexao())
+                            parceiros = new RelatorioComercialVendaDal(cx).ParceirosNaoVenderamDias(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDias);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).ListagemParceirosXDias(parceiros);
                         break;
                     case 39031: // Parceiro comprou e não venderam a mais de x dias
                         TheReport = new VendaRpt
@@ -1443,6 +1519,11 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<RelatorioParceiro> parceirosCompra;
+                        using (var cx = new Conexao())
+                            parceirosCompra = new RelatorioComercialVendaDal(cx).ParceirosNaoCompraramDias(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDias);
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).ListagemParceirosXDias(parceirosCompra);
                         break;
 
 
@@ -1461,6 +1542,27 @@ namespace Lorlaren.Reports.ViewModel
                 }
             }
         #endregion
+
+        /// <summary>
+        /// Sales (or, with devolucao, returns) of the screen's filters grouped by agrupador, the whole
+        /// last day included. Agrupar splits a row shared by several ids among them and gives each
+        /// its share of the total; CarregarNomes then names each row.
+        /// </summary>
+        private List<RelatorioVendaAgrupada> ListarAgrupado(RelatorioVendaAgrupador agrupador, bool devolucao)
+        {
+            using (var cx = new Conexao())
+            {
+                var dal = new RelatorioComercialVendaDal(cx);
+                var empresa = FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null;
+                var lista = RelatorioVendaAgrupada.Agrupar(devolucao
+                    ? dal.DevolucaoAgrupada(agrupador, empresa, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroGrupoCliente, FiltroComissionado, FiltroFornecedor, FiltroGrupoFornecedor,
+                        FiltroProduto, FiltroMarca, FiltroDepartamento, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao)
+                    : dal.VendaAgrupada(agrupador, empresa, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroGrupoCliente, FiltroComissionado, FiltroFornecedor, FiltroGrupoFornecedor,
+                        FiltroProduto, FiltroMarca, FiltroDepartamento, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao));
+                dal.CarregarNomes(agrupador, lista);
+                return lista;
+            }
+        }
 
         /// <summary>
         /// Appends the same filter summary as the export command, with the same pieces in the same
