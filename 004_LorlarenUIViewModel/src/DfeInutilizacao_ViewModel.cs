@@ -425,7 +425,7 @@ namespace Lorlaren.UI.ViewModel
                     // The company comes from the voiding's IdEmpresa, not from the session
                     // company.
                     using (Conexao cnn = new Conexao())
-                        empresa = new EmpresaDal(cnn).Carregar(InutilizacaoSelecionada.IdEmpresa, CargaBusca.Simples);
+                        empresa = new EmpresaDal(cnn).Carregar(InutilizacaoSelecionada.IdEmpresa, CargaBusca.Completa);
 
                     using (Nfe EnviarInutilizacao = new Nfe(InutilizacaoSelecionada.Modelo, empresa))
                     {

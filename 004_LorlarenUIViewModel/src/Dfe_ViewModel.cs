@@ -1864,7 +1864,7 @@ namespace Lorlaren.UI.ViewModel
                             // The product is reloaded from the database rather than taken from the
                             // parameter. Barcode, NCM and CEST are reduced to digits, and the
                             // product must carry a UnidadeMedida.
-                            DfeItemAlterando.Produto = new ProdutoDal(conn).Carregar((produto as Produto).Id, CargaBusca.Grade);
+                            DfeItemAlterando.Produto = new ProdutoDal(conn).Carregar((produto as Produto).Id, CargaBusca.Completa);
                             DfeItemAlterando.Dfe = DfeSelecionado;
                             DfeItemAlterando.CEan = Funcoes.OnlyNumber(DfeItemAlterando.Produto.Barras, false, false);
                             DfeItemAlterando.Ncm = Funcoes.OnlyNumber(DfeItemAlterando.Produto.Ncm, false, false);

@@ -74,7 +74,7 @@ namespace Lorlaren.Business
         }
         public static bool IsCfopCorreto(this DfeItem item)
         {
-            return (IsCfop(item.Cfop) && item.Cfop < 4000 && item.Dfe.Tipo == DfeTipo.Saida) || (item.Cfop > 5000 && item.Dfe.Tipo == DfeTipo.Entrada);
+            return (IsCfop(item.Cfop) && item.Cfop < 4000 && item.Dfe.Tipo == DfeTipo.Entrada) || (item.Cfop > 5000 && item.Dfe.Tipo == DfeTipo.Saida);
         }
         /// <summary>
         /// Original and result must both be present and valid for the type; for IPI either side may

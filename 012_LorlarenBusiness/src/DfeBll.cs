@@ -161,11 +161,11 @@ namespace Lorlaren.Business
             {
                 motivo.AppendLine("O emitente não foi selecionado");
             }
-            if (Funcoes.IsNotNull(dfe.CnpjCupom) && Funcoes.ValidarCpfCnpj(Funcoes.OnlyNumber(dfe.CnpjCupom, false, false), false, false))
+            if (Funcoes.IsNotNull(dfe.CnpjCupom) && !Funcoes.ValidarCpfCnpj(Funcoes.OnlyNumber(dfe.CnpjCupom, false, false), false, false))
             {
                 motivo.AppendLine("O Cpf/Cnpj do cupom fiscal é inválido");
             }
-            if (Funcoes.IsNotNull(dfe.ChaveAcesso) && Funcoes.ValidarChaveDfe(dfe.ChaveAcesso))
+            if (Funcoes.IsNotNull(dfe.ChaveAcesso) && !Funcoes.ValidarChaveDfe(dfe.ChaveAcesso))
             {
                 motivo.AppendLine("A chave de acesso do DFe está inválida");
             }
