@@ -15,7 +15,7 @@ namespace Lorlaren.Reports.Tests
     /// its Print on sales stored here; the prepared file is read back for its rows and totals.
     /// </summary>
     [Collection("Reports")]
-    public sealed class ComercialVendaAgrupadoTests
+    public sealed partial class ComercialVendaAgrupadoTests
     {
         readonly ReportsFixture f;
         public ComercialVendaAgrupadoTests(ReportsFixture fixture) { f = fixture; }

@@ -684,6 +684,13 @@ namespace Lorlaren.Reports.Properties {
             }
         }
         
+        internal static byte[] rptVendaAnalise_A4 {
+            get {
+                object obj = ResourceManager.GetObject("rptVendaAnalise_A4", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
         internal static byte[] rptVendaFormaCobranca_A4 {
             get {
                 object obj = ResourceManager.GetObject("rptVendaFormaCobranca_A4", resourceCulture);

@@ -223,6 +223,27 @@ namespace Lorlaren.Reports.ReportClass
             }
         }
 
+        public void VendasAnalise(List<VendaAnaliseDoisPeriodos> lista)
+        {
+            using (var report = GetReport())
+            {
+                report.RegisterData(lista, "VendaAnaliseDoisPeriodos");
+                report.GetDataSource("VendaAnaliseDoisPeriodos").Enabled = true;
+
+                // Carrega os relatorios
+                if (File.Exists(Path.Combine(ConfiguracaoLocal.Current.ConfiguracaoImpressao.PathReports, "rptVendaAnalise_A4.frx")))
+                {
+                    report.Load(Path.Combine(ConfiguracaoLocal.Current.ConfiguracaoImpressao.PathReports, "rptVendaAnalise_A4.frx"));
+                }
+                else
+                {
+                    report.Load(new MemoryStream(Properties.Resources.rptVendaAnalise_A4));
+                }
+                Executar(report);
+
+            }
+        }
+
         public void VendasFormaCobranca(List<VendaFormaCobranca> vendas)
         {
             using (var report = GetReport())

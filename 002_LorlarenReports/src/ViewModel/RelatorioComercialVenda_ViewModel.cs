@@ -1225,6 +1225,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAnalise(ListarAnalise(true));
                         break;
                     case 39026: // Nova venda
                                 // Nova venda
@@ -1236,6 +1238,8 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).VendasAnalise(ListarAnalise(false));
                         break;
                     #endregion
                     #region Devolucao
@@ -1538,6 +1542,28 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        List<ItemEstoqueAbaixoMinimo> estatistica;
+                        using (var cx = new Conexao())
+                        {
+                            var empresa = FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null;
+                            // Quantity sold per product in the period: the active items (ativo), as ItensEstoqueAbaixoMinimo_ViewModel reads them.
+                            var vendidos = new VendaItemDal(cx).Listar(empresa, cliente: FiltroCliente, grupocliente: FiltroGrupoCliente, produto: FiltroProduto, grupoproduto: FiltroGrupoProduto,
+                                    subgrupoproduto: FiltroSubGrupoProduto, marca: FiltroMarca, departamento: FiltroDepartamento, fornecedor: FiltroFornecedor, grupofornecedor: FiltroGrupoFornecedor,
+                                    datai: FiltroDataInicial, dataf: FiltroDataFinal.AddDays(1), statusVenda: FiltroStatusVenda, ativo: true, indicacao: FiltroIndicacao)
+                                .GroupBy(i => i.Produto.Id).ToDictionary(g => g.Key, g => g.Sum(i => i.Quantidade));
+                            // The screen has no month count: the months are the calendar months the period touches.
+                            int meses = (FiltroDataFinal.Year - FiltroDataInicial.Year) * 12 + FiltroDataFinal.Month - FiltroDataInicial.Month + 1;
+                            estatistica = new ProdutoDal(cx).Listar(empresa, FiltroTipoProduto, FiltroStatusProduto.HasValue ? new[] { FiltroStatusProduto.Value } : null, null, FiltroDepartamento, FiltroGrupoProduto,
+                                    FiltroMarca, FiltroFornecedor, isEstoque: FiltroProdutosComEstoque, isAmostra: FiltroProdutosAmostras)
+                                .FindAll(p => (FiltroProduto == null || p.Id == FiltroProduto.Id) && (FiltroSubGrupoProduto == null || p.SubGrupoProduto?.Id == FiltroSubGrupoProduto.Id)
+                                    && (FiltroIsTinta == null || (p.SherwinTipo == ProdutoTipoSherwinWilliams.Nao) == FiltroIsTinta.Value))
+                                .Select(p => new ItemEstoqueAbaixoMinimo { Produto = p, QuantidadeVendida = vendidos.GetValueOrDefault(p.Id), Meses = meses })
+                                // Products without sales only with "Exibir Sem Vendas" or "Somente Sem Vendas"; each "Somente" keeps its side.
+                                .Where(i => i.QuantidadeVendida != 0 ? !FiltroSomenteSemVendasPeriodo : (FiltroExibirProdutosSemVendas || FiltroSomenteSemVendasPeriodo) && !FiltroSomenteComVendasPeriodo)
+                                .ToList();
+                        }
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
+                        ((VendaRpt)TheReport).ListagemEstatisticaEstoqueProdutosXMeses(estatistica);
                         break;
                 }
             }
@@ -1561,6 +1587,38 @@ namespace Lorlaren.Reports.ViewModel
                         FiltroProduto, FiltroMarca, FiltroDepartamento, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroIndicacao));
                 dal.CarregarNomes(agrupador, lista);
                 return lista;
+            }
+        }
+
+        /// <summary>
+        /// One row per product (sortimento, named from ProdutoDal) or department (contribuição): the
+        /// sales of period 1, and for sortimento of period 2 when both its ends are set, each less the
+        /// finalised returns of the same period, the whole last day included.
+        /// </summary>
+        private List<VendaAnaliseDoisPeriodos> ListarAnalise(bool sortimento)
+        {
+            using (var cx = new Conexao())
+            {
+                var dal = new RelatorioComercialVendaDal(cx);
+                var empresa = FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null;
+                var periodos = new List<(DateTime Inicio, DateTime Fim)> { (FiltroDataInicial, FiltroDataFinal.AddDays(1)) };
+                if (sortimento && FiltroDataInicialP2.HasValue && FiltroDataFinalP2.HasValue)
+                    periodos.Add((FiltroDataInicialP2.Value, FiltroDataFinalP2.Value.AddDays(1)));
+                var figuras = periodos.SelectMany((p, i) => (sortimento
+                        ? dal.AnaliseSortimento(p.Inicio, p.Fim, empresa, FiltroDepartamento, FiltroMarca, FiltroGrupoProduto, FiltroSubGrupoProduto, FiltroTipoVenda, FiltroStatusVenda)
+                        : dal.AnaliseContribuicao(p.Inicio, p.Fim, empresa, FiltroTipoVenda, FiltroStatusVenda)).Select(l => (P2: i == 1, Sinal: 1m, Linha: l))
+                    .Concat((sortimento
+                        ? dal.AnaliseSortimentoDevolucao(p.Inicio, p.Fim, empresa, FiltroDepartamento, FiltroMarca, FiltroGrupoProduto, FiltroSubGrupoProduto)
+                        : dal.AnaliseContribuicaoDevolucao(p.Inicio, p.Fim, empresa)).Select(l => (P2: i == 1, Sinal: -1m, Linha: l)))).ToList();
+                return figuras.GroupBy(f => sortimento ? f.Linha.Produto.Id : f.Linha.Departamento.Id).Select(g => new VendaAnaliseDoisPeriodos
+                {
+                    Produto = sortimento ? new ProdutoDal(cx).Carregar(g.Key, CargaBusca.Simples) : g.First().Linha.Produto,
+                    Departamento = g.First().Linha.Departamento,
+                    TotalP1 = g.Where(f => !f.P2).Sum(f => f.Sinal * f.Linha.Total),
+                    QuantidadeP1 = g.Where(f => !f.P2).Sum(f => f.Sinal * f.Linha.Quantidade),
+                    TotalP2 = g.Where(f => f.P2).Sum(f => f.Sinal * f.Linha.Total),
+                    QuantidadeP2 = g.Where(f => f.P2).Sum(f => f.Sinal * f.Linha.Quantidade),
+                }).ToList();
             }
         }
 
