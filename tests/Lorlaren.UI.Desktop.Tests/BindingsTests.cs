@@ -14,7 +14,7 @@ namespace Lorlaren.UI.Desktop.Tests
     /// type the window sets as DataContext; below an ItemsSource bound to a list the paths start
     /// from the list's item type (written "Lista[].Membro").
     /// </summary>
-    public class Issue17BindingsTests
+    public class BindingsTests
     {
         [Theory]
         [InlineData("tabelaspedconversaocadastro_window.xaml", typeof(TabelaSpedConversao_ViewModel), "ConversaoSelecionada.Tipo,ConversaoSelecionada.OriginalProxy,ConversaoSelecionada.ResultadoProxy,SalvarCommand")]
