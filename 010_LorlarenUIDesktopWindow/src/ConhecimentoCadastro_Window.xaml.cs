@@ -316,7 +316,7 @@ namespace Lorlaren.UI.Desktop.Window
             //Seleção de Pessoa para Emitente
             if (sender == BtnEmitente || sender == TxtEmitenteId)
             {
-                // The chosen person goes to the text boxes and TxtEmitenteId.Tag.
+                // The chosen person becomes the emitente; its name shows through the binding.
                 var window = new PessoaListagem_Window();
                 window.TextoPesquisa = TxtEmitenteId.Text;
                 window.ShowDialog();
@@ -324,9 +324,8 @@ namespace Lorlaren.UI.Desktop.Window
                 if (window.Tag != null)
                 {
                     var pessoa = (Pessoa)window.Tag;
-                    TxtEmitenteId.Tag = pessoa;
+                    contexto.ConhecimentoSelecionado.Emitente = pessoa;
                     TxtEmitenteId.Text = pessoa.Id.ToString();
-                    TxtEmitenteRazao.Text = pessoa.RazaoSocial;
                 }
             }
 

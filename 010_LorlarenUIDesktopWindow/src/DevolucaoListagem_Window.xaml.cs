@@ -321,7 +321,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     using (var c = new Core.Dal.Conexao())
                     {
-                        contexto.DevolucaoSelecionada.Itens = new Core.Dal.DevolucaoItemDal(c).Listar(contexto.DevolucaoSelecionada, null, null, null, null, null, null, null, CargaBusca.Simples);
+                        contexto.DevolucaoSelecionada.Itens = new Core.Dal.DevolucaoItemDal(c).Listar(contexto.DevolucaoSelecionada, null, null, null, null, null, null, null, CargaBusca.Grade);
                     }
                 }
             }

@@ -466,10 +466,10 @@ namespace Lorlaren.UI.Desktop.Window
                         Produto produto = contexto.VendaItemSelecionado.Produto;
                         using (Conexao conexao = new Conexao())
                         {
-                            entregas = new VendaItemDal(conexao).Listar(produto: produto, entregaPendente: true);
+                            entregas = new VendaItemDal(conexao).Listar(produto: produto, entregaPendente: true, carga: CargaBusca.Grade);
                             compraspendentes = new CompraPedidoItemDal(conexao).Listar(produto: produto, isAtendido: false);
                             if (permitevenda)
-                                historicovenda = new VendaItemDal(conexao).Listar(produto: produto).Select(item => new Venda() { Id = item.Venda.Id, DataHora = item.Venda.DataHora, Cliente = item.Venda.Cliente, Total = item.Total, Status = item.Venda.Status }).ToList();
+                                historicovenda = new VendaItemDal(conexao).Listar(produto: produto, carga: CargaBusca.Grade).Select(item => new Venda() { Id = item.Venda.Id, DataHora = item.Venda.DataHora, Cliente = item.Venda.Cliente, Total = item.Total, Status = item.Venda.Status }).ToList();
                             if (permitedevolucao)
                                 historicodevolucao = new DevolucaoItemDal(conexao).Listar(produto: produto);
                         }

@@ -23,6 +23,10 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("ProdutoCustoMedio_Window.xaml", typeof(ProdutoCustoMedio_ViewModel), "Custos[].DataHora,Custos[].Descricao,Custos[].QuantidadeEntrada,Custos[].CustoEntrada,Custos[].EstoqueAnterior,Custos[].CustoAnterior,Custos[].EstoqueFinal,Custos[].CustoFinal")]
         [InlineData("SherwinWilliams_Window.xaml", typeof(SherwinWilliams_ViewModel), "ProdutoFiltro,CodCorFiltro,NomeCorFiltro,BaseFiltro,EmbalagemFiltro,ColecaoFiltro,Lista[].CodCor,Lista[].NomeCor,Lista[].Produto,Lista[].Base,Lista[].Embalagem")]
         [InlineData("PromocaoListagem_Window.xaml", typeof(Promocao_ViewModel), "PromocaoSelecionada.Itens[].Produto.Nome,PromocaoSelecionada.Itens[].Valor")]
+        [InlineData("BonificacaoListagem_Window.xaml", typeof(Bonificacao_ViewModel), "FiltroDataInicial,FiltroDataFinal")]
+        [InlineData("DevolucaoFornecedorListagem_Window.xaml", typeof(DevolucaoFornecedor_ViewModel), "FiltroDataI,FiltroDataF")]
+        [InlineData("CompraPedidoCadastro_Window.xaml", typeof(CompraPedido_ViewModel), "PedidoSelecionado.Fornecedor.Id")]
+        [InlineData("VendaEndereco_Window.xaml", typeof(VendaEndereco_ViewModel), "VendaEndereco.Endereco.Logradouro,VendaEndereco.Endereco.Numero,VendaEndereco.Endereco.Bairro")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
