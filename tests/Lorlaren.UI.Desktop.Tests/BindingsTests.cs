@@ -27,6 +27,8 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("DevolucaoFornecedorListagem_Window.xaml", typeof(DevolucaoFornecedor_ViewModel), "FiltroDataI,FiltroDataF")]
         [InlineData("CompraPedidoCadastro_Window.xaml", typeof(CompraPedido_ViewModel), "PedidoSelecionado.Fornecedor.Id")]
         [InlineData("VendaEndereco_Window.xaml", typeof(VendaEndereco_ViewModel), "VendaEndereco.Endereco.Logradouro,VendaEndereco.Endereco.Numero,VendaEndereco.Endereco.Bairro")]
+        [InlineData("BonificacaoCadastro_Window.xaml", typeof(Bonificacao_ViewModel), "NotaFiscalCommand")]
+        [InlineData("VendaCadastro_Window.xaml", typeof(Venda_ViewModel), "ClonarVendaCommand,JustificarOrcamentoCommand,VendaSelecionada.Cliente.Id")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
@@ -60,8 +62,10 @@ namespace Lorlaren.UI.Desktop.Tests
                     prefixoItens = prefixo + caminho + "[].";
                 }
             }
+            // O ContextMenu de uma lista lê o DataContext da própria lista, não o do item.
             foreach (var filho in elemento.Elements())
-                Percorrer(filho, tipoItens ?? tipo, prefixoItens ?? prefixo, achados, perdidos);
+                if (filho.Name.LocalName.EndsWith(".ContextMenu")) Percorrer(filho, tipo, prefixo, achados, perdidos);
+                else Percorrer(filho, tipoItens ?? tipo, prefixoItens ?? prefixo, achados, perdidos);
         }
 
         /// <summary>The path of a {Binding} that reads the DataContext; null for any other value.</summary>
