@@ -908,6 +908,12 @@ namespace Lorlaren.UI.ViewModel
                     // Sucesso ends true either way, this flag is what tells the two outcomes
                     // apart.
                     TagRetorno = false;
+                    // DfeCarregar_Window names the document by model, series, number and party,
+                    // without its Id: the stored one is looked up first.
+                    if (Tag is Dfe procurado && procurado.Id == 0)
+                        using (var c = new Conexao())
+                            Tag = new DfeDal(c).Listar(IsEmissaoPropria, Sessao.Current.Acesso.Empresa, modelos: new[] { procurado.Modelo }, serie: procurado.Serie, numero: procurado.Numero,
+                                emitente: procurado.Emitente, destinatario: procurado.Destinatario, carga: CargaBusca.Simples).FirstOrDefault() ?? procurado;
                     var chaveAcesso = (Tag as Dfe)?.ChaveAcesso ?? DfeSelecionado?.ChaveAcesso;
                     IsBusy = true;
                     TextoAguardar = "Aguarde, chamando Dfe...";

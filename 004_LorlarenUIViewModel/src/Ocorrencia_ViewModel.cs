@@ -657,7 +657,7 @@ namespace Lorlaren.UI.ViewModel
                         // FiltroCompraPendente is applied in memory after the query rather than
                         // passed to Listar. Null leaves the list as loaded.
                         if (FiltroCompraPendente != null)
-                            Ocorrencias = Ocorrencias.Where(o => o.IsPendenteCompra != FiltroCompraPendente.Value).ToList();
+                            Ocorrencias = Ocorrencias.Where(o => o.IsPendenteCompra == FiltroCompraPendente.Value).ToList();
                     }
 
                     // define o status

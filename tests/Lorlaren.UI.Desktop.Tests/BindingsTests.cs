@@ -23,6 +23,8 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("ProdutoCustoMedio_Window.xaml", typeof(ProdutoCustoMedio_ViewModel), "Custos[].DataHora,Custos[].Descricao,Custos[].QuantidadeEntrada,Custos[].CustoEntrada,Custos[].EstoqueAnterior,Custos[].CustoAnterior,Custos[].EstoqueFinal,Custos[].CustoFinal")]
         [InlineData("SherwinWilliams_Window.xaml", typeof(SherwinWilliams_ViewModel), "ProdutoFiltro,CodCorFiltro,NomeCorFiltro,BaseFiltro,EmbalagemFiltro,ColecaoFiltro,Lista[].CodCor,Lista[].NomeCor,Lista[].Produto,Lista[].Base,Lista[].Embalagem")]
         [InlineData("PromocaoListagem_Window.xaml", typeof(Promocao_ViewModel), "PromocaoSelecionada.Itens[].Produto.Nome,PromocaoSelecionada.Itens[].Valor")]
+        [InlineData("VendaFaturamento_Window.xaml", typeof(Venda_ViewModel), "FaturarCommand")]
+        [InlineData("RomaneioEntregaListagem_Window.xaml", typeof(RomaneioEntrega_ViewModel), "FiltroPrevisaoI,FiltroPrevisaoF")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;

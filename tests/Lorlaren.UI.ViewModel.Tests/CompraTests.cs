@@ -238,6 +238,17 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Empty(proprias.Dfes);
         }
 
+        /// <summary>Carregar (DfeCarregar_Window) names a stored document by issuer, model, series and number, without its Id.</summary>
+        [Fact]
+        public void Carregar_pelo_emitente_modelo_serie_e_numero_traz_o_documento_gravado()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var entrada = NovaEntrada(fornecedor);
+            var vm = new DfeTerceiro_ViewModel { Tag = new Dfe { Emitente = fornecedor, Destinatario = null, Modelo = DfeModelo.NFe, Serie = entrada.Serie, Numero = entrada.Numero } };
+            Comando.Ok(vm, vm.CarregarDfeCommand);
+            Assert.Equal(entrada.Id, vm.DfeSelecionado.Id);
+        }
+
         /// <summary>Entrada Manual: DfeCadastro_Window starts a third-party document and validates it on save.</summary>
         [Fact]
         public void EntradaManual()

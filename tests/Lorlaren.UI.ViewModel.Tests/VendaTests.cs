@@ -188,6 +188,8 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroDataF = DateTime.Today.AddDays(1);
             vm.FiltroStatus = null;
             vm.FiltroEmpresa = null;
+            // As the Pedido de Compra opens the list: only what is still to be bought.
+            vm.FiltroCompraPendente = true;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(OcorrenciaStatus.Aberto, Assert.Single(vm.Ocorrencias).Status);
         }
