@@ -29,6 +29,8 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("VendaEndereco_Window.xaml", typeof(VendaEndereco_ViewModel), "VendaEndereco.Endereco.Logradouro,VendaEndereco.Endereco.Numero,VendaEndereco.Endereco.Bairro")]
         [InlineData("BonificacaoCadastro_Window.xaml", typeof(Bonificacao_ViewModel), "NotaFiscalCommand")]
         [InlineData("VendaCadastro_Window.xaml", typeof(Venda_ViewModel), "ClonarVendaCommand,JustificarOrcamentoCommand,VendaSelecionada.Cliente.Id")]
+        [InlineData("VendaFaturamento_Window.xaml", typeof(Venda_ViewModel), "FaturarCommand")]
+        [InlineData("RomaneioEntregaListagem_Window.xaml", typeof(RomaneioEntrega_ViewModel), "FiltroPrevisaoI,FiltroPrevisaoF")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
