@@ -17,7 +17,7 @@ namespace Lorlaren.Atualizador.Tests
     /// runs from, AppDomain.CurrentDomain.BaseDirectory) against the test database and the local
     /// stand-in of the update site, reached through LORLAREN_ATUALIZACAO_URL.
     /// </summary>
-    public sealed partial class AtualizadorTests : IAsyncLifetime
+    public sealed class AtualizadorTests : IAsyncLifetime
     {
         string _raiz, _programa, _pasta;
         SiteAtualizacao _site;
@@ -198,6 +198,24 @@ namespace Lorlaren.Atualizador.Tests
             Assert.False(vm.Sucesso);
             Assert.Equal("A sua versão já está compatível com o banco de dados", vm.RespostaComando);
             Assert.Null(vm.BackupRealizado);
+        }
+
+        /// <summary>
+        /// The program keeps its .dll files beside the exe, outside the delete list: a package that
+        /// carries one replaces it.
+        /// </summary>
+        [Fact]
+        public async Task Atualizar_PacoteComArquivoQueJaEstaNaPasta_SubstituiOArquivo()
+        {
+            Escrever("Lorlaren.UI.Desktop.dll", "dll 185");
+            var versao = Configuracao.Current.VersaoApp + 1;
+            GravarVersao(versao.ToString());
+            Publicar(versao, new Dictionary<string, string> { ["Lorlaren.UI.Desktop.dll"] = "dll nova" });
+
+            var vm = await Atualizar();
+
+            Assert.True(vm.Sucesso, vm.RespostaComando);
+            Assert.Equal("dll nova", Ler("Lorlaren.UI.Desktop.dll"));
         }
     }
 }

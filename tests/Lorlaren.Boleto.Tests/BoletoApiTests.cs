@@ -14,7 +14,7 @@ namespace Lorlaren.Boleto.Tests
     /// off, against the banks' stand-in.
     /// </summary>
     [Collection("Database")]
-    public sealed partial class BoletoApiTests
+    public sealed class BoletoApiTests
     {
         readonly DatabaseFixture _db;
         public BoletoApiTests(DatabaseFixture db) { _db = db; }

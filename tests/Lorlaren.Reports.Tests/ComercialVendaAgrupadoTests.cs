@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
@@ -11,11 +12,11 @@ using static Lorlaren.Reports.Tests.ReportsFixture;
 namespace Lorlaren.Reports.Tests
 {
     /// <summary>
-    /// The sales report screen's grouped, delivery and partner reports (issue 18, item 2), run through
-    /// its Print on sales stored here; the prepared file is read back for its rows and totals.
+    /// The sales report screen's grouped, delivery, partner and analysis reports, run through its
+    /// Print on sales stored here; the prepared file is read back for its rows and totals.
     /// </summary>
     [Collection("Reports")]
-    public sealed partial class ComercialVendaAgrupadoTests
+    public sealed class ComercialVendaAgrupadoTests
     {
         readonly ReportsFixture f;
         public ComercialVendaAgrupadoTests(ReportsFixture fixture) { f = fixture; }
@@ -55,7 +56,7 @@ namespace Lorlaren.Reports.Tests
         }
 
         /// <summary>Runs report id through the screen's Print (preview) and returns the prepared file.</summary>
-        static string[] Imprimir(RelatorioComercialVenda_ViewModel vm, int id)
+        internal static string[] Imprimir(Relatorio_ViewModel vm, int id)
         {
             vm.Tag = AcaoRelatorio.Visualizar;
             vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == id);
@@ -90,34 +91,6 @@ namespace Lorlaren.Reports.Tests
             Assert.Contains("  Quantidade = 5", linha);
             Assert.Contains("  TotalBruto = 50", linha);
             Assert.Contains("  Percentual = 100", linha);
-        }
-
-        [Fact]
-        public void SaldoPorMarca_SomaOsDoisProdutosDaMarca()
-        {
-            var c = Vendas();
-
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, 39003);
-
-            Assert.Contains("DataSource RelatorioVendaAgrupada (1 rows)", linhas);
-            var linha = Linha(linhas, $"  Nome = {c.Marca.Nome}");
-            Assert.Contains("  Quantidade = 5", linha);
-            Assert.Contains("  TotalBruto = 50", linha);
-        }
-
-        [Fact]
-        public void SaldoPorProduto_UmaLinhaPorProdutoComSuaParte()
-        {
-            var c = Vendas();
-
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, 39004);
-
-            Assert.Contains("DataSource RelatorioVendaAgrupada (2 rows)", linhas);
-            var p1 = Linha(linhas, $"  Nome = {c.P1.Nome}");
-            Assert.Contains("  Quantidade = 3", p1);
-            Assert.Contains("  TotalBruto = 30", p1);
-            Assert.Contains("  Percentual = 60", p1);
-            Assert.Contains("  TotalBruto = 20", Linha(linhas, $"  Nome = {c.P2.Nome}"));
         }
 
         [Fact]
@@ -161,6 +134,87 @@ namespace Lorlaren.Reports.Tests
             Assert.Equal("Report rptVenda_ParceirosXDias", linhas[0]);
             var linha = Linha(linhas, $"  NomeParceiro = {c.Parceiro.RazaoSocial}");
             Assert.Contains("  ValorUltimaVenda = 20", linha);
+        }
+
+        [Fact]
+        public void AnaliseSortimentoEContribuicao_PeriodosLiquidosDasDevolucoes()
+        {
+            var c = Vendas();
+            var departamento = new Departamento { Nome = Unico("Departamento") };
+            using (var cx = new Conexao())
+            {
+                var subgrupo = new SubGrupoProduto { IdGrupo = f.Grupo.Id, Nome = Unico("Subgrupo") };
+                new SubGrupoProdutoDal(cx).Salvar(subgrupo);
+                new DepartamentoDal(cx).Salvar(departamento);
+                foreach (var p in new[] { c.P1, c.P2 }) { p.SubGrupoProduto = subgrupo; p.Departamento = departamento; new ProdutoDal(cx).Salvar(p); }
+            }
+            var antes = DateTime.Today.AddDays(-200);
+
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroMarca = c.Marca, FiltroDataInicialP2 = antes, FiltroDataFinalP2 = antes }, 39025);
+
+            Assert.Equal("Report rptVendaAnalise_A4", linhas[0]);
+            Assert.Contains("DataSource VendaAnaliseDoisPeriodos (2 rows)", linhas);
+            var p1 = Linha(linhas, $"  Produto.Nome = {c.P1.Nome}");
+            Assert.Contains("  QuantidadeP1 = 2", p1);
+            Assert.Contains("  TotalP1 = 20.00", p1);
+            Assert.Contains("  QuantidadeP2 = 2", p1);
+            Assert.Contains("  TotalP2 = 20", p1);
+            Assert.Contains("  TotalP1 = 20", Linha(linhas, $"  Produto.Nome = {c.P2.Nome}"));
+
+            linhas = Imprimir(new RelatorioComercialVenda_ViewModel(), 39026);
+            Assert.Contains("  TotalP1 = 40.00", Linha(linhas, $"  Departamento.Nome = {departamento.Nome}"));
+        }
+
+        [Fact]
+        public void EstatisticaEstoque_VendidoEMediaDoPeriodoPorProduto()
+        {
+            var c = Vendas();
+
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente, FiltroMarca = c.Marca }, 39034);
+
+            Assert.Equal("Report rptEstatisticaEstoqueProdutosXMeses_A4", linhas[0]);
+            Assert.Contains("DataSource Itens (2 rows)", linhas);
+            var p1 = Linha(linhas, $"  Produto.Nome = {c.P1.Nome}");
+            Assert.Contains("  QuantidadeVendida = 3", p1);
+            Assert.Contains("  Meses = 1", p1);
+            Assert.Contains("  MediaVendaProxy = 3", p1);
+            Assert.Contains("  QuantidadeVendida = 2", Linha(linhas, $"  Produto.Nome = {c.P2.Nome}"));
+        }
+
+        [Fact]
+        public void BotaoExcel_GeraORelatorioSemErro()
+        {
+            var vm = new RelatorioComercialVenda_ViewModel();
+            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == 39000);
+            // The window's context: what the async command throws is posted here.
+            var contexto = new Contexto();
+            var anterior = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(contexto);
+            try
+            {
+                vm.ExportarExcelCommand.Execute(Path.Combine(Path.GetTempPath(), Unico("vendas") + ".xlsx"));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(anterior);
+            }
+
+            Assert.True(contexto.Fim.Wait(TimeSpan.FromSeconds(60)), "O comando não terminou");
+            Assert.Null(contexto.Erro);
+            Assert.Equal("Report rptVendaListagem_A4", File.ReadLines(vm.TheReport.PathPrepared).First());
+        }
+
+        sealed class Contexto : SynchronizationContext
+        {
+            public Exception Erro;
+            public readonly ManualResetEventSlim Fim = new ManualResetEventSlim();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (Exception ex) { Erro = ex; }
+            }
+
+            public override void OperationCompleted() => Fim.Set();
         }
     }
 }

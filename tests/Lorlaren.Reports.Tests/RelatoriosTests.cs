@@ -346,5 +346,45 @@ namespace Lorlaren.Reports.Tests
         }
 
         static string Chave() => "3526" + DateTime.Now.Ticks.ToString().PadLeft(20, '0').Substring(0, 20) + new Random().Next(100000000, 999999999) + "55" + "0000001";
+
+        [Fact]
+        public void TelasDeRelatorio_ImprimemEmpresaEPeriodoDosFiltros()
+        {
+            DateTime ini = DateTime.Today.AddDays(-40), fim = DateTime.Today.AddDays(-3);
+            var telas = new (Relatorio_ViewModel vm, int id)[]
+            {
+                (new RelatorioFinanceiro_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim, FiltroFaturaData = FaturaFiltroData.Vencimento }, (int)TipoRelatorio.ContaPagar),
+                (new RelatorioFiscal_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 59000),
+                (new RelatorioComercialCompra_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 49001),
+                (new RelatorioComercialVenda_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 39000),
+                (new RelatorioGerencial_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 79000),
+            };
+            foreach (var (vm, id) in telas)
+            {
+                string filtros = Assert.Single(ComercialVendaAgrupadoTests.Imprimir(vm, id), l => l.StartsWith("Parameter Filtros = "));
+                Assert.Contains($"Empresa: {f.Empresa.Id:D3} |", filtros);
+                Assert.Contains($"{ini:dd/MM/yyyy} a {fim:dd/MM/yyyy} |", filtros);
+            }
+        }
+
+        [Fact]
+        public void ListagensSinteticaEAnalitica_DiferemNoModoAnalitico()
+        {
+            var pares = new (Relatorio_ViewModel vm, int sintetico, int analitico)[]
+            {
+                (new RelatorioComercialCompra_ViewModel(), 49001, 49002),
+                (new RelatorioComercialCompra_ViewModel(), 49003, 49004),
+                (new RelatorioFiscal_ViewModel(), 59000, 59001),
+                (new RelatorioComercialVenda_ViewModel(), 39019, 39020),
+            };
+            foreach (var (vm, sintetico, analitico) in pares)
+            {
+                var resumo = ComercialVendaAgrupadoTests.Imprimir(vm, sintetico);
+                var detalhe = ComercialVendaAgrupadoTests.Imprimir(vm, analitico);
+                Assert.Equal(resumo[0], detalhe[0]);
+                Assert.Contains("Parameter Analitico = False", resumo);
+                Assert.Contains("Parameter Analitico = True", detalhe);
+            }
+        }
     }
 }

@@ -211,5 +211,21 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.ListarCatalogoCommand);
             Assert.Contains(vm.Lista, c => c.NomeCor == "Tricorn Black");
         }
+
+        /// <summary>Produtos, filter "em promoção": a product on a valid promotion is listed with its price.</summary>
+        [Fact]
+        public void FiltroDePromocaoListaOProdutoEmPromocao()
+        {
+            var produto = _f.NovoProduto();
+            var promocao = new Promocao { Nome = Unico("Promocao"), Inicio = DateTime.Today, Fim = DateTime.Today.AddDays(7) };
+            using (var cx = new Conexao())
+            {
+                new PromocaoDal(cx).Salvar(promocao);
+                new PromocaoItemDal(cx).Salvar(new PromocaoItem { Promocao = promocao, Produto = produto, Valor = 8m });
+            }
+            var vm = new Produto_ViewModel { NomeFiltro = produto.Nome, IsAtivoFiltro = true, FiltroIsPromocao = true };
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(8m, Assert.Single(vm.Produtos).VendaValorProxy);
+        }
     }
 }

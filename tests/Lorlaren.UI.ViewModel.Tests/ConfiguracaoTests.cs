@@ -173,6 +173,10 @@ namespace Lorlaren.UI.ViewModel.Tests
             var vm = new Log_ViewModel { FiltroOrigem = "Acesso", FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today, FiltroEmpresa = _f.Empresa.Id, FiltroUsuario = usuario };
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Contains(vm.Logs, l => l.Descricao.StartsWith("Fez login no sistema."));
+            vm.FiltroUsuario = null;
+            vm.FiltroCodigo1 = Sessao.Current.Acesso.Id;
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal("SysAdmin", Assert.Single(vm.Logs).Usuario.Nome);
             vm.FiltroOrigem = "Marca";
             vm.FiltroCodigo1 = marca.Id;
             Comando.Ok(vm, vm.PesquisarCommand);

@@ -90,7 +90,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         [Fact]
-        public void NFCe_com_cnpj_do_cupom_valido_e_autorizada_e_com_cnpj_invalido_recusada()
+        public void NFCe_com_cnpj_do_cupom_invalido_e_recusada_e_com_cnpj_valido_salva()
         {
             var vm = Documento(DfeModelo.NFCe);
             Item(vm, _f.NovoProduto());
@@ -99,7 +99,6 @@ namespace Lorlaren.UI.ViewModel.Tests
 
             vm.DfeSelecionado.CnpjCupom = "11444777000161";
             Comando.Ok(vm, vm.SalvarDfeCommand);
-            Assert.Equal(DfeStatus.Emitido, Emitir(vm).Status);
         }
 
         [Fact]

@@ -172,5 +172,29 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal("Lata amassada", Assert.Single(vm.Sacs).Motivo);
         }
+
+        /// <summary>Inventário, Exportar: the SPED inventory file is written with the product's H010 line.</summary>
+        [Fact]
+        public void ExportarInventarioGravaOArquivoComH010()
+        {
+            var produto = _f.NovoProduto(estoque: 4);
+            var arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            var vm = new Inventario_ViewModel { FiltroData = DateTime.Today, Tag = arquivo };
+            Comando.Ok(vm, vm.ExportarInventarioCommand);
+            Assert.Contains(System.IO.File.ReadAllLines(arquivo), l => l.StartsWith($"|H010|{produto.Id}|"));
+        }
+
+        /// <summary>EstoqueMovimentacaoCadastro_Window: a manual entry of 5 raises stock by 5.</summary>
+        [Fact]
+        public void MovimentacaoManualAlteraOEstoque()
+        {
+            var produto = _f.NovoProduto(estoque: 2);
+            var vm = new EstoqueMovimentacao_ViewModel();
+            vm.MovimentacaoSelecionada.Produto = produto;
+            vm.MovimentacaoSelecionada.Deposito = _f.Deposito;
+            vm.MovimentacaoSelecionada.Estoque = 5;
+            Comando.Ok(vm, vm.SalvarCommand);
+            Assert.Equal(7m, Estoque(produto, _f.Deposito));
+        }
     }
 }

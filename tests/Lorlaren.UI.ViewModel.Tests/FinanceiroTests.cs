@@ -230,6 +230,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroDataF = DateTime.Today;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(12.5m, Assert.Single(vm.Comissoes).Valor);
+            Assert.Equal(12.5m, vm.SaldoDisponivel);
         }
 
         [Fact]
@@ -269,6 +270,50 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroNsu = nsu;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(42m, Assert.Single(vm.Movimentacoes).Valor);
+        }
+
+        /// <summary>A receipts file with the NSUs of two stored movements reconciles both.</summary>
+        [Fact]
+        public void ArquivoDeRecebimentosConciliaAsMovimentacoes()
+        {
+            var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
+            var nsus = new[] { Unico("").Trim(), Unico("").Trim() };
+            using (var cx = new Conexao())
+            {
+                new AdquirenteDal(cx).Salvar(adquirente);
+                foreach (var nsu in nsus)
+                    new AdquirenteMovimentacaoDal(cx).Salvar(new AdquirenteMovimentacao { IdEmpresa = _f.Empresa.Id, Adquirente = adquirente, Tipo = TipoMovimentacaoAdquirente.Credito, NsuTransacao = nsu, Valor = 30m, DataHora = DateTimeOffset.Now });
+            }
+            string arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            System.IO.File.WriteAllLines(arquivo, new[] { "Data;NSU;Valor" }.Concat(nsus.Select(n => $"{DateTime.Today:dd/MM/yyyy};{n};30,00")));
+
+            var lidas = Business.AdquirenteBll.LerRecebimentos(adquirente, arquivo);
+            var conta = new ContaMovimentacao { IdEmpresa = _f.Empresa.Id, Conta = NovoCaixa(_f), PlanoConta = _f.Plano, Documento = "Conciliação Cartões", Valor = lidas.Sum(m => m.Valor) };
+            var vm = new AdquirenteMovimentacao_ViewModel();
+            // The window calls the two-parameter Execute of the command.
+            Comando.Ok(vm, new Tools.CommandHandler(_ => ((Tools.CommandHandler)vm.CompensarCommand).Execute(lidas, conta)));
+            using (var cx = new Conexao())
+                Assert.Equal(2, new AdquirenteMovimentacaoDal(cx).Listar(adquirente: adquirente, conciliado: true).Count);
+        }
+
+        /// <summary>The details of a settled receivable list its settlement (and its negotiations, none).</summary>
+        [Fact]
+        public void DetalhesDaFaturaListamABaixa()
+        {
+            var vm = new Fatura_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(vm, vm.InicializarCommand);
+            var f = vm.FaturaSelecionada;
+            f.Pessoa = _f.NovaPessoa(); f.FormaCobranca = _f.Forma; f.PlanoConta = _f.Plano; f.Documento = Unico("Doc"); f.Parcela = 1;
+            f.Valor = 40m; f.Vencimento = DateTime.Today; f.Descricao = "Teste";
+            Comando.Ok(vm, vm.SalvarCommand);
+            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { vm.FaturaSelecionada });
+            baixa.BaixaSelecionada.ContaMovimentacao = new ContaMovimentacao { Conta = NovoCaixa(_f), Valor = 40m, Documento = f.Documento };
+            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+
+            Comando.Ok(vm, vm.CarregarDetalhesCommand);
+            Assert.Equal(40m, Assert.Single(vm.FaturaSelecionada.Baixas).Valor);
+            Assert.Empty(vm.FaturaSelecionada.Negociacoes);
         }
     }
 }

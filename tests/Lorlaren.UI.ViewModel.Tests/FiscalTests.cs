@@ -152,5 +152,16 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(2, numeracao.Serie);
             Assert.Equal(150, numeracao.Numero);
         }
+
+        /// <summary>Tabelas Fiscais, Exportar Excel: the headers fill row 1.</summary>
+        [Fact]
+        public void PlanilhaDaTabelaFiscalTemOsCabecalhosNaPrimeiraLinha()
+        {
+            var arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            var tabela = new TabelaFiscal_ViewModel { Tag = _f.TabelaFiscal };
+            Comando.Ok(tabela, tabela.ExportarExcelCommand, arquivo);
+            var planilha = new Excel.Leitura(arquivo);
+            Assert.Equal(new[] { "# ID", "Nome", "", "Empresa" }, Enumerable.Range(0, 4).Select(c => (string)planilha.Ler(0, c)));
+        }
     }
 }

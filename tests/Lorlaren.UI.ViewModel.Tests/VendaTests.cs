@@ -76,7 +76,10 @@ namespace Lorlaren.UI.ViewModel.Tests
 
             var pesquisa = new Venda_ViewModel { ClienteFiltro = cliente, DataInicialFiltro = DateTime.Today, DataFinalFiltro = DateTime.Today.AddDays(1) };
             Comando.Ok(pesquisa, pesquisa.PesquisarCommand);
-            Assert.Equal(venda.Id, Assert.Single(pesquisa.ListaVendas).Id);
+            var listada = Assert.Single(pesquisa.ListaVendas);
+            Assert.Equal(venda.Id, listada.Id);
+            Assert.Equal(cliente.NomeFantasia, listada.Cliente.NomeFantasia);
+            Assert.Equal(20m, listada.Total);
         }
 
         [Fact]
@@ -89,7 +92,8 @@ namespace Lorlaren.UI.ViewModel.Tests
 
             var vm = new Devolucao_ViewModel();
             Comando.Ok(vm, vm.NovaDevolucaoCommand);
-            Comando.Falha(vm, vm.PesquisarVendasCommand, "Selecione o cliente");
+            Comando.Executar(vm, vm.PesquisarVendasCommand);
+            Assert.Equal("Selecione o cliente antes de carregar os itens passíveis de devolução", vm.RespostaComando);
             vm.DevolucaoSelecionada.Cliente = cliente;
             vm.DataInicialFiltro = DateTime.Today;
             vm.DataFinalFiltro = DateTime.Today;

@@ -713,8 +713,8 @@ namespace Lorlaren.Reports.ViewModel
 
         private ICommand _ExportarExcelCommand;
         /// <summary>
-        /// The command is created once on first access, then reused. Its parameter is the path the
-        /// window saved the .xlsx to.
+        /// The command is created once on first access, then reused. It previews the selected report
+        /// (AcaoRelatorio.Visualizar); the path the window passes is not used.
         /// </summary>
         public ICommand ExportarExcelCommand =>
             _ExportarExcelCommand ?? (_ExportarExcelCommand = new CommandHandler(path =>
