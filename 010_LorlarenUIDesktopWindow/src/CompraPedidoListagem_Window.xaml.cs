@@ -360,7 +360,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 viewmodel.PedidoSelecionado = new CompraPedidoDal(conn).Carregar(viewmodel.PedidoSelecionado.IdEmpresa, viewmodel.PedidoSelecionado.Id);
 
-                viewmodel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewmodel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Simples);
+                viewmodel.PedidoSelecionado.Itens = new CompraPedidoItemDal(conn).Listar(viewmodel.PedidoSelecionado, null, null, null, null, null, null, null, null, CargaBusca.Completa);
 
                 viewmodel.PedidoSelecionado.Fornecedor = new PessoaDal(conn).Carregar(viewmodel.PedidoSelecionado.Fornecedor.Id);
 
@@ -377,22 +377,22 @@ namespace Lorlaren.UI.Desktop.Window
 
             using (CompraPedidoRpt report = new CompraPedidoRpt())
             {
-                // GerarPdf asks the user for a path. ExportarPDF builds one for the e-mail
+                // ExportarPdf asks the user for a path. EnviarEmail builds one for the e-mail
                 // attachment: with IdEmpresa 7 and Id 12345 under pt-BR formatting the name is
                 // "PedidoCompra_007-12.345".
                 if (acao == AcaoRelatorio.ExportarPdf)
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
-                else if (acao == AcaoRelatorio.ExportarPdf)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                     report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("PedidoCompra_{0:D3}-{1:N0}", viewmodel.PedidoSelecionado.IdEmpresa, viewmodel.PedidoSelecionado.Id));
 
                 report.Acao = (AcaoRelatorio)acao;
                 report.Imprimir(viewmodel.PedidoSelecionado);
 
-                // Imprimir opens a preview tab on the prepared report. ExportarPDF opens an e-mail
+                // Imprimir opens a preview tab on the prepared report. EnviarEmail opens an e-mail
                 // tab addressed to the supplier with the PDF attached.
                 if (report.Acao == AcaoRelatorio.Visualizar)
                     PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Pedido de Compra - Impressão", report.PathPrepared);
-                else if (acao == AcaoRelatorio.ExportarPdf)
+                else if (acao == AcaoRelatorio.EnviarEmail)
                 {
                     Email_Window.AtributosEnvioEmail emailClass = new Email_Window.AtributosEnvioEmail()
                     {

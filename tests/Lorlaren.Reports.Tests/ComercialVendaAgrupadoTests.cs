@@ -152,6 +152,39 @@ namespace Lorlaren.Reports.Tests
         }
 
         [Fact]
+        public void DevolucaoAnalitico_ListaOsItensDeCadaDevolucao()
+        {
+            var c = Vendas();
+
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, 39008);
+
+            Assert.Contains("DataSource Devolucoes (1 rows)", linhas);
+            Assert.Contains("  Itens: 1 items", linhas);
+        }
+
+        [Fact]
+        public void ProdutosNaoVendidos_ImprimeOsFiltrosDaTela()
+        {
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroDias = 5 }, 39006);
+
+            Assert.Equal("Report rptProdutoListagem_A4", linhas[0]);
+            Assert.Contains("Dias: 5 |", Assert.Single(linhas, l => l.StartsWith("Parameter Filtros = ")));
+        }
+
+        [Fact]
+        public void EntregasPendentesEBonificacoes_IncluemOUltimoDiaDoPeriodo()
+        {
+            var cliente = f.NovaPessoa();
+            f.NovaVenda(cliente, f.NovoProduto(), 2);
+            using (var cx = new Conexao())
+                new BonificacaoDal(cx).Salvar(new Bonificacao { IdEmpresa = f.Empresa.Id, Cliente = cliente, DataHora = DateTimeOffset.Now, Status = StatusBonificacao.Pendente });
+            var vm = new RelatorioComercialVenda_ViewModel { FiltroCliente = cliente };
+
+            Assert.Contains("DataSource VendaItem (1 rows)", Imprimir(vm, 39013));
+            Assert.Contains("DataSource Bonificacao (1 rows)", Imprimir(vm, 39019));
+        }
+
+        [Fact]
         public void ParceirosNaoCompraram_ListaOParceiroComSuaUltimaCompra()
         {
             var c = Vendas();

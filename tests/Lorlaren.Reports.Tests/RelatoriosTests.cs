@@ -324,6 +324,31 @@ namespace Lorlaren.Reports.Tests
         }
 
         [Fact]
+        public void DocumentoDfe_NFePendente_PreviaComACidadeDoEmitente()
+        {
+            Produto produto;
+            using (var cx = new Conexao())
+                produto = new ProdutoDal(cx).Carregar(f.NovoProduto().Id, CargaBusca.Completa);
+            var destinatario = f.NovaPessoa();
+            destinatario.Enderecos.Add(new PessoaEndereco { Tipo = TipoEndereco.Padrao, Endereco = new Endereco { Logradouro = "Rua B", Numero = "2", Bairro = "Centro", Cep = "01001000", Cidade = f.Cidade } });
+            var dfe = DfeBll.Novo(f.Empresa.Id, true);
+            dfe.Modelo = DfeModelo.NFe;
+            dfe.Status = DfeStatus.Pendente;
+            dfe.Destinatario = destinatario;
+            dfe.NaturezaOperacao = new NaturezaOperacao { Nome = "Venda" };
+            var item = DfeItemBll.Novo(dfe, produto);
+            item.Quantidade = 1;
+            item.ValorUnitario = 10;
+            DfeItemBll.CalcularImpostosItem(item, "Produto", new TabelaFiscalItem { Cfop = 5102, IcmsCst = "40", PisCst = "07", CofinsCst = "07" });
+            dfe.Itens.Add(item);
+            DfeBll.CalcularTotais(dfe);
+
+            var linhas = Visualizar(new DfeRpt(), r => r.ImprimirNFe(dfe));
+
+            Assert.Contains($"  NFe.infNFe.emit.enderEmit.cMun = {f.Cidade.Ibge}", linhas);
+        }
+
+        [Fact]
         public void DocumentoEntrega_Romaneio_TituloComNumeroEPrevisao()
         {
             var venda = f.NovaVenda(f.NovaPessoa(), f.NovoProduto(), 5);

@@ -64,7 +64,7 @@ namespace Lorlaren.Reports.ReportClass
 
                     using (var contexto = new Conexao())
                     {
-                        empresa = new EmpresaDal(contexto).Carregar(dfe.IdEmpresa, CargaBusca.Simples);
+                        empresa = new EmpresaDal(contexto).Carregar(dfe.IdEmpresa, CargaBusca.Completa);
                     }
 
                     // The Nfe object is needed only for its service configuration while the XML is

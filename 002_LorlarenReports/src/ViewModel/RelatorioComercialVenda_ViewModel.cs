@@ -1251,7 +1251,7 @@ namespace Lorlaren.Reports.ViewModel
                         List<Devolucao> lstDevolucao;
                         using (var cx = new Conexao())
                             lstDevolucao = new DevolucaoDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroStatusDevolucao,
-                                FiltroProduto, FiltroComissionado, FiltroIndicacao);
+                                FiltroProduto, FiltroComissionado, FiltroIndicacao, carga: CargaBusca.Completa);
 
                         // Inicializa o relatório
                         TheReport = new DevolucaoRpt
@@ -1401,7 +1401,7 @@ namespace Lorlaren.Reports.ViewModel
                         using (var cx = new Conexao())
                             itens = new VendaItemDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, cliente: FiltroCliente, grupocliente: FiltroGrupoCliente, produto: FiltroProduto,
                                 fornecedor: FiltroFornecedor, grupofornecedor: FiltroGrupoFornecedor, departamento: FiltroDepartamento, carga: CargaBusca.Completa,
-                                datai: FiltroDataInicial, dataf: FiltroDataFinal, entregaPendente: true);
+                                datai: FiltroDataInicial, dataf: FiltroDataFinal.AddDays(1).AddTicks(-1), entregaPendente: true);
 
                         TheReport = new VendaItemRpt
                         {
@@ -1478,7 +1478,7 @@ namespace Lorlaren.Reports.ViewModel
                         // Commissioned seller is not among the filters passed here.
                         List<Bonificacao> bonificacoes;
                         using (var cx = new Conexao())
-                            bonificacoes = new BonificacaoDal(cx).Listar(FiltroDataInicial, FiltroDataFinal, FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroCliente, FiltroProduto,
+                            bonificacoes = new BonificacaoDal(cx).Listar(FiltroDataInicial, FiltroDataFinal.AddDays(1).AddTicks(-1), FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroCliente, FiltroProduto,
                                 FiltroIsEmitidoBonificacao, FiltroStatusBonificacao, FiltroIndicacao);
 
                         TheReport = new BonificacaoRpt
