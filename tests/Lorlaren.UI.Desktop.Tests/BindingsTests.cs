@@ -1,3 +1,4 @@
+using Lorlaren.Reports.ViewModel;
 using Lorlaren.UI.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,12 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("VendaCadastro_Window.xaml", typeof(Venda_ViewModel), "ClonarVendaCommand,JustificarOrcamentoCommand,VendaSelecionada.Cliente.Id")]
         [InlineData("VendaFaturamento_Window.xaml", typeof(Venda_ViewModel), "FaturarCommand")]
         [InlineData("RomaneioEntregaListagem_Window.xaml", typeof(RomaneioEntrega_ViewModel), "FiltroPrevisaoI,FiltroPrevisaoF")]
+        [InlineData("RelatorioAdministrativo_Window.xaml", typeof(RelatorioAdministrativo_ViewModel), "Relatorios,RelatorioSelecionado,FiltroPessoaCidade.Nome,FiltroPessoaRepresentante.RazaoSocial,FiltroPessoaVendedor.RazaoSocial,FiltroPessoaFicha.RazaoSocial,FiltroProdutoDepartamento.Nome,FiltroProdutoGrupo.Nome,FiltroProdutoMarca.Nome,FiltroProdutoFornecedor.RazaoSocial,FiltroPessoaGrupoPessoa.Nome,FiltroIndicacao.Nome")]
+        [InlineData("RelatorioComercialCompra_Window.xaml", typeof(RelatorioComercialCompra_ViewModel), "Relatorios,RelatorioSelecionado,FiltroDataInicial,FiltroDataFinal,FiltroIsEntradaPendente,FiltroFornecedor.RazaoSocial,FiltroGrupoFornecedor.Nome,FiltroMarca.Nome,FiltroDepartamento.Nome,FiltroProduto.Nome,FiltroGrupoProduto.Nome,FiltroEmitente.RazaoSocial")]
+        [InlineData("RelatorioComercialVenda_Window.xaml", typeof(RelatorioComercialVenda_ViewModel), "Relatorios,RelatorioSelecionado,FiltroDataInicial,FiltroDataFinal,FiltroDataInicialP2,FiltroDataFinalP2,FiltroDias,FiltroFormaCobranca.Nome,FiltroCondicaoPagamento.Nome,FiltroComissionado.RazaoSocial,FiltroIsFiscal,FiltroCliente.RazaoSocial,FiltroIndicacao.Nome,FiltroGrupoCliente.Nome,FiltroFornecedor.RazaoSocial,FiltroGrupoFornecedor.Nome,FiltroMarca.Nome,FiltroDepartamento.Nome,FiltroProduto.Nome,FiltroIsTinta,ParametroIsIncluirDevolucoes,FiltroProdutosComEstoque,FiltroProdutosComSaldo,FiltroProdutosIsEstoque,FiltroGrupoProduto.Nome,FiltroIsEmitidoBonificacao,FiltroProdutosAmostras,FiltroExibirProdutosSemVendas,FiltroSomenteSemVendasPeriodo,FiltroSomenteComVendasPeriodo")]
+        [InlineData("RelatorioFinanceiro_Window.xaml", typeof(RelatorioFinanceiro_ViewModel), "Relatorios,RelatorioSelecionado,FiltroDataInicial,FiltroDataFinal,FiltroDias,FiltroFormaCobranca.Nome,FiltroPessoa.RazaoSocial,FiltroPlanoContas.Nome,FiltroVenda.Id,FiltroIsBaixado,FiltroIsBoletoEmitido,FiltroIsProgramado,FiltroIsDescontado,FiltroIsConciliado,FiltroSomenteComMovimentacao,FiltroComissionado.RazaoSocial,FiltroDfe.Numero,FiltroConhecimentoTransporte.Numero,FiltroContaCaixa.Nome,FiltroGrupoPessoa.Nome,FiltroSomenteComSaldo")]
+        [InlineData("RelatorioFiscal_Window.xaml", typeof(RelatorioFiscal_ViewModel), "Relatorios,RelatorioSelecionado,FiltroDataInicial,FiltroDataFinal,FiltroCliente.RazaoSocial,FiltroGrupoCliente.Nome,FiltroMarca.Nome,FiltroDepartamento.Nome,FiltroProduto.Nome,FiltroGrupoProduto.Nome")]
+        [InlineData("RelatorioGerencial_Window.xaml", typeof(RelatorioGerencial_ViewModel), "Relatorios,RelatorioSelecionado,FiltroDataInicial,FiltroDataFinal,FiltroComissionado.RazaoSocial,FiltroCliente.RazaoSocial,FiltroGrupoCliente.Nome,FiltroFornecedor.RazaoSocial,FiltroGrupoFornecedor.Nome,FiltroMarca.Nome,FiltroDepartamento.Nome,FiltroGrupoProduto.Nome")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
