@@ -324,7 +324,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     List<Sac> pListaSac;
                     using(var pConexao = new Conexao())
-                        pListaSac = new SacDal(pConexao).Listar(this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value }, this.FiltroDataInicial, this.FiltroDataFinal, this.FiltroTipo, this.FiltroStatus, null, this.FiltroPessoa, this.FiltroDeposito, this.FiltroProduto);
+                        pListaSac = new SacDal(pConexao).Listar(this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value }, this.FiltroDataInicial, this.FiltroDataFinal.Date.AddDays(1).AddTicks(-1), this.FiltroTipo, this.FiltroStatus, null, this.FiltroPessoa, this.FiltroDeposito, this.FiltroProduto);
                     // Results are listed oldest first, by DataHora.
                     pListaSac.Sort((s1, s2) => s1.DataHora.CompareTo(s2.DataHora));
                     this.Sacs = pListaSac;

@@ -172,6 +172,14 @@ namespace Lorlaren.UI.Desktop.Window
                 if (window.Tag != null)
                     viewModel.FiltroProduto = (Core.Model.Produto)window.Tag;             
             }
+            else if (sender == BtnContagemProduto)
+            {
+                var window = new ProdutoListagem_Window();
+                window.ShowDialog();
+
+                if (window.Tag != null)
+                    viewModel.ContagemSelecionada.Produto = (Core.Model.Produto)window.Tag;
+            }
             else if(sender == BtnImprimirDivergencias)
             {
                 // Printing is ignored while a command is running or when the last search returned

@@ -15,7 +15,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (e.Key == Key.F5)
             {
-                vm.SalvarCommand.Execute(null);
+                vm.PesquisarCommand.Execute(null);
             }
             else if (e.Key == Key.Escape)
             {

@@ -166,7 +166,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.SalvarCommand);
             vm.FiltroPessoa = cliente;
             vm.FiltroDataInicial = DateTime.Today;
-            vm.FiltroDataFinal = DateTime.Today.AddDays(1);
             vm.FiltroStatus = null;
             vm.FiltroEmpresa = null;
             Comando.Ok(vm, vm.PesquisarCommand);
