@@ -63,7 +63,7 @@ namespace Lorlaren.UI.Desktop.Tests
         {
             Type tipoItens = null;
             string prefixoItens = null;
-            foreach (var atributo in elemento.Attributes())
+            foreach (var atributo in elemento.Attributes().OrderBy(a => a.Name.LocalName != "DataContext"))
             {
                 string caminho = Caminho(atributo.Value);
                 if (caminho == null) continue;
@@ -72,16 +72,19 @@ namespace Lorlaren.UI.Desktop.Tests
                     alvo = alvo?.GetProperties().FirstOrDefault(p => p.Name == membro)?.PropertyType;
                 if (alvo == null) { perdidos.Add($"{elemento.Name.LocalName}.{atributo.Name}: {prefixo}{caminho}"); continue; }
                 achados.Add(prefixo + caminho);
-                if (atributo.Name.LocalName == "ItemsSource")
+                // Um DataContext próprio muda o ponto de partida do elemento e dos seus filhos.
+                if (atributo.Name.LocalName == "DataContext") { tipo = alvo; prefixo += caminho + "."; }
+                else if (atributo.Name.LocalName == "ItemsSource")
                 {
                     tipoItens = alvo.GetInterfaces().Append(alvo).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
                     prefixoItens = prefixo + caminho + "[].";
                 }
             }
-            // O ContextMenu de uma lista lê o DataContext da própria lista, não o do item.
+            // O ContextMenu de uma lista lê o DataContext da própria lista, não o do item; as colunas de
+            // uma grade que o código preenche não têm tipo de item a seguir.
             foreach (var filho in elemento.Elements())
                 if (filho.Name.LocalName.EndsWith(".ContextMenu")) Percorrer(filho, tipo, prefixo, achados, perdidos);
-                else Percorrer(filho, tipoItens ?? tipo, prefixoItens ?? prefixo, achados, perdidos);
+                else if (tipoItens != null || !filho.Name.LocalName.EndsWith(".Columns")) Percorrer(filho, tipoItens ?? tipo, prefixoItens ?? prefixo, achados, perdidos);
         }
 
         /// <summary>The path of a {Binding} that reads the DataContext; null for any other value.</summary>
