@@ -391,6 +391,8 @@ namespace Lorlaren.UI.ViewModel
 
                     // Saving needs at least one invoice with a positive open balance.
                     if (!Faturas.Exists(f => f.ValorAberto > 0)) throw new Exception("Nenhuma fatura em aberto para baixar");
+                    // SalvarTransacao would skip a payment without a positive amount and store nothing for it.
+                    if (Baixas.Exists(b => b.ValorProxy <= 0)) throw new Exception("O valor de cada pagamento deve ser maior que zero");
 
                     using (var cnx = new Conexao())
                     {

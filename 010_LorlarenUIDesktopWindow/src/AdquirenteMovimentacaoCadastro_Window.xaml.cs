@@ -30,8 +30,9 @@ namespace Lorlaren.UI.Desktop.Window
             FuncoesDesktop.SetarFoco(TxtAdquirente);
             AdquirenteMovimentacao_ViewModel modelo = new AdquirenteMovimentacao_ViewModel();
             
-            // The handler named AntesExecutarComando is attached to the DepoisExecutarComando
-            // event, so it runs first and copies the picked date into the model.
+            // AntesExecutarComando copies the picked date into the model before every command,
+            // InicializarCommand included, so the picker is filled before it runs; once the record
+            // is loaded, DepoisExecutarComando shows its stored date.
             modelo.AntesExecutarComando += AntesExecutarComando;
             modelo.DepoisExecutarComando += DepoisExecutarComando;
             TxtDataHora.SelectedDateTime = modelo.MovimentacaoSelecionada.DataHora.DateTime;
@@ -95,6 +96,13 @@ namespace Lorlaren.UI.Desktop.Window
             if (!modelo.ComandoCancelado && !modelo.Sucesso)
             {
                 LorlarenBox.Show(modelo.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
+            else if (modelo.ComandoExecutado == modelo.InicializarCommand && modelo.Sucesso)
+            {
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)delegate
+                {
+                    TxtDataHora.SelectedDateTime = modelo.MovimentacaoSelecionada.DataHora.DateTime;
+                });
             }
             else if (modelo.ComandoExecutado == modelo.SalvarCommand && modelo.Sucesso)
             {

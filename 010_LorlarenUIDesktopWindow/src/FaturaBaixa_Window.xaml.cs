@@ -358,10 +358,11 @@ namespace Lorlaren.UI.Desktop.Window
             FaturaBaixa pagamento = new FaturaBaixa()
             {
                 IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
-                TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.ContaMovimentacao,
                 DataHoraProxy = DateTime.Now,
                 DocumentoProxy = contexto.Faturas.Count == 1 ? contexto.Faturas.FirstOrDefault().Documento : string.Empty,
-                Valor = contexto.Faturas.Sum(f => f.ValorAberto) - contexto.Baixas.Sum(b => b.Valor)
+                Valor = contexto.Faturas.Sum(f => f.ValorAberto) - contexto.Baixas.Sum(b => b.ValorProxy),
+                // The type comes last, so the new account movement takes the document and amount above.
+                TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.ContaMovimentacao
             };
             contexto.Baixas.Add(pagamento);
             contexto.CanExecuteAllCommands();
@@ -369,7 +370,7 @@ namespace Lorlaren.UI.Desktop.Window
         }
         private void BtnCancelar_Click(object sender, RoutedEventArgs e)
         {
-            
+            if (Funcoes.IsNull(AbaUuid)) this.Close(); else PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void BtnJurosDesconto_Click(object sender, RoutedEventArgs e)

@@ -29,6 +29,7 @@ namespace Lorlaren.UI.Desktop.Window
             Fatura_ViewModel contexto = new Fatura_ViewModel(fatura.Tipo);
             contexto.DepoisExecutarComando += this.DepoisExecutarComando;
             this.DataContext = contexto;
+            this.Detalhes.OnInitialized(sender, e);
             contexto.InicializarCommand.Execute(fatura);
         }
 

@@ -32,10 +32,6 @@ namespace Lorlaren.UI.Desktop.Window
 
             vm.AntesExecutarComando += AntesExecutarComando;
             vm.DepoisExecutarComando += DepoisExecutarComando;
-            
-            // Grupo is given an empty placeholder so bindings to Grupo.Numero and the lookup in
-            // TextBox_LostFocus never meet a null group.
-            vm.PlanoContaSelecionado.Grupo = vm.PlanoContaSelecionado.Grupo ?? new PlanoConta();            
 
             this.DataContext = vm;
 
@@ -93,6 +89,12 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else
             {
+                // InicializarCommand replaces the account, so Grupo is given an empty placeholder
+                // here; bindings to Grupo.Numero and the lookup in TextBox_LostFocus then never
+                // meet a null group.
+                if (vm.ComandoExecutado == vm.InicializarCommand)
+                    vm.PlanoContaSelecionado.Grupo = vm.PlanoContaSelecionado.Grupo ?? new PlanoConta();
+
                 if (vm.ComandoExecutado == vm.SalvarCommand && vm.Sucesso)
                 {
                     Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,

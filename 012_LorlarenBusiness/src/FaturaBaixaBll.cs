@@ -343,6 +343,7 @@ namespace Lorlaren.Business
                     //Clona a movimentação para cada fatura selecionada
                     ContaMovimentacao mov = new ContaMovimentacao(f.ContaMovimentacao, false);
                     mov.DataHora = f.DataHoraProxy;
+                    mov.Documento = f.DocumentoProxy;
                     mov.IdEmpresa = Sessao.Current.Acesso.Empresa.Id;
                     mov.IsFiscal = faturas.First().IsFiscal;
                     mov.PlanoConta = faturas.First().PlanoConta;

@@ -23,6 +23,12 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("ProdutoCustoMedio_Window.xaml", typeof(ProdutoCustoMedio_ViewModel), "Custos[].DataHora,Custos[].Descricao,Custos[].QuantidadeEntrada,Custos[].CustoEntrada,Custos[].EstoqueAnterior,Custos[].CustoAnterior,Custos[].EstoqueFinal,Custos[].CustoFinal")]
         [InlineData("SherwinWilliams_Window.xaml", typeof(SherwinWilliams_ViewModel), "ProdutoFiltro,CodCorFiltro,NomeCorFiltro,BaseFiltro,EmbalagemFiltro,ColecaoFiltro,Lista[].CodCor,Lista[].NomeCor,Lista[].Produto,Lista[].Base,Lista[].Embalagem")]
         [InlineData("PromocaoListagem_Window.xaml", typeof(Promocao_ViewModel), "PromocaoSelecionada.Itens[].Produto.Nome,PromocaoSelecionada.Itens[].Valor")]
+        [InlineData("FaturaBaixa_Window.xaml", typeof(FaturaBaixa_ViewModel), "Baixas[].AdquirenteMovimentacao.Tipo,Baixas[].AdquirenteMovimentacao.Parcela,Baixas[].AdquirenteMovimentacao.NsuTransacao")]
+        [InlineData("GrupoDespesaListagem_Window.xaml", typeof(GrupoDespesa_ViewModel), "FiltroNome,PesquisarCommand")]
+        [InlineData("DespesaListagem_Window.xaml", typeof(Despesa_ViewModel), "FiltroDataDocumentoInicial,FiltroDataDocumentoFinal")]
+        [InlineData("ContaEmissoesBoletoApiListagem_Window.xaml", typeof(Conta_ViewModel), "TiposFiltroDataFaturaBoleto,TipoFiltroDataSelecionado,DataIBoletoApiFiltro,DataFBoletoApiFiltro,PesquisarEmissoesViaApiCommand")]
+        [InlineData("ContaRemessaListagem_Window.xaml", typeof(ContaRemessa_ViewModel), "FiltroDataI,FiltroDataF")]
+        [InlineData("FormaCobrancaCadastro_Window.xaml", typeof(FormaCobranca_ViewModel), "FormaCobrancaSelecionada.FormaFiscal,FormaCobrancaSelecionada.IsAVista,FormaCobrancaSelecionada.PermiteDescontoFinanceiro,FormaCobrancaSelecionada.PermiteDescontoVenda,FormaCobrancaSelecionada.Status")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;

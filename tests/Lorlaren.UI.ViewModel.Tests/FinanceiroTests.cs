@@ -183,6 +183,41 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(80m, Assert.Single(mov.Movimentacoes).Valor);
         }
 
+        /// <summary>
+        /// Baixa of two receivables after a discount on one: the amount and document typed in the
+        /// payment reach the account movement, a payment of zero is refused, and a partial amount
+        /// settles the invoices in due order.
+        /// </summary>
+        [Fact]
+        public void BaixaGuardaOValorEODocumentoDigitados()
+        {
+            var cliente = _f.NovaPessoa();
+            var faturas = new List<Fatura> { NovaFatura(FaturaTipo.ContasReceber, cliente, 100m), NovaFatura(FaturaTipo.ContasReceber, cliente, 50m) };
+            var ids = faturas.Select(f => f.Id).ToList();
+            var caixa = NovoCaixa(_f);
+            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(baixa, baixa.InicializarCommand, faturas);
+            baixa.Faturas[1].Desconto = 10m;
+            var pagamento = baixa.BaixaSelecionada;
+            pagamento.ContaMovimentacao.Conta = caixa;
+            pagamento.DocumentoProxy = Unico("Doc");
+            pagamento.ValorProxy = 0m;
+            Comando.Falha(baixa, baixa.SalvarTransacaoCommand, "O valor de cada pagamento deve ser maior que zero");
+            pagamento.ValorProxy = 120m;
+            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+
+            using (var cx = new Conexao())
+            {
+                Assert.Equal(100m, new FaturaDal(cx).Carregar(ids[0]).ValorBaixado);
+                var segunda = new FaturaDal(cx).Carregar(ids[1]);
+                Assert.Equal((20m, 10m), (segunda.ValorBaixado, segunda.Desconto));
+            }
+            var mov = new ContaMovimentacao_ViewModel { FiltroConta = caixa, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today };
+            Comando.Ok(mov, mov.PesquisarCommand);
+            var movimento = Assert.Single(mov.Movimentacoes);
+            Assert.Equal((120m, pagamento.DocumentoProxy), (movimento.Valor, movimento.Documento));
+        }
+
         [Fact]
         public void ContasAPagar()
         {

@@ -300,7 +300,7 @@ namespace Lorlaren.Core.Model
         /// <summary>
         /// Returns the amount of the selected source, or 0 if that source is still null. For
         /// example, with the Cheque type chosen and a cheque of 50, the result is 50. With no type
-        /// chosen, reading it throws.
+        /// chosen, reading it throws. Setting it writes the amount to the selected source.
         /// </summary>
         public decimal ValorProxy
         {
@@ -315,6 +315,21 @@ namespace Lorlaren.Core.Model
                 if (this.IsChequeProxy)
                     return this.Cheque?.Valor ?? 0M;
                 throw new NotImplementedException("ValorProxy não selecionado");
+            }
+            set
+            {
+                if (Decimal.Equals(this.ValorProxy, value))
+                    return;
+
+                if (this.IsContaMovimentacaoProxy)
+                    this.ContaMovimentacao.Valor = value;
+                else if (this.IsAdquirenteMovimentacaoProxy)
+                    this.AdquirenteMovimentacao.Valor = value;
+                else if (this.IsPessoaCreditoProxy)
+                    this.PessoaCredito.Valor = value;
+                else if (this.IsChequeProxy)
+                    this.Cheque.Valor = value;
+                Lorlaren_NotifyPropertyChanged(nameof(ValorProxy));
             }
         }
         public Boolean IsContaMovimentacaoProxy
