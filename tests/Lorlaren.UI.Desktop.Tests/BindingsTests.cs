@@ -45,6 +45,12 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("ControleAmostras_Window.xaml", typeof(ControleAmostras_ViewModel), "Amostras[].Nome,AmostrasNaoAtivas[].Nome,EmpresaAmostraSelecionada,AmostraSelecionada.EmpresasAmostra[].Empresa.NomeFantasia,AmostraSelecionada.EmpresasAmostra[].QuantidadeFaltante,AmostraSelecionada.EmpresasAmostra[].IsEmFalta,AmostraSelecionada.EmpresasAmostra[].IsShowRoom,AmostraSelecionada.EmpresasAmostra[].IsLivro")]
         [InlineData("AmostraCadastro_Window.xaml", typeof(Amostra_ViewModel), "ItemSelecionado")]
         [InlineData("SacListagem_Window.xaml", typeof(Sac_ViewModel), "FiltroDataInicial,FiltroDataFinal")]
+        [InlineData("FaturaBaixa_Window.xaml", typeof(FaturaBaixa_ViewModel), "Baixas[].AdquirenteMovimentacao.Tipo,Baixas[].AdquirenteMovimentacao.Parcela,Baixas[].AdquirenteMovimentacao.NsuTransacao")]
+        [InlineData("GrupoDespesaListagem_Window.xaml", typeof(GrupoDespesa_ViewModel), "FiltroNome,PesquisarCommand")]
+        [InlineData("DespesaListagem_Window.xaml", typeof(Despesa_ViewModel), "FiltroDataDocumentoInicial,FiltroDataDocumentoFinal")]
+        [InlineData("ContaEmissoesBoletoApiListagem_Window.xaml", typeof(Conta_ViewModel), "TiposFiltroDataFaturaBoleto,TipoFiltroDataSelecionado,DataIBoletoApiFiltro,DataFBoletoApiFiltro,PesquisarEmissoesViaApiCommand")]
+        [InlineData("ContaRemessaListagem_Window.xaml", typeof(ContaRemessa_ViewModel), "FiltroDataI,FiltroDataF")]
+        [InlineData("FormaCobrancaCadastro_Window.xaml", typeof(FormaCobranca_ViewModel), "FormaCobrancaSelecionada.FormaFiscal,FormaCobrancaSelecionada.IsAVista,FormaCobrancaSelecionada.PermiteDescontoFinanceiro,FormaCobrancaSelecionada.PermiteDescontoVenda,FormaCobrancaSelecionada.Status")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
