@@ -51,6 +51,18 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("ContaEmissoesBoletoApiListagem_Window.xaml", typeof(Conta_ViewModel), "TiposFiltroDataFaturaBoleto,TipoFiltroDataSelecionado,DataIBoletoApiFiltro,DataFBoletoApiFiltro,PesquisarEmissoesViaApiCommand")]
         [InlineData("ContaRemessaListagem_Window.xaml", typeof(ContaRemessa_ViewModel), "FiltroDataI,FiltroDataF")]
         [InlineData("FormaCobrancaCadastro_Window.xaml", typeof(FormaCobranca_ViewModel), "FormaCobrancaSelecionada.FormaFiscal,FormaCobrancaSelecionada.IsAVista,FormaCobrancaSelecionada.PermiteDescontoFinanceiro,FormaCobrancaSelecionada.PermiteDescontoVenda,FormaCobrancaSelecionada.Status")]
+        [InlineData("DevolucaoCadastro_Window.xaml", typeof(Devolucao_ViewModel), "ItemLancando.QuantidadeProxy,AlteraDevolucaoCommand,CancelarDevolucaoCommand")]
+        [InlineData("OcorrenciaListagem_Window.xaml", typeof(Ocorrencia_ViewModel), "FiltroDataI,FiltroDataF")]
+        [InlineData("DfeNfeNsu_Window.xaml", typeof(DfeNfeNsu_ViewModel), "FiltroDataI,FiltroDataF")]
+        [InlineData("EstoqueTransferenciaCadastro_Window.xaml", typeof(EstoqueTransferencia_ViewModel), "TransferenciaSelecionada.Destino,NotaFiscalCommand")]
+        [InlineData("EstoqueCotagemListagem_Window.xaml", typeof(EstoqueContagem_ViewModel), "FiltroDataI,FiltroDataF,FiltroDeposito.Nome,FiltroProduto.Nome,SalvarCommand,ContagemSelecionada.Quantidade,ContagemSelecionada.Lote")]
+        [InlineData("Inventario_Window.xaml", typeof(Inventario_ViewModel), "FiltroData")]
+        [InlineData("CompraPedidoListagem_Window.xaml", typeof(CompraPedido_ViewModel), "PedidoSelecionado")]
+        [InlineData("FaturaListagem_Window.xaml", typeof(Fatura_ViewModel), "FiltroFaturaStatus")]
+        [InlineData("adquirentemovimentacaolistagem_window.xaml", typeof(AdquirenteMovimentacao_ViewModel), "FiltroDataI,FiltroDataF,MovimentacaoSelecionada,ExcluirCommand")]
+        [InlineData("ChequeListagem_Window.xaml", typeof(Cheque_ViewModel), "ExcluirCommand")]
+        [InlineData("FaturaDetalhes_UserControl.xaml", typeof(Fatura_ViewModel), "FaturaSelecionada.Baixas[].DataHora,FaturaSelecionada.Baixas[].Valor")]
+        [InlineData("EstoqueMovimentacaoListagem_Window.xaml", typeof(EstoqueMovimentacao_ViewModel), "PesquisarCommand")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
