@@ -146,8 +146,8 @@ namespace Lorlaren.UI.ViewModel
                         using (Conexao Conn = new Conexao())
                         {
                             // Only the Id of the passed object is used. The record is read again
-                            // from the database with CargaBusca.Simples.
-                            movimentacao = new AdquirenteMovimentacaoDal(Conn).Carregar((movimentacao as AdquirenteMovimentacao).Id, CargaBusca.Simples);
+                            // from the database with CargaBusca.Completa.
+                            movimentacao = new AdquirenteMovimentacaoDal(Conn).Carregar((movimentacao as AdquirenteMovimentacao).Id, CargaBusca.Completa);
                         }
                         // A stored record, with Id above zero, puts the screen in edit mode.
                         // Saving then depends on NivelAlterar instead of NivelCadastrar.

@@ -782,7 +782,7 @@ namespace Lorlaren.UI.ViewModel
                             FiltroStatus,
                             Funcoes.IsNull(FiltroNumeroNota) ? null : FiltroNumeroNota,
                             FiltroProduto,
-                            CargaBusca.Simples);
+                            CargaBusca.Grade);
                     }
 
                     Sucesso = true;

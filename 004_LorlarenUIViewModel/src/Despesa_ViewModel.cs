@@ -287,9 +287,9 @@ namespace Lorlaren.UI.ViewModel
 					{
 						using (Conexao cnx = new Conexao())
 						{
-							// Reloaded with CargaBusca.Simples. Only the Id of the passed object is
+							// Reloaded with CargaBusca.Completa. Only the Id of the passed object is
 							// used.
-							despesa = new DespesaDal(cnx).Carregar(((Despesa)despesa).Id, CargaBusca.Simples);
+							despesa = new DespesaDal(cnx).Carregar(((Despesa)despesa).Id, CargaBusca.Completa);
 						}
 						// The group combo matches items by reference, so the group is taken from Grupos.
 						((Despesa)despesa).Grupo = Grupos.Find(x => x.Id == ((Despesa)despesa).Grupo?.Id) ?? ((Despesa)despesa).Grupo;

@@ -725,7 +725,7 @@ namespace Lorlaren.UI.ViewModel
                                         // the validation sees its stored state. An Id of 0 keeps
                                         // the object already in memory.
                                         if (at.PedidoCompraItem.Id > 0)
-                                            at.PedidoCompraItem = new CompraPedidoItemDal(conn).Carregar(at.PedidoCompraItem.Id, CargaBusca.Grade);
+                                            at.PedidoCompraItem = new CompraPedidoItemDal(conn).Carregar(at.PedidoCompraItem.Id, CargaBusca.Completa);
 
                                         resp = string.Empty;
                                         if(!DfeItemBll.ValidarAtendimento(at, conn, ref resp))
@@ -2193,7 +2193,7 @@ namespace Lorlaren.UI.ViewModel
                     // The copy is loaded from the database, so it shares no objects with the
                     // current selection.
                     using (var conn = new Conexao())
-                        clone = new DfeDal(conn).Carregar(DfeSelecionado.Id, CargaBusca.Grade);
+                        clone = new DfeDal(conn).Carregar(DfeSelecionado.Id, CargaBusca.Completa);
 
                     //joga o id pra 0
                     clone.Id = 0;

@@ -335,7 +335,7 @@ namespace Lorlaren.UI.ViewModel
                             // by Id, are deleted first. Example: stored 5, 7, 9; form holds 5, 9
                             // and a new one with Id 0. Sub-group 7 is deleted, then 5, 9 and the
                             // new one are saved.
-                            List<SubGrupoProduto> excluirSubs = new GrupoProdutoDal(cnx).Carregar(GrupoSelecionado.Id, CargaBusca.Simples)
+                            List<SubGrupoProduto> excluirSubs = new GrupoProdutoDal(cnx).Carregar(GrupoSelecionado.Id, CargaBusca.Completa)
                                 .SubGrupos.FindAll(subBanco => !GrupoSelecionado.SubGrupos.Exists(subForm => subForm.Id == subBanco.Id));
 
                             foreach (SubGrupoProduto sub in excluirSubs)
@@ -461,7 +461,7 @@ namespace Lorlaren.UI.ViewModel
                     if (grupo != null)
                     {
                         using (Conexao cnx = new Conexao())
-                            grupo = new GrupoProdutoDal(cnx).Carregar((grupo as GrupoProduto).Id, CargaBusca.Simples);
+                            grupo = new GrupoProdutoDal(cnx).Carregar((grupo as GrupoProduto).Id, CargaBusca.Completa);
 
                         // Only an Id above zero counts as an existing group. That choice decides
                         // which right Salvar demands and whether stored sub-groups are compared.

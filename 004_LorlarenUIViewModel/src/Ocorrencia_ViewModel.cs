@@ -652,7 +652,7 @@ namespace Lorlaren.UI.ViewModel
                         Ocorrencias = new OcorrenciaDal(cx).Listar(FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
                             FiltroDataI, FiltroDataF, FiltroStatus, FiltroTipo, FiltroPessoa, FiltroProduto,
                             FiltroRomaneio, FiltroRomaneioItem, FiltroVenda, FiltroVendaItem,
-                            FiltroFornecedor, CargaBusca.Simples);
+                            FiltroFornecedor, CargaBusca.Grade);
 
                         // FiltroCompraPendente is applied in memory after the query rather than
                         // passed to Listar. Null leaves the list as loaded.

@@ -738,7 +738,7 @@ namespace Lorlaren.UI.ViewModel
                             // A numeric string longer than long's range makes long.Parse throw.
                             // The search then ends through the catch and the list is left
                             // unchanged.
-                            var _pessoa = new PessoaDal(conexao).Carregar(long.Parse(NomeFiltro), CargaBusca.Grade);
+                            var _pessoa = new PessoaDal(conexao).Carregar(long.Parse(NomeFiltro), CargaBusca.Completa);
                             if (_pessoa != null && !pessoas.Exists(p => p.Id == _pessoa.Id) && _pessoa.Status == StatusPessoaFiltro)
                                 pessoas.Add(_pessoa);
                         }
@@ -921,7 +921,7 @@ namespace Lorlaren.UI.ViewModel
                             // the objects held here.
                             for (int i = 0; i < notificacoes.Count; i++)
                             {
-                                notificacoes[i] = new NotificacaoDal(conexao).Carregar(notificacoes[i].Id, CargaBusca.Grade);
+                                notificacoes[i] = new NotificacaoDal(conexao).Carregar(notificacoes[i].Id, CargaBusca.Completa);
                             }
                         }
 

@@ -740,7 +740,7 @@ namespace Lorlaren.UI.ViewModel
                 string s = string.Empty;
                 string sItem = string.Empty;
 
-                item.VendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id, CargaBusca.Simples);
+                item.VendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id, CargaBusca.Completa);
 
                 if( !RomaneioEntregaItemBll.Validar(item, item.VendaItem, conexao, ref sItem))
                 {

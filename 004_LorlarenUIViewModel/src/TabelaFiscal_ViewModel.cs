@@ -431,7 +431,7 @@ namespace Lorlaren.UI.ViewModel
                     TabelaFiscal _tabela = (TabelaFiscal)Tag;
 
                     using (Conexao Conn = new Conexao())
-                        _tabela.Itens = new TabelaFiscalItemDal(Conn).Listar(_tabela, CargaBusca.Simples);
+                        _tabela.Itens = new TabelaFiscalItemDal(Conn).Listar(_tabela, CargaBusca.Grade);
 
                     using (Escrita escrita = new Escrita())
                     {

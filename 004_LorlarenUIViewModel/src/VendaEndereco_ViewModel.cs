@@ -389,7 +389,7 @@ namespace Lorlaren.UI.ViewModel
 
                             using (var cn = new Conexao())
                                 for (int i = 0; i < notificacoesSistema.Count; i++)
-                                    notificacoesSistema[i] = new NotificacaoDal(cn).Carregar(notificacoesSistema[i].Id, CargaBusca.Simples);
+                                    notificacoesSistema[i] = new NotificacaoDal(cn).Carregar(notificacoesSistema[i].Id, CargaBusca.Completa);
 
                             // Deferred query: it is evaluated again by Any and by the foreach
                             // below, both times against the reloaded list.

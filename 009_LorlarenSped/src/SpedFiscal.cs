@@ -104,7 +104,7 @@ namespace Lorlaren.Sped
             // inicializar conexão
             Conexao = new Conexao();
             // carregar todas as informações do DFe 
-            TabelasFiscais = new TabelaFiscalDal(Conexao).Listar(string.Empty, CargaBusca.Simples);
+            TabelasFiscais = new TabelaFiscalDal(Conexao).Listar(string.Empty, CargaBusca.Completa);
             ContasAnaliticas = new TabelaSpedContaAnaliticaDal(Conexao).Listar();
             Conversoes = new TabelaSpedConversaoDal(Conexao).Listar();
         }

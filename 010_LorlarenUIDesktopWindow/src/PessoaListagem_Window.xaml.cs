@@ -702,7 +702,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 // The person is reloaded from the database before printing, and the result
                 // replaces PessoaSelecionada in the view model.
-                contexto.PessoaSelecionada = new PessoaDal(conn).Carregar(contexto.PessoaSelecionada.Id, CargaBusca.Simples);
+                contexto.PessoaSelecionada = new PessoaDal(conn).Carregar(contexto.PessoaSelecionada.Id, CargaBusca.Completa);
             }
             #endregion
 

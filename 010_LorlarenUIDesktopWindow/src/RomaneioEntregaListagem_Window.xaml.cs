@@ -172,7 +172,7 @@ namespace Lorlaren.UI.Desktop.Window
                     using (Conexao cn = new Conexao())
                     {
                         vendacontexto.VendaItemSelecionado = new VendaItemDal(cn).Carregar(item.VendaItem.Id, CargaBusca.Completa);
-                        vendacontexto.VendaItemSelecionado.Venda = new VendaDal(cn).Carregar(vendacontexto.VendaItemSelecionado.Venda.IdEmpresa, vendacontexto.VendaItemSelecionado.Venda.Id, CargaBusca.Simples);
+                        vendacontexto.VendaItemSelecionado.Venda = new VendaDal(cn).Carregar(vendacontexto.VendaItemSelecionado.Venda.IdEmpresa, vendacontexto.VendaItemSelecionado.Venda.Id, CargaBusca.Grade);
                     }
                     // Dispatcher.Invoke runs the modal picker on the UI thread and waits for it to
                     // return. A null Tag means the picker was dismissed; only that item's save is

@@ -280,7 +280,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // id on the loaded item. The dialog then works on current data rather than the
                     // copy in the grid.
                     contextoItem.VendaItemSelecionado = new Core.Dal.VendaItemDal(conexao).Carregar(contextoItem.VendaItemSelecionado.Id, CargaBusca.Completa);
-                    contextoItem.VendaItemSelecionado.Venda = new Core.Dal.VendaDal(conexao).Carregar(contextoItem.VendaItemSelecionado.Venda.IdEmpresa, contextoItem.VendaItemSelecionado.Venda.Id, CargaBusca.Simples);
+                    contextoItem.VendaItemSelecionado.Venda = new Core.Dal.VendaDal(conexao).Carregar(contextoItem.VendaItemSelecionado.Venda.IdEmpresa, contextoItem.VendaItemSelecionado.Venda.Id, CargaBusca.Grade);
                 }
 
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)delegate {

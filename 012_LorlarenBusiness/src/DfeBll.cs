@@ -1047,7 +1047,7 @@ namespace Lorlaren.Business
             // Items are loaded from storage only when the invoice has none in memory.
             if (!dfe.Itens.Any())
             {
-                dfe.Itens = new DfeItemDal(conexao).Listar(dfe, null, null, false, CargaBusca.Simples);
+                dfe.Itens = new DfeItemDal(conexao).Listar(dfe, null, null, false, CargaBusca.Completa);
             }
             foreach (var item in dfe.Itens)
             {

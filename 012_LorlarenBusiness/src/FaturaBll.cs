@@ -32,7 +32,7 @@ namespace Lorlaren.Business
             // no notification and no deletions.
             if (fatura.Id > 0)
             {
-                faturaOriginal = new FaturaDal(conexao).Carregar(fatura.Id, CargaBusca.Simples);
+                faturaOriginal = new FaturaDal(conexao).Carregar(fatura.Id, CargaBusca.Completa);
 
                 // If the Id is not found, the original stays null and the save carries on as for a
                 // new invoice.

@@ -185,7 +185,7 @@ namespace Lorlaren.Business
             // and id are used in the notifications.
             var itematual = new VendaItemDal(conexao).Carregar(item.Id, CargaBusca.Simples);
             itematual.Produto = new ProdutoDal(conexao).Carregar(item.Produto.Id, CargaBusca.Simples);
-            var venda = new VendaDal(conexao).Carregar(itematual.Venda.IdEmpresa, itematual.Venda.Id, CargaBusca.Simples);
+            var venda = new VendaDal(conexao).Carregar(itematual.Venda.IdEmpresa, itematual.Venda.Id, CargaBusca.Grade);
             // Only invoiced sales that still have delivery pending can be split.
             if (!venda.IsVenda || !venda.IsFaturado) throw new ArgumentException("Só é possível dividir itens de VENDAS faturadas");
             if (!itematual.EntregaPendente) throw new ArgumentException("Só é possível dividir itens com entrega pendênte");
@@ -239,7 +239,7 @@ namespace Lorlaren.Business
             if (itematual.QuantidadeEncomendaComprado > 0)
             {
                 // Only open purchase lines linked to the original are considered, newest first.
-                var cpis = new CompraPedidoItemDal(conexao).Listar(null, null, null, itematual, null, null, null, false, CompraPedidoStatus.Pendente, CargaBusca.Simples)
+                var cpis = new CompraPedidoItemDal(conexao).Listar(null, null, null, itematual, null, null, null, false, CompraPedidoStatus.Pendente, CargaBusca.Completa)
                     .OrderByDescending(i => i.Id).ToList();
                 var atendido = false;
                 foreach (var cpi in cpis)

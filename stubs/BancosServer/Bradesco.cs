@@ -105,11 +105,14 @@ namespace BancosServer
 
         /// <summary>
         /// Registration sends the 18-digit negotiation (agency, seven zeros, account) and the queries
-        /// the 11-digit one (agency, account): both name the same account here.
+        /// the 11-digit one (agency, account): both name the same account here. Sent as a number,
+        /// an agency starting with 0 arrives shorter, so a number longer than 11 digits is
+        /// left-padded to 18 first.
         /// </summary>
         private static string Negociacao(string negociacao)
         {
             var n = Digitos(negociacao);
+            if (n.Length > 11) n = n.PadLeft(18, '0');
             return n.Length == 18 ? n.Substring(0, 4) + n.Substring(11) : n.PadLeft(11, '0');
         }
 

@@ -70,5 +70,19 @@ namespace Lorlaren.Boleto.Tests
             Assert.Equal(BoletoStatus.Liquidado, baixada.BoletoStatus);
             Assert.Equal(150.75m, Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: conta)).Valor);
         }
+
+        /// <summary>Sicoob settlements are asked per payer of the account's slips; the paid invoice is written off.</summary>
+        [Fact]
+        public async Task Sicoob_ConsultarLiquidados_BaixaAFaturaPaga()
+        {
+            var conta = ContaApi(ServidorBancos.Sicoob);
+            var fatura = _db.NovaFatura(80m);
+            var boleto = Assert.Single(await conta.GerarBoletoApiAsync(new List<Fatura> { fatura }));
+            _db.Servidor.Liquidar(ServidorBancos.Sicoob, boleto.Documento, 80m, DateTime.Today);
+
+            Assert.Single(await conta.ConsultarLiquidadosAsync(DateTime.Today, DateTime.Today));
+            using var cx = new Conexao();
+            Assert.True(new FaturaDal(cx).Carregar(fatura.Id).Baixado);
+        }
     }
 }

@@ -48,6 +48,29 @@ namespace Lorlaren.Business.Tests
         }
 
         [Fact]
+        public void FaturaBll_Salvar_ExcluiCentrosDeCustoEComissoesRetirados()
+        {
+            using var cx = new Conexao();
+            var centro = new CentroCusto { Nome = DatabaseFixture.Unico("Centro") };
+            new CentroCustoDal(cx).Salvar(centro);
+            var fatura = NovaFatura(100);
+            fatura.CentrosCusto.Add(new FaturaCentroCusto { Fatura = fatura, CentroCusto = centro, Porcentagem = 100 });
+            fatura.Comissoes.Add(new FaturaComissao { Fatura = fatura, Pessoa = _db.Cliente, Tipo = ComissionadoTipo.Vendedor, ParticipacaoPorcentagem = 100, ComissaoPorcentagem = 5 });
+            cx.StartTransaction();
+            FaturaBll.Salvar(fatura, cx);
+            cx.Commit();
+
+            fatura.CentrosCusto.Clear();
+            fatura.Comissoes.Clear();
+            cx.StartTransaction();
+            FaturaBll.Salvar(fatura, cx);
+            cx.Commit();
+            var salva = new FaturaDal(cx).Carregar(fatura.Id);
+            Assert.Empty(salva.CentrosCusto);
+            Assert.Empty(salva.Comissoes);
+        }
+
+        [Fact]
         public void FaturaBll_AlterarStatus_NegociadoEFinalECanceladoNaoViraNegociado()
         {
             using var cx = new Conexao();

@@ -60,8 +60,9 @@ namespace Lorlaren.Sped.Tests
             Assert.Equal($"|0000|015|0|01012020|31012020|{_db.Empresa.RazaoSocial.RemoverAcentos(true)}|45997418000153||SP|110042490114|3550308|||A|1|", linhas[0]);
             Assert.Contains($"|0150|22333444000181|{_db.Cliente.RazaoSocial.RemoverAcentos(true)}|1058|22333444000181||111222333444|3550308||Avenida Um|1||Industrial|", linhas);
             Assert.Equal(3, Registros(linhas, "0150").Length);
+            // The item's ICMS rate is the one of its tax table for the sale's nature in the company's state.
             var reg0200 = Assert.Single(Registros(linhas, "0200"));
-            Assert.StartsWith($"|0200|{_db.Produto.Id}|{_db.Produto.Nome}|7891000315507||GL|07|32091010||32|", reg0200);
+            Assert.StartsWith($"|0200|{_db.Produto.Id}|{_db.Produto.Nome}|7891000315507||GL|07|32091010||32||18,00|", reg0200);
             Assert.Contains("|0190|GL|Galao|", linhas);
 
             var c100 = Registros(linhas, "C100");

@@ -55,6 +55,23 @@ namespace Lorlaren.UI.ViewModel.Tests
                 "O nome/descrição não pode ficar em branco", g => g.Nome = Unico("Grupo"), g => vm.ParametroBusca = g.Nome, () => vm.Grupos, g => g.Id);
         }
 
+        /// <summary>Editing a group shows its sub-groups, and the one removed in the form is deleted on save.</summary>
+        [Fact]
+        public void SubGruposDoGrupoDeProdutos()
+        {
+            var vm = new GrupoProduto_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.GrupoSelecionado.Nome = Unico("Grupo");
+            vm.GrupoSelecionado.SubGrupos.AddRange(new[] { new SubGrupoProduto { Nome = Unico("Sub") }, new SubGrupoProduto { Nome = Unico("Sub") } });
+            Comando.Ok(vm, vm.SalvarCommand);
+            Comando.Ok(vm, vm.InicializarCommand, vm.GrupoSelecionado);
+            Assert.Equal(2, vm.GrupoSelecionado.SubGrupos.Count);
+            vm.GrupoSelecionado.SubGrupos.RemoveAt(0);
+            Comando.Ok(vm, vm.SalvarCommand);
+            using (var cx = new Conexao())
+                Assert.Single(new SubGrupoProdutoDal(cx).Listar(vm.GrupoSelecionado));
+        }
+
         [Fact]
         public void Departamentos()
         {
@@ -120,6 +137,13 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.StatusPessoaFiltro = StatusPessoa.Bloqueado;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Single(vm.Pessoas);
+
+            // Its Id typed as the name finds it outside the roles filtered, and the phone filter keeps it.
+            vm.NomeFiltro = pessoa.Id.ToString();
+            vm.IsClienteFiltro = false;
+            vm.TelefoneFiltro = "11999990000";
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(pessoa.Id, Assert.Single(vm.Pessoas).Id);
         }
 
         [Fact]

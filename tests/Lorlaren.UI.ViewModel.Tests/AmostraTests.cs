@@ -68,6 +68,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroStatus = null;
             Comando.Ok(vm, vm.PesquisarCommand);
             var entrada = Assert.Single(vm.Amostras);
+            Assert.Equal(2, entrada.TotalPecasProxy);
             Comando.Ok(vm, vm.CarregarCommand, entrada);
             Assert.Equal(2, vm.AmostraSelecionada.Itens.Count);
         }

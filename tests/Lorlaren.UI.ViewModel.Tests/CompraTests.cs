@@ -31,6 +31,39 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Empty(vm.VendaItens);
         }
 
+        /// <summary>
+        /// Dividir a sold item bought on an order: the order's line is split too, checked against
+        /// that order's supplier only (another supplier buys in fives), and the notice names the client.
+        /// </summary>
+        [Fact]
+        public void DividirItemVendidoComPedidoDeCompra()
+        {
+            var cliente = _f.NovoCliente();
+            var produto = _f.NovoProduto(estoque: 10, fornecedor: true);
+            produto.Fornecedores[0].MultiploCompra = 5;
+            using (var cx = new Conexao()) new ProdutoFornecedorDal(cx).Salvar(produto.Fornecedores[0]);
+            var venda = VendaTests.Vender(_f, cliente, produto, 4, retirada: false);
+            var pedido = new CompraPedido_ViewModel();
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            pedido.PedidoSelecionado.Fornecedor = _f.NovaPessoa(fornecedor: true);
+            pedido.Tag = new List<Produto> { produto };
+            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
+            pedido.PedidoSelecionado.Itens[0].Quantidade = 4;
+            pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
+            pedido.PedidoSelecionado.Itens[0].VendaItem = venda.Itens[0];
+            Comando.Ok(pedido, pedido.SalvarCommand);
+
+            var vm = new VendaItem_ViewModel();
+            using (var cx = new Conexao()) vm.VendaItemSelecionado = new VendaItemDal(cx).Carregar(venda.Itens[0].Id);
+            Comando.Ok(vm, vm.DividirCommand, 2m);
+            using (var cx = new Conexao())
+            {
+                Assert.Equal(2, new CompraPedidoItemDal(cx).Listar(pedido.PedidoSelecionado).Count);
+                var aviso = new NotificacaoDal(cx).Listar(DateTime.Today, DateTime.Today.AddDays(1), null, origem: "Venda-Itens", id1: venda.Id, id2: venda.Itens[0].Id).Single(n => n.Titulo == "Divisão do item vendido");
+                Assert.Contains($"para o cliente \"{cliente.RazaoSocial}\"", aviso.Descricao);
+            }
+        }
+
         /// <summary>Pedido de Compra and Pesquisar Pedidos: CompraPedido_ViewModel.</summary>
         [Fact]
         public void PedidoDeCompra()
@@ -186,6 +219,56 @@ namespace Lorlaren.UI.ViewModel.Tests
             {
                 Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
             }
+        }
+
+        /// <summary>
+        /// Conferir ligações checks a fulfilment against the linked order's product (its sale
+        /// multiple), and Clonar copies the stored entry with its items.
+        /// </summary>
+        [Fact]
+        public void ConferirLigacoesEClonarEntrada()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var produto = _f.NovoProduto();
+            using (var cx = new Conexao()) { produto = new ProdutoDal(cx).Carregar(produto.Id); produto.MultiploVenda = 5; new ProdutoDal(cx).Salvar(produto); }
+            var pedido = new CompraPedido_ViewModel();
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            pedido.PedidoSelecionado.Fornecedor = fornecedor;
+            pedido.Tag = new List<Produto> { produto };
+            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
+            pedido.PedidoSelecionado.Itens[0].Quantidade = 10;
+            pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
+            Comando.Ok(pedido, pedido.SalvarCommand);
+
+            var vm = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 5) };
+            Comando.Ok(vm, vm.CarregarDfeCommand);
+            var item = Assert.Single(vm.DfeSelecionado.Itens);
+            item.DadosAtendimentos = new List<DfeItemCompraAtendimento> { new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = new CompraPedidoItem { Id = pedido.PedidoSelecionado.Itens[0].Id }, QuantidadeAtendimento = 3 } };
+            Comando.Falha(vm, vm.ConferirLigacoesCommand, "mulitplo de venda");
+
+            Comando.Ok(vm, vm.ClonarDfeCommand);
+            Assert.Equal(0, vm.DfeSelecionado.Id);
+            Assert.Equal(5m, Assert.Single(vm.DfeSelecionado.Itens).Quantidade);
+        }
+
+        /// <summary>The CT-e's freight estimate is the product's percentage of the item's total with its IPI.</summary>
+        [Fact]
+        public void RatearFreteSobreOTotalComImpostos()
+        {
+            var produto = _f.NovoProduto();
+            using (var cx = new Conexao()) { produto = new ProdutoDal(cx).Carregar(produto.Id); produto.CustoTipoFrete = TipoFreteProduto.Porcentagem; produto.CustoFrete = 10; new ProdutoDal(cx).Salvar(produto); }
+            var dfe = NovaEntrada(_f.NovaPessoa(fornecedor: true), produto, 5);
+            var vm = new ConhecimentoTransporte_ViewModel();
+            Comando.Ok(vm, vm.CadastrarCommand);
+            vm.ConhecimentoSelecionado.ValorServico = 8m;
+            using (var cx = new Conexao())
+            {
+                dfe.Itens[0].Ipi.Valor = 10m;
+                new DfeItemIpiDal(cx).Salvar(dfe.Itens[0].Ipi);
+                vm.ConhecimentoSelecionado.DfesProxy = new List<DfeConhecimentoTransporte> { new DfeConhecimentoTransporte { Dfe = new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples) } };
+            }
+            Comando.Ok(vm, vm.RatearValorFreteCommand);
+            Assert.Equal(4m, vm.ConhecimentoSelecionado.DfesProxy[0].Estimado);
         }
 
         [Fact]

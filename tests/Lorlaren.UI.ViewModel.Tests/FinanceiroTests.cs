@@ -264,11 +264,22 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Falha(vm, vm.SalvarCommand, "O NSU da transação não foi preenchido");
             string nsu = Unico("").Trim();
             vm.MovimentacaoSelecionada.NsuTransacao = nsu;
+            var centro = new CentroCusto { Nome = Unico("Centro") };
+            using (var cx = new Conexao()) new CentroCustoDal(cx).Salvar(centro);
+            vm.MovimentacaoSelecionada.CentrosCusto.Add(new AdquirenteMovimentacaoCentroCusto { CentroCusto = centro, Porcentagem = 100 });
             Comando.Ok(vm, vm.SalvarCommand);
             vm.FiltroAdquirente = adquirente;
             vm.FiltroNsu = nsu;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(42m, Assert.Single(vm.Movimentacoes).Valor);
+
+            // Opened for editing with its acquirer and split, and saved again unchanged.
+            var edicao = new AdquirenteMovimentacao_ViewModel();
+            Comando.Ok(edicao, edicao.InicializarCommand, vm.Movimentacoes[0]);
+            Assert.Equal(adquirente.Nome, edicao.MovimentacaoSelecionada.Adquirente.Nome);
+            Comando.Ok(edicao, edicao.SalvarCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(centro.Id, Assert.Single(new AdquirenteMovimentacaoCentroCustoDal(cx).Listar(edicao.MovimentacaoSelecionada)).CentroCusto.Id);
         }
     }
 }

@@ -47,6 +47,11 @@ namespace Lorlaren.UI.ViewModel.Tests
             var item = Assert.Single(vm.TabelaSelecionada.Itens);
             Assert.Equal(5102, item.Cfop);
             Assert.Equal(18m, item.IcmsAliquota);
+            // The Excel export names each item's operation nature.
+            var arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            vm.Tag = tabela;
+            Comando.Ok(vm, vm.ExportarExcelCommand, arquivo);
+            Assert.Equal(natureza.Nome, (string)new Lorlaren.Excel.Leitura(arquivo).Ler(1, 4));
         }
 
         [Fact]

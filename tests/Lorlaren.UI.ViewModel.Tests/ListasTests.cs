@@ -44,11 +44,12 @@ namespace Lorlaren.UI.ViewModel.Tests
             d.Grupo = vm.Grupos.Single(g => g.Id == grupo.Id);
             Comando.Ok(vm, vm.SalvarCommand);
 
-            // Reopened for editing, the expense's group is the combo's item, name included.
+            // Reopened for editing, the expense's group is the combo's item, name included, and its supplier is named.
             var edicao = new Despesa_ViewModel();
             Comando.Ok(edicao, edicao.InicializarCommand, new Despesa { Id = d.Id });
             Assert.Same(edicao.Grupos.Single(g => g.Id == grupo.Id), edicao.DespesaSelecionada.Grupo);
             Assert.Equal(grupo.Nome, edicao.DespesaSelecionada.Grupo.Nome);
+            Assert.Equal(d.Pessoa.RazaoSocial, edicao.DespesaSelecionada.Pessoa.RazaoSocial);
         }
     }
 }

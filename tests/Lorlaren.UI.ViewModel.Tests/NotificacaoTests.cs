@@ -27,7 +27,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         static List<Notificacao> Pendencias()
         {
             using (var cx = new Conexao())
-                return new NotificacaoDal(cx).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario, CargaBusca.Simples);
+                return new NotificacaoDal(cx).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario, CargaBusca.Grade);
         }
 
         /// <summary>The history entry and status change the main window writes for one notice.</summary>
@@ -47,6 +47,56 @@ namespace Lorlaren.UI.ViewModel.Tests
             var n = new Notificacao { Empresa = _f.Empresa, Usuario = Sessao.Current.Acesso.Usuario, Tipo = tipo, Permissao = permissao, Origem = "Teste", Titulo = Unico("Aviso"), Descricao = Unico("Estoque abaixo do mínimo") };
             using (var cx = new Conexao()) new NotificacaoDal(cx).Salvar(n);
             return n;
+        }
+
+        /// <summary>
+        /// A save held for release (the CEP service doesn't answer) goes on once the release is
+        /// recorded: a new person's register, then the delivery address of a sale.
+        /// </summary>
+        [Fact]
+        public void LiberacaoConcedidaDeixaSalvar()
+        {
+            EventHandler<EventArgs> liberar = (s, e) =>
+            {
+                using (var cx = new Conexao())
+                {
+                    cx.StartTransaction();
+                    foreach (var n in ((LorlarenAcessoEventArgs)e).Notificacoes) Registrar(n, NotificacaoHistoricoTipo.Liberado, "Liberado", cx);
+                    cx.Commit();
+                }
+            };
+            var url = Lorlaren.ConsultaPublica.BuscarCepService.UrlServico;
+            Lorlaren.ConsultaPublica.BuscarCepService.UrlServico = "http://127.0.0.1:9/{0}";
+            try
+            {
+                var vm = new Pessoa_ViewModel();
+                vm.AoSolicitarPermissaoComando += liberar;
+                Comando.Ok(vm, vm.InicializarCommand);
+                var p = vm.PessoaSelecionada;
+                p.RazaoSocial = p.NomeFantasia = Unico("Pessoa"); p.IsCliente = true; p.TipoPessoa = TipoPessoa.Fisica; p.Cnpj = "52998224725"; p.Email = "cliente@exemplo.com.br";
+                p.Telefones = new List<Telefone> { new Telefone { Nome = "Celular", Numero = "11999990000" } };
+                p.Indicacao = new Indicacao { Nome = Unico("Indicacao") };
+                using (var cx = new Conexao()) new IndicacaoDal(cx).Salvar(p.Indicacao);
+                p.Enderecos = new List<PessoaEndereco> { new PessoaEndereco { Tipo = TipoEndereco.Padrao, Endereco = new Endereco { Logradouro = "Rua B", Numero = "2", Bairro = "Centro", Cep = "01001000", Cidade = _f.Cidade } } };
+                Comando.Ok(vm, vm.SalvarCommand);
+
+                var cliente = _f.NovoCliente();
+                var obra = new Obra { Nome = Unico("Obra"), Pessoa = cliente, IdEmpresa = _f.Empresa.Id, IsEnderecoValidado = true, Endereco = new Endereco { Logradouro = "Rua da Obra", Numero = "10", Bairro = "Centro", Cep = "01001000", Cidade = _f.Cidade } };
+                using (var cx = new Conexao()) new ObraDal(cx).Salvar(obra);
+                var endereco = new VendaEndereco_ViewModel();
+                endereco.AoSolicitarPermissaoComando += liberar;
+                Comando.Ok(endereco, endereco.InicializarCommand, VendaTests.Vender(_f, cliente, _f.NovoProduto(estoque: 1), 1));
+                endereco.VendaSelecionada.Obra = obra;
+                Comando.Executar(endereco, endereco.AlterarEnderecoCommand);
+                endereco.VendaEndereco.Endereco.Cep = "01002000";
+                Comando.Ok(endereco, endereco.ConcluirCommand);
+                using (var cx = new Conexao())
+                    Assert.Equal("01002000", new PessoaEnderecoDal(cx).Carregar(endereco.VendaEndereco.Id, CargaBusca.Simples).Endereco.Cep);
+            }
+            finally
+            {
+                Lorlaren.ConsultaPublica.BuscarCepService.UrlServico = url;
+            }
         }
 
         [Fact]

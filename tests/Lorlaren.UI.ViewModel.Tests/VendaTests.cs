@@ -189,7 +189,8 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroStatus = null;
             vm.FiltroEmpresa = null;
             Comando.Ok(vm, vm.PesquisarCommand);
-            Assert.Equal(OcorrenciaStatus.Aberto, Assert.Single(vm.Ocorrencias).Status);
+            var ocorrencia = Assert.Single(vm.Ocorrencias);
+            Assert.Equal((OcorrenciaStatus.Aberto, cliente.RazaoSocial, produto.Nome), (ocorrencia.Status, ocorrencia.Pessoa.RazaoSocial, ocorrencia.Produto.Nome));
         }
 
         [Fact]
@@ -231,11 +232,25 @@ namespace Lorlaren.UI.ViewModel.Tests
                 vm.Tag = new VendaItemDal(cx).Listar(venda: venda, carga: CargaBusca.Completa);
             Comando.Ok(vm, vm.AdicionarItensCommand);
             Assert.Equal(4m, Assert.Single(vm.RomaneioSelecionado.Itens).Quantidade);
+            vm.RomaneioSelecionado.Motorista = _f.NovaPessoa();
+            vm.RomaneioSelecionado.Veiculo = new Veiculo { Placa = "T" + Unico("").Trim().Substring(0, 6).ToUpper(), Uf = UnidadeFederativa.SP, IsAtivo = AtivoInativo.Ativo };
+            using (var cx = new Conexao()) new VeiculoDal(cx).Salvar(vm.RomaneioSelecionado.Veiculo);
             Comando.Ok(vm, vm.SalvarCommand);
 
             var pesquisa = new RomaneioEntrega_ViewModel { FiltroPessoa = cliente, FiltroEmpresa = _f.Empresa.Id, FiltroStatus = null };
             Comando.Ok(pesquisa, pesquisa.PesquisarCommand);
             Assert.Equal(vm.RomaneioSelecionado.Id, Assert.Single(pesquisa.Romaneios).Id);
+
+            // Taken at the counter meanwhile, the item can't close the load; the refusal names the client.
+            using (var cx = new Conexao())
+            {
+                var item = new VendaItemDal(cx).Carregar(venda.Itens[0].Id);
+                item.IsRetirada = true;
+                cx.StartTransaction();
+                VendaItemBll.Retirar(item, cx);
+                cx.Commit();
+            }
+            Comando.Falha(vm, vm.FecharRomaneioCommand, $"#Cliente: {cliente.Id:N0} ");
         }
     }
 }

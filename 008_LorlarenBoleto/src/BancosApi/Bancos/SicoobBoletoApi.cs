@@ -194,7 +194,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
         List<Pessoa> pessoas = new List<Pessoa>();
         using (Conexao cnx = new Conexao())
         {
-            var boletos = new FaturaBoletoDal(cnx).Listar(null, _conta, TipoFiltroDataFaturaBoleto.Baixa, null, null, null, null, null, false, CargaBusca.Simples);
+            var boletos = new FaturaBoletoDal(cnx).Listar(null, _conta, TipoFiltroDataFaturaBoleto.Baixa, null, null, null, null, null, false, CargaBusca.Grade);
             foreach (var boleto in boletos)
             {
                 // Payers are deduplicated by Id. Only the first slip of each payer gets the fully

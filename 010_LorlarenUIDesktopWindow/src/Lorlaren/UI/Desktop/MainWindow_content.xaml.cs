@@ -174,7 +174,7 @@ namespace Lorlaren.UI.Desktop
             using (Conexao conn = new Conexao())
             {
                 lstNotificacoes = new NotificacaoDal(conn).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario,
-                                CargaBusca.Simples);
+                                CargaBusca.Grade);
             }
 
             ListaNotificacao.ItemsSource = lstNotificacoes;
@@ -1136,7 +1136,7 @@ namespace Lorlaren.UI.Desktop
             using (Conexao conn = new Conexao())
             {
                 lstNotificacoes = new NotificacaoDal(conn).ListarPendencias(Sessao.Current.Acesso.Empresa, Sessao.Current.Acesso.Usuario,
-                                CargaBusca.Simples);
+                                CargaBusca.Grade);
             }
             ListaNotificacao.ItemsSource = lstNotificacoes;
         }
