@@ -70,5 +70,42 @@ namespace Lorlaren.Boleto.Tests
             Assert.Equal(BoletoStatus.Liquidado, baixada.BoletoStatus);
             Assert.Equal(150.75m, Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: conta)).Valor);
         }
+
+        /// <summary>Sicoob settlements are asked per payer of the account's slips; the paid invoice is written off.</summary>
+        [Fact]
+        public async Task Sicoob_ConsultarLiquidados_BaixaAFaturaPaga()
+        {
+            var conta = ContaApi(ServidorBancos.Sicoob);
+            var fatura = _db.NovaFatura(80m);
+            var boleto = Assert.Single(await conta.GerarBoletoApiAsync(new List<Fatura> { fatura }));
+            _db.Servidor.Liquidar(ServidorBancos.Sicoob, boleto.Documento, 80m, DateTime.Today);
+
+            Assert.Single(await conta.ConsultarLiquidadosAsync(DateTime.Today, DateTime.Today));
+            using var cx = new Conexao();
+            Assert.True(new FaturaDal(cx).Carregar(fatura.Id).Baixado);
+        }
+
+        /// <summary>
+        /// The Bradesco slip stores the bank's digitable line and the barcode BradescoBoletoApi
+        /// builds: the barcode rebuilt from the line (bank and currency, check digit, factor and
+        /// value, then the free field of the three first fields without their digits) is the stored one.
+        /// The agency starts with 0, so the negotiation number goes out one digit shorter; the
+        /// query still finds the slip.
+        /// </summary>
+        [Fact]
+        public async Task Bradesco_LinhaDigitavelGuardadaRefazOCodigoDeBarras()
+        {
+            var fatura = _db.NovaFatura(150.75m);
+            var conta = ContaApi(ServidorBancos.Bradesco);
+            conta.AgenciaNumero = "0512";
+            using var cx = new Conexao();
+            new ContaDal(cx).Salvar(conta);
+            await conta.GerarBoletoApiAsync(new List<Fatura> { fatura });
+
+            var salvo = new FaturaBoletoDal(cx).Carregar(fatura);
+            var l = salvo.LinhaDigitavel;
+            Assert.Equal(salvo.CodigoBarras, l[..4] + l[32..] + l[4..9] + l[10..20] + l[21..31]);
+            Assert.Contains("O titulo encontra-se em aberto.", await conta.ConsultarNossoNumeroAsync(salvo));
+        }
     }
 }
