@@ -516,6 +516,13 @@ namespace Lorlaren.UI.ViewModel
             {
                 try
                 {
+                    ComandoExecutado = _PesquisarVendaCommand;
+
+                    // The window copies the chosen period into the filters here.
+                    AntesExecutarComandoRaise(this, new EventArgs());
+
+                    if (ComandoCancelado)
+                        return;
 
                     #region executar
 
@@ -527,7 +534,8 @@ namespace Lorlaren.UI.ViewModel
                         {
                             VendaDal vendaMDB = new VendaDal(c);
 
-                            var tarefaBusarVendas = vendaMDB.Listar(null, comissionado: ParceiroSelecionado);
+                            var tarefaBusarVendas = vendaMDB.Listar(null, datai: DataInicialFiltro, dataf: DataFinalFiltro, previsaoI: PrevisaoInicialFiltro, previsaoF: PrevisaoFinalFiltro,
+                                validadeI: ValidadeIncialFiltro, validadeF: ValidadeFinalFiltro, comissionado: ParceiroSelecionado);
 
                             Vendas = tarefaBusarVendas;
 
@@ -579,6 +587,8 @@ namespace Lorlaren.UI.ViewModel
                     }
 
                     #endregion
+
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {

@@ -198,7 +198,8 @@ namespace Lorlaren.UI.Desktop.Window
             else if (new List<object>() {TxtFormaCobrancaCompra,  BtnFormaCobrancaCompra,
                                          TxtFormaCobrancaCompraFrio,  BtnFormaCobrancaCompraFrio,
                                          TxtFormaCobrancaVenda,  BtnFormaCobrancaVenda,
-                                         TxtFormaCobrancaDesdescontoBoleto,  BtnFormaCobrancaDesdescontoBoleto
+                                         TxtFormaCobrancaDesdescontoBoleto,  BtnFormaCobrancaDesdescontoBoleto,
+                                         TxtFormaCobrancaComissao,  BtnFormaCobrancaComissao
             }.Contains(sender))
             {
                 var buscaWindow = new FormaCobrancaListagem_Window();
@@ -224,6 +225,10 @@ namespace Lorlaren.UI.Desktop.Window
                     else if (new List<object>() { TxtFormaCobrancaDesdescontoBoleto, BtnFormaCobrancaDesdescontoBoleto }.Contains(sender))
                     {
                         viewModel.ConfiguracaoSelecionada.ConfiguracaoFinanceiro.FormaCobrancaDesdescontoBoleto = retorno;
+                    }
+                    else if (new List<object>() { TxtFormaCobrancaComissao, BtnFormaCobrancaComissao }.Contains(sender))
+                    {
+                        viewModel.ConfiguracaoSelecionada.ConfiguracaoFinanceiro.FormaCobrancaComissao = retorno;
                     }
                 }
             }

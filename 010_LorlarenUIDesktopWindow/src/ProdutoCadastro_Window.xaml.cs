@@ -404,7 +404,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     var dao = new GrupoProdutoDal(conn);
 
-                    (DataContext as Produto_ViewModel).ProdutoSelecionado.GrupoProduto = dao.Carregar(sub.Id, Core.Model.CargaBusca.Simples);
+                    (DataContext as Produto_ViewModel).ProdutoSelecionado.GrupoProduto = dao.Carregar(sub.Id, Core.Model.CargaBusca.Completa);
                 }
             }
         }

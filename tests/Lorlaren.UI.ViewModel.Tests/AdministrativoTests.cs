@@ -122,6 +122,27 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Single(vm.Pessoas);
         }
 
+        /// <summary>Controle de parceiro: the window copies the period into the filters before the sales search.</summary>
+        [Fact]
+        public void ControleDeParceiroListaAsVendasDoPeriodo()
+        {
+            var parceiro = _f.NovoCliente();
+            var venda = VendaTests.Vender(_f, parceiro, _f.NovoProduto(estoque: 1), 1);
+            // The search lists the sales the partner is commissioned on.
+            using (var cx = new Conexao()) new VendaComissionadosDal(cx).Salvar(new VendaComissionado { Venda = venda, Pessoa = parceiro });
+            var vm = new PessoaControleParceiro_ViewModel { ParceiroSelecionado = parceiro };
+            DateTime inicio = DateTime.Today.AddDays(-10);
+            vm.AntesExecutarComando += (s, e) =>
+            {
+                if (vm.ComandoExecutado == vm.PesquisarVendaCommand) { vm.DataInicialFiltro = inicio; vm.DataFinalFiltro = inicio.AddDays(1); }
+            };
+            Comando.Ok(vm, vm.PesquisarVendaCommand);
+            Assert.Empty(vm.Vendas);
+            inicio = DateTime.Today;
+            Comando.Ok(vm, vm.PesquisarVendaCommand);
+            Assert.Equal(venda.Id, Assert.Single(vm.Vendas).Id);
+        }
+
         [Fact]
         public void Produtos()
         {

@@ -107,5 +107,14 @@ namespace Lorlaren.UI.Desktop.Resources
                 return new EmpresaDal(conexao).Listar(AtivoInativo.Ativo, CargaBusca.Simples);
             }
         }
+
+        /// <summary>Every unit of measure, for the unit columns of the supplier grids.</summary>
+        public static List<UnidadeMedida> UnidadesMedida()
+        {
+            using (var conexao = new Conexao())
+            {
+                return new UnidadeMedidaDal(conexao).Listar(null);
+            }
+        }
     }
 }
