@@ -235,7 +235,7 @@ namespace Lorlaren.UI.ViewModel
             // Loads the summary form of each record; CarregarCommand fetches the complete record
             // when one is opened.
             Bonificacoes = new BonificacaoDal(conexao).Listar(datai: FiltroDataInicial,
-                                                              dataf: FiltroDataFinal,
+                                                              dataf: FiltroDataFinal.Date.AddDays(1).AddTicks(-1),
                                                               status: FiltroStatus,
                                                               cliente: FiltroCliente,
                                                               isEmitido: FiltroIsEmitido,

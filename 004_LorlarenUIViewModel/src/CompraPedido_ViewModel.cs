@@ -455,7 +455,7 @@ namespace Lorlaren.UI.ViewModel
                     {
                         Pedidos =
                             new CompraPedidoDal(_cnn).Listar(Sessao.Current.Acesso.Empresa,
-                                FiltroStatus, FiltroObservacao, FiltroDataI, FiltroDataF, FiltroPrevisaoI, FiltroPrevisaoF,
+                                FiltroStatus, FiltroObservacao, FiltroDataI, FiltroDataF?.Date.AddDays(1).AddTicks(-1), FiltroPrevisaoI, FiltroPrevisaoF,
                                 FiltroFornecedor, FiltroGrupoFornecedor, FiltroProduto, FiltroVenda, FiltroCliente, CargaBusca.Completa);
                     }
                     Sucesso = true;

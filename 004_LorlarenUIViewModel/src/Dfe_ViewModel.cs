@@ -242,7 +242,7 @@ namespace Lorlaren.UI.ViewModel
 
         /// <summary>
         /// Starts with an empty document for the session's company. The search is filtered to that
-        /// company, with emission from midnight today up to the moment of construction. With
+        /// company, with emission from midnight today to the end of today. With
         /// EmpresaSelecionada null, changing company does nothing until one is chosen.
         /// </summary>
         public Dfe_ViewModel(bool emissaoPropria)
@@ -998,7 +998,7 @@ namespace Lorlaren.UI.ViewModel
                     using (var conn = new Conexao())
                         Dfes = new DfeDal(conn).Listar(IsEmissaoPropria, FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
                             tipo: FiltroTipo, modelos: FiltroModelo == null ? null : new[] { FiltroModelo.Value }, status: FiltroStatus == null ? null : new[] { FiltroStatus.Value },
-                            serie: FiltroSerie, numero: FiltroNumero, emissaoDataI: FiltroEmissaoI, emissaoDataF: FiltroEmissaoF, operacaoDataI: FiltroOperacaoI, operacaoDataF: FiltroOperacaoF,
+                            serie: FiltroSerie, numero: FiltroNumero, emissaoDataI: FiltroEmissaoI, emissaoDataF: FiltroEmissaoF?.Date.AddDays(1).AddTicks(-1), operacaoDataI: FiltroOperacaoI, operacaoDataF: FiltroOperacaoF?.Date.AddDays(1).AddTicks(-1),
                             emitente: IsEmissaoPropria ? null : FiltroPessoa, destinatario: IsEmissaoPropria ? FiltroPessoa : null, natureza: FiltroNatureza, produto: FiltroProduto,
                             isEntradaEstoque: FiltroIsEntradaPendenteEstoque ? false : (bool?)null)
                             .FindAll(d => FiltroSomenteRomaneios == null || (d.RomaneioEntrega?.Id > 0) == FiltroSomenteRomaneios);

@@ -292,7 +292,7 @@ namespace Lorlaren.UI.ViewModel
                     // bounds are inclusive, and the optional filters below are combined with AND.
                     // When a warehouse filter is set, movements with no warehouse are dropped. A
                     // blank or whitespace-only lot or origin means no filter.
-                    var query = new EstoqueMovimentacaoDal(conexao).Listar(FiltroDataI, FiltroDataF, Sessao.Current.Acesso.Empresa, FiltroUsuario, FiltroDeposito, FiltroProduto,
+                    var query = new EstoqueMovimentacaoDal(conexao).Listar(FiltroDataI, FiltroDataF.Date.AddDays(1).AddTicks(-1), Sessao.Current.Acesso.Empresa, FiltroUsuario, FiltroDeposito, FiltroProduto,
                         String.IsNullOrWhiteSpace(FiltroLote) ? null : FiltroLote, String.IsNullOrWhiteSpace(FiltroOrigem) ? null : FiltroOrigem, FiltroId1, FiltroId2, carga: CargaBusca.Completa)
                         .Where(w => FiltroEmpresa == null || w.IdEmpresa == FiltroEmpresa);
                     // When set, rows whose Estoque is zero are left out. Reservado works the same

@@ -1266,7 +1266,7 @@ namespace Lorlaren.UI.ViewModel
                     // change notification.
                     using (var conexao = new Conexao())
                         this.Faturas = new FaturaDal(conexao).Listar(this.TipoFatura, this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value },
-                            this.FiltroFaturaStatus, this.FiltroBaixado, this.FiltroFaturaData, this.FiltroDataI ?? new DateTime(), this.FiltroDataF ?? new DateTime(9999, 12, 31),
+                            this.FiltroFaturaStatus, this.FiltroBaixado, this.FiltroFaturaData, this.FiltroDataI ?? new DateTime(), this.FiltroDataF?.Date.AddDays(1).AddTicks(-1) ?? new DateTime(9999, 12, 31),
                             this.FiltroPessoa?.Id > 0 ? this.FiltroPessoa : null, this.FiltroGrupoPessoa?.Id > 0 ? this.FiltroGrupoPessoa : null,
                             this.FiltroFormaCobranca?.Id > 0 ? this.FiltroFormaCobranca : null, Funcoes.IsNull(this.FiltroDocumento) ? null : this.FiltroDocumento,
                             this.FiltroPlanoContas?.Id > 0 ? this.FiltroPlanoContas : null, this.FiltroBoletoEmitido, this.FiltroIsFiscal, this.FiltroIsDescontado,

@@ -233,7 +233,7 @@ namespace Lorlaren.UI.ViewModel
                         // The Id is captured before the list is replaced. That way the selection
                         // can move to the reloaded instance of the same record.
                         long idSelecionada = OcorrenciaSelecionada.Id;
-                        Ocorrencias = dal.Listar(FiltroEmpresa, FiltroDataI, FiltroDataF, FiltroStatus, FiltroTipo, FiltroAmostra, FiltroObservacao);
+                        Ocorrencias = dal.Listar(FiltroEmpresa, FiltroDataI, FiltroDataF?.Date.AddDays(1).AddTicks(-1), FiltroStatus, FiltroTipo, FiltroAmostra, FiltroObservacao);
                         if (Ocorrencias != null)
                         {
                             int i = Ocorrencias.FindIndex(x => x.Id == idSelecionada);

@@ -650,7 +650,7 @@ namespace Lorlaren.UI.ViewModel
                     using (var cx = new Conexao())
                     {
                         Ocorrencias = new OcorrenciaDal(cx).Listar(FiltroEmpresa == null ? null : new Empresa { Id = FiltroEmpresa.Value },
-                            FiltroDataI, FiltroDataF, FiltroStatus, FiltroTipo, FiltroPessoa, FiltroProduto,
+                            FiltroDataI, FiltroDataF?.Date.AddDays(1).AddTicks(-1), FiltroStatus, FiltroTipo, FiltroPessoa, FiltroProduto,
                             FiltroRomaneio, FiltroRomaneioItem, FiltroVenda, FiltroVendaItem,
                             FiltroFornecedor, CargaBusca.Grade);
 

@@ -534,7 +534,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             VendaDal vendaMDB = new VendaDal(c);
 
-                            var tarefaBusarVendas = vendaMDB.Listar(null, datai: DataInicialFiltro, dataf: DataFinalFiltro, previsaoI: PrevisaoInicialFiltro, previsaoF: PrevisaoFinalFiltro,
+                            var tarefaBusarVendas = vendaMDB.Listar(null, datai: DataInicialFiltro, dataf: DataFinalFiltro?.Date.AddDays(1).AddTicks(-1), previsaoI: PrevisaoInicialFiltro, previsaoF: PrevisaoFinalFiltro,
                                 validadeI: ValidadeIncialFiltro, validadeF: ValidadeFinalFiltro, comissionado: ParceiroSelecionado);
 
                             Vendas = tarefaBusarVendas;

@@ -1234,7 +1234,7 @@ namespace Lorlaren.UI.ViewModel
                         this.ListaVendas = new VendaDal(conexao).Listar(
                             empresa: this.FiltroEmpresa == null ? null : new Empresa { Id = this.FiltroEmpresa.Value },
                             datai: this.DataInicialFiltro,
-                            dataf: this.DataFinalFiltro,
+                            dataf: this.DataFinalFiltro?.Date.AddDays(1).AddTicks(-1),
                             previsaoI: this.PrevisaoInicialFiltro,
                             previsaoF: this.PrevisaoFinalFiltro,
                             tipo: this.TipoVendaFiltro,

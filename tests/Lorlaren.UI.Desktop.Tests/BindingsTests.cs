@@ -57,7 +57,7 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("EstoqueTransferenciaCadastro_Window.xaml", typeof(EstoqueTransferencia_ViewModel), "TransferenciaSelecionada.Destino,NotaFiscalCommand")]
         [InlineData("EstoqueCotagemListagem_Window.xaml", typeof(EstoqueContagem_ViewModel), "FiltroDataI,FiltroDataF,FiltroDeposito.Nome,FiltroProduto.Nome,SalvarCommand,ContagemSelecionada.Quantidade,ContagemSelecionada.Lote")]
         [InlineData("Inventario_Window.xaml", typeof(Inventario_ViewModel), "FiltroData")]
-        [InlineData("CompraPedidoListagem_Window.xaml", typeof(CompraPedido_ViewModel), "PedidoSelecionado")]
+        [InlineData("CompraPedidoListagem_Window.xaml", typeof(CompraPedido_ViewModel), "PedidoSelecionado,FiltroDataI,FiltroDataF")]
         [InlineData("FaturaListagem_Window.xaml", typeof(Fatura_ViewModel), "FiltroFaturaStatus")]
         [InlineData("adquirentemovimentacaolistagem_window.xaml", typeof(AdquirenteMovimentacao_ViewModel), "FiltroDataI,FiltroDataF,MovimentacaoSelecionada,ExcluirCommand")]
         [InlineData("ChequeListagem_Window.xaml", typeof(Cheque_ViewModel), "ExcluirCommand")]

@@ -158,7 +158,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             DateTime inicio = DateTime.Today.AddDays(-10);
             vm.AntesExecutarComando += (s, e) =>
             {
-                if (vm.ComandoExecutado == vm.PesquisarVendaCommand) { vm.DataInicialFiltro = inicio; vm.DataFinalFiltro = inicio.AddDays(1); }
+                if (vm.ComandoExecutado == vm.PesquisarVendaCommand) { vm.DataInicialFiltro = inicio; vm.DataFinalFiltro = inicio; }
             };
             Comando.Ok(vm, vm.PesquisarVendaCommand);
             Assert.Empty(vm.Vendas);

@@ -107,8 +107,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.SalvarCommand);
             vm.FiltroEmpresa = _f.Empresa;
             vm.FiltroAmostra = amostra;
-            vm.FiltroDataI = DateTime.Today;
-            vm.FiltroDataF = DateTime.Today.AddDays(1);
             vm.FiltroStatus = null;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(1m, Assert.Single(vm.Ocorrencias).Quantidade);

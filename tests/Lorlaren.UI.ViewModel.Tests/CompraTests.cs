@@ -83,7 +83,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.SalvarCommand);
             Assert.True(vm.PedidoSelecionado.Id > 0);
 
-            var pesquisa = new CompraPedido_ViewModel { FiltroFornecedor = fornecedor, FiltroStatus = CompraPedidoStatus.Pendente, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today.AddDays(1) };
+            var pesquisa = new CompraPedido_ViewModel { FiltroFornecedor = fornecedor, FiltroStatus = CompraPedidoStatus.Pendente };
             Comando.Ok(pesquisa, pesquisa.PesquisarCommand);
             var pedido = Assert.Single(pesquisa.Pedidos);
             Assert.Equal(4m, Assert.Single(pedido.Itens).Quantidade);
@@ -313,7 +313,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var fornecedor = _f.NovaPessoa(fornecedor: true);
             var entrada = NovaEntrada(fornecedor);
-            var vm = new DfeTerceiro_ViewModel { FiltroEmpresa = _f.Empresa.Id, FiltroPessoa = fornecedor, FiltroEmissaoI = DateTime.Today, FiltroEmissaoF = DateTime.Today.AddDays(1) };
+            var vm = new DfeTerceiro_ViewModel { FiltroEmpresa = _f.Empresa.Id, FiltroPessoa = fornecedor, FiltroEmissaoI = DateTime.Today, FiltroEmissaoF = DateTime.Today };
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(entrada.Id, Assert.Single(vm.Dfes).Id);
             var proprias = new DfePropria_ViewModel { FiltroEmpresa = _f.Empresa.Id, FiltroPessoa = fornecedor };

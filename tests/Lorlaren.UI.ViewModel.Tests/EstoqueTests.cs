@@ -41,7 +41,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         public void MovimentacaoDeEstoque()
         {
             var produto = _f.NovoProduto(estoque: 12);
-            var vm = new EstoqueMovimentacao_ViewModel { FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today.AddDays(1), FiltroProduto = produto, FiltroEmpresa = _f.Empresa.Id };
+            var vm = new EstoqueMovimentacao_ViewModel { FiltroProduto = produto, FiltroEmpresa = _f.Empresa.Id };
             Comando.Ok(vm, vm.PesquisarCommand);
             var mov = Assert.Single(vm.Movimentacoes);
             Assert.Equal(12m, mov.Estoque);

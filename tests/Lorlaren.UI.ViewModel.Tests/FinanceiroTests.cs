@@ -163,8 +163,8 @@ namespace Lorlaren.UI.ViewModel.Tests
 
             vm.FiltroPessoa = cliente;
             vm.FiltroFaturaStatus = FaturaStatus.Ativo;
-            vm.FiltroDataI = null;
-            vm.FiltroDataF = null;
+            vm.FiltroFaturaData = FaturaFiltroData.Lancamento;
+            vm.FiltroDataI = vm.FiltroDataF = DateTime.Today;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(fatura.Id, Assert.Single(vm.Faturas).Id);
 

@@ -74,7 +74,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             using (var cx = new Conexao())
                 Assert.Equal(20m, new FaturaDal(cx).Listar(FaturaTipo.ContasReceber, pessoa: cliente).Sum(f => f.Valor));
 
-            var pesquisa = new Venda_ViewModel { ClienteFiltro = cliente, DataInicialFiltro = DateTime.Today, DataFinalFiltro = DateTime.Today.AddDays(1) };
+            var pesquisa = new Venda_ViewModel { ClienteFiltro = cliente, DataInicialFiltro = DateTime.Today, DataFinalFiltro = DateTime.Today };
             Comando.Ok(pesquisa, pesquisa.PesquisarCommand);
             var listada = Assert.Single(pesquisa.ListaVendas);
             Assert.Equal(venda.Id, listada.Id);
@@ -188,8 +188,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.OcorrenciaSelecionada.Produto = produto;
             Comando.Ok(vm, vm.SalvarCommand);
             vm.FiltroPessoa = cliente;
-            vm.FiltroDataI = DateTime.Today;
-            vm.FiltroDataF = DateTime.Today.AddDays(1);
             vm.FiltroStatus = null;
             vm.FiltroEmpresa = null;
             // As the Pedido de Compra opens the list: only what is still to be bought.
@@ -215,8 +213,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.True(vm.BonificacaoSelecionada.Id > 0);
 
             vm.FiltroCliente = cliente;
-            vm.FiltroDataInicial = DateTime.Today;
-            vm.FiltroDataFinal = DateTime.Today.AddDays(1);
             vm.FiltroStatus = null;
             vm.FiltroEmpresa = null;
             Comando.Ok(vm, vm.PesquisarCommand);

@@ -652,7 +652,7 @@ namespace Lorlaren.Reports.ViewModel
         private List<NotaTerceiroAgrupado> ListarCompras(Conexao cnn, RelatorioComprasAgrupador agrupador)
         {
             return new RelatorioComercialCompraDal(cnn).ListarCompras(agrupador, FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null, FiltroDfePeriodoFiltro,
-                FiltroDataInicial, FiltroDataFinal, FiltroFornecedor?.Id > 0 ? FiltroFornecedor : null, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento,
+                FiltroDataInicial, FiltroDataFinal.Date.AddDays(1).AddTicks(-1), FiltroFornecedor?.Id > 0 ? FiltroFornecedor : null, FiltroGrupoFornecedor, FiltroMarca, FiltroDepartamento,
                 FiltroProduto, FiltroGrupoProduto, FiltroTipoProduto);
         }
     }

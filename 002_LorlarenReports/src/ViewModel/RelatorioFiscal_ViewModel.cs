@@ -476,7 +476,7 @@ namespace Lorlaren.Reports.ViewModel
             using (var conexao = new Conexao())
             {
                 registros = new RelatorioFiscalDal(conexao).ListarAgrupado(Agrupadores[RelatorioSelecionado.Id], FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null,
-                    FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null, FiltroDfePeriodoFiltro, FiltroDataInicial, FiltroDataFinal,
+                    FiltroModeloDfe.HasValue ? new[] { FiltroModeloDfe.Value } : null, FiltroDfePeriodoFiltro, FiltroDataInicial, FiltroDataFinal.Date.AddDays(1).AddTicks(-1),
                     FiltroCliente, FiltroGrupoCliente, FiltroMarca, FiltroDepartamento, FiltroProduto, FiltroGrupoProduto);
             }
 
