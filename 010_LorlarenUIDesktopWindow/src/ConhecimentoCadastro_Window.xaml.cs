@@ -62,6 +62,7 @@ namespace Lorlaren.UI.Desktop.Window
             // inherit DataContext, so it is set on each one for their command bindings to resolve.
             MenuImportarXml.DataContext = DataContext;
             MenuAlterar.DataContext = DataContext;
+            MenuGerarFaturas.DataContext = DataContext;
             MenuExcluir.DataContext = DataContext;
 
             //Recupera Conhecimento da aba

@@ -120,6 +120,13 @@ namespace Lorlaren.UI.Desktop.Window
                 if (produtoListagemWindow.Tag != null)
                     viewModel.OcorrenciaSelecionada.Produto = (Produto)produtoListagemWindow.Tag;
             }
+            else if (sender == BtnCancelar)
+            {
+                if (Funcoes.IsNotNull(AbaUuid))
+                    PantherTabs.Instancia.FecharAba(AbaUuid);
+                else
+                    Close();
+            }
         }
 
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)

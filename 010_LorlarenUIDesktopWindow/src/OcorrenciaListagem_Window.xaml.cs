@@ -72,6 +72,7 @@ namespace Lorlaren.UI.Desktop.Window
             this.MenuCancelar.DataContext = this.DataContext;
             this.MenuDesvincularCompras.DataContext = this.DataContext;
             this.MenuDesatender.DataContext = this.DataContext;
+            this.MenuOcorrenciaDaOcorrencia.DataContext = this.DataContext;
 
             // Para a página cadastro identificar se é uma nova instancia da lista aberta em nova aba
             this.Tag = null;

@@ -42,6 +42,7 @@ namespace Lorlaren.UI.Desktop.Window
             MenuAtender.DataContext = DataContext;
             MenuConcluir.DataContext = DataContext;
             MenuCancelar.DataContext = DataContext;
+            MenuExcluir.DataContext = DataContext;
         }
 
         public void PantherPreviewKeyDown(object sender, KeyEventArgs e)

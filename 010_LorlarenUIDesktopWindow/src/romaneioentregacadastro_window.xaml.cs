@@ -237,6 +237,9 @@ namespace Lorlaren.UI.Desktop.Window
                     if (Window.Tag != null)
                         contexto.RomaneioSelecionado.Veiculo = (Veiculo)Window.Tag;
                 }
+
+                if (sender == BtnCancelar)
+                    PantherTabs.Instancia.FecharAba(this.AbaUuid);
             });
         }
 
