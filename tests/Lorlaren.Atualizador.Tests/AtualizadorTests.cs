@@ -55,6 +55,7 @@ namespace Lorlaren.Atualizador.Tests
             Escrever(Path.Combine("Schemas", "nfe.xsd"), "schema 185");
             Escrever(Path.Combine("Lib", "antiga.dll"), "lib 185");
             Escrever("outro.txt", "de fora da lista");
+            Escrever("Lorlaren.UI.Desktop.dll", "dll 185");
 
             _site = await SiteAtualizacao.IniciarAsync(_pasta);
             Environment.SetEnvironmentVariable("LORLAREN_ATUALIZACAO_URL", _site.Url);
@@ -138,6 +139,7 @@ namespace Lorlaren.Atualizador.Tests
                 ["Select.Html.depNEW"] = "select novo",
                 ["Schemas/nfe_v2.xsd"] = "schema novo",
                 ["Lib/nova.dll"] = "lib nova",
+                ["Lorlaren.UI.Desktop.dll"] = "dll nova",
             });
 
             var vm = await Atualizar();
@@ -172,6 +174,8 @@ namespace Lorlaren.Atualizador.Tests
             Assert.Equal("select 185", Ler("Select.Html.dep"));
             Assert.Contains("ConexaoConfiguracao", Ler("configuracao.json"));
             Assert.Equal("de fora da lista", Ler("outro.txt"));
+            // A .dll beside the exe, outside the delete list, is replaced by the package's.
+            Assert.Equal("dll nova", Ler("Lorlaren.UI.Desktop.dll"));
         }
 
         [Fact]
@@ -198,24 +202,6 @@ namespace Lorlaren.Atualizador.Tests
             Assert.False(vm.Sucesso);
             Assert.Equal("A sua versão já está compatível com o banco de dados", vm.RespostaComando);
             Assert.Null(vm.BackupRealizado);
-        }
-
-        /// <summary>
-        /// The program keeps its .dll files beside the exe, outside the delete list: a package that
-        /// carries one replaces it.
-        /// </summary>
-        [Fact]
-        public async Task Atualizar_PacoteComArquivoQueJaEstaNaPasta_SubstituiOArquivo()
-        {
-            Escrever("Lorlaren.UI.Desktop.dll", "dll 185");
-            var versao = Configuracao.Current.VersaoApp + 1;
-            GravarVersao(versao.ToString());
-            Publicar(versao, new Dictionary<string, string> { ["Lorlaren.UI.Desktop.dll"] = "dll nova" });
-
-            var vm = await Atualizar();
-
-            Assert.True(vm.Sucesso, vm.RespostaComando);
-            Assert.Equal("dll nova", Ler("Lorlaren.UI.Desktop.dll"));
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Lorlaren.Boleto.Tests
                     c.ApiClientId = "sicoob"; c.Convenio = "25546454"; c.AgenciaNumero = "3069"; c.ContaNumero = "1234"; c.ContaDigito = "5";
                     break;
                 case ServidorBancos.Bradesco:
-                    c.ApiClientId = Guid.NewGuid().ToString("N"); c.ApiClientSecret = "segredo"; c.AgenciaNumero = "1234"; c.ContaNumero = "56789"; c.ContaDigito = "0";
+                    c.ApiClientId = Guid.NewGuid().ToString("N"); c.ApiClientSecret = "segredo"; c.AgenciaNumero = "0512"; c.ContaNumero = "56789"; c.ContaDigito = "0";
                     break;
             }
         });
@@ -58,6 +58,10 @@ namespace Lorlaren.Boleto.Tests
             var salvo = new FaturaBoletoDal(cx).Carregar(fatura);
             Assert.Equal(boleto.Documento, salvo.Documento);
             Assert.Equal(conta.Id, salvo.ContaApi.Id);
+            // The barcode rebuilt from the digitable line is the stored one (the Bradesco agency starts
+            // with 0, so its negotiation number goes out one digit shorter; the queries still find the slip).
+            var l = salvo.LinhaDigitavel;
+            Assert.Equal(salvo.CodigoBarras, l[..4] + l[32..] + l[4..9] + l[10..20] + l[21..31]);
 
             Assert.Contains("O titulo encontra-se em aberto.", await conta.ConsultarNossoNumeroAsync(salvo));
 
@@ -83,29 +87,6 @@ namespace Lorlaren.Boleto.Tests
             Assert.Single(await conta.ConsultarLiquidadosAsync(DateTime.Today, DateTime.Today));
             using var cx = new Conexao();
             Assert.True(new FaturaDal(cx).Carregar(fatura.Id).Baixado);
-        }
-
-        /// <summary>
-        /// The Bradesco slip stores the bank's digitable line and the barcode BradescoBoletoApi
-        /// builds: the barcode rebuilt from the line (bank and currency, check digit, factor and
-        /// value, then the free field of the three first fields without their digits) is the stored one.
-        /// The agency starts with 0, so the negotiation number goes out one digit shorter; the
-        /// query still finds the slip.
-        /// </summary>
-        [Fact]
-        public async Task Bradesco_LinhaDigitavelGuardadaRefazOCodigoDeBarras()
-        {
-            var fatura = _db.NovaFatura(150.75m);
-            var conta = ContaApi(ServidorBancos.Bradesco);
-            conta.AgenciaNumero = "0512";
-            using var cx = new Conexao();
-            new ContaDal(cx).Salvar(conta);
-            await conta.GerarBoletoApiAsync(new List<Fatura> { fatura });
-
-            var salvo = new FaturaBoletoDal(cx).Carregar(fatura);
-            var l = salvo.LinhaDigitavel;
-            Assert.Equal(salvo.CodigoBarras, l[..4] + l[32..] + l[4..9] + l[10..20] + l[21..31]);
-            Assert.Contains("O titulo encontra-se em aberto.", await conta.ConsultarNossoNumeroAsync(salvo));
         }
     }
 }

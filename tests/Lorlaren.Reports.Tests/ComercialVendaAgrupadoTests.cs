@@ -13,7 +13,8 @@ namespace Lorlaren.Reports.Tests
 {
     /// <summary>
     /// The sales report screen's grouped, delivery, partner and analysis reports, run through its
-    /// Print on sales stored here; the prepared file is read back for its rows and totals.
+    /// Print (most on the sales Vendas stores), and its Excel button; the prepared file is read back
+    /// for its rows and totals.
     /// </summary>
     [Collection("Reports")]
     public sealed class ComercialVendaAgrupadoTests

@@ -151,7 +151,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             return vm.FaturaSelecionada;
         }
 
-        /// <summary>Contas a Receber: register, search, then settle it into a cash account.</summary>
+        /// <summary>Contas a Receber: register, search, settle it into a cash account, then its details list the settlement.</summary>
         [Fact]
         public void ContasAReceber()
         {
@@ -177,7 +177,10 @@ namespace Lorlaren.UI.ViewModel.Tests
 
             vm.FiltroBaixado = true;
             Comando.Ok(vm, vm.PesquisarCommand);
-            Assert.Equal(0m, Assert.Single(vm.Faturas).ValorAberto);
+            vm.FaturaSelecionada = Assert.Single(vm.Faturas);
+            Assert.Equal(0m, vm.FaturaSelecionada.ValorAberto);
+            Comando.Ok(vm, vm.CarregarDetalhesCommand);
+            Assert.Equal(80m, Assert.Single(vm.FaturaSelecionada.Baixas).Valor);
             var mov = new ContaMovimentacao_ViewModel { FiltroConta = caixa, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today };
             Comando.Ok(mov, mov.PesquisarCommand);
             Assert.Equal(80m, Assert.Single(mov.Movimentacoes).Valor);
@@ -340,26 +343,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, new Tools.CommandHandler(_ => ((Tools.CommandHandler)vm.CompensarCommand).Execute(lidas, conta)));
             using (var cx = new Conexao())
                 Assert.Equal(2, new AdquirenteMovimentacaoDal(cx).Listar(adquirente: adquirente, conciliado: true).Count);
-        }
-
-        /// <summary>The details of a settled receivable list its settlement (and its negotiations, none).</summary>
-        [Fact]
-        public void DetalhesDaFaturaListamABaixa()
-        {
-            var vm = new Fatura_ViewModel(FaturaTipo.ContasReceber);
-            Comando.Ok(vm, vm.InicializarCommand);
-            var f = vm.FaturaSelecionada;
-            f.Pessoa = _f.NovaPessoa(); f.FormaCobranca = _f.Forma; f.PlanoConta = _f.Plano; f.Documento = Unico("Doc"); f.Parcela = 1;
-            f.Valor = 40m; f.Vencimento = DateTime.Today; f.Descricao = "Teste";
-            Comando.Ok(vm, vm.SalvarCommand);
-            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
-            Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { vm.FaturaSelecionada });
-            baixa.BaixaSelecionada.ContaMovimentacao = new ContaMovimentacao { Conta = NovoCaixa(_f), Valor = 40m, Documento = f.Documento };
-            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
-
-            Comando.Ok(vm, vm.CarregarDetalhesCommand);
-            Assert.Equal(40m, Assert.Single(vm.FaturaSelecionada.Baixas).Valor);
-            Assert.Empty(vm.FaturaSelecionada.Negociacoes);
         }
     }
 }

@@ -47,11 +47,13 @@ namespace Lorlaren.UI.ViewModel.Tests
             var item = Assert.Single(vm.TabelaSelecionada.Itens);
             Assert.Equal(5102, item.Cfop);
             Assert.Equal(18m, item.IcmsAliquota);
-            // The Excel export names each item's operation nature.
+            // The Excel export: the headers fill row 1, and each item names its operation nature.
             var arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             vm.Tag = tabela;
             Comando.Ok(vm, vm.ExportarExcelCommand, arquivo);
-            Assert.Equal(natureza.Nome, (string)new Lorlaren.Excel.Leitura(arquivo).Ler(1, 4));
+            var planilha = new Lorlaren.Excel.Leitura(arquivo);
+            Assert.Equal(new[] { "# ID", "Nome", "", "Empresa" }, Enumerable.Range(0, 4).Select(c => (string)planilha.Ler(0, c)));
+            Assert.Equal(natureza.Nome, (string)planilha.Ler(1, 4));
         }
 
         [Fact]
@@ -156,17 +158,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             var numeracao = vm.DfeNumeracoes.Single(n => n.Modelo == DfeModelo.NFCe);
             Assert.Equal(2, numeracao.Serie);
             Assert.Equal(150, numeracao.Numero);
-        }
-
-        /// <summary>Tabelas Fiscais, Exportar Excel: the headers fill row 1.</summary>
-        [Fact]
-        public void PlanilhaDaTabelaFiscalTemOsCabecalhosNaPrimeiraLinha()
-        {
-            var arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
-            var tabela = new TabelaFiscal_ViewModel { Tag = _f.TabelaFiscal };
-            Comando.Ok(tabela, tabela.ExportarExcelCommand, arquivo);
-            var planilha = new Excel.Leitura(arquivo);
-            Assert.Equal(new[] { "# ID", "Nome", "", "Empresa" }, Enumerable.Range(0, 4).Select(c => (string)planilha.Ler(0, c)));
         }
     }
 }

@@ -738,7 +738,7 @@ namespace Lorlaren.Reports.ViewModel
             // property is read from that thread. Because the method is async void, an exception
             // thrown here does not reach the command. It is rethrown on the context that was
             // captured when the method started.
-            // The saved path keeps Visualizar, as in RelatorioFinanceiro_ViewModel.
+            // Previews the selected report (Visualizar), whatever the path, and clears IsBusy when it ends.
             try { await Task.Run(() => Imprimir(AcaoRelatorio.Visualizar)); } finally { IsBusy = false; }
         }
 
