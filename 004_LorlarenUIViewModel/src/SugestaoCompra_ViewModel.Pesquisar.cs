@@ -45,7 +45,7 @@ namespace Lorlaren.UI.ViewModel
                         MarcaSelecionada?.Id > 0 ? MarcaSelecionada : null, FornecedorSelecionado?.Id > 0 ? FornecedorSelecionado : null, IsSomenteComEstoqueFiltro, false,
                         IsOcultarTintas, null, FiltroIsEstoque);
                     var ids = new HashSet<long>(produtos.Select(p => p.Id));
-                    var vendas = new VendaItemDal(conexao).Listar(ativo: true, statusVenda: StatusVenda.Faturado)
+                    var vendas = new VendaItemDal(conexao).Listar(carga: CargaBusca.Grade, ativo: true, statusVenda: StatusVenda.Faturado)
                         .Where(i => ids.Contains(i.Produto.Id)).ToLookup(i => i.Produto.Id);
 
                     ListaItensCompleta = produtos.Select(p => new ItemSugestaoCompra

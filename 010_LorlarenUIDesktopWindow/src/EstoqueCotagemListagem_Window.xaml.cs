@@ -137,6 +137,13 @@ namespace Lorlaren.UI.Desktop.Window
                     GradeResultado.ItemsSource = ClasseSource.GetSource(contexto.Contagens);
                 }));
             }
+            else if (contexto.ComandoExecutado == contexto.SalvarCommand)
+            {
+                // A new count is started, as the view model's constructor does, so the next entry
+                // does not overwrite the saved one, and the search runs again to show it.
+                contexto.ContagemSelecionada = new Core.Model.EstoqueContagem();
+                contexto.PesquisarCommand.Execute(null);
+            }
             else if (new object[] { contexto.CancelarCommand, contexto.ProcessarCommand }.Contains(contexto.ComandoExecutado))
             {
                 // After a successful cancel or process, the search runs again so the grid shows

@@ -250,6 +250,16 @@ namespace Lorlaren.UI.Desktop.Window
                     return;
                 }
             }
+            else if (new object[] { TxtDestino, BtnDestino }.Contains(sender))
+            {
+                DepositoListagem_Window window = new DepositoListagem_Window();
+                window.ShowDialog();
+                if (window.Tag != null)
+                {
+                    viewModel.TransferenciaSelecionada.Destino = (Deposito)window.Tag;
+                    return;
+                }
+            }
             else if (new object[] { TxtProdutoId, BtnProduto }.Contains(sender))
             {
                 ProdutoListagem_Window window = new ProdutoListagem_Window();

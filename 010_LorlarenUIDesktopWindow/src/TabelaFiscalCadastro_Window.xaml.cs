@@ -173,7 +173,11 @@ namespace Lorlaren.UI.Desktop.Window
             // Item deve ser clonado (do item selecionado), caso contrário, será apenas um item vazio
             if (sender == this.BtnClonar)
             {
-                lstAuxiliar.Add((TabelaFiscalItem)this.GradeItens.SelectedItem);
+                TabelaFiscalItem clone = new TabelaFiscalItem().Clonar((TabelaFiscalItem)this.GradeItens.SelectedItem);
+                // Clonar keeps the source's Id; it is cleared, as the listing's table clone does, so
+                // the copy is saved as a new rule.
+                clone.Id = 0;
+                lstAuxiliar.Add(clone);
             }
             // Item vazio
             else

@@ -140,7 +140,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         [Fact]
         public void SugestaoDeCompra()
         {
-            var produto = _f.NovoProduto();
+            var produto = _f.NovoProduto(estoque: 25);
             var vm = new SugestaoCompra_ViewModel { NomeFiltro = produto.Nome, DiasCobertura = 30 };
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Empty(vm.ListaItens);
@@ -148,6 +148,11 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.PesquisarCommand);
             var item = Assert.Single(vm.ListaItens);
             Assert.Equal(0m, item.QuantidadeVendida);
+
+            // 20 sold 9,5 days ago, 5 left: 2 a day over 10 days, 60 for 30 days, suggests 55.
+            VendaTests.Vender(_f, _f.NovoCliente(), produto, 20, dataHora: DateTimeOffset.Now.AddDays(-9.5));
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Equal(55m, Assert.Single(vm.ListaItens).SugestaoCompraProxy);
         }
             [Fact]
         public void Sac()

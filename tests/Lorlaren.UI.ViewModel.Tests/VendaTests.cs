@@ -25,10 +25,11 @@ namespace Lorlaren.UI.ViewModel.Tests
         /// the save (stock reserved) and the billing (receivable created, goods taken at the
         /// counter).
         /// </summary>
-        internal static Venda Vender(ViewModelFixture f, Pessoa cliente, Produto produto, decimal quantidade, bool retirada = true)
+        internal static Venda Vender(ViewModelFixture f, Pessoa cliente, Produto produto, decimal quantidade, bool retirada = true, DateTimeOffset? dataHora = null)
         {
             var vm = new Venda_ViewModel();
             Comando.Ok(vm, vm.NovaVendaCommand);
+            vm.VendaSelecionada.DataHora = dataHora ?? vm.VendaSelecionada.DataHora;
             Assert.Equal(f.Consumidor.Id, vm.VendaSelecionada.Cliente.Id);
             vm.VendaSelecionada.Tipo = TipoVenda.Venda;
             // A sale not set for an invoice: no NFC-e is issued at the counter.
