@@ -586,7 +586,7 @@ namespace Lorlaren.UI.Desktop.Window
             ProdutoListagem_Window janela = new ProdutoListagem_Window();
             janela.ShowDialog();
             if (janela.Tag != null)
-                (DataContext as Pessoa_ViewModel).PessoaSelecionada.ProdutosFornecidos.Add(new ProdutoFornecedor() { Produto = (Produto)janela.Tag });
+                (DataContext as Pessoa_ViewModel).PessoaSelecionada.ProdutosFornecidos.Add(new ProdutoFornecedor() { Produto = (Produto)janela.Tag, Fornecedor = (DataContext as Pessoa_ViewModel).PessoaSelecionada });
             GradeProduto.Items.Refresh();
         }
 

@@ -129,10 +129,12 @@ namespace Lorlaren.Reports.Tests
         {
             var c = Vendas();
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, 39008);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente, FiltroComissionado = c.Vendedor }, 39008);
 
+            Assert.Contains("Parameter Titulo = Devolução - Listagem Analítica", linhas);
             Assert.Contains("DataSource Devolucoes (1 rows)", linhas);
             Assert.Contains("  Itens: 1 items", linhas);
+            Assert.Contains("  TotalComissionado = 10", linhas);
         }
 
         [Fact]

@@ -121,6 +121,29 @@ namespace Lorlaren.Reports.Tests
         }
 
         [Fact]
+        public void Financeiro_CaixaELivro_SoAContaEscolhidaNaTela()
+        {
+            string Movimentar(Conta conta)
+            {
+                string documento = Unico("MOV");
+                using var cx = new Conexao();
+                new ContaDal(cx).Salvar(conta);
+                new ContaMovimentacaoDal(cx).Salvar(new ContaMovimentacao { Conta = conta, IdEmpresa = f.Empresa.Id, Inclusao = DateTimeOffset.Now, DataHora = DateTime.Now, PlanoConta = f.Plano, Documento = documento, Valor = 10m, TipoMovimentacao = TipoMovimentacaoConta.Normal });
+                return documento;
+            }
+            var caixa = new Conta { IdEmpresa = f.Empresa.Id, Nome = Unico("Caixa"), Tipo = TipoConta.Caixa, Status = AtivoInativo.Ativo };
+            string escolhida = Movimentar(caixa);
+            string outra = Movimentar(new Conta { IdEmpresa = f.Empresa.Id, Nome = Unico("Caixa"), Tipo = TipoConta.Caixa, Status = AtivoInativo.Ativo });
+
+            foreach (var tipo in new[] { TipoRelatorio.ContaMovimentacaoCaixaAnalitico, TipoRelatorio.ContaMovimentacaoLivro })
+            {
+                var linhas = ComercialVendaAgrupadoTests.Imprimir(new RelatorioFinanceiro_ViewModel { FiltroContaCaixa = caixa }, (int)tipo);
+                Assert.Contains($"  Documento = {escolhida}", linhas);
+                Assert.DoesNotContain($"  Documento = {outra}", linhas);
+            }
+        }
+
+        [Fact]
         public void Fiscal_ListagemPropria_ListaOsDocumentosEmitidos()
         {
             var natureza = new NaturezaOperacao { Nome = Unico("Venda"), EntradaSaida = EntradaSaida.Saida };

@@ -1250,8 +1250,12 @@ namespace Lorlaren.Reports.ViewModel
                         // RelatorioDevolucao also passes false.
                         List<Devolucao> lstDevolucao;
                         using (var cx = new Conexao())
+                        {
                             lstDevolucao = new DevolucaoDal(cx).Listar(FiltroEmpresa.HasValue ? new Empresa { Id = FiltroEmpresa.Value } : null, FiltroDataInicial, FiltroDataFinal.AddDays(1), FiltroCliente, FiltroStatusDevolucao,
-                                FiltroProduto, FiltroComissionado, FiltroIndicacao, carga: CargaBusca.Completa);
+                                FiltroProduto, FiltroComissionado, FiltroIndicacao);
+                            foreach (var devolucao in lstDevolucao)
+                                devolucao.Itens = new DevolucaoItemDal(cx).Listar(devolucao, null, null, null, FiltroComissionado, null, null, null, CargaBusca.Grade);
+                        }
 
                         // Inicializa o relatório
                         TheReport = new DevolucaoRpt
@@ -1262,6 +1266,7 @@ namespace Lorlaren.Reports.ViewModel
                         };
                         // Passa o filtro
                         TheReport.SetarParametro("Filtros", filtro.Trim());
+                        TheReport.SetarParametro("Titulo", relatorioSelecionado.Titulo);
                         // @IsExibirValorVenedor
                         TheReport.SetarParametro("IsExibirValorVenedor", FiltroComissionado?.Id > 0);
                         // Imprime

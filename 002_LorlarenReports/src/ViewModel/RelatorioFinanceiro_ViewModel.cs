@@ -922,7 +922,7 @@ namespace Lorlaren.Reports.ViewModel
 
                             using (var cx = new Conexao())
                             {
-                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
                                 (TheReport as ContaMovimentacaoRpt).Agrupador = RelatorioSelecionado.Id == (long)TipoRelatorio.ContaMovimentacaoCaixaAnalitico ? "Conta" : "PlanoContas";
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).ListagemAgrupada(movimentacoes);
@@ -939,9 +939,9 @@ namespace Lorlaren.Reports.ViewModel
 
                             using (var cx = new Conexao())
                             {
-                                // This is the only case that uses FiltroContaCaixa and
-                                // FiltroSomenteComSaldo: the closings of that account (of every
-                                // account when none is chosen) within the period.
+                                // This is the only case that uses FiltroSomenteComSaldo: the
+                                // closings of the FiltroContaCaixa account (of every account when
+                                // none is chosen) within the period.
                                 var fechamentos = (FiltroContaCaixa != null ? new List<Conta> { FiltroContaCaixa } : new ContaDal(cx).Listar(empresa)).SelectMany(c => new ContaFechamentoDal(cx).Listar(c))
                                     .Where(f => f.DataHora.Date >= FiltroDataInicial && f.DataHora.Date <= FiltroDataFinal && (!FiltroSomenteComSaldo || f.SaldoA != 0)).ToList();
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
@@ -959,7 +959,7 @@ namespace Lorlaren.Reports.ViewModel
 
                             using (var cx = new Conexao())
                             {
-                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
                                 (TheReport as ContaMovimentacaoRpt).Titulo = RelatorioSelecionado.Titulo;
                                 (TheReport as ContaMovimentacaoRpt).LivroCaixa(movimentacoes);
                             }
@@ -1043,7 +1043,7 @@ namespace Lorlaren.Reports.ViewModel
                                 };
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
                                 var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value);
                                 // Cheques (all received) come from two queries appended into one
                                 // list: once due in the period and once with no start date up to
@@ -1066,7 +1066,7 @@ namespace Lorlaren.Reports.ViewModel
                                 };
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
-                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
+                                var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
                                 var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value);
                                 var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
                                 cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
@@ -1116,7 +1116,7 @@ namespace Lorlaren.Reports.ViewModel
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
                                 // Movements and flow have no start date here. One of the two
                                 // cheque queries below still passes FiltroDataInicial.
-                                var movs = new ContaMovimentacaoDal(cx).Listar(FiltroContaMovimentacao?.Conta, empresa, null, fim, plano: FiltroPlanoContas);
+                                var movs = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, null, fim, plano: FiltroPlanoContas);
                                 var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, DateTimeOffset.MinValue, fim.Value);
                                 var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
                                 cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
