@@ -86,6 +86,8 @@ namespace Lorlaren.Business
             if (movimentacao.Movimentacao?.Id > 0)
                 throw new ArgumentException("A movimentação está conciliada com a movimentação de conta/caixa " + movimentacao.Movimentacao.Id + " e não pode ser excluída");
 
+            foreach (var baixa in new FaturaBaixaDal(conexao).Listar(adqMov: movimentacao, carga: CargaBusca.Simples))
+                FaturaBaixaBll.Excluir(baixa.Id, conexao);
             foreach (var item in new AdquirenteMovimentacaoCentroCustoDal(conexao).Listar(movimentacao))
                 new AdquirenteMovimentacaoCentroCustoDal(conexao).Excluir(item);
             new AdquirenteMovimentacaoDal(conexao).Excluir(id);

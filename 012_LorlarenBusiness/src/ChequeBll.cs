@@ -124,6 +124,8 @@ namespace Lorlaren.Business
             if (cheque.Status != StatusCheque.Aberto)
                 throw new ArgumentException("Não é possível excluir um cheque com status \"" + cheque.Status.GetEnumDescription() + "\"");
 
+            foreach (var baixa in new FaturaBaixaDal(conexao).Listar(cheque: cheque, carga: CargaBusca.Simples))
+                FaturaBaixaBll.Excluir(baixa.Id, conexao);
             foreach (var item in new ChequeCentroCustoDal(conexao).Listar(cheque))
                 new ChequeCentroCustoDal(conexao).Excluir(item);
             new ChequeDal(conexao).Excluir(id);

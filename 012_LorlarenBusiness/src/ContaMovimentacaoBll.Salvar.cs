@@ -85,6 +85,10 @@ namespace Lorlaren.Business
             if (new ContaFechamentoDal(conexao).IsFechado(movimentacao.Conta, movimentacao.DataHora))
                 throw new ArgumentException("Existe um fechamento para a conta/caixa " + movimentacao.Conta.Nome + " depois do período da movimentação");
 
+            foreach (var baixa in new FaturaBaixaDal(conexao).Listar(contaMov: movimentacao, carga: CargaBusca.Simples))
+                FaturaBaixaBll.Excluir(baixa.Id, conexao);
+            foreach (var item in new AdquirenteMovimentacaoDal(conexao).Listar(movimentacao: movimentacao))
+                new AdquirenteMovimentacaoDal(conexao).LinkarMovimentacao(item.Id, null);
             foreach (var item in new ContaMovimentacaoCentroCustoDal(conexao).Listar(movimentacao, CargaBusca.Simples))
                 new ContaMovimentacaoCentroCustoDal(conexao).Excluir(item);
             new ContaMovimentacaoDal(conexao).Excluir(id);

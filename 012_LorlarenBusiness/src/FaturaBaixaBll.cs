@@ -342,6 +342,7 @@ namespace Lorlaren.Business
 
                     //Clona a movimentação para cada fatura selecionada
                     ContaMovimentacao mov = new ContaMovimentacao(f.ContaMovimentacao, false);
+                    mov.Id = 0;
                     mov.DataHora = f.DataHoraProxy;
                     mov.Documento = f.DocumentoProxy;
                     mov.IdEmpresa = Sessao.Current.Acesso.Empresa.Id;

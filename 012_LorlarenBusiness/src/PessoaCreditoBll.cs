@@ -118,6 +118,10 @@ namespace Lorlaren.Business
                 throw new ArgumentException("O saldo dos créditos deve ser igual ou maior que zero");
             }
 
+            foreach (var baixa in new FaturaBaixaDal(conexao).Listar(pessoaCredito: credito, carga: CargaBusca.Simples))
+            {
+                FaturaBaixaBll.Excluir(baixa.Id, conexao);
+            }
             foreach (var item in new PessoaCreditoCentroCustoDal(conexao).Listar(credito))
             {
                 new PessoaCreditoCentroCustoDal(conexao).Excluir(item);

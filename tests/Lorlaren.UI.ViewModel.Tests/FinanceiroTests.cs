@@ -218,6 +218,68 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal((120m, pagamento.DocumentoProxy), (movimento.Valor, movimento.Documento));
         }
 
+        /// <summary>
+        /// Detalhes → Excluir Baixa reverses a settlement paid in cash, by card and with the
+        /// customer's credit, each leaving its invoice open with its amount.
+        /// </summary>
+        [Fact]
+        public void ExcluirBaixaReabreAFatura()
+        {
+            var cliente = _f.NovaPessoa();
+            var credito = new PessoaCredito_ViewModel { PessoaSelecionada = cliente, Tipo = FaturaTipo.ContasReceber };
+            Comando.Ok(credito, credito.InicializarCommand);
+            credito.CreditoSelecionado.Valor = 30m;
+            credito.CreditoSelecionado.Descricao = "Crédito";
+            Comando.Ok(credito, credito.SalvarCommand);
+            var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
+            using (var cx = new Conexao()) new AdquirenteDal(cx).Salvar(adquirente);
+
+            foreach (var tipo in new[] { FaturaBaixaTipoMovimentacao.ContaMovimentacao, FaturaBaixaTipoMovimentacao.AdquirenteMovimentacao, FaturaBaixaTipoMovimentacao.PessoaCredito })
+            {
+                var fatura = NovaFatura(FaturaTipo.ContasReceber, cliente, 30m);
+                var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+                Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { fatura });
+                var p = baixa.BaixaSelecionada;
+                p.TipoMovimentacaoProxy = tipo;
+                p.ValorProxy = 30m;
+                if (p.ContaMovimentacao != null) p.ContaMovimentacao.Conta = NovoCaixa(_f);
+                if (p.AdquirenteMovimentacao != null) { p.AdquirenteMovimentacao.Adquirente = adquirente; p.AdquirenteMovimentacao.NsuTransacao = Unico("").Trim(); }
+                Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+
+                var vm = new Fatura_ViewModel(FaturaTipo.ContasReceber) { FaturaSelecionada = fatura };
+                Comando.Ok(vm, vm.CarregarDetalhesCommand);
+                vm.BaixaSelecionada = Assert.Single(vm.FaturaSelecionada.Baixas);
+                Comando.Ok(vm, vm.ExcluirBaixaComamnd);
+                using (var cx = new Conexao())
+                    Assert.Equal(30m, new FaturaDal(cx).Carregar(fatura.Id).ValorAberto);
+            }
+        }
+
+        /// <summary>
+        /// A settlement refused for its second payment (a card without NSU after a cash payment)
+        /// is saved once the NSU is typed, in the same window.
+        /// </summary>
+        [Fact]
+        public void BaixaRecusadaESalvaDepoisDeCorrigida()
+        {
+            var fatura = NovaFatura(FaturaTipo.ContasReceber, _f.NovaPessoa(), 100m);
+            var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
+            using (var cx = new Conexao()) new AdquirenteDal(cx).Salvar(adquirente);
+            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { fatura });
+            baixa.BaixaSelecionada.ContaMovimentacao.Conta = NovoCaixa(_f);
+            baixa.BaixaSelecionada.ValorProxy = 60m;
+            var cartao = new FaturaBaixa { IdEmpresa = _f.Empresa.Id, TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.AdquirenteMovimentacao };
+            cartao.ValorProxy = 40m;
+            cartao.AdquirenteMovimentacao.Adquirente = adquirente;
+            baixa.Baixas.Add(cartao);
+            Comando.Falha(baixa, baixa.SalvarTransacaoCommand, "O NSU da transação não foi preenchido");
+            cartao.AdquirenteMovimentacao.NsuTransacao = Unico("").Trim();
+            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(100m, new FaturaDal(cx).Carregar(fatura.Id).ValorBaixado);
+        }
+
         [Fact]
         public void ContasAPagar()
         {
@@ -318,7 +380,10 @@ namespace Lorlaren.UI.ViewModel.Tests
                 Assert.Equal(centro.Id, Assert.Single(new AdquirenteMovimentacaoCentroCustoDal(cx).Listar(edicao.MovimentacaoSelecionada)).CentroCusto.Id);
         }
 
-        /// <summary>A receipts file with the NSUs of two stored movements reconciles both.</summary>
+        /// <summary>
+        /// A receipts file with the NSUs of two stored movements reconciles both; deleting the
+        /// reconciliation movement frees them.
+        /// </summary>
         [Fact]
         public void ArquivoDeRecebimentosConciliaAsMovimentacoes()
         {
@@ -339,7 +404,14 @@ namespace Lorlaren.UI.ViewModel.Tests
             // The window calls the two-parameter Execute of the command.
             Comando.Ok(vm, new Tools.CommandHandler(_ => ((Tools.CommandHandler)vm.CompensarCommand).Execute(lidas, conta)));
             using (var cx = new Conexao())
+            {
                 Assert.Equal(2, new AdquirenteMovimentacaoDal(cx).Listar(adquirente: adquirente, conciliado: true).Count);
+                // Excluir of Movimentação de Contas.
+                cx.StartTransaction();
+                Business.ContaMovimentacaoBll.Excluir(conta.Id, cx, true);
+                cx.Commit();
+                Assert.Equal(2, new AdquirenteMovimentacaoDal(cx).Listar(adquirente: adquirente, conciliado: false).Count);
+            }
         }
 
         /// <summary>The details of a settled receivable list its settlement (and its negotiations, none).</summary>
