@@ -54,7 +54,7 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("DevolucaoCadastro_Window.xaml", typeof(Devolucao_ViewModel), "ItemLancando.QuantidadeProxy,AlteraDevolucaoCommand,CancelarDevolucaoCommand")]
         [InlineData("OcorrenciaListagem_Window.xaml", typeof(Ocorrencia_ViewModel), "FiltroDataI,FiltroDataF,ExcluirCommand,OcorrenciaDaOcorrenciaCommand")]
         [InlineData("DfeNfeNsu_Window.xaml", typeof(DfeNfeNsu_ViewModel), "FiltroDataI,FiltroDataF,FiltroOcultarEventos,FiltroOcultarIgnorados")]
-        [InlineData("EstoqueTransferenciaCadastro_Window.xaml", typeof(EstoqueTransferencia_ViewModel), "TransferenciaSelecionada.Destino,NotaFiscalCommand,TransferenciaSelecionada.Destino.Nome")]
+        [InlineData("EstoqueTransferenciaCadastro_Window.xaml", typeof(EstoqueTransferencia_ViewModel), "TransferenciaSelecionada.Destino.Nome,NotaFiscalCommand")]
         [InlineData("EstoqueCotagemListagem_Window.xaml", typeof(EstoqueContagem_ViewModel), "FiltroDataI,FiltroDataF,FiltroDeposito.Nome,FiltroProduto.Nome,SalvarCommand,ContagemSelecionada.Quantidade,ContagemSelecionada.Lote")]
         [InlineData("Inventario_Window.xaml", typeof(Inventario_ViewModel), "FiltroData,FiltroSomenteComSaldo,FiltroIgnorarReserva,FiltroSepararDeposito,FiltroSepararLote")]
         [InlineData("CompraPedidoListagem_Window.xaml", typeof(CompraPedido_ViewModel), "PedidoSelecionado,FiltroDataI,FiltroDataF")]
