@@ -467,6 +467,9 @@ namespace Lorlaren.UI.ViewModel
 
                         new ConhecimentoTransporteDal(cnn).Salvar(ConhecimentoSelecionado);
 
+                        foreach (var conhecimento in new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Simples).Where(l => !ConhecimentoSelecionado.DfesProxy.Exists(d => d.Dfe.Id == l.Dfe.Id)))
+                            DfeConhecimentoTransporteBll.Excluir(conhecimento, cnn);
+
                         foreach (var conhecimento in ConhecimentoSelecionado.DfesProxy)
                         {
                             conhecimento.Conhecimento = ConhecimentoSelecionado;
@@ -541,6 +544,9 @@ namespace Lorlaren.UI.ViewModel
                         var conhecimentos = new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Simples);
                         foreach (var conhecimento in conhecimentos)
                             DfeConhecimentoTransporteBll.Excluir(conhecimento, cnn);
+
+                        foreach (var fatura in new ConhecimentoTransporteFaturaDal(cnn).Listar(ConhecimentoSelecionado))
+                            new ConhecimentoTransporteFaturaDal(cnn).Excluir(ConhecimentoSelecionado, fatura);
 
                         new ConhecimentoTransporteDal(cnn).Excluir(ConhecimentoSelecionado.Id);
 

@@ -378,7 +378,7 @@ namespace Lorlaren.UI.ViewModel
 
                     using (Conexao conexao = new Conexao())
                     {
-                        var carregados = new DfeNfeNsuDal(conexao).Listar(empresa: Sessao.Current.Acesso.Empresa, datai: FiltroDataI);
+                        var carregados = new DfeNfeNsuDal(conexao).Listar(empresa: Sessao.Current.Acesso.Empresa, datai: FiltroDataI, dataf: FiltroDataF.Date.AddDays(1).AddTicks(-1));
                         decimal outTotalSelecioando = carregados.Sum(n => n.NfeValor ?? 0M);
                         Nsus = carregados
                             .Where(n =>

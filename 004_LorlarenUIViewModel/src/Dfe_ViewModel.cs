@@ -2335,7 +2335,7 @@ namespace Lorlaren.UI.ViewModel
                             // original.
                             item.Estoques = null;
 
-                            item.DadosAtendimentos = null;
+                            item.DadosAtendimentos = new List<DfeItemCompraAtendimento>();
                         }
                     }
 

@@ -473,6 +473,8 @@ namespace Lorlaren.UI.ViewModel
                     }
 
                     #endregion
+
+                    Sucesso = true;
                 }
                 catch (Exception ex)
                 {

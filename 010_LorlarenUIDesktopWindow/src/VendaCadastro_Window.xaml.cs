@@ -50,6 +50,7 @@ namespace Lorlaren.UI.Desktop.Window
             this.MenuCancelar.DataContext = this.DataContext;
             this.MenuRetirar.DataContext = this.DataContext;
             this.MenuClonarVenda.DataContext = this.DataContext;
+            this.MenuJustificarOrcamento.DataContext = this.DataContext;
             this.MenuAlterarObservacaoEntrega.DataContext = this.DataContext;
             this.MenuResultados.DataContext = this.DataContext;
             this.MenuDevolucao.DataContext = this.DataContext;

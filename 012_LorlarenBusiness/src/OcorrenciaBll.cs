@@ -98,7 +98,7 @@ namespace Lorlaren.Business
             if (erros.Length > 0)
                 throw new ArgumentException(erros.ToString());
 
-            new OcorrenciaDal(conexao).Salvar(ocorrencia);
+            new OcorrenciaDal(conexao).Excluir(ocorrencia.Id);
         }
 
         /// <summary>

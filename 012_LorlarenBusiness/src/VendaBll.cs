@@ -148,8 +148,9 @@ namespace Lorlaren.Business
         }
 
         /// <summary>
-        /// Saves the sale with its items and instalments in one transaction. The sale is validated
-        /// against its stored copy first. Items and instalments no longer in the lists are deleted,
+        /// Saves the sale with its items, instalments and commissioned people in one transaction. The
+        /// sale is validated against its stored copy first. Items, instalments and commissioned
+        /// people no longer in the lists are deleted,
         /// and every item is saved again so its stock reservation follows it. Returns the sale.
         /// </summary>
         public static Venda Salvar(Venda venda)
@@ -167,6 +168,8 @@ namespace Lorlaren.Business
                         VendaItemBll.Excluir(item, conexao);
                     foreach (var fatura in new VendaFaturaDal(conexao).Listar(venda).Where(f => !venda.Faturas.Exists(n => n.Id == f.Id)))
                         new VendaFaturaDal(conexao).Excluir(fatura.Id);
+                    foreach (var comissionado in new VendaComissionadosDal(conexao).Listar(venda).Where(c => !venda.Comissionados.Exists(n => n.Pessoa.Id == c.Pessoa.Id)))
+                        new VendaComissionadosDal(conexao).Excluir(venda, comissionado.Pessoa);
                 }
                 foreach (var item in venda.Itens)
                 {
@@ -177,6 +180,11 @@ namespace Lorlaren.Business
                 {
                     fatura.Venda = venda;
                     new VendaFaturaDal(conexao).Salvar(fatura);
+                }
+                foreach (var comissionado in venda.Comissionados)
+                {
+                    comissionado.Venda = venda;
+                    new VendaComissionadosDal(conexao).Salvar(comissionado);
                 }
                 conexao.Commit();
             }

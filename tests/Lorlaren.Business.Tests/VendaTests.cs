@@ -189,10 +189,18 @@ namespace Lorlaren.Business.Tests
             var produto = _db.NovoProduto(cx);
             _db.Entrada(cx, produto, 10);
             var venda = NovaVenda(cx, _db.NovaCondicao(cx, "0"));
+            var vendedor = new Pessoa { RazaoSocial = DatabaseFixture.Unico("Vendedor"), NomeFantasia = "Vendedor", IsVendedor = true };
+            new PessoaDal(cx).Salvar(vendedor);
+            venda.Comissionados.Add(new VendaComissionado { Venda = venda, Pessoa = vendedor });
             var item = NovoItem(venda, produto, 4);
             venda.Itens.Add(item);
             VendaBll.CalcularFaturas(venda, cx);
             VendaBll.Salvar(venda);
+            Assert.Equal(2, new VendaDal(cx).Carregar(venda.IdEmpresa, venda.Id).Comissionados.Count);
+            // A seller taken off the sale is dropped on the next save.
+            venda.Comissionados.RemoveAt(0);
+            VendaBll.Salvar(venda);
+            Assert.Equal(vendedor.Id, Assert.Single(new VendaDal(cx).Carregar(venda.IdEmpresa, venda.Id).Comissionados).Pessoa.Id);
             Assert.Equal(4m, Reservado(cx, produto));
 
             Assert.Throws<ArgumentException>(() => VendaBll.Cancelar(venda, cx));

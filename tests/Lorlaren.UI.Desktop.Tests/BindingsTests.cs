@@ -75,6 +75,7 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("PessoaAutorizadoCadastro_Window.xaml", typeof(PessoaAutorizado_ViewModel), "PessoaAutorizadoSelecionado.Inicio,PessoaAutorizadoSelecionado.Fim")]
         [InlineData("ProdutoFoto_Window.xaml", typeof(Produto_ViewModel), "ProdutoSelecionado.Fotos,FotoSelecionada,ProdutoSelecionado.Fotos[].Foto,FotoSelecionada.Foto")]
         [InlineData("ProdutoAlteracaoMassa_Window.xaml", typeof(Produto_ViewModel), "NomeFiltro,IsInativoFiltro")]
+        [InlineData("ConhecimentoCadastro_Window.xaml", typeof(ConhecimentoTransporte_ViewModel), "ConhecimentoSelecionado.Emitente.Id")]
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;

@@ -146,21 +146,22 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(pessoa.Id, Assert.Single(vm.Pessoas).Id);
         }
 
-        /// <summary>Controle de parceiro: the window copies the period into the filters before the sales search.</summary>
+        /// <summary>Controle de parceiro: opening it runs the partner's sales search; the window copies the period into the filters before it.</summary>
         [Fact]
         public void ControleDeParceiroListaAsVendasDoPeriodo()
         {
             var parceiro = _f.NovoCliente();
             var venda = VendaTests.Vender(_f, parceiro, _f.NovoProduto(estoque: 1), 1);
-            // The search lists the sales the partner is commissioned on.
-            using (var cx = new Conexao()) new VendaComissionadosDal(cx).Salvar(new VendaComissionado { Venda = venda, Pessoa = parceiro });
-            var vm = new PessoaControleParceiro_ViewModel { ParceiroSelecionado = parceiro };
+            var vm = new PessoaControleParceiro_ViewModel();
             DateTime inicio = DateTime.Today.AddDays(-10);
+            using var aberta = new System.Threading.ManualResetEventSlim();
             vm.AntesExecutarComando += (s, e) =>
             {
-                if (vm.ComandoExecutado == vm.PesquisarVendaCommand) { vm.DataInicialFiltro = inicio; vm.DataFinalFiltro = inicio.AddDays(1); }
+                if (vm.ComandoExecutado == vm.PesquisarVendaCommand) { aberta.Wait(); vm.DataInicialFiltro = inicio; vm.DataFinalFiltro = inicio.AddDays(1); }
             };
-            Comando.Ok(vm, vm.PesquisarVendaCommand);
+            // The search the opening starts is held until the opening has reported.
+            Comando.Ok(vm, vm.InicializarCommand, parceiro);
+            Comando.Ok(vm, new Tools.CommandHandler(() => aberta.Set()));
             Assert.Empty(vm.Vendas);
             inicio = DateTime.Today;
             Comando.Ok(vm, vm.PesquisarVendaCommand);

@@ -249,6 +249,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.ClonarDfeCommand);
             Assert.Equal(0, vm.DfeSelecionado.Id);
             Assert.Equal(5m, Assert.Single(vm.DfeSelecionado.Itens).Quantidade);
+            Comando.Ok(vm, vm.SalvarDfeCommand);
         }
 
         /// <summary>The CT-e's freight estimate is the product's percentage of the item's total with its IPI.</summary>
@@ -283,12 +284,31 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Falha(vm, vm.SalvarCommand, "Emitente não informado");
             c.Emitente = transportadora;
             Comando.Falha(vm, vm.SalvarCommand, "O valor do frete dos DFes ligado ao conhecimento deve ser igual ao valor do serviço");
-            c.DfesProxy = new List<DfeConhecimentoTransporte> { new DfeConhecimentoTransporte { Dfe = NovaEntrada(transportadora), Valor = 70m } };
+            var dfe = NovaEntrada(transportadora);
+            c.DfesProxy = new List<DfeConhecimentoTransporte> { new DfeConhecimentoTransporte { Dfe = dfe, Valor = 40m }, new DfeConhecimentoTransporte { Dfe = NovaEntrada(transportadora), Valor = 30m } };
             Comando.Ok(vm, vm.SalvarCommand);
             vm.FiltroEmitente = transportadora;
             vm.FiltroEmpresa = _f.Empresa.Id;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(70m, Assert.Single(vm.Conhecimentos).ValorServico);
+
+            // Edited: one DF-e removed stays out once saved and reloaded.
+            Comando.Ok(vm, vm.InicializarCommand, c);
+            Comando.Ok(vm, vm.AlterarCommand);
+            vm.ConhecimentoSelecionado.DfesProxy.RemoveAt(1);
+            vm.ConhecimentoSelecionado.DfesProxy[0].Valor = 70m;
+            Comando.Ok(vm, vm.SalvarCommand);
+            Comando.Ok(vm, vm.InicializarCommand, c);
+            Assert.Equal(dfe.Id, Assert.Single(vm.ConhecimentoSelecionado.DfesProxy).Dfe.Id);
+
+            // With its instalments generated (FaturaGerarParcelas_Window), it can still be deleted.
+            var parcelas = new Negociacao_ViewModel(FaturaTipo.ContasPagar, null) { ConhecimentoProxy = vm.ConhecimentoSelecionado };
+            var fatura = new Fatura { Tipo = FaturaTipo.ContasPagar, IdEmpresa = _f.Empresa.Id, Pessoa = transportadora, FormaCobranca = _f.Forma, Documento = c.Numero, Descricao = "CT-e", Valor = 70m, PlanoConta = _f.Plano };
+            Comando.Ok(parcelas, new Tools.CommandHandler(() => ((Tools.CommandHandler)parcelas.GerarParcelasCommand).Execute("30", fatura)));
+            Comando.Ok(parcelas, parcelas.SalvarCommand, "");
+            Comando.Ok(vm, vm.ExcluirCommand);
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Conhecimentos);
         }
 
         /// <summary>Consultar NSUs lists the distribution records of the company.</summary>
@@ -302,6 +322,10 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroEmitente = "tintas";
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Contains(vm.Nsus, n => n.NfeNumero == 1234);
+            // The Data final picker: a period that ended yesterday leaves today's record out.
+            vm.FiltroDataI = vm.FiltroDataF = DateTime.Today.AddDays(-1);
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Nsus);
             vm.FiltroNumero = 9999999;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Empty(vm.Nsus);

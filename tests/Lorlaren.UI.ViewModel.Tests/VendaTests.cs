@@ -197,6 +197,10 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.PesquisarCommand);
             var ocorrencia = Assert.Single(vm.Ocorrencias);
             Assert.Equal((OcorrenciaStatus.Aberto, cliente.RazaoSocial, produto.Nome), (ocorrencia.Status, ocorrencia.Pessoa.RazaoSocial, ocorrencia.Produto.Nome));
+            vm.OcorrenciaSelecionada = ocorrencia;
+            Comando.Ok(vm, vm.ExcluirCommand);
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Ocorrencias);
         }
 
         [Fact]
