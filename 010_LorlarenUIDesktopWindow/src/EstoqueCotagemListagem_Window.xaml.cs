@@ -139,8 +139,8 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (contexto.ComandoExecutado == contexto.SalvarCommand)
             {
-                // A new count is started, as the view model's constructor does, so the next entry
-                // does not overwrite the saved one, and the search runs again to show it.
+                // A new count is started, as the view model's constructor does, and the search runs
+                // again to show the saved one.
                 contexto.ContagemSelecionada = new Core.Model.EstoqueContagem();
                 contexto.PesquisarCommand.Execute(null);
             }

@@ -148,10 +148,10 @@ namespace Lorlaren.Business
         }
 
         /// <summary>
-        /// Saves the sale with its items, instalments and commissioned people in one transaction. The
-        /// sale is validated against its stored copy first. Items, instalments and commissioned
-        /// people no longer in the lists are deleted,
-        /// and every item is saved again so its stock reservation follows it. Returns the sale.
+        /// Saves the sale with its items, instalments and commissioned people in one transaction.
+        /// The sale is validated against its stored copy first. Items, instalments and commissioned
+        /// people no longer in the lists are deleted, and every item is saved again so its stock
+        /// reservation follows it. Returns the sale.
         /// </summary>
         public static Venda Salvar(Venda venda)
         {

@@ -183,7 +183,7 @@ namespace Lorlaren.Business.Tests
         }
 
         [Fact]
-        public void VendaBll_Cancelar_LiberaAReservaEDeixaOsItensComoEncomenda()
+        public void VendaBll_SalvarGuardaOsComissionados_CancelarLiberaAReservaEDeixaOsItensComoEncomenda()
         {
             using var cx = new Conexao();
             var produto = _db.NovoProduto(cx);

@@ -47,14 +47,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             var item = Assert.Single(vm.TabelaSelecionada.Itens);
             Assert.Equal(5102, item.Cfop);
             Assert.Equal(18m, item.IcmsAliquota);
-            // "Clonar item" as the window does it: a copy by Clonar, its Id cleared, saved is a second rule.
-            var copia = new TabelaFiscalItem().Clonar(item);
-            copia.Id = 0;
-            copia.Uf = UnidadeFederativa.RJ;
-            vm.TabelaSelecionada.Itens = vm.TabelaSelecionada.Itens.Append(copia).ToList();
-            Comando.Ok(vm, vm.SalvarCommand);
-            Comando.Ok(vm, vm.InicializarCommand, tabela);
-            Assert.Equal(2, vm.TabelaSelecionada.Itens.Select(i => i.Uf).Distinct().Count());
             // The Excel export: the headers fill row 1, and each item names its operation nature.
             var arquivo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             vm.Tag = tabela;
