@@ -63,6 +63,7 @@ namespace Lorlaren.UI.Desktop.Window
             MenuImportarXml.DataContext = DataContext;
             MenuAlterar.DataContext = DataContext;
             MenuGerarFaturas.DataContext = DataContext;
+            MenuRatearValorFrete.DataContext = DataContext;
             MenuExcluir.DataContext = DataContext;
 
             //Recupera Conhecimento da aba
@@ -326,7 +327,6 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     var pessoa = (Pessoa)window.Tag;
                     contexto.ConhecimentoSelecionado.Emitente = pessoa;
-                    TxtEmitenteId.Text = pessoa.Id.ToString();
                 }
             }
 

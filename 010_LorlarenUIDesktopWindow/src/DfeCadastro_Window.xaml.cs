@@ -92,6 +92,10 @@ namespace Lorlaren.UI.Desktop.Window
             GrdItemConversao.Visibility = contexto.IsNotEmissaoPropria ? Visibility.Visible : Visibility.Collapsed;
             GrdItemQuantidadeConvertida.Visibility = contexto.IsNotEmissaoPropria ? Visibility.Visible : Visibility.Collapsed;
 
+            BtnProduto_AutoAtender.Visibility = contexto.IsNotEmissaoPropria ? Visibility.Visible : Visibility.Collapsed;
+            BtnProduto_RemoverAtendimentosItem.Visibility = contexto.IsNotEmissaoPropria ? Visibility.Visible : Visibility.Collapsed;
+            BtnProduto_RemoverAtendimentos.Visibility = contexto.IsNotEmissaoPropria ? Visibility.Visible : Visibility.Collapsed;
+
             GradeDfeDoctoReferenciado.Visibility = Visibility.Collapsed;
 
             // Evento quando fechar as abas-filhas

@@ -162,6 +162,18 @@ namespace Lorlaren.UI.Desktop.Window
                     contexto.ComandoCancelado = (LorlarenBox.Show("Deseja cancelar este SAC?", "Cancelar SAC", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No);
                 }
             }
+            else if (contexto.ComandoExecutado == contexto.ExcluirCommand)
+            {
+                if (contexto.SacSelecionado == null || contexto.SacSelecionado.Id == 0)
+                {
+                    contexto.ComandoCancelado = true;
+                    return;
+                }
+                else
+                {
+                    contexto.ComandoCancelado = (LorlarenBox.Show("Deseja excluir este SAC?", "Excluir SAC", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No);
+                }
+            }
         }
 
         private void DepoisExecutarComando(object sender, EventArgs e)
@@ -206,6 +218,11 @@ namespace Lorlaren.UI.Desktop.Window
                     }
 
                     contexto.CarregarSacCommand.Execute(contexto.SacSelecionado.Id);
+                }
+                else if (contexto.ComandoExecutado == contexto.ExcluirCommand)
+                {
+                    LorlarenBox.Show("SAC excluído com sucesso", "Excluir SAC", MessageBoxButton.OK, MessageBoxImage.Information);
+                    contexto.InicializarCommand.Execute(null);
                 }
                 else if (contexto.ComandoExecutado == contexto.CarregarSacCommand)
                 {

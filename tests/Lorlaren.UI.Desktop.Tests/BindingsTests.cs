@@ -76,7 +76,7 @@ namespace Lorlaren.UI.Desktop.Tests
         [InlineData("PessoaAutorizadoCadastro_Window.xaml", typeof(PessoaAutorizado_ViewModel), "PessoaAutorizadoSelecionado.Inicio,PessoaAutorizadoSelecionado.Fim")]
         [InlineData("ProdutoFoto_Window.xaml", typeof(Produto_ViewModel), "ProdutoSelecionado.Fotos,FotoSelecionada,ProdutoSelecionado.Fotos[].Foto,FotoSelecionada.Foto")]
         [InlineData("ProdutoAlteracaoMassa_Window.xaml", typeof(Produto_ViewModel), "NomeFiltro,IsInativoFiltro")]
-        [InlineData("ConhecimentoCadastro_Window.xaml", typeof(ConhecimentoTransporte_ViewModel), "GerarFaturasCommand,ConhecimentoSelecionado.Emitente.Id")]
+        [InlineData("ConhecimentoCadastro_Window.xaml", typeof(ConhecimentoTransporte_ViewModel), "GerarFaturasCommand,RatearValorFreteCommand,ConhecimentoSelecionado.Emitente.Id")]
         [InlineData("DfeNfeCompraLigacao_Window.xaml", typeof(DfeTerceiro_ViewModel), "AutoAtenderItemCommand,RemoverAtendimentosItemCommand,RemoverAtendimentosCommand")]
         [InlineData("DevolucaoFornecedorCadastro_Window.xaml", typeof(DevolucaoFornecedor_ViewModel), "ExcluirItemCommand")]
         [InlineData("SacCadastro_Window.xaml", typeof(Sac_ViewModel), "ExcluirCommand")]
