@@ -114,8 +114,21 @@ namespace Lorlaren.UI.Desktop.Window
                         }
                     }
                 }
+                else if (contexto.ComandoExecutado == contexto.RecalcularCommand)
+                {
+                    if (!contexto.Sucesso)
+                    {
+                        LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Falha ao processar");
+                        return;
+                    }
+                }
                 else if (contexto.ComandoExecutado == contexto.ImprimirCommand)
                 {
+                    if (!contexto.Sucesso)
+                    {
+                        LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Falha ao processar");
+                        return;
+                    }
                     var itensRelatorio = contexto.Tag as List<ItemEstoqueAbaixoMinimo>;
                     if (itensRelatorio != null)
                     {
@@ -134,7 +147,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 rpt.SetarParametro("Filtros", "");
                                 rpt.Titulo = "Itens Abaixo do Estoque Mínimo";
 
-                                if (acaoRelatorio == AcaoRelatorio.Visualizar)
+                                if (acaoRelatorio == AcaoRelatorio.ExportarPdf)
                                 {
                                     // If SalvarArquivo returns no path, the method returns before
                                     // anything is generated.

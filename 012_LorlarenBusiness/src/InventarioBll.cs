@@ -25,7 +25,7 @@ namespace Lorlaren.Business
             bool separarDeposito = false, bool separarLote = false, InventarioTipoValor tipoValor = InventarioTipoValor.Sped,
             bool somenteComSaldo = true, bool ignorarReserva = true, StatusProduto[] status = null)
         {
-            var saldos = new EstoqueMovimentacaoDal(conexao).ListarSaldoEstoque(data.Date.AddDays(1).AddTicks(-1), empresa, deposito?.Id > 0 ? deposito : null, produto?.Id > 0 ? produto : null);
+            var saldos = new EstoqueMovimentacaoDal(conexao).ListarSaldoEstoque(data.Date.AddDays(1).AddTicks(-1), empresa, deposito?.Id > 0 ? deposito : null, produto?.Id > 0 ? produto : null, CargaBusca.Grade);
 
             HashSet<long> doFornecedor = null;
             if (fornecedor?.Id > 0)

@@ -119,6 +119,10 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroData = DateTime.Today.AddDays(-2);
             Comando.Ok(vm, vm.GerarInventarioCommand);
             Assert.Empty(vm.Inventarios);
+            vm.FiltroData = DateTime.Today;
+            vm.FiltroSepararDeposito = true;
+            Comando.Ok(vm, vm.GerarInventarioCommand);
+            Assert.Equal(_f.Deposito.Nome, Assert.Single(vm.Inventarios).Deposito.Nome);
         }
 
         [Fact]
