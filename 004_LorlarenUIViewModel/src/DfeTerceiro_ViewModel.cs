@@ -1346,7 +1346,6 @@ namespace Lorlaren.UI.ViewModel
                                                 if (atendimentos.Any())
                                                 {
                                                     cp.QuantidadeAtendido = atend.QuantidadeAtendimento;
-                                                    new CompraPedidoItemDal(conn).AlterarQuantidadeAtendida(cp.Id, cp.QuantidadeAtendido);
                                                     cp.Quantidade = atend.QuantidadeAtendimento;
                                                     cp.Desconto = Math.Round((deconto / qtdGeral) * cp.Quantidade, 2);
                                                     cp.Frete = Math.Round((frete / qtdGeral) * cp.Quantidade, 2);
@@ -1354,6 +1353,7 @@ namespace Lorlaren.UI.ViewModel
                                                     cp.IcmsSt = Math.Round((stProd / qtdGeral) * cp.Quantidade, 2);
                                                     cp.Ipi = Math.Round((ipi / qtdGeral) * cp.Quantidade, 2);
                                                     new CompraPedidoItemDal(conn).Salvar(cp);
+                                                    CompraPedidoItemBll.AlterarQuantidadeAtendida(cp, conn);
                                                 }
 
                                                 // For each other invoice's atendimento, its link to
@@ -1382,7 +1382,7 @@ namespace Lorlaren.UI.ViewModel
                                                     // AlterarQuantidadeAtendida takes cpi.Id, so it has
                                                     // to come after the Salvar that stores the copy.
                                                     cpi.QuantidadeAtendido = comp.QuantidadeAtendimento;
-                                                    new CompraPedidoItemDal(conn).AlterarQuantidadeAtendida(cpi.Id, cpi.QuantidadeAtendido);
+                                                    CompraPedidoItemBll.AlterarQuantidadeAtendida(cpi, conn);
 
                                                     comp.DfeItem = new DfeItemDal(conn).Carregar(comp.DfeItem.Id);
                                                     // Recriar o atendimento para o novo item de compra

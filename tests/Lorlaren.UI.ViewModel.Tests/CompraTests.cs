@@ -252,6 +252,40 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.SalvarDfeCommand);
         }
 
+        /// <summary>
+        /// An entry that takes all 6 units of an order line leaves none pending for a second
+        /// entry, until its fulfilment is removed.
+        /// </summary>
+        [Fact]
+        public void AtendimentoDaEntradaBaixaOPendenteDoPedido()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var produto = _f.NovoProduto();
+            var pedido = new CompraPedido_ViewModel();
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            pedido.PedidoSelecionado.Fornecedor = fornecedor;
+            pedido.Tag = new List<Produto> { produto };
+            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
+            pedido.PedidoSelecionado.Itens[0].Quantidade = 6;
+            pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
+            Comando.Ok(pedido, pedido.SalvarCommand);
+
+            var primeira = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 6) };
+            Comando.Ok(primeira, primeira.CarregarDfeCommand);
+            Comando.Ok(primeira, primeira.AutoAtenderCommand);
+            Comando.Ok(primeira, primeira.SalvarDfeCommand);
+
+            var segunda = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 3) };
+            Comando.Ok(segunda, segunda.CarregarDfeCommand);
+            var item = Assert.Single(segunda.DfeSelecionado.Itens);
+            item.DadosAtendimentos = new List<DfeItemCompraAtendimento> { new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = new CompraPedidoItem { Id = pedido.PedidoSelecionado.Itens[0].Id }, QuantidadeAtendimento = 3 } };
+            Comando.Falha(segunda, segunda.SalvarDfeCommand, "A quantidade atendida deve ser IGUAL ou MENOR que a quantidade pendênte");
+
+            Comando.Ok(primeira, primeira.RemoverAtendimentosCommand);
+            Comando.Ok(primeira, primeira.SalvarDfeCommand);
+            Comando.Ok(segunda, segunda.SalvarDfeCommand);
+        }
+
         /// <summary>The CT-e's freight estimate is the product's percentage of the item's total with its IPI.</summary>
         [Fact]
         public void RatearFreteSobreOTotalComImpostos()
