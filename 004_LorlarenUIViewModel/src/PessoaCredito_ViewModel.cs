@@ -299,8 +299,8 @@ namespace Lorlaren.UI.ViewModel
         }
 
         /// <summary>
-        /// This command does no data access. It only runs the busy cycle and raises
-        /// DepoisExecutarComando with Sucesso set.
+        /// This command loads Creditos with the credits of PessoaSelecionada for the current Tipo
+        /// and raises DepoisExecutarComando with Sucesso set.
         /// </summary>
         private async void AtualizarCommandExecute()
         {
@@ -316,6 +316,11 @@ namespace Lorlaren.UI.ViewModel
                     CanExecuteAllCommands();
 
                     ComandoExecutado = _AtualizarCommand;
+
+                    using (Conexao c = new Conexao())
+                    {
+                        Creditos = new PessoaCreditoDal(c).Listar(Tipo, PessoaSelecionada);
+                    }
 
                     Sucesso = true;
                 }

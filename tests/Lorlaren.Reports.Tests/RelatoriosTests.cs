@@ -133,7 +133,8 @@ namespace Lorlaren.Reports.Tests
             }
             var caixa = new Conta { IdEmpresa = f.Empresa.Id, Nome = Unico("Caixa"), Tipo = TipoConta.Caixa, Status = AtivoInativo.Ativo };
             string escolhida = Movimentar(caixa);
-            string outra = Movimentar(new Conta { IdEmpresa = f.Empresa.Id, Nome = Unico("Caixa"), Tipo = TipoConta.Caixa, Status = AtivoInativo.Ativo });
+            var outraConta = new Conta { IdEmpresa = f.Empresa.Id, Nome = Unico("Caixa"), Tipo = TipoConta.Caixa, Status = AtivoInativo.Ativo };
+            string outra = Movimentar(outraConta);
 
             foreach (var tipo in new[] { TipoRelatorio.ContaMovimentacaoCaixaAnalitico, TipoRelatorio.ContaMovimentacaoLivro })
             {
@@ -141,6 +142,9 @@ namespace Lorlaren.Reports.Tests
                 Assert.Contains($"  Documento = {escolhida}", linhas);
                 Assert.DoesNotContain($"  Documento = {outra}", linhas);
             }
+            var fluxo = ComercialVendaAgrupadoTests.Imprimir(new RelatorioFinanceiro_ViewModel { FiltroContaCaixa = caixa }, (int)TipoRelatorio.ContaMovimentacaoFluxoCaixa);
+            Assert.Contains($"  Conta.Nome = {caixa.Nome}", fluxo);
+            Assert.DoesNotContain($"  Conta.Nome = {outraConta.Nome}", fluxo);
         }
 
         [Fact]

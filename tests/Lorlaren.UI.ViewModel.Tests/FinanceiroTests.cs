@@ -234,6 +234,9 @@ namespace Lorlaren.UI.ViewModel.Tests
             credito.CreditoSelecionado.Valor = 30m;
             credito.CreditoSelecionado.Descricao = "Crédito";
             Comando.Ok(credito, credito.SalvarCommand);
+            Comando.Ok(credito, credito.AtualizarCommand);
+            Assert.Equal(30m, Assert.Single(credito.Creditos).Valor);
+            Assert.Equal(30m, credito.TotalCreditos);
             var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
             using (var cx = new Conexao()) new AdquirenteDal(cx).Salvar(adquirente);
 
@@ -259,28 +262,41 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
-        /// A settlement refused for its second payment (a card without NSU after a cash payment)
-        /// is saved once the NSU is typed, in the same window.
+        /// A settlement refused for its second payment (a card without NSU after a cash payment
+        /// or after a new cheque) is saved once the NSU is typed, in the same window.
         /// </summary>
         [Fact]
         public void BaixaRecusadaESalvaDepoisDeCorrigida()
         {
-            var fatura = NovaFatura(FaturaTipo.ContasReceber, _f.NovaPessoa(), 100m);
             var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
             using (var cx = new Conexao()) new AdquirenteDal(cx).Salvar(adquirente);
-            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
-            Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { fatura });
-            baixa.BaixaSelecionada.ContaMovimentacao.Conta = NovoCaixa(_f);
-            baixa.BaixaSelecionada.ValorProxy = 60m;
-            var cartao = new FaturaBaixa { IdEmpresa = _f.Empresa.Id, TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.AdquirenteMovimentacao };
-            cartao.ValorProxy = 40m;
-            cartao.AdquirenteMovimentacao.Adquirente = adquirente;
-            baixa.Baixas.Add(cartao);
-            Comando.Falha(baixa, baixa.SalvarTransacaoCommand, "O NSU da transação não foi preenchido");
-            cartao.AdquirenteMovimentacao.NsuTransacao = Unico("").Trim();
-            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
-            using (var cx = new Conexao())
-                Assert.Equal(100m, new FaturaDal(cx).Carregar(fatura.Id).ValorBaixado);
+            foreach (var tipo in new[] { FaturaBaixaTipoMovimentacao.ContaMovimentacao, FaturaBaixaTipoMovimentacao.Cheque })
+            {
+                var cliente = _f.NovaPessoa();
+                var fatura = NovaFatura(FaturaTipo.ContasReceber, cliente, 100m);
+                var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+                Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { fatura });
+                var p = baixa.BaixaSelecionada;
+                p.TipoMovimentacaoProxy = tipo;
+                if (p.ContaMovimentacao != null) p.ContaMovimentacao.Conta = NovoCaixa(_f);
+                // As ChequeCadastro_Window returns it, not saved.
+                if (p.Cheque != null)
+                {
+                    var c = p.Cheque;
+                    c.IdEmpresa = _f.Empresa.Id; c.Pessoa = cliente; c.BancoNumero = "001"; c.Agencia = "1234"; c.NumeroConta = "55555"; c.Numero = "000778";
+                    c.TitularNome = cliente.RazaoSocial; c.TitularCnpj = "52998224725"; c.DataCheque = DateTime.Today; c.Vencimento = DateTime.Today; c.PlanoConta = _f.Plano; c.CaixaLocalizacao = NovoCaixa(_f);
+                }
+                p.ValorProxy = 60m;
+                var cartao = new FaturaBaixa { IdEmpresa = _f.Empresa.Id, TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.AdquirenteMovimentacao };
+                cartao.ValorProxy = 40m;
+                cartao.AdquirenteMovimentacao.Adquirente = adquirente;
+                baixa.Baixas.Add(cartao);
+                Comando.Falha(baixa, baixa.SalvarTransacaoCommand, "O NSU da transação não foi preenchido");
+                cartao.AdquirenteMovimentacao.NsuTransacao = Unico("").Trim();
+                Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+                using (var cx = new Conexao())
+                    Assert.Equal(100m, new FaturaDal(cx).Carregar(fatura.Id).ValorBaixado);
+            }
         }
 
         [Fact]

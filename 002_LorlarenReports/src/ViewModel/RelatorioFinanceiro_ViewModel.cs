@@ -766,14 +766,14 @@ namespace Lorlaren.Reports.ViewModel
         /// <summary>
         /// The D.R.E lines, one per plano de contas used in the period: active invoices due in it
         /// (total and still open, receivable and payable), cheques due in it (total and still
-        /// open) and the account movements made in it.
+        /// open) and the account movements made in it (only those of conta when it is set).
         /// </summary>
-        private static List<PlanoContaMovimentacao> MovimentacaoPorPlanoConta(Conexao cx, Empresa empresa, DateTime datai, DateTime dataf)
+        private static List<PlanoContaMovimentacao> MovimentacaoPorPlanoConta(Conexao cx, Empresa empresa, DateTime datai, DateTime dataf, Conta conta)
         {
             var receber = new FaturaDal(cx).Listar(FaturaTipo.ContasReceber, empresa, FaturaStatus.Ativo, filtroData: FaturaFiltroData.Vencimento, datai: datai, dataf: dataf);
             var pagar = new FaturaDal(cx).Listar(FaturaTipo.ContasPagar, empresa, FaturaStatus.Ativo, filtroData: FaturaFiltroData.Vencimento, datai: datai, dataf: dataf);
             var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: datai, vencimentoDataF: dataf);
-            var movimentacoes = new ContaMovimentacaoDal(cx).Listar(empresa: empresa, datai: datai, dataf: dataf);
+            var movimentacoes = new ContaMovimentacaoDal(cx).Listar(conta: conta, empresa: empresa, datai: datai, dataf: dataf);
 
             return receber.Select(f => f.PlanoConta.Id).Concat(pagar.Select(f => f.PlanoConta.Id)).Concat(cheques.Select(c => c.PlanoConta.Id)).Concat(movimentacoes.Select(m => m.PlanoConta.Id))
                 .Distinct().Select(id => new PlanoContaMovimentacao
@@ -1044,7 +1044,7 @@ namespace Lorlaren.Reports.ViewModel
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
                                 var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
-                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value);
+                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value).Where(f => FiltroContaCaixa == null || f.Conta.Id == FiltroContaCaixa.Id).ToList();
                                 // Cheques (all received) come from two queries appended into one
                                 // list: once due in the period and once with no start date up to
                                 // FiltroDataFinal.
@@ -1067,10 +1067,10 @@ namespace Lorlaren.Reports.ViewModel
                                 TheReport.SetarParametro("Filtros", filtro.Trim());
 
                                 var movimentacoes = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, FiltroDataInicial, fim, plano: FiltroPlanoContas);
-                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value);
+                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, FiltroDataInicial.Value, fim.Value).Where(f => FiltroContaCaixa == null || f.Conta.Id == FiltroContaCaixa.Id).ToList();
                                 var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
                                 cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
-                                var planomovimentacoes = MovimentacaoPorPlanoConta(cx, empresa, FiltroDataInicial.Value, fim.Value);
+                                var planomovimentacoes = MovimentacaoPorPlanoConta(cx, empresa, FiltroDataInicial.Value, fim.Value, FiltroContaCaixa);
                                 // Opening stock is read for the day before the start date and
                                 // closing stock for the final date itself, so the two totals
                                 // bracket the period. Both dates must have a value.
@@ -1117,7 +1117,7 @@ namespace Lorlaren.Reports.ViewModel
                                 // Movements and flow have no start date here. One of the two
                                 // cheque queries below still passes FiltroDataInicial.
                                 var movs = new ContaMovimentacaoDal(cx).Listar(FiltroContaCaixa, empresa, null, fim, plano: FiltroPlanoContas);
-                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, DateTimeOffset.MinValue, fim.Value);
+                                var fluxos = new RelatorioFinanceiroDal(cx).FluxoCaixa(empresa, DateTimeOffset.MinValue, fim.Value).Where(f => FiltroContaCaixa == null || f.Conta.Id == FiltroContaCaixa.Id).ToList();
                                 var cheques = new ChequeDal(cx).Listar(empresa, vencimentoDataI: FiltroDataInicial, vencimentoDataF: FiltroDataFinal);
                                 cheques.AddRange(new ChequeDal(cx).Listar(empresa, vencimentoDataF: FiltroDataFinal));
 
