@@ -221,6 +221,20 @@ namespace Lorlaren.UI.ViewModel.Tests
             }
         }
 
+        /// <summary>A purchase order of one product line, saved as the order window does; returns the line.</summary>
+        CompraPedidoItem NovoPedido(Pessoa fornecedor, Produto produto, decimal quantidade)
+        {
+            var pedido = new CompraPedido_ViewModel();
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            pedido.PedidoSelecionado.Fornecedor = fornecedor;
+            pedido.Tag = new List<Produto> { produto };
+            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
+            pedido.PedidoSelecionado.Itens[0].Quantidade = quantidade;
+            pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
+            Comando.Ok(pedido, pedido.SalvarCommand);
+            return pedido.PedidoSelecionado.Itens[0];
+        }
+
         /// <summary>
         /// Conferir ligações checks a fulfilment against the linked order's product (its sale
         /// multiple), and Clonar copies the stored entry with its items.
@@ -231,19 +245,12 @@ namespace Lorlaren.UI.ViewModel.Tests
             var fornecedor = _f.NovaPessoa(fornecedor: true);
             var produto = _f.NovoProduto();
             using (var cx = new Conexao()) { produto = new ProdutoDal(cx).Carregar(produto.Id); produto.MultiploVenda = 5; new ProdutoDal(cx).Salvar(produto); }
-            var pedido = new CompraPedido_ViewModel();
-            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
-            pedido.PedidoSelecionado.Fornecedor = fornecedor;
-            pedido.Tag = new List<Produto> { produto };
-            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
-            pedido.PedidoSelecionado.Itens[0].Quantidade = 10;
-            pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
-            Comando.Ok(pedido, pedido.SalvarCommand);
+            var linha = NovoPedido(fornecedor, produto, 10);
 
             var vm = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 5) };
             Comando.Ok(vm, vm.CarregarDfeCommand);
             var item = Assert.Single(vm.DfeSelecionado.Itens);
-            item.DadosAtendimentos = new List<DfeItemCompraAtendimento> { new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = new CompraPedidoItem { Id = pedido.PedidoSelecionado.Itens[0].Id }, QuantidadeAtendimento = 3 } };
+            item.DadosAtendimentos = new List<DfeItemCompraAtendimento> { new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = new CompraPedidoItem { Id = linha.Id }, QuantidadeAtendimento = 3 } };
             Comando.Falha(vm, vm.ConferirLigacoesCommand, "mulitplo de venda");
 
             Comando.Ok(vm, vm.ClonarDfeCommand);
@@ -261,14 +268,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var fornecedor = _f.NovaPessoa(fornecedor: true);
             var produto = _f.NovoProduto();
-            var pedido = new CompraPedido_ViewModel();
-            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
-            pedido.PedidoSelecionado.Fornecedor = fornecedor;
-            pedido.Tag = new List<Produto> { produto };
-            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
-            pedido.PedidoSelecionado.Itens[0].Quantidade = 6;
-            pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
-            Comando.Ok(pedido, pedido.SalvarCommand);
+            var linha = NovoPedido(fornecedor, produto, 6);
 
             var primeira = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 6) };
             Comando.Ok(primeira, primeira.CarregarDfeCommand);
@@ -278,7 +278,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             var segunda = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 3) };
             Comando.Ok(segunda, segunda.CarregarDfeCommand);
             var item = Assert.Single(segunda.DfeSelecionado.Itens);
-            item.DadosAtendimentos = new List<DfeItemCompraAtendimento> { new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = new CompraPedidoItem { Id = pedido.PedidoSelecionado.Itens[0].Id }, QuantidadeAtendimento = 3 } };
+            item.DadosAtendimentos = new List<DfeItemCompraAtendimento> { new DfeItemCompraAtendimento { DfeItem = item, PedidoCompraItem = new CompraPedidoItem { Id = linha.Id }, QuantidadeAtendimento = 3 } };
             Comando.Falha(segunda, segunda.SalvarDfeCommand, "A quantidade atendida deve ser IGUAL ou MENOR que a quantidade pendênte");
 
             Comando.Ok(primeira, primeira.RemoverAtendimentosCommand);
