@@ -297,16 +297,16 @@ namespace Lorlaren.Business
 			if (conexao == null || !conexao.InTransaction)
 				throw new ArgumentException("A conexão deve estar aberta e transacionando");
 
-			// Received quantity must stay within 0..Quantidade. The line is flagged received only
-			// at exactly Quantidade.
+			// Received quantity must stay within 0..QuantidadeConvertida. The line is flagged
+			// received only at exactly QuantidadeConvertida.
 			if (item.QuantidadeAtendido < 0)
 				throw new ArgumentException("A quantidade atendida deve ser maior ou igual a zero");
 
-			if (item.QuantidadeAtendido > item.Quantidade)
+			if (item.QuantidadeAtendido > item.QuantidadeConvertida)
 				throw new ArgumentException("A quantidade atendida não pode ser superior à quantidade da compra");
 
 			new CompraPedidoItemDal(conexao).AlterarQuantidadeAtendida(item.Id, item.QuantidadeAtendido);
-			new CompraPedidoItemDal(conexao).AlterarIsAtendido(item.Id, item.QuantidadeAtendido == item.Quantidade);
+			new CompraPedidoItemDal(conexao).AlterarIsAtendido(item.Id, item.QuantidadeAtendido == item.QuantidadeConvertida);
 
 			if (verificaStatusPedido)
 				CompraPedidoBll.ConfereAtendido(item.Pedido.IdEmpresa, item.Pedido.Id, conexao);

@@ -8,7 +8,8 @@ namespace Lorlaren.Business
 	{
 		/// <summary>
 		/// Stored fulfilments whose order item is no longer in DadosAtendimentos are deleted, then
-		/// each listed one is validated and saved.
+		/// each listed one is validated and saved. Each order item's attended quantity follows
+		/// these changes.
 		/// </summary>
 		public static void Salvar(DfeItem item, Conexao conexao)
 		{

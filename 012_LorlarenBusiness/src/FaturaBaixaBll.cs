@@ -427,7 +427,6 @@ namespace Lorlaren.Business
 
                     if (receber)
                     {
-                        // The cheque comes new from ChequeCadastro; an Id left by a rolled-back save is cleared.
                         f.Cheque.Id = 0;
                         //Vincula os centros de custo ao cheque
                         f.Cheque.CentrosCusto.Clear();

@@ -222,7 +222,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>A purchase order of one product line, saved as the order window does; returns the line.</summary>
-        CompraPedidoItem NovoPedido(Pessoa fornecedor, Produto produto, decimal quantidade)
+        CompraPedidoItem NovoPedido(Pessoa fornecedor, Produto produto, decimal quantidade, decimal conversao = 1m)
         {
             var pedido = new CompraPedido_ViewModel();
             Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
@@ -231,6 +231,10 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
             pedido.PedidoSelecionado.Itens[0].Quantidade = quantidade;
             pedido.PedidoSelecionado.Itens[0].ValorUnitario = 6m;
+            // CompraPedidoItemCadastro_Window edits a copy of the line and hands it back.
+            pedido.PedidoItemSelecionado = pedido.PedidoSelecionado.Itens[0];
+            pedido.PedidoItemAlterando = new CompraPedidoItem(pedido.PedidoItemSelecionado) { ConversaoUnidade = conversao };
+            Comando.Ok(pedido, pedido.AlterarProdutoCommand);
             Comando.Ok(pedido, pedido.SalvarCommand);
             return pedido.PedidoSelecionado.Itens[0];
         }
@@ -260,15 +264,15 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
-        /// An entry that takes all 6 units of an order line leaves none pending for a second
-        /// entry, until its fulfilment is removed.
+        /// An entry that takes all 6 units of an order line of 3 boxes of 2 leaves none pending
+        /// for a second entry, until its fulfilment is removed.
         /// </summary>
         [Fact]
         public void AtendimentoDaEntradaBaixaOPendenteDoPedido()
         {
             var fornecedor = _f.NovaPessoa(fornecedor: true);
             var produto = _f.NovoProduto();
-            var linha = NovoPedido(fornecedor, produto, 6);
+            var linha = NovoPedido(fornecedor, produto, 3, 2m);
 
             var primeira = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 6) };
             Comando.Ok(primeira, primeira.CarregarDfeCommand);
