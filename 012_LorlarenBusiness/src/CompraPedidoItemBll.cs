@@ -51,7 +51,7 @@ namespace Lorlaren.Business
 			if (item.Quantidade <= 0M)
 				resposta.AppendLine("A quantidde deve ser maior que zero");
 
-			if (item.Quantidade < item.QuantidadeAtendido)
+			if (item.QuantidadeConvertida < item.QuantidadeAtendido)
 				resposta.AppendLine("A quantidde não pode ser menor que a quantidade atendida");
 
 			if (item.ConversaoUnidade <= 0M)

@@ -264,15 +264,16 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
-        /// An entry that takes all 6 units of an order line of 3 boxes of 2 leaves none pending
-        /// for a second entry, until its fulfilment is removed.
+        /// An entry that takes all 6 units of an order line of 2 boxes of 3 leaves none pending
+        /// for a second entry, until its fulfilment is removed; with 3 units attended the order
+        /// still saves again from its window.
         /// </summary>
         [Fact]
         public void AtendimentoDaEntradaBaixaOPendenteDoPedido()
         {
             var fornecedor = _f.NovaPessoa(fornecedor: true);
             var produto = _f.NovoProduto();
-            var linha = NovoPedido(fornecedor, produto, 3, 2m);
+            var linha = NovoPedido(fornecedor, produto, 2, 3m);
 
             var primeira = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, produto, 6) };
             Comando.Ok(primeira, primeira.CarregarDfeCommand);
@@ -288,6 +289,11 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(primeira, primeira.RemoverAtendimentosCommand);
             Comando.Ok(primeira, primeira.SalvarDfeCommand);
             Comando.Ok(segunda, segunda.SalvarDfeCommand);
+
+            var pedido = new CompraPedido_ViewModel();
+            Comando.Ok(pedido, pedido.CarregarPedidoCommand, linha.Pedido.Id);
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            Comando.Ok(pedido, pedido.SalvarCommand);
         }
 
         /// <summary>The CT-e's freight estimate is the product's percentage of the item's total with its IPI.</summary>
