@@ -35,6 +35,7 @@ namespace Lorlaren.Boleto.Tests
         {
             AppContext.SetSwitch("Npgsql.EnableStoredProcedureCompatMode", true);
             AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("pt-BR");
         }
 
         public async Task InitializeAsync()

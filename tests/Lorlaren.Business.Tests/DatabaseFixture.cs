@@ -34,6 +34,7 @@ namespace Lorlaren.Business.Tests
         {
             AppContext.SetSwitch("Npgsql.EnableStoredProcedureCompatMode", true);
             AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("pt-BR");
         }
 
         public static string ConfiguracaoJson() => "{ \"ConexaoConfiguracao\": {" +

@@ -145,7 +145,7 @@ namespace Lorlaren.Business.Tests
             var produto = new Produto { Id = 1, PossuiLote = true, MultiploVenda = 2 };
             Assert.False(new EstoqueTransferenciaItem { Produto = produto, Quantidade = 3, ValorUnitario = 0 }.Validar(ref resposta));
             Assert.Equal("O produto USA LOTE e o lote NÃO foi preenchido" + Environment.NewLine +
-                "A quantidade deve serm multipla de 2.0000" + Environment.NewLine +
+                "A quantidade deve serm multipla de 2,0000" + Environment.NewLine +
                 "O valor unitário deve ser maior que zero", resposta);
         }
     }
