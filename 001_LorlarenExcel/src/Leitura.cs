@@ -73,8 +73,8 @@ namespace Lorlaren.Excel
 
                         // The grid always starts at row 1, column 1, even when the first used cell
                         // lies further in. Empty cells inside that range are still read.
-                        TotalLinhas = planilhaAtual.LastRowUsed().RowNumber();
-                        TotalColunas = planilhaAtual.LastColumnUsed().ColumnNumber();
+                        TotalLinhas = planilhaAtual.LastRowUsed()?.RowNumber() ?? 0;
+                        TotalColunas = planilhaAtual.LastColumnUsed()?.ColumnNumber() ?? 0;
 
                         for (int r = 0; r < TotalLinhas; r++)
                         {
