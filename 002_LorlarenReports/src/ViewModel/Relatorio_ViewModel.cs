@@ -132,6 +132,7 @@ namespace Lorlaren.Reports.ViewModel
             // Ignores the request while a previous run is still busy.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
