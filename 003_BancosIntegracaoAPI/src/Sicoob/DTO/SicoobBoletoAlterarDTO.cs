@@ -24,9 +24,10 @@ namespace BancosIntegracao.API.Sicoob.DTO
         public int? NumeroContratoCobranca { get; set; }
 
         /// <summary>
-        /// This has no ignore condition, so when unset it is written as null.
+        /// This is left out of the JSON when unset.
         /// </summary>
         [JsonPropertyName("especieDocumento")]
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
         public SicoobEspecieDocumento EspecieDocumento { get; set; }
 
         [JsonPropertyName("seuNumero")]
