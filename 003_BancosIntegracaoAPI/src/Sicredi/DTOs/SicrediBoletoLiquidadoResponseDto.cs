@@ -13,6 +13,12 @@ namespace BancosIntegracao.API.Sicredi.DTOs
         /// </summary>
         [JsonPropertyName("items")]
         public List<ListaItemsLiquidacao> Items { get; set; } = [];
+
+        /// <summary>
+        /// Indica se existe uma próxima página de resultados.
+        /// </summary>
+        [JsonPropertyName("hasNext")]
+        public bool HasNext { get; set; }
     }
 
     /// <summary>
