@@ -124,6 +124,7 @@ namespace Lorlaren.UI.ViewModel
             // The command is ignored while another command is running.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(delegate
             {
                 try
@@ -153,6 +154,8 @@ namespace Lorlaren.UI.ViewModel
                         // Saving then depends on NivelAlterar instead of NivelCadastrar.
                         Editando = (movimentacao as AdquirenteMovimentacao).Id > 0;
                     }
+                    else
+                        Editando = false;
 
                     // A null argument gives a blank record for the current company, with type
                     // NAO_DEFINIDO.
@@ -191,6 +194,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(delegate
             {
                 try
@@ -242,6 +246,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(delegate
             {
                 try
@@ -289,6 +294,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(delegate 
             {
                 try
