@@ -230,6 +230,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
            {
                try
@@ -298,6 +299,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -360,6 +362,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -414,8 +417,8 @@ namespace Lorlaren.UI.ViewModel
             get { return _InicializarCommand ?? (_InicializarCommand = new CommandHandler(x => InicializarCommandExecute(x))); }
         }
         /// <summary>
-        /// With null, the screen gets a new acquirer for the session company and Editando is not
-        /// assigned. Otherwise the argument is used only for its Id, and the record is reloaded
+        /// With null, the screen gets a new acquirer for the session company and Editando is set to
+        /// false. Otherwise the argument is used only for its Id, and the record is reloaded
         /// from the database.
         /// </summary>
         private async void InicializarCommandExecute(object adquirente)
@@ -423,6 +426,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -456,6 +460,8 @@ namespace Lorlaren.UI.ViewModel
                         // mode.
                         Editando = (adquirente as Adquirente).Id > 0;
                     }
+                    else
+                        Editando = false;
 
                     // Seta o Filtro Empresa
                     this.FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
