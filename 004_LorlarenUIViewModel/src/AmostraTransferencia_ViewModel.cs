@@ -337,6 +337,7 @@ namespace Lorlaren.UI.ViewModel
             // doing anything.
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -404,6 +405,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -470,6 +472,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -525,6 +528,7 @@ namespace Lorlaren.UI.ViewModel
         private async void TransferirCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
