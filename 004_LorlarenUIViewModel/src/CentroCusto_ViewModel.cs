@@ -170,6 +170,7 @@ namespace Lorlaren.UI.ViewModel
             // A call made while another command is running is ignored.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -215,6 +216,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -256,6 +258,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -292,6 +295,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -308,9 +312,11 @@ namespace Lorlaren.UI.ViewModel
                         using (var conexao = new Conexao())
                             centro = new CentroCustoDal(conexao).Carregar((centro as CentroCusto).Id);
                         // Editando follows the reloaded record: an Id above zero means an existing
-                        // cost centre. A null argument leaves Editando at its previous value.
+                        // cost centre. A null argument clears Editando.
                         Editando = (centro as CentroCusto).Id > 0;
                     }
+                    else
+                        Editando = false;
                     // A null argument gives a fresh, empty cost centre instead of a null
                     // selection.
                     CentroCustoSelecionado = centro as CentroCusto ?? new CentroCusto();
