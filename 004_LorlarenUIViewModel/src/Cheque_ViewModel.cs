@@ -459,6 +459,7 @@ namespace Lorlaren.UI.ViewModel
             // Returns at once while another command of this model is running.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -506,6 +507,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -557,6 +559,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -600,6 +603,7 @@ namespace Lorlaren.UI.ViewModel
         private async void BaixarCommandExecute(object parametroMovimentacao) {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -664,6 +668,7 @@ namespace Lorlaren.UI.ViewModel
         private async void BaixarLoteCommandExecute(object objSelecionados) {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -758,6 +763,7 @@ namespace Lorlaren.UI.ViewModel
         private async void TransferirCommandExecute(object chequesObj, object caixaDestinoObj) {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -830,6 +836,7 @@ namespace Lorlaren.UI.ViewModel
         private async void DevolverCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -867,6 +874,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InutilizarChequeCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -904,6 +912,7 @@ namespace Lorlaren.UI.ViewModel
         private async void EstornarBaixaCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -942,6 +951,7 @@ namespace Lorlaren.UI.ViewModel
         private async void EstornarDevolucaoCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -981,6 +991,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object cheque) {
             if (IsBusy)
                 return;
+            IsBusy = true;
             // Inicializar checks no access level before loading.
             await Task.Run(() => {
                 try {
@@ -993,8 +1004,9 @@ namespace Lorlaren.UI.ViewModel
                         return;
 
                     var regime = (cheque as Cheque);
+                    IsEditando = false;
                     // Only a Cheque with Id above zero is reloaded. Null, a non-Cheque object or
-                    // Id 0 skip this block, and IsEditando keeps its current value.
+                    // Id 0 skip this block, and IsEditando stays false.
                     if (regime?.Id > 0) {
                         using (var conn = new Conexao())
                             cheque = new ChequeDal(conn).Carregar(regime.Id);
