@@ -330,6 +330,7 @@ namespace Lorlaren.UI.ViewModel
             // A second request is ignored while a command of this screen is still running.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -395,6 +396,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -457,6 +459,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -519,6 +522,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -539,9 +543,13 @@ namespace Lorlaren.UI.ViewModel
                         {
                             condicao = new CondicaoPagamentoDal(conn).Carregar((condicao as CondicaoPagamento).Id);
                         }
-                        // Edit mode is set only when a record is passed. A loaded Id above zero
+                        // Edit mode is on only when a record is passed. A loaded Id above zero
                         // counts as an existing record.
                         Editando = (condicao as CondicaoPagamento).Id > 0;
+                    }
+                    else
+                    {
+                        Editando = false;
                     }
 
                     // Without an argument, or if the load yields null, the form starts with a
