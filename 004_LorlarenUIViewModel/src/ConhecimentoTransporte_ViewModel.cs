@@ -301,6 +301,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -378,6 +379,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -430,6 +432,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -441,9 +444,9 @@ namespace Lorlaren.UI.ViewModel
 
 
                     // Permission is checked here as well as through PermiteSalvar, and before the
-                    // before-event, so listeners are never asked about a refused save. Editing
-                    // needs the alter level; a new document needs the register level.
-                    if ((IsEditando && !NivelAlterar) || (!IsEditando && !NivelCadastrar))
+                    // before-event, so listeners are never asked about a refused save. A stored
+                    // document needs the alter level; a new one, with Id 0, the register level.
+                    if ((ConhecimentoSelecionado.Id > 0 && !NivelAlterar) || (ConhecimentoSelecionado.Id == 0 && !NivelCadastrar))
                         throw new Exception("Usuário sem permissão para excutar esta ação");
 
                     AntesExecutarComandoRaise(this, new EventArgs());
@@ -470,7 +473,7 @@ namespace Lorlaren.UI.ViewModel
                         foreach (var conhecimento in new DfeConhecimentoTransporteDal(cnn).Listar((Dfe)null, ConhecimentoSelecionado, CargaBusca.Simples).Where(l => !ConhecimentoSelecionado.DfesProxy.Exists(d => d.Dfe.Id == l.Dfe.Id)))
                             DfeConhecimentoTransporteBll.Excluir(conhecimento, cnn);
 
-                        foreach (var conhecimento in ConhecimentoSelecionado.DfesProxy)
+                        foreach (var conhecimento in ConhecimentoSelecionado.DfesProxy ?? new List<DfeConhecimentoTransporte>())
                         {
                             conhecimento.Conhecimento = ConhecimentoSelecionado;
                             DfeConhecimentoTransporteBll.Salvar(conhecimento, cnn);
@@ -516,6 +519,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -588,6 +592,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -641,6 +646,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -699,6 +705,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -749,6 +756,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -831,6 +839,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -896,6 +905,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -980,6 +990,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
