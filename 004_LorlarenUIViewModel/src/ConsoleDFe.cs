@@ -67,7 +67,7 @@ namespace Lorlaren.UI.ViewModel
         private void OutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
         {
             EstadoAtual = outLine.Data;
-            _Respostas.AppendLine(outLine.Data);
+            lock (_Respostas) _Respostas.AppendLine(outLine.Data);
             Funcoes.GravarLog("[ConsoleDFe]"+Environment.NewLine+ outLine.Data);
         }
 
