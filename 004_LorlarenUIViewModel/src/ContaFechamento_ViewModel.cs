@@ -149,6 +149,7 @@ namespace Lorlaren.UI.ViewModel
             //Thread Unsafe: Se o método está executando, não posso executar NOVAMENTE 
             if (IsBusy) return;
             //No caso abaixo iniciará um método para executar em segundo plano.
+            IsBusy = true;
             await Task.Run(() => {
                 try
                 {
@@ -202,6 +203,7 @@ namespace Lorlaren.UI.ViewModel
         {
             //Thread Unsafe: Se o método está executando, não posso executar NOVAMENTE 
             if (IsBusy) return;
+            IsBusy = true;
             //No caso abaixo iniciará um método para executar em segundo plano.
             await Task.Run(() => {
                 try
@@ -262,6 +264,7 @@ namespace Lorlaren.UI.ViewModel
             //Thread Unsafe: Se o método está executando, não posso executar NOVAMENTE 
             if (IsBusy) return;
             //No caso abaixo iniciará um método para executar em segundo plano.
+            IsBusy = true;
             await Task.Run(() => {
                 try
                 {
