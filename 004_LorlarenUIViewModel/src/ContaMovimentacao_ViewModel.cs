@@ -367,15 +367,21 @@ namespace Lorlaren.UI.ViewModel
                     {
                         IsBusy = true;
                         TextoAguardar = "Carregando permissões da conta";
-                        using (Conexao cn = new Conexao())
+                        try
                         {
-                            // This replaces the entry's Conta with the fully loaded one. Only on a
-                            // cache miss does the selected entry receive this object; on a hit its
-                            // Conta stays as it came.
-                            _MovimentacaoSelecionada.Conta = new ContaDal(cn).Carregar(_MovimentacaoSelecionada.Conta.Id, CargaBusca.Completa);
-                            TheContas.Add(_MovimentacaoSelecionada.Conta);
+                            using (Conexao cn = new Conexao())
+                            {
+                                // This replaces the entry's Conta with the fully loaded one. Only on a
+                                // cache miss does the selected entry receive this object; on a hit its
+                                // Conta stays as it came.
+                                _MovimentacaoSelecionada.Conta = new ContaDal(cn).Carregar(_MovimentacaoSelecionada.Conta.Id, CargaBusca.Completa);
+                                TheContas.Add(_MovimentacaoSelecionada.Conta);
+                            }
                         }
-                        IsBusy = false;
+                        finally
+                        {
+                            IsBusy = false;
+                        }
                     }
 
                     // The lookup is by the session user's Id. No matching ContaPermissao means no
@@ -461,6 +467,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -563,6 +570,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) return;            
+            IsBusy = true;
             await Task.Run(() => 
             {
                 try
@@ -610,6 +618,7 @@ namespace Lorlaren.UI.ViewModel
         private async void TransferirCommandExecute(object objContaDestino)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -670,6 +679,7 @@ namespace Lorlaren.UI.ViewModel
         private async Task TratarRetornoCommandExecute(Conta conta, string[] files)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -719,6 +729,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object movimentacao)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
             try
