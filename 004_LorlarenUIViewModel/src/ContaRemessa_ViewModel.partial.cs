@@ -203,6 +203,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirRemessaCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -232,9 +233,9 @@ namespace Lorlaren.UI.ViewModel
                         foreach (var boleto in boletos)
                         {
                             new FaturaBoletoDal(conn).Excluir(boleto.Fatura);
-                            // The slip is reissued only when the invoice still has a boleto after
-                            // the delete; otherwise it is simply left without one.
-                            if (new FaturaBoletoDal(conn).Carregar(boleto.Fatura) != null) new FaturaDal(conn).EmitirBoleto(boleto.Fatura.Id, false);
+                            // With no boleto left after the delete, the invoice is marked as not
+                            // issued again, so a new boleto can be issued for it.
+                            if (new FaturaBoletoDal(conn).Carregar(boleto.Fatura) == null) new FaturaDal(conn).EmitirBoleto(boleto.Fatura.Id, false);
                         }
                         // The remessa goes after its boletos, in the same transaction. Commit is
                         // reached only if every delete and reissue succeeded.
@@ -262,11 +263,13 @@ namespace Lorlaren.UI.ViewModel
         private async void AgruparRemessaCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
                 {
                     IsBusy = true;
+                    Sucesso = false;
                     ComandoExecutado = _AgruparRemessaCommand;
                     TextoAguardar = "Aguarde, pesquisando...";
                     // This re-raises the delete flag right after IsBusy is set, so deletion is
