@@ -400,6 +400,7 @@ namespace Lorlaren.UI.ViewModel
         {
             // Returns at once when another command of this view model is still running.
             if (IsBusy) return;
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -445,6 +446,7 @@ namespace Lorlaren.UI.ViewModel
                 finally
                 {
                     IsBusy = false;
+                    CanExecuteAllCommands();
                     DepoisExecutarComandoRaise(this, new EventArgs());
                 }
             });
@@ -467,6 +469,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -533,6 +536,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -655,6 +659,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ProcessarPendentesCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
