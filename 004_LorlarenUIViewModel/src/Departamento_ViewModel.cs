@@ -206,6 +206,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -266,6 +267,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -325,6 +327,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -387,6 +390,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -411,6 +415,8 @@ namespace Lorlaren.UI.ViewModel
                         //---Determina modo de edição---
                         Editando = (departamento as Departamento).Id > 0;
                     }
+                    else
+                        Editando = false;
                     // With a null argument, a new empty Departamento becomes the selection.
                     DepartamentoSelecionado = departamento as Departamento ?? new Departamento();
                     Sucesso = true;
