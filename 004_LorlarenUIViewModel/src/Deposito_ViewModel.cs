@@ -268,10 +268,11 @@ namespace Lorlaren.UI.ViewModel
 
         private async void PesquisarCommandExecute()
         {
-            // Ignores the call while another command is running. IsBusy is set inside the worker
-            // and reset in finally.
+            // Ignores the call while another command is running. IsBusy is set before the worker
+            // starts and reset in finally.
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -331,6 +332,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -390,6 +392,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -449,6 +452,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -468,10 +472,12 @@ namespace Lorlaren.UI.ViewModel
                             deposito = new DepositoDal(cnx).Carregar(((Deposito)deposito).Id);
                         }
 
-                        // Editando is only updated when a record is passed, and a null argument
-                        // leaves it as it was. A record with an Id of 0 or less counts as new.
+                        // A null argument counts as a new record. A record with an Id of 0 or
+                        // less counts as new.
                         Editando = ((Deposito)deposito).Id > 0;
                     }
+                    else
+                        Editando = false;
 
                     // With a null argument, a new Deposito bound to the session's company is
                     // selected.
