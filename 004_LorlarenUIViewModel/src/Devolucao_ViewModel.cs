@@ -1271,7 +1271,7 @@ namespace Lorlaren.UI.ViewModel
                     CanExecuteAllCommands();
 
                     ComandoExecutado = _SalvarCommand;
-                    if ((Editando && !NivelAlterar) || (!Editando && !NivelCadastrar))
+                    if ((DevolucaoSelecionada.Id > 0 && !NivelAlterar) || (DevolucaoSelecionada.Id == 0 && !NivelCadastrar))
                         throw new Exception("Usuário sem permissão para excutar esta ação");
 
                     AntesExecutarComandoRaise(this, new EventArgs());
