@@ -229,12 +229,12 @@ namespace Lorlaren.UI.ViewModel
 						DfeNumeracao Numeracao = DfeNumeracoes.FirstOrDefault();
 
 						// With no stored entries, an unsaved NFE default is offered. It uses the
-						// session company, not FiltroEmpresa.
+						// filtered company, FiltroEmpresa.
 						if (Numeracao == null)
 						{
 							Numeracao = new DfeNumeracao()
 							{
-								IdEmpresa = Business.Sessao.Current.Acesso.Empresa.Id,
+								IdEmpresa = FiltroEmpresa,
 								Modelo = DfeModelo.NFe
 							};
 						}
