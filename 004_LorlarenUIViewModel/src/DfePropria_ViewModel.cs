@@ -160,9 +160,10 @@ namespace Lorlaren.UI.ViewModel
 
         private async void EmitirCommandExecute()
         {
-            // The busy flag is only read here and is set inside the worker task. Everything below
+            // The busy flag is read and set here, before the worker task starts. Everything below
             // runs off the UI thread.
             if (IsBusy) return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -328,6 +329,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -442,6 +444,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -544,6 +547,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -635,6 +639,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -697,6 +702,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
