@@ -89,6 +89,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarDfeEntradaCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -225,6 +226,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AutoRelacionarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -315,6 +317,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AutoAtenderCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -413,6 +416,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AutoAtenderItemCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -504,6 +508,7 @@ namespace Lorlaren.UI.ViewModel
         private async void RemoverAtendimentosItemCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -541,6 +546,7 @@ namespace Lorlaren.UI.ViewModel
         private async void RemoverAtendimentosCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -578,6 +584,7 @@ namespace Lorlaren.UI.ViewModel
         private async void RelacionarItemCommandExecute(object produto)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -664,6 +671,7 @@ namespace Lorlaren.UI.ViewModel
         private async void DesrelacionarItemCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -726,6 +734,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CadastrarProdutoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -755,6 +764,7 @@ namespace Lorlaren.UI.ViewModel
                         // Codigo abaixo não deve ser necessário, pois a relação do items_codigo_fornecedor 
                         // força o carregamento do produto com a relação. Ao invés de definir a unidade 
                         // deve ser utilizada a conversão da tabela boleto.produto_fornecedor
+                        DfeItemSelecionado.DadosCompra = DfeItemSelecionado.DadosCompra ?? new DfeItemCompra(DfeItemSelecionado);
                         DfeItemSelecionado.DadosCompra.UnidadeMedida = null;
                         DfeItemSelecionado.DadosCompra.UnidadeMedida = DfeItemSelecionado.Produto.UnidadeMedida;
                     }
@@ -786,6 +796,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CarregarPendenciasAtendimentoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -823,6 +834,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AdicionarAtendimentoCompraCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -908,6 +920,7 @@ namespace Lorlaren.UI.ViewModel
         private async void RemoverAtendimentoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -948,6 +961,7 @@ namespace Lorlaren.UI.ViewModel
         private async void GerarFaturasCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1004,6 +1018,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ConhecimentoTransporteCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1090,6 +1105,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarEntradaEstoqueCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1196,13 +1212,13 @@ namespace Lorlaren.UI.ViewModel
                         {
                             // Service and NaoPreencher products skip this whole block: no stock,
                             // no movement, no conferência check, no atendimento processing and no
-                            // average cost. customedio is TotalGeral divided by the invoiced
-                            // Quantidade, rounded to 4 places. For example, 100.00 / 3 = 33.3333.
-                            // A Quantidade of 0 throws, and nothing is committed.
+                            // average cost. customedio is TotalGeral divided by the converted
+                            // quantity, rounded to 4 places. For example, 100.00 / 3 = 33.3333.
+                            // A converted quantity of 0 throws, and nothing is committed.
                             if (item.Produto.TipoProduto != TipoProduto.Servico && item.Produto.TipoProduto != TipoProduto.UsoConsumo)
                             {
                                 // 20190102: Valor unitário do produto caso não fique com 4 casas, na movimentação ele subtrai os produtos porem da erro se for calculado na movimentação
-                                decimal customedio = Funcoes.Arredondar((item.DadosCompra.TotalGeral / item.Quantidade), 4);
+                                decimal customedio = Funcoes.Arredondar((item.DadosCompra.TotalGeral / item.DadosCompra.QuantidadeConvertida), 4);
 
                                 // A conferência mismatch does not block the entry. It only adds a
                                 // block to the single notification raised after the loop.
@@ -1471,6 +1487,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AtualizarProdutosCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1523,6 +1540,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AplicarConversoesCommanExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1567,6 +1585,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ValidarEquivalenciasCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
