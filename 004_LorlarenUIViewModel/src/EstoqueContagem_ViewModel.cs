@@ -234,6 +234,7 @@ namespace Lorlaren.UI.ViewModel {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -264,6 +265,7 @@ namespace Lorlaren.UI.ViewModel {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -306,6 +308,7 @@ namespace Lorlaren.UI.ViewModel {
         private async void ProcessarCommandExecute() {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await System.Threading.Tasks.Task.Run(() => {
                 try {
@@ -363,6 +366,7 @@ namespace Lorlaren.UI.ViewModel {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => {
                 try {
                     IsBusy = true;
