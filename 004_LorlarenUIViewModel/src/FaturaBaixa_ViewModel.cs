@@ -242,6 +242,7 @@ namespace Lorlaren.UI.ViewModel
 
             // The loading runs on a worker thread, so the property notifications below are raised
             // from that thread.
+            this.IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -375,6 +376,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (this.IsBusy)
                 return;
+            IsBusy = true;
 
             await System.Threading.Tasks.Task.Run(() =>
             {
