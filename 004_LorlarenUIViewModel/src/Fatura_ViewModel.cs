@@ -1169,6 +1169,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1248,6 +1249,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1307,6 +1309,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1382,6 +1385,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1446,6 +1450,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1507,6 +1512,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1572,6 +1578,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1580,7 +1587,7 @@ namespace Lorlaren.UI.ViewModel
                     this.TextoAguardar = "Aguarde, alterando...";
                     this.CanExecuteAllCommands();
                     // Records which command ran for the base class.
-                    base.ComandoExecutado = _AlterarFormaCobrancaCommand;
+                    base.ComandoExecutado = _AlterarDiaVencimentoCommand;
 
                     this.AntesExecutarComandoRaise(this, new EventArgs());
 
@@ -1650,6 +1657,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1731,6 +1739,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1790,6 +1799,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1804,7 +1814,7 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado)
                         return;
 
-                    if (!this.NivelDescontar)
+                    if (!this.NivelEstornarDescontar)
                         throw new Exception("Usuário sem permissão para executar esta ação");
 
                     using (Conexao cn = new Conexao())
@@ -1849,6 +1859,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1917,6 +1928,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(async () =>
             {
                 try
@@ -2014,6 +2026,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2108,6 +2121,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(async () =>
             {
                 try
