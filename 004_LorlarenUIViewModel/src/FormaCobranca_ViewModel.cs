@@ -252,6 +252,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy) return;
             // The body runs on a worker thread, so the before and after events are raised from
             // that thread.
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -300,6 +301,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -348,6 +350,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -393,6 +396,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object forma)
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -404,6 +408,7 @@ namespace Lorlaren.UI.ViewModel
                     this.AntesExecutarComandoRaise(this, new EventArgs());
                     if (this.ComandoCancelado) return;
 
+                    this.Editando = false;
                     if (forma != null)
                     {
                         // Only a FormaCobranca with an Id above zero is reloaded from the
