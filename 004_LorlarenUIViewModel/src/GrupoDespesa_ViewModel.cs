@@ -225,6 +225,7 @@ namespace Lorlaren.UI.ViewModel
             // Re-entry guard: a second request while a command runs is dropped without raising any
             // event.
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -250,6 +251,7 @@ namespace Lorlaren.UI.ViewModel
                         }
                         this.Editando = (grupo as GrupoDespesa).Id > 0;
                     }
+                    else this.Editando = false;
 
                     // A null argument gives a blank group for a new record.
                     this.GrupoSelecionado = grupo as GrupoDespesa ?? new GrupoDespesa();
@@ -275,6 +277,7 @@ namespace Lorlaren.UI.ViewModel
         private async void PesquisarCommandExecute()
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -320,6 +323,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -365,6 +369,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
