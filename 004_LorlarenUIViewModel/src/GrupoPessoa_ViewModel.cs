@@ -245,6 +245,7 @@ namespace Lorlaren.UI.ViewModel
 
             // The whole body runs on a worker thread, so property notifications and the before and
             // after events reach their handlers off the UI thread.
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -299,6 +300,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -363,6 +365,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -419,6 +422,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -447,6 +451,8 @@ namespace Lorlaren.UI.ViewModel
                         Editando = (grupo as GrupoPessoa).Id > 0;
 
                     }
+                    else
+                        Editando = false;
 
                     // With no argument, a blank group is opened.
                     GrupoSelecionado = grupo as GrupoPessoa ?? new GrupoPessoa();
