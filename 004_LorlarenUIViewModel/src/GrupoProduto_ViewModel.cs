@@ -244,6 +244,7 @@ namespace Lorlaren.UI.ViewModel
 
             // The whole body runs on a worker thread, so property notifications and the before and
             // after events reach their handlers off the UI thread.
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -297,6 +298,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -389,6 +391,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -445,6 +448,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -467,6 +471,8 @@ namespace Lorlaren.UI.ViewModel
                         // which right Salvar demands and whether stored sub-groups are compared.
                         Editando = (grupo as GrupoProduto).Id > 0;
                     }
+                    else
+                        Editando = false;
                   
                     // With no argument, a blank group is opened.
                     GrupoSelecionado = grupo as GrupoProduto ?? new GrupoProduto();
