@@ -185,6 +185,7 @@ namespace Lorlaren.UI.ViewModel
             // Ignores a second invocation while any command of this view model is running.
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -239,6 +240,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -295,6 +297,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -350,6 +353,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -363,7 +367,7 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado) return;
 
                     // A null parameter means a new record: a fresh Indicacao is selected and
-                    // Editando keeps whatever value it already had.
+                    // Editando is cleared, so saving follows the register rules.
                     if (indicacao != null)
                     {
                         using (var conn = new Conexao())
@@ -376,6 +380,10 @@ namespace Lorlaren.UI.ViewModel
                         // An Id above zero means a stored record, so saving follows the alter
                         // rules; otherwise it follows the register rules.
                         Editando = (indicacao as Indicacao).Id > 0;
+                    }
+                    else
+                    {
+                        Editando = false;
                     }
                     IndicacaoSelecionada = indicacao as Indicacao ?? new Indicacao();
 
