@@ -198,6 +198,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -249,6 +250,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -305,6 +307,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -355,6 +358,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -377,6 +381,8 @@ namespace Lorlaren.UI.ViewModel
 
                         Editando = (natureza as NaturezaOperacao).Id > 0;
                     }
+                    else
+                        Editando = false;
 
                     NaturezaSelecionada = natureza as NaturezaOperacao ?? new NaturezaOperacao();
 
