@@ -26,7 +26,7 @@ namespace Lorlaren.UI.ViewModel
         public Negociacao_ViewModel(FaturaTipo tipofatura, List<Fatura> faturasAntes)
         {
             TipoDeFatura = tipofatura;
-            FaturasAntes = null;
+            FaturasAntes = faturasAntes;
             FaturasNovas = new List<Fatura>();
         }
 
@@ -128,6 +128,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -180,6 +181,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
