@@ -154,6 +154,7 @@ namespace Lorlaren.UI.ViewModel
             // A second invocation while a command is running is ignored.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -216,6 +217,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(new Action(() =>
             {
                 try
@@ -272,6 +274,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(new Action(() =>
             {
                 try
@@ -359,6 +362,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(new Action(() =>
             {
                 try
@@ -412,6 +416,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(new Action(() =>
             {
                 try
