@@ -330,6 +330,7 @@ namespace Lorlaren.UI.ViewModel
                 return;
             }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -407,6 +408,7 @@ namespace Lorlaren.UI.ViewModel
                 return;
             }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -473,6 +475,7 @@ namespace Lorlaren.UI.ViewModel
                 return;
             }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -534,6 +537,7 @@ namespace Lorlaren.UI.ViewModel
                 return;
             }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -560,9 +564,13 @@ namespace Lorlaren.UI.ViewModel
                             autorizado = new PessoaAutorizadoDal(cnn).Carregar((autorizado as Core.Model.PessoaAutorizado).Id);
                         }
 
-                        // Editando is only ever set inside this branch, which is reached only for
-                        // a stored record.
+                        // Editando is set here for a stored record; any other parameter clears it
+                        // below.
                         Editando = (autorizado as Core.Model.PessoaAutorizado).Id > 0;
+                    }
+                    else
+                    {
+                        Editando = false;
                     }
 
                     // Anything that is not a PessoaAutorizado, including null, yields a blank
