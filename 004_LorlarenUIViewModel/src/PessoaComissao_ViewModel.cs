@@ -335,6 +335,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -413,6 +414,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -522,6 +524,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -584,6 +587,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -610,10 +614,10 @@ namespace Lorlaren.UI.ViewModel
                             // record, not the list row passed in.
                             comissao = new PessoaComissaoDal(mCon).Carregar((comissao as PessoaComissao).Id);
                         }
-                        // True only when the reload returned a stored entry, which makes saving
-                        // require the alter grant.
-                        IsEditando = (comissao as PessoaComissao)?.Id > 0;
                     }
+                    // True only when the reload returned a stored entry, which makes saving
+                    // require the alter grant.
+                    IsEditando = (comissao as PessoaComissao)?.Id > 0;
 
                     // If the argument was not a PessoaComissao, or the load returned null, the
                     // form gets an empty entry.
