@@ -556,6 +556,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -569,6 +570,7 @@ namespace Lorlaren.UI.ViewModel
                     // after-event is raised even when a handler cancels.
                     if (ComandoCancelado) return;
 
+                    Editando = false;
                     if (pessoa != null)
                     {
                         // A saved person is always reloaded in full, with the photo, and the
@@ -696,6 +698,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -797,6 +800,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -1109,6 +1113,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1164,6 +1169,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
