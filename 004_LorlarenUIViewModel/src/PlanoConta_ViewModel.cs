@@ -190,6 +190,7 @@ namespace Lorlaren.UI.ViewModel
 
             // IsBusy is set before the Antes event and reset in finally. A cancelled command
             // returns early but still clears IsBusy and raises the Depois event.
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -237,6 +238,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -285,6 +287,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -329,6 +332,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -352,6 +356,8 @@ namespace Lorlaren.UI.ViewModel
                         }
                         Editando = (plano as PlanoConta).Id > 0;
                     }
+                    else
+                        Editando = false;
                     // With no parameter, an empty account is selected for creation.
                     PlanoContaSelecionado = plano as PlanoConta ?? new PlanoConta();
                     Sucesso = true;
