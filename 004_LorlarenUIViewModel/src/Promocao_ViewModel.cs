@@ -56,6 +56,7 @@ namespace Lorlaren.UI.ViewModel
 			if (this.IsBusy)
 				return;
 
+			this.IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -110,6 +111,7 @@ namespace Lorlaren.UI.ViewModel
 		{
 			if (this.IsBusy)
 				return;
+			this.IsBusy = true;
 
 			await Task.Run(() =>
 			{
@@ -192,6 +194,7 @@ namespace Lorlaren.UI.ViewModel
 			if (this.IsBusy)
 				return;
 
+			this.IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -242,6 +245,7 @@ namespace Lorlaren.UI.ViewModel
 			if (this.IsBusy)
 				return;
 
+			this.IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -289,6 +293,7 @@ namespace Lorlaren.UI.ViewModel
 			if (this.IsBusy)
 				return;
 
+			this.IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -336,6 +341,7 @@ namespace Lorlaren.UI.ViewModel
 			if (this.IsBusy)
 				return;
 
+			this.IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -360,10 +366,12 @@ namespace Lorlaren.UI.ViewModel
 								promocao = new PromocaoDal(conn).Carregar((promocao as Model.Promocao).Id, CargaBusca.Completa);
 						}
 
-						// Editando changes only when a promotion is passed. A null parameter
-						// leaves it as it was and selects a new empty promotion.
+						// Editando follows the Id of the promotion passed. A null parameter
+						// clears it and selects a new empty promotion.
 						this.Editando = (promocao as Promocao).Id > 0;
 					}
+					else
+						this.Editando = false;
 
 					// A null parameter, or one that is not a Promocao, gives a new empty
 					// promotion.
