@@ -274,7 +274,7 @@ namespace Lorlaren.UI.ViewModel
         private ICommand _InicializarCommand { get => inicializarCommand ; set { if (Equals(inicializarCommand, value)) { return; } inicializarCommand = value; Lorlaren_NotifyPropertyChanged(nameof(InicializarCommand)); Lorlaren_NotifyPropertyChanged(nameof(_InicializarCommand)); } }
         public ICommand InicializarCommand => _InicializarCommand ?? (_InicializarCommand = new CommandHandler(_romaneio => InicializarCommandExecute(_romaneio)));
         /// <summary>
-        /// Pattern shared by every command: return if busy, run on a worker thread, mark busy,
+        /// Pattern shared by every command: return if busy, mark busy, run on a worker thread,
         /// record the command, then raise the pre-execute event, which may cancel. A cancel or an
         /// exception still goes through finally, which clears busy, refreshes flags and raises the
         /// post-execute event. Exception messages go to RespostaComando.
@@ -282,6 +282,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object _romaneio)
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -327,6 +328,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CarregarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -395,6 +397,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CarregarItensCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -619,6 +622,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -659,6 +663,7 @@ namespace Lorlaren.UI.ViewModel
         private async void FecharRomaneioCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -766,6 +771,7 @@ namespace Lorlaren.UI.ViewModel
         private async void FaturarRomaneioCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -845,6 +851,7 @@ namespace Lorlaren.UI.ViewModel
         private async void EmTransitoRomaneioCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -852,7 +859,7 @@ namespace Lorlaren.UI.ViewModel
                     IsBusy = true;
                     TextoAguardar = "Aguarde, coloando em trânsito...";
                     CanExecuteAllCommands();
-                    ComandoExecutado = _FaturarRomaneioCommand;
+                    ComandoExecutado = _EmTransitoRomaneioCommand;
                     AntesExecutarComandoRaise(this, new EventArgs());
                     if (ComandoCancelado)
                     {
@@ -902,6 +909,7 @@ namespace Lorlaren.UI.ViewModel
         private async void FinalizarRomaneioCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -963,6 +971,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ReabrirRomaneioCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1019,6 +1028,7 @@ namespace Lorlaren.UI.ViewModel
         private async void GerarDfesCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1047,7 +1057,7 @@ namespace Lorlaren.UI.ViewModel
                         return;
                     }
 
-                    if (!NivelFinalizar)
+                    if (!NivelDfeCadastrar)
                     {
                         throw new ArgumentException("Usuário sem permissão para executar esta ação");
                     }
@@ -1131,12 +1141,13 @@ namespace Lorlaren.UI.ViewModel
                             // Atualiza a quantidade, subtraindo do romaneio original a quantidade retirada para dfe.
                             foreach (RomaneioEntregaItem item in romaneioFiscal.Itens)
                             {
-                                // Net quantity is delivered minus returned. For example, 8
+                                // Net quantity is delivered minus returned, capped at the item's
+                                // own quantity. For example, 8
                                 // delivered and 3 returned gives 5. The same amount is taken off
                                 // the matching item in romaneioAtualizado. If that item held
                                 // exactly 5, it drops to 0 and the RemoveAll below removes it, so
                                 // it is not issued twice.
-                                item.Quantidade = item.VendaItem.QuantidadeEntregue - item.VendaItem.QuantidadeDevolvida;
+                                item.Quantidade = Math.Min(item.Quantidade, item.VendaItem.QuantidadeEntregue - item.VendaItem.QuantidadeDevolvida);
 
                                 // Copies keep the original Id, which is how the matching item is
                                 // found here.
@@ -1273,6 +1284,7 @@ namespace Lorlaren.UI.ViewModel
         private async void OcorrenciaCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1373,6 +1385,7 @@ namespace Lorlaren.UI.ViewModel
         private async void GerarProxysDfeCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1380,7 +1393,7 @@ namespace Lorlaren.UI.ViewModel
                     IsBusy = true;
                     TextoAguardar = "Aguarde, calculando...";
                     CanExecuteAllCommands();
-                    ComandoExecutado = _AdicionarItensCommand;
+                    ComandoExecutado = _GerarProxysDfeCommand;
                     AntesExecutarComandoRaise(this, new EventArgs());
                     if (ComandoCancelado)
                     {
@@ -1440,6 +1453,7 @@ namespace Lorlaren.UI.ViewModel
         private async void FinalizarDfesRomaneioCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
