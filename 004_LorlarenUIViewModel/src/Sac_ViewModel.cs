@@ -137,6 +137,7 @@ namespace Lorlaren.UI.ViewModel
             // caught inside the task, so this async void method does not raise an exception on the
             // caller.
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -347,6 +348,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -396,6 +398,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -431,6 +434,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AtenderCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -479,9 +483,9 @@ namespace Lorlaren.UI.ViewModel
                                 Descricao = $"SAC {Sac.IdEmpresa:D3}/{Sac.Id:N0}"
                             }, pBd);
                         }
-                        // This call runs for every type. For a type other than exchange, Tag is
-                        // passed through the same cast.
-                        new SacDal(pBd).Atender(Sac.Id, (Deposito)Tag);
+                        // This call runs for every type. For a type other than exchange, a Tag that
+                        // is not a warehouse is passed as null.
+                        new SacDal(pBd).Atender(Sac.Id, Tag as Deposito);
                         pBd.Commit();
                     }
                     Sucesso = true;
@@ -503,6 +507,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ConcluirCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -551,6 +556,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CancelarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
