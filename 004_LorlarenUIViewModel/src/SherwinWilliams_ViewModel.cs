@@ -31,10 +31,11 @@ namespace Lorlaren.UI.ViewModel
         private ICommand _ListarCatalogoCommand;
         private async void ListarCatalogoCommandExecute()
         {
-            // Ignores the call while another command of this view model is running. IsBusy is only
-            // set once the task starts.
+            // Ignores the call while another command of this view model is running. IsBusy is set
+            // before the task starts.
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             // The body runs on a thread-pool thread, so Lista, TextoAguardar and the flags are
             // assigned off the UI thread.
@@ -94,6 +95,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -140,6 +142,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -181,6 +184,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -222,6 +226,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -263,6 +268,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
@@ -305,10 +311,11 @@ namespace Lorlaren.UI.ViewModel
                             new SherwinWilliamsDal(cx).ExcluirTodos(MarcaTinta);
                             foreach (var linha in linhas)
                             {
-                                // IndexOf returns the first equal line, so this skips the first
-                                // line and also any later line whose text is identical to it. For
-                                // that reason i counts only the lines that are processed.
-                                if (linhas.IndexOf(linha) == 0)
+                                // When the file has a header, IndexOf returns the first equal line,
+                                // so this skips the first line and also any later line whose text is
+                                // identical to it. For that reason i counts only the lines that are
+                                // processed.
+                                if (ArquivoTemCabecalho && linhas.IndexOf(linha) == 0)
                                     continue;
 
                                 // i is incremented before display, so the first processed line
@@ -345,7 +352,7 @@ namespace Lorlaren.UI.ViewModel
                                 SherwinWilliams record = null;
                                 try
                                 {
-                                    if (linhas.IndexOf(linha) == 0)
+                                    if (ArquivoTemCabecalho && linhas.IndexOf(linha) == 0)
                                         continue;
 
                                     TextoAguardar = $@"Importando [{++i:N0}/{linhas.Count:N0}]...";
