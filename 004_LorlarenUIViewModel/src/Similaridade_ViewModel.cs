@@ -208,6 +208,7 @@ namespace Lorlaren.UI.ViewModel
             // Ignores the command while another one is running.
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -235,6 +236,7 @@ namespace Lorlaren.UI.ViewModel
                         Editando = (similaridade as Similaridade).Id > 0;
 
                     }
+                    else { Editando = false; }
                     // Falls back to a blank record when no parameter was given.
                     SimilaridadeSelecionada = similaridade as Similaridade ?? new Similaridade();
                     Sucesso = true;
@@ -272,6 +274,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -325,6 +328,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -379,6 +383,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
