@@ -215,6 +215,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
                 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -230,6 +231,7 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado) return;
 
                     // With null, a blank TabelaCfop is selected for a new entry.
+                    Editando = false;
                     if (cfop != null)
                     {
                         using (var con = new Conexao())
@@ -267,6 +269,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -323,6 +326,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
                 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -373,6 +377,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
                 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
