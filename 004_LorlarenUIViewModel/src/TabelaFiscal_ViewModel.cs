@@ -209,8 +209,8 @@ namespace Lorlaren.UI.ViewModel
         private ICommand _PesquisarCommand;
         public ICommand PesquisarCommand => _PesquisarCommand ?? (_PesquisarCommand = new CommandHandler(() => { PesquisarCommandExecute(); }));
         /// <summary>
-        /// Every command follows the same flow: ignore the call while busy; on a worker thread, set
-        /// IsBusy and ComandoExecutado; raise the before event, whose handlers may cancel; do the
+        /// Every command follows the same flow: ignore the call while busy, else set IsBusy; on a
+        /// worker thread, set ComandoExecutado; raise the before event, whose handlers may cancel; do the
         /// work. Errors go to RespostaComando and the log. The after event is raised in every case,
         /// including cancel.
         /// </summary>
@@ -219,6 +219,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -269,6 +270,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -360,6 +362,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -414,6 +417,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -561,6 +565,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -576,7 +581,8 @@ namespace Lorlaren.UI.ViewModel
                         return;
 
                     // Any other parameter, such as null or an unsaved table, skips the reload and
-                    // leaves Editando unchanged.
+                    // leaves Editando false.
+                    Editando = false;
                     if (tabela is TabelaFiscal t)
                     {
                         if (t.Id > 0)
