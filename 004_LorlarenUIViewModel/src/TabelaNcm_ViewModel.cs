@@ -112,6 +112,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -139,7 +140,7 @@ namespace Lorlaren.UI.ViewModel
                         {
                             var entidade = new TabelaNcmDal(Conn).Carregar(Sessao.Current.Acesso.Empresa.EnderecoCidade.Uf, NumeroBusca);
                             if (entidade != null)
-                                Tabelas.Add(entidade);
+                                Tabelas = new List<TabelaNcm> { entidade };
                         }
                         else
                             Tabelas = new TabelaNcmDal(Conn).Listar(Sessao.Current.Acesso.Empresa.EnderecoCidade.Uf, Funcoes.IsNull(NomeBusca) ? string.Empty : $"{NomeBusca}%");
@@ -175,6 +176,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
