@@ -266,6 +266,7 @@ namespace Lorlaren.UI.ViewModel
     {
 
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -314,6 +315,7 @@ namespace Lorlaren.UI.ViewModel
     private async void SalvarCommandExecute()
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -364,6 +366,7 @@ namespace Lorlaren.UI.ViewModel
     private async void ExcluirCommandExecute()
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -410,6 +413,7 @@ namespace Lorlaren.UI.ViewModel
     private async void InicializarCommandExecute(object unidade)
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -434,6 +438,8 @@ namespace Lorlaren.UI.ViewModel
             // Zero or less counts as a new registration.
             this.Editando = (unidade as UnidadeMedida).Id > 0;
           }
+          else
+            this.Editando = false;
 
           // With no unit passed, a blank UnidadeMedida is selected.
           this.UnidadeMedidaSelecionada = (unidade as UnidadeMedida) ?? new UnidadeMedida();
