@@ -258,6 +258,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -285,21 +286,21 @@ namespace Lorlaren.UI.ViewModel
                         // it, and Sucesso stays false.
                         conexao.StartTransaction();
 
-                        // niveisAntes ends up holding only the access levels stored for this user
-                        // that are no longer in its NiveisAcesso list; those are the ones deleted
-                        // below. A new user (Id <= 0) skips this and keeps an empty list.
+                        // niveisAntes holds the access levels stored for this user, and
+                        // niveisRemovidos those no longer in its NiveisAcesso list; those are the
+                        // ones deleted below. A new user (Id <= 0) skips this and keeps an empty list.
                         List<NivelAcesso> niveisAntes = new List<NivelAcesso>();
                         if (this.UsuarioSelecionado.Id > 0)
                         {
                             niveisAntes = new NivelAcessoDal(conexao).Listar(this.UsuarioSelecionado);
-                            niveisAntes = niveisAntes.FindAll(a => (!this.UsuarioSelecionado.NiveisAcesso.Exists(d => (d.Id == a.Id))));
+                            List<NivelAcesso> niveisRemovidos = niveisAntes.FindAll(a => (!this.UsuarioSelecionado.NiveisAcesso.Exists(d => (d.Id == a.Id))));
 
-                            for (int i = 0; i < niveisAntes.Count; i++)
+                            for (int i = 0; i < niveisRemovidos.Count; i++)
                             {
                                 // Levels are resolved through NivelAcessoBll.Niveis, so an id
                                 // missing from that list is neither deleted here nor saved further
                                 // down.
-                                NivelAcesso NivelAcesso = NivelAcessoBll.Niveis.Find(n => (n.Id == niveisAntes[i].Id));
+                                NivelAcesso NivelAcesso = NivelAcessoBll.Niveis.Find(n => (n.Id == niveisRemovidos[i].Id));
                                 if (NivelAcesso != null)
                                 {
                                     new NivelAcessoDal(conexao).Excluir(this.UsuarioSelecionado, NivelAcesso);
@@ -313,9 +314,9 @@ namespace Lorlaren.UI.ViewModel
                             modulosAntes = new UsuarioModuloDal(conexao).Listar(this.UsuarioSelecionado);
                             // Modules and companies are compared with ==, so equality depends on
                             // how Modulo and the company ids compare, not on a separate key.
-                            modulosAntes = modulosAntes.FindAll(a => (!this.UsuarioSelecionado.Modulos.Exists(d => (d == a))));
+                            List<Modulo> modulosRemovidos = modulosAntes.FindAll(a => (!this.UsuarioSelecionado.Modulos.Exists(d => (d == a))));
 
-                            foreach (var modulo in modulosAntes)
+                            foreach (var modulo in modulosRemovidos)
                                 new UsuarioModuloDal(conexao).Excluir(this.UsuarioSelecionado, modulo);
                         }
 
@@ -323,9 +324,9 @@ namespace Lorlaren.UI.ViewModel
                         if (this.UsuarioSelecionado.Id > 0)
                         {
                             empresasantes = new UsuarioEmpresaDal(conexao).Listar(this.UsuarioSelecionado);
-                            empresasantes = empresasantes.FindAll(a => (!this.UsuarioSelecionado.Empresas.Exists(d => (d == a))));
+                            List<int> empresasRemovidas = empresasantes.FindAll(a => (!this.UsuarioSelecionado.Empresas.Exists(d => (d == a))));
 
-                            foreach (var empresa in empresasantes)
+                            foreach (var empresa in empresasRemovidas)
                                 new UsuarioEmpresaDal(conexao).Excluir(this.UsuarioSelecionado, empresa);
                         }
 
@@ -392,6 +393,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AlterarSenhaCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -439,6 +441,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -489,6 +492,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object usuario)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -510,10 +514,13 @@ namespace Lorlaren.UI.ViewModel
                             // null and the .Id access throws, which the catch below reports.
                             usuario = new UsuarioDal(conexao).Carregar((usuario as Usuario).Id, CargaBusca.Completa);
                         }
-                        // Editando is only set when a user is passed. With a null argument it
-                        // keeps its previous value, which still decides which permission applies
-                        // on save.
+                        // Editando is true when a stored user is passed; with a null argument it
+                        // is cleared, and it decides which permission applies on save.
                         this.Editando = ((usuario as Usuario).Id > 0);
+                    }
+                    else
+                    {
+                        this.Editando = false;
                     }
                     // A null argument, or a null result from the cast, starts a blank user for
                     // creation.
