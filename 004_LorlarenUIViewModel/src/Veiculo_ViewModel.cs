@@ -234,6 +234,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -266,13 +267,14 @@ namespace Lorlaren.UI.ViewModel
                             // copy rather than the instance passed in from the list.
                             veiculo = dalMarca.Carregar(f.Id);
                         }
-                        // Editando is only updated when an argument is given. A null argument
-                        // leaves it as it was.
+                        // Editando follows the loaded record's Id. A null argument clears it
+                        // below.
                         Editando = (veiculo as Veiculo).Id > 0;
                     }
                     Veiculo veiculoSel = veiculo as Veiculo;
                     if (veiculoSel == null)
                     {
+                        Editando = false;
                         // A new vehicle starts with these default wheel and body types.
                         veiculoSel = new Veiculo();
                         veiculoSel.TipoRodado = VeiculoRodado.Truck;
@@ -314,6 +316,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -369,6 +372,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -433,6 +437,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
