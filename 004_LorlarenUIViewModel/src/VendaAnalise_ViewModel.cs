@@ -77,6 +77,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -149,6 +150,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -249,6 +251,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -277,9 +280,9 @@ namespace Lorlaren.UI.ViewModel
                             AnaliseSelecionada.Itens = new VendaAnaliseItemDal(conexao).Listar(AnaliseSelecionada);
 
                             // caso tenha itens novos na venda, gera uma análise específica para esses itens
-                            if(ven.Itens.Count > AnaliseSelecionada.Itens.Count)
+                            if(ven.Itens.Any())
                             {
-                                // Only checked when the sale has more items than the analysis. New
+                                // Every sale item is checked, whatever the item counts. New
                                 // items are those whose Id is not found among the analysis items.
                                 foreach (var item in ven.Itens)
                                 {
@@ -394,6 +397,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
