@@ -115,6 +115,7 @@ namespace Lorlaren.UI.ViewModel
             // A command started while IsBusy is set is ignored rather than queued.
             if (IsBusy) return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -181,6 +182,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -191,6 +193,7 @@ namespace Lorlaren.UI.ViewModel
                     this.AntesExecutarComandoRaise(this, new System.EventArgs());
                     if (this.ComandoCancelado) return;
 
+                    this.VendaEndereco = new PessoaEndereco();
                     this.IsEditando = true;
                 }
                 catch (Exception ex)
@@ -224,6 +227,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -288,6 +292,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
