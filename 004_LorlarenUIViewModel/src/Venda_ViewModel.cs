@@ -1213,6 +1213,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1294,6 +1295,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1647,6 +1649,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1706,6 +1709,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2059,6 +2063,7 @@ namespace Lorlaren.UI.ViewModel
             if (this.IsBusy)
                 return;
 
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2334,14 +2339,14 @@ namespace Lorlaren.UI.ViewModel
                 {
                     // Each item gets a share in proportion to its net value (unit price × quantity
                     // − discount, rounded to 2 places). The divisor is the sum of those net
-                    // values, so it must not be zero.
+                    // values; when it is zero, the last item takes the whole amount.
                     var total = this.VendaSelecionada.Itens.Sum(i => Funcoes.Arredondar((i.ValorUnitario * i.Quantidade) - i.Desconto, 2));
                     foreach (var item in this.VendaSelecionada.Itens)
                     {
                         var itemTotal = Funcoes.Arredondar((item.ValorUnitario * item.Quantidade) - item.Desconto, 2);
 
-                        item.Acrescimo = Funcoes.Arredondar(acrescimo * (itemTotal / total), 2);
-                        item.Frete = Funcoes.Arredondar(frete * (itemTotal / total), 2);
+                        item.Acrescimo = Funcoes.Arredondar(acrescimo * (total == 0 ? 0 : itemTotal / total), 2);
+                        item.Frete = Funcoes.Arredondar(frete * (total == 0 ? 0 : itemTotal / total), 2);
                     }
 
                     // Per-item rounding can leave the sum off by a few cents, and the last item
