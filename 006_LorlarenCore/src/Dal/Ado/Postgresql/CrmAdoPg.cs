@@ -42,7 +42,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 // Sucesso true is stored as 1, false as 0, and null as NULL; the sucesso filter in
                 // Listar uses the same encoding.
                 command.Parameters.AddWithValue("_crm_sucesso", NpgsqlTypes.NpgsqlDbType.Smallint, crm.Sucesso != null ? (object)Convert.ToInt32(crm.Sucesso) : DBNull.Value);
-                command.Parameters.AddWithValue("_obra_id", NpgsqlTypes.NpgsqlDbType.Smallint, crm.Obra?.Id > 0 ? (object)crm.Obra.Id : DBNull.Value);
+                command.Parameters.AddWithValue("_obra_id", NpgsqlTypes.NpgsqlDbType.Bigint, crm.Obra?.Id > 0 ? (object)crm.Obra.Id : DBNull.Value);
 
                 command.Parameters.Add("_id", NpgsqlTypes.NpgsqlDbType.Bigint);
                 command.Parameters["_id"].Direction = ParameterDirection.Output;
