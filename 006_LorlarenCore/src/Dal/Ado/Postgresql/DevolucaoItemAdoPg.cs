@@ -174,6 +174,11 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 if (vendaItem?.Id > 0)
                 {
                     cmd.Parameters.AddWithValue("vendaitem_id", NpgsqlDbType.Bigint, vendaItem.Id);
+
+                    if (comissionado?.Id > 0)
+                    {
+                        cmd.Parameters.AddWithValue("pessoa_comissionado", NpgsqlDbType.Bigint, comissionado.Id);
+                    }
                 }
                 else
                 {
