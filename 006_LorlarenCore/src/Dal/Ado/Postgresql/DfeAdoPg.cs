@@ -265,7 +265,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 			if (destinatario?.Id > 0)
 				sql.AppendLine("and dfe.pessoa_destinatario = @pessoa_destinatario");
 			if (natureza?.Id > 0)
-				sql.AppendLine("and nat.naturezaoperacao_id = @naturezaoperacao_id");
+				sql.AppendLine("and dfe.naturezaoperacao_id = @naturezaoperacao_id");
 			// Matches documents with at least one item for the product. Several matching items
 			// still yield a single row.
 			if (produto?.Id > 0)
