@@ -47,9 +47,10 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 		/// </summary>
 		public void Excluir(DfeItemImportacao itemimportacao, int numeroadicao)
 		{
-			using (var command = base._Conexao.GetCommand("delete from dfe_item_importacao_adicao where dfeitemimportacao_id = @dfeitemimportacao_id and dfeitemimportacaoadicao_numeroadicao = @dfeitemimportacaoadicao_numeroadicao"))
+			using (var command = base._Conexao.GetCommand("delete from dfe_item_importacao_adicao where dfeitemimportacao_id = @dfeitemimportacao_id and dfeitemimportacaoadicao_numerodocumento = @dfeitemimportacaoadicao_numerodocumento and dfeitemimportacaoadicao_numeroadicao = @dfeitemimportacaoadicao_numeroadicao"))
 			{
 				command.Parameters.AddWithValue("dfeitemimportacao_id", NpgsqlDbType.Bigint, itemimportacao.DfeItem.Id);
+				command.Parameters.AddWithValue("dfeitemimportacaoadicao_numerodocumento", NpgsqlDbType.Varchar, itemimportacao.NumeroDocumento);
 				command.Parameters.AddWithValue("dfeitemimportacaoadicao_numeroadicao", NpgsqlDbType.Bigint, numeroadicao);
 
 				base._Conexao.Execute(command);
