@@ -39,12 +39,13 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 
         public void Excluir(DfeItem item, string numerolote)
         {
-            string qry = "delete from dfe_item_rastro where dfeitem_id = @dfeitem_id";
+            string qry = "delete from dfe_item_rastro where dfeitem_id = @dfeitem_id and dfeitemrastro_numerolote = @numerolote";
 
             using (NpgsqlCommand comm = _Conexao.GetCommand(qry))
             {
 
                 comm.Parameters.AddWithValue("dfeitem_id", NpgsqlTypes.NpgsqlDbType.Bigint, item.Id);
+                comm.Parameters.AddWithValue("numerolote", NpgsqlTypes.NpgsqlDbType.Varchar, numerolote);
 
                 _Conexao.Execute(comm);
             }
@@ -52,11 +53,12 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
 
         public DfeItemRastro Carregar(DfeItem item, string numerolote)
         {
-            string qry = "select * from dfe_item_rastro where dfeitem_id = @dfeitem_id";
+            string qry = "select * from dfe_item_rastro where dfeitem_id = @dfeitem_id and dfeitemrastro_numerolote = @numerolote";
 
             using (NpgsqlCommand comm = _Conexao.GetCommand(qry))
             {
                 comm.Parameters.AddWithValue("dfeitem_id", NpgsqlTypes.NpgsqlDbType.Bigint, item.Id);
+                comm.Parameters.AddWithValue("numerolote", NpgsqlTypes.NpgsqlDbType.Varchar, numerolote);
 
                 using (var reader = _Conexao.ExecuteReader(comm))
                 {
