@@ -76,7 +76,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         public decimal EstoqueAtual(Produto produto, Deposito deposito = null, string lote = null)
         {
             var query = new StringBuilder();
-            query.AppendLine("select sum(estoquemov_estoque) from estoque_movimentacao");
+            query.AppendLine("select coalesce(sum(estoquemov_estoque), 0) from estoque_movimentacao");
             query.AppendLine("where produto_id = @produto_id");
             if (deposito?.Id > 0)
                 query.AppendLine("and deposito_id = @deposito_id");
@@ -104,7 +104,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         public decimal Saldo(string origem, long id1, long? id2)
         {
             var query = new StringBuilder();
-            query.AppendLine("select sum(estoquemov_estoque) from estoque_movimentacao");
+            query.AppendLine("select coalesce(sum(estoquemov_estoque), 0) from estoque_movimentacao");
             query.AppendLine("where estoquemov_origem = @estoquemov_origem and estoquemov_idorigem1 = @estoquemov_idorigem1");
             if (id2.HasValue)
                 query.AppendLine("and estoquemov_idorigem2 = @estoquemov_idorigem2");
@@ -127,7 +127,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         public decimal SaldoConsignado(string origem, long id1, long? id2)
         {
             var query = new StringBuilder();
-            query.AppendLine("select sum(estoquemov_reservado) from estoque_movimentacao");
+            query.AppendLine("select coalesce(sum(estoquemov_reservado), 0) from estoque_movimentacao");
             query.AppendLine("where estoquemov_origem = @estoquemov_origem and estoquemov_idorigem1 = @estoquemov_idorigem1");
             if (id2.HasValue)
                 query.AppendLine("and estoquemov_idorigem2 = @estoquemov_idorigem2");
