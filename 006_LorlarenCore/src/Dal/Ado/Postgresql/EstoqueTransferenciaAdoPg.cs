@@ -187,7 +187,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                         {
                             et.Origem.Nome = reader["origem"].ToString();
                             et.Destino.Nome = reader["destino"].ToString();
-                            et.Total = decimal.Parse(reader["total"].ToString());
+                            et.Total = reader["total"] == DBNull.Value ? 0m : decimal.Parse(reader["total"].ToString());
 
                             // Motorista is null when the transfer has no driver, so the name is
                             // only set when a driver is present.
