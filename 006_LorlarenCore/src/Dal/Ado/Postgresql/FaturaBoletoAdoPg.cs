@@ -291,7 +291,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                         i.HasArquivoProxy = reader["hasarquivo"].ToString() == "1";
                         if (carga == CargaBusca.Grade)
                         {
-                            if (i.ContaRemessa?.Id > 0)
+                            if (i.ContaRemessa?.Id > 0 && !(contaApi?.Id > 0))
                             {
                                 i.ContaRemessa.DataHora = Convert.ToDateTime(reader["contaremessa_datahora"]).ToLocalTime();
                                 i.ContaRemessa.Conta.Id = Funcoes.StrToIntDef(reader["conta_remessa_id"].ToString(), 0);
@@ -299,7 +299,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                                 i.ContaRemessa.Conta.BancoNumero = Funcoes.StrToIntDef(reader["conta_remessa_banconumero"].ToString(), 0);
                             }
 
-                            if(i.ContaApi?.Id> 0)
+                            if(i.ContaApi?.Id> 0 && !(remessa?.Id > 0))
                             {
                                 i.ContaApi.Nome = reader["conta_api_nome"].ToString();
                                 i.ContaApi.BancoNumero = Funcoes.StrToIntDef(reader["conta_api_banconumero"].ToString(), 0);
