@@ -152,7 +152,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             if (!descricao.IsNull())
                 sql.AppendLine("and f_unaccent(pessoacomissao.pessoacomissao_descricao) ilike f_unaccent(@pessoacomissao_descricao)");
             if (empresa?.Id > 0)
-                sql.AppendLine("and p1.pessoa_empresacomissao = @pessoa_empresacomissao");
+                sql.AppendLine("and exists (select 1 from pessoa pe where pe.pessoa_id = pessoacomissao.pessoa_id and pe.pessoa_empresacomissao = @pessoa_empresacomissao)");
             // Same ordering as GetSaldo (time, then id), per person, so balances read in sequence.
             sql.AppendLine("order by pessoacomissao.pessoa_id, pessoacomissao.pessoacomissao_datahora, pessoacomissao.pessoacomissao_id");
             List<PessoaComissao> lista = new List<PessoaComissao>();
