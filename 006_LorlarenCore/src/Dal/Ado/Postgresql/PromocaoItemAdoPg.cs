@@ -43,14 +43,14 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         }
 
         /// <summary>
-        /// Deletes by product only, so every promocaoitem row of that product goes, whatever its
-        /// promotion. item.Promocao is not used.
+        /// Deletes the promocaoitem row of that product in item.Promocao only.
         /// </summary>
         public void Excluir(PromocaoItem item)
         {
-            using (NpgsqlCommand cmm = _Conexao.GetCommand("delete from promocaoitem where produto_id = @produto_id"))
+            using (NpgsqlCommand cmm = _Conexao.GetCommand("delete from promocaoitem where produto_id = @produto_id and promocao_id = @promocao_id"))
             {
                 cmm.Parameters.AddWithValue("produto_id", NpgsqlDbType.Bigint, item.Produto.Id);
+                cmm.Parameters.AddWithValue("promocao_id", NpgsqlDbType.Integer, item.Promocao.Id);
                 _Conexao.Execute(cmm);
             }
         }
