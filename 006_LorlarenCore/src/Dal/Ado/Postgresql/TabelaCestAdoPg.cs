@@ -23,7 +23,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         cmd.Parameters.AddWithValue("cest_numero", NpgsqlTypes.NpgsqlDbType.Varchar, cest);
         using(var reader = _Conexao.ExecuteReader(cmd))
         {
-          if(reader.Read())
+          while(reader.Read())
           {
             resultado.Add(DataReaderToClass(reader));
           }
