@@ -37,13 +37,14 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         }
 
         /// <summary>
-        /// Removes the rows matched by person and sale. Both arguments must be non-null.
+        /// Removes the rows matched by person, sale and the sale's company. Both arguments must be non-null.
         /// </summary>
         public void Excluir(Venda venda, Pessoa pessoa)
         {
-            using (var cmd = _Conexao.GetCommand("delete from vendacomissionado where pessoa_id = @pessoa_id and venda_id = @venda_id"))
+            using (var cmd = _Conexao.GetCommand("delete from vendacomissionado where pessoa_id = @pessoa_id and empresa_id = @empresa_id and venda_id = @venda_id"))
             {
                 cmd.Parameters.AddWithValue("pessoa_id", NpgsqlTypes.NpgsqlDbType.Bigint, pessoa.Id);
+                cmd.Parameters.AddWithValue("empresa_id", NpgsqlTypes.NpgsqlDbType.Integer, venda.IdEmpresa);
                 cmd.Parameters.AddWithValue("venda_id", NpgsqlTypes.NpgsqlDbType.Bigint, venda.Id);
                 _Conexao.Execute(cmd);
             }
