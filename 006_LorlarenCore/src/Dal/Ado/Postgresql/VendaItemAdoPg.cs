@@ -265,8 +265,8 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
             // venda. A new filter on a venda column must also be added to this condition, or the
             // query names a table it never joined.
             if (carga == CargaBusca.Grade || tipoVenda.HasValue || statusVenda.HasValue || datai.HasValue ||
-                dataf.HasValue || ((ativo.HasValue && ativo.Value)
-                && (venda == null || venda.Id == 0)) || comissionado != null || isFiscal.HasValue || grupocliente != null
+                dataf.HasValue || (ativo.HasValue && ativo.Value)
+                || comissionado != null || isFiscal.HasValue || grupocliente != null
                 || cliente?.Id > 0 || cidadecliente?.Id > 0 || indicacao?.Id > 0)
             {
                 sql.AppendLine("inner join venda on venda.venda_id = vendaitem.venda_id and venda.empresa_id = vendaitem.empresa_id");
