@@ -94,7 +94,11 @@ public sealed class BonificacaoDal : ClasseDal
         bonificacao = _IBonificacaoAdo.Carregar(id);
         if (bonificacao == null) throw new ArgumentException("Bonificação não localizada no banco de dados");
         // Asking for the status the record already has does nothing: no update and no log entry.
-        if (bonificacao.Status == status) return;
+        if (bonificacao.Status == status)
+        {
+            if (InTransaction) _Conexao.Commit();
+            return;
+        }
         // bonificacao was loaded before this update, so its Status is still the old value and the
         // log reads "from old to new".
         _IBonificacaoAdo.AlterarStatus(id, status);
