@@ -76,7 +76,8 @@ namespace Lorlaren.Core.Dal
                 {
                     Origem = TabelaOrigem,
                     Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = carregado.Id,
+                    Codigo = carregado.Pedido.Id,
+                    Codigo2 = id,
                     Descricao = $"Excluiu o item #{id} do pedido de compra  {carregado.Pedido.Id}/{carregado.Pedido.IdEmpresa}{Environment.NewLine}" +
                                 $"[Antes]{LogString(carregado)}"
                 };
