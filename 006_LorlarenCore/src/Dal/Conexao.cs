@@ -198,9 +198,9 @@ namespace Lorlaren.Core.Dal
                             {
                                 Tools.Funcoes.GravarLog("[Falha ao conectar-se ao banco de dados]");
                                 Tools.Funcoes.GravarLog(ex);
-                                // Non-transient errors leave the retry loop right away and reach
-                                // the outer catch.
-                                if (!ex.IsTransient)
+                                // Non-transient errors, and the error of the last attempt, leave
+                                // the retry loop and reach the outer catch.
+                                if (!ex.IsTransient || Tentativas >= Configuracao.TentativasConexao)
                                     throw;
                             }
                         } while (Tentativas < Configuracao.TentativasConexao);
