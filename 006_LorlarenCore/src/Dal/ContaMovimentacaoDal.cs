@@ -173,7 +173,7 @@ namespace Lorlaren.Core.Dal
             // Completa replaces the Conta, PlanoConta and Cheque that hold only Ids with loaded
             // objects, and also fills the cost-centre split. The cheque is loaded only when its Id
             // is above zero.
-            if (carga == CargaBusca.Completa)
+            if (mov != null && carga == CargaBusca.Completa)
             {
                 mov.Conta = new ContaDal(_Conexao).Carregar(mov.Conta.Id, CargaBusca.Simples);
                 mov.PlanoConta = new PlanoContaDal(_Conexao).Carregar(mov.PlanoConta.Id);
