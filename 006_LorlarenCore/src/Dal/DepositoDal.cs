@@ -66,16 +66,19 @@ namespace Lorlaren.Core.Dal
 			{
 				var registroanterior = _IDepositoAdo.Carregar(id);
 
-				var log = new Log
+				if (registroanterior != null)
 				{
-					Origem = TabelaOrigem,
-					Operacao = TipoOperacaoLog.Exclusao,
-					Codigo = registroanterior.Id,
-					Descricao = $"Excluiu o depósito Id: {registroanterior.Id})" +
-					"[Antes]" + Environment.NewLine + LogString(registroanterior)
-				};
+					var log = new Log
+					{
+						Origem = TabelaOrigem,
+						Operacao = TipoOperacaoLog.Exclusao,
+						Codigo = registroanterior.Id,
+						Descricao = $"Excluiu o depósito Id: {registroanterior.Id})" +
+						"[Antes]" + Environment.NewLine + LogString(registroanterior)
+					};
 
-				new LogDal(_Conexao).Salvar(log);
+					new LogDal(_Conexao).Salvar(log);
+				}
 			}
 
 			_IDepositoAdo.Excluir(id);
