@@ -100,7 +100,8 @@ public sealed class DevolucaoItemDal : ClasseDal
             {
                 Origem = TabelaOrigem,
                 Operacao = TipoOperacaoLog.Exclusao,
-                Codigo = id,
+                Codigo = itemAtual!.Devolucao.Id,
+                Codigo2 = id,
                 Descricao = $"Alterou o item Id {itemAtual!.Id} na devolução {itemAtual.Devolucao.Id}." + Environment.NewLine
                                   + "[Antes]" + Environment.NewLine + LogString(itemAtual)
             };
