@@ -73,7 +73,7 @@ namespace Lorlaren.Core.Dal
             {
                 dfeOld = _IDfeAdo.Carregar(dfe.Id);
             }
-            if (dfeOld == null) { throw new ArgumentException($"Dfe não encontrado no banco de dados (id: {dfe.Id})"); }
+            if (!_Conexao.DesativarLogs && dfeOld == null) { throw new ArgumentException($"Dfe não encontrado no banco de dados (id: {dfe.Id})"); }
             _IDfeAdo.SalvarChave(dfe);
             //Grava Log--------------------------------------------
 			if (!_Conexao.DesativarLogs && dfeOld.ChaveAcesso != dfe.ChaveAcesso)
@@ -99,7 +99,7 @@ namespace Lorlaren.Core.Dal
             {
                 dfeOld = _IDfeAdo.Carregar(dfe.Id);
             }
-            if (dfeOld == null) { throw new ArgumentException($"Dfe não encontrado no banco de dados (id: {dfe.Id})"); }
+            if (!_Conexao.DesativarLogs && dfeOld == null) { throw new ArgumentException($"Dfe não encontrado no banco de dados (id: {dfe.Id})"); }
             _IDfeAdo.SalvarNumeroSessao(dfe);
             //Grava Log--------------------------------------------
 			if (!_Conexao.DesativarLogs && dfeOld.NumeroSessao != dfe.NumeroSessao)
@@ -128,7 +128,7 @@ namespace Lorlaren.Core.Dal
             {
                 dfeOld = _IDfeAdo.Carregar(dfe.Id);
             }
-            if (dfeOld == null) { throw new ArgumentException($"Dfe não encontrado no banco de dados (id: {dfe.Id})"); }
+            if (!_Conexao.DesativarLogs && dfeOld == null) { throw new ArgumentException($"Dfe não encontrado no banco de dados (id: {dfe.Id})"); }
             _IDfeAdo.DefinirStatus(dfe);
             //Grava Log--------------------------------------------
 			if (!_Conexao.DesativarLogs && dfeOld.Status != dfe.Status)
