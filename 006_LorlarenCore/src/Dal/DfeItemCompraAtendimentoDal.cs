@@ -66,13 +66,13 @@ namespace Lorlaren.Core.Dal
                     descricao = "Alterou o atendimento." + Environment.NewLine + "[Antes]" + Environment.NewLine + LogString(antes) +
                         "[Depois]" + Environment.NewLine + LogString(atendimento);
                 }
-                // Codigo is taken from atendimento.Dfe and Codigo2 from the order item. Both must
+                // Codigo is taken from atendimento.DfeItem and Codigo2 from the order item. Both must
                 // be set on the entity when logging is on.
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
                     Operacao = (antes != null ? TipoOperacaoLog.Alteracao : TipoOperacaoLog.Inclusao),
-                    Codigo = atendimento.Dfe.Id,
+                    Codigo = atendimento.DfeItem.Id,
                     Codigo2 = atendimento.PedidoCompraItem.Id,
                     Descricao = descricao
                 };
