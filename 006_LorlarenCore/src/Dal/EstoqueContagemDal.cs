@@ -142,7 +142,7 @@ namespace Lorlaren.Core.Dal
                 // The count is read before the status changes, so the entry reports its old status
                 // as "de" and the new one as "para".
                 EstoqueContagem contagemAntiga = _IEstoqueContagemAdo.Carregar(id);
-                if (contagemAntiga == null) return;
+                if (contagemAntiga == null) { if (InTransaction) _Conexao.Commit(); return; }
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
@@ -173,7 +173,7 @@ namespace Lorlaren.Core.Dal
                 // Only the count's Id comes from the database; the movement Id is taken from the
                 // argument as given.
                 EstoqueContagem contagemAntiga = _IEstoqueContagemAdo.Carregar(id);
-                if (contagemAntiga == null) return;
+                if (contagemAntiga == null) { if (InTransaction) _Conexao.Commit(); return; }
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
