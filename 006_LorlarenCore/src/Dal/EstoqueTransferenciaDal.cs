@@ -112,7 +112,11 @@ namespace Lorlaren.Core.Dal
                 throw new ArgumentException("Transferencia não localizada no banco de dados");
             }
             // Verifica se o estado é o mesmo
-            if (transferenciaAntiga.Status == status) return;
+            if (transferenciaAntiga.Status == status)
+            {
+                if (InTransaction) _Conexao.Commit();
+                return;
+            }
             // Altera o status
             _IEstoqueTransferenciaAdo.AlterarStatus(id, status);
             // grava log
