@@ -115,7 +115,8 @@ namespace Lorlaren.Core.Dal
         {
             _Conexao.StartTransaction();
             this._IFaturaBoletoAdo.SalvarArquivo(idFatura, arquivo);
-            _Conexao.Commit();
+            if (InTransaction)
+                _Conexao.Commit();
         }
 
         /// <summary>
