@@ -137,7 +137,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
+                    Operacao = TipoOperacaoLog.Alteracao,
                     Codigo = obra.Id,
                     Descricao = string.Format("Alterou para o cliente Id: {0} a obra Id: {1}", obra.Pessoa.Id, obra.Id)
                 };
@@ -164,7 +164,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
+                    Operacao = TipoOperacaoLog.Alteracao,
                     Codigo = obra.Id,
                     Descricao = string.Format("Alterou para o cliente Id: {0} todos os crms ligados a obra Id: {1}", obra.Pessoa.Id, obra.Id)
                 };
@@ -190,7 +190,7 @@ namespace Lorlaren.Core.Dal
                 Log log = new Log
                 {
                     Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
+                    Operacao = TipoOperacaoLog.Alteracao,
                     Codigo = obra.Id,
                     Descricao = string.Format("Marcou como concluído a obra Id: {0}", obra.Id)
                 };
