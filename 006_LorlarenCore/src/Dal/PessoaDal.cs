@@ -180,6 +180,11 @@ namespace Lorlaren.Core.Dal
             // Setting the same status is a no-op: no update and no log entry.
             if (pessoa.Status == status)
             {
+                if (InTransaction)
+                {
+                    _Conexao.Commit();
+                }
+
                 return;
             }
 
