@@ -85,6 +85,11 @@ namespace Lorlaren.Core.Dal
                 // off, the delete below runs regardless.
                 if (_IPessoaFotoAdo.Carregar(id) == null)
                 {
+                    if (InTransaction)
+                    {
+                        _Conexao.Commit();
+                    }
+
                     return;
                 }
 
