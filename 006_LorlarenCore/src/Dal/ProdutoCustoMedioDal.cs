@@ -81,16 +81,19 @@ namespace Lorlaren.Core.Dal
                 // The entry is loaded and logged before the delete, because it cannot be read
                 // afterwards.
                 Model.ProdutoCustoMedio? custo = _IProdutoCustoMedioAdo.Carregar(id);
-                var log = new Model.Log()
+                if (custo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = Model.TipoOperacaoLog.Exclusao,
-                    Codigo = custo.Id,
-                    Descricao = $"Excluiu o custo Id: {custo.Id}" +
-                        "[Antes]" + System.Environment.NewLine +
-                        LogString(custo)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Model.Log()
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = Model.TipoOperacaoLog.Exclusao,
+                        Codigo = custo.Id,
+                        Descricao = $"Excluiu o custo Id: {custo.Id}" +
+                            "[Antes]" + System.Environment.NewLine +
+                            LogString(custo)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IProdutoCustoMedioAdo.Excluir(id);
