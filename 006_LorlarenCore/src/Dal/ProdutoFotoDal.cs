@@ -58,13 +58,18 @@ namespace Lorlaren.Core.Dal
                 // reached.
                 var fotoAtual = _IProdutoFotoAdo.Carregar(id);
                 if (fotoAtual == null)
+                {
+                    if (InTransaction)
+                        _Conexao.Commit();
                     return;
+                }
 
                 Log log = new Log()
                 {
                     Origem = TabelaOrigem,
                     Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = id,
+                    Codigo = fotoAtual.ProdutoId,
+                    Codigo2 = id,
                     Descricao = $"Excluiu a foto #{fotoAtual.Id} do produto {fotoAtual.ProdutoId:N0}"
                 };
 
