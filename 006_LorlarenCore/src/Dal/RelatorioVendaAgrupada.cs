@@ -74,9 +74,9 @@ namespace Lorlaren.Core.Dal
 
                 foreach (long _id in item.Id)
                 {
-                    // Id2 is compared with == on arrays, so rows match only when they hold the
-                    // same array instance or both are null.
-                    RelatorioVendaAgrupada agrupadoItem = agrupado.Find(f => f.Id.First() == _id && f.Id2 == item.Id2);
+                    // Id2 arrays are compared by content, so rows match when both are null or
+                    // hold the same values in the same order.
+                    RelatorioVendaAgrupada agrupadoItem = agrupado.Find(f => f.Id.First() == _id && (f.Id2 == item.Id2 || (f.Id2 != null && item.Id2 != null && f.Id2.SequenceEqual(item.Id2))));
 
                     if (agrupadoItem == null)
                     {
@@ -93,7 +93,7 @@ namespace Lorlaren.Core.Dal
                                 TotalDesconto = Funcoes.Arredondar(item.TotalDesconto / item.Id.Length, 2),
                                 TotalFrete = Funcoes.Arredondar(item.TotalFrete / item.Id.Length, 2),
                                 TotalBruto = Funcoes.Arredondar(item.TotalBruto / item.Id.Length, 2),
-                                Percentual = (item.TotalBruto * 100) / original.Sum(x => x.TotalBruto),
+                                Percentual = (Funcoes.Arredondar(item.TotalBruto / item.Id.Length, 2) * 100) / original.Sum(x => x.TotalBruto),
                             }
                         );
                     }
