@@ -81,14 +81,14 @@ namespace Lorlaren.Core.Dal
         {
             List<VendaFatura> vendasFaturas = _IVendaFaturaAdo.Listar(venda,fatura,carga);
             // Only Completa replaces the Venda and Fatura references. Objects passed in as filters
-            // are reused as they are; otherwise each one is loaded by Id at the Simples level, one
+            // are reused as they are; otherwise each linked one is loaded by Id at the Simples level, one
             // query per row.
             if (carga == CargaBusca.Completa)
             {
                 foreach (var vendaFatura in vendasFaturas)
                 {
                     vendaFatura.Venda = venda ?? new VendaDal(_Conexao).Carregar(vendaFatura.Venda.IdEmpresa, vendaFatura.Venda.Id, CargaBusca.Simples);
-                    vendaFatura.Fatura = fatura ?? new FaturaDal(_Conexao).Carregar(vendaFatura.Fatura.Id, CargaBusca.Simples);
+                    vendaFatura.Fatura = fatura ?? (vendaFatura.Fatura == null ? null : new FaturaDal(_Conexao).Carregar(vendaFatura.Fatura.Id, CargaBusca.Simples));
                 }
             }
             return vendasFaturas;
