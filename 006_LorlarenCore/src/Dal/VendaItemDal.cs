@@ -351,7 +351,7 @@ namespace Lorlaren.Core.Dal
         {
             var vendaItem = _IVendaItemAdo.Carregar(id, carga);
 
-            if (carga == CargaBusca.Completa)
+            if (carga == CargaBusca.Completa && vendaItem != null)
             {
                 vendaItem.Produto = new ProdutoDal(_Conexao).Carregar(vendaItem.Produto.Id, CargaBusca.Simples);
                 vendaItem.UnidadeMedida = new UnidadeMedidaDal(_Conexao).Carregar(vendaItem.UnidadeMedida.Id);
