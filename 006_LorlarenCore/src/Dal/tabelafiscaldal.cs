@@ -71,11 +71,11 @@ namespace Lorlaren.Core.Dal
         {
             _Conexao.StartTransaction();
 
+            // Loaded before anything is deleted, so the log and the item loop below see the
+            // state as it was.
+            var anterior = Carregar(id);
             if (!_Conexao.DesativarLogs)
             {
-                // Loaded before anything is deleted, so the log and the item loop below see the
-                // state as it was.
-                var anterior = _ITabelaFiscalAdo.Carregar(id);
                 var log = new Model.Log
                 {
                     Origem = TabelaOrigem,
@@ -84,7 +84,10 @@ namespace Lorlaren.Core.Dal
                     Descricao = $"Excluído tabela fiscal \"{anterior.Nome}\" ID: {anterior.Id}"
                 };
                 new LogDal(_Conexao).Salvar(log);
-                //Fazendo a exclusão de todos os itens.
+            }
+            //Fazendo a exclusão de todos os itens.
+            if (anterior != null && anterior.Itens != null)
+            {
                 foreach (var item in anterior.Itens)
                 {
                     // The item DAL shares _Conexao, so the item deletions run on the same
