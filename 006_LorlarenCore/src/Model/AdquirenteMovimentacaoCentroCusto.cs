@@ -72,10 +72,10 @@ namespace Lorlaren.Core.Model
 
         /// <summary>
         /// Porcentagem is divided by 100 here, so 250.00 at 40 gives 250.00 × 0.40 = 100.00.
-        /// Reading this while Movimentacao is null, as right after the constructor, throws
-        /// NullReferenceException.
+        /// Reading this while Movimentacao is null, as right after the constructor, gives
+        /// zero.
         /// </summary>
-        public Decimal Valor => Movimentacao.Valor * (Porcentagem / 100M);
+        public Decimal Valor => (Movimentacao?.Valor ?? 0M) * (Porcentagem / 100M);
 
         /// <summary>
         /// Contrutor de um rateio.
