@@ -148,7 +148,7 @@ namespace Lorlaren.Core.Model
         }
         /// <summary>
         /// The copy shares the same Dfe reference and clones only the detail object of the current
-        /// model. The others stay null in the copy, unlike in the default constructor. A null docto
+        /// model. The others start empty in the copy, as in the default constructor. A null docto
         /// throws NullReferenceException.
         /// </summary>
         public DfeDoctoReferenciado(DfeDoctoReferenciado docto)
@@ -157,13 +157,10 @@ namespace Lorlaren.Core.Model
             Dfe                 = docto.Dfe;
             ModeloReferenciado  = docto.ModeloReferenciado;
             ChaveNFe            = docto.ChaveNFe;
-            if (docto.IsNotaFiscal)
-                NotaFiscal      = new DfeDoctoReferenciadoNotaFiscal(docto.NotaFiscal);
-            if (docto.IsNotaProdutor)
-                NotaProdutor    = new DfeDoctoReferenciadoNotaFiscalProdutor(docto.NotaProdutor);
+            NotaFiscal          = docto.IsNotaFiscal ? new DfeDoctoReferenciadoNotaFiscal(docto.NotaFiscal) : new DfeDoctoReferenciadoNotaFiscal();
+            NotaProdutor        = docto.IsNotaProdutor ? new DfeDoctoReferenciadoNotaFiscalProdutor(docto.NotaProdutor) : new DfeDoctoReferenciadoNotaFiscalProdutor();
             ChaveCTe            = docto.ChaveCTe;
-            if (docto.IsCupomFiscal)
-                DadosEcf        = new DfeDoctoReferenciadoEcf(docto.DadosEcf);
+            DadosEcf            = docto.IsCupomFiscal ? new DfeDoctoReferenciadoEcf(docto.DadosEcf) : new DfeDoctoReferenciadoEcf();
         }
 
 
