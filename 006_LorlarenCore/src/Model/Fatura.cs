@@ -564,6 +564,7 @@ namespace Lorlaren.Core.Model
             this.Boleto = fatura.Boleto;
             this.Negociacoes = fatura.Negociacoes;
             this.IsProtestado = fatura.IsProtestado;
+            this.BoletoStatus = fatura.BoletoStatus;
         }
         #endregion
     }
