@@ -233,11 +233,11 @@ namespace Lorlaren.Core.Model
                     case FaturaBaixaTipoMovimentacao.AdquirenteMovimentacao:
                         {
                             // An acquirer movement that already exists is kept. A new one is
-                            // seeded from ValorProxy.
+                            // seeded from Valor.
                             if (this.AdquirenteMovimentacao == null)
                                 this.AdquirenteMovimentacao = new AdquirenteMovimentacao
                                 {
-                                    Valor = this.ValorProxy
+                                    Valor = this.Valor
                                 };
                             this.ContaMovimentacao = null;
                             this.PessoaCredito = null;
