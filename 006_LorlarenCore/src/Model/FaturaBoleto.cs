@@ -43,8 +43,8 @@ namespace Lorlaren.Core.Model
 
                 _ContaRemessa = value;
                 // Both proxies fall back to ContaRemessa, so they are raised here too. With
-                // ContaApi and ContaRemessa both null, ContaBoletoProxy throws. With EmissaoApi
-                // and ContaRemessa both null, DataEmissaoProxy throws.
+                // ContaApi and ContaRemessa both null, ContaBoletoProxy returns null. With EmissaoApi
+                // and ContaRemessa both null, DataEmissaoProxy returns null.
                 Lorlaren_NotifyPropertyChanged(nameof(ContaBoletoProxy));
                 Lorlaren_NotifyPropertyChanged(nameof(DataEmissaoProxy));
                 Lorlaren_NotifyPropertyChanged(nameof(ContaRemessa));
@@ -376,12 +376,12 @@ namespace Lorlaren.Core.Model
         /// <summary>
         /// Conta que retornará da remessa ou da conta da api.
         /// </summary>
-        public Conta ContaBoletoProxy => ContaApi ?? ContaRemessa.Conta;
+        public Conta ContaBoletoProxy => ContaApi ?? ContaRemessa?.Conta;
 
         /// <summary>
         /// Data da emissão da remessa ou a data emissão da api.
         /// </summary>
-        public DateTime? DataEmissaoProxy => EmissaoApi ?.DateTime ?? ContaRemessa.DataHora.DateTime;
+        public DateTime? DataEmissaoProxy => EmissaoApi ?.DateTime ?? ContaRemessa?.DataHora.DateTime;
 
         /// <summary>
         /// Valor total com juros de multa.
