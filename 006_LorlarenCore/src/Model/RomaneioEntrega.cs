@@ -38,10 +38,9 @@ namespace Lorlaren.Core.Model {
         /// </summary>
         /// <param name="romaneio">Instância a ser clonada.</param>
         public RomaneioEntrega(RomaneioEntrega romaneio) {
-            // Shallow copy: Motorista, Veiculo and Itens are the same references as in the source,
-            // so adding an item to the copy's Itens also changes the source. IsDfesGerados,
-            // PesoTotal and ItensPendentesDevolucaoProxy are not copied, leaving false, 0 and
-            // null. A null argument throws NullReferenceException.
+            // Shallow copy: Motorista and Veiculo are the same references as in the source, while
+            // Itens and ItensPendentesDevolucaoProxy are new lists holding the source's elements.
+            // A null argument throws NullReferenceException.
             this.Id = romaneio.Id;
             this.IdEmpresa = romaneio.IdEmpresa;
             this.Status = romaneio.Status;
@@ -50,8 +49,11 @@ namespace Lorlaren.Core.Model {
             this.Observacao = romaneio.Observacao;
             this.Motorista = romaneio.Motorista;
             this.Veiculo = romaneio.Veiculo;
-            this.Itens = romaneio.Itens;
+            this.Itens = romaneio.Itens == null ? null : new List<RomaneioEntregaItem>(romaneio.Itens);
             this.Total = romaneio.Total;
+            this.IsDfesGerados = romaneio.IsDfesGerados;
+            this.PesoTotal = romaneio.PesoTotal;
+            this.ItensPendentesDevolucaoProxy = romaneio.ItensPendentesDevolucaoProxy == null ? null : new List<DevolucaoPendenteItem>(romaneio.ItensPendentesDevolucaoProxy);
         }
 
         private long id;
