@@ -997,8 +997,8 @@ namespace Lorlaren.Core.Model
             this.PisAliquota = item.PisAliquota;
             this.CofinsCst = item.CofinsCst;
             this.CofinsAliquota = item.CofinsAliquota;
-            this.IbsCbsCst = 0;
-            this.IbsCbsClassTrib = 0;
+            this.IbsCbsCst = item.IbsCbsCst;
+            this.IbsCbsClassTrib = item.IbsCbsClassTrib;
             this.IbsUfAliquota = item.IbsUfAliquota;
             this.IbsUfDiferimentoAliquota = item.IbsUfDiferimentoAliquota;
             this.IbsUfReducaoAliquota = item.IbsUfReducaoAliquota;
