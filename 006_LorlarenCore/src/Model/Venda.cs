@@ -659,6 +659,7 @@ namespace Lorlaren.Core.Model
             Itens = venda.Itens;
             Comissionados = venda.Comissionados;
             Faturas = venda.Faturas;
+            QuantidadeItens = venda.QuantidadeItens;
             IsJustificado = venda.IsJustificado;
             Justificativa = venda.Justificativa;
             Obra = venda.Obra;
