@@ -174,8 +174,9 @@ namespace Lorlaren.Core.Model
             set
             {
                 // The price is cost divided by (1 − markup/100): cost 100 at markup 20 gives
-                // 125.00 and MargemBruta 25. A markup of 100 makes the divisor zero and the
-                // division throws. A markup of 0 sets the price to 0.
+                // 125.00 and MargemBruta 25. A markup of 100 or more has no price, so it is
+                // not taken and the shown value is refreshed. A markup of 0 sets the price to 0.
+                if (value >= 100) { Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); return; }
                 if (!decimal.Equals(_MargemMarkup, value)) { _MargemMarkup = value; Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); Lorlaren_NotifyPropertyChanged(nameof(MargemMarkup)); _TotalUnitario = MargemMarkup == 0 ? 0 : Funcoes.Arredondar(100 * (CustoFinal / ((1 - (MargemMarkup / 100)) * 100)), 2); Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario)); _MargemBruta = CustoFinal == 0 ? 0 : Funcoes.Arredondar(((TotalUnitario / CustoFinal) - 1) * 100, 4); Lorlaren_NotifyPropertyChanged(nameof(MargemBruta)); Lorlaren_NotifyPropertyChanged(nameof(Total)); }
             }
         }
