@@ -852,8 +852,10 @@ namespace Lorlaren.Core.Model
             this.QuantidadeCancelada = item.QuantidadeCancelada;
             this.IsRetirada = item.IsRetirada;
             this.Encomenda = item.Encomenda;
+            this.EncomendaIgnorada = item.EncomendaIgnorada;
             this.QuantidadeEncomendaAtendido = item.QuantidadeEncomendaAtendido;
             this.QuantidadeEncomendaComprado = item.QuantidadeEncomendaComprado;
+            this.DataHoraUltimaEntrega = item.DataHoraUltimaEntrega;
             this.QuantidadeEntregue = item.QuantidadeEntregue;
             this.QuantidadeDevolvida = item.QuantidadeDevolvida;
             this.CustoCadastro = item.CustoCadastro;
