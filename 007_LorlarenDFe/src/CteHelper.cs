@@ -115,7 +115,7 @@ namespace Lorlaren.DFe
                             Logradouro = cteproc.CTe.infCte.emit.enderEmit.xLgr ?? string.Empty,
                             Numero = cteproc.CTe.infCte.emit.enderEmit.nro ?? string.Empty,
                             Bairro = cteproc.CTe.infCte.emit.enderEmit.xBairro ?? string.Empty,
-                            Cep = cteproc.CTe.infCte.emit.enderEmit.CEP.ToString(),
+                            Cep = string.Format("{0:D8}", cteproc.CTe.infCte.emit.enderEmit.CEP),
                             Complemento = cteproc.CTe.infCte.emit.enderEmit.xCpl ?? string.Empty,
                             Cidade = new Cidade
                             {
