@@ -1104,7 +1104,7 @@ namespace Lorlaren.DFe
                         det.imposto.IBSCBS.gIBSCBS.gIBSMun.gRed = new gRed()
                         {
                             pRedAliq = dfeitem.IbsCbs.IbsMunReducaoAliquota,
-                            pAliqEfet = dfeitem.IbsCbs.IbsMunReducaoAliquota
+                            pAliqEfet = dfeitem.IbsCbs.IbsMunEfetivaAliquota
                         };
                     }
                     if (dfeitem.IbsCbs.Ind_gDif)
@@ -1125,7 +1125,7 @@ namespace Lorlaren.DFe
                         det.imposto.IBSCBS.gIBSCBS.gCBS.gRed = new gRed()
                         {
                             pRedAliq = dfeitem.IbsCbs.CbsReducaoAliquota,
-                            pAliqEfet = dfeitem.IbsCbs.CbsReducaoAliquota
+                            pAliqEfet = dfeitem.IbsCbs.CbsEfetivaAliquota
                         };
                     }
                     if (dfeitem.IbsCbs.Ind_gDif)
