@@ -46,10 +46,11 @@ namespace Lorlaren.DFe
 
             #region Grupo de indentificação da nota
 
-            // cNF is derived from the invoice number: a leading 1 followed by the number padded to
-            // seven digits. For example, number 42 gives "10000042", and number 12345678 gives
-            // "112345678". In production the environment comes from the invoice, otherwise it is
-            // forced to homologation. The later recipient name depends on that final value.
+            // cNF is derived from the invoice number: the number plus 10000000, kept to its last
+            // eight digits, so it always has eight digits and never equals the number. For example,
+            // number 42 gives "10000042", and number 12345678 gives "22345678". In production the
+            // environment comes from the invoice, otherwise it is forced to homologation. The later
+            // recipient name depends on that final value.
             NFe.Classes.Informacoes.Identificacao.ide ide = new NFe.Classes.Informacoes.Identificacao.ide
             {
                 verProc = dfe.VersaoAplicativo.Trim(),
@@ -58,7 +59,7 @@ namespace Lorlaren.DFe
                 mod = ToZeusModelo(dfe.Modelo),
                 serie = dfe.Serie,
                 nNF = dfe.Numero,
-                cNF = $"1{dfe.Numero:D7}",
+                cNF = $"{(dfe.Numero + 10000000) % 100000000:D8}",
                 dhEmi = dfe.DataHoraEmissao,
                 dhSaiEnt = dfe.Modelo == DfeModelo.NFCe ? null : dfe.DataHoraOperacao as DateTimeOffset?,
                 natOp = dfe.NaturezaOperacao.Nome,
@@ -392,11 +393,11 @@ namespace Lorlaren.DFe
             // non-empty, and e-mail only when the trimmed value passes ValidarEmail.
             if (dfe.EnderecoRetirada?.IsPreenchido ?? false)
             {
-                // long.Parse is applied to the stored CEP without OnlyNumber. A CEP kept with a
-                // mask such as "01310-100" throws FormatException, and the whole conversion fails.
+                // long.Parse is applied to the digits of the stored CEP, so a CEP kept with a
+                // mask such as "01310-100" is accepted.
                 xNfe.retirada = new retirada
                 {
-                    CEP = long.Parse(dfe.EnderecoRetirada.Endereco.Cep),
+                    CEP = long.Parse(dfe.EnderecoRetirada.Endereco.Cep.OnlyNumber()),
                     xLgr = dfe.EnderecoRetirada.Endereco.Logradouro.RemoverAcentos().TrimOrNull(),
                     xBairro = dfe.EnderecoRetirada.Endereco.Bairro.RemoverAcentos().TrimOrNull(),
                     nro = dfe.EnderecoRetirada.Endereco.Numero.RemoverAcentos().TrimOrNull(),
@@ -419,11 +420,11 @@ namespace Lorlaren.DFe
             #region Local de entrega
             if (dfe.EnderecoEntrega?.IsPreenchido ?? false)
             {
-                // The same rule as the pickup address applies: the delivery CEP must be stored as
-                // digits only, or long.Parse throws and the conversion stops.
+                // The same rule as the pickup address applies: only the digits of the delivery
+                // CEP are passed to long.Parse.
                 xNfe.entrega = new entrega
                 {
-                    CEP = long.Parse(dfe.EnderecoEntrega.Endereco.Cep),
+                    CEP = long.Parse(dfe.EnderecoEntrega.Endereco.Cep.OnlyNumber()),
                     xLgr = dfe.EnderecoEntrega.Endereco.Logradouro.RemoverAcentos().TrimOrNull(),
                     xBairro = dfe.EnderecoEntrega.Endereco.Bairro.RemoverAcentos().TrimOrNull(),
                     nro = dfe.EnderecoEntrega.Endereco.Numero.RemoverAcentos().TrimOrNull(),
@@ -625,13 +626,13 @@ namespace Lorlaren.DFe
 
             #region Camada ISS
             // The ISSQN group is sent only when it exists and reports itself filled. dCompet is
-            // formatted as text including the time and offset.
+            // formatted as a plain date.
             if (dfe.Totais.IssqnTotal != null && dfe.Totais.IssqnTotal.IsPreenchido)
             {
                 xNfe.total.ISSQNtot = new NFe.Classes.Informacoes.Total.ISSQNtot
                 {
                     cRegTrib = dfe.Totais.IssqnTotal.CodigoRegimeEspecial.HasValue ? ToZeusDfeRegTribIssqn(dfe.Totais.IssqnTotal.CodigoRegimeEspecial.Value) : null as RegTribISSQN?,
-                    dCompet = dfe.Totais.IssqnTotal.DataCompetencia?.ToString("yyyy-MM-dd HH:mm:ss.zzz"),
+                    dCompet = dfe.Totais.IssqnTotal.DataCompetencia?.ToString("yyyy-MM-dd"),
                     vServ = dfe.Totais.IssqnTotal.ServicoValor,
                     vDeducao = dfe.Totais.IssqnTotal.DeducaoBaseCalculoValor,
                     vBC = dfe.Totais.IssqnTotal.IssqnBaseCalculo,
