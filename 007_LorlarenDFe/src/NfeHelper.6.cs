@@ -46,9 +46,9 @@ namespace Lorlaren.DFe
 			if(!new LorlarenDfe.DfeModelo[] { LorlarenDfe.DfeModelo.NFCe, LorlarenDfe.DfeModelo.NFe }.Contains(dfe.Modelo))
 				throw new ArgumentException("Não é possível calcular a chave de acesso para documentos do modelo \"" + dfe.Modelo.GetEnumDescription() + "\"");
 
-			// The last argument is the numeric code: a leading 1 followed by Numero zero-padded to
-			// seven digits. For example, Numero 42 gives "10000042", which parses to 10000042. D7
-			// pads but never truncates, so a larger Numero yields a longer string before parsing.
+			// The last argument is the numeric code, the same as cNF: Numero plus 10000000, kept to
+			// its last eight digits. For example, Numero 42 gives 10000042 and Numero 12345678 gives
+			// 22345678, so the code always has eight digits and never equals Numero.
 			return ChaveFiscal.ObterChave(
 				ToZeusUf(emitente.EnderecoCidade.Uf),
 				dfe.DataHoraEmissao,
@@ -57,7 +57,7 @@ namespace Lorlaren.DFe
 				dfe.Serie,
 				dfe.Numero,
 				(int)ToZeusTipoEmissao(dfe.TipoEmissao),
-				int.Parse(string.Format("1{0:D7}", dfe.Numero))
+				(int)((dfe.Numero + 10000000) % 100000000)
 			).Chave;
 		}
 	}
