@@ -306,7 +306,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
                     CtrlCPFCNPJ = Funcoes.StrToLongDef(_Beneficiario.Cnpj.Substring(_Beneficiario.Cnpj.Length - 2, 2), 0),
                     NomePagador = Funcoes.LimitarString(fatura.Pessoa.RazaoSocial, 70),
                     LogradouroPagador =
-                                Funcoes.LimitarString(Funcoes.SomenteAlfaNumerico(Funcoes.RemoverAcentos(fatura.Pessoa.EnderecoPrincipal.Endereco.Logradouro ?? "").Replace(".", " ").Replace(",", " "), true), 9),
+                                Funcoes.LimitarString(Funcoes.SomenteAlfaNumerico(Funcoes.RemoverAcentos(fatura.Pessoa.EnderecoPrincipal.Endereco.Logradouro ?? "").Replace(".", " ").Replace(",", " "), true), 40),
                     NuLogradouroPagador =
                                 Funcoes.SomenteAlfaNumerico(Funcoes.RemoverAcentos(Funcoes.IsNull(fatura.Pessoa.EnderecoPrincipal.Endereco.Numero) ? "SN" : fatura.Pessoa.EnderecoPrincipal.Endereco.Numero).Replace(".", " ").Replace(",", " "), true) ?? "",
                     UfPagador = $"{fatura.Pessoa.EnderecoPrincipal.Endereco.Cidade.Uf}",
