@@ -117,10 +117,10 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
             {
                 boletoRequest.TipoJuros = TipoJurosEnum.PERCENTUAL;
                 boletoRequest.TipoJurosPercentual = TipoJurosPercentualEnum.MENSAL;
-                // The monthly rate is spread over a 30-day month and rounded to 4 places. A Mora
-                // of 2.00 gives 0.0667, which the notice prints as a daily rate.
-                boletoRequest.Juros = Math.Round( mora / new decimal( 30 ), 4)  ;
-                var msg_mora = String.Format("Cobrar juros de {0:N4} % por dia de atraso", boletoRequest.Juros);
+                // The monthly rate is sent as is. For the notice it is spread over a 30-day month and
+                // rounded to 4 places. A Mora of 2.00 gives 0.0667, which the notice prints as a daily rate.
+                boletoRequest.Juros = mora;
+                var msg_mora = String.Format("Cobrar juros de {0:N4} % por dia de atraso", Math.Round( mora / new decimal( 30 ), 4));
                 boletoRequest.Informativos.Add(msg_mora);
             }
             /*Multa*/
