@@ -163,7 +163,7 @@ namespace Lorlaren.Boleto.BancosApi
                     case 65:
                         IsAntecipado = true;
                         // Code 65 keeps the original value as the discounted amount.
-                        string dataAntecipacao = bradesco.Titulo.Baixa.Data.ToString().PadLeft(8, '0');
+                        string dataAntecipacao = bradesco.Titulo.Baixa?.Data.ToString().PadLeft(8, '0') ?? string.Empty;
                         DataAntecipacao = bradesco.Titulo.Baixa?.Data is not null ? DateTime.ParseExact(dataAntecipacao, "ddMMyyyy", System.Globalization.CultureInfo.InvariantCulture) : DateTime.Now;
                         ValorAntecipacao = Valor;
                         break;
@@ -221,6 +221,12 @@ namespace Lorlaren.Boleto.BancosApi
                 DataAntecipacao = sicoob.Resultado.ListaHistorico.Last().DataHistorico;
             }
 
+            // The payment date is taken from the last history entry.
+            if (sicoob.Resultado.SituacaoBoleto.Contains("Liquidado")) {
+                DataBaixa = sicoob.Resultado.ListaHistorico.Last().DataHistorico;
+                IsBaixado = true;
+            }
+
             // Negative listing and protest are inferred once the due date plus the configured days
             // is in the past.
             if (sicoob.Resultado.NumeroDiasNegativacao > 0)
@@ -228,12 +234,6 @@ namespace Lorlaren.Boleto.BancosApi
 
             if (sicoob.Resultado.NumeroDiasProtesto > 0)
                 IsProtestado = (!IsBaixado && (DataVencimento.Value.AddDays(sicoob.Resultado.NumeroDiasProtesto) < DateTime.Now));
-
-            // The payment date is taken from the last history entry.
-            if (sicoob.Resultado.SituacaoBoleto.Contains("Liquidado")) {
-                DataBaixa = sicoob.Resultado.ListaHistorico.Last().DataHistorico;
-                IsBaixado = true;
-            }
         }
 
         #region Propriedades
