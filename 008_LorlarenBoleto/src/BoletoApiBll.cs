@@ -469,7 +469,7 @@ namespace Lorlaren.Boleto
             }
 
             // Valor total pago
-            decimal valor = Math.Round(boletoresposta.Valor > 0 ? faturaBoleto.Valor : fatura.Valor, 2);
+            decimal valor = Math.Round(boletoresposta.Valor > 0 ? boletoresposta.Valor : fatura.Valor, 2);
 
             using (var cn = new Conexao())
             {
@@ -482,7 +482,7 @@ namespace Lorlaren.Boleto
 
             decimal restante = Math.Round(fatura.ValorAberto, 2);
             decimal juros = 0;
-            // Any excess over the open amount is booked as interest. Example: slip value 105.00
+            // Any excess over the open amount is booked as interest. Example: paid value 105.00
             // with 100.00 open gives 5.00 added to fatura.Juros and saved. With 95.00 paid, there
             // is no interest and the posting is 95.00.
             if (valor > restante)
