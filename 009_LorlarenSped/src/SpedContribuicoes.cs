@@ -397,7 +397,7 @@ namespace Lorlaren.Sped
                         IndEmit = 1,
                         CodPart = conhecimento.Emitente.Id.ToString(),
                         CodMod = "57",
-                        CodSit = 2,
+                        CodSit = (int)SpedCodSit.Normal,
                         Ser = conhecimento.Serie,
                         NumDoc = long.Parse(conhecimento.Numero),
                         DtDoc = conhecimento.DataDocumento,
@@ -576,7 +576,7 @@ namespace Lorlaren.Sped
                 VlBcCont = base_calc_do_credito,
                 VlAjusAcresBcPis = 0,
                 VlAjusReducBcPis = 0,
-                AliqPis = Sessao.Current.Acesso.Empresa.RegimeTributario == RegimeTributario.LucroReal ? (decimal?)0.65 : (decimal?)1.65,
+                AliqPis = Sessao.Current.Acesso.Empresa.RegimeTributario == RegimeTributario.LucroReal ? (decimal?)1.65 : (decimal?)0.65,
                 QuantBcPis = null,
                 AliqPisQuant = null,
                 VlContApur = cred_do_periodo,
@@ -591,6 +591,7 @@ namespace Lorlaren.Sped
             // two period totals gets it and the other stays 0.
             _M200.VlTotContNcPer = mesmaAliquota ? 0 : _M210.VlContPer;
             _M200.VlTotContCumPer = mesmaAliquota ? _M210.VlContPer : 0;
+            _M200.VlTotContNcDev = _M200.VlTotContNcPer - _M200.VlTotCredDesc - _M200.VlTotCredDescAnt;
             _M200.VlContNcRec = _M200.VlTotContNcDev + _M200.VlRetNc - _M200.VlOutDedNc;
             // With no retentions or other deductions set here, the cumulative amount due equals
             // the period total. For example, 100 + 0 - 0 = 100, which then also becomes
@@ -629,7 +630,7 @@ namespace Lorlaren.Sped
                 (descontarAliqIguais == false && mesmaAliquota == true) ? 52 : 0,
                 VlRecBrt = vlrRecBruto,
                 VlBcCont = base_calc_do_credito_cofins,
-                AliqCofins = Sessao.Current.Acesso.Empresa.RegimeTributario == RegimeTributario.LucroReal ? (decimal?)3.00 : (decimal?)7.6,
+                AliqCofins = Sessao.Current.Acesso.Empresa.RegimeTributario == RegimeTributario.LucroReal ? (decimal?)7.6 : (decimal?)3.00,
                 QuantBcCofins = null,
                 AliqCofinsQuant = null,
                 VlContApur = cred_do_periodo_cofins,
@@ -642,6 +643,7 @@ namespace Lorlaren.Sped
             _M600.RegM610s.Add(_M610);
             _M600.VlTotContNcPer = mesmaAliquota ? 0 : _M610.VlContPer;
             _M600.VlTotContCumPer = mesmaAliquota ? _M610.VlContPer : 0;
+            _M600.VlTotContNcDev = _M600.VlTotContNcPer - _M600.VlTotCredDesc - _M600.VlTotCredDescAnt;
             _M600.VlContNcRec = _M600.VlTotContNcDev + _M600.VlRetNc - _M600.VlOutDedNc;
             _M600.VlContCumRec = _M600.VlTotContCumPer + _M600.VlRetCum - _M600.VlOutDedCum;
             _M600.VlTotContRec = _M600.VlContNcRec + _M600.VlContCumRec;
@@ -846,8 +848,7 @@ namespace Lorlaren.Sped
                 Adicionar0190(_0140, produto.UnidadeMedida.Sigla);
                 // Picks the first fiscal-table row that is global or belongs to the session
                 // company, uses the configured sale nature of operation, and matches the company's
-                // state. Both this Find and the row must exist, or the ICMS rate read below
-                // throws.
+                // state. This Find must succeed; when no row matches, the ICMS rate below is 0.
                 var tabelaItem = TabelasFiscais.Find(t => t.Id == produto.TabelaFiscal.Id).Itens
                     .Where(t => t.IdEmpresa == null || t.IdEmpresa == Sessao.Current.Acesso.Empresa.Id)
                     .Where(t => t.Natureza.Id == Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda.Id)
@@ -864,7 +865,7 @@ namespace Lorlaren.Sped
                     ExIpi = string.Empty,
                     CodGen = produto.Ncm.Substring(0, 2),
                     CodLst = string.Empty,
-                    AliqIcms = tabelaItem.IcmsAliquota
+                    AliqIcms = tabelaItem != null ? tabelaItem.IcmsAliquota : 0
                 };
                 _0140.Reg0200s.Add(_0200);
             }
