@@ -395,7 +395,7 @@ namespace Lorlaren.Sped
                     Bloco1.Registro1600 reg1600;
                     reg1600 = new Bloco1.Registro1600()
                     {
-                        CodPart = under.Pessoa.Cnpj,
+                        CodPart = under.Pessoa.Cnpj.OnlyNumber(false, false),
                         TotCredito = movimentacoes.Where(c => c.Adquirente.Id == _adq && c.Tipo == TipoMovimentacaoAdquirente.Credito).Sum(c => c.Valor),
                         TotDebito = movimentacoes.Where(c => c.Adquirente.Id == _adq && c.Tipo == TipoMovimentacaoAdquirente.Debito).Sum(c => c.Valor)
                     };
@@ -531,11 +531,11 @@ namespace Lorlaren.Sped
                 #endregion
             };
 
-            reg_E100.RegE110.VlSldApurado = reg_E100.RegE110.VlTotDebitos + reg_E100.RegE110.VlAjDebitos + reg_E100.RegE110.VlTotAjDebitos + reg_E100.RegE110.VlEstornosCred - (reg_E100.RegE110.VlTotCreditos - reg_E100.RegE110.VlAjCreditos - reg_E100.RegE110.VlTotAjCreditos - reg_E100.RegE110.VlEstornosDeb - reg_E100.RegE110.VlSldCredorAnt);
+            reg_E100.RegE110.VlSldApurado = reg_E100.RegE110.VlTotDebitos + reg_E100.RegE110.VlAjDebitos + reg_E100.RegE110.VlTotAjDebitos + reg_E100.RegE110.VlEstornosCred - (reg_E100.RegE110.VlTotCreditos + reg_E100.RegE110.VlAjCreditos + reg_E100.RegE110.VlTotAjCreditos + reg_E100.RegE110.VlEstornosDeb + reg_E100.RegE110.VlSldCredorAnt);
             if (reg_E100.RegE110.VlSldApurado < 0) reg_E100.RegE110.VlSldApurado = 0;
             reg_E100.RegE110.VlIcmsRecolher = reg_E100.RegE110.VlSldApurado - reg_E100.RegE110.VlTotDed;
             if (reg_E100.RegE110.VlIcmsRecolher < 0) reg_E100.RegE110.VlIcmsRecolher = 0;
-            reg_E100.RegE110.VlSldCredorTransportar = reg_E100.RegE110.VlTotCreditos - reg_E100.RegE110.VlAjCreditos - reg_E100.RegE110.VlTotAjCreditos - reg_E100.RegE110.VlTotDed - reg_E100.RegE110.VlTotDebitos - reg_E100.RegE110.VlAjDebitos - reg_E100.RegE110.VlTotAjDebitos - reg_E100.RegE110.VlEstornosCred;
+            reg_E100.RegE110.VlSldCredorTransportar = reg_E100.RegE110.VlTotCreditos + reg_E100.RegE110.VlAjCreditos + reg_E100.RegE110.VlTotAjCreditos + reg_E100.RegE110.VlTotDed - reg_E100.RegE110.VlTotDebitos - reg_E100.RegE110.VlAjDebitos - reg_E100.RegE110.VlTotAjDebitos - reg_E100.RegE110.VlEstornosCred;
             if (reg_E100.RegE110.VlSldCredorTransportar < 0) reg_E100.RegE110.VlSldCredorTransportar = 0;
 
             if (reg_E100.RegE110?.RegE111s?.Count > 0)
@@ -671,11 +671,12 @@ namespace Lorlaren.Sped
                                       + ctecrd197.Where(x => x.CodAj.Length >= 4 && new[] { '3', '4', '5' }.Contains(x.CodAj[2]) && x.CodAj[3] == '1').Sum(x => x.VlIcms)
                     }
                 };
-                regE200.RegE210.VlSldDevAntSt = regE200.RegE210.VlRetencaoSt + regE200.RegE210.VlOutDebSt + regE200.RegE210.VlAjDebitosSt - regE200.RegE210.VlSldCredAntSt - regE200.RegE210.VlDevolSt - regE200.RegE210.VlRessarcSt - regE200.RegE210.VlOutCredSt;
+                regE200.RegE210.VlSldDevAntSt = regE200.RegE210.VlRetencaoSt + regE200.RegE210.VlOutDebSt + regE200.RegE210.VlAjDebitosSt - regE200.RegE210.VlSldCredAntSt - regE200.RegE210.VlDevolSt - regE200.RegE210.VlRessarcSt - regE200.RegE210.VlOutCredSt - regE200.RegE210.VlAjCreditosSt;
                 // A negative ST balance is floored at zero before deductions are applied.
                 if (regE200.RegE210.VlSldDevAntSt < 0) regE200.RegE210.VlSldDevAntSt = 0;
                 regE200.RegE210.VlIcmsRecolSt = regE200.RegE210.VlSldDevAntSt - regE200.RegE210.VlDeducoesSt;
                 regE200.RegE210.VlSldCredStTransportar = regE200.RegE210.VlSldCredAntSt + regE200.RegE210.VlDevolSt + regE200.RegE210.VlRessarcSt + regE200.RegE210.VlOutCredSt + regE200.RegE210.VlAjCreditosSt + regE200.RegE210.VlDeducoesSt - (regE200.RegE210.VlRetencaoSt + regE200.RegE210.VlOutDebSt + regE200.RegE210.VlAjDebitosSt);
+                if (regE200.RegE210.VlSldCredStTransportar < 0) regE200.RegE210.VlSldCredStTransportar = 0;
                 _ArquivoSped.BlocoE.RegE001.RegE200s.Add(regE200);
 
                 #region Registro E300 e filhos
@@ -703,6 +704,7 @@ namespace Lorlaren.Sped
                     decimal VlIcmsUfRemEntrada = nfesUf.Where(x => x.IndOper == 1).Sum(x => x.RegC101.VlIcmsUfRem);
                     decimal VlFcpUfRemEntrada = nfesUf.Where(x => x.IndOper == 1).Sum(x => x.RegC101.VlFcpUfDest);
                     decimal VlIcmsUfRemSaida =  nfesUf.Where(x => x.IndOper == 0).Sum(x => x.RegC101.VlIcmsUfRem);
+                    decimal VlIcmsUfDestSaida = nfesUf.Where(x => x.IndOper == 0).Sum(x => x.RegC101.VlIcmsUfDest);
                     decimal VlFcpUfRemSaida = nfesUf.Where(x => x.IndOper == 0).Sum(x => x.RegC101.VlFcpUfDest);
 
                     reg_E300.RegE310 = new BlocoE.RegistroE310
@@ -710,7 +712,7 @@ namespace Lorlaren.Sped
                         IndMovDifal = 1, // Houver o registro C101, será incluído Ato 44/2018 (31/10/2019)
                         VlSldCredAntDifal = 0, // 0 provisório
                         VlTotDebitosDifal = isMinhaUf ? VlIcmsUfRemEntrada : VlIcmsUfDestEntrada, 
-                        VlTotCreditosDifal = isMinhaUf ? VlIcmsUfRemSaida : VlIcmsUfDestEntrada, 
+                        VlTotCreditosDifal = isMinhaUf ? VlIcmsUfRemSaida : VlIcmsUfDestSaida, 
                         VlTotDebFcp = isMinhaUf ? 0 : VlFcpUfRemEntrada, 
                         VlTotCredFcp = isMinhaUf ? 0 : VlFcpUfRemSaida, 
                     };
@@ -839,7 +841,7 @@ namespace Lorlaren.Sped
                     VlIcms = item.C170.VlIcms,
                     VlBcIcmsSt = item.C170.VlBcIcmsSt,
                     VlIcmsSt = item.C170.VlIcmsSt,
-                    VlRedBc = item.DfeItem.Icms.IcmsReducao == 0 ? 0 : (item.DfeItem.Icms.IcmsBaseCalculo * 100 / (100 - item.DfeItem.Icms.IcmsReducao) - item.DfeItem.Icms.IcmsBaseCalculo) * item.DfeItem.Icms.IcmsAliquota,
+                    VlRedBc = item.DfeItem.Icms.IcmsReducao == 0 ? 0 : (item.DfeItem.Icms.IcmsBaseCalculo * 100 / (100 - item.DfeItem.Icms.IcmsReducao) - item.DfeItem.Icms.IcmsBaseCalculo),
                     VlIpi = item.C170.VlIpi ?? 0
                 };
                 // Items are grouped by CST, CFOP and aliquota. The first item of a group is kept
@@ -881,7 +883,7 @@ namespace Lorlaren.Sped
                     VlIcms = item.Icms.IcmsValor,
                     VlBcIcmsSt = item.Icms.IcmsStBaseCalculo,
                     VlIcmsSt = item.Icms.IcmsStValor,
-                    VlRedBc = item.Icms.IcmsReducao == 0 ? 0 : (item.Icms.IcmsBaseCalculo * 100 / (100 - item.Icms.IcmsReducao) - item.Icms.IcmsBaseCalculo) * item.Icms.IcmsAliquota,
+                    VlRedBc = item.Icms.IcmsReducao == 0 ? 0 : (item.Icms.IcmsBaseCalculo * 100 / (100 - item.Icms.IcmsReducao) - item.Icms.IcmsBaseCalculo),
                     VlIpi = item.Ipi.Valor
                 };
                 
@@ -987,7 +989,7 @@ namespace Lorlaren.Sped
             if (pessoa.Cnpj.IsNull())
                 throw new ArgumentException("CNPJ do participante não foi preenchido");
 
-            if (_ArquivoSped.Bloco0.Reg0001.Reg0150s.Exists(p => p.CodPart == pessoa.Cnpj))
+            if (_ArquivoSped.Bloco0.Reg0001.Reg0150s.Exists(p => p.CodPart == pessoa.Cnpj.OnlyNumber(false, false)))
                 return; // Já no registro
 
 
