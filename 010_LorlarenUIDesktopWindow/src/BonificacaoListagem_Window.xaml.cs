@@ -122,18 +122,19 @@ namespace Lorlaren.UI.Desktop.Window
         private void ListarItens()
         {
             var contexto = (Bonificacao_ViewModel)DataContext;
+            var bonificacao = contexto.BonificacaoSelecionada;
             Task.Run(() =>
             {
                 try
                 {
                     contexto.IsBusy = true;
-                    if (!contexto.BonificacaoSelecionada.Itens.Any())
+                    if (!bonificacao.Itens.Any())
                     {
                         using (var conexao = new Conexao())
                         {
                             var itensResposta = new BonificacaoItemDal(conexao)
-                                        .Listar(contexto.BonificacaoSelecionada);
-                            contexto.BonificacaoSelecionada.Itens = itensResposta;
+                                        .Listar(bonificacao);
+                            bonificacao.Itens = itensResposta;
                         }
                     }
 
@@ -174,7 +175,7 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnCarregar_Click(object sender, RoutedEventArgs e)
         {
             var contexto = (Bonificacao_ViewModel)DataContext;
-            if (contexto.BonificacaoSelecionada == null || contexto.BonificacaoSelecionada.Id == 0)
+            if (contexto.BonificacaoSelecionada != null && contexto.BonificacaoSelecionada.Id != 0)
                 PantherTabs.Instancia.AbrirAba(typeof(BonificacaoCadastro_Window), null,
                     contexto.BonificacaoSelecionada);
         }
@@ -223,8 +224,10 @@ namespace Lorlaren.UI.Desktop.Window
             // Handled is set first and cleared only for unmapped keys, so F2, F6 and Esc never
             // reach the focused control.
             e.Handled = true;
-            if (e.Key == Key.F2) BtnCarregar_Click(BtnCarregar, e);
-            else if (e.Key == Key.F6) BtnSelecionar_Click(BtnSelecionar, e);
+            // F2 and F6 act only while their button is shown: Carregar in a tab, Selecionar in
+            // the picker.
+            if (e.Key == Key.F2) { if (BtnCarregar.IsVisible) BtnCarregar_Click(BtnCarregar, e); }
+            else if (e.Key == Key.F6) { if (BtnSelecionar.IsVisible) BtnSelecionar_Click(BtnSelecionar, e); }
             else if (e.Key == Key.Escape) BtnSair_Click(BtnSair, e);
             else e.Handled = false;
         }
