@@ -84,7 +84,11 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == System.Windows.Input.Key.F6)
             {
-                this.BtnSelecionar_Click(this.BtnSelecionar, e);
+                // F6 picks a row only in picker mode, where the select button is shown.
+                if (this.BtnSelecionar.IsEnabled == true && this.BtnSelecionar.IsVisible == true)
+                {
+                    this.BtnSelecionar_Click(this.BtnSelecionar, e);
+                }
             }
             else if (e.Key == System.Windows.Input.Key.Escape)
             {
