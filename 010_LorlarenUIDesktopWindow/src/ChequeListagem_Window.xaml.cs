@@ -155,10 +155,10 @@ namespace Lorlaren.UI.Desktop.Window
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Background,
                 new Action(() =>
                 {
-                    // Before any command runs, the grid's highlighted row becomes
-                    // ChequeSelecionado. Commands therefore see the highlighted row, not the
-                    // checked ones.
-                    if (this.GradeResultado.SelectedItem != null)
+                    // Before any command other than Baixar runs, the grid's highlighted row
+                    // becomes ChequeSelecionado. Those commands therefore see the highlighted row,
+                    // not the checked ones.
+                    if (this.GradeResultado.SelectedItem != null && contexto.ComandoExecutado != contexto.BaixarCommand)
                     {
                         contexto.ChequeSelecionado = (Cheque)(this.GradeResultado.SelectedItem as ClasseSource).Content;
                     }
@@ -178,25 +178,25 @@ namespace Lorlaren.UI.Desktop.Window
 
                         // Each period index fills only its own pair of bounds and sets every other
                         // pair to null: 0 Lançamento, 1 Data do Cheque, 2 Vencimento, 3 Baixa, 4
-                        // Compensado. Index 5 ("Nenhum") leaves all date bounds null. The date
-                        // pickers must hold a value while one of indexes 0 to 4 is chosen.
-                        contexto.FiltroLancamentoDataI = this.CmbPeriodo.SelectedIndex != 0 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate.Value.Date;
+                        // Compensado. Index 5 ("Nenhum") leaves all date bounds null. An empty
+                        // date picker leaves its bound null.
+                        contexto.FiltroLancamentoDataI = this.CmbPeriodo.SelectedIndex != 0 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate?.Date;
                         // The end bound is moved 23.999 hours past midnight so the whole last day
                         // is included. 0.999 h is 59 min 56.4 s, so a chosen day ends at
                         // 23:59:56.4.
-                        contexto.FiltroLancamentoDataF = this.CmbPeriodo.SelectedIndex != 0 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate.Value.Date.AddHours(23.999);
+                        contexto.FiltroLancamentoDataF = this.CmbPeriodo.SelectedIndex != 0 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate?.Date.AddHours(23.999);
 
-                        contexto.FiltroDataChequeI = this.CmbPeriodo.SelectedIndex != 1 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate.Value.Date;
-                        contexto.FiltroDataChequeF = this.CmbPeriodo.SelectedIndex != 1 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate.Value.Date.AddHours(23.999);
+                        contexto.FiltroDataChequeI = this.CmbPeriodo.SelectedIndex != 1 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate?.Date;
+                        contexto.FiltroDataChequeF = this.CmbPeriodo.SelectedIndex != 1 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate?.Date.AddHours(23.999);
 
-                        contexto.FiltroVencimentoI = this.CmbPeriodo.SelectedIndex != 2 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate.Value.Date;
-                        contexto.FiltroVencimentoF = this.CmbPeriodo.SelectedIndex != 2 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate.Value.Date.AddHours(23.999);
+                        contexto.FiltroVencimentoI = this.CmbPeriodo.SelectedIndex != 2 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate?.Date;
+                        contexto.FiltroVencimentoF = this.CmbPeriodo.SelectedIndex != 2 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate?.Date.AddHours(23.999);
 
-                        contexto.FiltroDataHoraBaixaI = this.CmbPeriodo.SelectedIndex != 3 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate.Value.Date;
-                        contexto.FiltroDataHoraBaixaF = this.CmbPeriodo.SelectedIndex != 3 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate.Value.Date.AddHours(23.999);
+                        contexto.FiltroDataHoraBaixaI = this.CmbPeriodo.SelectedIndex != 3 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate?.Date;
+                        contexto.FiltroDataHoraBaixaF = this.CmbPeriodo.SelectedIndex != 3 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate?.Date.AddHours(23.999);
 
-                        contexto.FiltroDataHoraCompensadoI = this.CmbPeriodo.SelectedIndex != 4 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate.Value.Date;
-                        contexto.FiltroDataHoraCompensadoF = this.CmbPeriodo.SelectedIndex != 4 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate.Value.Date.AddHours(23.999);
+                        contexto.FiltroDataHoraCompensadoI = this.CmbPeriodo.SelectedIndex != 4 ? (DateTime?)null : this.TxtFiltroDataI.SelectedDate?.Date;
+                        contexto.FiltroDataHoraCompensadoF = this.CmbPeriodo.SelectedIndex != 4 ? (DateTime?)null : this.TxtFiltroDataF.SelectedDate?.Date.AddHours(23.999);
                     })
                 );
             }
@@ -434,32 +434,32 @@ namespace Lorlaren.UI.Desktop.Window
                     var filtros = string.Empty;
 
                     // The filter text comes from the bounds stored by the last search, not from
-                    // the date pickers, so the header describes that search. The .Value reads need
-                    // the last search to have run with this same period index.
+                    // the date pickers, so the header describes that search. A bound that the last
+                    // search left empty prints as blank.
                     if (this.CmbPeriodo.SelectedIndex == 0)
                     {
                         filtros += string.Format("Lançamento: {0:dd/MM/yyyy} a {1:dd/MM/yyyy} | ",
-                            contexto.FiltroLancamentoDataI.Value, contexto.FiltroLancamentoDataF.Value);
+                            contexto.FiltroLancamentoDataI, contexto.FiltroLancamentoDataF);
                     }
                     if (this.CmbPeriodo.SelectedIndex == 1)
                     {
                         filtros += string.Format("Data do Cheque: {0:dd/MM/yyyy} a {1:dd/MM/yyyy} | ",
-                            contexto.FiltroDataChequeI.Value, contexto.FiltroDataChequeF.Value);
+                            contexto.FiltroDataChequeI, contexto.FiltroDataChequeF);
                     }
                     if (this.CmbPeriodo.SelectedIndex == 2)
                     {
                         filtros += string.Format("Vencimento: {0:dd/MM/yyyy} a {1:dd/MM/yyyy} | ",
-                            contexto.FiltroVencimentoI.Value, contexto.FiltroVencimentoF.Value);
+                            contexto.FiltroVencimentoI, contexto.FiltroVencimentoF);
                     }
                     if (this.CmbPeriodo.SelectedIndex == 3)
                     {
                         filtros += string.Format("Baixa: {0:dd/MM/yyyy} a {1:dd/MM/yyyy} | ",
-                            contexto.FiltroDataHoraBaixaI.Value, contexto.FiltroDataHoraBaixaF.Value);
+                            contexto.FiltroDataHoraBaixaI, contexto.FiltroDataHoraBaixaF);
                     }
                     if (this.CmbPeriodo.SelectedIndex == 4)
                     {
                         filtros += string.Format("Compensado: {0:dd/MM/yyyy} a {1:dd/MM/yyyy} | ",
-                            contexto.FiltroDataHoraCompensadoI.Value, contexto.FiltroDataHoraCompensadoF.Value);
+                            contexto.FiltroDataHoraCompensadoI, contexto.FiltroDataHoraCompensadoF);
                     }
                     if (this.CmbPeriodo.SelectedIndex == 5)
                     {
@@ -515,7 +515,8 @@ namespace Lorlaren.UI.Desktop.Window
                     var acao = FuncoesDesktop.GetAcaoRelatorio();
 
                     // Cancelling the output choice leaves before anything is printed. PDF asks the
-                    // user for a file path; e-mail gets a new PDF path that is attached below.
+                    // user for a file path, and cancelling that dialog leaves too; e-mail gets a
+                    // new PDF path that is attached below.
                     if (acao == AcaoRelatorio.Cancelar)
                     {
                         return;
@@ -523,6 +524,7 @@ namespace Lorlaren.UI.Desktop.Window
                     else if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         r.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (Funcoes.IsNull(r.PathExportar)) return;
                     }
                     else if (acao == AcaoRelatorio.EnviarEmail)
                     {
@@ -550,7 +552,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f =>
+            (GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach(f =>
             {
                 f.Checado = (sender as CheckBox).IsChecked.Value;
             });
@@ -599,7 +601,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // This is a deferred query, so Any, Count and First each re-read the Checado
                 // flags.
-                var lista = (this.GradeResultado.ItemsSource as List<ClasseSource>).Where(x => x.Checado);
+                var lista = (this.GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(x => x.Checado);
 
                 if (!lista.Any())
                 {
@@ -705,7 +707,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             if ((this.DataContext as Cheque_ViewModel).IsBusy) return;
 
-            var lista = ClasseSource.GetContent<Cheque>((this.GradeResultado.ItemsSource as List<ClasseSource>).Where(x => x.Checado));
+            var lista = ClasseSource.GetContent<Cheque>((this.GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(x => x.Checado));
 
             if (!lista.Any())
             {
@@ -746,7 +748,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (contexto.IsBusy) return;
 
-            var lista = ClasseSource.GetContent<Cheque>((this.GradeResultado.ItemsSource as List<ClasseSource>).Where(x => x.Checado));
+            var lista = ClasseSource.GetContent<Cheque>((this.GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(x => x.Checado));
 
             #region
             if (!lista.Any())
