@@ -93,7 +93,12 @@ namespace Lorlaren.UI.Desktop.Window
             var mensagem = "Deseja cancelar a edição (as informações alteradas serão perdidadas)?";
             // Only a Yes closes, since closing drops unsaved edits.
             if (LorlarenMessageBox.LorlarenBox.Show(mensagem, "Cancelar Operação", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
-                Close();
+            {
+                if (AbaUuid.IsNull())
+                    Close();
+                else
+                    PantherTabs.Instancia.FecharAba(AbaUuid);
+            }
         }
     }
 }
