@@ -53,18 +53,21 @@ namespace Lorlaren.UI.Desktop.Window
         }
 
         /// <summary>
-        /// Shortcuts call the click handlers directly, whatever the buttons' visibility.
+        /// F6 and F2 call the click handlers only while their button is shown: Selecionar in the
+        /// picker, Carregar in a tab.
         /// </summary>
         public void PantherPreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.F6)
             {
-                this.BtnSelecionar_Click(sender, e);
+                if (this.BtnSelecionar.IsVisible)
+                    this.BtnSelecionar_Click(sender, e);
                 return;
             }
             if (e.Key == Key.F2)
             {
-                this.BtnCarrregar_Click(sender, e);
+                if (this.BtnCarrregar.IsVisible)
+                    this.BtnCarrregar_Click(sender, e);
                 return;
             }
             if (e.Key == Key.Escape)
@@ -296,8 +299,9 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (this.GradePedido.SelectedItem as List<ClasseSource>)
-                .ForEach(x => x.Checado = (sender as CheckBox).IsChecked.Value);
+            // The check box sits in each row, so it marks only its own row.
+            if (sender is CheckBox chb && chb.DataContext is ClasseSource item)
+                item.Checado = chb.IsChecked == true;
         }
 
         /// <summary>
@@ -311,7 +315,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 // Only checked rows count, whatever row is selected. ItemsSource is the list built
                 // by ClasseSource.GetSource after a search.
-                var checadoonly = ((List<ClasseSource>)this.GradePedido.ItemsSource).Where(x => x.Checado);
+                var checadoonly = ((this.GradePedido.ItemsSource as List<ClasseSource>) ?? new List<ClasseSource>()).Where(x => x.Checado);
 
                 if (!checadoonly.Any())
                 {
@@ -377,11 +381,15 @@ namespace Lorlaren.UI.Desktop.Window
 
             using (CompraPedidoRpt report = new CompraPedidoRpt())
             {
-                // ExportarPdf asks the user for a path. EnviarEmail builds one for the e-mail
-                // attachment: with IdEmpresa 7 and Id 12345 under pt-BR formatting the name is
-                // "PedidoCompra_007-12.345".
+                // ExportarPdf asks the user for a path, and cancelling that dialog prints nothing.
+                // EnviarEmail builds one for the e-mail attachment: with IdEmpresa 7 and Id 12345
+                // under pt-BR formatting the name is "PedidoCompra_007-12.345".
                 if (acao == AcaoRelatorio.ExportarPdf)
+                {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(report.PathExportar))
+                        return;
+                }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                     report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("PedidoCompra_{0:D3}-{1:N0}", viewmodel.PedidoSelecionado.IdEmpresa, viewmodel.PedidoSelecionado.Id));
 
