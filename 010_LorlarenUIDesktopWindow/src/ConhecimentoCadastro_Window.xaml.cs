@@ -38,7 +38,8 @@ namespace Lorlaren.UI.Desktop.Window
         /// <summary>
         /// Indica se a tela está aguardando o fechamento de uma aba
         /// </summary>
-        private bool AguardandoAba { get; set; }
+        private volatile bool _aguardandoAba;
+        private bool AguardandoAba { get { return _aguardandoAba; } set { _aguardandoAba = value; } }
 
         #endregion Auxiliares
 
@@ -446,7 +447,7 @@ namespace Lorlaren.UI.Desktop.Window
                 //Abre uma nova aba de pessoa, como não há como procurar o tab aberto
                 //que esta esperando acaba fechando todas as tab abertas. Para resolver
                 //isso criamos uma lista de identificadores de abas esperando esse retorno.
-                if (contexto.ConhecimentoSelecionado.Emitente.Id == 0)
+                if (contexto.ConhecimentoSelecionado.Emitente != null && contexto.ConhecimentoSelecionado.Emitente.Id == 0)
                 {
                     // Only an emitente with Id 0, one not yet saved, is opened for registration.
                     // AbrirAba returns the id of the new tab, which is what AoFecharUmaAba
@@ -461,9 +462,9 @@ namespace Lorlaren.UI.Desktop.Window
                     // reads LastTag. Only a Pessoa with Id above 0 replaces the emitente. IsBusy
                     // stays true the whole time, so shortcuts and buttons are ignored until it
                     // finishes.
+                    AguardandoAba = true;
                     Task.Run(() =>
                     {
-                        AguardandoAba = true;
                         do { } while (AguardandoAba == true);
 
                         var retorno = PantherTabs.Instancia.LastTag;
