@@ -157,6 +157,8 @@ namespace Lorlaren.UI.Desktop.Window
                     return;
                 }
 
+                TxtEmitenteId.Tag = null;
+                TxtEmitenteRazao.Text = string.Empty;
                 BtnEmitente_Click(sender, e);
 
                 //Caso volte nulo deve retornar o foco
