@@ -514,6 +514,7 @@ namespace Lorlaren.UI.Desktop.Window
                             // The export path comes from a save dialog. Imprimir writes to it, and
                             // the shell then opens the result.
                             rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                            if (Funcoes.IsNull(rel.PathExportar)) { break; }
                             rel.Imprimir(contexto.BoletoApiSelecionado, empresa, pessoa);
                             ProcessStartInfo procInfo = new ProcessStartInfo()
                             {
@@ -583,7 +584,9 @@ namespace Lorlaren.UI.Desktop.Window
 
             // The folder dialog runs before any PDF work, and an existing file of the same name is
             // removed first.
-            string pdfFullPath = Path.Combine(FuncoesDesktop.SelecionarDiretorio(), NomeBoleto(contexto.BoletoApiSelecionado) + ".pdf");
+            string pasta = FuncoesDesktop.SelecionarDiretorio();
+            if (Funcoes.IsNull(pasta) || !Directory.Exists(pasta)) { return; }
+            string pdfFullPath = Path.Combine(pasta, NomeBoleto(contexto.BoletoApiSelecionado) + ".pdf");
             if (File.Exists(pdfFullPath)) { File.Delete(pdfFullPath); }
 
             //----------------------------------
