@@ -206,7 +206,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // A bank account shows the reconciliation column and the gross and
                         // compensated balances. A cash account shows the single balance. Without
                         // an account filter, the columns keep their previous visibility.
-                        this.BtnConciliar.Visibility = contexto.FiltroConta.IsContaBancaria ? Visibility.Visible : Visibility.Collapsed;
+                        this.BtnConciliar.Visibility = contexto.FiltroConta.IsContaBancaria && !Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
                         this.DgcConciliado.Visibility = contexto.FiltroConta.IsContaBancaria ? Visibility.Visible : Visibility.Collapsed;
                         this.DgcSaldo.Visibility = contexto.FiltroConta.IsCaixa ? Visibility.Visible : Visibility.Collapsed;
                         this.DgcSaldoA.Visibility = contexto.FiltroConta.IsContaBancaria ? Visibility.Visible : Visibility.Collapsed;
@@ -551,6 +551,11 @@ namespace Lorlaren.UI.Desktop.Window
                     if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         rep.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        // A cancelled save dialog leaves no path, and nothing is printed.
+                        if (Funcoes.IsNull(rep.PathExportar))
+                        {
+                            return;
+                        }
                     }
                     else if (acao == AcaoRelatorio.EnviarEmail)
                     {
@@ -582,12 +587,12 @@ namespace Lorlaren.UI.Desktop.Window
         #region '--- UI Events ---'
 
         /// <summary>
-        /// Expects ItemsSource to be the List&lt;ClasseSource&gt; set from ClasseSource.GetSource.
-        /// The header checkbox sets every row to its own state.
+        /// The header checkbox sets every row to its own state. Does nothing until ItemsSource
+        /// holds the List&lt;ClasseSource&gt; set from ClasseSource.GetSource.
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (this.GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
+            (this.GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
         }
 
         /// <summary>
