@@ -210,6 +210,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnTransferencia_Click(object sender, RoutedEventArgs e)
         {
+            if (!TxtDataHora.SelectedDateTime.HasValue)
+            {
+                LorlarenMessageBox.LorlarenBox.Show("Informe a data da movimentação.", "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
             (DataContext as ContaMovimentacao_ViewModel).TransferirCommand.Execute(TxtContaDestino.Tag);
         }
 
