@@ -163,7 +163,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (sender == GradeResultado && e.Key == Key.Space && this.GradeResultado.SelectedItem != null)
             {
-                (GradeResultado.SelectedItem as ModelBase).IsDestacadoProxy = (GradeResultado.SelectedItem as ModelBase).IsDestacadoProxy;
+                (GradeResultado.SelectedItem as ModelBase).IsDestacadoProxy = !(GradeResultado.SelectedItem as ModelBase).IsDestacadoProxy;
             }
             else e.Handled = false;
 
@@ -382,6 +382,8 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acaoRelatorio == AcaoRelatorio.ExportarPdf)//Pdf
                 {
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    // A cancelled save dialog leaves no path, and nothing is printed.
+                    if (rel.PathExportar.IsNull()) return;
                 }
                 else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                 {
@@ -451,7 +453,7 @@ namespace Lorlaren.UI.Desktop.Window
             e.Handled = true;
             if (e.Key == Key.Space && contexto.AtendimentoSelecionado != null)
             {
-                contexto.AtendimentoSelecionado.IsDestacadoProxy = contexto.AtendimentoSelecionado.IsDestacadoProxy;
+                contexto.AtendimentoSelecionado.IsDestacadoProxy = !contexto.AtendimentoSelecionado.IsDestacadoProxy;
             }
             else e.Handled = false;
         }
