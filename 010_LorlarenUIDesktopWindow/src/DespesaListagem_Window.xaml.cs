@@ -73,6 +73,13 @@ namespace Lorlaren.UI.Desktop.Window
         // Evento para ver se alguma aba foi fechada.
         public void AoFecharUmaAba(object sender, System.EventArgs e)
         {
+            // A tab-hosted window gets no Closed event, so closing its own tab removes this
+            // handler from the shared tab host.
+            if ((e as PantherEventArgs).Texto == this.AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             // Capturando a viewmodel.
             var despesa = this.DataContext as Despesa_ViewModel;
             // Condiçáo ao estar ocupada.
