@@ -664,12 +664,12 @@ namespace Lorlaren.UI.Desktop.Window
                         // attendance stays unlinked.
                         contextoTerceiro.DfeItemSelecionado.DadosAtendimentos.Where(x => x.PedidoCompraItem?.Id == 0 || x.PedidoCompraItem == null).ToList().ForEach(a =>
                         {
-                            a.PedidoCompraItem = contextoTerceiro.PendenciasAtendimento.Find(p => p.Id == a.PedidoCompraItem.Id);
+                            a.PedidoCompraItem = contextoTerceiro.PendenciasAtendimento.Find(p => p.Id == a.PedidoCompraItem?.Id) ?? a.PedidoCompraItem;
                         });
 
                         contextoTerceiro.DfeItemSelecionado.DadosAtendimentos.Where(x => x.PedidoCompraItem?.Id == 0 || x.PedidoCompraItem == null).ToList().ForEach(a =>
                         {
-                            a.PedidoCompraItem = contextoTerceiro.PendenciasAtendimento.Find(p => p.VendaItem?.Id == a.PedidoCompraItem.VendaItem.Id);
+                            a.PedidoCompraItem = contextoTerceiro.PendenciasAtendimento.Find(p => p.VendaItem != null && p.VendaItem.Id == a.PedidoCompraItem?.VendaItem?.Id);
                         });
                     }
 
