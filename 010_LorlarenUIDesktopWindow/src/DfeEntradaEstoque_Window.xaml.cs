@@ -353,6 +353,8 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (sender == BtnConfirmarLotes)
             {
+                if (!TxtQuantidade.Value.HasValue) { return; }
+
                 // The warehouse is not set here. It is assigned to every batch row when the
                 // receipt is saved.
                 var estoqueAdd = new DfeItemEstoque()
@@ -457,6 +459,8 @@ namespace Lorlaren.UI.Desktop.Window
             if (acao == AcaoRelatorio.ExportarPdf)
             {
                 report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                // A cancelled save dialog leaves no path, and nothing is printed.
+                if (Funcoes.IsNull(report.PathExportar)) { return; }
             }
             else if (acao == AcaoRelatorio.EnviarEmail)
             {
