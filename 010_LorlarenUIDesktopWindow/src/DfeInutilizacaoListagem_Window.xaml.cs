@@ -92,12 +92,12 @@ namespace Lorlaren.UI.Desktop.Window
         }
 
         /// <summary>
-        /// Copies the header checkbox state to every row. Requires the grid to already hold a
+        /// Copies the header checkbox state to every row. Does nothing until the grid holds a
         /// List&lt;ClasseSource&gt; from a search.
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            ((this.GradeResultado.ItemsSource as List<ClasseSource>)).ForEach(c => c.Checado = (sender as CheckBox).IsChecked.Value);
+            ((this.GradeResultado.ItemsSource as List<ClasseSource>))?.ForEach(c => c.Checado = (sender as CheckBox).IsChecked.Value);
         }
 
         private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -121,7 +121,10 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnSair_Click(object sender, RoutedEventArgs e)
         {
             Tag = null;
-            Close();           
+            if (Funcoes.IsNull(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -129,7 +132,7 @@ namespace Lorlaren.UI.Desktop.Window
             DfeInutilizacao_ViewModel contexto = (DfeInutilizacao_ViewModel)this.DataContext;
 
             // Obtendo os itens selecionados
-            List<DfeInutilizacao> itensSelecionados = ClasseSource.GetContent<DfeInutilizacao>((this.GradeResultado.ItemsSource as List<ClasseSource>).Where(x => x.Checado));
+            List<DfeInutilizacao> itensSelecionados = ClasseSource.GetContent<DfeInutilizacao>((this.GradeResultado.ItemsSource as List<ClasseSource>)?.Where(x => x.Checado) ?? Enumerable.Empty<ClasseSource>());
 
             // Verifica se ha itens selecionados
             if (!itensSelecionados.Any())
