@@ -154,7 +154,10 @@ namespace Lorlaren.UI.Desktop.Window
                             "Validação de regras de Negócio", MessageBoxButton.YesNo, MessageBoxImage.Information);
                         // Answering No keeps the window open so the item can be corrected.
                         if (Retorno == MessageBoxResult.No)
+                        {
+                            contexto.IsBusy = false;
                             return;
+                        }
                     }
 
                     // The caller reads the finished item from LastTag after this tab closes.
@@ -169,7 +172,8 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 catch (Exception ex)
                 {
-                    // Only the failure path clears IsBusy here. On success the tab is closing.
+                    // A failure clears IsBusy here, as a No above does. On success the tab is
+                    // closing.
                     contexto.IsBusy = false;
                     throw ex;
                 }
