@@ -436,6 +436,7 @@ namespace Lorlaren.UI.Desktop.Window
                             rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                         else if (acaoRel == AcaoRelatorio.EnviarEmail)
                             rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"DFe no. {contexto.DfeSelecionado.Numero:N0}");
+                        if (acaoRel == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(rel.PathExportar)) return;
                         rel.Acao = acaoRel;
                         rel.Imprimir(contexto.DfeSelecionado);
                         if (rel.Acao == AcaoRelatorio.Visualizar)
@@ -459,7 +460,10 @@ namespace Lorlaren.UI.Desktop.Window
                     string impressoraPadrao = ConfiguracaoLocal.Current.ConfiguracaoImpressao.ImpressoraA4;
                     var impressora = FuncoesDesktop.SelecionarImpressora();
                     if (Funcoes.IsNull(impressora))
+                    {
+                        Tag = null;
                         return;
+                    }
 
                     try
                     {
@@ -534,7 +538,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (win.Tag != null)
                 {
                     contexto.EmpresaSelecionada = ((Empresa)win.Tag).Id;
-                    contexto.DfesSelecionados = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
+                    contexto.DfesSelecionados = listaNFePendentes;
                     contexto.AlterarEmpresaCommand.Execute(null);
                 }
             }
@@ -575,9 +579,12 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnSair_Click(object sender, RoutedEventArgs e)
         {
-            // A null Tag tells the opener that nothing was chosen.
+            // A null Tag tells the opener that nothing was chosen. In a tab, the tab is closed.
             Tag = null;
-            Close();
+            if (Funcoes.IsNull(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void GradeResultado_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -620,6 +627,9 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
+            // Before the first search the grid has no rows, so the header box does nothing.
+            if (GradeResultado.ItemsSource == null)
+                return;
             (GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f =>
                 {
                     // The header checkbox copies its state to every row, then the total is
