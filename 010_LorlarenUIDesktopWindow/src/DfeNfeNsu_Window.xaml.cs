@@ -26,6 +26,7 @@ namespace Lorlaren.UI.Desktop.Window
     public partial class DfeNfeNsu_Window : MetroWindow, IPantherWindow
     {
         private long? _NfeNsuId = -1;
+        private int _CarregamentosDetalhes = 0;
 
         public DfeNfeNsu_Window()
         {
@@ -272,22 +273,24 @@ namespace Lorlaren.UI.Desktop.Window
 
             // XMLs and events are read from the database only when the NSU has no XMLs yet; an NSU
             // with none is queried again on every call.
-            if (contexto.NsuSelecionado != null && !contexto.NsuSelecionado.Xmls.Any())
+            var nsu = contexto.NsuSelecionado;
+            if (nsu != null && !nsu.Xmls.Any())
             {
                 try
                 {
+                    _CarregamentosDetalhes++;
                     await Task.Run(() =>
                     {
                         // IsBusy is raised on the worker thread and lowered in finally, after the
-                        // await, whether the load failed or not.
+                        // await, once no other load is running, whether the load failed or not.
                         contexto.IsBusy = true;
 
                         using (var conn = new Conexao())
                         {
                             // The access key is reduced to digits before the lookup and before
                             // copying to the clipboard.
-                            contexto.NsuSelecionado.Xmls = new DfeXmlDal(conn).Listar(contexto.NsuSelecionado.NfeChave.OnlyNumber());
-                            contexto.NsuSelecionado.Eventos = new DfeEventoDal(conn).Listar(contexto.NsuSelecionado.NfeChave.OnlyNumber());
+                            nsu.Xmls = new DfeXmlDal(conn).Listar(nsu.NfeChave.OnlyNumber());
+                            nsu.Eventos = new DfeEventoDal(conn).Listar(nsu.NfeChave.OnlyNumber());
                         }
                     });
                 }
@@ -298,7 +301,8 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 finally
                 {
-                    contexto.IsBusy = false;
+                    _CarregamentosDetalhes--;
+                    contexto.IsBusy = _CarregamentosDetalhes > 0;
                 }
             }
 
@@ -352,6 +356,7 @@ namespace Lorlaren.UI.Desktop.Window
                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (acao == AcaoRelatorio.EnviarEmail)
                     rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(xml.ChaveAcesso);
+                if (acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(rpt.PathExportar)) return;
 
                 rpt.Acao = acao;
                 // The cancelled flag makes the report print the invoice as cancelled.
