@@ -115,7 +115,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         if (reservaItem?.Deposito?.Id > 0)
                         {
-                            var estoque = contexto.EstoqueDeposito.Find(x => x.Deposito.Id == reservaItem.Deposito.Id && x.Lote == reservaItem.Lote);
+                            var estoque = contexto.EstoqueLote.Find(x => x.Deposito.Id == reservaItem.Deposito.Id && x.Lote == reservaItem.Lote);
                             if (estoque != null)
                                 estoque.Reservado -= reservaItem.SaldoEntregaPendente;
                         }
