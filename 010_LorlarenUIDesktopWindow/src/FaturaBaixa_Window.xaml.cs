@@ -285,7 +285,7 @@ namespace Lorlaren.UI.Desktop.Window
                 // is copied with an empty number, so the user only types the new number.
                 if (Funcoes.IsNull(cheque.Numero) && contexto.Baixas.Exists(b => !Funcoes.IsNull(b.Cheque?.Numero)))
                 {
-                    var baixaComCheque = contexto.Baixas.Find(b => !Funcoes.IsNull(b.Cheque.Numero));
+                    var baixaComCheque = contexto.Baixas.Find(b => !Funcoes.IsNull(b.Cheque?.Numero));
                     cheque = new Cheque().Clonar(baixaComCheque.Cheque);
                     cheque.Numero = String.Empty;
                 }
