@@ -63,11 +63,13 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled == true && BtnSelecionar.IsVisible == true)
+                    BtnSelecionar_Click(BtnSelecionar, e);
             }
             else if (e.Key == Key.Escape)
             {
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled == true && BtnSair.IsVisible == true)
+                    BtnSair_Click(BtnSair, e);
             }
             else
             {
