@@ -72,11 +72,17 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                {
+                    BtnSelecionar_Click(BtnSelecionar, e);
+                }
             }
             else if (e.Key == Key.Escape)
             {
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                {
+                    BtnSair_Click(BtnSair, e);
+                }
             }
             else
                 e.Handled = false;
