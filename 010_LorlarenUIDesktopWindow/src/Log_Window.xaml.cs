@@ -166,7 +166,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (this.GradeResultado.ItemsSource as List<ClasseSource>).ForEach((f) => { f.Checado = (sender as CheckBox).IsChecked.Value; });
+            (this.GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach((f) => { f.Checado = (sender as CheckBox).IsChecked.Value; });
         }
 
         private void CheckBox_Checked_1(object sender, RoutedEventArgs e)
@@ -177,7 +177,10 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnSair_Click(object sender, RoutedEventArgs e)
         {
             this.Tag = null;
-            this.Close();
+            if (Funcoes.IsNull(AbaUuid))
+                this.Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void GradeResultado_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -222,6 +225,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(relatorio.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
