@@ -126,7 +126,7 @@ namespace Lorlaren.UI.Desktop.Shared
                 tabControl.Items.Refresh();
                 tabItem.IsSelected = true;
                 (tabItem.Header as Panel).Focusable = false;
-                (tabItemContent as Panel).Focus();
+                (tabItemContent as Panel)?.Focus();
                 // An empty delegate invoked at Background priority makes this call wait until
                 // pending layout and render work has run, so the new tab is on screen before focus
                 // moves to the next element.
@@ -141,7 +141,7 @@ namespace Lorlaren.UI.Desktop.Shared
                 // runs second and sees Handled already set for the zoom keys.
                 tabItem.PreviewKeyDown += _tabItem_PreviewKeyDown;
                 tabItem.PreviewKeyDown += ((window as IPantherWindow).PantherPreviewKeyDown);
-                ((System.Windows.Controls.Panel)tabItem.Content).LayoutTransform = new System.Windows.Media.ScaleTransform((double)ConfiguracaoLocal.Current.ConfiguracaoVisual.Zoom, (double)ConfiguracaoLocal.Current.ConfiguracaoVisual.Zoom);
+                ((System.Windows.FrameworkElement)tabItem.Content).LayoutTransform = new System.Windows.Media.ScaleTransform((double)ConfiguracaoLocal.Current.ConfiguracaoVisual.Zoom, (double)ConfiguracaoLocal.Current.ConfiguracaoVisual.Zoom);
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
                 // OnInitialized is queued back onto the UI thread from a worker task, so it runs
                 // after AbrirAba has returned the UUID. The window stays disabled while it runs.
@@ -176,7 +176,7 @@ namespace Lorlaren.UI.Desktop.Shared
                     // Index 0 is the main tab and -1 means no selection. Neither one zooms.
                     if (tabControl.SelectedIndex <= 0)
                         return;
-                    var tabContent = (Panel)(tabControl.Items[tabControl.SelectedIndex] as TabItem).Content;
+                    var tabContent = (FrameworkElement)(tabControl.Items[tabControl.SelectedIndex] as TabItem).Content;
                     var st = tabContent.LayoutTransform as ScaleTransform;
                     // Content without a ScaleTransform gets one that starts at the configured
                     // zoom.
@@ -273,7 +273,7 @@ namespace Lorlaren.UI.Desktop.Shared
 
         private void _textBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            (((((sender as TextBlock).Parent as Panel).Parent as Panel) as object) as System.Windows.Controls.TabItem).IsSelected = true;
+            (((sender as TextBlock).Parent as Panel).Parent as System.Windows.Controls.TabItem).IsSelected = true;
             // Handling this also marks the underlying MouseDown as handled. A click on the title
             // therefore selects the tab without reaching the TabItem's MouseDown, which would
             // start dragging the window.
