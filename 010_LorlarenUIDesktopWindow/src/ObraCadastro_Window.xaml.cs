@@ -287,8 +287,8 @@ namespace Lorlaren.UI.Desktop.Window
 
             ObraTelefone telefoneSalvo = (ObraTelefone)telefoneWindow.Tag;
 
-            // Only a phone with Id 0 is appended. A non-zero Id is not added again.
-            if (telefoneSalvo.Id == 0)
+            // Only a new phone with Id 0 is appended. An edited row or a non-zero Id is not added again.
+            if (sender != BtnTelefoneAlterar && telefoneSalvo.Id == 0)
             {
                 contexto.ObraSelecionada.Telefones.Add(telefoneSalvo);
             }
