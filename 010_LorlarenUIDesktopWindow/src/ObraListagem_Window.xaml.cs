@@ -109,6 +109,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (vm.ObraSelecionada.Id == Sessao.Current.Acesso.Empresa.Obra.Id)
                 {
                     LorlarenBox.Show(@"Não é possível excluir a obra 'Sem Obra'", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    vm.ComandoCancelado = true;
                     return;
                 }
 
@@ -128,6 +129,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (vm.ObraSelecionada.Id == Sessao.Current.Acesso.Empresa.Obra.Id)
                 {
                     LorlarenBox.Show(@"Não é possível concluir a obra 'Sem Obra'", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    vm.ComandoCancelado = true;
                     return;
                 }
 
