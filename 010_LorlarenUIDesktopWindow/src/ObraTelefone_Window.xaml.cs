@@ -79,6 +79,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Ação não executada");
                 FuncoesDesktop.SetarFoco(TxtNome);
+                return;
             }
 
             // After Confirmar, the view model's Tag is copied to this window's Tag, which the
