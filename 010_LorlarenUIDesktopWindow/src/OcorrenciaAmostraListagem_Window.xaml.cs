@@ -183,6 +183,11 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (sender == BtnExcluir)
             {
+                if (contexto.OcorrenciaSelecionada is null)
+                {
+                    return;
+                }
+
                 contexto.ExcluirCommand.Execute(null);
             }
         }
