@@ -195,6 +195,8 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     Button_Click(sender, e);
                 }
+                else
+                    viewModel.OcorrenciaSelecionada.Produto = produto;
             }
             else if (sender == TxtQuantidade)
             {
