@@ -100,11 +100,11 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 this.BtnCadastrar_Click(BtnCadastrar, e);
             }
-            else if (e.Key == Key.F6)
+            else if (e.Key == Key.F6 && Funcoes.IsNull(AbaUuid))
             {
                 this.BtnSelecionar_Click(BtnSelecionar, e);
             }
-            else if (e.Key == Key.Escape)
+            else if (e.Key == Key.Escape && Funcoes.IsNull(AbaUuid))
             {
                 this.BtnSair_Click(BtnSair, e);
             }
