@@ -242,7 +242,11 @@ namespace Lorlaren.UI.Desktop.Window
             // An empty or cancelled input aborts without running the command.
             if (Funcoes.IsNull(dtFechamento)) { return; }
 
-            var dtF = DateTime.Parse(dtFechamento);
+            if (!DateTime.TryParse(dtFechamento, out var dtF))
+            {
+                LorlarenMessageBox.LorlarenBox.Show("Data de fechamento inválida", "Fechamento da fatura", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
             vModel.GerarFaturaCommand.Execute(dtF);
         }
 
