@@ -30,6 +30,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             var contexto = (PessoaControleParceiro_ViewModel)DataContext;
             contexto.DepoisExecutarComando += DepoisExecutarComando;
+            Closed += (s, a) => contexto.DepoisExecutarComando -= DepoisExecutarComando;
 
             // Only a PessoaContato in LastTag replaces the selection; anything else keeps the
             // contact the opener prepared.
