@@ -88,16 +88,16 @@ namespace Lorlaren.UI.Desktop.Window
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
                     // Index 0 fills the date pair and index 1 the forecast and validity pairs; the
-                    // unused pairs are set to null so an earlier choice does not linger. Both
-                    // pickers must hold a date, since Value on an empty one throws.
-                    contexto.DataInicialFiltro = CmbPeriodo.SelectedIndex == 0 ? (DateTime?)TxtDataI.SelectedDate.Value : null;
-                    contexto.DataFinalFiltro = CmbPeriodo.SelectedIndex == 0 ? (DateTime?)TxtDataF.SelectedDate.Value : null;
+                    // unused pairs are set to null so an earlier choice does not linger. An
+                    // empty picker leaves its filter null.
+                    contexto.DataInicialFiltro = CmbPeriodo.SelectedIndex == 0 ? (DateTime?)TxtDataI.SelectedDate : null;
+                    contexto.DataFinalFiltro = CmbPeriodo.SelectedIndex == 0 ? (DateTime?)TxtDataF.SelectedDate : null;
 
-                    contexto.PrevisaoInicialFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataI.SelectedDate.Value : null;
-                    contexto.PrevisaoFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataF.SelectedDate.Value : null;
+                    contexto.PrevisaoInicialFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataI.SelectedDate : null;
+                    contexto.PrevisaoFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataF.SelectedDate : null;
 
-                    contexto.ValidadeIncialFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataI.SelectedDate.Value : null;
-                    contexto.ValidadeFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataF.SelectedDate.Value : null;
+                    contexto.ValidadeIncialFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataI.SelectedDate : null;
+                    contexto.ValidadeFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataF.SelectedDate : null;
                 }));
             }
 
@@ -189,7 +189,10 @@ namespace Lorlaren.UI.Desktop.Window
         {
             // Tag is cleared so nothing reads a value from this window after it closes.
             Tag = null;
-            Close();
+            if (string.IsNullOrEmpty(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
         #endregion
     }
