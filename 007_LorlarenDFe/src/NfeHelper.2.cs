@@ -277,7 +277,7 @@ namespace Lorlaren.DFe
                     Bairro = nfeproc.NFe.infNFe.entrega?.xBairro ?? string.Empty,
                     Complemento = nfeproc.NFe.infNFe.entrega?.xCpl ?? string.Empty,
                     PontoReferencia = string.Concat(nfeproc.NFe.infNFe.entrega?.fone, " ", nfeproc.NFe.infNFe.entrega?.email).Trim(),
-                    Cep = Funcoes.OnlyNumber($"{nfeproc.NFe.infNFe.entrega?.CEP}", false, false),
+                    Cep = Funcoes.OnlyNumber($"{nfeproc.NFe.infNFe.entrega?.CEP:D8}", false, false),
                     Cidade = new Cidade
                     {
                         Id = 0,
@@ -299,7 +299,7 @@ namespace Lorlaren.DFe
                     Bairro = nfeproc.NFe.infNFe.retirada?.xBairro ?? string.Empty,
                     Complemento = nfeproc.NFe.infNFe.retirada?.xCpl ?? string.Empty,
                     PontoReferencia = string.Concat(nfeproc.NFe.infNFe.retirada?.fone, " ", nfeproc.NFe.infNFe.retirada?.email).Trim(),
-                    Cep = Funcoes.OnlyNumber($"{nfeproc.NFe.infNFe.retirada?.CEP}", false, false),
+                    Cep = Funcoes.OnlyNumber($"{nfeproc.NFe.infNFe.retirada?.CEP:D8}", false, false),
                     Cidade = new Cidade
                     {
                         Id = 0,
