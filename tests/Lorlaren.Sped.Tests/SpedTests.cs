@@ -138,10 +138,10 @@ namespace Lorlaren.Sped.Tests
             // PIS and COFINS of every item listed in C170 (sales 100 + 40 and purchase 200).
             Assert.Equal("|M200|0,00|0,00|0,00|0,00|0,00|0,00|0,00|2,21|0,00|0,00|2,21|2,21|", Assert.Single(Registros(linhas, "M200")));
             Assert.Equal("|M205|12|810902|2,21|", Assert.Single(Registros(linhas, "M205")));
-            Assert.Equal("|M210|51|340,00|340,00|0,00|0,00||1,6500|||2,21|0,00|0,00|0,00|0,00|2,21|", Assert.Single(Registros(linhas, "M210")));
+            Assert.Equal("|M210|51|340,00|340,00|0,00|0,00||0,6500|||2,21|0,00|0,00|0,00|0,00|2,21|", Assert.Single(Registros(linhas, "M210")));
             Assert.Equal("|M600|0,00|0,00|0,00|0,00|0,00|0,00|0,00|10,20|0,00|0,00|10,20|10,20|", Assert.Single(Registros(linhas, "M600")));
-            Assert.Equal("|M610|51|340,00|340,00||||7,6000|||10,20|0,00|0,00|0,00|0,00|10,20|", Assert.Single(Registros(linhas, "M610")));
-            Assert.StartsWith("|D100||1|" + _db.Transportadora.Id + "|57|02|1||880||06012020|06012020|", Assert.Single(Registros(linhas, "D100")));
+            Assert.Equal("|M610|51|340,00|340,00||||3,0000|||10,20|0,00|0,00|0,00|0,00|10,20|", Assert.Single(Registros(linhas, "M610")));
+            Assert.StartsWith("|D100||1|" + _db.Transportadora.Id + "|57|00|1||880||06012020|06012020|", Assert.Single(Registros(linhas, "D100")));
             ConferirTotais(linhas);
         }
 
@@ -152,7 +152,7 @@ namespace Lorlaren.Sped.Tests
             var linhas = Ler(Gerar(sped.GerarArquivo));
 
             Assert.DoesNotContain(Registros(linhas, "C100"), l => Campo(l, 8) == "5501");
-            Assert.Equal("|M210|51|140,00|140,00|0,00|0,00||1,6500|||0,91|0,00|0,00|0,00|0,00|0,91|", Assert.Single(Registros(linhas, "M210")));
+            Assert.Equal("|M210|51|140,00|140,00|0,00|0,00||0,6500|||0,91|0,00|0,00|0,00|0,00|0,91|", Assert.Single(Registros(linhas, "M210")));
             ConferirTotais(linhas);
         }
     }
