@@ -39,6 +39,31 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void NfeDaVenda_NumeroDeOitoDigitos_AutorizadaComCodigoNumericoDeOitoDigitos()
+        {
+            // The company's NF-e numbering is moved past 10,000,000, as its settings allow.
+            using (var cx = new Conexao())
+            {
+                var numeracao = DfeNumeracaoBll.Carregar(_f.Emitente.Id, DfeModelo.NFe, cx);
+                numeracao.Numero += 20000000;
+                new DfeNumeracaoDal(cx).Salvar(numeracao);
+            }
+            var dfe = NfeDaVenda();
+
+            Assert.Equal("Documento emitido com sucesso", Emitir(dfe));
+
+            using (var cx = new Conexao())
+            {
+                var lida = new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples);
+                Assert.Matches("^35[0-9]{42}$", lida.ChaveAcesso);
+                var ide = new DfeXmlDal(cx).Carregar(lida.ChaveAcesso).XmlContent.XmlStringParaClasse<nfeProc>().NFe.infNFe.ide;
+                Assert.True(ide.nNF > 20000000);
+                Assert.Matches("^[0-9]{8}$", ide.cNF);
+                Assert.NotEqual(ide.nNF.ToString(), ide.cNF);
+            }
+        }
+
+        [Fact]
         public void Cancelar_RegistraEventoEConsultaDevolveCancelada()
         {
             var dfe = NfeDaVenda();
