@@ -75,6 +75,24 @@ namespace Lorlaren.Boleto.Tests
             Assert.Equal(150.75m, Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: conta)).Valor);
         }
 
+        /// <summary>A late payment: the amount the bank reports as paid is posted, its excess booked as interest.</summary>
+        [Fact]
+        public async Task PagoComJuros_LancaOValorPagoEOExcessoComoJuros()
+        {
+            var conta = ContaApi(ServidorBancos.Sicredi);
+            var fatura = _db.NovaFatura(100m);
+            var boleto = Assert.Single(await conta.GerarBoletoApiAsync(new List<Fatura> { fatura }));
+            using var cx = new Conexao();
+
+            _db.Servidor.Liquidar(ServidorBancos.Sicredi, boleto.Documento, 102.50m, DateTime.Today);
+            await conta.ConsultarNossoNumeroAsync(new FaturaBoletoDal(cx).Carregar(fatura));
+
+            var baixada = new FaturaDal(cx).Carregar(fatura.Id, CargaBusca.Completa);
+            Assert.True(baixada.Baixado);
+            Assert.Equal(2.50m, baixada.Juros);
+            Assert.Equal(102.50m, Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: conta)).Valor);
+        }
+
         /// <summary>Sicoob settlements are asked per payer of the account's slips; the paid invoice is written off.</summary>
         [Fact]
         public async Task Sicoob_ConsultarLiquidados_BaixaAFaturaPaga()
