@@ -804,6 +804,7 @@ namespace Lorlaren.Reports.ViewModel
             // A second click is ignored while a report is still running.
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await Task.Run(() =>
             {
