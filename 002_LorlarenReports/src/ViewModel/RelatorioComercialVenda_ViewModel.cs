@@ -732,8 +732,9 @@ namespace Lorlaren.Reports.ViewModel
         private async void ExportarExcelCommandExecute(object path)
         {
             // This check is the only guard against starting a second export while one is flagged
-            // as running. IsBusy is set to true inside the background task.
+            // as running. IsBusy is set to true here, before the background task starts.
             if (IsBusy) return;
+            IsBusy = true;
             // The whole summary and report build runs on a thread-pool thread, so every filter
             // property is read from that thread. Because the method is async void, an exception
             // thrown here does not reach the command. It is rethrown on the context that was
