@@ -123,6 +123,11 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             // Texto carries the UUID of the tab that was closed.
             string uuid = ((PantherEventArgs)e).Texto;
             if (AbasAguardando.Contains(uuid))
@@ -185,7 +190,7 @@ namespace Lorlaren.UI.Desktop.Window
                     Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
                         new Action(() =>
                         {
-                            contexto.Tag = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+                            contexto.Tag = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
                         }));
                 }
             }
@@ -284,7 +289,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
             // Commands that change invoices re-run the search so that the grid and totals show the
             // stored state.
-            if (contexto.ComandoExecutado == contexto.AlterarFormaCobrancaCommand)
+            if (contexto.ComandoExecutado == contexto.AlterarFormaCobrancaCommand || contexto.ComandoExecutado == contexto.AlterarDiaVencimentoCommand)
             {
                 contexto.PesquisarCommand.Execute(null);
                 return;
@@ -601,7 +606,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (sender == MenuAlterarJurosBoleto)
             {
-                List<Fatura> faturas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+                List<Fatura> faturas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
                 if (faturas.Count == 0)
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Selecione ao menos um registro para continuar", "Nenhum registro selecionado", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -742,7 +747,7 @@ namespace Lorlaren.UI.Desktop.Window
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             _carregando = true;
-            ((List<ClasseSource>)GradeFatura.ItemsSource).ForEach(f => f.Checado = (bool)(sender as CheckBox).IsChecked);
+            ((List<ClasseSource>)GradeFatura.ItemsSource)?.ForEach(f => f.Checado = (bool)(sender as CheckBox).IsChecked);
             CalcularSelecionados();
             _carregando = false;
         }
@@ -760,7 +765,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CalcularSelecionados()
         {
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
 
             TxtSelecionadoQuantidade.Text = selecionadas.Count().ToString("N0");
             TxtSelecionadoValorPuro.Text = selecionadas.Sum(f => f.Valor).ToString("C2");
@@ -836,7 +841,7 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnBaixar_Click(object sender, RoutedEventArgs e)
         {
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             if (!selecionadas.Any())
             {
                 LorlarenMessageBox.LorlarenBox.Show("Nenhum registro selecionado para baixar", "Operação não realizada", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -862,7 +867,7 @@ namespace Lorlaren.UI.Desktop.Window
             FuncoesDesktop.ExecuteSafe(() =>
             {
                 Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
-                List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+                List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
                 if (selecionadas.Exists(sel => sel.Status != FaturaStatus.Ativo))
                 {
                     throw new InvalidOperationException("Selecione somente faturas ativas para negociação");
@@ -883,7 +888,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void MenuCancelar_Click(object sender, RoutedEventArgs e)
         {
-            var selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            var selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             if (!selecionadas.Any()) { return; }
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
             // The first checked invoice alone decides between cancel and reactivate. The whole
@@ -910,7 +915,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
             if (contexto == null || contexto.IsBusy) { return; }
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             if (!selecionadas.Any()) { return; }
 
             FormaCobrancaListagem_Window winListagem = new FormaCobrancaListagem_Window();
@@ -929,14 +934,14 @@ namespace Lorlaren.UI.Desktop.Window
         private void MenuDescontar_Click(object sender, RoutedEventArgs e)
         {
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             contexto.DescontarFaturasCommand.Execute(selecionadas);
         }
 
         private void MenuEstornarDescontar_Click(object sender, RoutedEventArgs e)
         {
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             contexto.EstornarDescontarFaturasCommand.Execute(selecionadas);
         }
 
@@ -965,6 +970,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(report.PathExportar)) { return; }
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
@@ -1025,7 +1031,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             FuncoesDesktop.ExecuteSafe(() =>
             {
-                List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)GradeFatura.ItemsSource).Where(x => x.Checado));
+                List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)GradeFatura.ItemsSource ?? new List<ClasseSource>()).Where(x => x.Checado));
                 if (!selecionadas.Any())
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Nenhum registros selecionado", "", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1048,7 +1054,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
             if (contexto == null || contexto.IsBusy) { return; }
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             if (!selecionadas.Any()) { return; }
 
             // The default answer is "1". Text that does not parse becomes 0 and, like an empty
@@ -1069,7 +1075,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             Fatura_ViewModel contexto = (Fatura_ViewModel)DataContext;
             if (contexto == null || contexto.IsBusy) { return; }
-            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource)).Where(x => x.Checado));
+            List<Fatura> selecionadas = ClasseSource.GetContent<Fatura>(((List<ClasseSource>)(GradeFatura.ItemsSource) ?? new List<ClasseSource>()).Where(x => x.Checado));
             if (!selecionadas.Any())
             {
                 LorlarenMessageBox.LorlarenBox.Show("Nenhum registros selecionado", "", MessageBoxButton.OK, MessageBoxImage.Information);
