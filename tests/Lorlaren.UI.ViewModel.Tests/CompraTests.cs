@@ -119,7 +119,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>A stored third-party invoice with one item of the product, its quantity converted to stock units.</summary>
-        internal Dfe NovaEntrada(Pessoa emitente, Produto produto, decimal quantidade)
+        internal Dfe NovaEntrada(Pessoa emitente, Produto produto, decimal quantidade, decimal conversao = 1)
         {
             var natureza = new NaturezaOperacao { Nome = Unico("Compra"), EntradaSaida = EntradaSaida.Entrada };
             var dfe = Lorlaren.Business.DfeBll.Novo(_f.Empresa.Id, false);
@@ -135,7 +135,7 @@ namespace Lorlaren.UI.ViewModel.Tests
                 item.Quantidade = quantidade;
                 item.ValorUnitario = 6m;
                 item.Cfop = 1102;
-                item.DadosCompra = new DfeItemCompra(item) { Conversao = 1, UnidadeMedida = _f.Unidade };
+                item.DadosCompra = new DfeItemCompra(item) { Conversao = conversao, UnidadeMedida = _f.Unidade };
                 dfe.Itens.Add(item);
                 Lorlaren.Business.DfeBll.CalcularTotais(dfe);
                 new NaturezaOperacaoDal(cx).Salvar(natureza);
@@ -162,6 +162,25 @@ namespace Lorlaren.UI.ViewModel.Tests
             using (var cx = new Conexao())
                 Assert.Equal(5m, new EstoqueDal(cx).Carregar(produto, _f.Deposito, null).Quantidade);
             Comando.Falha(vm, vm.SalvarEntradaEstoqueCommand, "Já foi dado entrada no documento selecionado");
+        }
+
+        /// <summary>
+        /// Entrada em Estoque of 2 boxes of 12 at 6,00 a box: the 24 units enter the average cost
+        /// at 0,50 each, the item's total over its converted quantity.
+        /// </summary>
+        [Fact]
+        public void EntradaEmEstoqueComConversao()
+        {
+            var produto = _f.NovoProduto();
+            var dfe = NovaEntrada(_f.NovaPessoa(fornecedor: true), produto, 2, conversao: 12);
+            var vm = new DfeTerceiro_ViewModel { Tag = dfe };
+            Comando.Ok(vm, vm.CarregarDfeCommand);
+            var item = Assert.Single(vm.DfeSelecionado.Itens);
+            item.Estoques = new List<DfeItemEstoque> { new DfeItemEstoque { DfeItem = item, Deposito = _f.Deposito, Quantidade = 24 } };
+            vm.DfeSelecionado.EntradaEstoque = new DfeEntradaEstoque { Dfe = vm.DfeSelecionado };
+            Comando.Ok(vm, vm.SalvarEntradaEstoqueCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(0.5m, new ProdutoCustoMedioDal(cx).Ultimo(produto).CustoEntrada);
         }
 
         /// <summary>
