@@ -187,6 +187,43 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
+        /// Remessa Bancária: deleting a remessa takes its boletos back, so its invoice can go
+        /// into a new remessa.
+        /// </summary>
+        [Fact]
+        public void ExcluirRemessaDeixaAFaturaEmitirDeNovo()
+        {
+            var cliente = new Pessoa { RazaoSocial = Unico("Pagadora"), NomeFantasia = Unico("Pagadora"), Cnpj = "22333444000181", TipoPessoa = TipoPessoa.Juridica, IsCliente = true, Status = StatusPessoa.Ativo };
+            var conta = new Conta
+            {
+                IdEmpresa = _f.Empresa.Id, Nome = Unico("Banco"), Tipo = TipoConta.ContaBancaria, Status = AtivoInativo.Ativo, BancoNumero = 237, BancoNome = "Bradesco",
+                TitularCnpj = _f.Empresa.Cnpj, TitularNome = _f.Empresa.RazaoSocial, TitularLogradouro = "Rua A", TitularNumero = "1", TitularBairro = "Centro", TitularCep = "01001000", TitularCidade = _f.Cidade,
+                AgenciaNumero = "1234", ContaNumero = "0012345", ContaDigito = "6", Carteira = "09", Cedente = "4567890", LayoutBoleto = LayoutRemessa.Cnab400, Sequencial = 1,
+            };
+            using (var cx = new Conexao())
+            {
+                new PessoaDal(cx).Salvar(cliente);
+                new PessoaEnderecoDal(cx).Salvar(new PessoaEndereco { IdPessoa = cliente.Id, Tipo = TipoEndereco.Padrao, Endereco = new Endereco { Logradouro = "Rua B", Numero = "2", Bairro = "Centro", Cep = "01001000", Cidade = _f.Cidade } });
+                new ContaDal(cx).Salvar(conta);
+            }
+            var fatura = NovaFatura(FaturaTipo.ContasReceber, cliente, 100m);
+            ContaRemessa Remessa()
+            {
+                using (var cx = new Conexao())
+                {
+                    cx.StartTransaction();
+                    var remessa = Lorlaren.Boleto.BoletoBll.GerarRemessa(conta, new List<Fatura> { new FaturaDal(cx).Carregar(fatura.Id) }, cx);
+                    cx.Commit();
+                    return remessa;
+                }
+            }
+
+            var vm = new ContaRemessa_ViewModel(conta) { RemessaSelecionada = Remessa() };
+            Comando.Ok(vm, vm.ExcluiRemessaCommand);
+            Assert.Single(Remessa().Boletos);
+        }
+
+        /// <summary>
         /// Baixa of two receivables after a discount on one: the amount and document typed in the
         /// payment reach the account movement, a payment of zero is refused, and a partial amount
         /// settles the invoices in due order.
