@@ -115,6 +115,33 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(StatusDevolucao.Finalizado, Assert.Single(vm.ListaDevolucoes).Status);
         }
+
+        /// <summary>A user who may register returns, but not alter them, saves a new return.</summary>
+        [Fact]
+        public void DevolucaoNovaComSoONivelDeCadastrar()
+        {
+            var cliente = _f.NovoCliente();
+            Vender(_f, cliente, _f.NovoProduto(estoque: 10), 3);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev789", 30012);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "dev789" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var vm = new Devolucao_ViewModel();
+                Comando.Ok(vm, vm.NovaDevolucaoCommand);
+                vm.DevolucaoSelecionada.Cliente = cliente;
+                vm.DataInicialFiltro = vm.DataFinalFiltro = DateTime.Today;
+                Comando.Ok(vm, vm.PesquisarVendasCommand);
+                vm.VendaItemSelecionado = Assert.Single(vm.VendaItens);
+                Comando.Ok(vm, vm.IncluirItensCommand);
+                Comando.Ok(vm, vm.SalvarCommand);
+                Assert.True(vm.DevolucaoSelecionada.Id > 0, vm.RespostaComando);
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
+        }
             [Fact]
         public void TiposDeCrm()
         {
