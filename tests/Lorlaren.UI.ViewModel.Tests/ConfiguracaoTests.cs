@@ -86,6 +86,26 @@ namespace Lorlaren.UI.ViewModel.Tests
             }
         }
 
+        /// <summary>Saving a user again writes only the new level: the kept level and company are not granted twice.</summary>
+        [Fact]
+        public void AlterarUsuarioConcedeSoONovo()
+        {
+            var usuario = NovoUsuario(_f.Empresa, "abc123", 13);
+            var vm = new Usuario_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand, usuario);
+            vm.UsuarioSelecionado.NiveisAcesso.AddRange(NivelAcessoBll.Niveis.Where(n => n.Id == 14));
+            Comando.Ok(vm, vm.SalvarCommand);
+
+            var log = new Log_ViewModel { FiltroOrigem = NivelAcessoDal.TabelaOrigem, FiltroTipoOperacao = TipoOperacaoLog.Inclusao, FiltroCodigo1 = usuario.Id, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today };
+            Comando.Ok(log, log.PesquisarCommand);
+            Assert.Equal(2, log.Logs.Count);
+            log.FiltroOrigem = UsuarioEmpresaDal.TabelaOrigem;
+            log.FiltroCodigo1 = null;
+            log.FiltroDescricao = $"ao usuário \"{usuario.Id}\"";
+            Comando.Ok(log, log.PesquisarCommand);
+            Assert.Single(log.Logs);
+        }
+
         /// <summary>
         /// Alterar Senha: UsuarioAlterarSenha_Window writes the new password through UsuarioDal and
         /// the next login checks it.
