@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
@@ -81,6 +82,30 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(venda.Id, listada.Id);
             Assert.Equal(cliente.NomeFantasia, listada.Cliente.NomeFantasia);
             Assert.Equal(20m, listada.Total);
+        }
+
+        /// <summary>
+        /// The freight typed on a sale whose only item is fully discounted goes to that item, as
+        /// the sale window spreads it after the discounts change.
+        /// </summary>
+        [Fact]
+        public async Task FreteSobreItemSemValor()
+        {
+            var vm = new Venda_ViewModel();
+            Comando.Ok(vm, vm.NovaVendaCommand);
+            vm.VendaSelecionada.Tipo = TipoVenda.Venda;
+            using (var cx = new Conexao())
+            {
+                var p = new ProdutoDal(cx).Carregar(_f.NovoProduto(estoque: 1).Id);
+                vm.ItemLancando = new VendaItem { Venda = vm.VendaSelecionada, Produto = p, UnidadeMedida = new UnidadeMedidaDal(cx).Carregar(p.UnidadeMedida.Id), Deposito = _f.Deposito };
+            }
+            VendaItemBll.CalcularSemCarregar(vm.ItemLancando, null);
+            vm.ItemLancando.Quantidade = 1;
+            Comando.Ok(vm, vm.SalvarItemCommand);
+            var item = Assert.Single(vm.VendaSelecionada.Itens);
+            item.Desconto = item.ValorUnitario * item.Quantidade;
+            await vm.RatearFreteAcrescimo(5m, 0m);
+            Assert.Equal(5m, item.Frete);
         }
 
         [Fact]
