@@ -591,7 +591,7 @@ end;
 $$ language plpgsql;
 
 -- CrmAdoPg.Salvar: a new row when _crm_id is 0, otherwise an update of that row; the id comes back in _id.
-create or replace function sp_crm(_crm_id bigint, _empresa_id integer, _crmtipo_id integer, _crm_data date, _crm_previsao date, _pessoa_responsavel bigint, _pessoa_cliente bigint, _crm_descricao varchar, _crm_status smallint, _crm_sucesso smallint, _obra_id smallint, OUT _id bigint) as $$
+create or replace function sp_crm(_crm_id bigint, _empresa_id integer, _crmtipo_id integer, _crm_data date, _crm_previsao date, _pessoa_responsavel bigint, _pessoa_cliente bigint, _crm_descricao varchar, _crm_status smallint, _crm_sucesso smallint, _obra_id bigint, OUT _id bigint) as $$
 begin
   if coalesce(_crm_id, 0) = 0 then
     insert into crm (empresa_id, crmtipo_id, crm_data, crm_previsao, pessoa_responsavel, pessoa_cliente, crm_descricao, crm_status, crm_sucesso, obra_id)
