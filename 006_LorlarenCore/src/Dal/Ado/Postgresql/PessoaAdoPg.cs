@@ -147,12 +147,12 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 sb.AppendLine(@"(select string_agg(pessoatelefone_numero, ';') from pessoatelefone where pessoatelefone.pessoa_id = pessoa.pessoa_id) as telefone from pessoa");
                 sb.AppendLine("left join pessoaendereco on pessoaendereco.pessoa_id = pessoa.pessoa_id and pessoaendereco.pessoaendereco_tipo = 0");
                 sb.AppendLine("left join cidade on cidade.cidade_id = pessoaendereco.cidade_id");
-                // Inclusion dates come from the log table. A join is only made when both ends of
-                // the range are given; one date alone applies no date filter.
-                if (dataInclusaoI != null && dataInclusaoF != null)
-                {
-                    sb.AppendLine("inner join log on log.log_codigo = pessoa.pessoa_id");
-                }
+            }
+            // Inclusion dates come from the log table. A join is only made when both ends of
+            // the range are given; one date alone applies no date filter.
+            if (dataInclusaoI != null && dataInclusaoF != null)
+            {
+                sb.AppendLine("inner join log on log.log_codigo = pessoa.pessoa_id");
             }
 
             // Lets every optional filter below start with "and".
