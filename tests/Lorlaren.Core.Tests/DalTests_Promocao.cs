@@ -52,5 +52,25 @@ namespace Lorlaren.Core.Tests
             dal.Excluir(item);
             Assert.Null(dal.Carregar(produto));
         }
+
+        [Fact]
+        public void PromocaoItemDal_ExcluiSoDaPromocaoDoItem()
+        {
+            var b = CenarioEz.Obter(_db);
+            using var cx = _db.Abrir();
+            var p1 = new Promocao { Nome = CenarioEz.Unico("Primeira"), Inicio = DateTime.Today, Fim = DateTime.Today };
+            var p2 = new Promocao { Nome = CenarioEz.Unico("Segunda"), Inicio = DateTime.Today, Fim = DateTime.Today };
+            new PromocaoDal(cx).Salvar(p1);
+            new PromocaoDal(cx).Salvar(p2);
+            var produto = b.NovoProduto(cx, "Em duas promos");
+            var dal = new PromocaoItemDal(cx);
+            dal.Salvar(new PromocaoItem { Promocao = p1, Produto = produto, Valor = 9 });
+            dal.Salvar(new PromocaoItem { Promocao = p2, Produto = produto, Valor = 8 });
+
+            dal.Excluir(new PromocaoItem { Promocao = p1, Produto = produto });
+
+            Assert.Empty(dal.Listar(p1, CargaBusca.Simples));
+            Assert.Equal(8m, Assert.Single(dal.Listar(p2, CargaBusca.Simples)).Valor);
+        }
     }
 }
