@@ -279,8 +279,9 @@ namespace Lorlaren.Core.Tests
             dal.Salvar(new DfeItemRastro { DfeItem = item, NumeroLote = "B", QuantidadeLote = 2, DataFabricacao = new DateTime(2024, 2, 1), DataValidade = new DateTime(2025, 2, 1) });
             Assert.Equal(new[] { "A", "B" }, dal.Listar(item).Select(r => r.NumeroLote).OrderBy(l => l).ToArray());
             Assert.NotNull(dal.Carregar(item, "A"));
+            Assert.Equal(2, dal.Carregar(item, "B").QuantidadeLote);
             dal.Excluir(item, "A");
-            Assert.Empty(dal.Listar(item));
+            Assert.Equal("B", Assert.Single(dal.Listar(item)).NumeroLote);
         }
 
         [Fact]
