@@ -113,6 +113,21 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void EstoqueTransferenciaDal_ListaNaGradeTransferenciaSemItens()
+        {
+            var b = CenarioEz.Obter(_db);
+            using var cx = _db.Abrir();
+            var destino = new Deposito { IdEmpresa = b.Empresa.Id, Nome = CenarioEz.Unico("Vazio") };
+            new DepositoDal(cx).Salvar(destino);
+            var t = new EstoqueTransferencia { DataHora = DateTimeOffset.Now, Origem = b.Deposito, Destino = destino };
+            new EstoqueTransferenciaDal(cx).Salvar(t);
+
+            var lida = Assert.Single(new EstoqueTransferenciaDal(cx).Listar(DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now.AddHours(1), destino: destino, carga: CargaBusca.Grade));
+            Assert.Equal(t.Id, lida.Id);
+            Assert.Equal(0m, lida.Total);
+        }
+
+        [Fact]
         public void EstoqueTransferenciaItemDal_SalvaCarregaListaExclui()
         {
             var b = CenarioEz.Obter(_db);
