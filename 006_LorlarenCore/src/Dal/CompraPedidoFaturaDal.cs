@@ -7,8 +7,8 @@ using Lorlaren.Core.Dal.Ado.Postgresql;
 namespace Lorlaren.Core.Dal
 {
     /// <summary>
-    /// Invoices of a purchase order. On save, the log keeps the order Id in Codigo and the invoice
-    /// Id in Codigo2.
+    /// Invoices of a purchase order. On save and delete, the log keeps the order Id in Codigo and
+    /// the invoice Id in Codigo2.
     /// </summary>
     public sealed class CompraPedidoFaturaDal : ClasseDal
     {
@@ -76,7 +76,8 @@ namespace Lorlaren.Core.Dal
                 {
                     Origem = TabelaOrigem,
                     Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = carregado.Id,
+                    Codigo = carregado.Pedido.Id,
+                    Codigo2 = id,
                     Descricao = $"Excluiu a fatura #{id} do pedido de compra  {carregado.Pedido.Id}/{carregado.Pedido.IdEmpresa}{Environment.NewLine}" +
                                 $"[Antes]{LogString(carregado)}"
                 };
@@ -98,7 +99,7 @@ namespace Lorlaren.Core.Dal
         public CompraPedidoFatura Carregar(long id, CargaBusca carga = CargaBusca.Completa)
         {
             CompraPedidoFatura item = _ICompraPedidoFaturaAdo.Carregar(id);
-            if (carga == CargaBusca.Completa)
+            if (item != null && carga == CargaBusca.Completa)
             {
                 // The order is loaded with Simples so it does not load its own invoices, which
                 // would include this one again.
