@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// Unlike saves, the log's Codigo here is the company Id and Codigo2 is not set. The log is
+        /// As on saves, the log's Codigo is the product Id and Codigo2 the company Id. The log is
         /// written before the row is removed.
         /// </summary>
         public void Excluir(long idProduto, int idEmpresa)
@@ -92,7 +92,8 @@ namespace Lorlaren.Core.Dal
                 {
                     Origem = TabelaOrigem,
                     Operacao = Model.TipoOperacaoLog.Exclusao,
-                    Codigo = idEmpresa,
+                    Codigo = idProduto,
+                    Codigo2 = idEmpresa,
                     Descricao = $"Removeu a empresa Id: {idEmpresa} do vínculo de amostra do Produto Id: {idProduto}"
                 };
                 new LogDal(_Conexao).Salvar(log);
