@@ -37,7 +37,7 @@ namespace Lorlaren.Core.Dal
             var acesso = _IAcessoAdo.Carregar(id);
             // A full load replaces Empresa and Usuario with their simple loads, so both must carry
             // an Id from the row.
-            if (carga == CargaBusca.Completa)
+            if (acesso != null && carga == CargaBusca.Completa)
             {
                 acesso.Empresa = new EmpresaDal(_Conexao).Carregar(acesso.Empresa.Id, CargaBusca.Simples);
                 acesso.Usuario = new UsuarioDal(_Conexao).Carregar(acesso.Usuario.Id, CargaBusca.Simples);
