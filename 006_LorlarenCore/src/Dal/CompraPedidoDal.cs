@@ -130,7 +130,7 @@ namespace Lorlaren.Core.Dal
         public CompraPedido Carregar(int idEmpresa, long id, CargaBusca carga = CargaBusca.Completa)
         {
             CompraPedido pedido = _ICompraPedidoAdo.Carregar(idEmpresa, id);
-            if (carga == CargaBusca.Completa)
+            if (pedido != null && carga == CargaBusca.Completa)
             {
                 // The supplier is loaded with Simples. Items come back Completa but receive this
                 // order, so they reuse it instead of reloading it.
