@@ -29,6 +29,14 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void FalhaTransitoriaEmTodasAsTentativasLancaErro()
+        {
+            // Nothing listens on port 1, so each attempt is refused, a transient error.
+            var configuracao = new ConexaoConfiguracao(_db.Configuracao) { Porta = 1, TentativasConexao = 2 };
+            Assert.ThrowsAny<System.Data.Common.DbException>(() => new Conexao(configuracao));
+        }
+
+        [Fact]
         public void TransacaoDesfeitaNaoGravaNada()
         {
             using var conexao = _db.Abrir();
