@@ -62,6 +62,24 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void TabelaFiscalDal_ExcluiATabelaComSeusItens()
+        {
+            CenarioEz.Obter(_db);
+            using var cx = _db.Abrir();
+            var natureza = new NaturezaOperacao { Nome = CenarioEz.Unico("Venda"), EntradaSaida = EntradaSaida.Saida };
+            new NaturezaOperacaoDal(cx).Salvar(natureza);
+            var dal = new TabelaFiscalDal(cx);
+            var t = new TabelaFiscal { Nome = CenarioEz.Unico("Tabela") };
+            dal.Salvar(t);
+            var i = new TabelaFiscalItem { Tabela = t, Natureza = natureza, Uf = UnidadeFederativa.SP, RegimeTributario = RegimeTributario.SimplesNacional, Cfop = 5102, IcmsCst = "102" };
+            new TabelaFiscalItemDal(cx).Salvar(i);
+
+            dal.Excluir(t.Id);
+            Assert.Null(dal.Carregar(t.Id));
+            Assert.Null(new TabelaFiscalItemDal(cx).Carregar(i.Id));
+        }
+
+        [Fact]
         public void TabelaFiscalItemDal_SalvaCarregaListaExclui()
         {
             var b = CenarioEz.Obter(_db);
