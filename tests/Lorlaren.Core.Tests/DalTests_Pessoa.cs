@@ -181,6 +181,19 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void PessoaDal_StatusIgualEFotoAusenteNaoDeixamTransacaoAberta()
+        {
+            var b = CenarioEz.Obter(_db);
+            using var cx = _db.Abrir();
+            var pessoa = b.NovaPessoa(cx, "Transacao");
+
+            new PessoaDal(cx).AlterarStatus(pessoa.Id, pessoa.Status);
+            Assert.False(cx.InTransaction);
+            new PessoaFotoDal(cx).Excluir(pessoa.Id);
+            Assert.False(cx.InTransaction);
+        }
+
+        [Fact]
         public void PessoaTelefoneDal_SalvaCarregaListaExclui()
         {
             var b = CenarioEz.Obter(_db);
