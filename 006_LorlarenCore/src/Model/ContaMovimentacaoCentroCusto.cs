@@ -4,8 +4,8 @@ namespace Lorlaren.Core.Model;
 
 /// <summary>
 /// One cost-centre share of an entry, with Porcentagem given in percent (25 means 25%). Valor
-/// dereferences Movimentacao and throws if it is null. Example: an entry of -200.00 at 25% gives a
-/// Valor of 50.00, always positive.
+/// is zero while Movimentacao is null. Example: an entry of -200.00 at 25% gives a Valor of 50.00,
+/// always positive.
 /// </summary>
 public sealed class ContaMovimentacaoCentroCusto : ModelBase
 {
@@ -52,7 +52,7 @@ public sealed class ContaMovimentacaoCentroCusto : ModelBase
     /// <summary>
     /// Retorna o valor em valor absoluto do percentual <see cref="Porcentagem"/> sobre o valor da movimentao <see cref="Movimentacao"/>.
     /// </summary>
-    public decimal Valor => Funcoes.ForcaPositivo(Movimentacao!.Valor) * (Porcentagem / 100m);
+    public decimal Valor => Funcoes.ForcaPositivo(Movimentacao?.Valor ?? 0m) * (Porcentagem / 100m);
 
     public ContaMovimentacaoCentroCusto()
     {
