@@ -56,6 +56,38 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(natureza.Nome, (string)planilha.Ler(1, 4));
         }
 
+        /// <summary>
+        /// Clonar on the listing: the copy of a stored table, saved as a new one, keeps each rule's
+        /// IBS/CBS situation and classification codes.
+        /// </summary>
+        [Fact]
+        public void TabelaFiscalClonadaGuardaOsCodigosIbsCbs()
+        {
+            var natureza = new NaturezaOperacao { Nome = Unico("Natureza"), EntradaSaida = EntradaSaida.Saida };
+            using (var cx = new Conexao()) new NaturezaOperacaoDal(cx).Salvar(natureza);
+            var vm = new TabelaFiscal_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            vm.TabelaSelecionada.Nome = Unico("Tabela");
+            vm.TabelaSelecionada.Itens.Add(new TabelaFiscalItem { Natureza = natureza, Uf = UnidadeFederativa.SP, Cfop = 5102, IcmsCst = "00", PisCst = "01", CofinsCst = "01", IpiCst = "99", IbsCbsCst = 200, IbsCbsClassTrib = 200001 });
+            Comando.Ok(vm, vm.SalvarCommand);
+
+            // As the listing clones it: the stored table is copied and the ids are cleared.
+            TabelaFiscal clone;
+            using (var cx = new Conexao()) clone = new TabelaFiscal().Clonar(new TabelaFiscalDal(cx).Carregar(vm.TabelaSelecionada.Id));
+            clone.Id = 0;
+            clone.Itens.ForEach(i => i.Id = 0);
+            var copia = new TabelaFiscal_ViewModel();
+            Comando.Ok(copia, copia.InicializarCommand, clone);
+            Comando.Ok(copia, copia.SalvarCommand);
+
+            using (var cx = new Conexao())
+            {
+                var item = Assert.Single(new TabelaFiscalDal(cx).Carregar(clone.Id).Itens);
+                Assert.Equal(200, item.IbsCbsCst);
+                Assert.Equal(200001, item.IbsCbsClassTrib);
+            }
+        }
+
         [Fact]
         public void TabelaNcm()
         {
