@@ -336,6 +336,28 @@ namespace Lorlaren.UI.ViewModel.Tests
             }
         }
 
+        /// <summary>
+        /// Paying the proposed amount by card: switching the settlement to the card type carries
+        /// its amount into the new card movement, so it is saved without retyping it.
+        /// </summary>
+        [Fact]
+        public void BaixaNoCartaoLevaOValorDaBaixa()
+        {
+            var adquirente = new Adquirente { Nome = Unico("ADQ"), IdEmpresa = _f.Empresa.Id, Pessoa = _f.NovaPessoa(fornecedor: true) };
+            using (var cx = new Conexao()) new AdquirenteDal(cx).Salvar(adquirente);
+            var fatura = NovaFatura(FaturaTipo.ContasReceber, _f.NovaPessoa(), 80m);
+            var baixa = new FaturaBaixa_ViewModel(FaturaTipo.ContasReceber);
+            Comando.Ok(baixa, baixa.InicializarCommand, new List<Fatura> { fatura });
+            var p = baixa.BaixaSelecionada;
+            p.TipoMovimentacaoProxy = FaturaBaixaTipoMovimentacao.AdquirenteMovimentacao;
+            Assert.Equal(80m, p.ValorProxy);
+            p.AdquirenteMovimentacao.Adquirente = adquirente;
+            p.AdquirenteMovimentacao.NsuTransacao = Unico("").Trim();
+            Comando.Ok(baixa, baixa.SalvarTransacaoCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(80m, new FaturaDal(cx).Carregar(fatura.Id).ValorBaixado);
+        }
+
         [Fact]
         public void ContasAPagar()
         {
