@@ -146,7 +146,10 @@ namespace Lorlaren.UI.Desktop.Window
         {
             if (LorlarenBox.Show("Deseja cancelar a edição (as informações alteradas serão perdidadas)?", "Cancelar Operação", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
             {
-                this.Close();
+                if (Funcoes.IsNull(this.AbaUuid))
+                    this.Close();
+                else
+                    PantherTabs.Instancia.FecharAba(this.AbaUuid);
             }
         }
 
