@@ -110,7 +110,12 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnCancelar_Click(object sender, RoutedEventArgs e)
         {
             if (LorlarenMessageBox.LorlarenBox.Show("Deseja cancelar a edição (as informações alteradas serão perdidadas)?", "Cancelar Operação", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
-                this.Close();
+            {
+                if (AbaUuid.IsNull())
+                    this.Close();
+                else
+                    PantherTabs.Instancia.FecharAba(this.AbaUuid);
+            }
         }
 
         private void TextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
