@@ -162,7 +162,10 @@ namespace Lorlaren.UI.Desktop.Window
             // Tag is cleared so that any caller reading Tag after the window closes sees no
             // selection.
             Tag = null;
-            Close();
+            if (Funcoes.IsNull(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         #endregion
@@ -315,6 +318,7 @@ namespace Lorlaren.UI.Desktop.Window
                     InventarioReport.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (AcaoRelatorio == AcaoRelatorio.EnviarEmail)
                     InventarioReport.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Inventário");
+                if (AcaoRelatorio == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(InventarioReport.PathExportar)) return;
 
                 InventarioReport.Acao = AcaoRelatorio;
 
