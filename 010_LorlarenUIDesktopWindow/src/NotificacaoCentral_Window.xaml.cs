@@ -200,7 +200,10 @@ namespace Lorlaren.UI.Desktop.Window
         {
             // Cleared before closing, so anything reading Tag afterwards gets null.
             Tag = null;
-            Close();
+            if (Tools.Funcoes.IsNull(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void GradeResultado_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -301,6 +304,7 @@ namespace Lorlaren.UI.Desktop.Window
                 rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
             else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                 rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Central de Notificação");
+            if (acao == Reports.ReportClass.AcaoRelatorio.ExportarPdf && string.IsNullOrEmpty(rpt.PathExportar)) return;
 
             // Acao must be set before Imprimir, which reads it to decide between preview and
             // export.
