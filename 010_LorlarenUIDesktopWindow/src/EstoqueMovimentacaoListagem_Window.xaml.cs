@@ -188,7 +188,10 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnSair_Click(object sender, RoutedEventArgs e)
         {
             this.Tag = null;
-            this.Close();
+            if (Funcoes.IsNull(this.AbaUuid))
+                this.Close();
+            else
+                PantherTabs.Instancia.FecharAba(this.AbaUuid);
         }
 
         #endregion
@@ -278,6 +281,7 @@ namespace Lorlaren.UI.Desktop.Window
                     relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (acao == AcaoRelatorio.EnviarEmail)
                     relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Movimentação de Estoque");
+                if (acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(relatorio.PathExportar)) return;
 
                 relatorio.Acao = acao;
                 relatorio.ImprimirMovimentacoes(estoque);
