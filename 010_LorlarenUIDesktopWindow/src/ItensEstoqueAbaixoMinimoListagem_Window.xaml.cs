@@ -195,7 +195,10 @@ namespace Lorlaren.UI.Desktop.Window
             // Listing windows pass their result through Tag, as the lookups in Button_Click read
             // it. Clearing it means closing here returns no selection.
             Tag = null;
-            Close();
+            if (Funcoes.IsNull(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void GradeResultado_KeyDown(object sender, KeyEventArgs e)
