@@ -175,7 +175,10 @@ namespace Lorlaren.UI.Desktop.Window
         {
             // A null Tag tells whoever opened this window that nothing was chosen.
             Tag = null;
-            Close();
+            if (Tools.Funcoes.IsNull(AbaUuid))
+                Close();
+            else
+                PantherTabs.Instancia.FecharAba(AbaUuid);
         }
 
         private void GradeResultado_KeyDown(object sender, KeyEventArgs e)
