@@ -104,14 +104,21 @@ namespace Lorlaren.UI.Desktop.Window
             if (contexto.ComandoExecutado == contexto.PesquisarCommand)
             {
                 // The command may run off the UI thread, so the date pickers are read through the
-                // dispatcher. Both pickers must hold a date here, because reading Value on an
-                // empty picker throws.
+                // dispatcher. An empty picker cancels the search with a message.
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
                    new Action(delegate ()
                    {
+                       if (!TxtDataI.SelectedDate.HasValue || !TxtDataF.SelectedDate.HasValue)
+                       {
+                           LorlarenMessageBox.LorlarenBox.Show("Informe o período da pesquisa.", "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                           contexto.ComandoCancelado = true;
+                           return;
+                       }
                        contexto.DataInicialFiltro = TxtDataI.SelectedDate.Value;
                        contexto.DataFinalFiltro = TxtDataF.SelectedDate.Value;
                    }));
+                if (contexto.ComandoCancelado)
+                    return;
 
                 // The id is kept before the selection is cleared so that DepoisExecutarComando can
                 // select the same return again once the new list is loaded.
@@ -380,6 +387,7 @@ namespace Lorlaren.UI.Desktop.Window
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (acao == AcaoRelatorio.EnviarEmail)
                     rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"Devolucao_{contexto.DevolucaoSelecionada.Id}");
+                if (acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(rel.PathExportar)) return;
 
                 //Atribuir acao ao relatorio
                 rel.Acao = acao;
