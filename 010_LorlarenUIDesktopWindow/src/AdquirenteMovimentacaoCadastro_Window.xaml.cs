@@ -79,10 +79,16 @@ namespace Lorlaren.UI.Desktop.Window
         {
             AdquirenteMovimentacao_ViewModel modelo = (AdquirenteMovimentacao_ViewModel)sender;
 
-            // Dispatcher.Invoke blocks until the delegate has run on the UI thread.
-            // SelectedDateTime must hold a value, or .Value throws.
+            // Dispatcher.Invoke blocks until the delegate has run on the UI thread. An empty
+            // date cancels the command with a message.
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)delegate
             {
+                if (!TxtDataHora.SelectedDateTime.HasValue)
+                {
+                    LorlarenBox.Show("Informe a data da movimentação.", "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    modelo.ComandoCancelado = true;
+                    return;
+                }
                 modelo.MovimentacaoSelecionada.DataHora = TxtDataHora.SelectedDateTime.Value;
             });
         }
