@@ -291,7 +291,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// <param name="e">Argumentos extras</param>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f => {
+            (GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach(f => {
                 // The header checkbox handles both Checked and Unchecked, so every row copies the
                 // header's state.
                 f.Checado = (sender as System.Windows.Controls.CheckBox).IsChecked.Value;
