@@ -350,6 +350,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         if (Acao == AcaoRelatorio.ExportarPdf) Report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                         else if (Acao == AcaoRelatorio.EnviarEmail) Report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Ocorrências");
+                        if (Acao == AcaoRelatorio.ExportarPdf && string.IsNullOrEmpty(Report.PathExportar)) return;
 
                         // Parametros
                         var objImprimir = FuncoesDesktop.GetItemsOrdenados<Ocorrencia>(GradeResultado.Items, true);
@@ -454,7 +455,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
+            (GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
         }
 
         private void BtnOutrasOperacaoes_Click(object sender, RoutedEventArgs e)
