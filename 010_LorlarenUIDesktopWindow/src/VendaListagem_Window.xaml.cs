@@ -98,14 +98,14 @@ namespace Lorlaren.UI.Desktop.Window
                 System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                 {
                     // Index 0 filters by issue date and index 1 by both forecast and validity;
-                    // indexes 2 and 3 clear all six. With index 0 or 1, both pickers must hold a
-                    // date, because .Value on an empty DateTime? throws.
-                    contexto.DataInicialFiltro = (CmbPeriodo.SelectedIndex == 0) ? TxtDataI.SelectedDate.Value : (DateTime?)null;
-                    contexto.DataFinalFiltro = (CmbPeriodo.SelectedIndex == 0) ? TxtDataF.SelectedDate.Value : (DateTime?)null;
-                    contexto.PrevisaoInicialFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataI.SelectedDate.Value : (DateTime?)null;
-                    contexto.PrevisaoFinalFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataF.SelectedDate.Value : (DateTime?)null;
-                    contexto.ValidadeIncialFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataI.SelectedDate.Value : (DateTime?)null;
-                    contexto.ValidadeFinalFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataF.SelectedDate.Value : (DateTime?)null;
+                    // indexes 2 and 3 clear all six. With index 0 or 1, an empty picker leaves its
+                    // filter null.
+                    contexto.DataInicialFiltro = (CmbPeriodo.SelectedIndex == 0) ? TxtDataI.SelectedDate : (DateTime?)null;
+                    contexto.DataFinalFiltro = (CmbPeriodo.SelectedIndex == 0) ? TxtDataF.SelectedDate : (DateTime?)null;
+                    contexto.PrevisaoInicialFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataI.SelectedDate : (DateTime?)null;
+                    contexto.PrevisaoFinalFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataF.SelectedDate : (DateTime?)null;
+                    contexto.ValidadeIncialFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataI.SelectedDate : (DateTime?)null;
+                    contexto.ValidadeFinalFiltro = (CmbPeriodo.SelectedIndex == 1) ? TxtDataF.SelectedDate : (DateTime?)null;
                 }));
 
                 // The selected sale's Id is kept so the same row can be selected again after the
@@ -296,7 +296,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (GradeVenda.ItemsSource as List<ClasseSource>).ForEach(x => x.Checado = (sender as CheckBox).IsChecked.Value);
+            (GradeVenda.ItemsSource as List<ClasseSource>)?.ForEach(x => x.Checado = (sender as CheckBox).IsChecked.Value);
         }
 
         #endregion
@@ -397,6 +397,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(relatorio.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
