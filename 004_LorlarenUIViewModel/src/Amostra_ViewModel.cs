@@ -674,6 +674,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -757,6 +758,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -823,6 +825,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -888,6 +891,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -991,6 +995,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1056,6 +1061,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
