@@ -161,10 +161,11 @@ namespace Lorlaren.UI.ViewModel
     private System.Windows.Input.ICommand _InicializarCommand;
     private async void InicializarCommandExecute(object bonificacao)
     {
-      // This pattern is shared by every command. IsBusy is tested here and set inside the task. A
+      // This pattern is shared by every command. IsBusy is tested and set here, before the task. A
       // listener of the before-execute event can set ComandoCancelado to stop the command, and the
       // early return still passes through finally.
       if (IsBusy) return;
+      IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -219,6 +220,7 @@ namespace Lorlaren.UI.ViewModel
     private async void PesquisarCommandExecute()
     {
       if (IsBusy) return;
+      IsBusy = true;
       await Task.Run(() =>
       {
         try
