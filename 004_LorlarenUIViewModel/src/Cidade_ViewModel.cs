@@ -265,9 +265,10 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object cidade)
         {
             // Checked before the task starts so a second click while a command runs does nothing;
-            // IsBusy itself is set inside the task.
+            // IsBusy is then set here, before the task starts.
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -338,6 +339,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -394,6 +396,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -456,6 +459,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
