@@ -428,9 +428,10 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private async void PesquisarCommandExecute()
         {
-            // Ignored while another command is running. IsBusy is set inside the background task
-            // and cleared in its finally.
+            // Ignored while another command is running. IsBusy is set before the background task
+            // starts and cleared in its finally.
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -488,6 +489,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -557,6 +559,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CancelarPedidoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -606,6 +609,7 @@ namespace Lorlaren.UI.ViewModel
         private async void IniciarEdicaoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -663,6 +667,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CancelarEdicaoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1376,6 +1381,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object pedido)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
