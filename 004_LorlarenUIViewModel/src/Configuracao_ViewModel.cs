@@ -72,6 +72,7 @@ namespace Lorlaren.UI.ViewModel
             // A second request is ignored while a command of this screen is running.
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -127,6 +128,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
