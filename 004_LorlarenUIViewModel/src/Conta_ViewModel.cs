@@ -218,6 +218,7 @@ namespace Lorlaren.UI.ViewModel
         private async void PesquisarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -253,6 +254,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -298,6 +300,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -335,6 +338,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -383,6 +387,7 @@ namespace Lorlaren.UI.ViewModel
 
             // Task.Run with an async lambda returns the unwrapped task, so the await covers the
             // whole query, including finally.
+            IsBusy = true;
             await Task.Run(async () =>
             {
                 try
@@ -445,6 +450,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(async () =>
             {
                 try
@@ -508,6 +514,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -641,6 +648,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(async () =>
             {
                 try
@@ -792,6 +800,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(async () =>
             {
                 try
@@ -863,6 +872,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(async () =>
             {
                 try
@@ -929,6 +939,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -997,6 +1008,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) { return; }
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
