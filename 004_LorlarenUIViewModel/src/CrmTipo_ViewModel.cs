@@ -165,9 +165,10 @@ namespace Lorlaren.UI.ViewModel
         }
         private async void InicializarCommandExecute(object tipo)
         {
-            // Returns at once while another command is running. IsBusy itself is set inside the
-            // background task.
+            // Returns at once while another command is running. IsBusy itself is set before the
+            // background task starts.
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -225,6 +226,7 @@ namespace Lorlaren.UI.ViewModel
         protected async void PesquisarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -279,6 +281,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -331,6 +334,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
