@@ -448,6 +448,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object crm)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -586,6 +587,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -646,6 +648,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -690,6 +693,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExportarExcelCommandExecute(object path)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
