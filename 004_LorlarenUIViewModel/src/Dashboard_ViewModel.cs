@@ -163,6 +163,7 @@ namespace Lorlaren.UI.ViewModel
                 return;
             // The body runs on a thread-pool thread, so property changes raised inside it come
             // from off the UI thread.
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -220,6 +221,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -274,6 +276,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -328,6 +331,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -382,6 +386,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -436,6 +441,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
