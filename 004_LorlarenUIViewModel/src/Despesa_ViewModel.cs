@@ -265,6 +265,7 @@ namespace Lorlaren.UI.ViewModel
 			if (IsBusy)
 				return;
 
+			IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -337,6 +338,7 @@ namespace Lorlaren.UI.ViewModel
 			if (IsBusy)
 				return;
 
+			IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -398,6 +400,7 @@ namespace Lorlaren.UI.ViewModel
 			if (IsBusy)
 				return;
 
+			IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
@@ -478,6 +481,7 @@ namespace Lorlaren.UI.ViewModel
 			if (IsBusy)
 				return;
 
+			IsBusy = true;
 			await Task.Run(() =>
 			{
 				try
