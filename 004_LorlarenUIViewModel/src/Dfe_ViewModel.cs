@@ -665,6 +665,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -777,6 +778,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -842,6 +844,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -980,6 +983,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1031,6 +1035,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1141,6 +1146,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1234,6 +1240,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1280,6 +1287,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1487,6 +1495,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1576,6 +1585,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1650,6 +1660,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1720,6 +1731,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1779,6 +1791,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1843,6 +1856,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -1986,6 +2000,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2046,6 +2061,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2114,6 +2130,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2179,6 +2196,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -2384,6 +2402,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
