@@ -271,6 +271,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -370,6 +371,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -446,6 +448,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -499,6 +502,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
