@@ -271,6 +271,7 @@ namespace Lorlaren.UI.ViewModel
             // While another command holds IsBusy, the call returns at once. IsBusy itself is set
             // later, inside the task.
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
         {
             try
@@ -359,6 +360,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExportarExcelCommandExecute(object path)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
         {
             try
@@ -456,6 +458,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
