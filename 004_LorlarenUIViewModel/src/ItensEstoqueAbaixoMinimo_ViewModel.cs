@@ -428,6 +428,7 @@ namespace Lorlaren.UI.ViewModel
             // The body runs on a pool thread. Its finally block always clears IsBusy, refreshes
             // the permissions and raises DepoisExecutarComando, whether the work succeeds, is
             // cancelled or throws.
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -593,6 +594,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -650,6 +652,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -703,6 +706,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -776,6 +780,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
