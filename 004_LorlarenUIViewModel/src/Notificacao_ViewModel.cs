@@ -114,9 +114,10 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private async void LiberarCommandExecute()
         {
-            // A second click while a command runs is ignored. IsBusy is only set inside the task,
-            // after this check.
+            // A second click while a command runs is ignored. IsBusy is set right after this
+            // check, before the task starts.
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -203,6 +204,7 @@ namespace Lorlaren.UI.ViewModel
         private async void CancelarCommandExecute()
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -272,6 +274,7 @@ namespace Lorlaren.UI.ViewModel
         private async void InicializarCommandExecute(object notificacao)
         {
             if (this.IsBusy) return;
+            this.IsBusy = true;
             await Task.Run(() =>
             {
                 try
