@@ -288,6 +288,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -351,6 +352,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -420,6 +422,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -611,6 +614,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -649,6 +653,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -702,6 +707,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 return;
             }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
