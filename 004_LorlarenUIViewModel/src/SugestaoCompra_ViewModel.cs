@@ -455,6 +455,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -515,6 +516,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -570,6 +572,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -625,6 +628,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
