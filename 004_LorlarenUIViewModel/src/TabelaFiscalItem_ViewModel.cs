@@ -59,6 +59,7 @@ namespace Lorlaren.UI.ViewModel
         {
             if (IsBusy) return;
                 
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
