@@ -79,6 +79,7 @@ namespace Lorlaren.UI.ViewModel
         private async void PesquisarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -124,6 +125,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -184,6 +186,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
