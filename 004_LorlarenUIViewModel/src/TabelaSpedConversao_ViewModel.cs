@@ -81,6 +81,7 @@ namespace Lorlaren.UI.ViewModel
         private async void PesquisarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -146,6 +147,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -205,6 +207,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ExcluirCommandExecute()
         {
             if (IsBusy) { return; }
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
