@@ -217,6 +217,7 @@ namespace Lorlaren.UI.ViewModel
     private async void PesquisarCommandExecute()
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -289,6 +290,7 @@ namespace Lorlaren.UI.ViewModel
     private async void SalvarCommandExecute()
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
@@ -360,6 +362,7 @@ namespace Lorlaren.UI.ViewModel
     private async void ExcluirCommandExecute()
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
