@@ -75,6 +75,7 @@ namespace Lorlaren.UI.ViewModel
     private async void ConfirmarCommandExecute()
     {
       if (this.IsBusy) return;
+      this.IsBusy = true;
       await Task.Run(() =>
       {
         try
