@@ -545,6 +545,7 @@ namespace Lorlaren.UI.ViewModel
         private async void SalvarCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 #region Salvar
@@ -685,6 +686,7 @@ namespace Lorlaren.UI.ViewModel
         private async void DividirCommandExecute(object quantidade)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 #region Dividir
@@ -751,6 +753,7 @@ namespace Lorlaren.UI.ViewModel
         private async void ListarEstoqueDepositoCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 try
@@ -884,6 +887,7 @@ namespace Lorlaren.UI.ViewModel
         private async void PedidoCompraCommandExecute(object fornecedor, object vendaitens)
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 #region Prepara Pedido
@@ -971,6 +975,7 @@ namespace Lorlaren.UI.ViewModel
         private async void DesatenderCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 #region Desatender
@@ -1136,6 +1141,7 @@ namespace Lorlaren.UI.ViewModel
         private async void AlterarIgnorarEncomendaCommandExecute()
         {
             if (IsBusy) return;
+            IsBusy = true;
             await Task.Run(() =>
             {
                 #region AlterarIgnorarEncomenda
