@@ -141,7 +141,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         /// </summary>
         private static void OutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
         {
-            _BackupResposta.AppendLine(outLine.Data);
+            lock (_BackupResposta) _BackupResposta.AppendLine(outLine.Data);
         }
 
         public static bool Backup(ConexaoConfiguracao configuracao, string pathDestino, ref string retorno)
