@@ -84,11 +84,13 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSelecionar, e);
             }
             else if (e.Key == Key.Escape)
             {
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
             }
             else
                 e.Handled = false;
@@ -96,6 +98,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             // Only tabs opened from this list are tracked. Each one triggers a single refresh when
             // it closes and is then forgotten.
             string uuidAba = ((PantherEventArgs)e).Texto;
