@@ -79,6 +79,11 @@ namespace Lorlaren.UI.Desktop.Window
 		/// </summary>
 		public void AoFecharUmaAba(object sender, EventArgs e)
 		{
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             Amostra_ViewModel contexto = (Amostra_ViewModel)DataContext;
 
             string texto = ((PantherEventArgs)e).Texto;
