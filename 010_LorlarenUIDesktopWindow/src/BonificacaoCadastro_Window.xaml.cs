@@ -429,6 +429,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(rpt.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
