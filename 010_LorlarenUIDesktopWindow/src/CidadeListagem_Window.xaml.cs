@@ -77,12 +77,14 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSelecionar, e);
             }
             else if (e.Key == Key.Escape)
             {
                 // Escape clears Tag, so a caller reading it gets null.
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
             }
             else
             {
@@ -98,6 +100,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             var uuid = ((PantherEventArgs)e).Texto;
             // Close events arrive for every tab. Those not opened from this list are ignored.
             if (AbasAguardando.Contains(uuid))
