@@ -167,6 +167,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             CompraPedido_ViewModel vm = this.DataContext as CompraPedido_ViewModel;
             // Only tabs this window opened and registered in AbasAguardando are acted on. The
             // closed tab leaves its result in LastTag.
@@ -620,6 +625,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     relCompraPedido.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(relCompraPedido.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
