@@ -124,7 +124,8 @@ namespace Lorlaren.UI.Desktop.Window
             // Chama o método clicado no botão Selecionar
             if (e.Key == Key.F6)
             {
-                this.BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    this.BtnSelecionar_Click(BtnSelecionar, e);
                 return;
             }
 
@@ -132,7 +133,8 @@ namespace Lorlaren.UI.Desktop.Window
             // Chama o método clicado no botão Sair
             if (e.Key == Key.Escape)
             {
-                this.BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    this.BtnSair_Click(BtnSair, e);
                 return;
             }
 
@@ -141,6 +143,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             var args = (PantherEventArgs)e;
             var uuid = args.Texto;
             // The handler is attached to the shared PantherTabs instance, so only ids recorded in
