@@ -123,13 +123,15 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (e.Key == Key.F6)
             {
-                this.BtnSelecionar_Click(this.BtnSelecionar, e);
+                if ((this.BtnSelecionar.IsEnabled) && (this.BtnSelecionar.IsVisible))
+                    this.BtnSelecionar_Click(this.BtnSelecionar, e);
                 return;
             }
 
             if (e.Key == Key.Escape)
             {
-                this.BtnSair_Click(this.BtnSair, e);
+                if ((this.BtnSair.IsEnabled) && (this.BtnSair.IsVisible))
+                    this.BtnSair_Click(this.BtnSair, e);
                 return;
             }
 
@@ -143,6 +145,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= this.AoFecharUmaAba;
+                return;
+            }
             String uuid = (e as PantherEventArgs).Texto;
             // Only tabs opened from this screen trigger a refresh. Closing any other tab is
             // ignored.
