@@ -213,6 +213,7 @@ namespace Lorlaren.UI.Desktop.Window
                                  relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                             else if(acao == AcaoRelatorio.EnviarEmail)
                                 relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(nomeDoArquivoPdf);
+                            if (acao == AcaoRelatorio.ExportarPdf && relatorio.PathExportar.IsNullOrEmpty()) return;
 
                             anexo.Add(relatorio.PathExportar);
                             relatorio.Acao = acao;
