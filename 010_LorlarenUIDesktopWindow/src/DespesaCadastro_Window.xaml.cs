@@ -66,6 +66,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             Despesa_ViewModel vm = DataContext as Despesa_ViewModel;
             if (vm.IsBusy) return;
             string sTexto = (e as PantherEventArgs).Texto;
