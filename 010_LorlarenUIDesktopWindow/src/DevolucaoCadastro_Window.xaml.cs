@@ -609,6 +609,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // PDF asks the user for a path. Email generates a file named after the return
                     // Id and attaches it below.
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(rel.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
