@@ -657,6 +657,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                     else if (acao == Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                         report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"DevolucaoFornecedor_{carga.IdEmpresa:D3}-{carga.Id}");
+                    if (acao == Reports.ReportClass.AcaoRelatorio.ExportarPdf && Funcoes.IsNull(report.PathExportar)) return;
 
                     report.Acao = acao;
                     report.Imprimir(carga);
