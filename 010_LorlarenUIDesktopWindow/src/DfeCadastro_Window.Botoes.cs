@@ -207,6 +207,7 @@ namespace Lorlaren.UI.Desktop.Window
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (acao == AcaoRelatorio.EnviarEmail)
                     rel.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail($"DFe no. {contexto.DfeSelecionado.Numero:N0}");
+                if (acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(rel.PathExportar)) return;
                 rel.Acao = acao;
                 rel.Imprimir(contexto.DfeSelecionado);
                 if (rel.Acao == AcaoRelatorio.Visualizar)
