@@ -60,6 +60,11 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public async void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             DfeTerceiro_ViewModel _contexto = (DfeTerceiro_ViewModel)this.DataContext;
             string texto = ((PantherEventArgs)(object)e).Texto;
             if (AbasAguardando.Contains(texto))
