@@ -435,6 +435,7 @@ namespace Lorlaren.UI.Desktop.Window
                     rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                 else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                     rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(String.Format("Transferencia_{0:N0}", viewModel.TransferenciaSelecionada.Id));
+                if (acaoRelatorio == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(rpt.PathExportar)) return;
 
                 rpt.Acao = acaoRelatorio;
                 rpt.Imprimir(viewModel.TransferenciaSelecionada);
