@@ -99,6 +99,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(rel.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
@@ -238,6 +239,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(rel.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
