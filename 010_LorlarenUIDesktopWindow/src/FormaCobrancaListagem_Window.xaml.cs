@@ -106,7 +106,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 BtnSelecionar_Click(this.BtnSelecionar, e);
             }
-            else if (e.Key == Key.Escape)
+            else if (e.Key == Key.Escape && BtnSair.IsVisible)
             {
                 BtnSair_Click(this.BtnSair, e);
             }
@@ -126,6 +126,11 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             var uuid = ((PantherEventArgs)e).Texto;
 
             if (AbasAguardando.Contains(uuid)) // o uuid pertence a esta lista?
