@@ -71,9 +71,9 @@ namespace Lorlaren.UI.Desktop.Window
 
 			if (e.Key == System.Windows.Input.Key.F5)
 				BtnCadastrar_Click(BtnCadastrar, e);
-			else if (e.Key == System.Windows.Input.Key.F6)
+			else if (e.Key == System.Windows.Input.Key.F6 && BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
 				BtnSelecionar_Click(BtnSelecionar, e);
-			else if (e.Key == System.Windows.Input.Key.Escape)
+			else if (e.Key == System.Windows.Input.Key.Escape && BtnSair.IsEnabled && BtnSair.IsVisible)
 				BtnSair_Click(BtnSair, e);
 			else
 				e.Handled = false;
@@ -92,6 +92,11 @@ namespace Lorlaren.UI.Desktop.Window
 
 		public void AoFecharUmaAba(object sender, EventArgs e)
 		{
+			if ((e as PantherEventArgs).Texto == AbaUuid)
+			{
+				PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+				return;
+			}
 			string uuid = (e as PantherEventArgs).Texto;
 
 			// Only tabs opened from this window trigger a refresh. Each uuid is removed once it
@@ -281,6 +286,7 @@ namespace Lorlaren.UI.Desktop.Window
 						promocaoRpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
 					else if(acaoRelatorio == Lorlaren.Reports.ReportClass.AcaoRelatorio.EnviarEmail)
 						promocaoRpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Cheque");
+					if (acaoRelatorio == Lorlaren.Reports.ReportClass.AcaoRelatorio.ExportarPdf && Funcoes.IsNull(promocaoRpt.PathExportar)) return;
 
 					promocaoRpt.Acao = acaoRelatorio;
 
