@@ -86,13 +86,15 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSelecionar, e);
                 return;
             }
 
             if (e.Key == Key.Escape)
             {
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
                 return;
             }
 
@@ -105,6 +107,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             string abaFechada = ((PantherEventArgs)e).Texto;
             // Only tabs opened from this list trigger a refresh. The tag is removed so the same
             // tab cannot refresh twice.
