@@ -72,11 +72,13 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSelecionar, e);
             }
             else if (e.Key == Key.Escape)
             {
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
             }
             else
             {
@@ -89,6 +91,11 @@ namespace Lorlaren.UI.Desktop.Window
         public List<string> AbasAguardando { get; set; }
         public void AoFecharUmaAba(object sender, System.EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             string Uuid = ((PantherEventArgs)e).Texto;
             // Only tabs opened here cause a refresh. Removing the id afterwards stops a repeated
             // close event from refreshing again.
