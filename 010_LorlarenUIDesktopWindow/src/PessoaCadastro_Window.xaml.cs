@@ -159,6 +159,8 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public void AoFecharUmaAba(object sender, System.EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
         }
 
         /// <summary>
