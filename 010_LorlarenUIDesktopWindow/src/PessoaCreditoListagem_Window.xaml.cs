@@ -70,6 +70,11 @@ namespace Lorlaren.UI.Desktop.Window
         // Método que acontece ao fechar uma aba
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             var Contexto = (PessoaCredito_ViewModel)DataContext;
             var Uuid = ((PantherEventArgs)e).Texto;
 
@@ -92,7 +97,7 @@ namespace Lorlaren.UI.Desktop.Window
                 ((PessoaCredito_ViewModel)DataContext).AtualizarCommand.Execute(null);
             else if (e.Key == Key.F5)
                 BtnCadastrar_Click(BtnCadastrar, e);
-            else if (e.Key == Key.Escape)
+            else if (e.Key == Key.Escape && BtnSair.IsEnabled && BtnSair.IsVisible)
                 BtnSair_Click(BtnSair, e);
             else
                 e.Handled = false;
@@ -243,6 +248,7 @@ namespace Lorlaren.UI.Desktop.Window
                         Relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     else if (Acao == AcaoRelatorio.EnviarEmail)
                         Relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("Devolucao_{0}", ((PessoaCredito)Contexto.CreditoSelecionado).Devolucao.Id));
+                    if (Acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(Relatorio.PathExportar)) return;
                     Relatorio.Acao = Acao;
                     Relatorio.Imprimir((Devolucao)Contexto.CreditoSelecionado.Devolucao);
 
