@@ -179,12 +179,14 @@ namespace Lorlaren.UI.Desktop.Window
             else if (e.Key == Key.F6)
             {
                 // F6 returns the selected person through Tag and closes the window.
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSelecionar, e);
             }
             else if (e.Key == Key.Escape)
             {
                 // Esc clears Tag, which tells the caller that nothing was picked.
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
             }
             else
             {
@@ -197,6 +199,11 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             // Only tabs opened from this window are tracked. The uuid is removed after the
             // refresh, so a later event for the same uuid does not search again.
             string uuid = (e as PantherEventArgs).Texto;
@@ -757,7 +764,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (GradeCrm.ItemsSource as List<Crm>).ForEach(x => x.IsDestacadoProxy = (sender as CheckBox).IsChecked.Value);
+            (GradeCrm.ItemsSource as List<Crm>)?.ForEach(x => x.IsDestacadoProxy = (sender as CheckBox).IsChecked.Value);
         }
 
         /// <summary>
@@ -770,7 +777,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 return;
             }
-            var gridSource = (List<Crm>)GradeCrm.ItemsSource;
+            var gridSource = (List<Crm>)GradeCrm.ItemsSource ?? new List<Crm>();
             // An empty CRM grid returns without a message. Rows with none marked get a message.
             if (!gridSource.Any())
             {
@@ -793,6 +800,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acao == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(report.PathExportar)) return;
                 }
                 else if (acao == AcaoRelatorio.EnviarEmail)
                 {
