@@ -72,10 +72,10 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (e.Key == Key.F5)
                 BtnCadastrar_Click(BtnCadastrar, e);
-            else if (e.Key == Key.F6)
+            else if (e.Key == Key.F6 && BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
                 BtnSelecionar_Click(BtnSelecionar, e);
             else
-                if (e.Key == Key.Escape)
+                if (e.Key == Key.Escape && BtnSair.IsEnabled && BtnSair.IsVisible)
                     BtnSair_Click(BtnSair, e);
             else
                 e.Handled = false;
@@ -86,6 +86,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             string texto = ((PantherEventArgs)e).Texto;
             // Only tabs opened from this listing trigger a refresh, and each uuid is removed after
             // its refresh.
