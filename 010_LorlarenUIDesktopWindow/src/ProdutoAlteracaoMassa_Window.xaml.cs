@@ -728,7 +728,7 @@ namespace Lorlaren.UI.Desktop.Window
                 #endregion O Controlar o que aparece e o que não aparece, mostrado os campos que serão alterados nas massas
 
                 GradePAlteracoes.ItemsSource = null;
-                var origem = (GradeProdutos.ItemsSource as List<ClasseSource>).Where(x => x.Checado);
+                var origem = (GradeProdutos.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(x => x.Checado);
                 if (!origem.Any())
                 {
                     // The ArgumentException is caught below and its message shown to the user, so
