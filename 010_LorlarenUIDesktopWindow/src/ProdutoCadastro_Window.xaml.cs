@@ -80,6 +80,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
         }
 
         private void AntesExecutarComando(object sender, EventArgs e)
