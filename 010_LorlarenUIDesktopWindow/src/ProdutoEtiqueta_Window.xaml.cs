@@ -105,7 +105,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
+            (GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
 
                 // Only rows whose Checado is true are printed.
-                var itens = ClasseSource.GetContent<Produto>((GradeResultado.ItemsSource as List<ClasseSource>).Where(c => c.Checado == true));
+                var itens = ClasseSource.GetContent<Produto>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(c => c.Checado == true));
 
                 if (!itens.Any())
                 {
