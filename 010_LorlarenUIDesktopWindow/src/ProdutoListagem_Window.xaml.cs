@@ -139,11 +139,13 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(sender, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(sender, e);
             }
             else if (e.Key == Key.Escape)
             {
-                BtnSair_Click(sender, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(sender, e);
             }
             else if (e.Key == Key.T && Keyboard.Modifiers == ModifierKeys.Control)
             {
