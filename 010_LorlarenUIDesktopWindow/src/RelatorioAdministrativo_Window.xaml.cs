@@ -61,6 +61,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (p == AcaoRelatorio.ExportarPdf)
                     {
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (string.IsNullOrEmpty(contexto.PathExportar)) p = AcaoRelatorio.Cancelar;
                     }
                     else if (p == AcaoRelatorio.EnviarEmail)
                     {
