@@ -84,6 +84,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (Funcoes.IsNull(contexto.PathExportar)) acao = AcaoRelatorio.Cancelar;
                     }
                     else if (acao == AcaoRelatorio.EnviarEmail)
                     {
