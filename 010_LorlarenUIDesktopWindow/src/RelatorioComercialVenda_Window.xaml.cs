@@ -75,6 +75,7 @@ namespace Lorlaren.UI.Desktop.Window
                         // Only the PDF and e-mail actions get a path. Other actions leave
                         // PathExportar unchanged.
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (string.IsNullOrEmpty(contexto.PathExportar)) acao = AcaoRelatorio.Cancelar;
                     }
                     else if (acao == AcaoRelatorio.EnviarEmail)
                     {
