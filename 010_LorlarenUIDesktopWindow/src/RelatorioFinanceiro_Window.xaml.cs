@@ -55,6 +55,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (Acao == AcaoRelatorio.ExportarPdf)
                     {
                         contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (string.IsNullOrEmpty(contexto.PathExportar)) Acao = AcaoRelatorio.Cancelar;
                     }
                     else if (Acao == AcaoRelatorio.EnviarEmail)
                     {
