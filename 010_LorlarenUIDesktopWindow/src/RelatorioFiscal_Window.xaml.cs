@@ -65,6 +65,7 @@ namespace Lorlaren.UI.Desktop.Window
 						contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
 					else if (acao == AcaoRelatorio.EnviarEmail)
 						contexto.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Relatório - " + contexto.RelatorioSelecionado.Titulo);
+					if (acao == AcaoRelatorio.ExportarPdf && string.IsNullOrEmpty(contexto.PathExportar)) acao = AcaoRelatorio.Cancelar;
 
 					// Tag carries the chosen action into the command.
 					contexto.Tag = acao;
