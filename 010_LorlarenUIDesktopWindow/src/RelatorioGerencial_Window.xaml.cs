@@ -52,6 +52,7 @@ public partial class RelatorioGerencial_Window : IPantherWindow
                 if (acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.ExportarPdf)
                 {
                     contexto.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (string.IsNullOrEmpty(contexto.PathExportar)) acao = Lorlaren.Reports.ReportClass.AcaoRelatorio.Cancelar;
                 }
                 else if (acao == Lorlaren.Reports.ReportClass.AcaoRelatorio.EnviarEmail)
                 {
