@@ -85,6 +85,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             FuncoesDesktop.ExecuteSafe(() =>
             {
                 string uuid = (e as PantherEventArgs).Texto;
@@ -586,6 +591,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (Funcoes.IsNull(relatorio.PathExportar)) return;
                     }
                     else if (acao == AcaoRelatorio.EnviarEmail)
                     {
@@ -681,6 +687,7 @@ namespace Lorlaren.UI.Desktop.Window
                                     if (acao == AcaoRelatorio.ExportarPdf)
                                     {
                                         rel.PathExportar = FuncoesDesktop.SalvarArquivo("PDF", vendaSelecionada.Id.ToString());
+                                        if (Funcoes.IsNull(rel.PathExportar)) return;
                                         rel.Acao = AcaoRelatorio.ExportarPdf | AcaoRelatorio.ExportarPdf;
                                     }
                                     else if (acao == AcaoRelatorio.EnviarEmail)
