@@ -501,6 +501,7 @@ namespace Lorlaren.UI.Desktop.Window
                 if (acaoRelatorio == AcaoRelatorio.ExportarPdf)
                 {
                     report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                    if (Funcoes.IsNull(report.PathExportar)) return;
                 }
                 else if (acaoRelatorio == AcaoRelatorio.EnviarEmail)
                 {
