@@ -62,9 +62,9 @@ public partial class SimilaridadeListagem_Window : MetroWindow, IPantherWindow
         e.Handled = true;
         if (e.Key == Key.F5)
             BtnCadastrar_Click(BtnCadastrar, e);
-        else if (e.Key == Key.F6)
+        else if (e.Key == Key.F6 && BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
             BtnSelecionar_Click(BtnSelecionar, e);
-        else if (e.Key == Key.Escape)
+        else if (e.Key == Key.Escape && BtnSair.IsEnabled && BtnSair.IsVisible)
             BtnSair_Click(BtnSair, e);
         else e.Handled = false;
     }
@@ -72,6 +72,11 @@ public partial class SimilaridadeListagem_Window : MetroWindow, IPantherWindow
     public List<string> AbasAguardando { get; set; }
     public void AoFecharUmaAba(object sender, EventArgs e)
     {
+        if ((e as PantherEventArgs).Texto == AbaUuid)
+        {
+            PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+            return;
+        }
         // Only tabs opened from this screen trigger a refresh. The uuid is removed so a later
         // close event for it is ignored.
         var aba = ((PantherEventArgs)e).Texto;
