@@ -58,9 +58,9 @@ public partial class TabelaCestListagem_Window : MetroWindow, IPantherWindow
     {
         e.Handled = true;
         // F6 selects. BtnSelecionar_Click does not use its sender.
-        if (e.Key == Key.F6)
+        if (e.Key == Key.F6 && BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
             BtnSelecionar_Click(BtnSair, e);
-        else if (e.Key == Key.Escape)
+        else if (e.Key == Key.Escape && BtnSair.IsEnabled && BtnSair.IsVisible)
             BtnSair_Click(BtnSair, e);
         else e.Handled = false;
     }
@@ -68,6 +68,8 @@ public partial class TabelaCestListagem_Window : MetroWindow, IPantherWindow
     public List<string> AbasAguardando { get; set; }
     public void AoFecharUmaAba(object sender, EventArgs e)
     {
+        if ((e as PantherEventArgs).Texto == AbaUuid)
+            PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
     }
     private void AntesExecutarComando(object sender, EventArgs e)
     {
