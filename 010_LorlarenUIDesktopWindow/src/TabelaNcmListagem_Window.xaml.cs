@@ -64,11 +64,13 @@ namespace Lorlaren.UI.Desktop.Window
             e.Handled = true;
             if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSair, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSair, e);
             }
             else if (e.Key == Key.Escape)
             {
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
             }
             else
             {
@@ -84,6 +86,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(Object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
         }
 
         #endregion AutoAbas
