@@ -20,7 +20,8 @@ namespace Lorlaren.UI.Desktop.Window
             else if (e.Key == Key.Escape)
             {
                 // Escape leaves the same way Sair does, with an empty Tag.
-                BtnSair_Click(sender, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(sender, e);
             }
             else
             {
