@@ -72,12 +72,14 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == Key.F6)
             {
-                this.BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    this.BtnSelecionar_Click(BtnSelecionar, e);
                 return;
             }
             else if (e.Key == Key.Escape)
             {
-                this.BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    this.BtnSair_Click(BtnSair, e);
                 return;
             }
             e.Handled = false;
@@ -87,6 +89,11 @@ namespace Lorlaren.UI.Desktop.Window
         public List<string> AbasAguardando { get; set; }
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             // The closed tab's uuid arrives in PantherEventArgs.Texto. Each tracked tab triggers
             // one refresh and is then dropped; tabs opened elsewhere are ignored.
             string uuid = ((PantherEventArgs)e).Texto;
