@@ -68,9 +68,9 @@ namespace Lorlaren.UI.Desktop.Window
             e.Handled = true;
             if (e.Key == System.Windows.Input.Key.F5)
                 this.BtnCadastrar_Click(this.BtnCadastrar, e);
-            else if (e.Key == System.Windows.Input.Key.F6)
+            else if (e.Key == System.Windows.Input.Key.F6 && this.BtnSelecionar.IsEnabled && this.BtnSelecionar.IsVisible)
                 this.BtnSelecionar_Click(this.BtnSelecionar, e);
-            else if (e.Key == System.Windows.Input.Key.Escape)
+            else if (e.Key == System.Windows.Input.Key.Escape && this.BtnSair.IsEnabled && this.BtnSair.IsVisible)
                 this.BtnSair_Click(this.BtnSair, e);
             else
                 e.Handled = false;
@@ -81,7 +81,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
-
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
         }
 
         void AntesExecutarComando(object sender, EventArgs e)
