@@ -91,14 +91,16 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (e.Key == Key.F6)
             {
-                BtnSelecionar_Click(BtnSelecionar, e);
+                if (BtnSelecionar.IsEnabled && BtnSelecionar.IsVisible)
+                    BtnSelecionar_Click(BtnSelecionar, e);
                 return;
             }
 
             if (e.Key == Key.Escape)
             {
                 // Escape leaves Tag null, which tells the caller nothing was picked.
-                BtnSair_Click(BtnSair, e);
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
                 return;
             }
 
@@ -112,6 +114,11 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             string uuid = (e as PantherEventArgs).Texto;
             if (AbasAguardando.Contains(uuid))
             {
