@@ -559,6 +559,7 @@ namespace Lorlaren.UI.Desktop.Window
                         report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     else if (acao == AcaoRelatorio.EnviarEmail)
                         report.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(contexto.VendaSelecionada.Tipo.GetEnumDescription() + "_" + contexto.VendaSelecionada.Id.ToString());
+                    if (acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(report.PathExportar)) return;
                     report.SetarParametro("NomeReduzido", exibirNomeReduzida);
                     report.Acao = acao;
                     report.Imprimir(contexto.VendaSelecionada);
