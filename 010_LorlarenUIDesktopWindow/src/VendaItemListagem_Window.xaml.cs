@@ -293,7 +293,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // Passes all checked rows, not just the selected one. The checks come from
                     // ItemsSource, so rows hidden by column filters are included.
-                    contexto.Tag = ClasseSource.GetContent<VendaItem>((GradeItens.ItemsSource as List<ClasseSource>).Where(i => i.Checado));
+                    contexto.Tag = ClasseSource.GetContent<VendaItem>((GradeItens.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(i => i.Checado));
                 }));
             }
         }
@@ -774,7 +774,7 @@ namespace Lorlaren.UI.Desktop.Window
                         rpt.SetarParametro("Titulo", "Listagem de Itens Vendidos");
                         rpt.SetarParametro("Filtros", "Registros selecionados manualmente");
                         if (acao == AcaoRelatorio.ExportarPdf)
-                        { rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF"); }
+                        { rpt.PathExportar = FuncoesDesktop.SalvarArquivo("PDF"); if (Funcoes.IsNull(rpt.PathExportar)) return; }
                         else if (acao == AcaoRelatorio.EnviarEmail)
                         { rpt.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail("Itens Venddos"); }
 
