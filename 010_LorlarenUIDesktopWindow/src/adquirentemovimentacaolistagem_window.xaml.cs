@@ -72,6 +72,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as Shared.PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             String uuid_fechada = ((Shared.PantherEventArgs)e).Texto;
 
             // Only tabs opened from this screen trigger a new search. The uuid is removed
@@ -251,6 +256,7 @@ namespace Lorlaren.UI.Desktop.Window
                     if (acao == AcaoRelatorio.ExportarPdf)
                     {
                         report.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
+                        if (Funcoes.IsNull(report.PathExportar)) return;
                     }
                     else if (acao == AcaoRelatorio.EnviarEmail) 
                     {
@@ -284,7 +290,7 @@ namespace Lorlaren.UI.Desktop.Window
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             //pegar todos os registros e setar a opção de todos
-            (GradeResultado.ItemsSource as List<ClasseSource>).ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
+            (GradeResultado.ItemsSource as List<ClasseSource>)?.ForEach(f => f.Checado = (sender as CheckBox).IsChecked.Value);
         }
 
         /// <summary>
@@ -349,7 +355,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             AdquirenteMovimentacao_ViewModel View = this.DataContext as AdquirenteMovimentacao_ViewModel;
 
-            var movimentacoes = GradeResultado.ItemsSource.GetContent<AdquirenteMovimentacao>(true);
+            var movimentacoes = (GradeResultado.ItemsSource ?? new List<ClasseSource>()).GetContent<AdquirenteMovimentacao>(true);
 
             if (!movimentacoes.Any())
             {
