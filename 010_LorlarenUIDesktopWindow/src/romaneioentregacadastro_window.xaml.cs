@@ -77,6 +77,11 @@ namespace Lorlaren.UI.Desktop.Window
         
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             FuncoesDesktop.ExecuteSafe(() =>
             {
                 RomaneioEntrega_ViewModel contexto = this.DataContext as RomaneioEntrega_ViewModel;
