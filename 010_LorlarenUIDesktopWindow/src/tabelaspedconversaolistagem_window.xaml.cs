@@ -50,6 +50,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             TabelaSpedConversao_ViewModel vm = (TabelaSpedConversao_ViewModel)this.DataContext;
             string uuid = (e as PantherEventArgs).Texto;
 
