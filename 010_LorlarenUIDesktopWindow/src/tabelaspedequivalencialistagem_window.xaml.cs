@@ -47,6 +47,11 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void AoFecharUmaAba(object sender, EventArgs e)
         {
+            if ((e as PantherEventArgs).Texto == AbaUuid)
+            {
+                PantherTabs.Instancia.AoFecharUmaAba -= AoFecharUmaAba;
+                return;
+            }
             TabelaSpedEquivalencia_ViewModel vm = (TabelaSpedEquivalencia_ViewModel)this.DataContext;
             string uuid = (e as PantherEventArgs).Texto;
 
