@@ -91,6 +91,7 @@ namespace Lorlaren.UI.ViewModel {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => {
                 try {
                     IsBusy = true;
@@ -124,6 +125,7 @@ namespace Lorlaren.UI.ViewModel {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => {
                 try {
                     IsBusy = true;
