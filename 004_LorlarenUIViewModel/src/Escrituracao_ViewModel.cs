@@ -176,6 +176,7 @@ namespace Lorlaren.UI.ViewModel {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => {
                 try {
                     IsBusy = true;
