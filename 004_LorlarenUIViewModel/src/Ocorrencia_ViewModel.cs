@@ -623,14 +623,15 @@ namespace Lorlaren.UI.ViewModel
             }
         }
         /// <summary>
-        /// The IsBusy check happens on the calling thread, but IsBusy is set inside the worker
-        /// task. Property changes and both command events are raised from that worker thread.
+        /// IsBusy is checked and set on the calling thread, before the worker task starts. Property
+        /// changes and both command events are raised from that worker thread.
         /// </summary>
         private async void PesquisarCommandExecute()
         {
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() => 
             {
                 try
@@ -694,6 +695,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -745,6 +747,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -808,6 +811,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -951,6 +955,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -1008,6 +1013,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -1063,6 +1069,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -1116,6 +1123,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -1225,6 +1233,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -1281,6 +1290,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -1338,6 +1348,7 @@ namespace Lorlaren.UI.ViewModel
             if (IsBusy)
                 return;
 
+            IsBusy = true;
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
