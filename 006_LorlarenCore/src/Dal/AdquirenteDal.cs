@@ -72,14 +72,17 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 var adq = _IAdquirenteAdo.Carregar(id);
-                Log log = new Log
+                if (adq != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = adq.Id,
-                    Descricao = $"Excluiu o adquirente \"{adq.Nome}\" da empresa: {adq.IdEmpresa} (ID: {adq.Id})"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = adq.Id,
+                        Descricao = $"Excluiu o adquirente \"{adq.Nome}\" da empresa: {adq.IdEmpresa} (ID: {adq.Id})"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IAdquirenteAdo.Excluir(id);
