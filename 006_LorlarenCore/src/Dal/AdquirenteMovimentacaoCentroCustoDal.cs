@@ -79,17 +79,20 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 var adqcurro = _IAdquirenteMovimentacaoCentroCustoAdo.Carregar(adquirentecentro);
-                Log log = new Log
+                if (adqcurro != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = adqcurro.Movimentacao.Id,
-                    Descricao = $"Excluiu o centro de custo Id: {adqcurro.CentroCusto.Id}" +
-                        $" da movimentação do adquirente Id: {adqcurro.Movimentacao.Id}{Environment.NewLine}" +
-                        $"[Antes]{Environment.NewLine}" +
-                        $"{LogString(adqcurro)}"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = adqcurro.Movimentacao.Id,
+                        Descricao = $"Excluiu o centro de custo Id: {adqcurro.CentroCusto.Id}" +
+                            $" da movimentação do adquirente Id: {adqcurro.Movimentacao.Id}{Environment.NewLine}" +
+                            $"[Antes]{Environment.NewLine}" +
+                            $"{LogString(adqcurro)}"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IAdquirenteMovimentacaoCentroCustoAdo.Excluir(adquirentecentro);
