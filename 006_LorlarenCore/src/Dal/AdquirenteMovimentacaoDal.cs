@@ -72,14 +72,17 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 var mov = _IAdquirenteMovimentacaoAdo.Carregar(id);
-                Log log = new Log
+                if (mov != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = mov.Id,
-                    Descricao = $"Excluiu a movimentação ID: {mov.Id}{Environment.NewLine}[Antes]{Environment.NewLine}{LogString(mov)}"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = mov.Id,
+                        Descricao = $"Excluiu a movimentação ID: {mov.Id}{Environment.NewLine}[Antes]{Environment.NewLine}{LogString(mov)}"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IAdquirenteMovimentacaoAdo.Excluir(id);
