@@ -63,16 +63,19 @@ public sealed class BonificacaoItemDal : ClasseDal
             // The item is read before Excluir so the log keeps its last state, and the log is
             // written first within the same transaction.
             var item = _IBonificacaoItemAdo.Carregar(id);
-            // {0:N0} formats the Id with group separators and no decimals, e.g. 12345 becomes
-            // 12,345 under en-US culture.
-            var log = new Model.Log()
+            if (item != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = Model.TipoOperacaoLog.Exclusao,
-                Codigo = item.Id,
-                Descricao = string.Format("Excluiu a bonificação-item id: \"{0:N0}\"{1}[Antes]{2}", item.Id, Environment.NewLine, LogString(item)),
-            };
-            new LogDal(_Conexao).Salvar(log);
+                // {0:N0} formats the Id with group separators and no decimals, e.g. 12345 becomes
+                // 12,345 under en-US culture.
+                var log = new Model.Log()
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = Model.TipoOperacaoLog.Exclusao,
+                    Codigo = item.Id,
+                    Descricao = string.Format("Excluiu a bonificação-item id: \"{0:N0}\"{1}[Antes]{2}", item.Id, Environment.NewLine, LogString(item)),
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
         _IBonificacaoItemAdo.Excluir(id);
         if (InTransaction) _Conexao.Commit();
