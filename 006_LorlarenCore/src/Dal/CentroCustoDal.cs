@@ -63,14 +63,17 @@ public sealed class CentroCustoDal : ClasseDal
         if (!_Conexao.DesativarLogs)
         {
             Model.CentroCusto centroold = _ICentroCustoAdo.Carregar(id);
-            Model.Log log = new Model.Log
+            if (centroold != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = Model.TipoOperacaoLog.Exclusao,
-                Codigo = centroold.Id,
-                Descricao = $"Excluiu o centro de custo Id: {centroold.Id}" + Environment.NewLine + "[Antes]" + Environment.NewLine + LogString(centroold)
-            };
-            new LogDal(_Conexao).Salvar(log);
+                Model.Log log = new Model.Log
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = Model.TipoOperacaoLog.Exclusao,
+                    Codigo = centroold.Id,
+                    Descricao = $"Excluiu o centro de custo Id: {centroold.Id}" + Environment.NewLine + "[Antes]" + Environment.NewLine + LogString(centroold)
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
         _ICentroCustoAdo.Excluir(id);
         if (InTransaction) _Conexao.Commit();
