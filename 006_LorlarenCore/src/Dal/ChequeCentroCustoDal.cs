@@ -64,14 +64,17 @@ public sealed class ChequeCentroCustoDal : ClasseDal
             // The share is read before Excluir so the log keeps its percentage; the log is written
             // first, in the same transaction.
             Model.ChequeCentroCusto chequeold = _IChequeCentroCustoAdo.Carregar(chequecentro);
-            Model.Log log = new Model.Log
+            if (chequeold != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = Model.TipoOperacaoLog.Exclusao,
-                Codigo = chequeold.Cheque.Id,
-                Descricao = $"Excluiu o centro de custo Id: {chequeold.CentroCusto.Id} da cheque Id: {chequecentro.Cheque.Id}" + Environment.NewLine + "[Antes]" + Environment.NewLine + LogString(chequeold)
-            };
-            new LogDal(_Conexao).Salvar(log);
+                Model.Log log = new Model.Log
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = Model.TipoOperacaoLog.Exclusao,
+                    Codigo = chequeold.Cheque.Id,
+                    Descricao = $"Excluiu o centro de custo Id: {chequeold.CentroCusto.Id} da cheque Id: {chequecentro.Cheque.Id}" + Environment.NewLine + "[Antes]" + Environment.NewLine + LogString(chequeold)
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
         _IChequeCentroCustoAdo.Excluir(chequecentro);
         if (InTransaction) _Conexao.Commit();
