@@ -74,15 +74,18 @@ namespace Lorlaren.Core.Dal
             {
                 // Read before the delete so the log keeps the last state of the row.
                 var condicaoPagamento = _ICondicaoPagamentoAdo.Carregar(id);
-                Log log = new Log
+                if (condicaoPagamento != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = condicaoPagamento.Id,
-                    Descricao = $"Excluiu a condição de pagamento ID {condicaoPagamento.Id}.{Environment.NewLine}" +
-                                "[Antes]" + Environment.NewLine + LogString(condicaoPagamento)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = condicaoPagamento.Id,
+                        Descricao = $"Excluiu a condição de pagamento ID {condicaoPagamento.Id}.{Environment.NewLine}" +
+                                    "[Antes]" + Environment.NewLine + LogString(condicaoPagamento)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             _ICondicaoPagamentoAdo.Excluir(id);
             if (InTransaction)
