@@ -80,15 +80,18 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 ContaFechamento fech = _IContaFechamentoAdo.Carregar(id);
-                Log log = new Log
+                if (fech != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = fech.Id,
-                    Descricao = $"Excluiu o fechamento Id: {fech.Id}{Environment.NewLine}" +
-                        "[Antes]" + Environment.NewLine + LogString(fech)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = fech.Id,
+                        Descricao = $"Excluiu o fechamento Id: {fech.Id}{Environment.NewLine}" +
+                            "[Antes]" + Environment.NewLine + LogString(fech)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             _IContaFechamentoAdo.Excluir(id);
             if (InTransaction)
