@@ -75,15 +75,18 @@ namespace Lorlaren.Core.Dal
             {
                 // The line is read and logged before the delete, while it still exists.
                 ContaMovimentacaoCentroCusto mov = _IContaMovimentacaoCentroCustoAdo.Carregar(movimentacaocentro);
-                Log log = new Log
+                if (mov != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = mov.Movimentacao.Id,
-                    Descricao = $"Excluiu o centro de custo Id: {mov.CentroCusto.Id} da movimentação da conta Id: {mov.Movimentacao.Id}{Environment.NewLine}" +
-                    $"[Antes]{Environment.NewLine}{LogString(mov)}"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = mov.Movimentacao.Id,
+                        Descricao = $"Excluiu o centro de custo Id: {mov.CentroCusto.Id} da movimentação da conta Id: {mov.Movimentacao.Id}{Environment.NewLine}" +
+                        $"[Antes]{Environment.NewLine}{LogString(mov)}"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             _IContaMovimentacaoCentroCustoAdo.Excluir(movimentacaocentro);
             if (InTransaction)
