@@ -71,16 +71,19 @@ namespace Lorlaren.Core.Dal
                 // The permission is read before the delete, so the log keeps the flags that are
                 // about to go.
                 ContaPermissao perm = _IContaPermissaoAdo.Carregar(conta, usuario);
-                Log log = new Log
+                if (perm != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = perm.Conta.Id,
-                    Codigo2 = perm.Usuario.Id,
-                    Descricao = $"Excluiu a permissão à conta/caixa {perm.Conta.Id} do usuário {perm.Usuario.Id}.{Environment.NewLine}" +
-                    $"[Antes]{Environment.NewLine}{LogString(perm)}"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = perm.Conta.Id,
+                        Codigo2 = perm.Usuario.Id,
+                        Descricao = $"Excluiu a permissão à conta/caixa {perm.Conta.Id} do usuário {perm.Usuario.Id}.{Environment.NewLine}" +
+                        $"[Antes]{Environment.NewLine}{LogString(perm)}"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             _IContaPermissaoAdo.Excluir(conta, usuario);
             if (InTransaction)
