@@ -73,15 +73,18 @@ namespace Lorlaren.Core.Dal
                 // The batch is logged before the delete, while it can still be read. The before
                 // text is built inline here, not through LogString.
                 ContaRemessa remes = _IContaRemessaAdo.Carregar(id);
-                Log log = new Log
+                if (remes != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = remes.Id,
-                    Descricao = $"Excluiu a remessa bancária ID: {remes.Id}{Environment.NewLine}" +
-                    $"[Antes]{Environment.NewLine}Conta: {remes.Conta.Id} Sequencia: {remes.Conta.Id} Data e Hora: {remes.DataHora.DateTime.ToString("dd/MM/yyyy HH:mm:ss")}"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = remes.Id,
+                        Descricao = $"Excluiu a remessa bancária ID: {remes.Id}{Environment.NewLine}" +
+                        $"[Antes]{Environment.NewLine}Conta: {remes.Conta.Id} Sequencia: {remes.Conta.Id} Data e Hora: {remes.DataHora.DateTime.ToString("dd/MM/yyyy HH:mm:ss")}"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             _IContaRemessaAdo.Excluir(id);
             if (InTransaction)
