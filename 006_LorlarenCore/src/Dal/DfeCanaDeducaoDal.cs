@@ -94,15 +94,18 @@ public sealed class DfeCanaDeducaoDal : ClasseDal
             // when logs are enabled.
             DfeCanaDeducao item = _IDfeCanaDeducaoAdo.Carregar(id)!;
 
-            var log = new Log
+            if (item != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = TipoOperacaoLog.Exclusao,
-                Codigo = item.Id,
-                Descricao =
-                    $"Excluiu a dedução Id: {item.Id})" + "[Antes]" + Environment.NewLine + LogString(item)
-            };
-            new LogDal(_Conexao).Salvar(log);
+                var log = new Log
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = TipoOperacaoLog.Exclusao,
+                    Codigo = item.Id,
+                    Descricao =
+                        $"Excluiu a dedução Id: {item.Id})" + "[Antes]" + Environment.NewLine + LogString(item)
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
 
         _IDfeCanaDeducaoAdo.Excluir(id);
