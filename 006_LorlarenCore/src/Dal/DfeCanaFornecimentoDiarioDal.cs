@@ -98,16 +98,19 @@ public sealed class DfeCanaFornecimentoDiarioDal : ClasseDal
             // so the removed values can be logged.
             DfeCanaFornecimentoDiario fornecimento = _IDfeCanaFornecimentoDiarioAdo.Carregar(dfe.DadosCana, dia)!;
 
-            var log = new Log
+            if (fornecimento != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = TipoOperacaoLog.Exclusao,
-                Codigo = fornecimento.Dfe.Id,
-                Descricao =
-                    $"Excluiu o fornecimento no DFe Id: {fornecimento.Dfe.Id})" + "[Antes]" + Environment.NewLine +
-                    LogString(fornecimento)
-            };
-            new LogDal(_Conexao).Salvar(log);
+                var log = new Log
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = TipoOperacaoLog.Exclusao,
+                    Codigo = fornecimento.Dfe.Id,
+                    Descricao =
+                        $"Excluiu o fornecimento no DFe Id: {fornecimento.Dfe.Id})" + "[Antes]" + Environment.NewLine +
+                        LogString(fornecimento)
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
 
         _IDfeCanaFornecimentoDiarioAdo.Excluir(dfe, dia);
