@@ -93,15 +93,18 @@ public sealed class DfeCobrancaDal : ClasseDal
             // when logs are enabled.
             DfeCobranca cobranca = _IDfeCobrancaAdo.Carregar(dfe)!;
 
-            var log = new Log
+            if (cobranca != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = TipoOperacaoLog.Exclusao,
-                Codigo = cobranca.Dfe.Id,
-                Descricao = $"Excluiu a cobrança no DFe Id: {cobranca.Dfe.Id})" + "[Antes]" + Environment.NewLine +
-                            LogString(cobranca)
-            };
-            new LogDal(_Conexao).Salvar(log);
+                var log = new Log
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = TipoOperacaoLog.Exclusao,
+                    Codigo = cobranca.Dfe.Id,
+                    Descricao = $"Excluiu a cobrança no DFe Id: {cobranca.Dfe.Id})" + "[Antes]" + Environment.NewLine +
+                                LogString(cobranca)
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
 
         _IDfeCobrancaAdo.Excluir(dfe);
