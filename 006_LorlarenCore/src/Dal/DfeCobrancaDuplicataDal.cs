@@ -95,16 +95,19 @@ public sealed class DfeCobrancaDuplicataDal : ClasseDal
             // when logs are enabled.
             DfeCobrancaDuplicata duplicata = _IDfeCobrancaDuplicataAdo.Carregar(id)!;
 
-            var log = new Log
+            if (duplicata != null)
             {
-                Origem = TabelaOrigem,
-                Operacao = TipoOperacaoLog.Exclusao,
-                Codigo = duplicata.Id,
-                Descricao =
-                    $"Excluiu a duplicata Id: {duplicata.Id})" + "[Antes]" + Environment.NewLine +
-                    LogString(duplicata)
-            };
-            new LogDal(_Conexao).Salvar(log);
+                var log = new Log
+                {
+                    Origem = TabelaOrigem,
+                    Operacao = TipoOperacaoLog.Exclusao,
+                    Codigo = duplicata.Id,
+                    Descricao =
+                        $"Excluiu a duplicata Id: {duplicata.Id})" + "[Antes]" + Environment.NewLine +
+                        LogString(duplicata)
+                };
+                new LogDal(_Conexao).Salvar(log);
+            }
         }
 
         _IDfeCobrancaDuplicataAdo.Excluir(id);
