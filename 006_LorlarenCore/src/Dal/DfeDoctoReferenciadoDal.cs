@@ -99,15 +99,18 @@ namespace Lorlaren.Core.Dal
                 // The snapshot is taken before the delete, because the row must still exist to be
                 // loaded.
                 DfeDoctoReferenciado docto = _IDfeDoctoReferenciadoAdo.Carregar(id);
-                Model.Log log = new Model.Log
+                if (docto != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = docto.Id,
-                    Descricao = $"Excluiu o documento referenciado Id: {docto.Id})"
-                        + "[Antes]" + Environment.NewLine + LogString(docto)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Model.Log log = new Model.Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = docto.Id,
+                        Descricao = $"Excluiu o documento referenciado Id: {docto.Id})"
+                            + "[Antes]" + Environment.NewLine + LogString(docto)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             // The delete runs whether or not logging is enabled.
             _IDfeDoctoReferenciadoAdo.Excluir(id);
