@@ -98,15 +98,18 @@ namespace Lorlaren.Core.Dal
                 // The record is loaded before the delete so its snapshot can be logged. LogString
                 // needs a non-null event.
                 DfeEvento evento = _IDfeEventoAdo.Carregar(chaveevento);
-                Model.Log log = new Model.Log
+                if (evento != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = 0,
-                    Descricao = "Excluiu o evento \"" + evento.ChaveEvento + "\"." + Environment.NewLine
-                        + LogString(evento)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Model.Log log = new Model.Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = 0,
+                        Descricao = "Excluiu o evento \"" + evento.ChaveEvento + "\"." + Environment.NewLine
+                            + LogString(evento)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             // The delete runs whether or not logging is enabled.
