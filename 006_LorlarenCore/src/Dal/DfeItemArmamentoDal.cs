@@ -89,15 +89,18 @@ namespace Lorlaren.Core.Dal
             {
                 // The record is loaded before the delete so its snapshot can be logged.
                 DfeItemArmamento armamento = _IDfeItemArmamentoAdo.Carregar(id);
-                Model.Log log = new Model.Log
+                if (armamento != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = armamento.Id,
-                    Descricao = $"Excluiu o armamento Id: {armamento.Id})"
-                        + "[Antes]" + Environment.NewLine + LogString(armamento)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Model.Log log = new Model.Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = armamento.Id,
+                        Descricao = $"Excluiu o armamento Id: {armamento.Id})"
+                            + "[Antes]" + Environment.NewLine + LogString(armamento)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             // The delete runs whether or not logging is enabled.
