@@ -99,16 +99,19 @@ namespace Lorlaren.Core.Dal
                 // for the log.
                 var Volume = _IDfeTransporteVolumeAdo.Carregar(id);
 
-                Log log = new Log()
+                if (Volume != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = Volume.Id,
-                    Descricao = string.Concat("Excluiu o volume Id: ", Volume.Id.ToString(), ")")
-                                + "[Antes]" + Environment.NewLine
-                                + LogString(Volume)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log()
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = Volume.Id,
+                        Descricao = string.Concat("Excluiu o volume Id: ", Volume.Id.ToString(), ")")
+                                    + "[Antes]" + Environment.NewLine
+                                    + LogString(Volume)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IDfeTransporteVolumeAdo.Excluir(id);
