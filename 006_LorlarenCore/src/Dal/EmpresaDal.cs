@@ -97,16 +97,19 @@ namespace Lorlaren.Core.Dal
                 // described in the log.
                 var Empresa = _IEmpresaAdo.Carregar(id);
 
-                Log log = new Log()
+                if (Empresa != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = Empresa.Id,
-                    Descricao = string.Concat("Excluiu a empresa Id: ", Empresa.Id.ToString(), Environment.NewLine)
-                                + "[Antes]" + Environment.NewLine
-                                + LogString(Empresa)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log()
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = Empresa.Id,
+                        Descricao = string.Concat("Excluiu a empresa Id: ", Empresa.Id.ToString(), Environment.NewLine)
+                                    + "[Antes]" + Environment.NewLine
+                                    + LogString(Empresa)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             // Only this Ado's delete runs here. No log entry is written for the logo, certificate,
