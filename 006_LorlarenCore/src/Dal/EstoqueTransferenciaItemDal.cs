@@ -105,16 +105,19 @@ namespace Lorlaren.Core.Dal
                 // The item is read before deletion so the entry can show its last state, including
                 // transfer, product, lot, quantity and unit value.
                 EstoqueTransferenciaItem transferenciaItemAntiga = _IEstoqueTransferenciaItemAdo.Carregar(id);
-                // {0:N0} prints the Id with group separators and no decimals, so 12345 becomes
-                // "12,345" under a culture using commas.
-                Log log = new Log
+                if (transferenciaItemAntiga != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = transferenciaItemAntiga.Id,
-                    Descricao = string.Format("Excluiu a transferencia-item id: \"{0:N0}\"{1}[Antes]{2}", transferenciaItemAntiga.Id, Environment.NewLine, LogString(transferenciaItemAntiga))
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    // {0:N0} prints the Id with group separators and no decimals, so 12345 becomes
+                    // "12,345" under a culture using commas.
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = transferenciaItemAntiga.Id,
+                        Descricao = string.Format("Excluiu a transferencia-item id: \"{0:N0}\"{1}[Antes]{2}", transferenciaItemAntiga.Id, Environment.NewLine, LogString(transferenciaItemAntiga))
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             // Exclui a transferencia-item
             _IEstoqueTransferenciaItemAdo.Excluir(id);
