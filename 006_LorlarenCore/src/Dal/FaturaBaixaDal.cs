@@ -114,19 +114,22 @@ namespace Lorlaren.Core.Dal
 
             if (!_Conexao.DesativarLogs)
             {
-                // When logs are on, the row must exist and carry a Fatura, since both are
-                // dereferenced below.
+                // A row that is found must carry a Fatura, since both are dereferenced below. When
+                // no row exists, no log is written, but the delete still runs.
                 FaturaBaixa baixa = this._IFaturaBaixaAdo.Carregar(id);
-                Log log = new Model.Log()
+                if (baixa != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = baixa.Fatura.Id,
-                    Codigo2 = baixa.Id,
-                    Descricao = string.Format("Excluiu a baixa Id {0} da faura Id: {1}.{2}", baixa.Id, baixa.Fatura.Id, Environment.NewLine) +
-                                    "[Antes]" + Environment.NewLine + this.LogString(baixa)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Model.Log()
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = baixa.Fatura.Id,
+                        Codigo2 = baixa.Id,
+                        Descricao = string.Format("Excluiu a baixa Id {0} da faura Id: {1}.{2}", baixa.Id, baixa.Fatura.Id, Environment.NewLine) +
+                                        "[Antes]" + Environment.NewLine + this.LogString(baixa)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             this._IFaturaBaixaAdo.Excluir(id);
