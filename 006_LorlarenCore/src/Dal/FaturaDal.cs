@@ -99,8 +99,8 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// Deletes the invoice after logging it. With logs on, the row must exist, because its
-        /// fields are read to build the entry.
+        /// Deletes the invoice after logging it. With logs on, a missing row writes no log entry,
+        /// but the delete still runs.
         /// </summary>
         public void Excluir(long id)
         {
@@ -112,16 +112,19 @@ namespace Lorlaren.Core.Dal
             {
                 var fatura = _IFaturaAdo.Carregar(id);
 
-                var log = new Log()
-                    {
-                        Origem = TabelaOrigem,
-                        Operacao = TipoOperacaoLog.Exclusao,
-                        Codigo = fatura.Id,
-                        Descricao = $"Excluiu a fatura ({fatura.Tipo.GetEnumDescription()}) (ID: {fatura.Id}){Environment.NewLine}" +
-                                     LogString(fatura)
-                    };
+                if (fatura != null)
+                {
+                    var log = new Log()
+                        {
+                            Origem = TabelaOrigem,
+                            Operacao = TipoOperacaoLog.Exclusao,
+                            Codigo = fatura.Id,
+                            Descricao = $"Excluiu a fatura ({fatura.Tipo.GetEnumDescription()}) (ID: {fatura.Id}){Environment.NewLine}" +
+                                         LogString(fatura)
+                        };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IFaturaAdo.Excluir(id);
