@@ -79,7 +79,7 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// With logs on, the row must exist, as its fields are read to build the entry. The entry
+        /// With logs on, a missing row writes no log entry, but the delete still runs. The entry
         /// is written before the delete, while the row can still be loaded.
         /// </summary>
         public void Excluir(Int32 id)
@@ -90,16 +90,19 @@ namespace Lorlaren.Core.Dal
             {
                 var formacobranca = _IFormaCobrancaAdo.Carregar(id);
 
-                var log = new Log()
-                              {
-                                  Origem = TabelaOrigem,
-                                  Operacao = TipoOperacaoLog.Exclusao,
-                                  Codigo = formacobranca.Id,
-                                  Descricao = $"Excluiu a forma de cobrança ID {formacobranca.Id}." + Environment.NewLine
-                                              + "[Antes]" + Environment.NewLine + LogString(formacobranca)
-                              };
+                if (formacobranca != null)
+                {
+                    var log = new Log()
+                                  {
+                                      Origem = TabelaOrigem,
+                                      Operacao = TipoOperacaoLog.Exclusao,
+                                      Codigo = formacobranca.Id,
+                                      Descricao = $"Excluiu a forma de cobrança ID {formacobranca.Id}." + Environment.NewLine
+                                                  + "[Antes]" + Environment.NewLine + LogString(formacobranca)
+                                  };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IFormaCobrancaAdo.Excluir(id);
