@@ -91,19 +91,22 @@ namespace Lorlaren.Core.Dal
 
             if (!_Conexao.DesativarLogs)
             {
-                // With logs on, the row must exist, since its name and Id go into the entry. The
-                // entry is written before the delete so the row can still be read.
+                // A missing row writes no log entry, but the delete still runs. The entry is
+                // written before the delete so the row can still be read.
                 var grupoAntigo = _IGrupoPessoaAdo.Carregar(id);
 
-                var log = new Log()
-                              {
-                                  Origem = TabelaOrigem,
-                                  Operacao = TipoOperacaoLog.Exclusao,
-                                  Codigo = grupoAntigo.Id,
-                                  Descricao = string.Format("Excluiu o grupo de pessoas \"{0}\" (ID: {1})",grupoAntigo.Nome,grupoAntigo.Id)
-                              };
+                if (grupoAntigo != null)
+                {
+                    var log = new Log()
+                                  {
+                                      Origem = TabelaOrigem,
+                                      Operacao = TipoOperacaoLog.Exclusao,
+                                      Codigo = grupoAntigo.Id,
+                                      Descricao = string.Format("Excluiu o grupo de pessoas \"{0}\" (ID: {1})",grupoAntigo.Nome,grupoAntigo.Id)
+                                  };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IGrupoPessoaAdo.Excluir(id);
