@@ -91,19 +91,22 @@ namespace Lorlaren.Core.Dal
 
             if (!_Conexao.DesativarLogs)
             {
-                // With logs on, the row must exist, since its name and Id go into the entry. It is
-                // read before the delete below removes it.
+                // A missing row writes no log entry, but the delete still runs. It is read before
+                // the delete below removes it.
                 var grupo = _IGrupoProdutoAdo.Carregar(id);
 
-                var log = new Log()
-                              {
-                                  Origem = TabelaOrigem,
-                                  Operacao = TipoOperacaoLog.Exclusao,
-                                  Codigo = grupo.Id,
-                                  Descricao = string.Format("Excluiu o grupo de produtos \"{0}\" (ID: {1})", grupo.Nome, grupo.Id)
-                              };
+                if (grupo != null)
+                {
+                    var log = new Log()
+                                  {
+                                      Origem = TabelaOrigem,
+                                      Operacao = TipoOperacaoLog.Exclusao,
+                                      Codigo = grupo.Id,
+                                      Descricao = string.Format("Excluiu o grupo de produtos \"{0}\" (ID: {1})", grupo.Nome, grupo.Id)
+                                  };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IGrupoProdutoAdo.Excluir(id);
