@@ -56,7 +56,7 @@ namespace Lorlaren.Core.Dal
 
         /// <summary>
         /// The snapshot is read and logged before the delete, because the row cannot be loaded
-        /// afterwards. With logs on, an unknown id fails here, before anything is deleted.
+        /// afterwards. With logs on, an unknown id writes no log entry, but the delete still runs.
         /// </summary>
         public void Excluir(int id)
         {
@@ -65,14 +65,17 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 Marca marcaAntigo = _IMarcaAdo.Carregar(id);
-                var log = new Log
+                if (marcaAntigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = marcaAntigo.Id,
-                    Descricao = string.Format("Excluiu a marca Id: {0}", marcaAntigo.Id) + "[Antes]" + Environment.NewLine + LogString(marcaAntigo)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = marcaAntigo.Id,
+                        Descricao = string.Format("Excluiu a marca Id: {0}", marcaAntigo.Id) + "[Antes]" + Environment.NewLine + LogString(marcaAntigo)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IMarcaAdo.Excluir(id);
