@@ -57,7 +57,7 @@ namespace Lorlaren.Core.Dal
 
         /// <summary>
         /// The log is written before the delete, while the row can still be loaded. With logs on,
-        /// an unknown id fails before anything is deleted.
+        /// an unknown id writes no log entry, but the delete still runs.
         /// </summary>
         public void Excluir(int id)
         {
@@ -66,14 +66,17 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 NaturezaOperacao naturezaAntigo = _INaturezaOperacaoAdo.Carregar(id);
-                var log = new Log
+                if (naturezaAntigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = naturezaAntigo.Id,
-                    Descricao = string.Format("Excluiu a natureza Id: {0}", naturezaAntigo.Id) + "[Antes]" + Environment.NewLine + LogString(naturezaAntigo)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = naturezaAntigo.Id,
+                        Descricao = string.Format("Excluiu a natureza Id: {0}", naturezaAntigo.Id) + "[Antes]" + Environment.NewLine + LogString(naturezaAntigo)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
 
