@@ -59,8 +59,8 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// The snapshot is taken and logged before deleting. With logs on, the id must exist,
-        /// because its fields are read for the description.
+        /// The snapshot is taken and logged before deleting. With logs on, an unknown id writes
+        /// no log entry, but the delete still runs.
         /// </summary>
         public void Excluir(long id)
         {
@@ -69,14 +69,17 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 Negociacao negociacaoAntigo = _INegociacaoAdo.Carregar(id);
-                var log = new Log
+                if (negociacaoAntigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = negociacaoAntigo.Id,
-                    Descricao = string.Format("Excluiu a negociação ID: {0}{1}", negociacaoAntigo.Id, Environment.NewLine) + "[Antes]" + Environment.NewLine + LogString(negociacaoAntigo)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = negociacaoAntigo.Id,
+                        Descricao = string.Format("Excluiu a negociação ID: {0}{1}", negociacaoAntigo.Id, Environment.NewLine) + "[Antes]" + Environment.NewLine + LogString(negociacaoAntigo)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
 
@@ -179,18 +182,21 @@ namespace Lorlaren.Core.Dal
 
             if (!_Conexao.DesativarLogs)
             {
-                // With logs on, the pair must exist, since AntesDepois for the description is read
-                // from it.
+                // AntesDepois for the description is read from the pair. A missing pair writes no
+                // log entry, but the delete still runs.
                 NegociacaoFatura negociacaoFaturaAntigo = _INegociacaoFaturaAdo.Carregar(negociacao, fatura);
-                var log = new Log
+                if (negociacaoFaturaAntigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = negociacao.Id,
-                    Codigo2 = fatura.Id,
-                    Descricao = string.Format("Excluiu a fatura Id: {0} da negociação Id: {1} (Tipo: {2})", fatura.Id, negociacao.Id, negociacaoFaturaAntigo.AntesDepois.GetEnumDescription())
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = negociacao.Id,
+                        Codigo2 = fatura.Id,
+                        Descricao = string.Format("Excluiu a fatura Id: {0} da negociação Id: {1} (Tipo: {2})", fatura.Id, negociacao.Id, negociacaoFaturaAntigo.AntesDepois.GetEnumDescription())
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
 
