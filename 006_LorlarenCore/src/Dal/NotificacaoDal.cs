@@ -60,8 +60,8 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// The snapshot is read and logged before the delete. With logs on, an unknown id fails
-        /// before anything is removed.
+        /// The snapshot is read and logged before the delete. With logs on, an unknown id writes
+        /// no log entry, but the delete still runs.
         /// </summary>
         public void Excluir(long id)
         {
@@ -70,14 +70,17 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 Notificacao notificacaoAntigo = _INotificacaoAdo.Carregar(id);
-                var log = new Log
+                if (notificacaoAntigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = notificacaoAntigo.Id,
-                    Descricao = string.Format("Excluiu a notificação ID {0}.{1}", notificacaoAntigo.Id, Environment.NewLine) + "[Antes]" + Environment.NewLine + LogString(notificacaoAntigo)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = notificacaoAntigo.Id,
+                        Descricao = string.Format("Excluiu a notificação ID {0}.{1}", notificacaoAntigo.Id, Environment.NewLine) + "[Antes]" + Environment.NewLine + LogString(notificacaoAntigo)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
 
