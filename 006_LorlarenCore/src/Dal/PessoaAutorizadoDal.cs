@@ -83,16 +83,19 @@ namespace Lorlaren.Core.Dal
                 // LogString reads autorizado.Pessoa.RazaoSocial.
                 PessoaAutorizado autorizado = _IPessoaAutorizadoAdo.Carregar(id);
 
-                Log log = new Log
+                if (autorizado != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = autorizado.Id,
-                    Descricao = $"Excluiu a pessoa autorizado ID {autorizado.Id}.{Environment.NewLine}" +
-                        $"[Antes]{Environment.NewLine}{LogString(autorizado)}"
-                };
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = autorizado.Id,
+                        Descricao = $"Excluiu a pessoa autorizado ID {autorizado.Id}.{Environment.NewLine}" +
+                            $"[Antes]{Environment.NewLine}{LogString(autorizado)}"
+                    };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IPessoaAutorizadoAdo.Excluir(id);
