@@ -82,16 +82,19 @@ namespace Lorlaren.Core.Dal
                 // Loaded before the delete so its values go into the log.
                 PessoaContato antigo = _IPessoaContatoAdo.Carregar(id);
 
-                Log log = new Log
+                if (antigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = antigo.Id,
-                    Descricao = $"Excluiu a pessoa-contato Id: {antigo.Id}{Environment.NewLine}" +
-                        $"[Antes]{Environment.NewLine}{LogString(antigo)}"
-                };
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = antigo.Id,
+                        Descricao = $"Excluiu a pessoa-contato Id: {antigo.Id}{Environment.NewLine}" +
+                            $"[Antes]{Environment.NewLine}{LogString(antigo)}"
+                    };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IPessoaContatoAdo.Excluir(id);
