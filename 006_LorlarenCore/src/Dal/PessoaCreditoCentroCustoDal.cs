@@ -84,16 +84,19 @@ namespace Lorlaren.Core.Dal
                 // removed.
                 PessoaCreditoCentroCusto antigo = _IPessoaCreditoCentroCustoAdo.Carregar(pessoacentro);
 
-                Log log = new Log
+                if (antigo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = antigo.Credito.Id,
-                    Descricao = $"Excluiu o centro de custo Id: {antigo.CentroCusto.Id} do crédito da pessoa Id: {antigo.Credito.Id}{Environment.NewLine}" +
-                        $"[Antes]{Environment.NewLine}{LogString(antigo)}"
-                };
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = antigo.Credito.Id,
+                        Descricao = $"Excluiu o centro de custo Id: {antigo.CentroCusto.Id} do crédito da pessoa Id: {antigo.Credito.Id}{Environment.NewLine}" +
+                            $"[Antes]{Environment.NewLine}{LogString(antigo)}"
+                    };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IPessoaCreditoCentroCustoAdo.Excluir(pessoacentro);
