@@ -108,21 +108,23 @@ namespace Lorlaren.Core.Dal
 
             if (!_Conexao.DesativarLogs)
             {
-                // With logs on, the address must exist: the loaded object is dereferenced without
-                // a null check.
+                // A missing address writes no log entry, but the delete below still runs.
                 PessoaEndereco endereco = _IPessoaEnderecoAdo.Carregar(id);
 
-                Log log = new Log
+                if (endereco != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = endereco.Id,
-                    Descricao = $"Excluiu o endereço {Funcoes.GetEnumDescription(endereco.Tipo)} (Id: {endereco.Id}) " +
-                        $"da Pessoa (Id: {endereco.IdPessoa}){Environment.NewLine}" +
-                        LogString(endereco)
-                };
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = endereco.Id,
+                        Descricao = $"Excluiu o endereço {Funcoes.GetEnumDescription(endereco.Tipo)} (Id: {endereco.Id}) " +
+                            $"da Pessoa (Id: {endereco.IdPessoa}){Environment.NewLine}" +
+                            LogString(endereco)
+                    };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IPessoaEnderecoAdo.Excluir(id);
