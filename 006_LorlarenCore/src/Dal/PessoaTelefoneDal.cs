@@ -98,19 +98,21 @@ namespace Lorlaren.Core.Dal
         {
             if (!_Conexao.DesativarLogs)
             {
-                // With logs on, the phone must exist: the loaded object is dereferenced without a
-                // null check.
+                // A missing phone writes no log entry, but the delete below still runs.
                 Telefone telefone = _IPessoaTelefoneAdo.Carregar(id);
 
-                Log log = new Log
+                if (telefone != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = telefone.Id,
-                    Descricao = $"Excluiu o telefone {telefone.Nome} (Id: {telefone.Id}) de {pessoa.RazaoSocial} (Id: {pessoa.Id})",
-                };
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = telefone.Id,
+                        Descricao = $"Excluiu o telefone {telefone.Nome} (Id: {telefone.Id}) de {pessoa.RazaoSocial} (Id: {pessoa.Id})",
+                    };
 
-                new LogDal(_Conexao).Salvar(log);
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IPessoaTelefoneAdo.Excluir(id);
