@@ -86,16 +86,19 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 Model.PlanoConta? lote = _IPlanoContaAdo.Carregar(id);
-                var log = new Model.Log()
+                if (lote != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = Model.TipoOperacaoLog.Exclusao,
-                    Codigo = id,
-                    Descricao = $"Excluiu o plano de conta ID {lote.Id}.{System.Environment.NewLine}" +
-                        "[Antes]" + System.Environment.NewLine +
-                        LogString(lote)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Model.Log()
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = Model.TipoOperacaoLog.Exclusao,
+                        Codigo = id,
+                        Descricao = $"Excluiu o plano de conta ID {lote.Id}.{System.Environment.NewLine}" +
+                            "[Antes]" + System.Environment.NewLine +
+                            LogString(lote)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             _IPlanoContaAdo.Excluir(id);
