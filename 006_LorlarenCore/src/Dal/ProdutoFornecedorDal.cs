@@ -71,17 +71,20 @@ namespace Lorlaren.Core.Dal
 			{
 				// This read only feeds the log. With logs off, the id goes straight to the delete.
 				var pf = _IProdutoFornecedorAdo.Carregar(id);
-				Log log = new Log()
-					{
-						Origem = TabelaOrigem,
-						Operacao = TipoOperacaoLog.Exclusao,
-						Codigo = pf.Produto.Id,
-						Codigo2 = pf.Fornecedor.Id,
-						Descricao = string.Format("Excluiu a relação ID: {0}{1}", pf.Id, Environment.NewLine)
-						+ "[Antes]" + Environment.NewLine
-						+ LogString(pf)
-					};
-				new LogDal(_Conexao).Salvar(log);	
+				if(pf != null)
+				{
+					Log log = new Log()
+						{
+							Origem = TabelaOrigem,
+							Operacao = TipoOperacaoLog.Exclusao,
+							Codigo = pf.Produto.Id,
+							Codigo2 = pf.Fornecedor.Id,
+							Descricao = string.Format("Excluiu a relação ID: {0}{1}", pf.Id, Environment.NewLine)
+							+ "[Antes]" + Environment.NewLine
+							+ LogString(pf)
+						};
+					new LogDal(_Conexao).Salvar(log);	
+				}
 			}
 			_IProdutoFornecedorAdo.Excluir(id);
 			if(InTransaction)
