@@ -67,16 +67,19 @@ namespace Lorlaren.Core.Dal
 
 			if(!_Conexao.DesativarLogs)
 			{
-				Log log = new Log()
+				if(promocao != null)
 				{
-					Origem = TabelaOrigem,
-					Operacao = TipoOperacaoLog.Exclusao,
-					Codigo = promocao.Id,
-					Descricao = string.Format("Removeu a promoção ID: {0}{1}", promocao.Id, Environment.NewLine)
-						+ "[Antes]" + Environment.NewLine
-						+ LogString(promocao)	
-				};
-				new LogDal(_Conexao).Salvar(log);	
+					Log log = new Log()
+					{
+						Origem = TabelaOrigem,
+						Operacao = TipoOperacaoLog.Exclusao,
+						Codigo = promocao.Id,
+						Descricao = string.Format("Removeu a promoção ID: {0}{1}", promocao.Id, Environment.NewLine)
+							+ "[Antes]" + Environment.NewLine
+							+ LogString(promocao)	
+					};
+					new LogDal(_Conexao).Salvar(log);	
+				}
 			}
 			_IPromocaoAdo.Excluir(id);
 			if(InTransaction)
