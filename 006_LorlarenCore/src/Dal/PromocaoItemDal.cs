@@ -101,8 +101,8 @@ namespace Lorlaren.Core.Dal
         }
 
         /// <summary>
-        /// Deletes a promotion item. When logging is on, the item must already exist for the
-        /// product, because the loaded row is read to build the entry.
+        /// Deletes a promotion item. When logging is on and no item exists for the product, no
+        /// log entry is written, but the delete still runs.
         /// </summary>
         public void Excluir(PromocaoItem item)
         {
@@ -114,18 +114,21 @@ namespace Lorlaren.Core.Dal
                 // afterwards.
                 PromocaoItem itemAnterior = _IPromocaoItemAdo.Carregar(item.Produto);
 
-                Log objetoLog = new Log()
+                if (itemAnterior != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = itemAnterior.Promocao.Id,
-                    Codigo2 = itemAnterior.Produto.Id,
-                    Descricao = string.Format("Removeu o produto Id: \"{0}\" da promoção ID: {1}{2}", itemAnterior.Produto.Id, itemAnterior.Promocao.Id, Environment.NewLine)
-                    + "[Antes]" + Environment.NewLine
-                    + "Valor: " + itemAnterior.Valor.ToString("C2") + " Só estoque: " + (itemAnterior.SomenteComEstoque ? "Sim" : "Não"),
-                };
+                    Log objetoLog = new Log()
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = itemAnterior.Promocao.Id,
+                        Codigo2 = itemAnterior.Produto.Id,
+                        Descricao = string.Format("Removeu o produto Id: \"{0}\" da promoção ID: {1}{2}", itemAnterior.Produto.Id, itemAnterior.Promocao.Id, Environment.NewLine)
+                        + "[Antes]" + Environment.NewLine
+                        + "Valor: " + itemAnterior.Valor.ToString("C2") + " Só estoque: " + (itemAnterior.SomenteComEstoque ? "Sim" : "Não"),
+                    };
 
-                new LogDal(_Conexao).Salvar(objetoLog);
+                    new LogDal(_Conexao).Salvar(objetoLog);
+                }
             }
 
 
