@@ -89,16 +89,19 @@ namespace Lorlaren.Core.Dal
                 // Read before the delete so the log can hold the data of the unit being removed.
                 UnidadeMedida unidade = _IUnidadeMedidaAdo.Carregar(id);
 
-                Log log = new Log
+                if (unidade != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = unidade.Id,
-                    Descricao = String.Format("Excluiu a unidade de medida Id: {0}{1}", unidade.Id, Environment.NewLine) +
-                                "[Antes]" + Environment.NewLine +
-                                LogString(unidade)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = unidade.Id,
+                        Descricao = String.Format("Excluiu a unidade de medida Id: {0}{1}", unidade.Id, Environment.NewLine) +
+                                    "[Antes]" + Environment.NewLine +
+                                    LogString(unidade)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             // The delete runs whether logs are enabled or not.
