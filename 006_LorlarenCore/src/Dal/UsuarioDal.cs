@@ -94,16 +94,19 @@ namespace Lorlaren.Core.Dal
                 // Read before the delete so the log can hold the user's data.
                 Usuario usuario = _IUsuarioAdo.Carregar(id);
 
-                Log log = new Log
+                if (usuario != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = usuario.Id,
-                    Descricao = String.Format("Excluiu o usuário Id: {0}{1}", usuario.Id, Environment.NewLine) +
-                                "[Antes]" + Environment.NewLine +
-                                LogString(usuario)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = usuario.Id,
+                        Descricao = String.Format("Excluiu o usuário Id: {0}{1}", usuario.Id, Environment.NewLine) +
+                                    "[Antes]" + Environment.NewLine +
+                                    LogString(usuario)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
 
             // The delete runs whether logs are enabled or not.
