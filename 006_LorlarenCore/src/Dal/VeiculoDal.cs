@@ -95,15 +95,18 @@ namespace Lorlaren.Core.Dal
                 // Read before the delete so the log can hold the vehicle's data.
                 Veiculo veiculo = _IVeiculoAdo.Carregar(id);
 
-                Log log = new Log
+                if (veiculo != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = veiculo.Id,
-                    Descricao = $"Excluiu o veículo Id: {veiculo.Id})" +
-                                    $"[Antes]{System.Environment.NewLine}{LogString(veiculo)}"
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    Log log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = veiculo.Id,
+                        Descricao = $"Excluiu o veículo Id: {veiculo.Id})" +
+                                        $"[Antes]{System.Environment.NewLine}{LogString(veiculo)}"
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             // The delete runs whether logs are enabled or not.
             _IVeiculoAdo.Excluir(id);
