@@ -87,16 +87,19 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 Model.Similaridade anterior = _ISimilaridadeAdo.Carregar(id);
-                var log = new Log
+                if (anterior != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = anterior.Id,
-                    Descricao = $"Excluiu a similaridade Id: {anterior.Id}{Environment.NewLine}" +
-                        "[Antes]" + Environment.NewLine +
-                        LogString(anterior)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = anterior.Id,
+                        Descricao = $"Excluiu a similaridade Id: {anterior.Id}{Environment.NewLine}" +
+                            "[Antes]" + Environment.NewLine +
+                            LogString(anterior)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             // The row is deleted whether or not logs are on.
             _ISimilaridadeAdo.Excluir(id);
