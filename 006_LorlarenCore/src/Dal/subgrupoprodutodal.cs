@@ -76,16 +76,19 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 var anterior = _ISubGrupoProduto.Carregar(id);
-                var log = new Log
+                if (anterior != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = anterior.Id,
-                    Descricao = $"Excluiu o subgrupo de produtos Id: {anterior.Id}" +
-                        "[Antes]" + Environment.NewLine +
-                        LogString(anterior)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = anterior.Id,
+                        Descricao = $"Excluiu o subgrupo de produtos Id: {anterior.Id}" +
+                            "[Antes]" + Environment.NewLine +
+                            LogString(anterior)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             // The row is deleted whether or not logs are on.
             _ISubGrupoProduto.Excluir(id);
