@@ -83,16 +83,19 @@ namespace Lorlaren.Core.Dal
             {
                 // The previous state is read before the delete, while the row still exists.
                 var anterior = _ITabelaFiscalItemAdo.Carregar(id);
-                var log = new Model.Log
+                if (anterior != null)
                 {
-                    Origem = TabelaOrigem,
-                    Operacao = TipoOperacaoLog.Exclusao,
-                    Codigo = anterior.Id,
-                    Descricao = $"Excluiu o item da tabela fiscal ID: {anterior.Id}{Environment.NewLine}" +
-                        "[Antes]" + Environment.NewLine +
-                        LogString(anterior)
-                };
-                new LogDal(_Conexao).Salvar(log);
+                    var log = new Model.Log
+                    {
+                        Origem = TabelaOrigem,
+                        Operacao = TipoOperacaoLog.Exclusao,
+                        Codigo = anterior.Id,
+                        Descricao = $"Excluiu o item da tabela fiscal ID: {anterior.Id}{Environment.NewLine}" +
+                            "[Antes]" + Environment.NewLine +
+                            LogString(anterior)
+                    };
+                    new LogDal(_Conexao).Salvar(log);
+                }
             }
             // The delete runs whether or not logs are on.
             _ITabelaFiscalItemAdo.Excluir(id);
