@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
@@ -83,6 +84,30 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(20m, listada.Total);
         }
 
+        /// <summary>
+        /// The freight typed on a sale whose only item is fully discounted goes to that item, as
+        /// the sale window spreads it after the discounts change.
+        /// </summary>
+        [Fact]
+        public async Task FreteSobreItemSemValor()
+        {
+            var vm = new Venda_ViewModel();
+            Comando.Ok(vm, vm.NovaVendaCommand);
+            vm.VendaSelecionada.Tipo = TipoVenda.Venda;
+            using (var cx = new Conexao())
+            {
+                var p = new ProdutoDal(cx).Carregar(_f.NovoProduto(estoque: 1).Id);
+                vm.ItemLancando = new VendaItem { Venda = vm.VendaSelecionada, Produto = p, UnidadeMedida = new UnidadeMedidaDal(cx).Carregar(p.UnidadeMedida.Id), Deposito = _f.Deposito };
+            }
+            VendaItemBll.CalcularSemCarregar(vm.ItemLancando, null);
+            vm.ItemLancando.Quantidade = 1;
+            Comando.Ok(vm, vm.SalvarItemCommand);
+            var item = Assert.Single(vm.VendaSelecionada.Itens);
+            item.Desconto = item.ValorUnitario * item.Quantidade;
+            await vm.RatearFreteAcrescimo(5m, 0m);
+            Assert.Equal(5m, item.Frete);
+        }
+
         [Fact]
         public void Devolver()
         {
@@ -114,6 +139,33 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.DataFinalFiltro = DateTime.Today;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(StatusDevolucao.Finalizado, Assert.Single(vm.ListaDevolucoes).Status);
+        }
+
+        /// <summary>A user who may register returns, but not alter them, saves a new return.</summary>
+        [Fact]
+        public void DevolucaoNovaComSoONivelDeCadastrar()
+        {
+            var cliente = _f.NovoCliente();
+            Vender(_f, cliente, _f.NovoProduto(estoque: 10), 3);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev789", 30012);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "dev789" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var vm = new Devolucao_ViewModel();
+                Comando.Ok(vm, vm.NovaDevolucaoCommand);
+                vm.DevolucaoSelecionada.Cliente = cliente;
+                vm.DataInicialFiltro = vm.DataFinalFiltro = DateTime.Today;
+                Comando.Ok(vm, vm.PesquisarVendasCommand);
+                vm.VendaItemSelecionado = Assert.Single(vm.VendaItens);
+                Comando.Ok(vm, vm.IncluirItensCommand);
+                Comando.Ok(vm, vm.SalvarCommand);
+                Assert.True(vm.DevolucaoSelecionada.Id > 0, vm.RespostaComando);
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
         }
             [Fact]
         public void TiposDeCrm()
