@@ -779,6 +779,7 @@ namespace Lorlaren.UI.Desktop.Window
                             // background task only walks the list and waits. Dispatcher.Invoke is
                             // synchronous, so massa is fully built before listaMassa.Add below
                             // runs.
+                            bool valido = true;
                             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate
                             {
                                 idx++;
@@ -1028,6 +1029,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 if (massa.Depois.CustoFinal <= Decimal.Zero)
                                 {
                                     LorlarenMessageBox.LorlarenBox.Show(string.Format("Com as alterações o produto \"{0}\" o custo final será zero. Ajuste os calculos para continuar", massa.Depois.Nome), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                    valido = false;
                                     return;
                                 }
 
@@ -1095,6 +1097,7 @@ namespace Lorlaren.UI.Desktop.Window
                                     if (ChbMultiploDesconto_Margem.IsChecked.Value)
                                     {
                                         LorlarenMessageBox.LorlarenBox.Show(string.Format("O produto \"{0}\" está marcado para manter margem, a margem está sendo alterada e está sendo alterado também a margem do multiplo. Isto não é válido.", massa.Depois.Nome), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                        valido = false;
                                         return;
                                     }
                                 }
@@ -1178,7 +1181,10 @@ namespace Lorlaren.UI.Desktop.Window
 
                             // Depois is fully built at this point, because the Invoke above has
                             // returned.
-                            listaMassa.Add(massa);
+                            if (valido)
+                            {
+                                listaMassa.Add(massa);
+                            }
                         }
                     }
                 });
