@@ -512,7 +512,7 @@ namespace Lorlaren.UI.Desktop.Window
                     produto.VendaValor = Funcoes.Arredondar(produto.CustoFinal * (1 + (produto.MargemBruta / 100)), 2);
                     produto.MargemMarkup = Funcoes.Arredondar(((produto.VendaValor - produto.CustoFinal) / produto.VendaValor) * 100, 4);
                 }
-                else if (sender == TxtValorVenda)
+                else if (sender == TxtValorVenda && produto.VendaValor != 0)
                 {
                     // Both margins come from the typed price. VendaValor 100 over CustoFinal 80
                     // gives markup 20 and bruta 25.
@@ -554,10 +554,10 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 else if (sender == TxtMultiploDescontoMargemMarkup)
                 {
-                    produto.MultiploDescontoMargemMarkup = Funcoes.Arredondar(((produto.MultiploDescontoVendaValor - produto.MultiploDescontoCustoFinal) / produto.MultiploDescontoVendaValor) * 100, 2);
+                    produto.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (produto.MultiploDescontoCustoFinal / ((1 - (decimal)(produto.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
                     produto.MultiploDescontoMargemBruta = Funcoes.Arredondar(((produto.MultiploDescontoVendaValor / produto.MultiploDescontoCustoFinal) - 1) * 100, 4);
                 }
-                else if (sender == TxtMultiploDescontoValorVenda)
+                else if (sender == TxtMultiploDescontoValorVenda && produto.MultiploDescontoVendaValor != 0)
                 {
                     // Calcular as duas margens a partir do valor de venda
                     produto.MultiploDescontoMargemMarkup = Funcoes.Arredondar(((produto.MultiploDescontoVendaValor - produto.MultiploDescontoCustoFinal) / produto.MultiploDescontoVendaValor) * 100, 2);
