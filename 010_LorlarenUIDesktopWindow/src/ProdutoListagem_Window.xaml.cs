@@ -95,6 +95,11 @@ namespace Lorlaren.UI.Desktop.Window
                 ChbComEstoque.IsEnabled = false;
             }
 
+            if (SomenteAmostras)
+            {
+                (DataContext as Produto_ViewModel).FiltroIsAmostra = true;
+            }
+
             // If both TextoPesquisa and SimilaridadePesquisa are given, the search runs twice. The
             // second run carries both filters.
             if (!Funcoes.IsNull(TextoPesquisa))
@@ -111,7 +116,6 @@ namespace Lorlaren.UI.Desktop.Window
 
             if (SomenteAmostras)
             {
-                (DataContext as Produto_ViewModel).FiltroIsAmostra = true;
                 ChbIsAmostra.IsEnabled = false;
 
                 // Searches here only when neither block above has already run a search.
@@ -734,7 +738,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnClonar_Click(object sender, RoutedEventArgs e)
         {
-            if (!BtnClonar.IsEnabled) return;
+            if (!BtnClonar.IsEnabled || !BtnClonar.IsVisible) return;
 
             Produto_ViewModel viewModel = this.DataContext as Produto_ViewModel;
 
