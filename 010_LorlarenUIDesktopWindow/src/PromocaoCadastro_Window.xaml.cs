@@ -49,6 +49,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         public List<string> AbasAguardando { get; set; }
 
+        private List<KeyValuePair<PromocaoItem, PromocaoItem>> vinculosExcluir = new List<KeyValuePair<PromocaoItem, PromocaoItem>>();
+
         public void AoFecharUmaAba(object sender, EventArgs e)
         { }
 
@@ -75,6 +77,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     List<Promocao> promocoesConsulta = new List<Promocao>();
                     List<PromocaoItem> itensRemover = new List<PromocaoItem>();
+                    vinculosExcluir.Clear();
                     promocoesConsulta = new PromocaoDal(conexao).Listar(CargaBusca.Grade);
 
                     // Leaves out the promotion being edited so its own items are not taken as
@@ -87,18 +90,17 @@ namespace Lorlaren.UI.Desktop.Window
                         PromocaoItem itemAtual = contexto.PromocaoSelecionada.Itens[i];
                         foreach (Promocao p in promocoesConsulta)
                         {
-                            // Reloaded on every pass, so a link deleted by an earlier answer is no
-                            // longer found.
+                            // Reloaded on every pass from the database.
                             p.Itens = new PromocaoItemDal(conexao).Listar(p, CargaBusca.Grade);
                             if (p.Itens.Exists(x => x.Produto.Id == itemAtual.Produto.Id))
                             {
 
-                                // Yes deletes the product's link to the other promotion right
-                                // away, before this save runs, so it stays here. No drops it from
+                                // Yes marks the product's link to the other promotion for deletion
+                                // once this save succeeds, so it stays here. No drops it from
                                 // this promotion instead.
                                 if (LorlarenBox.Show($"O produto {itemAtual.Produto.Id} - {itemAtual.Produto.Nome} já está ligado a promoção {p.Id} = {p.Nome}, deseja manter o item?",
                                     "Atenção", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
-                                    new PromocaoItemDal(conexao).Excluir(p.Itens.Find(x => x.Produto.Id == itemAtual.Produto.Id));
+                                    vinculosExcluir.Add(new KeyValuePair<PromocaoItem, PromocaoItem>(itemAtual, p.Itens.Find(x => x.Produto.Id == itemAtual.Produto.Id)));
                                 else itensRemover.Add(itemAtual);
                             }
 
@@ -110,6 +112,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // shift and skip items.
                     foreach (PromocaoItem item in itensRemover)
                         contexto.PromocaoSelecionada.Itens.Remove(item);
+                    vinculosExcluir.RemoveAll(v => itensRemover.Contains(v.Key));
                 }
             }
 
@@ -139,6 +142,16 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (contexto.ComandoExecutado == contexto.SalvarCommand)
             {
+                // This runs after the command's own try, so a failure here is shown rather than
+                // left to escape.
+                FuncoesDesktop.ExecuteSafe(() =>
+                {
+                    using (Conexao conexao = new Conexao())
+                        foreach (KeyValuePair<PromocaoItem, PromocaoItem> v in vinculosExcluir)
+                            new PromocaoItemDal(conexao).Excluir(v.Value);
+                });
+                vinculosExcluir.Clear();
+
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
                     // With no tab id the screen is a standalone window and is closed. Otherwise
