@@ -182,7 +182,7 @@ namespace Lorlaren.UI.Desktop.Window
 			if (sender == TxtCliente || sender == BtnCliente)
 			{
 				var janelaPessoa = new PessoaListagem_Window();
-				janelaPessoa._TipoDePessoaBusca = PessoaListagem_Window.TipoDePessoaBusca.Fornecedor;
+				janelaPessoa._TipoDePessoaBusca = PessoaListagem_Window.TipoDePessoaBusca.Cliente;
 				janelaPessoa.ShowDialog();
 
 				// A null Tag keeps the current filter, so closing the list without picking leaves
