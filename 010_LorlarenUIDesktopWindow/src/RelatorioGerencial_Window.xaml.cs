@@ -73,6 +73,7 @@ public partial class RelatorioGerencial_Window : IPantherWindow
         if (!contexto.Sucesso)
         {
             LorlarenBox.Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
         }
         
         if (contexto.ComandoExecutado == contexto.ImprimirCommand)
