@@ -663,6 +663,7 @@ namespace Lorlaren.UI.Desktop.Window
             RomaneioEntrega _romaneioEntrega = new RomaneioEntrega();
             Venda venda = new Venda();
             string pathPdf = string.Empty;
+            List<string> pathsPdf = new List<string>();
             FuncoesDesktop.ExecuteSafe(async () =>
             {
                 await Task.Run(() =>
@@ -678,6 +679,7 @@ namespace Lorlaren.UI.Desktop.Window
                                 foreach (Venda vendaSelecionada in selecionados)
                                 {
                                     Venda _venda = new VendaDal(cn).Carregar(vendaSelecionada.IdEmpresa, vendaSelecionada.Id);
+                                    _romaneioEntrega = new RomaneioEntregaDal(cn).Carregar(contexto.RomaneioSelecionado.Id, CargaBusca.Completa);
                                     
                                     _romaneioEntrega.Itens.RemoveAll(x => x.VendaItem.Venda.Id != _venda.Id);
 
@@ -698,6 +700,7 @@ namespace Lorlaren.UI.Desktop.Window
                                         if (string.IsNullOrEmpty(pathPdf) || selecionados.Count > 1)
                                         {
                                             rel.PathExportar = pathPdf = FuncoesDesktop.GetNovoPathPdfEmail($"Pedidos_{_romaneioEntrega.Id}");
+                                            pathsPdf.Add(pathPdf);
                                         }
                                         rel.Acao = AcaoRelatorio.ExportarPdf | AcaoRelatorio.ExportarPdf;
                                     }
@@ -724,7 +727,7 @@ namespace Lorlaren.UI.Desktop.Window
                                         // Each selected sale's client primary email is added as a
                                         // copy recipient.
                                         atributosEmail.Destinatario = string.Join(";", selecionados.Select(x => x.Cliente.Email));
-                                        atributosEmail.Anexos = new List<string>() { rel.PathExportar };
+                                        atributosEmail.Anexos = new List<string>(pathsPdf);
                                         PantherTabs.Instancia.AbrirAba(typeof(Email_Window), $"Enviar Email - Pedidos No. RE {_romaneioEntrega.Id}", atributosEmail);
                                     }
                                 }
