@@ -118,7 +118,8 @@ namespace Lorlaren.UI.Desktop.Window
         }
         private void DataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            BtnSelecionar_Click(sender, e);
+            if (AbaUuid.IsNotNull()) BtnCarrregar_Click(sender, e);
+            else BtnSelecionar_Click(sender, e);
         }
         private void BtnSelecionar_Click(object sender, RoutedEventArgs e)
         {
