@@ -67,6 +67,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         public List<String> AbasAguardando { get; set; }
 
+        private Boolean _clonando;
+
         public void AoFecharUmaAba(Object sender, EventArgs e)
         {
         }
@@ -203,12 +205,12 @@ namespace Lorlaren.UI.Desktop.Window
             Usuario_ViewModel contexto = (Usuario_ViewModel)sender;
 
             // A cancelled command leaves the screen unchanged and shows no message.
-            if (contexto.ComandoCancelado)
+            if (!_clonando && contexto.ComandoCancelado)
                 return;
 
             // Any failure, whether on initialize or on save, shows the command's response and
             // leaves the window open.
-            if (!contexto.Sucesso)
+            if (!_clonando && !contexto.Sucesso)
             {
                 LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Processo não executado",
                         MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -217,7 +219,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Copies the loaded user into controls that have no binding. BtnClonar_Click also
             // calls this to refresh the screen after copying another user's settings.
-            if (contexto.ComandoExecutado == contexto.InicializarCommand)
+            if (_clonando || contexto.ComandoExecutado == contexto.InicializarCommand)
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action
                 (() =>
@@ -475,10 +477,16 @@ namespace Lorlaren.UI.Desktop.Window
                 contexto.UsuarioSelecionado.BotoesDesktop = usuarioCarregado.BotoesDesktop;
                 contexto.UsuarioSelecionado.Modulos = usuarioCarregado.Modulos;
 
-                // The screen is refreshed only when the view model's last command is
-                // InicializarCommand and it succeeded. Otherwise the controls keep their previous
-                // values.
-                DepoisExecutarComando(contexto, e);
+                // The screen is refreshed whatever the view model's last command was.
+                _clonando = true;
+                try
+                {
+                    DepoisExecutarComando(contexto, e);
+                }
+                finally
+                {
+                    _clonando = false;
+                }
             }
         }
     }
