@@ -4,6 +4,7 @@ using Lorlaren.UI.ViewModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 
 namespace Lorlaren.UI.Desktop.Window
 {
@@ -33,7 +34,9 @@ namespace Lorlaren.UI.Desktop.Window
                 // recount.
                 if (e.Column == ColunaValor)
                 {
-                    LblValorParcelas.Text = (this.DataContext as Venda_ViewModel).VendaSelecionada.Faturas.Sum(f => f.Valor).ToString("C2");
+                    Dispatcher.BeginInvoke(new System.Action(() =>
+                        LblValorParcelas.Text = (this.DataContext as Venda_ViewModel).VendaSelecionada.Faturas.Sum(f => f.Valor).ToString("C2")),
+                        DispatcherPriority.Background);
                 }
         }
     }
