@@ -236,7 +236,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }));
                 // Here the view model Tag is read as bool?. AlterarIgnorarEncomendaCommand puts a
                 // list in the same Tag.
-                if ((bool?)contexto.Tag == true && !contexto.VendaItemSelecionado.Encomenda)
+                if (!contexto.ComandoCancelado && (bool?)contexto.Tag == true && !contexto.VendaItemSelecionado.Encomenda)
                 {
                     contexto.ComandoCancelado = (LorlarenBox.Show("O produto já foi atendido por um pedido de compra. Deseja desatender o pedido?", "Desatender encomenda", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No);
                 }
@@ -263,6 +263,8 @@ namespace Lorlaren.UI.Desktop.Window
                     //LOGICA PARA O FILTRO ENTREGAR PENDENTE - POR HORA APENAS QUANDO A ENCOMENDA ESTÁ PENDENTE
                     if (contexto.FiltroEncomendaPendente == true)
                     { contexto.FiltroEntregaPendente = true; }
+                    else
+                    { contexto.FiltroEntregaPendente = default; }
 
                     // Index 9 must come after the assignments above, because it overrides
                     // FiltroEncomendaPendente, which would otherwise be null.
