@@ -304,7 +304,7 @@ namespace Lorlaren.UI.Desktop.Window
                     contextoItem.ComandoCancelado = Janela.Tag == null;
                 });
 
-                if ((contextoItem.Tag as bool?) == true && !contextoItem.VendaItemSelecionado.Encomenda)
+                if (!contextoItem.ComandoCancelado && (contextoItem.Tag as bool?) == true && !contextoItem.VendaItemSelecionado.Encomenda)
                 {
                     contextoItem.ComandoCancelado = LorlarenMessageBox.LorlarenBox.Show("O produto já foi atendido por um pedido de compra. Deseja desatender o pedido?", "Desatender encomenda", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No;
                 }
