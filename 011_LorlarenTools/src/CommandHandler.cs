@@ -42,7 +42,8 @@ namespace Lorlaren.Tools
         {
             if (comParametro)
             {
-                _actionParameter.Invoke(parameter);
+                if (_actionParameter != null) { _actionParameter.Invoke(parameter); }
+                else { _actionParameter2.Invoke(parameter, null); }
                 this.Parametro1 = parameter;
             }
             else { _action.Invoke(); }
