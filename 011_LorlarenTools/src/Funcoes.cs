@@ -504,7 +504,7 @@ namespace Lorlaren.Tools
 
         public static bool ValidarEmailRegex(this string email)
         {
-            if (email.Trim().ToLower() == "sem e-mail")
+            if (email?.Trim().ToLower() == "sem e-mail")
                 return true;
             if (IsNull(email)) { return false; }
             email = email.Trim();
@@ -670,7 +670,13 @@ namespace Lorlaren.Tools
                 var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
                 byte[] plainTextBytes = new byte[cipherTextBytes.Length];
-                int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                int decryptedByteCount = 0;
+                int lidos;
+                while (decryptedByteCount < plainTextBytes.Length &&
+                       (lidos = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                {
+                    decryptedByteCount += lidos;
+                }
                 memoryStream.Close();
                 cryptoStream.Close();
                 return Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount).TrimEnd("\0".ToCharArray());
