@@ -109,7 +109,7 @@ namespace Lorlaren.Business
 
             foreach (var item in new BonificacaoItemDal(conexao).Listar(bonificacao))
             {
-                string operacao = "Finalização", origem = "Estoque-Transferência";
+                string operacao = "Finalização", origem = "Bonificação";
                 // For each item the reservation is released first, then the quantity leaves stock
                 // as a negative movement. Example: quantity 4 gives reserved -4 and stock -4.
                 long id1 = item.Bonificacao.Id, id2 = item.Id;
