@@ -69,7 +69,7 @@ namespace Lorlaren.Business
             Cheque antigo = null;
             if (cheque.Id > 0)
                 antigo = new ChequeDal(conexao).Carregar(cheque.Id);
-            if (antigo != null && cheque.Status != StatusCheque.Aberto && cheque.Status != StatusCheque.Devolvido)
+            if (antigo != null && antigo.Status != StatusCheque.Aberto && antigo.Status != StatusCheque.Devolvido)
                 throw new NotImplementedException("Não é possível baixar um cheque com status \"" + antigo.Status.GetEnumDescription() + "\"");
 
             if (movimentacao != null)
