@@ -143,11 +143,11 @@ namespace Lorlaren.Business
 					// Reloaded so the delta is applied to the current stored purchased quantity
 					// rather than to the copy held by the item.
 					item.VendaItem = new VendaItemDal(conexao).Carregar(item.VendaItem.Id);
-					var novaquantidade = item.VendaItem.QuantidadeEncomendaComprado + qtdeitemtotalcomprado;
+					var novaquantidade = item.VendaItem.QuantidadeEncomendaComprado + (comprapedidoitemSalvo?.VendaItem?.Id == item.VendaItem.Id ? qtdeitemtotalcomprado : item.QuantidadeConvertida);
 
 					VendaItemBll.AlterarQuantidadeComprado(item.VendaItem.Id, novaquantidade, conexao);
 				}
-				else if (comprapedidoitemSalvo?.VendaItem?.Id > 0L)
+				if (comprapedidoitemSalvo?.VendaItem?.Id > 0L && comprapedidoitemSalvo.VendaItem.Id != item.VendaItem?.Id)
 				{
 					comprapedidoitemSalvo.VendaItem = new VendaItemDal(conexao).Carregar(comprapedidoitemSalvo.VendaItem.Id);
 					var vendacomprado = comprapedidoitemSalvo.VendaItem.QuantidadeEncomendaComprado - comprapedidoitemSalvo.QuantidadeConvertida;
@@ -174,11 +174,11 @@ namespace Lorlaren.Business
 				if (item.Ocorrencia?.Id > 0L)
 				{
 					item.Ocorrencia = new OcorrenciaDal(conexao).Carregar(item.Ocorrencia.Id);
-					item.Ocorrencia.QuantidadeComprado += qtdeitemtotalcomprado;
+					item.Ocorrencia.QuantidadeComprado += comprapedidoitemSalvo?.Ocorrencia?.Id == item.Ocorrencia.Id ? qtdeitemtotalcomprado : item.QuantidadeConvertida;
 
 					OcorrenciaBll.AlterarQuantidadeComprado(item.Ocorrencia, conexao);
 				}
-				else if (comprapedidoitemSalvo?.Ocorrencia?.Id > 0L)
+				if (comprapedidoitemSalvo?.Ocorrencia?.Id > 0L && comprapedidoitemSalvo.Ocorrencia.Id != item.Ocorrencia?.Id)
 				{
 					comprapedidoitemSalvo.Ocorrencia = new OcorrenciaDal(conexao).Carregar(comprapedidoitemSalvo.Ocorrencia.Id);
 					comprapedidoitemSalvo.Ocorrencia.QuantidadeComprado -= comprapedidoitemSalvo.QuantidadeConvertida;
@@ -244,7 +244,6 @@ namespace Lorlaren.Business
 
 				if (verificaStatusPedido)
 				{
-					item = new CompraPedidoItemDal(conexao).Carregar(id);
 					CompraPedidoBll.ConfereAtendido(item.Pedido.IdEmpresa, item.Pedido.Id, conexao);
 				}
 			}
@@ -457,14 +456,10 @@ namespace Lorlaren.Business
 			if (!ocorrecia.IsPendenteCompra)
 				throw new ArgumentException($"Ocorrência #{ocorrecia.Id}, produto \"{ocorrecia.Produto.Nome}\", não está pendênte para compra");
 
-			// The pending amount is in product units. When a supplier entry exists it is converted
-			// to supplier units. Example: 24 pending at conversion 12 gives 2.
+			// The pending amount is in product units, the unit Calcular prices the line in.
 			var quantidadependente = ocorrecia.Quantidade - ocorrecia.QuantidadeComprado;
 
 			var produtofornecedor = new ProdutoFornecedorDal(conexao).Listar(ocorrecia.Produto, pedido.Fornecedor).FirstOrDefault();
-
-			if (produtofornecedor?.Id > 0)
-				quantidadependente = quantidadependente / produtofornecedor.ConversaoUnidade;
 
 			var comprapedidoitem = new CompraPedidoItem()
 			{
