@@ -48,7 +48,7 @@ namespace Lorlaren.Business
 					if (docto.NotaFiscal.Uf.IsNull()) sb.AppendLine("A UF da nota fiscal não foi preenchida");
 					if (docto.NotaFiscal.AnoMes.IsNull()) sb.AppendLine("O Ano/Mês da nota fiscal não foi preenchido");
 					if (docto.NotaFiscal.Cnpj.IsNull()) sb.AppendLine("O CNPJ do emitente da nota fiscal não foi preenchida");
-					if (docto.NotaFiscal.Uf.IsNull()) sb.AppendLine("O modelo da nota fiscal não foi preenchido");
+					if (docto.NotaFiscal.Modelo.IsNull()) sb.AppendLine("O modelo da nota fiscal não foi preenchido");
 					if (docto.NotaFiscal.Serie == null) sb.AppendLine("A série da nota fiscal não foi preenchida");
 					// Both null and zero count as no number.
 					if (docto.NotaFiscal.Numero == null || docto.NotaFiscal.Numero == 0) sb.AppendLine("O número da nota fiscal não foi preenchido");
@@ -60,12 +60,12 @@ namespace Lorlaren.Business
 					sb.AppendLine("Os dados da nota do produtor não foi preenchido");
 				else
 				{
-					if (docto.NotaFiscal.Uf.IsNull()) sb.AppendLine("A UF da nota do produtor não foi preenchida");
-					if (docto.NotaFiscal.AnoMes.IsNull()) sb.AppendLine("O Ano/Mês da nota do produtor não foi preenchido");
-					if (docto.NotaFiscal.Cnpj.IsNull()) sb.AppendLine("O CNPJ do emitente da nota do produtor não foi preenchida");
-					if (docto.NotaFiscal.Uf.IsNull()) sb.AppendLine("O modelo da nota do produtor não foi preenchido");
-					if (docto.NotaFiscal.Serie == null) sb.AppendLine("A série da nota do produtor não foi preenchida");
-					if (docto.NotaFiscal.Numero == null || docto.NotaFiscal.Numero == 0) sb.AppendLine("O número da nota do produtor não foi preenchido");
+					if (docto.NotaProdutor.Uf.IsNull()) sb.AppendLine("A UF da nota do produtor não foi preenchida");
+					if (docto.NotaProdutor.AnoMes.IsNull()) sb.AppendLine("O Ano/Mês da nota do produtor não foi preenchido");
+					if (docto.NotaProdutor.Cnpj.IsNull()) sb.AppendLine("O CNPJ do emitente da nota do produtor não foi preenchida");
+					if (docto.NotaProdutor.Modelo.IsNull()) sb.AppendLine("O modelo da nota do produtor não foi preenchido");
+					if (docto.NotaProdutor.Serie == null) sb.AppendLine("A série da nota do produtor não foi preenchida");
+					if (docto.NotaProdutor.Numero == null || docto.NotaProdutor.Numero == 0) sb.AppendLine("O número da nota do produtor não foi preenchido");
 				}
 			}
 			else if (docto.IsCTe)
