@@ -742,7 +742,7 @@ namespace Lorlaren.Business
             new NivelAcesso { Id = 62003, Modulo = Modulo.Financeiro, Descricao = "Adquirente Movimentação - Cadastrar" },
             new NivelAcesso { Id = 62004, Modulo = Modulo.Financeiro, Descricao = "Adquirente Movimentação - Alterar" },
             new NivelAcesso { Id = 62005, Modulo = Modulo.Financeiro, Descricao = "Adquirente Movimentação - Visualizar" },
-            new NivelAcesso { Id = 62005, Modulo = Modulo.Financeiro, Descricao = "Adquirente Movimentação - Excluir" },
+            new NivelAcesso { Id = 62006, Modulo = Modulo.Financeiro, Descricao = "Adquirente Movimentação - Excluir" },
             new NivelAcesso { Id = 62007, Modulo = Modulo.Financeiro, Descricao = "Adquirente Movimentação - Compensar" },
 
             #region Imprimir
