@@ -609,7 +609,7 @@ namespace Lorlaren.Business
         public const int NivAdquirenteMovimentacaoCadastrar = 62003;
         public const int NivAdquirenteMovimentacaoAlterar = 62004;
         public const int NivAdquirenteMovimentacaoVisualizar = 62005;
-        public const int NivAdquirenteMovimentacaoExcluir = 62005;
+        public const int NivAdquirenteMovimentacaoExcluir = 62006;
         public const int NivAdquirenteMovimentacaoCompensar = 62007;
 
         public const int NivChequeCadastrar = 62008;
