@@ -117,7 +117,7 @@ namespace Lorlaren.Business
             // Validation also runs on delete, so an Obra with incomplete data cannot be excluded.
             obra.Validar();
 
-            foreach (ObraTelefone telefone in obra.Telefones)
+            foreach (ObraTelefone telefone in new ObraTelefoneDal(conexao).Listar(obra))
                 new ObraTelefoneDal(conexao).Excluir(telefone.Id);
 
             new ObraDal(conexao).Excluir(obra.Id);
