@@ -53,7 +53,7 @@ namespace Lorlaren.Business
             // unparsable CST matches none of the conditional rules.
             if (item.IcmsReducao > 0 && new[] { 0, 10, 30, 40, 41, 50, 60 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
                 stileTam.AppendLine("O CST/CSOSN do ICMS não pode ter redução de ICMS");
-            else if (item.IcmsReducao <= 0 && new[] { 20, 30, 70 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
+            else if (item.IcmsReducao <= 0 && new[] { 20, 70 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
                 stileTam.AppendLine("O CST/CSNON do ICMS exige redução na alíquota de ICMS");
             if (item.IcmsAliquota == 0 && new[] { 0, 20 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
                 stileTam.AppendLine("O CST/CSNON do ICMS exige alíquota de ICMS");
@@ -64,9 +64,9 @@ namespace Lorlaren.Business
                 stileTam.AppendLine("O CST/CSNON do ICMS não crédito de ICMS");
             if (new[] { 40, 41, 50 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)) && Funcoes.IsNull(item.IcmsMotivoDesoneracao))
                 stileTam.AppendLine("O CST/CSNON do ICMS exige motivo da desoneração");
-            if (new[] { 40, 41, 51 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)) && item.IcmsAliquotaDiferimento > 0)
+            if (new[] { 51 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)) && item.IcmsAliquotaDiferimento <= 0)
                 stileTam.AppendLine("O CST/CSNON do ICMS exige alíquota de diferimento");
-            if (item.IcmsStIva > 0 && new[] { 30, 70, 90, 201, 202, 900 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
+            if (item.IcmsStIva > 0 && new[] { 0, 20, 40, 41, 50, 60, 101, 102, 103, 300, 400, 500 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
                 stileTam.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS ST");
             else if (item.IcmsStIva <= 0 && new[] { 30, 70, 201, 202 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
                 stileTam.AppendLine("O CST/CSNON do ICMS exige alíquota de ICMS ST");
@@ -97,7 +97,7 @@ namespace Lorlaren.Business
             var tabelaFiscal = dfeItem.Produto.TabelaFiscal;
             if (tabelaFiscal == null || tabelaFiscal.Id == 0)
                 if (dfeItem.Produto?.Id > 0) tabelaFiscal = new ProdutoDal(conexao).Carregar(dfeItem.Produto.Id).TabelaFiscal;
-            tabelaFiscal = new TabelaFiscalDal(conexao).Carregar(tabelaFiscal.Id);
+            tabelaFiscal = tabelaFiscal == null ? null : new TabelaFiscalDal(conexao).Carregar(tabelaFiscal.Id);
             if (tabelaFiscal != null)
             {
                 // Only rules for all companies (IdEmpresa null) or for the document's company
