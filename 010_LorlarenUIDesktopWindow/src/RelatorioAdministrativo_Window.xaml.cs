@@ -84,6 +84,7 @@ namespace Lorlaren.UI.Desktop.Window
             if (!contexto.Sucesso)
             {
                 LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
             }
             if (contexto.ComandoExecutado == contexto.ImprimirCommand)
             {
