@@ -78,6 +78,7 @@ namespace Lorlaren.UI.Desktop.Window
             if (contexto.Sucesso == false)
             {
                 LorlarenMessageBox.LorlarenBox.Show(contexto.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
             }
 
             if (contexto.ComandoExecutado == contexto.ImprimirCommand)
