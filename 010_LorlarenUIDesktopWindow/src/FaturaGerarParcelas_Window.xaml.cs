@@ -496,7 +496,9 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void DataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            this.CalcularTotal();
+            // CellEditEnding fires before the edited value is committed, so the total is counted
+            // after the commit.
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(this.CalcularTotal));
         }
 
         /// <summary>
