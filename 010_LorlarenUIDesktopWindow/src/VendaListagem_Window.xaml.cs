@@ -120,7 +120,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // The view model receives only the checked rows; an empty selection passes an
                     // empty set.
-                    contexto.Tag = ClasseSource.GetContent<Core.Model.Venda>((GradeVenda.ItemsSource as List<ClasseSource>).Where(c => c.Checado));
+                    contexto.Tag = ClasseSource.GetContent<Core.Model.Venda>((GradeVenda.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(c => c.Checado));
                 }));
             }
         }
@@ -379,18 +379,31 @@ namespace Lorlaren.UI.Desktop.Window
             if (acao == AcaoRelatorio.Cancelar)
                 return;
 
-            await Task.Run(() =>
+            try
             {
-                contexto.IsBusy = true;
-                contexto.TextoAguardar = "Aguarde, carregando venda...";
-                using (var cnx = new Conexao())
+                await Task.Run(() =>
                 {
-                    // The sale is reloaded with full detail for the report and then replaces
-                    // VendaSelecionada. The grid row still holds the object it had before.
-                    contexto.VendaSelecionada = new VendaDal(cnx).Carregar(contexto.VendaSelecionada.IdEmpresa, contexto.VendaSelecionada.Id, CargaBusca.Completa);
-                }
+                    contexto.IsBusy = true;
+                    contexto.TextoAguardar = "Aguarde, carregando venda...";
+                    using (var cnx = new Conexao())
+                    {
+                        // The sale is reloaded with full detail for the report and then replaces
+                        // VendaSelecionada. The grid row still holds the object it had before.
+                        contexto.VendaSelecionada = new VendaDal(cnx).Carregar(contexto.VendaSelecionada.IdEmpresa, contexto.VendaSelecionada.Id, CargaBusca.Completa);
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failed load is shown as ExecuteSafe shows it, and nothing is printed.
+                Funcoes.GravarLog(ex);
+                LorlarenMessageBox.LorlarenBox.Show(ex.Message, "Falha ao executar a operação", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            finally
+            {
                 contexto.IsBusy = false;
-            });
+            }
 
             using (var relatorio = new VendaRpt())
             {
@@ -431,7 +444,7 @@ namespace Lorlaren.UI.Desktop.Window
             // it returns a single sale, and Id 0 counts as no selection.
             if (SelecionarVarias)
             {
-                var selecionadas = (GradeVenda.ItemsSource as List<ClasseSource>).Where(x => x.Checado);
+                var selecionadas = (GradeVenda.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(x => x.Checado);
                 if (!selecionadas.Any())
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Selecione ao menos um registro para continuar",
