@@ -590,17 +590,29 @@ namespace Lorlaren.UI.Desktop.Window
             }
             
             // Carregando a devolução na tela, apenas para atualizar todos os campos dela
-            await Task.Run(() => {
-                contexto.IsBusy = true;
-                contexto.TextoAguardar = "Aguarde, carregando devolução...";
+            try
+            {
+                await Task.Run(() => {
+                    contexto.IsBusy = true;
+                    contexto.TextoAguardar = "Aguarde, carregando devolução...";
 
-                using (Conexao cDal = new Conexao())
-                {
-                    contexto.DevolucaoSelecionada = new DevolucaoDal(cDal).Carregar(contexto.DevolucaoSelecionada.IdEmpresa, contexto.DevolucaoSelecionada.Id, CargaBusca.Completa);
-                }
-
+                    using (Conexao cDal = new Conexao())
+                    {
+                        contexto.DevolucaoSelecionada = new DevolucaoDal(cDal).Carregar(contexto.DevolucaoSelecionada.IdEmpresa, contexto.DevolucaoSelecionada.Id, CargaBusca.Completa);
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failed load is shown as ExecuteSafe shows it, and nothing is printed.
+                Funcoes.GravarLog(ex);
+                LorlarenBox.Show(ex.Message, "Falha ao executar a operação", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            finally
+            {
                 contexto.IsBusy = false;
-            });
+            }
 
             using (DevolucaoRpt rel = new DevolucaoRpt())
             {
