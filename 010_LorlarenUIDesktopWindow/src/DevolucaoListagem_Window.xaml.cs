@@ -367,18 +367,31 @@ namespace Lorlaren.UI.Desktop.Window
             if (acao == AcaoRelatorio.Nenhuma)
                 return;
             //Carrega a classe inteira
-            await Task.Run(() =>
+            try
             {
-                contexto.IsBusy = true;
-                contexto.TextoAguardar = "Aguarde, carregando...";
-                using (var c = new Core.Dal.Conexao())
+                await Task.Run(() =>
                 {
-                    // The selected return is replaced by a fully loaded copy, so the report and
-                    // the email address below read complete data.
-                    contexto.DevolucaoSelecionada = new Core.Dal.DevolucaoDal(c).Carregar(contexto.DevolucaoSelecionada.IdEmpresa, contexto.DevolucaoSelecionada.Id, CargaBusca.Completa);
-                }
+                    contexto.IsBusy = true;
+                    contexto.TextoAguardar = "Aguarde, carregando...";
+                    using (var c = new Core.Dal.Conexao())
+                    {
+                        // The selected return is replaced by a fully loaded copy, so the report and
+                        // the email address below read complete data.
+                        contexto.DevolucaoSelecionada = new Core.Dal.DevolucaoDal(c).Carregar(contexto.DevolucaoSelecionada.IdEmpresa, contexto.DevolucaoSelecionada.Id, CargaBusca.Completa);
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failed load is shown as ExecuteSafe shows it, and nothing is printed.
+                Funcoes.GravarLog(ex);
+                LorlarenMessageBox.LorlarenBox.Show(ex.Message, "Falha ao executar a operação", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            finally
+            {
                 contexto.IsBusy = false;
-            });
+            }
             //Carregou, vai continuar
             using (var rel = new DevolucaoRpt())
             {
