@@ -229,18 +229,31 @@ namespace Lorlaren.UI.Desktop.Window
                 if (Acao == AcaoRelatorio.Nenhuma) return;
 
                 // Recarrega dados da devolução completa
-                await Task.Run(() => {
-                    Contexto.IsBusy = true;
-                    Contexto.TextoAguardar = "Aguarde, carregando...";
-                    using (Core.Dal.Conexao conexao = new Core.Dal.Conexao())
-                    {
-                        // A return whose IdEmpresa is 0 is loaded with the credit's company
-                        // instead. The complete load supplies the data the report and the e-mail
-                        // recipient need.
-                        Contexto.CreditoSelecionado.Devolucao = new Core.Dal.DevolucaoDal(conexao).Carregar(Contexto.CreditoSelecionado.Devolucao.IdEmpresa == 0 ? Contexto.CreditoSelecionado.IdEmpresa : Contexto.CreditoSelecionado.Devolucao.IdEmpresa, Contexto.CreditoSelecionado.Devolucao.Id, Core.Model.CargaBusca.Completa);
-                    }
+                try
+                {
+                    await Task.Run(() => {
+                        Contexto.IsBusy = true;
+                        Contexto.TextoAguardar = "Aguarde, carregando...";
+                        using (Core.Dal.Conexao conexao = new Core.Dal.Conexao())
+                        {
+                            // A return whose IdEmpresa is 0 is loaded with the credit's company
+                            // instead. The complete load supplies the data the report and the
+                            // e-mail recipient need.
+                            Contexto.CreditoSelecionado.Devolucao = new Core.Dal.DevolucaoDal(conexao).Carregar(Contexto.CreditoSelecionado.Devolucao.IdEmpresa == 0 ? Contexto.CreditoSelecionado.IdEmpresa : Contexto.CreditoSelecionado.Devolucao.IdEmpresa, Contexto.CreditoSelecionado.Devolucao.Id, Core.Model.CargaBusca.Completa);
+                        }
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A failed load is shown as ExecuteSafe shows it, and nothing is printed.
+                    Funcoes.GravarLog(ex);
+                    LorlarenBox.Show(ex.Message, "Falha ao executar a operação", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+                finally
+                {
                     Contexto.IsBusy = false;
-                });
+                }
 
                 using (var Relatorio = new DevolucaoRpt())
                 {
