@@ -326,7 +326,7 @@ namespace Lorlaren.UI.Desktop.Window
             else if (sender == this.BtnSelecionar)
             {
                 // Pega somente as linhas que estão selecionadas
-                List<Ocorrencia> Ocorrencias = ClasseSource.GetContent<Ocorrencia>((GradeResultado.ItemsSource as List<ClasseSource>).Where(x => x.Checado == true));
+                List<Ocorrencia> Ocorrencias = ClasseSource.GetContent<Ocorrencia>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(x => x.Checado == true));
                 // With no checked rows nothing is returned and the tab stays open.
                 if (!Ocorrencias.Any()) return;
 
