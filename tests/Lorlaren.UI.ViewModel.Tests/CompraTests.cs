@@ -87,6 +87,93 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(pesquisa, pesquisa.PesquisarCommand);
             var pedido = Assert.Single(pesquisa.Pedidos);
             Assert.Equal(4m, Assert.Single(pedido.Itens).Quantidade);
+
+            // A second line is added to the stored order, and then the first is removed.
+            Comando.Ok(vm, vm.IniciarEdicaoCommand);
+            vm.Tag = new List<Produto> { _f.NovoProduto() };
+            Comando.Ok(vm, vm.AdicionarProdutoCommand);
+            vm.PedidoItemSelecionado.Quantidade = 2;
+            vm.PedidoItemSelecionado.ValorUnitario = 6m;
+            Comando.Ok(vm, vm.SalvarCommand);
+            Comando.Ok(vm, vm.IniciarEdicaoCommand);
+            vm.PedidoItemSelecionado = vm.PedidoSelecionado.Itens[0];
+            Comando.Ok(vm, vm.RemoverItemCommand);
+            Comando.Ok(vm, vm.SalvarCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(2m, Assert.Single(new CompraPedidoItemDal(cx).Listar(vm.PedidoSelecionado)).Quantidade);
+        }
+
+        /// <summary>
+        /// A stored order line moved from one sold item to another: the first is no longer bought
+        /// and the second is bought in full; a changed quantity on the same link, and the link
+        /// undone, are counted too.
+        /// </summary>
+        [Fact]
+        public void LigarItemDoPedidoAOutroItemVendido()
+        {
+            var cliente = _f.NovoCliente();
+            var produto = _f.NovoProduto(estoque: 20);
+            var venda1 = VendaTests.Vender(_f, cliente, produto, 4, retirada: false);
+            var venda2 = VendaTests.Vender(_f, cliente, produto, 6, retirada: false);
+            var pedido = new CompraPedido_ViewModel();
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            pedido.PedidoSelecionado.Fornecedor = _f.NovaPessoa(fornecedor: true);
+            pedido.Tag = new List<Produto> { produto };
+            Comando.Ok(pedido, pedido.AdicionarProdutoCommand);
+            var item = pedido.PedidoSelecionado.Itens[0];
+            item.Quantidade = 4;
+            item.ValorUnitario = 6m;
+            item.VendaItem = venda1.Itens[0];
+            Comando.Ok(pedido, pedido.SalvarCommand);
+
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            item.VendaItem = venda2.Itens[0];
+            Comando.Ok(pedido, pedido.SalvarCommand);
+            Func<Venda, decimal> comprado = v => { using (var cx = new Conexao()) return new VendaItemDal(cx).Carregar(v.Itens[0].Id).QuantidadeEncomendaComprado; };
+            Assert.Equal((0m, 4m), (comprado(venda1), comprado(venda2)));
+
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            item.Quantidade = 6;
+            Comando.Ok(pedido, pedido.SalvarCommand);
+            Assert.Equal((0m, 6m), (comprado(venda1), comprado(venda2)));
+
+            Comando.Ok(pedido, pedido.IniciarEdicaoCommand);
+            item.VendaItem = null;
+            Comando.Ok(pedido, pedido.SalvarCommand);
+            Assert.Equal((0m, 0m), (comprado(venda1), comprado(venda2)));
+        }
+
+        /// <summary>
+        /// An occurrence added to an order whose supplier sells the product in boxes of 12: the
+        /// line buys the whole pending amount, in the product's unit.
+        /// </summary>
+        [Fact]
+        public void PedidoDeCompraDeOcorrenciaComConversao()
+        {
+            var produto = _f.NovoProduto(fornecedor: true);
+            var entrada = produto.Fornecedores[0];
+            entrada.ConversaoUnidade = 12;
+            using (var cx = new Conexao()) new ProdutoFornecedorDal(cx).Salvar(entrada);
+            var ocorrencias = new Ocorrencia_ViewModel();
+            Comando.Ok(ocorrencias, ocorrencias.InicializarCommand);
+            ocorrencias.OcorrenciaSelecionada.Pessoa = _f.NovoCliente();
+            ocorrencias.OcorrenciaSelecionada.Tipo = OcorrenciaTipo.Falta;
+            ocorrencias.OcorrenciaSelecionada.Quantidade = 24;
+            ocorrencias.OcorrenciaSelecionada.Produto = produto;
+            Comando.Ok(ocorrencias, ocorrencias.SalvarCommand);
+            var ocorrencia = ocorrencias.OcorrenciaSelecionada;
+
+            var vm = new CompraPedido_ViewModel();
+            Comando.Ok(vm, vm.IniciarEdicaoCommand);
+            vm.PedidoSelecionado.Fornecedor = entrada.Fornecedor;
+            vm.Tag = new List<Ocorrencia> { ocorrencia };
+            Comando.Ok(vm, vm.AdicionarOcorrenciasCommand);
+            var item = Assert.Single(vm.PedidoSelecionado.Itens);
+            Assert.Equal(24m, item.QuantidadeConvertida);
+            item.ValorUnitario = 6m;
+            Comando.Ok(vm, vm.SalvarCommand);
+            using (var cx = new Conexao())
+                Assert.Equal(24m, new OcorrenciaDal(cx).Carregar(ocorrencia.Id).QuantidadeComprado);
         }
 
         /// <summary>A third-party invoice already stored, as an entry of goods leaves it.</summary>
