@@ -67,7 +67,7 @@ namespace Lorlaren.UI.ViewModel
             NivelCadastrar = Sessao.Current.PermiteAcesso(62003);
             NivelVisualizar = Sessao.Current.PermiteAcesso(62005);
             NivelAlterar = Sessao.Current.PermiteAcesso(62004);
-            NivelExcluir = Sessao.Current.PermiteAcesso(62005);
+            NivelExcluir = Sessao.Current.PermiteAcesso(62006);
             NivelCompensar = Sessao.Current.PermiteAcesso(62007);
             NivelImprimir = Sessao.Current.PermiteAcesso(62021);
 
