@@ -424,6 +424,16 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroEmpresaAtual = true;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(150m, Assert.Single(vm.Cheques).Valor);
+
+            // Settled into a cash account; the same listed cheque, still open in memory, is then
+            // refused by its stored status instead of being settled a second time.
+            vm.ChequeSelecionado = vm.Cheques[0];
+            var caixa = NovoCaixa(_f);
+            ContaMovimentacao Baixa() => new ContaMovimentacao { Conta = caixa, IdEmpresa = _f.Empresa.Id, PlanoConta = _f.Plano, Valor = 150m, Documento = "Cheque 000777", DataHora = DateTime.Now };
+            Comando.Ok(vm, vm.BaixarCommand, Baixa());
+            Comando.Falha(vm, vm.BaixarCommand, "Não é possível baixar um cheque com status", Baixa());
+            using (var cx = new Conexao())
+                Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: caixa));
         }
 
         /// <summary>Movimentação de Adquirentes: AdquirenteMovimentacaoListagem_Window drives AdquirenteMovimentacao_ViewModel.</summary>
