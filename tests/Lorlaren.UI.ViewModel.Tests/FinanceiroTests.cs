@@ -466,6 +466,29 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(edicao, edicao.SalvarCommand);
             using (var cx = new Conexao())
                 Assert.Equal(centro.Id, Assert.Single(new AdquirenteMovimentacaoCentroCustoDal(cx).Listar(edicao.MovimentacaoSelecionada)).CentroCusto.Id);
+
+            // Visualizar (62005) does not let a user delete; Excluir (62006) does.
+            foreach (var (nivel, senha) in new[] { (62005L, "adq1"), (62006L, "adq2") })
+            {
+                var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, senha, nivel);
+                var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = senha };
+                Comando.Ok(login, login.LoginCommand);
+                try
+                {
+                    var exclusao = new AdquirenteMovimentacao_ViewModel();
+                    Comando.Ok(exclusao, exclusao.InicializarCommand, vm.Movimentacoes[0]);
+                    if (nivel == 62005L)
+                        Comando.Falha(exclusao, exclusao.ExcluirCommand, "Usuário sem permissão");
+                    else
+                        Comando.Ok(exclusao, exclusao.ExcluirCommand);
+                }
+                finally
+                {
+                    Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+                }
+            }
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Movimentacoes);
         }
 
         /// <summary>
