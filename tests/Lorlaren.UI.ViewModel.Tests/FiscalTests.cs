@@ -57,6 +57,29 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
+        /// Confirming a rule on the tax-table screen: a deferred CST 51 with its deferral rate, an
+        /// exempt CST 40 without one, a CST 70 with ST and its IVA, and a CST 30 with ST and no
+        /// reduction are all accepted.
+        /// </summary>
+        [Fact]
+        public void ItemDaTabelaFiscalComDiferimentoOuSubstituicaoTributariaEConfirmado()
+        {
+            var natureza = new NaturezaOperacao { Nome = Unico("Natureza"), EntradaSaida = EntradaSaida.Saida };
+            using (var cx = new Conexao()) new NaturezaOperacaoDal(cx).Salvar(natureza);
+            foreach (var item in new[]
+            {
+                new TabelaFiscalItem { Natureza = natureza, Uf = UnidadeFederativa.SP, Cfop = 5102, IcmsCst = "51", IcmsAliquotaDiferimento = 100, PisCst = "07", CofinsCst = "07", IpiCst = "99" },
+                new TabelaFiscalItem { Natureza = natureza, Uf = UnidadeFederativa.SP, Cfop = 5102, IcmsCst = "40", IcmsMotivoDesoneracao = "9", PisCst = "07", CofinsCst = "07", IpiCst = "99" },
+                new TabelaFiscalItem { Natureza = natureza, Uf = UnidadeFederativa.SP, Cfop = 5102, IcmsCst = "70", IcmsReducao = 10, IcmsAliquota = 18, IcmsStIva = 40, IcmsStAliquota = 18, PisCst = "07", CofinsCst = "07", IpiCst = "99" },
+                new TabelaFiscalItem { Natureza = natureza, Uf = UnidadeFederativa.SP, Cfop = 5102, IcmsCst = "30", IcmsStIva = 40, IcmsStAliquota = 18, PisCst = "07", CofinsCst = "07", IpiCst = "99" },
+            })
+            {
+                var vm = new TabelaFiscalItem_ViewModel(item);
+                Comando.Ok(vm, vm.ConfirmarCommand);
+            }
+        }
+
+        /// <summary>
         /// Clonar on the listing: the copy of a stored table, saved as a new one, keeps each rule's
         /// IBS/CBS situation and classification codes.
         /// </summary>
