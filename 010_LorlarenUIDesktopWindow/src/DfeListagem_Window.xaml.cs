@@ -125,7 +125,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // The view model receives the checked rows through Tag, not through
                     // DfeSelecionado.
-                    contexto.Tag = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
+                    contexto.Tag = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(f => f.Checado));
                 }
             }
             else if (contexto is DfePropria_ViewModel && contexto.ComandoExecutado == (contexto as DfePropria_ViewModel).CancelarCommand)
@@ -476,7 +476,7 @@ namespace Lorlaren.UI.Desktop.Window
                         List<Dfe> dfes = Tag as List<Dfe>;
                         if (dfes == null)
                         {
-                            dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
+                            dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(f => f.Checado));
                             // A single checked document that is not Transmitida stops the whole
                             // batch before anything prints. An empty selection prints nothing.
                             if (dfes.Exists(d => d.Status != DfeStatus.Emitido))
@@ -507,7 +507,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (sender == MenuExportarXmls)
             {
-                List<Dfe> dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
+                List<Dfe> dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(f => f.Checado));
                 if (!dfes.Any())
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Selecione ao menos um documento para continuar", "Exportar Xmls", MessageBoxButton.OK, MessageBoxImage.Warning, null);
@@ -522,7 +522,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (sender == MenuAlterarEmpresa)
             {
-                List<Dfe> listaNFePendentes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
+                List<Dfe> listaNFePendentes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(f => f.Checado));
                 // At least one checked row must be Pendente, otherwise the user is warned and
                 // nothing changes.
                 listaNFePendentes.RemoveAll(x => x.Status != DfeStatus.Pendente);
@@ -554,7 +554,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 // In multi-select mode, the view model's Dfes list is overwritten with the checked
                 // subset. That subset is returned through Tag.
-                contexto.Dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource>).Where(f => f.Checado));
+                contexto.Dfes = ClasseSource.GetContent<Dfe>((GradeResultado.ItemsSource as List<ClasseSource> ?? new List<ClasseSource>()).Where(f => f.Checado));
                 if (!contexto.Dfes.Any())
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Selecione um registro para continuar", "Nenhum registro selecionada", MessageBoxButton.OK, MessageBoxImage.Warning, null);
