@@ -424,6 +424,16 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroEmpresaAtual = true;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(150m, Assert.Single(vm.Cheques).Valor);
+
+            // Settled into a cash account; the same listed cheque, still open in memory, is then
+            // refused by its stored status instead of being settled a second time.
+            vm.ChequeSelecionado = vm.Cheques[0];
+            var caixa = NovoCaixa(_f);
+            ContaMovimentacao Baixa() => new ContaMovimentacao { Conta = caixa, IdEmpresa = _f.Empresa.Id, PlanoConta = _f.Plano, Valor = 150m, Documento = "Cheque 000777", DataHora = DateTime.Now };
+            Comando.Ok(vm, vm.BaixarCommand, Baixa());
+            Comando.Falha(vm, vm.BaixarCommand, "Não é possível baixar um cheque com status", Baixa());
+            using (var cx = new Conexao())
+                Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: caixa));
         }
 
         /// <summary>Movimentação de Adquirentes: AdquirenteMovimentacaoListagem_Window drives AdquirenteMovimentacao_ViewModel.</summary>
@@ -456,6 +466,29 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(edicao, edicao.SalvarCommand);
             using (var cx = new Conexao())
                 Assert.Equal(centro.Id, Assert.Single(new AdquirenteMovimentacaoCentroCustoDal(cx).Listar(edicao.MovimentacaoSelecionada)).CentroCusto.Id);
+
+            // Visualizar (62005) does not let a user delete; Excluir (62006) does.
+            foreach (var (nivel, senha) in new[] { (62005L, "adq1"), (62006L, "adq2") })
+            {
+                var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, senha, nivel);
+                var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = senha };
+                Comando.Ok(login, login.LoginCommand);
+                try
+                {
+                    var exclusao = new AdquirenteMovimentacao_ViewModel();
+                    Comando.Ok(exclusao, exclusao.InicializarCommand, vm.Movimentacoes[0]);
+                    if (nivel == 62005L)
+                        Comando.Falha(exclusao, exclusao.ExcluirCommand, "Usuário sem permissão");
+                    else
+                        Comando.Ok(exclusao, exclusao.ExcluirCommand);
+                }
+                finally
+                {
+                    Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+                }
+            }
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Assert.Empty(vm.Movimentacoes);
         }
 
         /// <summary>
