@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds the solution, starts a private PostgreSQL cluster on 127.0.0.1, loads the schema of
-# 006_LorlarenCore/database into a test database and runs every test project under tests/.
+# Lorlaren.Core/database into a test database and runs every test project under tests/.
 # Ends with one line: "N passed, N failed".
 set -u
 cd "$(dirname "$0")"
@@ -15,7 +15,7 @@ as_pg "$PGBIN/initdb" -D "$PGDATA/data" -U postgres -A trust -E UTF8 --locale=C.
 as_pg "$PGBIN/pg_ctl" -D "$PGDATA/data" -o "-h 127.0.0.1 -p $PORT -k $PGDATA" -l "$PGDATA/pg.log" -w start >/dev/null || { cat "$PGDATA/pg.log"; exit 1; }
 trap stop_pg EXIT
 as_pg "$PGBIN/psql" -h 127.0.0.1 -p "$PORT" -U postgres -q -c "alter user postgres password 'postgres'" -c "create database lorlaren_test" >/dev/null
-for f in 006_LorlarenCore/database/*.sql; do
+for f in Lorlaren.Core/database/*.sql; do
   [ -e "$f" ] || continue
   "$PGBIN/psql" -h 127.0.0.1 -p "$PORT" -U postgres -d lorlaren_test -q -v ON_ERROR_STOP=1 -f "$f" >/dev/null 2>&1 || { echo "schema load failed: $f"; exit 1; }
 done

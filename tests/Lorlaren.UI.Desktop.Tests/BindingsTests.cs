@@ -85,8 +85,8 @@ namespace Lorlaren.UI.Desktop.Tests
         public void Cada_binding_da_janela_chega_a_um_membro_do_seu_DataContext(string xaml, Type dataContext, string esperados)
         {
             string pasta = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(pasta, "010_LorlarenUIDesktopWindow"))) pasta = Path.GetDirectoryName(pasta);
-            var raiz = XDocument.Load(Path.Combine(pasta, "010_LorlarenUIDesktopWindow", "src", xaml)).Root;
+            while (!Directory.Exists(Path.Combine(pasta, "Lorlaren.UI.Desktop"))) pasta = Path.GetDirectoryName(pasta);
+            var raiz = XDocument.Load(Path.Combine(pasta, "Lorlaren.UI.Desktop", "src", xaml)).Root;
 
             var achados = new List<string>();
             var perdidos = new List<string>();

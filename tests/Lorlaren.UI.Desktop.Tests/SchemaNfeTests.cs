@@ -10,7 +10,7 @@ namespace Lorlaren.UI.Desktop.Tests
         [Fact]
         public void A_saida_do_programa_traz_o_schema_da_NFe()
         {
-            var programa = AppContext.BaseDirectory.Replace(Path.Combine("tests", "Lorlaren.UI.Desktop.Tests"), "010_LorlarenUIDesktopWindow");
+            var programa = AppContext.BaseDirectory.Replace(Path.Combine("tests", "Lorlaren.UI.Desktop.Tests"), "Lorlaren.UI.Desktop");
 
             Assert.True(File.Exists(Path.Combine(programa, "Schemas", "NFe", "nfe_v4.00.xsd")), programa);
         }
