@@ -1,4 +1,4 @@
--- Lorlaren schema, part 2: tables read or written by the Ado classes E..Z (and previous.cs).
+-- Lorlaren schema, part 2: tables read or written by the Ado classes E..Z.
 -- Names and types come from the Ado code: Bigint/long -> bigint, Integer/int -> integer,
 -- Smallint enums and 0/1 flags -> smallint, Numeric/decimal -> numeric, TimestampTz -> timestamptz,
 -- Timestamp -> timestamp, Date -> date, Varchar/string -> varchar, Bytea -> bytea.

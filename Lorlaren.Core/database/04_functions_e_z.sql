@@ -1,4 +1,4 @@
--- Lorlaren schema, part 4: the functions called by the Ado classes E..Z (and previous.cs).
+-- Lorlaren schema, part 4: the functions called by the Ado classes E..Z.
 -- The program calls sp_* as stored procedures (Npgsql.EnableStoredProcedureCompatMode), passing
 -- named parameters _column; parameter names and types follow the Ado code.
 -- sp_x with an id: an id of 0 (or null) inserts a new row, any other id updates that row (or
@@ -2429,7 +2429,7 @@ begin
 end
 $$;
 
--- previous.cs (LogAdoPg)
+-- LogAdoPg.cs
 create or replace function sp_log(
     _log_id bigint,
     _empresa_id integer,
@@ -2465,7 +2465,7 @@ begin
 end
 $$;
 
--- previous.cs (MarcaAdoPg)
+-- MarcaAdoPg.cs
 create or replace function sp_marca(
     _marca_id integer,
     _marca_nome varchar,
@@ -2487,7 +2487,7 @@ begin
 end
 $$;
 
--- previous.cs (NaturezaOperacaoAdoPg)
+-- NaturezaOperacaoAdoPg.cs
 create or replace function sp_naturezaoperacao(
     _naturezaoperacao_id integer,
     _naturezaoperacao_entradasaida smallint,
@@ -2512,7 +2512,7 @@ begin
 end
 $$;
 
--- previous.cs (NegociacaoAdoPg)
+-- NegociacaoAdoPg.cs
 create or replace function sp_negociacao(
     _negociacao_id bigint,
     _negociacao_tipo smallint,
