@@ -1,5 +1,0 @@
-namespace Lorlaren.UI.Desktop.Window
-{
-    public partial class TabelaSpedContaAnaliticaListagem_Window
-    { }
-}
