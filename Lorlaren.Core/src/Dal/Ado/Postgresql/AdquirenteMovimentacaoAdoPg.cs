@@ -206,7 +206,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
     /// </summary>
     private AdquirenteMovimentacao DataReaderToClass(DbDataReader reader)
       {
-      var semanal = new AdquirenteMovimentacao()
+      var movimentacao = new AdquirenteMovimentacao()
         {
         Id         = long.Parse(reader["adquirentemov_id"].ToString()),
         IdEmpresa  = int.Parse(reader["empresa_id"].ToString()),
@@ -220,7 +220,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
         Movimentacao = !reader["contamov_id"].ToString().IsNull() ? new ContaMovimentacao() { Id = long.Parse(reader["contamov_id"].ToString()) } : null
         };
 
-      return semanal;
+      return movimentacao;
       
       }
     }
