@@ -91,20 +91,20 @@ namespace Lorlaren.Core.Dal
             {
                 // Looked up by the sale of the analysis passed in. The log's Codigo and Codigo2
                 // come from this stored copy.
-                VendaAnalise veiculo = _IVendaAnaliseAdo.Carregar(analise.Venda);
+                VendaAnalise anterior = _IVendaAnaliseAdo.Carregar(analise.Venda);
 
                 // When nothing is found, no log entry is written, but the delete below still runs.
-                if (veiculo != null)
+                if (anterior != null)
                 {
                     Log log = new Log
                     {
                         Origem = TabelaOrigem,
                         Operacao = TipoOperacaoLog.Exclusao,
-                        Codigo = veiculo.Id,
-                        Codigo2 = veiculo.Venda.Id,
-                        Descricao = String.Format("Excluiu a venda-análise Id: {0})", veiculo.Id) +
+                        Codigo = anterior.Id,
+                        Codigo2 = anterior.Venda.Id,
+                        Descricao = String.Format("Excluiu a venda-análise Id: {0})", anterior.Id) +
                                     "[Antes]" + Environment.NewLine +
-                                    LogString(veiculo)
+                                    LogString(anterior)
                     };
                     new LogDal(_Conexao).Salvar(log);
                 }
