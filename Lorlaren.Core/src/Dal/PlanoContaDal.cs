@@ -85,17 +85,17 @@ namespace Lorlaren.Core.Dal
             // afterwards.
             if (!_Conexao.DesativarLogs)
             {
-                Model.PlanoConta? lote = _IPlanoContaAdo.Carregar(id);
-                if (lote != null)
+                Model.PlanoConta? plano = _IPlanoContaAdo.Carregar(id);
+                if (plano != null)
                 {
                     var log = new Model.Log()
                     {
                         Origem = TabelaOrigem,
                         Operacao = Model.TipoOperacaoLog.Exclusao,
                         Codigo = id,
-                        Descricao = $"Excluiu o plano de conta ID {lote.Id}.{System.Environment.NewLine}" +
+                        Descricao = $"Excluiu o plano de conta ID {plano.Id}.{System.Environment.NewLine}" +
                             "[Antes]" + System.Environment.NewLine +
-                            LogString(lote)
+                            LogString(plano)
                     };
                     new LogDal(_Conexao).Salvar(log);
                 }
