@@ -95,16 +95,16 @@ namespace Lorlaren.Core.Dal
             // no stored row writes no log but is still passed to Excluir.
             if (!_Conexao.DesativarLogs)
             {
-                var icmsUfDest = _IDfeItemExportacaoAdo.Carregar(item, drawback);
-                if (icmsUfDest != null)
+                var exportacao = _IDfeItemExportacaoAdo.Carregar(item, drawback);
+                if (exportacao != null)
                 {
                     var log = new Log
                     {
                         Origem = TabelaOrigem,
                         Operacao = TipoOperacaoLog.Exclusao,
-                        Codigo = icmsUfDest.DfeItem.Id,
-                        Descricao = $"Excluiu a exportação do item do DFe Id: {icmsUfDest.DfeItem.Id})" +
-                                    $"[Antes]{System.Environment.NewLine}{LogString(icmsUfDest)}"
+                        Codigo = exportacao.DfeItem.Id,
+                        Descricao = $"Excluiu a exportação do item do DFe Id: {exportacao.DfeItem.Id})" +
+                                    $"[Antes]{System.Environment.NewLine}{LogString(exportacao)}"
                     };
                     new LogDal(_Conexao).Salvar(log);
                 }
