@@ -78,18 +78,18 @@ namespace Lorlaren.Core.Dal
             // afterwards. The text records the stored values, not the ones passed in.
             if (!_Conexao.DesativarLogs)
             {
-                var adqcurro = _IAdquirenteMovimentacaoCentroCustoAdo.Carregar(adquirentecentro);
-                if (adqcurro != null)
+                var anterior = _IAdquirenteMovimentacaoCentroCustoAdo.Carregar(adquirentecentro);
+                if (anterior != null)
                 {
                     Log log = new Log
                     {
                         Origem = TabelaOrigem,
                         Operacao = TipoOperacaoLog.Exclusao,
-                        Codigo = adqcurro.Movimentacao.Id,
-                        Descricao = $"Excluiu o centro de custo Id: {adqcurro.CentroCusto.Id}" +
-                            $" da movimentação do adquirente Id: {adqcurro.Movimentacao.Id}{Environment.NewLine}" +
+                        Codigo = anterior.Movimentacao.Id,
+                        Descricao = $"Excluiu o centro de custo Id: {anterior.CentroCusto.Id}" +
+                            $" da movimentação do adquirente Id: {anterior.Movimentacao.Id}{Environment.NewLine}" +
                             $"[Antes]{Environment.NewLine}" +
-                            $"{LogString(adqcurro)}"
+                            $"{LogString(anterior)}"
                     };
                     new LogDal(_Conexao).Salvar(log);
                 }
