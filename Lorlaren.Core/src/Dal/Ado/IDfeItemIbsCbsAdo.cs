@@ -5,7 +5,7 @@ namespace Lorlaren.Core.Dal.Ado
 {
     interface IDfeItemIbsCbsAdo
     {
-        void Salvar(DfeItemIbsCbs icms);
+        void Salvar(DfeItemIbsCbs ibscbs);
         /// <summary>
         /// IBS/CBS data is one record per item, deleted and loaded by DfeItem.
         /// </summary>
