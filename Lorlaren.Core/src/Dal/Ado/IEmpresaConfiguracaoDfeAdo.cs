@@ -7,7 +7,7 @@ namespace Lorlaren.Core.Dal.Ado
         /// <summary>
         /// Saved and loaded per company, and this interface offers no delete.
         /// </summary>
-        void Salvar(EmpresaConfiguracaoDfe dadoscertificado);
+        void Salvar(EmpresaConfiguracaoDfe configuracao);
 
         EmpresaConfiguracaoDfe Carregar(Empresa empresa);
     }
