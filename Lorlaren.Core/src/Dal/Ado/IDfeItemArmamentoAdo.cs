@@ -14,9 +14,9 @@ namespace Lorlaren.Core.Dal.Ado
 
         DfeItemArmamento Carregar(long id);
         /// <summary>
-        /// The parameter named id is the parent DfeItem. The other methods take the armament's own
+        /// Lists by the parent DfeItem. The other methods take the armament's own
         /// id.
         /// </summary>
-        List<DfeItemArmamento> Listar(DfeItem id);
+        List<DfeItemArmamento> Listar(DfeItem item);
     }
 }
