@@ -115,9 +115,9 @@ namespace Lorlaren.Core.Dal
         /// </summary>
         public ConexaoConfiguracao(System.IO.Stream stream)
         {
-            var resultBytes = new System.IO.StreamReader(stream);
+            var reader = new System.IO.StreamReader(stream);
             //Converte o conteudo do memory stream para string e inicializa o configuração
-            var conteudo = resultBytes.ReadToEnd();
+            var conteudo = reader.ReadToEnd();
             // This deserialization only checks whether the content is JSON null or empty. In that
             // case the instance keeps its defaults: PoolConexao is true and TentativasConexao is
             // 3.
