@@ -85,19 +85,13 @@ public sealed class CentroCustoDal : ClasseDal
     {
 
 
-        Model.CentroCusto retorno = _ICentroCustoAdo.Carregar(id);
-
-
-        return retorno;
+        return _ICentroCustoAdo.Carregar(id);
     }
     public List<Model.CentroCusto> Listar()
     {
 
 
-        List<Model.CentroCusto> retorno = _ICentroCustoAdo.Listar();
-
-
-        return retorno;
+        return _ICentroCustoAdo.Listar();
     }
     private string LogString(Model.CentroCusto centro)
     {
