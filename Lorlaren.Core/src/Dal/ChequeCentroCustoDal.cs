@@ -83,9 +83,7 @@ public sealed class ChequeCentroCustoDal : ClasseDal
     {
 
 
-        Model.ChequeCentroCusto retorno = _IChequeCentroCustoAdo.Carregar(chequecentro);
-
-        return retorno;
+        return _IChequeCentroCustoAdo.Carregar(chequecentro);
     }
     /// <summary>
     /// carga is handed to the ADO layer unchanged and nothing extra is loaded here. ChequeDal
@@ -95,9 +93,7 @@ public sealed class ChequeCentroCustoDal : ClasseDal
     {
 
 
-        List<Model.ChequeCentroCusto> retorno = _IChequeCentroCustoAdo.Listar(cheque, carga);
-
-        return retorno;
+        return _IChequeCentroCustoAdo.Listar(cheque, carga);
     }
     /// <summary>
     /// Reads Cheque.Id and CentroCusto.Id, so both must be set.
