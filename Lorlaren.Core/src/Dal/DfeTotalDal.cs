@@ -35,12 +35,12 @@ namespace Lorlaren.Core.Dal
         {
             _Conexao.StartTransaction();
 
-            Model.DfeTotal totaldbantigaAntigo = null;
+            Model.DfeTotal totalAntigo = null;
             // A non-positive DFe Id, or logs being disabled, skips the prior read, and the save is
             // then logged as an insertion.
             if (total.Dfe.Id > 0 && !_Conexao.DesativarLogs)
             {
-                totaldbantigaAntigo = _IDfeTotalAdo.Carregar(total.Dfe);
+                totalAntigo = _IDfeTotalAdo.Carregar(total.Dfe);
             }
 
             _IDfeTotalAdo.Salvar(total);
@@ -48,20 +48,20 @@ namespace Lorlaren.Core.Dal
             if (!_Conexao.DesativarLogs)
             {
                 var descricao = string.Empty;
-                if (totaldbantigaAntigo == null)
+                if (totalAntigo == null)
                 {
                     descricao = $"Inseriu os totais de DFe Id: {total.Dfe.Id}.{Environment.NewLine}{LogString(total)}";
                 }
                 else
                 {
                     descricao = $"Alterou os totais do DFe Id: {total.Dfe.Id}.{Environment.NewLine}" +
-                        $"[Antes]{Environment.NewLine}{LogString(totaldbantigaAntigo)}{Environment.NewLine}[Depois]{Environment.NewLine}{LogString(total)}";
+                        $"[Antes]{Environment.NewLine}{LogString(totalAntigo)}{Environment.NewLine}[Depois]{Environment.NewLine}{LogString(total)}";
                 }
 
                 var log = new Model.Log()
                 {
                     Origem = TabelaOrigem,
-                    Operacao = totaldbantigaAntigo == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
+                    Operacao = totalAntigo == null ? Model.TipoOperacaoLog.Inclusao : Model.TipoOperacaoLog.Alteracao,
                     Codigo = total.Dfe.Id,
                     Descricao = descricao
                 };
