@@ -140,7 +140,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -298,7 +298,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -396,7 +396,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -488,7 +488,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -526,7 +526,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -564,7 +564,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -651,7 +651,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -714,7 +714,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -776,7 +776,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -814,7 +814,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -900,7 +900,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -941,7 +941,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -999,7 +999,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -1085,7 +1085,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -1467,7 +1467,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -1521,7 +1521,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -1566,7 +1566,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
@@ -1609,7 +1609,7 @@ namespace Lorlaren.UI.ViewModel
                 catch (Exception ex)
                 {
                     RespostaComando = ex.Message;
-                    Funcoes.GravarLog(ex as Exception);
+                    Funcoes.GravarLog(ex);
                 }
                 finally
                 {
