@@ -514,7 +514,7 @@ namespace Lorlaren.UI.ViewModel
             {
                 // Compares references, so a new list with the same items still raises the
                 // notification. Changing items inside the current list raises nothing.
-                if (object.Equals((object)this._faturas, (object)value))
+                if (object.Equals(this._faturas, value))
                     return;
 
                 this._faturas = value;
@@ -530,7 +530,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._faturaSelecionada, (object)value))
+                if (object.Equals(this._faturaSelecionada, value))
                     return;
 
                 this._faturaSelecionada = value;
@@ -546,7 +546,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._baixaSelecionada, (object)value))
+                if (object.Equals(this._baixaSelecionada, value))
                     return;
 
                 this._baixaSelecionada = value;
@@ -608,7 +608,7 @@ namespace Lorlaren.UI.ViewModel
             }
             private set
             {
-                if (object.Equals((object)this._logs, (object)value))
+                if (object.Equals(this._logs, value))
                     return;
 
                 this._logs = value;
@@ -626,7 +626,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._remessaGerada, (object)value))
+                if (object.Equals(this._remessaGerada, value))
                     return;
 
                 this._remessaGerada = value;
@@ -642,7 +642,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._entradaDfes, (object)value))
+                if (object.Equals(this._entradaDfes, value))
                     return;
 
                 this._entradaDfes = value;
@@ -658,7 +658,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._entradaDfeSelecionada, (object)value))
+                if (object.Equals(this._entradaDfeSelecionada, value))
                     return;
 
                 this._entradaDfeSelecionada = value;
@@ -706,7 +706,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._boletosGerados, (object)value))
+                if (object.Equals(this._boletosGerados, value))
                     return;
 
                 this._boletosGerados = value;
@@ -824,7 +824,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroPessoa, (object)value))
+                if (object.Equals(this._filtroPessoa, value))
                     return;
 
                 this._filtroPessoa = value;
@@ -872,7 +872,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroVenda, (object)value))
+                if (object.Equals(this._filtroVenda, value))
                     return;
 
                 this._filtroVenda = value;
@@ -888,7 +888,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroVendedor, (object)value))
+                if (object.Equals(this._filtroVendedor, value))
                     return;
 
                 this._filtroVendedor = value;
@@ -904,7 +904,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroFormaCobranca, (object)value))
+                if (object.Equals(this._filtroFormaCobranca, value))
                     return;
 
                 this._filtroFormaCobranca = value;
@@ -920,7 +920,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroPlanoContas, (object)value))
+                if (object.Equals(this._filtroPlanoContas, value))
                     return;
 
                 this._filtroPlanoContas = value;
@@ -936,7 +936,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroGrupoPessoa, (object)value))
+                if (object.Equals(this._filtroGrupoPessoa, value))
                     return;
 
                 this._filtroGrupoPessoa = value;
@@ -952,7 +952,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroContaBoleto, (object)value))
+                if (object.Equals(this._filtroContaBoleto, value))
                     return;
 
                 this._filtroContaBoleto = value;
@@ -1081,7 +1081,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroDfe, (object)value))
+                if (object.Equals(this._filtroDfe, value))
                     return;
 
                 this._filtroDfe = value;
@@ -1097,7 +1097,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._filtroConhecimento, (object)value))
+                if (object.Equals(this._filtroConhecimento, value))
                     return;
 
                 this._filtroConhecimento = value;
@@ -1119,7 +1119,7 @@ namespace Lorlaren.UI.ViewModel
             }
             set
             {
-                if (object.Equals((object)this._faturasAlteracaoValorBoleto, (object)value))
+                if (object.Equals(this._faturasAlteracaoValorBoleto, value))
                     return;
 
                 this._faturasAlteracaoValorBoleto = value;
