@@ -23,7 +23,7 @@ namespace Lorlaren.UI.ViewModel
         private bool _NivelCancelar;
         private bool _NivelImprimir;
         private bool? _IsValor2;
-        private bool _IsEditando1;
+        private bool isEditando;
         private List<CompraPedido> _Pedidos;
         private CompraPedido _PedidoSelecionado;
         private CompraPedidoItem _PedidoItemSelecionado;
@@ -139,11 +139,11 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         private bool _IsEditando
         {
-            get { return _IsEditando1; }
+            get { return isEditando; }
             set
             {
-                if (_IsEditando1 == value) return;
-                _IsEditando1 = value;
+                if (isEditando == value) return;
+                isEditando = value;
                 Lorlaren_NotifyPropertyChanged(nameof(IsEditando));
                 Lorlaren_NotifyPropertyChanged(nameof(IsNotEditando));
                 Lorlaren_NotifyPropertyChanged(nameof(PermiteSalvar));
