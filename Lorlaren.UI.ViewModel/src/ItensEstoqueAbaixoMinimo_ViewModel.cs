@@ -823,9 +823,9 @@ namespace Lorlaren.UI.ViewModel
                         pedidoCompra.Observacao = $"Gerado pela listagem de itens abaixo do estoque mínimo em {DateTime.UtcNow.ToString("dd/MM/yyyy")} às {DateTime.UtcNow.ToString("HH:mm")}";
                         pedidoCompra.DataHora = DateTime.Now;
 
-                        var checados2 = ListaItens.Where(x => x.IsDestacadoProxy).ToList();
+                        var itensChecados = ListaItens.Where(x => x.IsDestacadoProxy).ToList();
 
-                        foreach (var item in checados2)
+                        foreach (var item in itensChecados)
                         {
                             var pedidoItem = new CoreModel.CompraPedidoItem();
                             pedidoItem.Pedido = pedidoCompra;
