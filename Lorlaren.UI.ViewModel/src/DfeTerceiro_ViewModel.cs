@@ -1402,14 +1402,14 @@ namespace Lorlaren.UI.ViewModel
 
                                                     comp.DfeItem = new DfeItemDal(conn).Carregar(comp.DfeItem.Id);
                                                     // Recriar o atendimento para o novo item de compra
-                                                    var atend2 = new DfeItemCompraAtendimento
+                                                    var novoAtendimento = new DfeItemCompraAtendimento
                                                     {
                                                         DfeItem = comp.DfeItem,
                                                         PedidoCompraItem = cpi,
                                                         QuantidadeAtendimento = cpi.QuantidadeAtendido
                                                     };
                                                     // salvar novo atendimento
-                                                    new DfeItemCompraAtendimentoDal(conn).Salvar(atend2);
+                                                    new DfeItemCompraAtendimentoDal(conn).Salvar(novoAtendimento);
                                                     // Atualizar as quantidades da venda
                                                     new VendaItemDal(conn).AlterarQuantidadeComprada(novoItem.Id, cpi.QuantidadeAtendido);
                                                 }
