@@ -145,11 +145,11 @@ namespace Lorlaren.UI.ViewModel
                     // A base object that is not a Fatura throws here, and the catch reports it.
                     // The installments take company, person, charge form, document, description,
                     // total, account plan and cost centers from this invoice.
-                    Fatura base1 = (Fatura)faturaBaseObj;
+                    Fatura faturaBase = (Fatura)faturaBaseObj;
 
                     // The result replaces FaturasNovas as a whole, so earlier generated
                     // installments are dropped.
-                    FaturasNovas = NegociacaoBll.GerarParcelas(parcelas.ToString(), TipoDeFatura, new Empresa() { Id = base1.IdEmpresa }, base1.Pessoa, base1.FormaCobranca, base1.Documento, base1.Descricao, base1.Valor, base1.PlanoConta, base1.CentrosCusto);
+                    FaturasNovas = NegociacaoBll.GerarParcelas(parcelas.ToString(), TipoDeFatura, new Empresa() { Id = faturaBase.IdEmpresa }, faturaBase.Pessoa, faturaBase.FormaCobranca, faturaBase.Documento, faturaBase.Descricao, faturaBase.Valor, faturaBase.PlanoConta, faturaBase.CentrosCusto);
 
                     this.Sucesso = true;
                 }
