@@ -1598,8 +1598,8 @@ namespace Lorlaren.UI.ViewModel
                             dfeItem.FreteValor = item.Frete;
                             dfeItem.OutrasDespesasValor = item.Acrescimo;
 
-                            var iff = TabelaFiscalItemBll.GetTabelaFiscalByDfeItem(dfeItem, conexao);
-                            Business.DfeItemBll.CalcularImpostosItem(dfeItem, "Produto", iff);
+                            var tabelaFiscalItem = TabelaFiscalItemBll.GetTabelaFiscalByDfeItem(dfeItem, conexao);
+                            Business.DfeItemBll.CalcularImpostosItem(dfeItem, "Produto", tabelaFiscalItem);
 
                             dfe.Itens.Add(dfeItem);
                         }
