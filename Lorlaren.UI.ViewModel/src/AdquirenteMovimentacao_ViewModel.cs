@@ -64,12 +64,12 @@ namespace Lorlaren.UI.ViewModel
         #region * Construtor
         public AdquirenteMovimentacao_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(62003);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(62005);
-            NivelAlterar = Sessao.Current.PermiteAcesso(62004);
-            NivelExcluir = Sessao.Current.PermiteAcesso(62006);
-            NivelCompensar = Sessao.Current.PermiteAcesso(62007);
-            NivelImprimir = Sessao.Current.PermiteAcesso(62021);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoExcluir);
+            NivelCompensar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoCompensar);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoImprimir);
 
             // The screen starts with a blank record, tied to the current company and holding a
             // non-null Adquirente. Members of that record and its Adquirente can then be read

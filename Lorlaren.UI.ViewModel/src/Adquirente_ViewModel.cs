@@ -104,10 +104,10 @@ namespace Lorlaren.UI.ViewModel
 
         public Adquirente_ViewModel()
         {
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(60033);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso(60035);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(60034);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(60036);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteCadastrar);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteVisualizar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteAlterar);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteExcluir);
 
             // The company filter starts as the logged-in company.
             this.FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;

@@ -69,8 +69,8 @@ namespace Lorlaren.UI.ViewModel
             // Rights are read once from the session when the view model is built. Later changes to
             // the session are not picked up.
             NivelVisualizar = Sessao.Current.PermiteAcessos(new Int32[] { 2026, 2025 });
-            NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(2000);
-            NivelTransferir = Sessao.Current.PermiteAcesso(2025);
+            NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivControleAmostraVisualizarOutrasEmpresas);
+            NivelTransferir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraTransferir);
 
             // The lists start empty rather than null, so the grids and counters have something to
             // bind before initialization runs.

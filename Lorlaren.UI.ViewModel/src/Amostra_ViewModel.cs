@@ -17,12 +17,12 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permission levels are read once here. Their setters are private and are assigned
             // nowhere else.
-            NivelVisualizar = Sessao.Current.PermiteAcesso(2020);
-            NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(2000);
-            NivelCadastrar = Sessao.Current.PermiteAcesso(2021);
-            NivelAlterar = Sessao.Current.PermiteAcesso(2022);
-            NivelCancelar = Sessao.Current.PermiteAcesso(2023);
-            NivelExcluir = Sessao.Current.PermiteAcesso(2024);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraEntradaVisualizar);
+            NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivControleAmostraVisualizarOutrasEmpresas);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraEntradaCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraEntradaAlterar);
+            NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraEntradaCancelar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraEntradaExcluir);
             NivelVerTransferencias = Sessao.Current.PermiteAcessos(new int[]
             {
                 2026,

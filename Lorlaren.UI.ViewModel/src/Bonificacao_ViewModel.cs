@@ -70,12 +70,12 @@ namespace Lorlaren.UI.ViewModel
     /// </summary>
     public Bonificacao_ViewModel()
     {
-      NivelCadastrar = Sessao.Current.PermiteAcesso(30024);
-      NivelAlterar = Sessao.Current.PermiteAcesso(30025);
-      NivelFinalizar = Sessao.Current.PermiteAcesso(30026);
-      NivelCancelar = Sessao.Current.PermiteAcesso(30027);
-      NivelImprimir = Sessao.Current.PermiteAcesso(30028);
-      NivelNotaFiscal = Sessao.Current.PermiteAcesso(51001);
+      NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivBonificacaoCadastrar);
+      NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivBonificacaoAlterar);
+      NivelFinalizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivBonificacaoConfirmar);
+      NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivBonificacaoCancelar);
+      NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivBonificacaoImprimir);
+      NivelNotaFiscal = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaCadastrar);
 
       // Default filters are drafts only, from seven days ago, any emission state, and the session
       // company.

@@ -98,10 +98,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Rights are read once, here. Later changes to the session's rights do not reach an
             // open screen.
-            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(60009);
-            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(60010);
-            NivelAlterar = Business.Sessao.Current.PermiteAcesso(60011);
-            NivelExcluir = Business.Sessao.Current.PermiteAcesso(60012);
+            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCentroCustoCadastrar);
+            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCentroCustoAlterar);
+            NivelAlterar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCentroCustoVisualizar);
+            NivelExcluir = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCentroCustoExcluir);
 
             // Starting with an empty search text lets the first search return every cost centre.
             ParametroBusca = String.Empty;

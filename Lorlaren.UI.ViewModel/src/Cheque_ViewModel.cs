@@ -141,16 +141,16 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public Cheque_ViewModel()
         {
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(62008);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso(62010);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(62009);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(62011);
-            this.NivelBaixar = Sessao.Current.PermiteAcesso(62012);
-            this.NivelDevolver = Sessao.Current.PermiteAcesso(62015);
-            this.NivelEstornarBaixa = Sessao.Current.PermiteAcesso(62013);
-            this.NivelEstornarDevolucao = Sessao.Current.PermiteAcesso(62014);
-            this.NivelImprimir = Sessao.Current.PermiteAcesso(62022);
-            this.NivelInutilizar = Sessao.Current.PermiteAcesso(62028);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeCadastrar);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeVisualizar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeAlterar);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeExcluir);
+            this.NivelBaixar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeBaixar);
+            this.NivelDevolver = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeDevolver);
+            this.NivelEstornarBaixa = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeEstornarBaixa);
+            this.NivelEstornarDevolucao = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeEstornarDevolucao);
+            this.NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeImprimir);
+            this.NivelInutilizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeInutilizar);
 
             // The form starts bound to a blank cheque of the session's current company, so
             // ChequeSelecionado starts non-null.

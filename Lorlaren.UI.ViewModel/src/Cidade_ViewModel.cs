@@ -160,10 +160,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // The setters run here and raise change notifications even though nothing is bound
             // yet; the values come from the current session.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(1);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(3);
-            NivelAlterar = Sessao.Current.PermiteAcesso(2);
-            NivelExcluir = Sessao.Current.PermiteAcesso(4);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeExcluir);
 
             // Starts with an empty city and an empty list, so bindings never see null before the
             // first command runs.

@@ -210,11 +210,11 @@ namespace Lorlaren.UI.ViewModel
         {
             // Levels are read once, when the view model is created. Later changes to the session's
             // permissions are not seen by this instance.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(40001);
-            NivelAlterar = Sessao.Current.PermiteAcesso(40002);
-            NivelExcluir = Sessao.Current.PermiteAcesso(40003);
-            NivelCancelar = Sessao.Current.PermiteAcesso(40004);
-            NivelImprimir = Sessao.Current.PermiteAcesso(40006);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoExcluir);
+            NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoCancelar);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoImprimir);
             PedidoSelecionado = new CompraPedido() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };
             PedidoItemSelecionado = PedidoSelecionado.Itens.FirstOrDefault();
             Pedidos = new List<CompraPedido>();

@@ -203,10 +203,10 @@ namespace Lorlaren.UI.ViewModel
             StatusFiltro = AtivoInativo.Ativo;
             // Rights are read from the session once, when the view model is built. Later changes
             // in the session are not seen until a new instance is created.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(60005);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(60007);
-            NivelAlterar = Sessao.Current.PermiteAcesso(60006);
-            NivelExcluir = Sessao.Current.PermiteAcesso(60008);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCondicaoPagamentoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCondicaoPagamentoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCondicaoPagamentoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCondicaoPagamentoExcluir);
             // Both start non-null so bindings, and the save and delete commands that read the
             // selected record, have an object before InicializarCommand or a search has run.
             CondicaoPagamentoSelecionada = new CondicaoPagamento();

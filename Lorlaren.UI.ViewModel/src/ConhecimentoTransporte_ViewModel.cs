@@ -251,9 +251,9 @@ namespace Lorlaren.UI.ViewModel
         public ConhecimentoTransporte_ViewModel()
         {
             // Permission levels are read only here, when the screen is built.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(44001);
-            NivelAlterar = Sessao.Current.PermiteAcesso(44002);
-            NivelExcluir = Sessao.Current.PermiteAcesso(44004);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivConhecimentoTransporteCadastro);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivConhecimentoTransporteAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivConhecimentoTransporteExcluir);
 
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
 

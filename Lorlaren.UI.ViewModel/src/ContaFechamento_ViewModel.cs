@@ -73,8 +73,8 @@ namespace Lorlaren.UI.ViewModel
         public ContaFechamento_ViewModel() {
             // Rights are read once here. A later change to the session's rights is not seen by
             // this instance.
-            NivelFechar = Sessao.Current.PermiteAcesso(62016);
-            NivelExcluirFechamento = Sessao.Current.PermiteAcesso(62017);
+            NivelFechar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaFechamentoFechar);
+            NivelExcluirFechamento = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaFechamentoExcluirFechamento);
         }
         #endregion Construtores / Destrutores
 

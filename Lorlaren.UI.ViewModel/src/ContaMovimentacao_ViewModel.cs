@@ -428,8 +428,8 @@ namespace Lorlaren.UI.ViewModel
             NivelConciliar = false;
             // These two levels come from session-wide access checks and are set once here. The
             // Alterar, Excluir and Conciliar levels are per account and are set on each selection.
-            NivelVerTodasContas = Sessao.Current.PermiteAcesso(60041); // Conta ver todas
-            NivelImprimir = Sessao.Current.PermiteAcesso(62025);
+            NivelVerTodasContas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaVisualizarTodos); // Conta ver todas
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaMovimentacaoImprimir);
 
             // The initial entry has Id 0, so the selection setter loads no account permissions for
             // it.

@@ -69,8 +69,8 @@ namespace Lorlaren.UI.ViewModel
             FiltroDataF = DateTime.Today;
             // Permissions are read once when the screen opens. The private setters keep them fixed
             // for its lifetime.
-            NivelExcluir = Sessao.Current.PermiteAcesso(60042);
-            NivelAgrupar = Sessao.Current.PermiteAcesso(60043);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaExcluirRemessa);
+            NivelAgrupar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaAgruparRemessa);
         }
 
         #region Filtro

@@ -69,14 +69,14 @@ namespace Lorlaren.UI.ViewModel
         public Conta_ViewModel()
         {
             // Atributos de validação de nível de acesso a funcionalidades da janela ------
-            NivelCadastrar = Sessao.Current.PermiteAcesso(60037);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(60039);
-            NivelAlterar = Sessao.Current.PermiteAcesso(60038);
-            NivelExcluir = Sessao.Current.PermiteAcesso(60040);
-            NivelEmitirBoleto = Sessao.Current.PermiteAcesso(61005);
-            NivelOutrasEmpresasFaturaBoleto = Sessao.Current.PermiteAcesso(61015);
-            NivelDescontarBoleto = Sessao.Current.PermiteAcesso(61006);
-            NivelGerenciarBoletosApi = Sessao.Current.PermiteAcesso(60044);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaExcluir);
+            NivelEmitirBoleto = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberEmitirBoleto);
+            NivelOutrasEmpresasFaturaBoleto = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberOutrasEmpresas);
+            NivelDescontarBoleto = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberDescontar);
+            NivelGerenciarBoletosApi = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContaGerenciarBoletosEmitidosApi);
 
             // By default the search shows active accounts of the current company, and a new
             // account belongs to that company.

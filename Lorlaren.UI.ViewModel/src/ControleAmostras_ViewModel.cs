@@ -45,9 +45,9 @@ namespace Lorlaren.UI.ViewModel
 
             // Permissions are read from the session once, at construction. Rights changed later in
             // the session are not picked up until a new instance is created.
-            NivelVisualizar = Sessao.Current.PermiteAcesso(2002);
-            NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(2000);
-            NivelEditar = Sessao.Current.PermiteAcesso(2001);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivControleAmostraVisualizar);
+            NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivControleAmostraVisualizarOutrasEmpresas);
+            NivelEditar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivControleAmostraEditar);
             #endregion
         }
 

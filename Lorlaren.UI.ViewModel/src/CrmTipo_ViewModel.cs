@@ -69,9 +69,9 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public CrmTipo_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(33000);
-            NivelAlterar = Sessao.Current.PermiteAcesso(33001);
-            NivelExcluir = Sessao.Current.PermiteAcesso(33002);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmTipoCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmTipoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmTipoExcluir);
             FiltroNome = string.Empty;
             // Defaults to active records only. A null filter leaves the active flag out of the
             // search.

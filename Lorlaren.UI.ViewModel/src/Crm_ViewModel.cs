@@ -173,15 +173,15 @@ namespace Lorlaren.UI.ViewModel
         public Crm_ViewModel()
         {
             // Sessão
-            NivelCadastrar = Sessao.Current.PermiteAcesso(33003);
-            NivelAlterar = Sessao.Current.PermiteAcesso(33004);
-            NivelExcluir = Sessao.Current.PermiteAcesso(33005);
-            NivelAtender = Sessao.Current.PermiteAcesso(33006);
-            NivelConcluir = Sessao.Current.PermiteAcesso(33007);
-            NivelCancelar = Sessao.Current.PermiteAcesso(33008);
-            NivelEstornar = Sessao.Current.PermiteAcesso(33009);
-            NivelOutrasEmpresas = Sessao.Current.PermiteAcesso(33010);
-            NivelImprimir = Sessao.Current.PermiteAcesso(33011);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmExcluir);
+            NivelAtender = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmAtender);
+            NivelConcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmConcluir);
+            NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmCancelar);
+            NivelEstornar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmEstornar);
+            NivelOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmOutrasEmpresas);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmImprimir);
 
             // Filtro
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;

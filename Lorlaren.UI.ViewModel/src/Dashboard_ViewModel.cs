@@ -121,7 +121,7 @@ namespace Lorlaren.UI.ViewModel
         public Dashboard_ViewModel()
         {
             // Permission code 70001 decides whether the dashboard may be viewed at all.
-            NivelVisualizar = Sessao.Current.PermiteAcesso(70001);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDashboardVisualizar);
             // Filters start at the session's company and today's date, so the first refresh covers
             // a single day.
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;

@@ -119,10 +119,10 @@ namespace Lorlaren.UI.ViewModel
             : base()
         {
             // Codes used here: 17 register, 19 view, 18 alter, 20 delete.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(17);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(19);
-            NivelAlterar = Sessao.Current.PermiteAcesso(18);
-            NivelExcluir = Sessao.Current.PermiteAcesso(20);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepartamentoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepartamentoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepartamentoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepartamentoExcluir);
             // The search text, selection and list start non-null, so bindings have values before
             // any command runs.
             ParametroBusca = string.Empty;

@@ -22,11 +22,11 @@ namespace Lorlaren.UI.ViewModel
         {
             // Access levels are read from the session only here. A later change to the user's
             // rights is not seen until a new instance is created.
-            NivelCadastrar = Lorlaren.Business.Sessao.Current.PermiteAcesso(10000);
-            NivelVisualizar = Lorlaren.Business.Sessao.Current.PermiteAcesso(10003);
-            NivelAlterar = Lorlaren.Business.Sessao.Current.PermiteAcesso(10001);
-            NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(10004);
-            NivDepositoOutraEmpresa = Lorlaren.Business.Sessao.Current.PermiteAcesso(10005);
+            NivelCadastrar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivDepositoCadastrar);
+            NivelVisualizar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivDepositoVisualizar);
+            NivelAlterar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivDepositoAlterar);
+            NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivDepositoExcluir);
+            NivDepositoOutraEmpresa = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivDepositoOutraEmpresa);
 
             using (Conexao cnx = new Conexao())
             {

@@ -21,9 +21,9 @@ namespace Lorlaren.UI.ViewModel
 		public Despesa_ViewModel()
 		{
 			// Rights are read from the session only once, at construction.
-			NivelCadastrar = Sessao.Current.PermiteAcesso(63000);
-			NivelAlterar = Sessao.Current.PermiteAcesso(63001);
-			NivelExcluir = Sessao.Current.PermiteAcesso(63002);
+			NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDespesaCadastrar);
+			NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDespesaAlterar);
+			NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDespesaExcluir);
 
 			// The document-date filter starts on today only. The due-date and group filters start
 			// empty.

@@ -620,17 +620,17 @@ namespace Lorlaren.UI.ViewModel
         public DevolucaoFornecedor_ViewModel()
         {
             // Carrega as permissões de acesso
-            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(45001);
+            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorVisualizar);
             // Permissions are read only here, and their setters are private. A change in the
             // session's rights takes effect only when a new instance of the screen is created.
-            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(45002);
-            NivelAlterar = Business.Sessao.Current.PermiteAcesso(45003);
-            NivelExcluir = Business.Sessao.Current.PermiteAcesso(45004);
-            NivelCancelar = Business.Sessao.Current.PermiteAcesso(45005);
-            NivelFinalizar = Business.Sessao.Current.PermiteAcesso(45006);
-            NivelImprimir = Business.Sessao.Current.PermiteAcesso(45007);
-            NivelAlterarObservacao = Business.Sessao.Current.PermiteAcesso(45008);
-            NivelGerarDFe = Business.Sessao.Current.PermiteAcesso(51004);
+            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorCadastrar);
+            NivelAlterar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorAlterar);
+            NivelExcluir = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorExcluir);
+            NivelCancelar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorCancelar);
+            NivelFinalizar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorFinalizar);
+            NivelImprimir = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorImprimir);
+            NivelAlterarObservacao = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDevolucaoFornecedorAlterarObservacaoFinalizada);
+            NivelGerarDFe = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDfeSaidaEmitir);
 
             // Collections start empty instead of null. A blank return with Id 0 is selected, so
             // only Nova and Pesquisar can be enabled at start.

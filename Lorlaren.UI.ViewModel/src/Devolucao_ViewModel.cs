@@ -279,13 +279,13 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public Devolucao_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(30012);
-            NivelAlterar = Sessao.Current.PermiteAcesso(30013);
-            NivelExcluir = Sessao.Current.PermiteAcesso(30014);
-            NivelCancelar = Sessao.Current.PermiteAcesso(30015);
-            NivelFinalizar = Sessao.Current.PermiteAcesso(30016);
-            NivelImprimir = Sessao.Current.PermiteAcesso(30018);
-            NivelGerarDFe = Sessao.Current.PermiteAcesso(51004);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoExcluir);
+            NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoCancelar);
+            NivelFinalizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoFinalizar);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoImprimir);
+            NivelGerarDFe = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaEmitir);
         }
         #endregion
 

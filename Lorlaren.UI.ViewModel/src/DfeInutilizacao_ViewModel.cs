@@ -104,10 +104,10 @@ namespace Lorlaren.UI.ViewModel
         public DfeInutilizacao_ViewModel(DfeInutilizacao inutilizacao)
         {
             // Carrega niveis de acesso
-            NivelInutilizar = Sessao.Current.PermiteAcesso(51008);
+            NivelInutilizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeInutilizacaoInutilizar);
             // Access levels are read once, at construction. Later changes to the session's rights
             // are not seen by this instance.
-            NivelExportar = Sessao.Current.PermiteAcesso(51009);
+            NivelExportar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeInutilizacaoExportar);
 
             // A voiding that is passed in is reloaded by Id, so the screen works on the stored
             // copy rather than the caller's object. If Carregar finds nothing, the null check

@@ -234,12 +234,12 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permissions are read once when the screen model is built; later changes in the
             // session are picked up only by a new instance.
-            NivelCarregarNsu = Sessao.Current.PermiteAcesso(42001);
-            NivelManifestar = Sessao.Current.PermiteAcesso(42002);
-            NivelDownloadXml = Sessao.Current.PermiteAcesso(42003);
+            NivelCarregarNsu = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfeNsuCarregarNsu);
+            NivelManifestar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfeNsuManifestar);
+            NivelDownloadXml = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfeNsuDownloadXml);
 
-            NivelLancarEntrada = Sessao.Current.PermiteAcesso(43001);
-            NivelIgnorarNsu = Sessao.Current.PermiteAcesso(43005);
+            NivelLancarEntrada = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfentradaCadastrar);
+            NivelIgnorarNsu = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfentradaIgnorarNsu);
 
             Nsus = new List<DfeNfeNsu>();
             // On the empty list FirstOrDefault yields null, so a blank DfeNfeNsu is used and

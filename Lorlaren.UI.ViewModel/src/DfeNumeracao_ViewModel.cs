@@ -110,8 +110,8 @@ namespace Lorlaren.UI.ViewModel
 		public DfeNumeracao_ViewModel()
 		{
 			// Permissions are read once here; later changes in the session are not picked up.
-			NivelCadastrar = Business.Sessao.Current.PermiteAcesso(50009);
-			NivelAlterar = Business.Sessao.Current.PermiteAcesso(50010);
+			NivelCadastrar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDfeNumeracaoCadastrar);
+			NivelAlterar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivDfeNumeracaoAlterar);
 
 			DfeNumeracaoSelecionado = new DfeNumeracao();
 			DfeNumeracoes = new List<DfeNumeracao>();

@@ -114,16 +114,16 @@ namespace Lorlaren.UI.ViewModel
         {
             FiltroStatus = DfeStatus.Pendente;
 
-            NivelCadastrar = Sessao.Current.PermiteAcesso(51001);
-            NivelAlterar = Sessao.Current.PermiteAcesso(51002);
-            NivelExcluir = Sessao.Current.PermiteAcesso(51003);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaExcluir);
 
-            NivelEmitir = Sessao.Current.PermiteAcesso(51004);
-            NivelCancelar = Sessao.Current.PermiteAcesso(51005);
+            NivelEmitir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaEmitir);
+            NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaCancelar);
             NivelCartaCorrecao =
-                Sessao.Current.PermiteAcesso(51006);
+                Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaCartaCorrecao);
 
-            NivelImprimir = Sessao.Current.PermiteAcesso(51007);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaImprimir);
 
             // Throws if the base constructor leaves DfeSelecionado null.
             DfeSelecionado.EmissaoPropria = IsEmissaoPropria;

@@ -48,13 +48,13 @@ namespace Lorlaren.UI.ViewModel
         public DfeTerceiro_ViewModel()
             : base(false)
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(43001); // Nota fiscal de terceiros - cadastrar documento
-            NivelAlterar = Sessao.Current.PermiteAcesso(43002); // Nota fiscal de terceiros - alterar documento
-            NivelExcluir = Sessao.Current.PermiteAcesso(43003); // Nota fiscal de terceiros - excluir documento
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfentradaCadastrar); // Nota fiscal de terceiros - cadastrar documento
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfentradaAlterar); // Nota fiscal de terceiros - alterar documento
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfentradaExcluir); // Nota fiscal de terceiros - excluir documento
 
-            NivelGerarFaturas = Sessao.Current.PermiteAcesso(61008); // Usuário pode salvar faturas
-            NivelConfirmarEstoque = Sessao.Current.PermiteAcesso(43004); // Usuário pode dar entrada na nota fiscal
-            NivelConhecimentoTransporte = Sessao.Current.PermiteAcesso(44001); // Usuário pode gerar conhecimento de transporte na nota fiscal
+            NivelGerarFaturas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasPagarCadastrar); // Usuário pode salvar faturas
+            NivelConfirmarEstoque = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeNfentradaConfirmarEstoque); // Usuário pode dar entrada na nota fiscal
+            NivelConhecimentoTransporte = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivConhecimentoTransporteCadastro); // Usuário pode gerar conhecimento de transporte na nota fiscal
 
             DfeSelecionado.EmissaoPropria = IsEmissaoPropria;
             // The issue-date filter starts 60 days before today.

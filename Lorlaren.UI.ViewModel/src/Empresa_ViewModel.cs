@@ -187,10 +187,10 @@ namespace Lorlaren.UI.ViewModel
 
         public Empresa_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(20000);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(20002);
-            NivelAlterar = Sessao.Current.PermiteAcesso(20001);
-            NivelExcluir = Sessao.Current.PermiteAcesso(20003);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaExcluir);
 
             Status = true;
 

@@ -20,9 +20,9 @@ namespace Lorlaren.UI.ViewModel {
         public EstoqueContagem_ViewModel() {
             // Rights are read once, when the view model is created. Later changes to the session
             // are not seen by this instance.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(10010);
-            NivelProcessar = Sessao.Current.PermiteAcesso(10011);
-            NivelCancelar = Sessao.Current.PermiteAcesso(10012);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueContagemCadastrar);
+            NivelProcessar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueContagemProcessar);
+            NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueContagemCancelar);
             ContagemSelecionada = new EstoqueContagem();
         }
 

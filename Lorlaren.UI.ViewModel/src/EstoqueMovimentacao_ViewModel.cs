@@ -227,7 +227,7 @@ namespace Lorlaren.UI.ViewModel
         {
             // The access level is read once when the screen model is built. It does not follow
             // later permission changes in the session.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(10006);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAcertoEstoqueCadastrar);
 
             // The default selection is tied to the session company and user.
             MovimentacaoSelecionada = new EstoqueMovimentacao() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Usuario = Sessao.Current.Acesso.Usuario, Origem = "Acerto de Estoque" };

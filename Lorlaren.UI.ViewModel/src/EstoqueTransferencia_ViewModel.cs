@@ -99,12 +99,12 @@ namespace Lorlaren.UI.ViewModel
         {
             // Each access level is read once from the session when the screen is built. Later
             // changes to the session's permissions are not picked up by this instance.
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(10013);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(10014);
-            this.NivelFinalizar = Sessao.Current.PermiteAcesso(10015);
-            this.NivelCancelar = Sessao.Current.PermiteAcesso(10016);
-            this.NivelImprimir = Sessao.Current.PermiteAcesso(10017);
-            this.NivelNotaFiscal = Sessao.Current.PermiteAcesso(51001);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueTransferenciaCadastrar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueTransferenciaAlterar);
+            this.NivelFinalizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueTransferenciaConfirmar);
+            this.NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueTransferenciaCancelar);
+            this.NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueTransferenciaImprimir);
+            this.NivelNotaFiscal = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaCadastrar);
 
             this.FiltroStatus = TransferenciaStatus.Pendente;
             // The default date filter covers eight calendar days: today and the seven before it.

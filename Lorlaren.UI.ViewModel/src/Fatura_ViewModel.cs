@@ -462,21 +462,21 @@ namespace Lorlaren.UI.ViewModel
             // NEGOCIAR //
             this.NivelNegociar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61004 : 61012);
 
-            this.NivelEmitirBoletoRemessa = (this.IsContasReceber && Sessao.Current.PermiteAcesso(61005));
+            this.NivelEmitirBoletoRemessa = (this.IsContasReceber && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberEmitirBoleto));
 
-            this.NivelDesemitirBoleto = (this.IsContasReceber && Sessao.Current.PermiteAcesso(61018));
+            this.NivelDesemitirBoleto = (this.IsContasReceber && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberDesemitirBoleto));
 
             // DESCONTAR //
-            this.NivelDescontar = this.IsContasReceber && Sessao.Current.PermiteAcesso(61006);
+            this.NivelDescontar = this.IsContasReceber && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberDescontar);
 
             // ESTORNAR DESCONTO //
-            this.NivelEstornarDescontar = this.IsContasReceber && Sessao.Current.PermiteAcesso(61007);
+            this.NivelEstornarDescontar = this.IsContasReceber && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberEstornarDescontar);
 
             // IMPRIMIR //
             this.NivelImprimir = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61013 : 61014);
 
             // OUTRAS EMPRESA //
-            this.NivelOutrasEmpresas = _faturaTipo == FaturaTipo.ContasReceber ? Sessao.Current.PermiteAcesso(61015) : true;
+            this.NivelOutrasEmpresas = _faturaTipo == FaturaTipo.ContasReceber ? Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberOutrasEmpresas) : true;
 
             // EXCLUIR BAIXA //
             this.NivelExcluirBaixa = Sessao.Current.PermiteAcesso(this.IsContasReceber ? 61901 : 61903);

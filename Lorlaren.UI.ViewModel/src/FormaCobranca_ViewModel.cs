@@ -159,10 +159,10 @@ namespace Lorlaren.UI.ViewModel
             // is passed on to the search unchanged.
             this.StatusFiltro = AtivoInativo.Ativo;
 
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(60001);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso(60003);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(60002);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(60004);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFormaCobrancaCadastrar);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFormaCobrancaVisualizar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFormaCobrancaAlterar);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFormaCobrancaExcluir);
 
             // Both start non-null, so bindings always have an object to read.
             this.FormaCobrancaSelecionada = new FormaCobranca();

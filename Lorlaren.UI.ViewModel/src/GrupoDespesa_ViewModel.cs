@@ -188,9 +188,9 @@ namespace Lorlaren.UI.ViewModel
         public GrupoDespesa_ViewModel()
         {
             //Carrega os níveis de acordo com a permissão do usuário
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(63003);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(63004);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(63005);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoDespesaCadastrar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoDespesaAlterar);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoDespesaExcluir);
 
             //Inicializa os objetos
             this.GrupoSelecionado = new GrupoDespesa();

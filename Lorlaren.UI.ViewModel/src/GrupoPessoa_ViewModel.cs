@@ -35,10 +35,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Rights are read once, here. The private setters are not called anywhere else in this
             // class, so a change to the session's rights only shows up in a new instance.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(1);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(3);
-            NivelAlterar = Sessao.Current.PermiteAcesso(2);
-            NivelExcluir = Sessao.Current.PermiteAcesso(4);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCidadeExcluir);
             GrupoSelecionado = new GrupoPessoa();
             Grupos = new List<GrupoPessoa>();
         }

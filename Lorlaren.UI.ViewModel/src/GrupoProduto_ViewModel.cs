@@ -35,10 +35,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Rights are read once, here. The private setters are not called anywhere else in this
             // class, so a change to the session's rights only shows up in a new instance.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(21);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(23);
-            NivelAlterar = Sessao.Current.PermiteAcesso(22);
-            NivelExcluir = Sessao.Current.PermiteAcesso(24);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoProdutoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoProdutoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoProdutoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoProdutoExcluir);
             // The search text starts empty rather than null.
             ParametroBusca = string.Empty;
             GrupoSelecionado = new GrupoProduto();

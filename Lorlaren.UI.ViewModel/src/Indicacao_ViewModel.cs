@@ -101,10 +101,10 @@ namespace Lorlaren.UI.ViewModel
 
         public Indicacao_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(68);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(70);
-            NivelAlterar = Sessao.Current.PermiteAcesso(69);
-            NivelExcluir = Sessao.Current.PermiteAcesso(71);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivIndicacaoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivIndicacaoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivIndicacaoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivIndicacaoExcluir);
 
             // Start with an empty search term, a blank record and an empty list, so bindings never
             // receive null.

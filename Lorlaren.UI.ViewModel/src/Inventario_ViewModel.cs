@@ -22,9 +22,9 @@ namespace Lorlaren.UI.ViewModel
     {
         public Inventario_ViewModel()
         {
-            NivelImprimir = Sessao.Current.PermiteAcesso(10008);
-            NivelExportarExcel = Sessao.Current.PermiteAcesso(10009);
-            NivelExportarSped = Sessao.Current.PermiteAcesso(10024);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueInventarioImprimir);
+            NivelExportarExcel = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueInventarioExportarExcel);
+            NivelExportarSped = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueInventarioExportarSped);
 
             Inventarios = new List<Inventario>();
             // Publishes the initial Permite* values once the rights are set.

@@ -355,9 +355,9 @@ namespace Lorlaren.UI.ViewModel
         public ItensEstoqueAbaixoMinimo_ViewModel()
         {
             // Nivel de Acesso
-            NivelGerarPedidoCompra = Sessao.Current.PermiteAcesso(40001);
+            NivelGerarPedidoCompra = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoCadastrar);
 
-            NivelVisualizar = Sessao.Current.PermiteAcesso(10025);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueVisualizarItensAbaixoMinimo);
 
 
             //Instancia Objetos

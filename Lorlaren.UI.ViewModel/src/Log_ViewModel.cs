@@ -236,7 +236,7 @@ namespace Lorlaren.UI.ViewModel
         #region Construtor
         public Log_ViewModel(Log log = null)
         {
-            NivelImprimir = Sessao.Current.PermiteAcesso(20008);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivLogImprimir);
 
             Logs = new List<Log>();
 

@@ -179,10 +179,10 @@ namespace Lorlaren.UI.ViewModel
         #region Construtor
         public Marca_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(13);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(15);
-            NivelAlterar = Sessao.Current.PermiteAcesso(14);
-            NivelExcluir = Sessao.Current.PermiteAcesso(16);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivMarcaCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivMarcaVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivMarcaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivMarcaExcluir);
 
             ParametroBusca = string.Empty;
             MarcaSelecionada = new Marca();

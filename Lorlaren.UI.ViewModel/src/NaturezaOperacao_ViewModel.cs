@@ -30,10 +30,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permissions are read once, here, so later changes to the session do not reach this
             // screen. The private setters raise the Permite* values that depend on each flag.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(50001);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(50003);
-            NivelAlterar = Sessao.Current.PermiteAcesso(50002);
-            NivelExcluir = Sessao.Current.PermiteAcesso(50004);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNaturezaOperacaoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNaturezaOperacaoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNaturezaOperacaoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNaturezaOperacaoExcluir);
 
             EntradaSaidaBusca = null;
             NomeBusca = string.Empty;

@@ -86,7 +86,7 @@ namespace Lorlaren.UI.ViewModel
         {
             // The print permission is read once, when the view model is built. A later change in
             // the session's access is not reflected until the screen is rebuilt.
-            this.NivelImprimir = Sessao.Current.PermiteAcesso(1005);
+            this.NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNotificacaoImprimir);
 
             // Starts empty rather than null, so a history entry saved without typing a note
             // carries an empty string.

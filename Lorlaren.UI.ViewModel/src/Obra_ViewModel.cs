@@ -109,9 +109,9 @@ namespace Lorlaren.UI.ViewModel
 
         public Obra_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(34000);
-            NivelAlterar = Sessao.Current.PermiteAcesso(34001);
-            NivelExcluir = Sessao.Current.PermiteAcesso(34002);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivObraCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivObraAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivObraExcluir);
             // The company filter starts at the session's company, so the first search only lists
             // that company's sites.
             FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;

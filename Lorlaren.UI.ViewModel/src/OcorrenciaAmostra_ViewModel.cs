@@ -111,12 +111,12 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public OcorrenciaAmostra_ViewModel()
         {
-            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(2010);
-            NivelVisualizarOutrasEmpresas = Business.Sessao.Current.PermiteAcesso(2000);
-            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(2011);
-            NivelAlterar = Business.Sessao.Current.PermiteAcesso(2012);
-            NivelResolver = Business.Sessao.Current.PermiteAcesso(2013);
-            NivelExcluir = Business.Sessao.Current.PermiteAcesso(2014);
+            NivelVisualizar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivOcorrenciaAmostraVisualizar);
+            NivelVisualizarOutrasEmpresas = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivControleAmostraVisualizarOutrasEmpresas);
+            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivOcorrenciaAmostraCadastrar);
+            NivelAlterar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivOcorrenciaAmostraAlterar);
+            NivelResolver = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivOcorrenciaAmostraResolver);
+            NivelExcluir = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivOcorrenciaAmostraExcluir);
             Ocorrencias = new List<OcorrenciaAmostra>();
             OcorrenciaSelecionada = new OcorrenciaAmostra();
             Empresas = new List<Empresa>();

@@ -572,14 +572,14 @@ namespace Lorlaren.UI.ViewModel
             // Rights are read from the session once, here. The Nivel properties are private and
             // set nowhere else, so later changes to the user's rights are not seen by this
             // instance.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(32000);
-            NivelAlterar = Sessao.Current.PermiteAcesso(32001);
-            NivelExcluir = Sessao.Current.PermiteAcesso(32003);
-            NivelAtender = Sessao.Current.PermiteAcesso(32004);
-            NivelEntregar = Sessao.Current.PermiteAcesso(32005);
-            NivelDesvincular = Sessao.Current.PermiteAcesso(32006);
-            NivelImprimir = Sessao.Current.PermiteAcesso(32007);
-            NivelDesatender = Sessao.Current.PermiteAcesso(32008);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaExcluir);
+            NivelAtender = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaAtender);
+            NivelEntregar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaEntregar);
+            NivelDesvincular = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaDesvincularCompras);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaImprimir);
+            NivelDesatender = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaDesatender);
             using (Conexao cnx = new Conexao())
             {
                 Empresas = new EmpresaDal(cnx).Listar(AtivoInativo.Ativo, CargaBusca.Simples);

@@ -286,10 +286,10 @@ namespace Lorlaren.UI.ViewModel
 
             // Access levels are read once, here; a change to the session's rights is not seen
             // until a new instance is built.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(33);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(35);
-            NivelAlterar = Sessao.Current.PermiteAcesso(34);
-            NivelExcluir = Sessao.Current.PermiteAcesso(36);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaAutorizadoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaAutorizadoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaAutorizadoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaAutorizadoExcluir);
 
             // Starts with a blank record tied to the customer, and an empty list, so bindings
             // never read null here.

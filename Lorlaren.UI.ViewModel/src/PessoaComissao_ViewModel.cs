@@ -272,12 +272,12 @@ namespace Lorlaren.UI.ViewModel
         {
             // Grants are read once when the screen is built. Later changes to the session's
             // permissions are not seen until it is recreated.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(62018);
-            NivelAlterar = Sessao.Current.PermiteAcesso(62019);
-            NivelExcluir = Sessao.Current.PermiteAcesso(62020);
-            NivelImprimir = Sessao.Current.PermiteAcesso(62024);
-            NivelOutroVendedor = Sessao.Current.PermiteAcesso(62027);
-            NivelCadastrarFatura = Sessao.Current.PermiteAcesso(61008);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaComissaoCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaComissaoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaComissaoExcluir);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaComissaoImprimir);
+            NivelOutroVendedor = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaComissaoVerOutrosVendedores);
+            NivelCadastrarFatura = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasPagarCadastrar);
 
             // The selection and the list start non-null, so the checks on
             // ComissaoSelecionada.Fatura can run before any entry is loaded.

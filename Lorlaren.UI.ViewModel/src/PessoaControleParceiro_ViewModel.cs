@@ -90,9 +90,9 @@ namespace Lorlaren.UI.ViewModel
             #region Níveis de acesso
             // Access levels are read once when the view model is built. Later changes to the
             // session are not reflected until a new instance is created.
-            this.NivelAdicionarContato = Business.Sessao.Current.PermiteAcesso(63);
-            this.NivelAlterarContato = Business.Sessao.Current.PermiteAcesso(64);
-            this.NivelRemoverContato = Business.Sessao.Current.PermiteAcesso(65);
+            this.NivelAdicionarContato = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaContatoAdicionar);
+            this.NivelAlterarContato = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaContatoAlterar);
+            this.NivelRemoverContato = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaContatoRemover);
             #endregion
 
             // These non-null defaults let bindings and the save command work before

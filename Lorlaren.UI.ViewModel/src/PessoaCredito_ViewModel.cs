@@ -169,9 +169,9 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permission levels are read once from the current session. They do not change while
             // this view model lives.
-            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(62000);
-            NivelAlterar = Business.Sessao.Current.PermiteAcesso(62001);
-            NivelExcluir = Business.Sessao.Current.PermiteAcesso(62002);
+            NivelCadastrar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaCreditoCadastrar);
+            NivelAlterar = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaCreditoAlterar);
+            NivelExcluir = Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivPessoaCreditoExcluir);
 
             // This runs before a caller can set Tipo or PessoaSelecionada, so this credit holds
             // the default Tipo and a null Pessoa until InicializarCommand replaces it.

@@ -487,14 +487,14 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permissions are read once when the view model is built. A change in the session
             // afterwards is not reflected here.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(5);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(7);
-            NivelAlterar = Sessao.Current.PermiteAcesso(6);
-            NivelExcluir = Sessao.Current.PermiteAcesso(8);
-            NivelImprimirFicha = Sessao.Current.PermiteAcesso(9001);
-            NivelBloquear = Sessao.Current.PermiteAcesso(58);
-            NivelHabilitarControleParceiro = Sessao.Current.PermiteAcesso(66);
-            NivelImprimirCrm = Sessao.Current.PermiteAcesso(33011);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaExcluir);
+            NivelImprimirFicha = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRelAdmin_PessoaFichaCadastro);
+            NivelBloquear = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPessoaBloquear);
+            NivelHabilitarControleParceiro = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivHabilitaPessoaControleParceiro);
+            NivelImprimirCrm = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmImprimir);
             
             // Filters start as empty strings and empty objects rather than null, so the search
             // receives values on the first run.

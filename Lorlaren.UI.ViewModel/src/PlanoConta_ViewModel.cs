@@ -98,10 +98,10 @@ namespace Lorlaren.UI.ViewModel
 
         public PlanoConta_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(60013);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(60014);
-            NivelAlterar = Sessao.Current.PermiteAcesso(60015);
-            NivelExcluir = Sessao.Current.PermiteAcesso(60016);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPlanoContaCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPlanoContaAlterar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPlanoContaVisualizar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPlanoContaExcluir);
             // Starts with an empty filter, an empty account and an empty list, so bindings never
             // see null on first display.
             NomeFiltro = string.Empty;

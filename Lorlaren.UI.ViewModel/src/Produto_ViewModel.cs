@@ -609,13 +609,13 @@ namespace Lorlaren.UI.ViewModel
         public Produto_ViewModel()
         {
             // Permissions are read from the session once, when this view model is created.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(29);
-            NivelCadastrarMaquinaTintas = Sessao.Current.PermiteAcesso(46);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(31);
-            NivelAlterar = Sessao.Current.PermiteAcesso(30);
-            NivelExcluir = Sessao.Current.PermiteAcesso(32);
-            NivelImprimirEtiqueta = Sessao.Current.PermiteAcesso(50);
-            NivelLogs = Sessao.Current.PermiteAcesso(70000);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoCadastrar);
+            NivelCadastrarMaquinaTintas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoCadastrarMaquinaTintas);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoExcluir);
+            NivelImprimirEtiqueta = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoImprimirEtiqueta);
+            NivelLogs = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGerencialLogs);
 
             // Filters start with active products and out-of-line products with stock, and tints
             // hidden. IsSuspensoFiltro and IsDestacarPromocoes start true from their field

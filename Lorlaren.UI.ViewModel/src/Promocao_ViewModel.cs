@@ -15,11 +15,11 @@ namespace Lorlaren.UI.ViewModel
 		{
 			// Rights are read once when the screen is created. The Permite* flags use these cached
 			// values for the life of this view model.
-			this.NivelCadastrar = Lorlaren.Business.Sessao.Current.PermiteAcesso(42);
-			this.NivelVisualizar = Lorlaren.Business.Sessao.Current.PermiteAcesso(47);
-			this.NivelAlterar = Lorlaren.Business.Sessao.Current.PermiteAcesso(43);
-			this.NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(44);
-			this.NivelImprimir = Lorlaren.Business.Sessao.Current.PermiteAcesso(48);
+			this.NivelCadastrar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPromocaoCadastrar);
+			this.NivelVisualizar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPromocaoVisualizar);
+			this.NivelAlterar = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPromocaoAlterar);
+			this.NivelExcluir = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPromocaoExcluir);
+			this.NivelImprimir = Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPromocaoImprimir);
 
 			this.NomeFiltro = string.Empty;
 			this.PromocaoSelecionada = new Model.Promocao();

@@ -177,17 +177,17 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public RomaneioEntrega_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(31000);
-            NivelAlterar = Sessao.Current.PermiteAcesso(31001);
-            NivelExcluir = Sessao.Current.PermiteAcesso(31004);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(31003);
-            NivelFecharCarga = Sessao.Current.PermiteAcesso(31005);
-            NivelFaturar = Sessao.Current.PermiteAcesso(31006);
-            NivelFinalizar = Sessao.Current.PermiteAcesso(31007);
-            NivelEstornar = Sessao.Current.PermiteAcesso(31008);
-            NivelDfeCadastrar = Sessao.Current.PermiteAcesso(51001);
-            NivelOcorrenciaCadastrar = Sessao.Current.PermiteAcesso(32000);
-            NivelImprimir = Sessao.Current.PermiteAcesso(31009);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaCadastrar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaExcluir);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaVizualizar);
+            NivelFecharCarga = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaFecharCarga);
+            NivelFaturar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaFaturar);
+            NivelFinalizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaFinalizar);
+            NivelEstornar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaEstornar);
+            NivelDfeCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaCadastrar);
+            NivelOcorrenciaCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaCadastrar);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivRomaneioEntregaImprimir);
 
             using (Conexao cnx = new Conexao())
             {

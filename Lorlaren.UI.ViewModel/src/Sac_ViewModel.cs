@@ -71,12 +71,12 @@ namespace Lorlaren.UI.ViewModel
         {
             // Each permission is read once, when the screen model is built. A change in the
             // session's rights later is not picked up by this instance.
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(10018);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(10019);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(10020);
-            this.NivelCancelar = Sessao.Current.PermiteAcesso(10021);
-            this.NivelAtender = Sessao.Current.PermiteAcesso(10022);
-            this.NivelConcluir = Sessao.Current.PermiteAcesso(10023);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueSacCadastrar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueSacAlterar);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueSacExcluir);
+            this.NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueSacCancelar);
+            this.NivelAtender = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueSacAtender);
+            this.NivelConcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueSacConcluir);
             this.IsEditando = false;
             this.FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
             // The default search covers the last seven days through today and shows only open

@@ -632,7 +632,7 @@ namespace Lorlaren.UI.ViewModel
         {
             // Permission is read once from the current session when the view model is created and
             // is not refreshed afterwards.
-            NivelImportarTxt = Sessao.Current.PermiteAcesso(37);
+            NivelImportarTxt = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSherwinWilliamsImportarTxt);
             CaminhoArquivo = string.Empty;
             ArquivoTemCabecalho = true;
         }

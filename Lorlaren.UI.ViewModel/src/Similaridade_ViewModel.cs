@@ -24,10 +24,10 @@ namespace Lorlaren.UI.ViewModel
         /// </summary>
         public Similaridade_ViewModel()
         {
-            NivelCadastrar = Sessao.Current.PermiteAcesso(53);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(55);
-            NivelAlterar = Sessao.Current.PermiteAcesso(54);
-            NivelExcluir = Sessao.Current.PermiteAcesso(56);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSimilaridadeCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSimilaridadeVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSimilaridadeAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSimilaridadeExcluir);
             ParametroBusca = string.Empty;
             SimilaridadeSelecionada = new Similaridade();
             Similaridades = new List<Similaridade>();

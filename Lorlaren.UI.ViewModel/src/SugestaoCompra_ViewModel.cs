@@ -388,8 +388,8 @@ namespace Lorlaren.UI.ViewModel
         {
             // The access levels are read once when the screen is built; permission changes later
             // in the session are not seen here.
-            NivelGerarPedidoCompra = Sessao.Current.PermiteAcesso(40001);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(10026);
+            NivelGerarPedidoCompra = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEstoqueVisualizarSugestaoCompra);
 
             ListaItens = new List<ItemSugestaoCompra>();
             ListaItensCompleta = new List<ItemSugestaoCompra>();

@@ -143,10 +143,10 @@ namespace Lorlaren.UI.ViewModel
         public TabelaCfop_ViewModel()
         {
             //PEGANDO O LEVEL DE CADA PERMISSÃO
-            NivelCadastrar = Sessao.Current.PermiteAcesso(50021);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(50023);
-            NivelAlterar = Sessao.Current.PermiteAcesso(50022);
-            NivelExcluir = Sessao.Current.PermiteAcesso(50024);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaCfopCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaCfopVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaCfopAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaCfopExcluir);
 
             ParametroBusca = string.Empty;
             CfopSelecionado = new TabelaCfop();

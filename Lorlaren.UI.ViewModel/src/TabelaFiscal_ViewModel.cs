@@ -117,10 +117,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Levels are read once from the session when the view model is built. Later changes to
             // the session's permissions are not picked up.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(50005);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(50007);
-            NivelAlterar = Sessao.Current.PermiteAcesso(50006);
-            NivelExcluir = Sessao.Current.PermiteAcesso(50008);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaFiscalCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaFiscalVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaFiscalAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaFiscalExcluir);
             // Starts with an empty search text, a blank table and an empty list, so bindings never
             // see null.
             NomeBusca = string.Empty;

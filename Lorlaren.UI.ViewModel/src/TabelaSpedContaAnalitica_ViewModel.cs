@@ -33,11 +33,11 @@ namespace Lorlaren.UI.ViewModel
         public TabelaSpedContaAnalitica_ViewModel(TabelaSpedContaAnalitica conta = null)
         {
             //Regras de negocio
-            NivelCadastrar = Sessao.Current.PermiteAcesso(50018);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedContaAnaliticaCadastrar);
             // Rights are read once when the screen is built, so changes to the user's rights later
             // in the session are not seen here.
-            NivelAlterar = Sessao.Current.PermiteAcesso(50019);
-            NivelExcluir = Sessao.Current.PermiteAcesso(50020);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedContaAnaliticaAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedContaAnaliticaExcluir);
             //Carrega a conta
             if (conta != null)
             {

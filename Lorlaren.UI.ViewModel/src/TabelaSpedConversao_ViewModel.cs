@@ -33,11 +33,11 @@ namespace Lorlaren.UI.ViewModel
         public TabelaSpedConversao_ViewModel(TabelaSpedConversao conversao = null)
         {
             //Regras de negocio
-            NivelCadastrar = Sessao.Current.PermiteAcesso(50012);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedConversaoCadastrar);
             // Rights are read once when the screen is built, so later changes in the session are
             // not picked up.
-            NivelAlterar = Sessao.Current.PermiteAcesso(50013);
-            NivelExcluir = Sessao.Current.PermiteAcesso(50014);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedConversaoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedConversaoExcluir);
             //Carrega a conversao
             if (conversao != null)
             {

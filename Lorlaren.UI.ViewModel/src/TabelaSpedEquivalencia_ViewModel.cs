@@ -81,9 +81,9 @@ namespace Lorlaren.UI.ViewModel
     /// </summary>
     public TabelaSpedEquivalencia_ViewModel(TabelaSpedEquivalencia equivalencia = null)
     {
-      NivelCadastrar = Sessao.Current.PermiteAcesso(50015);
-      NivelAlterar = Sessao.Current.PermiteAcesso(50016);
-      NivelExcluir = Sessao.Current.PermiteAcesso(50017);
+      NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedEquivalenciaCadastrar);
+      NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedEquivalenciaAlterar);
+      NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFiscalSpedEquivalenciaExcluir);
 
       if (equivalencia != null)
       {

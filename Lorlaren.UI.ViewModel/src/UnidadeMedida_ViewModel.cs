@@ -117,10 +117,10 @@ namespace Lorlaren.UI.ViewModel
     /// </summary>
     public UnidadeMedida_ViewModel()
     {
-      this.NivelCadastrar = Sessao.Current.PermiteAcesso(25);
-      this.NivelVisualizar = Sessao.Current.PermiteAcesso(27);
-      this.NivelAlterar = Sessao.Current.PermiteAcesso(26);
-      this.NivelExcluir = Sessao.Current.PermiteAcesso(28);
+      this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUnidadeMedidaCadastrar);
+      this.NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUnidadeMedidaVisualizar);
+      this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUnidadeMedidaAlterar);
+      this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUnidadeMedidaExcluir);
 
       // Starts with an empty search text, a blank unit and an empty list, so bindings never see
       // null.

@@ -114,10 +114,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Each Nivel flag is read once, from the session current when the screen model is
             // built.
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(20004);
-            this.NivelVisualizar = Sessao.Current.PermiteAcesso(20006);
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(20005);
-            this.NivelExcluir = Sessao.Current.PermiteAcesso(20007);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUsuarioCadastrar);
+            this.NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUsuarioVisualizar);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUsuarioAlterar);
+            this.NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivUsuarioExcluir);
             this.NomeBusca = string.Empty;
             // Starting with true makes the first search list only active users.
             this.StatusBusca = true;

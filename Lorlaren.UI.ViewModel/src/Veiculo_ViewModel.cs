@@ -22,10 +22,10 @@ namespace Lorlaren.UI.ViewModel
         {
             // Access rights are read once, when the view model is built. Rights changed later in
             // the session are not seen by this instance.
-            NivelCadastrar = Sessao.Current.PermiteAcesso(59);
-            NivelVisualizar = Sessao.Current.PermiteAcesso(61);
-            NivelAlterar = Sessao.Current.PermiteAcesso(60);
-            NivelExcluir = Sessao.Current.PermiteAcesso(62);
+            NivelCadastrar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVeiculoCadastrar);
+            NivelVisualizar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVeiculoVisualizar);
+            NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVeiculoAlterar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVeiculoExcluir);
 
             FiltroPlaca = string.Empty;
             FiltroSomenteAtivos = true;

@@ -475,13 +475,13 @@ namespace Lorlaren.UI.ViewModel
         public VendaItem_ViewModel()
         {
             //úteis
-            NivelDesatender = Sessao.Current.PermiteAcesso(40005);
+            NivelDesatender = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCompraPedidoDesatenderVenda);
             // The permission levels are read once per view model instance, so a change in the
             // session takes effect only on a new instance.
-            NivelImprimir = Sessao.Current.PermiteAcesso(30019);
+            NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemImprimir);
 
             //permissões
-            NivelVerOutrasEmpresas = Sessao.Current.PermiteAcesso(30022);
+            NivelVerOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVerOutrasEmpresas);
             // A user who may not see other companies has the company filter fixed to the session's
             // company from the start.
             if (!NivelVerOutrasEmpresas) FiltroEmpresa = Sessao.Current.Acesso.Empresa.Id;
@@ -557,7 +557,7 @@ namespace Lorlaren.UI.ViewModel
                     ComandoExecutado = _SalvarCommand;
 
                     // The permission is asked of the session on every run rather than cached.
-                    if (!Sessao.Current.PermiteAcesso(30017))
+                    if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemAlterarItemForaDaVenda))
                         throw new ArgumentException("Usuário sem permisssão para executar esta ação");
 
                     //pesquisa se o item está comprado
@@ -613,7 +613,7 @@ namespace Lorlaren.UI.ViewModel
                         // Faturado.
                         if (vendaitembanco.Encomenda == false && VendaItemSelecionado.Encomenda)
                         {
-                            if (!Sessao.Current.PermiteAcesso(30021))
+                            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemDesreservarEstoque))
                                 throw new ArgumentException("Usuário sem permisssão para desreservar estoque");
 
                             List<RomaneioEntregaItem> rei = new RomaneioEntregaItemDal(conn).Listar(null, VendaItemSelecionado, new RomaneioStatus[] { RomaneioStatus.Programado, RomaneioStatus.Faturado }, null);
@@ -697,7 +697,7 @@ namespace Lorlaren.UI.ViewModel
                     CanExecuteAllCommands();
                     ComandoExecutado = _DividirCommand;
 
-                    if (!Sessao.Current.PermiteAcesso(30017))
+                    if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemAlterarItemForaDaVenda))
                         throw new ArgumentException("Usuário sem permisssão para executar esta ação");
 
 
@@ -900,7 +900,7 @@ namespace Lorlaren.UI.ViewModel
                     CanExecuteAllCommands();
                     ComandoExecutado = _PedidoCompraCommmand;
 
-                    if (!Sessao.Current.PermiteAcesso(30017))
+                    if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemAlterarItemForaDaVenda))
                         throw new ArgumentException("Usuário sem permisssão para executar esta ação");
 
                     AntesExecutarComandoRaise(this, new EventArgs());

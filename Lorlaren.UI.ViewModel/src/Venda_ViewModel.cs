@@ -308,21 +308,21 @@ namespace Lorlaren.UI.ViewModel
         #endregion
         public Venda_ViewModel()
         {
-            this.NivelVender = Sessao.Current.PermiteAcesso(30001); // vender
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(30002); // alterar
-            this.NivelCancelar = Sessao.Current.PermiteAcesso(30003); // cancelar
-            this.NivelImprimir = Sessao.Current.PermiteAcesso(30004); // imprimir
-            this.NivelFaturar = Sessao.Current.PermiteAcesso(30007); // fatura
-            this.NivelReceber = Sessao.Current.PermiteAcesso(61900); // receber - financeiro
-            this.NivelRetirada = Sessao.Current.PermiteAcesso(30008); // retirada
-            this.NivelAlterarObservacaoEntrega = Sessao.Current.PermiteAcesso(30020); // alterar observação para o romaneio
-            this.NivelVerOutrasEmpresas = Sessao.Current.PermiteAcesso(30022); // Permite ver vendas de outras empresas
-            this.NivelVerResultados = Sessao.Current.PermiteAcesso(30023); // Permitir ver os resultados
-            this.NivelGerarDFe = Sessao.Current.PermiteAcesso(51004); // DFe Emitir
-            this.NivelVerVendaOutrosVendedores = Sessao.Current.PermiteAcesso(30029); // Mostrar vendas de todos
-            this.NivelAnalise = Sessao.Current.PermiteAcesso(30030); // Analise
-            this.NivelDevolucao = Sessao.Current.PermiteAcesso(30012); // Devolução
-            this.NivelAlterarEnderecoVendaFaturada = Sessao.Current.PermiteAcesso(30031); // Alterar endereço de venda faturada
+            this.NivelVender = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVender); // vender
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaAlterar); // alterar
+            this.NivelCancelar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaCancelar); // cancelar
+            this.NivelImprimir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaImprimir); // imprimir
+            this.NivelFaturar = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaFaturar); // fatura
+            this.NivelReceber = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFaturaBaixa_ContasReceber_Salvar); // receber - financeiro
+            this.NivelRetirada = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaRetirada); // retirada
+            this.NivelAlterarObservacaoEntrega = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaAlterarObseracaoEntrega); // alterar observação para o romaneio
+            this.NivelVerOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVerOutrasEmpresas); // Permite ver vendas de outras empresas
+            this.NivelVerResultados = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVerResultados); // Permitir ver os resultados
+            this.NivelGerarDFe = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDfeSaidaEmitir); // DFe Emitir
+            this.NivelVerVendaOutrosVendedores = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVerOutrosVendedores); // Mostrar vendas de todos
+            this.NivelAnalise = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaAnalise); // Analise
+            this.NivelDevolucao = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDevolucaoCadastrar); // Devolução
+            this.NivelAlterarEnderecoVendaFaturada = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaAlterarEnderecoVendaFaturada); // Alterar endereço de venda faturada
 
             this.Editando = false;
             this.IsAlterandoItem = false;
