@@ -55,8 +55,8 @@ namespace Lorlaren.UI.Desktop.Window
 
             // When permission 60034 is denied but 60035 is granted, the edit button is relabelled
             // as a view button. It still opens the same edit screen.
-            if (!Sessao.Current.PermiteAcesso(60034))
-                if (Sessao.Current.PermiteAcesso(60035))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteAlterar))
+                if (Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteVisualizar))
                 {
                     BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
                     BtnAlterar_Texto.Text = "Visualizar";
