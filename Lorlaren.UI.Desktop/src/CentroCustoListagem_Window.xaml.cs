@@ -48,7 +48,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // A session without 60010 but with 60011 still gets the edit button, relabelled to
             // view the record.
-            if (Business.Sessao.Current.PermiteAcesso(60010) == false && Business.Sessao.Current.PermiteAcesso(60011) == true)
+            if (Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCentroCustoAlterar) == false && Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCentroCustoVisualizar) == true)
             {
                 this.BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.DocumentSearch;
                 this.BtnAlterar_Texto.Text = "Visualizar";
