@@ -71,7 +71,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // With access 62009 denied and 62010 granted, Alterar is relabelled "Visualizar" with
             // an eye icon. It still opens ChequeCadastro_Window.
-            if (!Sessao.Current.PermiteAcesso(62009) && Sessao.Current.PermiteAcesso(62010))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeVisualizar))
             {
                 this.BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
                 this.BtnAlterar_Texto.Text = "Visualizar";
@@ -590,7 +590,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 contexto.IsBusy = true;
 
-                if (!Sessao.Current.PermiteAcesso(62012))
+                if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivChequeBaixar))
                 {
                     LorlarenMessageBox.LorlarenBox.Show("O usuário logado não tem permisssão para executar esta ação", "Operação não permitida",
                                             MessageBoxButton.OK, MessageBoxImage.Exclamation);
