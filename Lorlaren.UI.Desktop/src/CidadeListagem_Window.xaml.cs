@@ -45,8 +45,8 @@ namespace Lorlaren.UI.Desktop.Window
 
             // A user without access 2 but with access 3 gets a view-only label on the edit button.
             // The same handler still opens the form.
-            if (!Business.Sessao.Current.PermiteAcesso(2) &&
-                Business.Sessao.Current.PermiteAcesso(3))
+            if (!Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCidadeAlterar) &&
+                Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivCidadeVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
                 BtnAlterar_Texto.Text = "Visualizar";
