@@ -235,7 +235,7 @@ namespace Lorlaren.UI.Desktop.Window
                         return;
                     }
 
-                    if (!Sessao.Current.PermiteAcesso(30))
+                    if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoAlterar))
                     {
                         return;
                     }
