@@ -77,7 +77,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // When the first permission code is denied but the second is granted, the edit button
             // is relabelled to view; it still opens the same form.
-            if(!Sessao.Current.PermiteAcesso(60006) && Sessao.Current.PermiteAcesso(60007))
+            if(!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCondicaoPagamentoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCondicaoPagamentoVisualizar))
             {
                 this.BtnAlterar_Icone.Kind = PackIconKind.EyeOutline;
                 this.BtnAlterar_Texto.Text = "Visualizar";
