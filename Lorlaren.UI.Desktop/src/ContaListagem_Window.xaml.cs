@@ -54,7 +54,7 @@ namespace Lorlaren.UI.Desktop.Window
             this.BtnSair.Visibility = (Funcoes.IsNull(this.AbaUuid)) ? Visibility.Visible : Visibility.Collapsed;
 
             //Verifica se pode visualizar
-            if ((!Lorlaren.Business.Sessao.Current.PermiteAcesso(60038)) && (Lorlaren.Business.Sessao.Current.PermiteAcesso(60039)))
+            if ((!Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivContaAlterar)) && (Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivContaVisualizar)))
             {
                 // When the first permission is denied but the second is granted, only the icon and
                 // label of the edit button change. The button still opens the same cadastro tab
