@@ -48,7 +48,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Access is read once at load, so a rights change shows only after the window loads
             // again.
-            BtnOcorrencias.Visibility = Sessao.Current.PermiteAcesso(2010) ? Visibility.Visible : Visibility.Collapsed;// ACESSO OCORRENCIA AMOSTRA;
+            BtnOcorrencias.Visibility = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivOcorrenciaAmostraVisualizar) ? Visibility.Visible : Visibility.Collapsed;// ACESSO OCORRENCIA AMOSTRA;
         }
 
         private void AntesExecutarComando(object sender, EventArgs e)
