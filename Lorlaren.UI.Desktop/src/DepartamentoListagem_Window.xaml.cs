@@ -47,7 +47,7 @@ namespace Lorlaren.UI.Desktop.Window
       BtnSair.Visibility = AbaUuid.IsNull() ? Visibility.Visible : Visibility.Collapsed;
 
       // A user without permission 18 but with 19 sees the edit button labelled as view.
-      if (!Sessao.Current.PermiteAcesso(18) && Sessao.Current.PermiteAcesso(19))
+      if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepartamentoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepartamentoVisualizar))
       {
         BtnAlterar_Icone.Kind = PackIconKind.Eye;
         BtnAlterar_Texto.Text = "Visualizar";
