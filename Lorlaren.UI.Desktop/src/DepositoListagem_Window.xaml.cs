@@ -49,7 +49,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // When 10001 is denied but 10003 is granted, the edit button is relabelled Visualizar
             // with an eye icon.
-            if (!Sessao.Current.PermiteAcesso(10001) && Sessao.Current.PermiteAcesso(10003))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepositoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivDepositoVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
                 BtnAlterar_Texto.Text = "Visualizar";
