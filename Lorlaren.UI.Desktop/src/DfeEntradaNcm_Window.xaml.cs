@@ -53,7 +53,7 @@ namespace Lorlaren.UI.Desktop.Window
                 return;
 
             // Without permission 30 the method returns silently, and no message is shown.
-            if (!Business.Sessao.Current.PermiteAcesso(30))
+            if (!Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivProdutoAlterar))
                 return;
             
             // Any answer other than Yes, including closing the dialog, leaves the product
