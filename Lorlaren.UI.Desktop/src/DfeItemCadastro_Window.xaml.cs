@@ -280,7 +280,7 @@ namespace Lorlaren.UI.Desktop.Window
                         LorlarenMessageBox.LorlarenBox.Show("Selecione um produto para continuar", "Produto não selecionado", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
-                    if (Sessao.Current.PermiteAcesso(30) == false) return;
+                    if (Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoAlterar) == false) return;
 
                     PantherTabs.Instancia.AbrirAba(typeof(ProdutoCadastro_Window), null, contexto.DfeItemAlterando.Produto);
                 }
