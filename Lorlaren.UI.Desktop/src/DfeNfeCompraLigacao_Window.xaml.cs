@@ -495,7 +495,7 @@ namespace Lorlaren.UI.Desktop.Window
                     return;
 
                 // If the session does not grant access 30, the method returns without a message.
-                if (Sessao.Current.PermiteAcesso(30) == false)
+                if (Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoAlterar) == false)
                     return;
 
                 PantherTabs.Instancia.AbrirAba(typeof(ProdutoCadastro_Window), null, _contexto.DfeItemSelecionado.Produto);
