@@ -43,7 +43,7 @@ namespace Lorlaren.UI.Desktop.Window
             BtnSelecionar.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
             BtnSair.Visibility = Funcoes.IsNull(AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
 
-            if (!Sessao.Current.PermiteAcesso(20001) && Sessao.Current.PermiteAcesso(20002))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Resize;
                 BtnAlterar_Texto.Text = "Visualizar";
@@ -58,7 +58,7 @@ namespace Lorlaren.UI.Desktop.Window
             BtnSelecionar.Visibility = Selecionar ? Visibility.Visible : Visibility.Collapsed;
             BtnSair.Visibility = Selecionar ? Visibility.Visible : Visibility.Collapsed;
 
-            if (!Sessao.Current.PermiteAcesso(20001) && Sessao.Current.PermiteAcesso(20002))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivEmpresaVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Resize;
                 BtnAlterar_Texto.Text = "Visualizar";
