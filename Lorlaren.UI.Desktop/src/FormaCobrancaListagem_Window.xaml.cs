@@ -66,7 +66,7 @@ namespace Lorlaren.UI.Desktop.Window
             (this.DataContext as FormaCobranca_ViewModel).DepoisExecutarComando += DepoisExecutarComando;
 
             // Ajuste do Botão mostrar / Abrir
-            if (!Sessao.Current.PermiteAcesso(60002) && Sessao.Current.PermiteAcesso(60003))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFormaCobrancaAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivFormaCobrancaVisualizar))
             {
                 // With access 60003 but not 60002, the edit button keeps opening the same form but
                 // is shown as a locked "Visualizar".
