@@ -47,8 +47,8 @@ namespace Lorlaren.UI.Desktop.Window
 
 			// Without the first permission but with the second, the edit button is relabelled as
 			// view-only. BtnCadastrar_Click still opens the same form.
-			if (!Sessao.Current.PermiteAcesso(43))
-				if (Sessao.Current.PermiteAcesso(47))
+			if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPromocaoAlterar))
+				if (Sessao.Current.PermiteAcesso(NivelAcessoBll.NivPromocaoVisualizar))
 				{
 					BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.AccountSearch;
 					BtnAlterar_Texto.Text = "Visualizar";
