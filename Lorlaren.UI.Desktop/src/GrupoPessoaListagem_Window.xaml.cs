@@ -45,7 +45,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Only the caption and icon change. The click still runs BtnCadastrar_Click and opens
             // the edit screen.
-            if (!Business.Sessao.Current.PermiteAcesso(10) && Business.Sessao.Current.PermiteAcesso(11))
+            if (!Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivGrupoPessoaAlterar) && Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivGrupoPessoaVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.AccountCard;
                 BtnAlterar_Texto.Text = "Visualizar";
