@@ -39,7 +39,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // With access code 22 missing but 23 granted, the edit button becomes a read-only view
             // button.
-            if (!Sessao.Current.PermiteAcesso(22) && Sessao.Current.PermiteAcesso(23))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoProdutoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivGrupoProdutoVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Monitor;
                 BtnAlterar_Texto.Text = "Visualizar";
