@@ -42,8 +42,8 @@ namespace Lorlaren.UI.Desktop.Window
 
             // When the session lacks access 69 but has 70, the edit button is relabelled
             // "Visualizar" and only opens the entry for viewing.
-            if (!Business.Sessao.Current.PermiteAcesso(69) &&
-                Business.Sessao.Current.PermiteAcesso(70))
+            if (!Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivIndicacaoAlterar) &&
+                Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivIndicacaoVisualizar))
             {
                 BtnAlterar_Icone.Kind = PackIconKind.FileEditOutline;
                 BtnAlterar_Texto.Text = "Visualizar";
