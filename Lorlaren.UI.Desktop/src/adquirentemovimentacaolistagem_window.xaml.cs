@@ -54,7 +54,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Without permission 62004 but with 62005, the edit button is relabelled as a view
             // action.
-            if(!Sessao.Current.PermiteAcesso(62004) && Sessao.Current.PermiteAcesso(62005))
+            if(!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAdquirenteMovimentacaoVisualizar))
             {
                 BtnAlterar_Icone.Kind  = PackIconKind.CommentSearch;
                 BtnAlterar_Texto.Text  = "Visualizar";
