@@ -405,7 +405,7 @@ namespace Lorlaren.UI.Desktop.Window
                     var attr = new Email_Window.AtributosEnvioEmail
                     {
                         Assunto = String.Format("[{0}]  N. {1:D3}/{2:N0}", Sessao.Current.Acesso.Empresa.NomeFantasia, contexto.AtendimentoSelecionado.IdEmpresa, contexto.AtendimentoSelecionado.Id),
-                        Anexos = new List<string> { (string)rel.PathExportar }
+                        Anexos = new List<string> { rel.PathExportar }
                     };
                     Shared.PantherTabs.Instancia.AbrirAba(typeof(Email_Window), String.Format("Enviar Email - CRM N. {0:D3}/{1:N0}", contexto.AtendimentoSelecionado.IdEmpresa, contexto.AtendimentoSelecionado.Id), attr);
                 }
