@@ -66,7 +66,7 @@ namespace Lorlaren.UI.Desktop.Window
                 return;
             }
             DfeTerceiro_ViewModel _contexto = (DfeTerceiro_ViewModel)this.DataContext;
-            string texto = ((PantherEventArgs)(object)e).Texto;
+            string texto = ((PantherEventArgs)e).Texto;
             if (AbasAguardando.Contains(texto))
             {
                 // Cleared first so a Tag left over from an earlier command is not passed on when
