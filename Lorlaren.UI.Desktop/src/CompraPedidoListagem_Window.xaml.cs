@@ -89,7 +89,7 @@ namespace Lorlaren.UI.Desktop.Window
             // that may not be in the new results.
             if (viewModel.ComandoExecutado == viewModel.PesquisarCommand)
             {
-                this.PedidoId = (long?)viewModel.PedidoSelecionado?.Id;
+                this.PedidoId = viewModel.PedidoSelecionado?.Id;
                 viewModel.PedidoSelecionado = null;
             }
         }
