@@ -41,14 +41,14 @@ namespace Lorlaren.UI.Desktop.Window
             BtnSair.Visibility = Funcoes.IsNull(this.AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
             //
             // Setando a DataContext com DespesaViewModel e suas propriedades.
-            var limpar = new Despesa_ViewModel();
+            var viewModel = new Despesa_ViewModel();
             // Handlers are attached before the DataContext is set and before InicializarCommand
             // runs, so any before/after events it raises reach this window.
-            limpar.AntesExecutarComando += AntesExecutarComando;
-            limpar.DepoisExecutarComando += DepoisExecutarComando;
-            this.DataContext = limpar;
+            viewModel.AntesExecutarComando += AntesExecutarComando;
+            viewModel.DepoisExecutarComando += DepoisExecutarComando;
+            this.DataContext = viewModel;
             // Executando todos Commands básicos, a tela já será carregada com os dados.
-            limpar.InicializarCommand.Execute(null);
+            viewModel.InicializarCommand.Execute(null);
             //
             // Setando as abas aguardando vazia.
             this.AbasAguardando = new List<string>();
