@@ -330,12 +330,12 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 else if (AcaoRelatorio == AcaoRelatorio.EnviarEmail)
                 {
-                    Email_Window.AtributosEnvioEmail metodo = new Email_Window.AtributosEnvioEmail();
+                    Email_Window.AtributosEnvioEmail atributos = new Email_Window.AtributosEnvioEmail();
                     // The subject uses the default DateTime format and the company of the current
                     // session.
-                    metodo.Assunto = string.Format("INVENTÁRIO Dia: {0} Empresa: {1}", DateTime.Now, Sessao.Current.Acesso.Empresa.NomeFantasia);
-                    metodo.Anexos = new List<string>() { InventarioReport.PathExportar };
-                    PantherTabs.Instancia.AbrirAba(typeof(Email_Window), "Enviar Email - Inventário", metodo);
+                    atributos.Assunto = string.Format("INVENTÁRIO Dia: {0} Empresa: {1}", DateTime.Now, Sessao.Current.Acesso.Empresa.NomeFantasia);
+                    atributos.Anexos = new List<string>() { InventarioReport.PathExportar };
+                    PantherTabs.Instancia.AbrirAba(typeof(Email_Window), "Enviar Email - Inventário", atributos);
                 }
             }
         }
