@@ -301,18 +301,18 @@ namespace Lorlaren.UI.Desktop.Window
 
 			if (window.Tag != null)
 			{
-				Pessoa pStr = (Pessoa)window.Tag;
+				Pessoa pessoa = (Pessoa)window.Tag;
 				if (isDestinatario)
 				{
-					TxtDestinatarioId.Tag = pStr;
-					TxtDestinatarioId.Text = pStr.Id.ToString();
-					TxtDestinatarioRazao.Text = pStr.RazaoSocial;
+					TxtDestinatarioId.Tag = pessoa;
+					TxtDestinatarioId.Text = pessoa.Id.ToString();
+					TxtDestinatarioRazao.Text = pessoa.RazaoSocial;
 				}
 				else
 				{
-					TxtEmitenteId.Tag = pStr;
-					TxtEmitenteId.Text = pStr.Id.ToString();
-					TxtEmitenteRazao.Text = pStr.RazaoSocial;
+					TxtEmitenteId.Tag = pessoa;
+					TxtEmitenteId.Text = pessoa.Id.ToString();
+					TxtEmitenteRazao.Text = pessoa.RazaoSocial;
 				}
 			}
 		}
