@@ -170,37 +170,37 @@ namespace Lorlaren.UI.Desktop.Window
         /// <param name="e">argumentos de evento (quando eu apertei, quando eu cliquei, o que eu cliquei)</param>
         private void AntesExecutarComando(object sender, EventArgs e)
         {
-            var formaCobranca_ViewModel = (CondicaoPagamento_ViewModel)sender;
+            var condicaoPagamento_ViewModel = (CondicaoPagamento_ViewModel)sender;
 
-            if (formaCobranca_ViewModel.ComandoExecutado == formaCobranca_ViewModel.ExcluirCommand)
+            if (condicaoPagamento_ViewModel.ComandoExecutado == condicaoPagamento_ViewModel.ExcluirCommand)
             {
                 // An Id of 0 counts as no selection; the flag set here also skips the confirmation
                 // below.
-                if (formaCobranca_ViewModel.CondicaoPagamentoSelecionada == null || formaCobranca_ViewModel.CondicaoPagamentoSelecionada.Id == 0)
+                if (condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada == null || condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada.Id == 0)
                 {
                     LorlarenMessageBox.LorlarenBox.Show("Selecione um registro para continuar", "Nenhuma registro selecionado", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    formaCobranca_ViewModel.ComandoCancelado = true;
+                    condicaoPagamento_ViewModel.ComandoCancelado = true;
                 }
 
-                if (!formaCobranca_ViewModel.ComandoCancelado)
+                if (!condicaoPagamento_ViewModel.ComandoCancelado)
                 {
                     // Any answer other than Yes cancels the delete.
-                    formaCobranca_ViewModel.ComandoCancelado = LorlarenMessageBox.LorlarenBox.Show($"Você realmente deseja excluir este registro \"{formaCobranca_ViewModel.CondicaoPagamentoSelecionada.Nome}\"?",
+                    condicaoPagamento_ViewModel.ComandoCancelado = LorlarenMessageBox.LorlarenBox.Show($"Você realmente deseja excluir este registro \"{condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada.Nome}\"?",
                         "Excluir", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes;
                 }
             }
-            else if (formaCobranca_ViewModel.ComandoExecutado == formaCobranca_ViewModel.PesquisarCommand)
+            else if (condicaoPagamento_ViewModel.ComandoExecutado == condicaoPagamento_ViewModel.PesquisarCommand)
             {
                 // The selected Id is remembered and the selection cleared before searching, so
                 // DepoisExecutarComando can reselect the same term by Id in the reloaded list. -1
                 // means nothing was selected.
                 _FormaId = -1;
 
-                if (formaCobranca_ViewModel.CondicaoPagamentoSelecionada?.Id > 0)
+                if (condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada?.Id > 0)
                 {
-                    _FormaId = formaCobranca_ViewModel.CondicaoPagamentoSelecionada.Id;
+                    _FormaId = condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada.Id;
                 }
-                formaCobranca_ViewModel.CondicaoPagamentoSelecionada = null;
+                condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada = null;
             }
         }
 
@@ -211,39 +211,39 @@ namespace Lorlaren.UI.Desktop.Window
         /// </summary>
         private void DepoisExecutarComando(object sender, EventArgs e)
         {
-            var formaCobranca_ViewModel = (CondicaoPagamento_ViewModel)sender;
+            var condicaoPagamento_ViewModel = (CondicaoPagamento_ViewModel)sender;
 
-            if (formaCobranca_ViewModel.ComandoExecutado == formaCobranca_ViewModel.ExcluirCommand)
+            if (condicaoPagamento_ViewModel.ComandoExecutado == condicaoPagamento_ViewModel.ExcluirCommand)
             {
-                if (!formaCobranca_ViewModel.ComandoCancelado && !formaCobranca_ViewModel.Sucesso)
+                if (!condicaoPagamento_ViewModel.ComandoCancelado && !condicaoPagamento_ViewModel.Sucesso)
                 {
-                    LorlarenMessageBox.LorlarenBox.Show(formaCobranca_ViewModel.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    LorlarenMessageBox.LorlarenBox.Show(condicaoPagamento_ViewModel.RespostaComando, "Processo não executado", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
 
                 // Unless cancelled, the list reloads after a delete attempt, even a failed one.
-                if (!formaCobranca_ViewModel.ComandoCancelado)
+                if (!condicaoPagamento_ViewModel.ComandoCancelado)
                 {
-                    formaCobranca_ViewModel.PesquisarCommand.Execute(null);
+                    condicaoPagamento_ViewModel.PesquisarCommand.Execute(null);
                 }
             }
-            else if (formaCobranca_ViewModel.ComandoExecutado == formaCobranca_ViewModel.PesquisarCommand)
+            else if (condicaoPagamento_ViewModel.ComandoExecutado == condicaoPagamento_ViewModel.PesquisarCommand)
             {
                 if(IsVendaFiltro)
                 {
                     // The sale-only filter is applied after every search, so reloads after a
                     // delete or a closed tab also keep only terms with ExibeNaVenda.
-                    formaCobranca_ViewModel.CondicoesPagamento = formaCobranca_ViewModel.CondicoesPagamento.FindAll(x=> x.ExibeNaVenda && IsVendaFiltro == true);
+                    condicaoPagamento_ViewModel.CondicoesPagamento = condicaoPagamento_ViewModel.CondicoesPagamento.FindAll(x=> x.ExibeNaVenda && IsVendaFiltro == true);
                 } 
 
                 // If the remembered Id is not in the new list, Find returns null and no row is
                 // selected; in that case there is no fallback to the first row.
                 if (_FormaId != -1)
                 {
-                    formaCobranca_ViewModel.CondicaoPagamentoSelecionada = formaCobranca_ViewModel.CondicoesPagamento.Find(cid => cid.Id == _FormaId);
+                    condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada = condicaoPagamento_ViewModel.CondicoesPagamento.Find(cid => cid.Id == _FormaId);
                 }
-                else if (formaCobranca_ViewModel.CondicoesPagamento.Any())
+                else if (condicaoPagamento_ViewModel.CondicoesPagamento.Any())
                 {
-                    formaCobranca_ViewModel.CondicaoPagamentoSelecionada = formaCobranca_ViewModel.CondicoesPagamento.First();
+                    condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada = condicaoPagamento_ViewModel.CondicoesPagamento.First();
                 }
             }
         }
@@ -289,7 +289,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             // ViewModel da minha tela autal para pegar os registros para editar
-            var formaCobranca_ViewModel = DataContext as CondicaoPagamento_ViewModel;
+            var condicaoPagamento_ViewModel = DataContext as CondicaoPagamento_ViewModel;
             // Stays null for a new term; for an edit it carries the selected term to the form.
             CondicaoPagamento condicaoPagamento = null;
 
@@ -297,7 +297,7 @@ namespace Lorlaren.UI.Desktop.Window
             if (sender == this.BtnAlterar)
             {
                 // Pegar o registro selecionado para poder editar
-                condicaoPagamento = formaCobranca_ViewModel.CondicaoPagamentoSelecionada;
+                condicaoPagamento = condicaoPagamento_ViewModel.CondicaoPagamentoSelecionada;
 
                 // Se o registro for nulo apresentar uma mensagem
                 if (condicaoPagamento == null || condicaoPagamento.Id == 0)
