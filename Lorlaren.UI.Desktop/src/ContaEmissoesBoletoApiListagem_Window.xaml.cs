@@ -33,7 +33,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         #endregion Construtores
 
-        #region IPatherAbas Members
+        #region IPantherWindow Members
 
         public void OnInitialized(object sender, RoutedEventArgs e)
         {
@@ -66,7 +66,7 @@ namespace Lorlaren.UI.Desktop.Window
         public string AbaUuid { get; set; }
         public List<string> AbasAguardando { get; set; }
 
-        #endregion IPatherAbas Members
+        #endregion IPantherWindow Members
 
         #region Comandos Executado
 
