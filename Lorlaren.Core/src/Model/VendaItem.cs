@@ -18,12 +18,11 @@ namespace Lorlaren.Core.Model
             get => this.id;
             set
             {
-                var privateInstance = this;
                 // Setters return early on an equal value, so no notification fires. The field is
                 // stored before notifying, so handlers read the new value.
                 if (this.id == value) return;
                 this.id = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Id));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Id));
             }
         }
 
@@ -33,12 +32,11 @@ namespace Lorlaren.Core.Model
             get => this.venda;
             set
             {
-                var privateInstance = this;
                 // Static object.Equals treats two nulls as equal and otherwise uses the type's
                 // Equals. Reassigning an equal instance therefore does not notify.
                 if (Equals((object)this.venda, (object)value)) return;
                 this.venda = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Venda));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Venda));
             }
         }
 
@@ -48,10 +46,9 @@ namespace Lorlaren.Core.Model
             get => this.produto;
             set
             {
-                var privateInstance = this;
                 if (Equals((object)this.produto, (object)value)) return;
                 this.produto = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Produto));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
         }
 
@@ -61,10 +58,9 @@ namespace Lorlaren.Core.Model
             get => this.deposito;
             set
             {
-                var privateInstance = this;
                 if (Equals((object)this.deposito, (object)value)) return;
                 this.deposito = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Deposito));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
         }
 
@@ -74,12 +70,11 @@ namespace Lorlaren.Core.Model
             get => this.lote;
             set
             {
-                var privateInstance = this;
                 // Ordinal comparison, so a change in letter case notifies. Null and empty string
                 // count as different.
                 if (string.Equals(this.lote, value, StringComparison.Ordinal)) return;
                 this.lote = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lote));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lote));
             }
         }
 
@@ -89,10 +84,9 @@ namespace Lorlaren.Core.Model
             get => this.unidadeMedida;
             set
             {
-                var privateInstance = this;
                 if (Equals((object)this.unidadeMedida, (object)value)) return;
                 this.unidadeMedida = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
+                this.Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
         }
 
@@ -102,10 +96,9 @@ namespace Lorlaren.Core.Model
             get => this.ambiente;
             set
             {
-                var privateInstance = this;
                 if (string.Equals(this.ambiente, value, StringComparison.Ordinal)) return;
                 this.ambiente = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Ambiente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Ambiente));
             }
         }
 
@@ -116,35 +109,34 @@ namespace Lorlaren.Core.Model
             get => this.quantidade;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.quantidade, value)) return;
                 this.quantidade = value;
                 // Every computed property that reads Quantidade is notified here. A new derived
                 // property that reads Quantidade must be added to this list, or bindings will show
                 // stale values.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtiva));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Cancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtiva));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Cancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Quantidade));
             }
         }
 
@@ -154,25 +146,24 @@ namespace Lorlaren.Core.Model
             get => this.quantidadeCancelada;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.quantidadeCancelada, value)) return;
                 this.quantidadeCancelada = value;
                 // Only properties that read QuantidadeCancelada, directly or through
                 // QuantidadeAtiva, are notified. Cost, Lucro and Margem read Quantidade and are
                 // left out.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtiva));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Cancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeCancelada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeAtiva));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Cancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeCancelada));
             }
         }
 
@@ -193,10 +184,9 @@ namespace Lorlaren.Core.Model
             get => this.isRetirada;
             set
             {
-                var privateInstance = this;
                 if (this.isRetirada == value) return;
                 this.isRetirada = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(IsRetirada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(IsRetirada));
             }
         }
 
@@ -206,18 +196,17 @@ namespace Lorlaren.Core.Model
             get => this.encomenda;
             set
             {
-                var privateInstance = this;
                 if (this.encomenda == value) return;
                 this.encomenda = value;
                 // These derived values read Encomenda, including SaldoQuantidadeReservada through
                 // SaldoEncomendaPendente.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Encomenda));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Encomenda));
             }
         }
 
@@ -227,10 +216,9 @@ namespace Lorlaren.Core.Model
             get => this.encomendaIgnorada;
             set
             {
-                var privateInstance = this;
                 if (this.encomendaIgnorada == value) return;
                 this.encomendaIgnorada = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaIgnorada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaIgnorada));
             }
         }
 
@@ -240,17 +228,16 @@ namespace Lorlaren.Core.Model
             get => this.quantidadeEncomendaAtendido;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.quantidadeEncomendaAtendido, value)) return;
                 this.quantidadeEncomendaAtendido = value;
                 // EncomendaComprada does not read the attended quantity, so it is not notified
                 // here.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEncomendaAtendido));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEncomendaAtendido));
             }
         }
 
@@ -260,13 +247,12 @@ namespace Lorlaren.Core.Model
             get => this.quantidadeEncomendaComprado;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.quantidadeEncomendaComprado, value)) return;
                 this.quantidadeEncomendaComprado = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEncomendaComprado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EncomendaComprada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEncomendaComprar));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoCompradoPendenteEntrada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEncomendaComprado));
             }
         }
 
@@ -305,7 +291,6 @@ namespace Lorlaren.Core.Model
             get => this.dataHoraUltimaEntrega;
             set
             {
-                var privateInstance = this;
                 DateTimeOffset? nullable1 = this.dataHoraUltimaEntrega;
                 DateTimeOffset? nullable2 = value;
                 // Both null counts as equal and one null as different. Two values compare with
@@ -313,7 +298,7 @@ namespace Lorlaren.Core.Model
                 // offset is neither stored nor notified.
                 if ((nullable1.HasValue == nullable2.HasValue ? (nullable1.HasValue ? (nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault() ? 1 : 0) : 1) : 0) != 0) return;
                 this.dataHoraUltimaEntrega = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(DataHoraUltimaEntrega));
+                this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraUltimaEntrega));
             }
         }
 
@@ -323,15 +308,14 @@ namespace Lorlaren.Core.Model
             get => this.quantidadeEntregue;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.quantidadeEntregue, value)) return;
                 this.quantidadeEntregue = value;
                 // SaldoQuantidadeReservada reads SaldoEntregaPendente, so it is notified along
                 // with it.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEntregue));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EntregaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoEntregaPendente));
+                this.Lorlaren_NotifyPropertyChanged(nameof(SaldoQuantidadeReservada));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEntregue));
             }
         }
 
@@ -341,10 +325,9 @@ namespace Lorlaren.Core.Model
             get => this.quantidadeDevolvida;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.quantidadeDevolvida, value)) return;
                 this.quantidadeDevolvida = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeDevolvida));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeDevolvida));
             }
         }
 
@@ -371,16 +354,15 @@ namespace Lorlaren.Core.Model
             get => this.custoCadastro;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.custoCadastro, value)) return;
                 this.custoCadastro = value;
                 // Any cost input can change which branch CustoUnitario takes, so all cost-derived
                 // values are notified.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoCadastro));
             }
         }
 
@@ -390,14 +372,13 @@ namespace Lorlaren.Core.Model
             get => this.custoMedio;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.custoMedio, value)) return;
                 this.custoMedio = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoMedio));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoMedio));
             }
         }
 
@@ -407,14 +388,13 @@ namespace Lorlaren.Core.Model
             get => this.custoEncomenda;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.custoEncomenda, value)) return;
                 this.custoEncomenda = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoEncomenda));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoEncomenda));
             }
         }
 
@@ -424,14 +404,13 @@ namespace Lorlaren.Core.Model
             get => this.custoFrete;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.custoFrete, value)) return;
                 this.custoFrete = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CustoFrete));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoTotal));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CustoFrete));
             }
         }
 
@@ -454,11 +433,10 @@ namespace Lorlaren.Core.Model
             get => this.multiploEmbalagemCadastro;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.multiploEmbalagemCadastro, value)) return;
                 this.multiploEmbalagemCadastro = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(MultiploEmbalagemCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeEmbalagem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(MultiploEmbalagemCadastro));
             }
         }
 
@@ -468,15 +446,14 @@ namespace Lorlaren.Core.Model
             get => this.usarValorMultiploDesconto;
             set
             {
-                var privateInstance = this;
                 if (this.usarValorMultiploDesconto == value) return;
                 this.usarValorMultiploDesconto = value;
                 // ValorVendaCadastro feeds ValorVendaBase, which feeds ValorComJuros, so the whole
                 // chain is notified.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(UsarValorMultiploDesconto));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(UsarValorMultiploDesconto));
             }
         }
 
@@ -486,13 +463,12 @@ namespace Lorlaren.Core.Model
             get => this.cadastroValorVendaPadrao;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.cadastroValorVendaPadrao, value)) return;
                 this.cadastroValorVendaPadrao = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CadastroValorVendaPadrao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CadastroValorVendaPadrao));
             }
         }
 
@@ -502,13 +478,12 @@ namespace Lorlaren.Core.Model
             get => this.cadastroMultiploDescontoQuantidade;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.cadastroMultiploDescontoQuantidade, value)) return;
                 this.cadastroMultiploDescontoQuantidade = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CadastroMultiploDescontoQuantidade));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CadastroMultiploDescontoQuantidade));
             }
         }
 
@@ -518,13 +493,12 @@ namespace Lorlaren.Core.Model
             get => this.cadastroMultiploDescontoValorVenda;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.cadastroMultiploDescontoValorVenda, value)) return;
                 this.cadastroMultiploDescontoValorVenda = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(CadastroMultiploDescontoValorVenda));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(CadastroMultiploDescontoValorVenda));
             }
         }
 
@@ -552,13 +526,12 @@ namespace Lorlaren.Core.Model
             get => this.emPromocao;
             set
             {
-                var privateInstance = this;
                 if (this.emPromocao == value) return;
                 this.emPromocao = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(EmPromocao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(EmPromocao));
             }
         }
 
@@ -568,13 +541,12 @@ namespace Lorlaren.Core.Model
             get => this.valorPromocao;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.valorPromocao, value)) return;
                 this.valorPromocao = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorPromocao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaCadastro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorVendaBase));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorPromocao));
             }
         }
 
@@ -586,11 +558,10 @@ namespace Lorlaren.Core.Model
             get => this.aliquotaJurosCondicao;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.aliquotaJurosCondicao, value)) return;
                 this.aliquotaJurosCondicao = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(AliquotaJurosCondicao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorComJuros));
+                this.Lorlaren_NotifyPropertyChanged(nameof(AliquotaJurosCondicao));
             }
         }
 
@@ -606,19 +577,18 @@ namespace Lorlaren.Core.Model
             get => this.valorUnitario;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.valorUnitario, value)) return;
                 this.valorUnitario = value;
                 // TotalPuro reads only ValorUnitario and Quantidade. The other totals also read
                 // Frete, Acrescimo and Desconto.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalPuro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ValorUnitario));
             }
         }
 
@@ -628,16 +598,15 @@ namespace Lorlaren.Core.Model
             get => this.desconto;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.desconto, value)) return;
                 this.desconto = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Desconto));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Desconto));
             }
         }
 
@@ -647,18 +616,17 @@ namespace Lorlaren.Core.Model
             get => this.frete;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.frete, value)) return;
                 this.frete = value;
                 // FreteEAcrescimo is notified only by Frete and Acrescimo, the two values it sums.
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(FreteEAcrescimo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Frete));
+                this.Lorlaren_NotifyPropertyChanged(nameof(FreteEAcrescimo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Frete));
             }
         }
 
@@ -668,17 +636,16 @@ namespace Lorlaren.Core.Model
             get => this.acrescimo;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.acrescimo, value)) return;
                 this.acrescimo = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(FreteEAcrescimo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Total));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Margem));
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(Acrescimo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(FreteEAcrescimo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Total));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalUnitario));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalAtivo));
+                this.Lorlaren_NotifyPropertyChanged(nameof(TotalCancelado));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Lucro));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Margem));
+                this.Lorlaren_NotifyPropertyChanged(nameof(Acrescimo));
             }
         }
 
@@ -688,10 +655,9 @@ namespace Lorlaren.Core.Model
             get => this.produtoComissao;
             set
             {
-                var privateInstance = this;
                 if (decimal.Equals(this.produtoComissao, value)) return;
                 this.produtoComissao = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ProdutoComissao));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ProdutoComissao));
             }
         }
 
@@ -701,10 +667,9 @@ namespace Lorlaren.Core.Model
             get => this.observacaoCompra;
             set
             {
-                var privateInstance = this;
                 if (string.Equals(this.observacaoCompra, value, StringComparison.Ordinal)) return;
                 this.observacaoCompra = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ObservacaoCompra));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ObservacaoCompra));
             }
         }
 
@@ -714,10 +679,9 @@ namespace Lorlaren.Core.Model
             get => this.observacaoEntrega;
             set
             {
-                var privateInstance = this;
                 if (string.Equals(this.observacaoEntrega, value, StringComparison.Ordinal)) return;
                 this.observacaoEntrega = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(ObservacaoEntrega));
+                this.Lorlaren_NotifyPropertyChanged(nameof(ObservacaoEntrega));
             }
         }
 
@@ -727,10 +691,9 @@ namespace Lorlaren.Core.Model
             get => this.isTinta;
             set
             {
-                var privateInstance = this;
                 if (this.isTinta == value) return;
                 this.isTinta = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(IsTinta));
+                this.Lorlaren_NotifyPropertyChanged(nameof(IsTinta));
             }
         }
 
@@ -740,10 +703,9 @@ namespace Lorlaren.Core.Model
             get => this.baseTinta;
             set
             {
-                var privateInstance = this;
                 if (Equals((object)this.baseTinta, (object)value)) return;
                 this.baseTinta = value;
-                privateInstance.Lorlaren_NotifyPropertyChanged(nameof(BaseTinta));
+                this.Lorlaren_NotifyPropertyChanged(nameof(BaseTinta));
             }
         }
 
