@@ -27,14 +27,12 @@ namespace Lorlaren.Core.Model {
         return this.id;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (this.id == value) {
           return;
         }
 
         this.id = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -44,8 +42,6 @@ namespace Lorlaren.Core.Model {
         return this.uuid;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (this.uuid == value) {
           return;
         }
@@ -53,8 +49,8 @@ namespace Lorlaren.Core.Model {
         this.uuid = value;
         // UuidCurtoProxy is computed from Uuid, so bindings to it are refreshed whenever Uuid
         // changes.
-        model.Lorlaren_NotifyPropertyChanged(nameof(UuidCurtoProxy));
-        model.Lorlaren_NotifyPropertyChanged(nameof(Uuid));
+        this.Lorlaren_NotifyPropertyChanged(nameof(UuidCurtoProxy));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Uuid));
         return;
       }
     }
@@ -64,14 +60,12 @@ namespace Lorlaren.Core.Model {
         return this.item;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (object.Equals((object)this.item, (object)value)) {
           return;
         }
 
         this.item = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Item));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Item));
         return;
       }
     }
@@ -81,14 +75,12 @@ namespace Lorlaren.Core.Model {
         return this.empresa;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (object.Equals((object)this.empresa, (object)value)) {
           return;
         }
 
         this.empresa = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Empresa));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Empresa));
         return;
       }
     }
@@ -98,14 +90,12 @@ namespace Lorlaren.Core.Model {
         return this.usuario;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (object.Equals((object)this.usuario, (object)value)) {
           return;
         }
 
         this.usuario = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Usuario));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Usuario));
         return;
       }
     }
@@ -115,16 +105,14 @@ namespace Lorlaren.Core.Model {
         return this.dataHora;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (DateTimeOffset.Equals(this.dataHora, value)) {
           return;
         }
 
         this.dataHora = value;
         // DataHoraProxy is computed from DataHora, so it is refreshed along with it.
-        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
-        model.Lorlaren_NotifyPropertyChanged(nameof(DataHora));
+        this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+        this.Lorlaren_NotifyPropertyChanged(nameof(DataHora));
         return;
       }
     }
@@ -134,16 +122,14 @@ namespace Lorlaren.Core.Model {
         return this.isAtual;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (this.isAtual == value) {
           return;
         }
 
         this.isAtual = value;
         // SituacaoProxy turns IsAtual into display text, so it is refreshed along with it.
-        model.Lorlaren_NotifyPropertyChanged(nameof(SituacaoProxy));
-        model.Lorlaren_NotifyPropertyChanged(nameof(IsAtual));
+        this.Lorlaren_NotifyPropertyChanged(nameof(SituacaoProxy));
+        this.Lorlaren_NotifyPropertyChanged(nameof(IsAtual));
         return;
       }
     }
@@ -153,14 +139,12 @@ namespace Lorlaren.Core.Model {
         return this.observacao;
       }
       set {
-        AmostraItemLocalizacao model = this;
-
         if (string.Equals(this.observacao, value, StringComparison.Ordinal)) {
           return;
         }
 
         this.observacao = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Observacao));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Observacao));
         return;
       }
     }
@@ -171,8 +155,6 @@ namespace Lorlaren.Core.Model {
       }
 
       set {
-        AmostraItemLocalizacao model = this;
-
         // Compares only the clock part, because DataHoraProxy drops the offset. A value with Kind
         // Local or Unspecified gets the local offset on conversion, and a UTC value gets offset
         // zero.
@@ -181,7 +163,7 @@ namespace Lorlaren.Core.Model {
         }
 
         this.DataHora = (DateTimeOffset)value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
+        this.Lorlaren_NotifyPropertyChanged(nameof(DataHoraProxy));
         return;
       }
     }

@@ -14,14 +14,12 @@ namespace Lorlaren.Core.Model {
         return this.id;
       }
       set {
-        CentroCusto model = this;
-
         if (this.id == value) {
           return;
         }
 
         this.id = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Id));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Id));
         return;
       }
     }
@@ -31,14 +29,12 @@ namespace Lorlaren.Core.Model {
         return this.nome;
       }
       set {
-        CentroCusto model = this;
-
         if (string.Equals(this.nome, value, StringComparison.Ordinal)) {
           return;
         }
 
         this.nome = value;
-        model.Lorlaren_NotifyPropertyChanged(nameof(Nome));
+        this.Lorlaren_NotifyPropertyChanged(nameof(Nome));
         return;
       }
     }

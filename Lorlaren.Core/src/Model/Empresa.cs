@@ -73,11 +73,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (id != value)
 			{
 				id = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Id));
+				Lorlaren_NotifyPropertyChanged(nameof(Id));
 			}
 		}
 	}
@@ -90,11 +89,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (isFilial != value)
 			{
 				isFilial = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(IsFilial));
+				Lorlaren_NotifyPropertyChanged(nameof(IsFilial));
 			}
 		}
 	}
@@ -107,11 +105,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (status != value)
 			{
 				status = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Status));
+				Lorlaren_NotifyPropertyChanged(nameof(Status));
 			}
 		}
 	}
@@ -124,13 +121,12 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			// Ordinal comparison is case-sensitive and treats null and empty as different, so
 			// changing "abc" to "ABC", or null to "", both notify.
 			if (!string.Equals(cnpj, value, StringComparison.Ordinal))
 			{
 				cnpj = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
+				Lorlaren_NotifyPropertyChanged(nameof(Cnpj));
 			}
 		}
 	}
@@ -143,11 +139,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(inscricaoEstadual, value, StringComparison.Ordinal))
 			{
 				inscricaoEstadual = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(InscricaoEstadual));
+				Lorlaren_NotifyPropertyChanged(nameof(InscricaoEstadual));
 			}
 		}
 	}
@@ -160,11 +155,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(razaoSocial, value, StringComparison.Ordinal))
 			{
 				razaoSocial = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(RazaoSocial));
+				Lorlaren_NotifyPropertyChanged(nameof(RazaoSocial));
 			}
 		}
 	}
@@ -177,11 +171,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(nomeFantasia, value, StringComparison.Ordinal))
 			{
 				nomeFantasia = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(NomeFantasia));
+				Lorlaren_NotifyPropertyChanged(nameof(NomeFantasia));
 			}
 		}
 	}
@@ -194,11 +187,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(enderecoLogradouro, value, StringComparison.Ordinal))
 			{
 				enderecoLogradouro = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoLogradouro));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoLogradouro));
 			}
 		}
 	}
@@ -211,11 +203,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(enderecoNumero, value, StringComparison.Ordinal))
 			{
 				enderecoNumero = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoNumero));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoNumero));
 			}
 		}
 	}
@@ -228,11 +219,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(enderecoComplemento, value, StringComparison.Ordinal))
 			{
 				enderecoComplemento = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoComplemento));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoComplemento));
 			}
 		}
 	}
@@ -245,11 +235,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(enderecoCep, value, StringComparison.Ordinal))
 			{
 				enderecoCep = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoCep));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoCep));
 			}
 		}
 	}
@@ -262,11 +251,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(enderecoBairro, value, StringComparison.Ordinal))
 			{
 				enderecoBairro = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoBairro));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoBairro));
 			}
 		}
 	}
@@ -279,11 +267,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(enderecoCidade, value))
 			{
 				enderecoCidade = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EnderecoCidade));
+				Lorlaren_NotifyPropertyChanged(nameof(EnderecoCidade));
 			}
 		}
 	}
@@ -296,11 +283,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(telefone1, value, StringComparison.Ordinal))
 			{
 				telefone1 = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Telefone1));
+				Lorlaren_NotifyPropertyChanged(nameof(Telefone1));
 			}
 		}
 	}
@@ -313,11 +299,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(telefone2, value, StringComparison.Ordinal))
 			{
 				telefone2 = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Telefone2));
+				Lorlaren_NotifyPropertyChanged(nameof(Telefone2));
 			}
 		}
 	}
@@ -330,11 +315,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!string.Equals(email, value, StringComparison.Ordinal))
 			{
 				email = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Email));
+				Lorlaren_NotifyPropertyChanged(nameof(Email));
 			}
 		}
 	}
@@ -347,13 +331,12 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			// For byte arrays object.Equals is reference equality. A new array with the same bytes
 			// notifies, while editing the stored array in place does not.
 			if (!object.Equals(logotipoSistema, value))
 			{
 				logotipoSistema = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(LogotipoSistema));
+				Lorlaren_NotifyPropertyChanged(nameof(LogotipoSistema));
 			}
 		}
 	}
@@ -366,11 +349,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(logotipoRelatorio, value))
 			{
 				logotipoRelatorio = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(LogotipoRelatorio));
+				Lorlaren_NotifyPropertyChanged(nameof(LogotipoRelatorio));
 			}
 		}
 	}
@@ -383,11 +365,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(logotipoRelatorioTermica, value))
 			{
 				logotipoRelatorioTermica = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(LogotipoRelatorioTermica));
+				Lorlaren_NotifyPropertyChanged(nameof(LogotipoRelatorioTermica));
 			}
 		}
 	}
@@ -400,11 +381,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (regimeTributario != value)
 			{
 				regimeTributario = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(RegimeTributario));
+				Lorlaren_NotifyPropertyChanged(nameof(RegimeTributario));
 			}
 		}
 	}
@@ -417,11 +397,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(emailConfiguracao, value))
 			{
 				emailConfiguracao = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(EmailConfiguracao));
+				Lorlaren_NotifyPropertyChanged(nameof(EmailConfiguracao));
 			}
 		}
 	}
@@ -434,11 +413,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(dadosCertificado, value))
 			{
 				dadosCertificado = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(DadosCertificado));
+				Lorlaren_NotifyPropertyChanged(nameof(DadosCertificado));
 			}
 		}
 	}
@@ -451,11 +429,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(configuracaoDfe, value))
 			{
 				configuracaoDfe = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoDfe));
+				Lorlaren_NotifyPropertyChanged(nameof(ConfiguracaoDfe));
 			}
 		}
 	}
@@ -468,11 +445,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(dadosSped, value))
 			{
 				dadosSped = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(DadosSped));
+				Lorlaren_NotifyPropertyChanged(nameof(DadosSped));
 			}
 		}
 	}
@@ -485,11 +461,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(pessoaEmpresa, value))
 			{
 				pessoaEmpresa = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(PessoaEmpresa));
+				Lorlaren_NotifyPropertyChanged(nameof(PessoaEmpresa));
 			}
 		}
 	}
@@ -502,11 +477,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(obra, value))
 			{
 				obra = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(Obra));
+				Lorlaren_NotifyPropertyChanged(nameof(Obra));
 			}
 		}
 	}
@@ -519,11 +493,10 @@ public sealed class Empresa : ModelBase
 		}
 		set
 		{
-			Empresa empresa = this;
 			if (!object.Equals(depositoPadrao, value))
 			{
 				depositoPadrao = value;
-				empresa.Lorlaren_NotifyPropertyChanged(nameof(DepositoPadrao));
+				Lorlaren_NotifyPropertyChanged(nameof(DepositoPadrao));
 			}
 		}
 	}

@@ -29,11 +29,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (idEmpresa != value)
 			{
 				idEmpresa = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
+				Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
 			}
 		}
 	}
@@ -46,11 +45,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (modeloCupomFiscal != value)
 			{
 				modeloCupomFiscal = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(ModeloCupomFiscal));
+				Lorlaren_NotifyPropertyChanged(nameof(ModeloCupomFiscal));
 			}
 		}
 	}
@@ -63,11 +61,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (!string.Equals(cscId, value, StringComparison.Ordinal))
 			{
 				cscId = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(CscId));
+				Lorlaren_NotifyPropertyChanged(nameof(CscId));
 			}
 		}
 	}
@@ -80,11 +77,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (!string.Equals(cscToken, value, StringComparison.Ordinal))
 			{
 				cscToken = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(CscToken));
+				Lorlaren_NotifyPropertyChanged(nameof(CscToken));
 			}
 		}
 	}
@@ -97,11 +93,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (!string.Equals(satCodigoAtivacao, value, StringComparison.Ordinal))
 			{
 				satCodigoAtivacao = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(SatCodigoAtivacao));
+				Lorlaren_NotifyPropertyChanged(nameof(SatCodigoAtivacao));
 			}
 		}
 	}
@@ -114,11 +109,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (!string.Equals(satChaveAssinatura, value, StringComparison.Ordinal))
 			{
 				satChaveAssinatura = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(SatChaveAssinatura));
+				Lorlaren_NotifyPropertyChanged(nameof(SatChaveAssinatura));
 			}
 		}
 	}
@@ -131,11 +125,10 @@ public sealed class EmpresaConfiguracaoDfe : ModelBase
 		}
 		set
 		{
-			EmpresaConfiguracaoDfe empresaConfiguracaoDfe = this;
 			if (aplicarReformaTributaria != value)
 			{
 				aplicarReformaTributaria = value;
-				empresaConfiguracaoDfe.Lorlaren_NotifyPropertyChanged(nameof(AplicarReformaTributaria));
+				Lorlaren_NotifyPropertyChanged(nameof(AplicarReformaTributaria));
 			}
 		}
 	}

@@ -25,11 +25,10 @@ public sealed class EmpresaDadosCertificado : ModelBase
 		}
 		set
 		{
-			EmpresaDadosCertificado empresaDadosCertificado = this;
 			if (idEmpresa != value)
 			{
 				idEmpresa = value;
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
+				Lorlaren_NotifyPropertyChanged(nameof(IdEmpresa));
 			}
 		}
 	}
@@ -42,18 +41,17 @@ public sealed class EmpresaDadosCertificado : ModelBase
 		}
 		set
 		{
-			EmpresaDadosCertificado empresaDadosCertificado = this;
 			if (tipo != value)
 			{
 				tipo = value;
 				// ExigeArquivo, ExigeSerial, IsA1 and IsA3 are computed from Tipo and have no
 				// setters, so their notifications must be raised here or bound views keep stale
 				// values. ExigeSenha is constant and needs none.
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(ExigeArquivo));
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(ExigeSerial));
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(IsA1));
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(IsA3));
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Tipo));
+				Lorlaren_NotifyPropertyChanged(nameof(ExigeArquivo));
+				Lorlaren_NotifyPropertyChanged(nameof(ExigeSerial));
+				Lorlaren_NotifyPropertyChanged(nameof(IsA1));
+				Lorlaren_NotifyPropertyChanged(nameof(IsA3));
+				Lorlaren_NotifyPropertyChanged(nameof(Tipo));
 			}
 		}
 	}
@@ -66,14 +64,13 @@ public sealed class EmpresaDadosCertificado : ModelBase
 		}
 		set
 		{
-			EmpresaDadosCertificado empresaDadosCertificado = this;
 			if (!object.Equals(arquivo, value))
 			{
 				arquivo = value;
 				// ArquivoPrenchidoStr depends only on whether Arquivo is null, so it is notified
 				// along with it. An empty array still reads "Arquivo Definido".
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(ArquivoPrenchidoStr));
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Arquivo));
+				Lorlaren_NotifyPropertyChanged(nameof(ArquivoPrenchidoStr));
+				Lorlaren_NotifyPropertyChanged(nameof(Arquivo));
 			}
 		}
 	}
@@ -86,11 +83,10 @@ public sealed class EmpresaDadosCertificado : ModelBase
 		}
 		set
 		{
-			EmpresaDadosCertificado empresaDadosCertificado = this;
 			if (!string.Equals(serial, value, StringComparison.Ordinal))
 			{
 				serial = value;
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Serial));
+				Lorlaren_NotifyPropertyChanged(nameof(Serial));
 			}
 		}
 	}
@@ -103,11 +99,10 @@ public sealed class EmpresaDadosCertificado : ModelBase
 		}
 		set
 		{
-			EmpresaDadosCertificado empresaDadosCertificado = this;
 			if (!string.Equals(senha, value, StringComparison.Ordinal))
 			{
 				senha = value;
-				empresaDadosCertificado.Lorlaren_NotifyPropertyChanged(nameof(Senha));
+				Lorlaren_NotifyPropertyChanged(nameof(Senha));
 			}
 		}
 	}

@@ -31,11 +31,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (!object.Equals(empresa, value))
 			{
 				empresa = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(Empresa));
+				Lorlaren_NotifyPropertyChanged(nameof(Empresa));
 			}
 		}
 	}
@@ -48,11 +47,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (isEmFalta != value)
 			{
 				isEmFalta = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsEmFalta));
+				Lorlaren_NotifyPropertyChanged(nameof(IsEmFalta));
 			}
 		}
 	}
@@ -65,13 +63,12 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			// Boxed decimals compare by numeric value. Replacing 1.00m with 1.0m raises no
 			// notification, and the stored value keeps the scale of 1.00m.
 			if (!object.Equals(quantidadeFaltante, value))
 			{
 				quantidadeFaltante = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(QuantidadeFaltante));
+				Lorlaren_NotifyPropertyChanged(nameof(QuantidadeFaltante));
 			}
 		}
 	}
@@ -84,11 +81,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (!string.Equals(ultimaAlteracaoProxy, value, StringComparison.Ordinal))
 			{
 				ultimaAlteracaoProxy = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(UltimaAlteracaoProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(UltimaAlteracaoProxy));
 			}
 		}
 	}
@@ -101,11 +97,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (isLivro != value)
 			{
 				isLivro = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsLivro));
+				Lorlaren_NotifyPropertyChanged(nameof(IsLivro));
 			}
 		}
 	}
@@ -118,11 +113,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (isShowRoom != value)
 			{
 				isShowRoom = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsShowRoom));
+				Lorlaren_NotifyPropertyChanged(nameof(IsShowRoom));
 			}
 		}
 	}
@@ -135,11 +129,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (isAmostra != value)
 			{
 				isAmostra = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(IsAmostra));
+				Lorlaren_NotifyPropertyChanged(nameof(IsAmostra));
 			}
 		}
 	}
@@ -152,11 +145,10 @@ public sealed class EmpresaProdutoAmostra : ModelBase
 		}
 		set
 		{
-			EmpresaProdutoAmostra empresaProdutoAmostra = this;
 			if (totalPecasProxy != value)
 			{
 				totalPecasProxy = value;
-				empresaProdutoAmostra.Lorlaren_NotifyPropertyChanged(nameof(TotalPecasProxy));
+				Lorlaren_NotifyPropertyChanged(nameof(TotalPecasProxy));
 			}
 		}
 	}
