@@ -60,7 +60,7 @@ namespace Lorlaren.Core.Model {
         return this.item;
       }
       set {
-        if (object.Equals((object)this.item, (object)value)) {
+        if (object.Equals(this.item, value)) {
           return;
         }
 
@@ -75,7 +75,7 @@ namespace Lorlaren.Core.Model {
         return this.empresa;
       }
       set {
-        if (object.Equals((object)this.empresa, (object)value)) {
+        if (object.Equals(this.empresa, value)) {
           return;
         }
 
@@ -90,7 +90,7 @@ namespace Lorlaren.Core.Model {
         return this.usuario;
       }
       set {
-        if (object.Equals((object)this.usuario, (object)value)) {
+        if (object.Equals(this.usuario, value)) {
           return;
         }
 

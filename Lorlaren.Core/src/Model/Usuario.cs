@@ -175,7 +175,7 @@ namespace Lorlaren.Core.Model
             {
                 // Arrays compare by reference. Changing elements of the current array and
                 // assigning it again returns here.
-                if (Equals((object)this.botoesDesktop, (object)value))
+                if (Equals(this.botoesDesktop, value))
                     return;
                 this.botoesDesktop = value;
                 this.Lorlaren_NotifyPropertyChanged(nameof(BotoesDesktop));
@@ -224,12 +224,12 @@ namespace Lorlaren.Core.Model
             this.Senha = string.Empty;
             // Vendedor and BotoesDesktop start as null, unlike the lists and EmailConfiguracao, so
             // code that reads them must handle null.
-            this.Vendedor = (Pessoa)null;
+            this.Vendedor = null;
             this.EmailConfiguracao = new EmailConfiguracao();
             this.Empresas = new List<int>();
             this.Modulos = new List<Modulo>();
             this.NiveisAcesso = new List<NivelAcesso>();
-            this.BotoesDesktop = (int[])null;
+            this.BotoesDesktop = null;
             // Both access flags start as true. The field default is false, so these assignments do
             // go through the setters.
             this.IsAcessaDesktop = true;

@@ -34,7 +34,7 @@ namespace Lorlaren.Core.Model
             {
                 // Static object.Equals treats two nulls as equal and otherwise uses the type's
                 // Equals. Reassigning an equal instance therefore does not notify.
-                if (Equals((object)this.venda, (object)value)) return;
+                if (Equals(this.venda, value)) return;
                 this.venda = value;
                 this.Lorlaren_NotifyPropertyChanged(nameof(Venda));
             }
@@ -46,7 +46,7 @@ namespace Lorlaren.Core.Model
             get => this.produto;
             set
             {
-                if (Equals((object)this.produto, (object)value)) return;
+                if (Equals(this.produto, value)) return;
                 this.produto = value;
                 this.Lorlaren_NotifyPropertyChanged(nameof(Produto));
             }
@@ -58,7 +58,7 @@ namespace Lorlaren.Core.Model
             get => this.deposito;
             set
             {
-                if (Equals((object)this.deposito, (object)value)) return;
+                if (Equals(this.deposito, value)) return;
                 this.deposito = value;
                 this.Lorlaren_NotifyPropertyChanged(nameof(Deposito));
             }
@@ -84,7 +84,7 @@ namespace Lorlaren.Core.Model
             get => this.unidadeMedida;
             set
             {
-                if (Equals((object)this.unidadeMedida, (object)value)) return;
+                if (Equals(this.unidadeMedida, value)) return;
                 this.unidadeMedida = value;
                 this.Lorlaren_NotifyPropertyChanged(nameof(UnidadeMedida));
             }
@@ -703,7 +703,7 @@ namespace Lorlaren.Core.Model
             get => this.baseTinta;
             set
             {
-                if (Equals((object)this.baseTinta, (object)value)) return;
+                if (Equals(this.baseTinta, value)) return;
                 this.baseTinta = value;
                 this.Lorlaren_NotifyPropertyChanged(nameof(BaseTinta));
             }
@@ -793,7 +793,7 @@ namespace Lorlaren.Core.Model
             this.ObservacaoCompra = string.Empty;
             this.ObservacaoEntrega = string.Empty;
             this.IsTinta = false;
-            this.BaseTinta = (Produto)null;
+            this.BaseTinta = null;
         }
 
         /// <summary>
