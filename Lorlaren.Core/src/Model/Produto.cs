@@ -222,9 +222,7 @@ namespace Lorlaren.Core.Model {
 		public string EmpresasAmostraProxy {
 			get {
 				// An empty list yields an empty string.
-				var tmp = EmpresasAmostra.Select(x => x.Empresa.NomeFantasia).ToList();
-
-				return string.Join(", ",tmp);
+				return string.Join(", ", EmpresasAmostra.Select(x => x.Empresa.NomeFantasia).ToList());
 			}
 		}
 		#endregion
