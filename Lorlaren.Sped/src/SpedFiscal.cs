@@ -389,13 +389,13 @@ namespace Lorlaren.Sped
                 {
                     // The acquirer and its person are reloaded to get the CNPJ and address.
                     // Adicionar0150 throws if either is missing.
-                    var under = new AdquirenteDal(Conexao).Carregar(_adq);
-                    under.Pessoa = new PessoaDal(Conexao).Carregar(under.Pessoa.Id, CargaBusca.Simples);
-                    Adicionar0150(under.Pessoa);
+                    var adquirente = new AdquirenteDal(Conexao).Carregar(_adq);
+                    adquirente.Pessoa = new PessoaDal(Conexao).Carregar(adquirente.Pessoa.Id, CargaBusca.Simples);
+                    Adicionar0150(adquirente.Pessoa);
                     Bloco1.Registro1600 reg1600;
                     reg1600 = new Bloco1.Registro1600()
                     {
-                        CodPart = under.Pessoa.Cnpj.OnlyNumber(false, false),
+                        CodPart = adquirente.Pessoa.Cnpj.OnlyNumber(false, false),
                         TotCredito = movimentacoes.Where(c => c.Adquirente.Id == _adq && c.Tipo == TipoMovimentacaoAdquirente.Credito).Sum(c => c.Valor),
                         TotDebito = movimentacoes.Where(c => c.Adquirente.Id == _adq && c.Tipo == TipoMovimentacaoAdquirente.Debito).Sum(c => c.Valor)
                     };
