@@ -530,13 +530,13 @@ namespace Lorlaren.Boleto
             // Cost-center splits are copied from the invoice with the same percentages.
             foreach (var cc in fatura.CentrosCusto)
             {
-                ContaMovimentacaoCentroCusto cStdcc = new ContaMovimentacaoCentroCusto
+                ContaMovimentacaoCentroCusto centro = new ContaMovimentacaoCentroCusto
                 {
                     Movimentacao = movimentacao,
                     CentroCusto = cc.CentroCusto,
                     Porcentagem = cc.Porcentagem,
                 };
-                movimentacao.CentrosCusto.Add(cStdcc);
+                movimentacao.CentrosCusto.Add(centro);
             }
 
             FaturaBaixa baixa2 = new FaturaBaixa
