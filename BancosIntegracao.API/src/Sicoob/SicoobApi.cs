@@ -180,12 +180,10 @@ namespace BancosIntegracao.API.Sicoob
         {
             Console.WriteLine("ROTA: " + BaseUrl);
             var headers = await GetAuthorizedHeadersAsync();
-            var boletoCriado = await this.PostAsync<object>(
+            return await this.PostAsync<object>(
                 "cobranca-bancaria/v3/boletos",
                 boleto,
                 headers);
-
-            return boletoCriado;
         }
 
         public async Task<object> ConsultarBoletosAsync(string numeroCliente, string codigoModalidade, string linhaDigitavel = null, string codigoBarras = null,
@@ -236,11 +234,9 @@ namespace BancosIntegracao.API.Sicoob
 
             var query = string.Join("&", queryParams);
 
-            var response = await this.GetAsync<object>(
+            return await this.GetAsync<object>(
                 $"cobranca-bancaria/v3/boletos?{query}",
                  headers);
-
-            return response;
         }
         public async Task<object> ConsultarBoletoPorPagadorAsync(
           string numeroCpfCnpj,
@@ -274,9 +270,7 @@ namespace BancosIntegracao.API.Sicoob
             var query = string.Join("&", queryParams);
             var path = $"cobranca-bancaria/v3/pagadores/{numeroCpfCnpj}/boletos?{query}";
 
-            var response = await this.GetAsync<object>(path,headers);
-
-            return response;
+            return await this.GetAsync<object>(path,headers);
         }
 
         /// <summary>
@@ -286,26 +280,23 @@ namespace BancosIntegracao.API.Sicoob
         public async Task<object> BoletoMovimentacaoPostAsync(SicoobBoletoBaixaDTO consulta)
         {
             var headers = await GetAuthorizedHeadersAsync();
-            var boletoCriado = await this.PostAsync<object>(
+            return await this.PostAsync<object>(
                 "cobranca-bancaria/v3/boletos/movimentacoes",
                 consulta,
                 headers);
-            return boletoCriado;
         }
 
         public async Task<object> ConsultarSituacaoDaMovimentacaoAsync(int numeroCliente,int codigoSolicitacao)
         {
             var headers = await GetAuthorizedHeadersAsync();
-            var movimentacao = await this.GetAsync<object>($"cobranca-bancaria/v3/boletos/movimentacoes?numeroCliente={numeroCliente}&codigoSolicitacao={codigoSolicitacao}", headers);
-            return movimentacao;
+            return await this.GetAsync<object>($"cobranca-bancaria/v3/boletos/movimentacoes?numeroCliente={numeroCliente}&codigoSolicitacao={codigoSolicitacao}", headers);
         }
 
 
         public async Task<object> BaixarMovimentacoesArquivo(int numeroCliente, int codigoSolicitacao, int idArquivo)
         {
             var headers = await GetAuthorizedHeadersAsync();
-            var movimentacao = await this.GetAsync<object>($"cobranca-bancaria/v3/boletos/movimentacoes/download?numeroCliente={numeroCliente}&codigoSolicitacao={codigoSolicitacao}&idArquivo={idArquivo}", headers);
-            return movimentacao;
+            return await this.GetAsync<object>($"cobranca-bancaria/v3/boletos/movimentacoes/download?numeroCliente={numeroCliente}&codigoSolicitacao={codigoSolicitacao}&idArquivo={idArquivo}", headers);
         }
 
         /// <summary>
@@ -316,12 +307,10 @@ namespace BancosIntegracao.API.Sicoob
         {
             var headers = await GetAuthorizedHeadersAsync();
 
-            var result = await this.PatchAsync<object>(
+            return await this.PatchAsync<object>(
                 $"cobranca-bancaria/v3/boletos/{nossoNumero}",
                 alteracao,
                 headers);
-
-            return result;
         }
 
     }
