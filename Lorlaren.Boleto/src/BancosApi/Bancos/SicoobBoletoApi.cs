@@ -543,7 +543,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
     /// </summary>
     string GerarCodigoBarras(DateTime vencimento, decimal valortitulo, string nossonumero)
     {
-        string varencimento;
+        string fatorVencimentoTexto;
         string codigobarras = string.Empty;
         try
         {
@@ -557,21 +557,21 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
             if (vencimento >= dtBase)
             {
                 int fatorVencimento = (vencimento - dtBase).Days + 1000;
-                varencimento = fatorVencimento.ToString().PadLeft(4, '0');
+                fatorVencimentoTexto = fatorVencimento.ToString().PadLeft(4, '0');
             }
             else
             {
-                varencimento = (vencimento - dtBase2).Days.ToString().PadLeft(4, '0');
+                fatorVencimentoTexto = (vencimento - dtBase2).Days.ToString().PadLeft(4, '0');
             }
             // The value is in cents, padded to 10 digits: 123.45 becomes "0000012345". Amounts
             // above int.MaxValue cents throw and end in the empty result.
             string valor = Convert.ToInt32(Math.Round(valortitulo, 2) * 100).ToString().PadLeft(10, '0');
             string campolivresemdv = _conta.AgenciaNumero.PadLeft(4, '0') + _conta.Carteira.PadLeft(2, '0') + nossonumero.ToString().PadLeft(11, '0') + _conta.ContaNumero.PadLeft(7, '0') + "0";
-            string CodigoPadrao = _conta.BancoNumero.ToString().PadLeft(3, '0') + "9" + varencimento.ToString().PadLeft(4, '0') + valor + campolivresemdv;
+            string CodigoPadrao = _conta.BancoNumero.ToString().PadLeft(3, '0') + "9" + fatorVencimentoTexto.ToString().PadLeft(4, '0') + valor + campolivresemdv;
             // The check digit is computed over the 43 characters without it, then inserted as the
             // fifth character.
             int dv = CalcularDVCodigoBarras(CodigoPadrao);
-            codigobarras = _conta.BancoNumero.ToString().PadLeft(3, '0') + "9" + dv.ToString() + varencimento.ToString().PadLeft(4, '0') + valor + campolivresemdv;
+            codigobarras = _conta.BancoNumero.ToString().PadLeft(3, '0') + "9" + dv.ToString() + fatorVencimentoTexto.ToString().PadLeft(4, '0') + valor + campolivresemdv;
 
         }
         catch
