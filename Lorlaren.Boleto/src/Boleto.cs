@@ -117,7 +117,7 @@ namespace Lorlaren.Boleto
                     banco.FormataBeneficiario();
                     var tipo = ContaBancaria.LayoutBoleto == LayoutRemessa.Cnab240 ? BoletoNetCore.TipoArquivo.CNAB240 : BoletoNetCore.TipoArquivo.CNAB400;
                     var arquivoRetorno = new ArquivoRetorno(banco, tipo, false);
-                    var boletos = (Boletos)arquivoRetorno.LerArquivoRetorno(stream);
+                    var boletos = arquivoRetorno.LerArquivoRetorno(stream);
 
                     #endregion
 
