@@ -45,7 +45,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
 
     public async Task<BoletoResponseApiDto> GerarBoletoAsync(Fatura fatura)
     {
-        SicoobApi bb = new SicoobApi(_ambiente, _config, 60);
+        SicoobApi sicoob = new SicoobApi(_ambiente, _config, 60);
 
         // NossoNumero joins IdEmpresa after LimitarString(3) with Id after LimitarString(17), then
         // parses with StrToIntDef(0). Example: IdEmpresa 12 and Id 345 give "12345" → 12345.
@@ -156,7 +156,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
 
 
 
-        var response = await bb.RegistrarBoletoAsync(boletoRequest);
+        var response = await sicoob.RegistrarBoletoAsync(boletoRequest);
 
         // The JSON round trip maps the client's response onto the local DTO. With default options,
         // property names must match exactly, and anything unmatched keeps its default value.
@@ -213,7 +213,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
             string cnpj = pessoa.Cnpj.OnlyNumber(false);
             // Both branches below overwrite this value, so TitularNumero never reaches the query.
             string codigoCliente = _conta.TitularNumero;
-            var bb = new SicoobApi(_ambiente, _config, 30);
+            var sicoob = new SicoobApi(_ambiente, _config, 30);
 
             // Homologation always uses a fixed CNPJ and client code, so every payer sends the same
             // query there.
@@ -228,7 +228,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
                 cnpj = pessoa.Cnpj.OnlyNumber(false);
             }
 
-            var jsonConsulta = JsonSerializer.Serialize(await bb.ConsultarBoletoPorPagadorAsync(cnpj,codigoCliente,3, datai.ToString("yyyy-MM-dd"), dataf.ToString("yyyy-MM-dd")), new JsonSerializerOptions { WriteIndented = true });
+            var jsonConsulta = JsonSerializer.Serialize(await sicoob.ConsultarBoletoPorPagadorAsync(cnpj,codigoCliente,3, datai.ToString("yyyy-MM-dd"), dataf.ToString("yyyy-MM-dd")), new JsonSerializerOptions { WriteIndented = true });
 
             Lorlaren.Boleto.BancosApi.Response.Sicoob.SicoobConsultaPorPagadorResponseDTO dados = JsonSerializer.Deserialize<Lorlaren.Boleto.BancosApi.Response.Sicoob.SicoobConsultaPorPagadorResponseDTO>(jsonConsulta, new JsonSerializerOptions { WriteIndented = true });
 
@@ -269,7 +269,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
 
     public async Task<ConsultaBoletoAuxiliar?> ConsultarNossoNumero(string nossoNumero)
     {
-        var bb = new SicoobApi(_ambiente, _config, 30);
+        var sicoob = new SicoobApi(_ambiente, _config, 30);
         string numerocliente;
         string codigomodalidade;
 
@@ -292,7 +292,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
         }
 
         // nossoNumero is parsed with StrToIntDef and a default of 0.
-        var json = JsonSerializer.Serialize(await bb.ConsultarBoletosAsync(numerocliente, codigomodalidade, null,null,nossoNumero.StrToIntDef(0)), new JsonSerializerOptions { WriteIndented = true });
+        var json = JsonSerializer.Serialize(await sicoob.ConsultarBoletosAsync(numerocliente, codigomodalidade, null,null,nossoNumero.StrToIntDef(0)), new JsonSerializerOptions { WriteIndented = true });
 
         
 
@@ -354,7 +354,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
             }
 
             // Criar instância da API
-            var bb = new SicoobApi(_ambiente, _config, 30);
+            var sicoob = new SicoobApi(_ambiente, _config, 30);
 
             // Converter o DTO da requisição para o formato esperado pela API do Sicoob
             var alteracaoDto = new SicoobBoletoAlteracaoDTO
@@ -481,7 +481,7 @@ public sealed class SicoobBoletoApi : IBancoBoletoApi
             }
 
             // Realizar a alteração
-            await bb.AlterarBoletoAsync(alteracao.NossoNumero, alteracaoDto);
+            await sicoob.AlterarBoletoAsync(alteracao.NossoNumero, alteracaoDto);
 
             return true;
         }
