@@ -160,10 +160,10 @@ namespace Lorlaren.Reports.ViewModel
             Relatorios.Add(new Relatorio { Id = 39034, Titulo = "Vendas - Estatística de Estoque dos Produtos Vendidos em X Meses" });
 
             //Carrega nivel de acesso
-            NivelVerOutrasEmpresas = Sessao.Current.PermiteAcesso(30022);
+            NivelVerOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVerOutrasEmpresas);
             // Both levels come from the current session, so a session must already exist when this
             // view model is built.
-            NivelVerVendaOutrosVendedores = Sessao.Current.PermiteAcesso(30029);
+            NivelVerVendaOutrosVendedores = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVerOutrosVendedores);
             // The setters notify only when the value changes, and the fields start out false.
             // These explicit notifications make bindings read the final values even when access
             // was denied and nothing changed.
