@@ -29,9 +29,9 @@ namespace Lorlaren.Business
         {
             // Messages are gathered one per line so that every failure comes back in a single
             // ArgumentException.
-            var stileTam = new StringBuilder();
-            if (Funcoes.IsNull(similaridade.Nome)) stileTam.AppendLine("O nome/descrição não pode ficar em branco");
-            var retorno = stileTam.ToString().Trim();
+            var sb = new StringBuilder();
+            if (Funcoes.IsNull(similaridade.Nome)) sb.AppendLine("O nome/descrição não pode ficar em branco");
+            var retorno = sb.ToString().Trim();
             if (!Funcoes.IsNull(retorno)) throw new ArgumentException(retorno);
         }
     }

@@ -28,9 +28,9 @@ namespace Lorlaren.Business
         public static void Validar(this SubGrupoProduto sub)
         {
             // All failed rules are joined into one ArgumentException message.
-            var stileTam = new StringBuilder();
-            if (Funcoes.IsNull(sub.Nome)) stileTam.AppendLine("O nome não pode ficar em branco");
-            var retorno = stileTam.ToString().Trim();
+            var sb = new StringBuilder();
+            if (Funcoes.IsNull(sub.Nome)) sb.AppendLine("O nome não pode ficar em branco");
+            var retorno = sb.ToString().Trim();
             if (!Funcoes.IsNull(retorno)) throw new ArgumentException(retorno);
         }
     }

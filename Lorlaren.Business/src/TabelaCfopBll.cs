@@ -27,13 +27,13 @@ namespace Lorlaren.Business
 
         public static void Validar(this TabelaCfop cfop)
         {
-            var stileTam = new StringBuilder();
+            var sb = new StringBuilder();
             // Numero 0 is treated as not filled. All three checks run, so several messages can
             // come back together.
-            if (cfop.Numero == 0) stileTam.AppendLine("O número não pode ser igual a zero");
-            if (Funcoes.IsNull(cfop.Nome)) stileTam.AppendLine("O nome não foi preenchido");
-            if (Funcoes.IsNull(cfop.Descricao)) stileTam.AppendLine("A descrição não foi preenchida");
-            var retorno = stileTam.ToString().Trim();
+            if (cfop.Numero == 0) sb.AppendLine("O número não pode ser igual a zero");
+            if (Funcoes.IsNull(cfop.Nome)) sb.AppendLine("O nome não foi preenchido");
+            if (Funcoes.IsNull(cfop.Descricao)) sb.AppendLine("A descrição não foi preenchida");
+            var retorno = sb.ToString().Trim();
             if (!Funcoes.IsNull(retorno)) throw new ArgumentException(retorno);
         }
     }

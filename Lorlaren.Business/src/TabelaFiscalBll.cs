@@ -28,12 +28,12 @@ namespace Lorlaren.Business
 
         public static void Validar(this TabelaFiscal tabela)
         {
-            var stileTam = new StringBuilder();
-            if (Funcoes.IsNull(tabela.Nome)) stileTam.AppendLine("O nome/descrição não pode ficar em branco");
+            var sb = new StringBuilder();
+            if (Funcoes.IsNull(tabela.Nome)) sb.AppendLine("O nome/descrição não pode ficar em branco");
             // A table with no items is rejected. Itens must not be null, or Any() throws and that
             // message is what reaches resposta.
-            if (!tabela.Itens.Any()) stileTam.AppendLine("A tabela deve conter ao menos um item");
-            var retorno = stileTam.ToString().Trim();
+            if (!tabela.Itens.Any()) sb.AppendLine("A tabela deve conter ao menos um item");
+            var retorno = sb.ToString().Trim();
             if (!Funcoes.IsNull(retorno)) throw new ArgumentException(retorno);
         }
     }

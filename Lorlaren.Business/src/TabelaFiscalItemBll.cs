@@ -25,21 +25,21 @@ namespace Lorlaren.Business
 
         public static void Validar(this TabelaFiscalItem item)
         {
-            var stileTam = new StringBuilder();
+            var sb = new StringBuilder();
             Empresa empresa = null;
             // The company is loaded on its own connection, and only when the item belongs to one.
             // Without a company the regime check below is skipped.
             if (item.IdEmpresa != null) { using (var cnx = new Conexao()) empresa = new EmpresaDal(cnx).Carregar(item.IdEmpresa.Value, 0); }
-            if (item.Natureza == null || item.Natureza.Id == 0) stileTam.AppendLine("A natureza da operação fiscal é obrígatória");
+            if (item.Natureza == null || item.Natureza.Id == 0) sb.AppendLine("A natureza da operação fiscal é obrígatória");
             // Accepted ranges are 1000–3999 and 5000–7999. For example, 4500 and 8000 are both
             // rejected.
             if (item.Cfop < 1000 || item.Cfop > 7999 || (item.Cfop >= 4000 && item.Cfop < 5000))
-                stileTam.AppendLine("O CFOP deve estar entre 1000 e 3999 para entrada e 5000 e 7999 para saída");
+                sb.AppendLine("O CFOP deve estar entre 1000 e 3999 para entrada e 5000 e 7999 para saída");
             // CFOPs above 4000 must go with an outgoing nature and those below 4000 with an
             // incoming one. For example, 5102 with an incoming nature is rejected.
             if (item.Natureza != null && ((item.Cfop > 4000 && item.Natureza.EntradaSaida != EntradaSaida.Saida)
                 || (item.Cfop < 4000 && item.Natureza.EntradaSaida != EntradaSaida.Entrada)))
-                stileTam.AppendLine("O tipo de CFOP (entrada/saída) e o tipo de natureza (entrada/saída) devem coincidir");
+                sb.AppendLine("O tipo de CFOP (entrada/saída) e o tipo de natureza (entrada/saída) devem coincidir");
             if (empresa != null)
             {
                 // Simples Nacional companies must use the three-digit CSOSN list and all others
@@ -47,44 +47,44 @@ namespace Lorlaren.Business
                 // list applies.
                 if ((empresa.RegimeTributario != RegimeTributario.SimplesNacional && !new[] { 0, 10, 20, 30, 40, 41, 50, 51, 60, 70, 90 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
                     || (empresa.RegimeTributario == RegimeTributario.SimplesNacional && !new[] { 101, 102, 103, 201, 202, 203, 300, 400, 500, 900 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1))))
-                    stileTam.AppendLine("O CST/CSOSN do ICMS não corresponde ao regime tributário da empresa atual");
+                    sb.AppendLine("O CST/CSOSN do ICMS não corresponde ao regime tributário da empresa atual");
             }
             // The CST is compared as an integer, so "00" and "0" match alike. A -1 from an
             // unparsable CST matches none of the conditional rules.
             if (item.IcmsReducao > 0 && new[] { 0, 10, 30, 40, 41, 50, 60 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSOSN do ICMS não pode ter redução de ICMS");
+                sb.AppendLine("O CST/CSOSN do ICMS não pode ter redução de ICMS");
             else if (item.IcmsReducao <= 0 && new[] { 20, 70 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS exige redução na alíquota de ICMS");
+                sb.AppendLine("O CST/CSNON do ICMS exige redução na alíquota de ICMS");
             if (item.IcmsAliquota == 0 && new[] { 0, 20 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS exige alíquota de ICMS");
+                sb.AppendLine("O CST/CSNON do ICMS exige alíquota de ICMS");
             else if (item.IcmsAliquota > 0 && new[] { 101, 102, 103, 201, 202, 203, 300, 400, 500, 40, 41, 50, 51, 60 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS");
+                sb.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS");
             // Only 101, 201 and 900 accept an ICMS credit.
             if (item.IcmsCredito > 0 && !new[] { 101, 201, 900 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS não crédito de ICMS");
+                sb.AppendLine("O CST/CSNON do ICMS não crédito de ICMS");
             if (new[] { 40, 41, 50 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)) && Funcoes.IsNull(item.IcmsMotivoDesoneracao))
-                stileTam.AppendLine("O CST/CSNON do ICMS exige motivo da desoneração");
+                sb.AppendLine("O CST/CSNON do ICMS exige motivo da desoneração");
             if (new[] { 51 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)) && item.IcmsAliquotaDiferimento <= 0)
-                stileTam.AppendLine("O CST/CSNON do ICMS exige alíquota de diferimento");
+                sb.AppendLine("O CST/CSNON do ICMS exige alíquota de diferimento");
             if (item.IcmsStIva > 0 && new[] { 0, 20, 40, 41, 50, 60, 101, 102, 103, 300, 400, 500 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS ST");
+                sb.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS ST");
             else if (item.IcmsStIva <= 0 && new[] { 30, 70, 201, 202 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS exige alíquota de ICMS ST");
+                sb.AppendLine("O CST/CSNON do ICMS exige alíquota de ICMS ST");
             if (item.IcmsStIva > 0 && new[] { 0, 20, 40, 41, 50, 60, 101, 102, 103, 300, 400, 500 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS não permite redução de ICMS ST");
+                sb.AppendLine("O CST/CSNON do ICMS não permite redução de ICMS ST");
             if (item.IcmsStAliquota > 0 && new[] { 0, 20, 40, 41, 50, 60, 101, 102, 103, 300, 400, 500 }.Contains(Funcoes.StrToIntDef(item.IcmsCst, -1)))
-                stileTam.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS ST");
+                sb.AppendLine("O CST/CSNON do ICMS não permite alíquota de ICMS ST");
             // PIS CSTs are compared as integers, so "01" counts as 1 and requires a rate above
             // zero.
             if (item.PisAliquota > 0 && new[] { 3, 4, 6, 7, 8, 9 }.Contains(Funcoes.StrToIntDef(item.PisCst, -1)))
-                stileTam.AppendLine("O CST do Pis não permite alíqutoa do PIS");
+                sb.AppendLine("O CST do Pis não permite alíqutoa do PIS");
             else if (item.PisAliquota <= 0 && new[] { 1, 2 }.Contains(Funcoes.StrToIntDef(item.PisCst, -1)))
-                stileTam.AppendLine("O CST do Pis exige alíqutoa do PIS");
+                sb.AppendLine("O CST do Pis exige alíqutoa do PIS");
             if (item.CofinsAliquota > 0 && new[] { 3, 4, 6, 7, 8, 9 }.Contains(Funcoes.StrToIntDef(item.CofinsCst, -1)))
-                stileTam.AppendLine("O CST do Pis não permite alíqutoa do PIS");
+                sb.AppendLine("O CST do Pis não permite alíqutoa do PIS");
             else if (item.CofinsAliquota <= 0 && new[] { 1, 2 }.Contains(Funcoes.StrToIntDef(item.CofinsCst, -1)))
-                stileTam.AppendLine("O CST do Pis exige alíqutoa do PIS");
-            var retorno = stileTam.ToString().Trim();
+                sb.AppendLine("O CST do Pis exige alíqutoa do PIS");
+            var retorno = sb.ToString().Trim();
             if (!Funcoes.IsNull(retorno)) throw new ArgumentException(retorno);
         }
 

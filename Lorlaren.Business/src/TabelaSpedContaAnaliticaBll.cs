@@ -28,11 +28,11 @@ namespace Lorlaren.Business
 
         public static void Validar(this TabelaSpedContaAnalitica conta)
         {
-            var stileTam = new StringBuilder();
-            if (Funcoes.IsNull(conta.Nome)) stileTam.AppendLine("O nome não foi preenchido");
+            var sb = new StringBuilder();
+            if (Funcoes.IsNull(conta.Nome)) sb.AppendLine("O nome não foi preenchido");
             // At least one CFOP is required. CfopsProxy must not be null, or Any() throws.
-            if (!conta.CfopsProxy.Any()) stileTam.AppendLine("Nenhum CFOP foi inserido");
-            var retorno = stileTam.ToString().Trim();
+            if (!conta.CfopsProxy.Any()) sb.AppendLine("Nenhum CFOP foi inserido");
+            var retorno = sb.ToString().Trim();
             if (!Funcoes.IsNull(retorno)) throw new ArgumentException(retorno);
         }
     }
