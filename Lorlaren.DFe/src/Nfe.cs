@@ -605,7 +605,7 @@ namespace Lorlaren.DFe
             EstadoAtual = "Tratando retorno da requisição";
             // Only cancellation events (110111) are considered. When several are returned, the
             // highest nSeqEvento wins.
-            var eventoCanc = envio?.Retorno?.retEvento?.Where(ev => (int)ev.infEvento.tpEvento.GetValueOrDefault() == 110111)
+            var eventoCanc = envio?.Retorno?.retEvento?.Where(ev => (int)ev.infEvento.tpEvento.GetValueOrDefault() == NfeHelper._EventoCancelamentoNFe)
                     .OrderByDescending(ev => ev.infEvento.nSeqEvento).FirstOrDefault();
             
             if (eventoCanc != null)
@@ -617,7 +617,7 @@ namespace Lorlaren.DFe
                     statusConsultaCancelado.Contains(eventoCanc.infEvento.cStat))
                 {
                     //Procurar retorno da nfe pelo numero de sequencia
-                    var eventoLink = envio.ProcEventosNFe.Where(ev => (int)ev.evento.infEvento.tpEvento == 110111)
+                    var eventoLink = envio.ProcEventosNFe.Where(ev => (int)ev.evento.infEvento.tpEvento == NfeHelper._EventoCancelamentoNFe)
                         .OrderByDescending(ev => ev.evento.infEvento.nSeqEvento).FirstOrDefault();
 
                     var eventoDfe = new DfeEvento
@@ -625,7 +625,7 @@ namespace Lorlaren.DFe
                         ChaveEvento = eventoLink.evento.infEvento.Id.OnlyNumber(),
                         ChaveDfe = eventoLink.evento.infEvento.chNFe.OnlyNumber(),
                         DataHora = eventoLink.evento.infEvento.dhEvento,
-                        TipoEvento = 110111,
+                        TipoEvento = NfeHelper._EventoCancelamentoNFe,
                         Motivo = justificativa
                     };
 
