@@ -1014,7 +1014,7 @@ namespace Lorlaren.DFe
                 EstadoAtual = "Tratando retorno...";
                 // The return with the highest nSeqEvento is taken as this correction's result.
                 var eventoCce = envio.ProcEventosNFe.OrderByDescending(ev => ev.evento.infEvento.nSeqEvento).FirstOrDefault();
-                if (new[] { 135 }.Contains(eventoCce?.retEvento?.infEvento?.cStat ?? -1))
+                if (statusEventoRegistrado.Contains(eventoCce?.retEvento?.infEvento?.cStat ?? -1))
                 {
                     EstadoAtual = "Evento registrado, salvando retorno...";
                     var eventoDfe = new DfeEvento
@@ -1022,7 +1022,7 @@ namespace Lorlaren.DFe
                         ChaveDfe = dfe.ChaveAcesso,
                         DataHora = eventoCce.evento.infEvento.dhEvento,
                         ChaveEvento = eventoCce.evento.infEvento.Id.OnlyNumber(),
-                        TipoEvento = 110110,
+                        TipoEvento = eventoCartaCorrecao,
                         Motivo = correcao
                     };
 
