@@ -370,49 +370,49 @@ namespace Lorlaren.Business
 
                 // All failures are collected so that the user sees every problem in a single
                 // message.
-                var d = new StringBuilder();
+                var sb = new StringBuilder();
 
-                if (item.Produto == null || item.Produto.Id == 0) d.AppendLine("O produto não foi selecionado");
-                if (item.ValorUnitario <= 0) d.AppendLine("O valor unitário deve ser maior que zero");
+                if (item.Produto == null || item.Produto.Id == 0) sb.AppendLine("O produto não foi selecionado");
+                if (item.ValorUnitario <= 0) sb.AppendLine("O valor unitário deve ser maior que zero");
 
-                if (item.Desconto < 0) d.AppendLine("O valor do desconto deve ser maior ou igual a zero");
-                if (item.Frete < 0) d.AppendLine("O valor do frete deve ser maior ou igual a zero");
-                if (item.Acrescimo < 0) d.AppendLine("O valor do acréscimo deve ser maior ou igual a zero");
+                if (item.Desconto < 0) sb.AppendLine("O valor do desconto deve ser maior ou igual a zero");
+                if (item.Frete < 0) sb.AppendLine("O valor do frete deve ser maior ou igual a zero");
+                if (item.Acrescimo < 0) sb.AppendLine("O valor do acréscimo deve ser maior ou igual a zero");
 
-                if (item.Total <= 0) d.AppendLine("O valor total do item deve ser maior que zero");
+                if (item.Total <= 0) sb.AppendLine("O valor total do item deve ser maior que zero");
 
                 if (isVendendoOrcando)
                 {
-                    if (item.Produto.Status == StatusProduto.Suspenso) d.AppendLine("O produto está suspenso, ou seja, não pode ser vendido ou orçado");
+                    if (item.Produto.Status == StatusProduto.Suspenso) sb.AppendLine("O produto está suspenso, ou seja, não pode ser vendido ou orçado");
                 }
 
-                if (item.Produto.PossuiLote && item.Lote.IsNull() && !item.Encomenda) d.AppendLine("O produto usa lote, não teve o lote preenchido e não é encomenda");
+                if (item.Produto.PossuiLote && item.Lote.IsNull() && !item.Encomenda) sb.AppendLine("O produto usa lote, não teve o lote preenchido e não é encomenda");
 
                 if (!item.Encomenda)
                 {
-                    if (item.Deposito == null || item.Deposito.Id == 0) d.AppendLine("O produto não é de encomenda, mas o depósito não foi selecionado");
+                    if (item.Deposito == null || item.Deposito.Id == 0) sb.AppendLine("O produto não é de encomenda, mas o depósito não foi selecionado");
                 }
 
-                if (venda.IsVenda && item.Encomenda && item.Produto.Status != StatusProduto.Ativo) d.AppendLine("O produto é encomenda e o status, mas o status é \"" + item.Produto.Status.GetEnumDescription() + "\"");
-                if (venda.IsVenda && item.Encomenda && item.Produto.Status != StatusProduto.Ativo) d.AppendLine("O produto está com status diferente de \"Ativo\", logo não pode receber encomenda");
+                if (venda.IsVenda && item.Encomenda && item.Produto.Status != StatusProduto.Ativo) sb.AppendLine("O produto é encomenda e o status, mas o status é \"" + item.Produto.Status.GetEnumDescription() + "\"");
+                if (venda.IsVenda && item.Encomenda && item.Produto.Status != StatusProduto.Ativo) sb.AppendLine("O produto está com status diferente de \"Ativo\", logo não pode receber encomenda");
 
-                if (venda.IsOrcamento && !item.Encomenda) d.AppendLine("O produto não está como encomenda e se trata de um orçamento");
-                if (venda.IsVenda && item.Encomenda && item.IsRetirada) d.AppendLine("O produto não pode ser retirada e encomenda ao mesmo tempo");
+                if (venda.IsOrcamento && !item.Encomenda) sb.AppendLine("O produto não está como encomenda e se trata de um orçamento");
+                if (venda.IsVenda && item.Encomenda && item.IsRetirada) sb.AppendLine("O produto não pode ser retirada e encomenda ao mesmo tempo");
 
-                if (item.Quantidade <= 0) d.AppendLine("A quantidade deve ser maior que zero");
+                if (item.Quantidade <= 0) sb.AppendLine("A quantidade deve ser maior que zero");
                 // The quantity must be a whole multiple of the sale multiple. For example, with a
                 // multiple of 0.5, 2.5 passes and 2.3 fails. A multiple of zero makes % throw
                 // DivideByZeroException.
-                if (item.Quantidade % item.Produto.MultiploVenda != 0) d.AppendLine($"O multiplo da quantidade deve ser {item.Produto.MultiploVenda:N4}");
+                if (item.Quantidade % item.Produto.MultiploVenda != 0) sb.AppendLine($"O multiplo da quantidade deve ser {item.Produto.MultiploVenda:N4}");
 
                 // promocao
                 if (item.EmPromocao)
                 {
-                    if (item.Desconto > 0) d.AppendLine("Item em promoção não permite desconto");
+                    if (item.Desconto > 0) sb.AppendLine("Item em promoção não permite desconto");
                     if (isVendendoOrcando)
                     {
-                        if (promocao == null) d.AppendLine("Item em promoção, mas a promoção não foi informada na validação. Contate o adminstador do sistema");
-                        if (venda.IsVenda && promocao != null && promocao.SomenteComEstoque && item.Encomenda) d.AppendLine("A promoção é somente para itens em estoque e o produto foi marcado como encomenda");
+                        if (promocao == null) sb.AppendLine("Item em promoção, mas a promoção não foi informada na validação. Contate o adminstador do sistema");
+                        if (venda.IsVenda && promocao != null && promocao.SomenteComEstoque && item.Encomenda) sb.AppendLine("A promoção é somente para itens em estoque e o produto foi marcado como encomenda");
 
                     }
                 }
@@ -427,15 +427,15 @@ namespace Lorlaren.Business
                     // distribution centre, and never for pickup.
                     if (item.Deposito.IdEmpresa != Sessao.Current.Acesso.Empresa.Id)
                     {
-                        if (item.IsRetirada) d.AppendLine("Não é possível fazer retirada com estoque de outra empresa");
-                        if (!item.Deposito.IsCentroDistribuicao) d.AppendLine("Não é possível fazer fazer reserva de depósitos de outra empresa que não sejam depósitos centrais");
+                        if (item.IsRetirada) sb.AppendLine("Não é possível fazer retirada com estoque de outra empresa");
+                        if (!item.Deposito.IsCentroDistribuicao) sb.AppendLine("Não é possível fazer fazer reserva de depósitos de outra empresa que não sejam depósitos centrais");
                     }
                 }
 
                 // The quantities must keep returned ≤ delivered ≤ active, where active is sold
                 // minus cancelled.
-                if (item.QuantidadeEntregue > item.QuantidadeAtiva) d.AppendLine("A quantidade entregue não pode ser maior que a quantidade ativa (vendido - cancelado)");
-                if (item.QuantidadeDevolvida > item.QuantidadeEntregue) d.AppendLine("A quantidade devolvida não pode ser maior que a quantidade entregue");
+                if (item.QuantidadeEntregue > item.QuantidadeAtiva) sb.AppendLine("A quantidade entregue não pode ser maior que a quantidade ativa (vendido - cancelado)");
+                if (item.QuantidadeDevolvida > item.QuantidadeEntregue) sb.AppendLine("A quantidade devolvida não pode ser maior que a quantidade entregue");
 
                 if (item.Id > 0)
                 {
@@ -448,26 +448,26 @@ namespace Lorlaren.Business
                         {
                             if (itemExistente?.Deposito?.Id != item.Deposito?.Id || itemExistente?.Lote != item.Lote)
                             {
-                                d.AppendLine("O produto já teve entrega, não é possível alterar o depósito/lote");
-                                if (item.SaldoEntregaPendente > 0) d.AppendLine("Faça uma divisão do saldo pendente de entrega para alterar o depósito ou lote");
+                                sb.AppendLine("O produto já teve entrega, não é possível alterar o depósito/lote");
+                                if (item.SaldoEntregaPendente > 0) sb.AppendLine("Faça uma divisão do saldo pendente de entrega para alterar o depósito ou lote");
                             }
                         }
 
-                        if (item.IsTinta != itemExistente.IsTinta) d.AppendLine("Não é possível alterar o campo \"É tinta\"");
-                        if (item.BaseTinta?.Id != itemExistente.BaseTinta?.Id) d.AppendLine("Não é possível alterar a base da tinta do item vendido");
-                        if (venda.IsFaturado && item.IsRetirada != itemExistente.IsRetirada) d.AppendLine("Não é possível alterar o campo \"Retirada\" do item quando a venda já está faturada");
-                        if (venda.IsFaturado && item.EmPromocao != itemExistente.EmPromocao) d.AppendLine("Não é possível alterar o campo \"Em promoção\" do item quando a venda já está faturada");
+                        if (item.IsTinta != itemExistente.IsTinta) sb.AppendLine("Não é possível alterar o campo \"É tinta\"");
+                        if (item.BaseTinta?.Id != itemExistente.BaseTinta?.Id) sb.AppendLine("Não é possível alterar a base da tinta do item vendido");
+                        if (venda.IsFaturado && item.IsRetirada != itemExistente.IsRetirada) sb.AppendLine("Não é possível alterar o campo \"Retirada\" do item quando a venda já está faturada");
+                        if (venda.IsFaturado && item.EmPromocao != itemExistente.EmPromocao) sb.AppendLine("Não é possível alterar o campo \"Em promoção\" do item quando a venda já está faturada");
                         // A line with purchases against its order cannot be turned back into a
                         // stocked line.
                         if (itemExistente.Encomenda && !item.Encomenda && itemExistente.QuantidadeEncomendaComprado > 0)
                         {
-                            d.AppendLine("Existem atendimentos para esta encomenda.");
+                            sb.AppendLine("Existem atendimentos para esta encomenda.");
                         }
                     }
                 }
 
                 // An empty message after trimming means every rule passed.
-                var resultado = d.ToString().Trim();
+                var resultado = sb.ToString().Trim();
                 if (!resultado.IsNull()) throw new ArgumentException(resultado);
             }
             catch (Exception ex)
