@@ -64,7 +64,7 @@ namespace Lorlaren.Business
                     f.CentrosCusto = new FaturaCentroCustoDal(Con).Listar(f, CargaBusca.Simples);
                     f.Comissoes = new FaturaComissaoDal(Con).Listar(f, null, null, CargaBusca.Simples);
 
-                    foreach(var id in f.CentrosCusto.Select(comiss => comiss.CentroCusto.Id).Distinct())
+                    foreach(var id in f.CentrosCusto.Select(centro => centro.CentroCusto.Id).Distinct())
                         if(!centroCusto.Exists(c => c == id))
                             centroCusto.Add(id);
 
