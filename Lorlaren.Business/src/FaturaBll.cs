@@ -302,7 +302,7 @@ namespace Lorlaren.Business
             }
 
             // Permission is checked before anything is loaded.
-            if (!Sessao.Current.PermiteAcesso(61006))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberDescontar))
             {
                 throw new Exception("Usuário sem permissão para descontar boletos");
             }
