@@ -76,13 +76,13 @@ namespace Lorlaren.Business
                     crmAnterior = new CrmDal(conexao).Carregar(crm.Id);
                 if (crmAnterior != null && crmAnterior.Status != crm.Status)
                 {
-                    if (crm.Status == CrmStatus.Pendente && Sessao.Current.PermiteAcesso(33009) == false)
+                    if (crm.Status == CrmStatus.Pendente && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmEstornar) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");
-                    if (crm.Status == CrmStatus.Pendente && Sessao.Current.PermiteAcesso(33006) == false)
+                    if (crm.Status == CrmStatus.Pendente && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmAtender) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");
-                    if (crm.Status == CrmStatus.Concluido && Sessao.Current.PermiteAcesso(33007) == false)
+                    if (crm.Status == CrmStatus.Concluido && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmConcluir) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");
-                    if (crm.Status == CrmStatus.Cancelado && Sessao.Current.PermiteAcesso(33008) == false)
+                    if (crm.Status == CrmStatus.Cancelado && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivCrmCancelar) == false)
                         throw new ArgumentException("Usuário sem permissão para executar essa ação");
                 }
             }
