@@ -44,7 +44,7 @@ namespace Lorlaren.Business
 
             var tipo = depois.First().Tipo;
             // The required permission depends on whether the new invoices are Receita or not.
-            var PODE_APLICAR_DESCONTO = Sessao.Current.PermiteAcesso(tipo == FaturaTipo.ContasReceber ? 61017 : 61016);
+            var PODE_APLICAR_DESCONTO = Sessao.Current.PermiteAcesso(tipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberPermitirDescontoNegociacao : NivelAcessoBll.NivContasPagarPermitirDescontoNegociacao);
             if(depois.Exists(f => f.Desconto > 0) && !PODE_APLICAR_DESCONTO)
                 throw new ArgumentException("Usuário sem permissão para aplicar descontos em negociações de " + tipo.GetEnumDescription() + " ");
 
