@@ -605,7 +605,7 @@ namespace Lorlaren.DFe
             EstadoAtual = "Tratando retorno da requisição";
             // Only cancellation events (110111) are considered. When several are returned, the
             // highest nSeqEvento wins.
-            var eventoCanc = envio?.Retorno?.retEvento?.Where(ev => (int)ev.infEvento.tpEvento.GetValueOrDefault() == 110111)
+            var eventoCanc = envio?.Retorno?.retEvento?.Where(ev => (int)ev.infEvento.tpEvento.GetValueOrDefault() == NfeHelper._EventoCancelamentoNFe)
                     .OrderByDescending(ev => ev.infEvento.nSeqEvento).FirstOrDefault();
             
             if (eventoCanc != null)
@@ -617,7 +617,7 @@ namespace Lorlaren.DFe
                     statusConsultaCancelado.Contains(eventoCanc.infEvento.cStat))
                 {
                     //Procurar retorno da nfe pelo numero de sequencia
-                    var eventoLink = envio.ProcEventosNFe.Where(ev => (int)ev.evento.infEvento.tpEvento == 110111)
+                    var eventoLink = envio.ProcEventosNFe.Where(ev => (int)ev.evento.infEvento.tpEvento == NfeHelper._EventoCancelamentoNFe)
                         .OrderByDescending(ev => ev.evento.infEvento.nSeqEvento).FirstOrDefault();
 
                     var eventoDfe = new DfeEvento
@@ -625,7 +625,7 @@ namespace Lorlaren.DFe
                         ChaveEvento = eventoLink.evento.infEvento.Id.OnlyNumber(),
                         ChaveDfe = eventoLink.evento.infEvento.chNFe.OnlyNumber(),
                         DataHora = eventoLink.evento.infEvento.dhEvento,
-                        TipoEvento = 110111,
+                        TipoEvento = NfeHelper._EventoCancelamentoNFe,
                         Motivo = justificativa
                     };
 
@@ -1014,7 +1014,7 @@ namespace Lorlaren.DFe
                 EstadoAtual = "Tratando retorno...";
                 // The return with the highest nSeqEvento is taken as this correction's result.
                 var eventoCce = envio.ProcEventosNFe.OrderByDescending(ev => ev.evento.infEvento.nSeqEvento).FirstOrDefault();
-                if (new[] { 135 }.Contains(eventoCce?.retEvento?.infEvento?.cStat ?? -1))
+                if (statusEventoRegistrado.Contains(eventoCce?.retEvento?.infEvento?.cStat ?? -1))
                 {
                     EstadoAtual = "Evento registrado, salvando retorno...";
                     var eventoDfe = new DfeEvento
@@ -1022,7 +1022,7 @@ namespace Lorlaren.DFe
                         ChaveDfe = dfe.ChaveAcesso,
                         DataHora = eventoCce.evento.infEvento.dhEvento,
                         ChaveEvento = eventoCce.evento.infEvento.Id.OnlyNumber(),
-                        TipoEvento = 110110,
+                        TipoEvento = eventoCartaCorrecao,
                         Motivo = correcao
                     };
 
