@@ -255,8 +255,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnSelecionar_Click(object sender, RoutedEventArgs e)
         {
-            Core.Model.PessoaAutorizado pestcape = (DataContext as ViewModel.PessoaAutorizado_ViewModel).PessoaAutorizadoSelecionado;
-            if (pestcape == null || pestcape.Id == 0)
+            Core.Model.PessoaAutorizado pessoaAutorizado = (DataContext as ViewModel.PessoaAutorizado_ViewModel).PessoaAutorizadoSelecionado;
+            if (pessoaAutorizado == null || pessoaAutorizado.Id == 0)
             {
                 LorlarenMessageBox.LorlarenBox.Show("Selecione um registro para continuar", "Nenhuma pessoa selecionada", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
@@ -264,7 +264,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Tag hands the chosen record back to the code that opened the dialog. Sair sets it to
             // null, meaning nothing was chosen.
-            Tag = pestcape;
+            Tag = pessoaAutorizado;
             Close();
         }
 
