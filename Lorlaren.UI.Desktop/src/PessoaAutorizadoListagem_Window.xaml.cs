@@ -156,10 +156,10 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 // The search clears the selection. The selected Id is kept so the same row can be
                 // reselected afterwards; -1 means there is nothing to restore.
-                _FormaId = -1;
+                _PessoaAutorizadoId = -1;
                 if (contexto.PessoaAutorizadoSelecionado?.Id > 0)
                 {
-                    _FormaId = contexto.PessoaAutorizadoSelecionado.Id;
+                    _PessoaAutorizadoId = contexto.PessoaAutorizadoSelecionado.Id;
                 }
                 contexto.PessoaAutorizadoSelecionado = null;
             }
@@ -185,11 +185,11 @@ namespace Lorlaren.UI.Desktop.Window
 
             else if (contexto.ComandoExecutado == contexto.PesquisarCommand)
             {
-                if (_FormaId != -1)
+                if (_PessoaAutorizadoId != -1)
                 {
                     // Find returns null when the row is no longer in the results, for example just
                     // after it was deleted, so nothing ends up selected.
-                    contexto.PessoaAutorizadoSelecionado = contexto.Autorizados.Find((Core.Model.PessoaAutorizado cid) => { return cid.Id == _FormaId; });
+                    contexto.PessoaAutorizadoSelecionado = contexto.Autorizados.Find((Core.Model.PessoaAutorizado cid) => { return cid.Id == _PessoaAutorizadoId; });
                 }
                 else
                 {
@@ -318,7 +318,7 @@ namespace Lorlaren.UI.Desktop.Window
         /// <summary>
         /// -1 means no selection to restore after a search.
         /// </summary>
-        private long _FormaId = -1;
+        private long _PessoaAutorizadoId = -1;
         #endregion
     }
 }
