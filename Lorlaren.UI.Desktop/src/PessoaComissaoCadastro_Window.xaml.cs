@@ -160,9 +160,9 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnCancelar_Click(object sender, RoutedEventArgs e)
         {
-            var erg = LorlarenMessageBox.LorlarenBox.Show("Deseja cancelar a edição (as informações alteradas serão perdidadas)?", "Cancelar Operação", MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
+            var resposta = LorlarenMessageBox.LorlarenBox.Show("Deseja cancelar a edição (as informações alteradas serão perdidadas)?", "Cancelar Operação", MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
 
-            if (erg == MessageBoxResult.Yes)
+            if (resposta == MessageBoxResult.Yes)
             {
                 if (Funcoes.IsNull(AbaUuid)) { this.Close(); }
                 else                         { PantherTabs.Instancia.FecharAba(AbaUuid);  }
