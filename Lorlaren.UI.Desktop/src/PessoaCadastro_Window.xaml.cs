@@ -106,13 +106,13 @@ namespace Lorlaren.UI.Desktop.Window
             FuncoesDesktop.ExecuteSafe(() =>
             {
                 Pessoa_ViewModel contexto = (Pessoa_ViewModel)sender;
-                LorlarenAcessoEventArgs tmpe = (LorlarenAcessoEventArgs)e;
-                for (int i = 0; i < tmpe.Notificacoes.Count; i++)
+                LorlarenAcessoEventArgs eventArgs = (LorlarenAcessoEventArgs)e;
+                for (int i = 0; i < eventArgs.Notificacoes.Count; i++)
                 {
                     // Reset for every notification; otherwise the flag left true by the previous
                     // one would end the wait at once.
                     FechouChildPermissao = false;
-                    Notificacao noti = tmpe.Notificacoes[i];
+                    Notificacao noti = eventArgs.Notificacoes[i];
                     using (Conexao cnx = new Conexao())
                     {
                         // Reloads the notification so that one already answered elsewhere (status
