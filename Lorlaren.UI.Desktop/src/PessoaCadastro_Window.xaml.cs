@@ -222,7 +222,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // windows do here.
                     if (Funcoes.IsNull(AbaUuid))
                     {
-                        System.Windows.Window win = (System.Windows.Window)this;
+                        System.Windows.Window win = this;
                         win.Tag = contexto.PessoaSelecionada;
                         win.Close();
                     }
