@@ -292,9 +292,9 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnDevolucao_Click(object sender, RoutedEventArgs e)
         {
             var contexto = (PessoaCredito_ViewModel)DataContext;
-            var girar = contexto.CreditoSelecionado?.Devolucao;
+            var devolucaoSelecionada = contexto.CreditoSelecionado?.Devolucao;
             // Rows without a return, or whose return has Id 0, do nothing.
-            if (girar == null || girar.Id == 0)
+            if (devolucaoSelecionada == null || devolucaoSelecionada.Id == 0)
                 return;
 
             // Abre o panel para devolução somente visualização.
