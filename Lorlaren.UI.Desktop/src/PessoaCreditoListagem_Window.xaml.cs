@@ -122,7 +122,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // Confirma a exclusão.
                 Contexto.ComandoCancelado = (Contexto.ComandoCancelado) ? true
-                                           : MessageBoxResult.Yes != LorlarenBox.Show("Você realmente deseja excluir este registro \"" + ((PessoaCredito)Contexto.CreditoSelecionado).Descricao + "\"?", "Excluir", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                           : MessageBoxResult.Yes != LorlarenBox.Show("Você realmente deseja excluir este registro \"" + Contexto.CreditoSelecionado.Descricao + "\"?", "Excluir", MessageBoxButton.YesNo, MessageBoxImage.Question);
             }
             else if (Contexto.ComandoExecutado == Contexto.DevolverCommand)
             {
@@ -260,10 +260,10 @@ namespace Lorlaren.UI.Desktop.Window
                     if (Acao == AcaoRelatorio.ExportarPdf)
                         Relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     else if (Acao == AcaoRelatorio.EnviarEmail)
-                        Relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("Devolucao_{0}", ((PessoaCredito)Contexto.CreditoSelecionado).Devolucao.Id));
+                        Relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("Devolucao_{0}", Contexto.CreditoSelecionado.Devolucao.Id));
                     if (Acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(Relatorio.PathExportar)) return;
                     Relatorio.Acao = Acao;
-                    Relatorio.Imprimir((Devolucao)Contexto.CreditoSelecionado.Devolucao);
+                    Relatorio.Imprimir(Contexto.CreditoSelecionado.Devolucao);
 
                     if (Relatorio.Acao == AcaoRelatorio.Visualizar)
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Créditos - Relatório", Relatorio.PathPrepared);
@@ -286,7 +286,7 @@ namespace Lorlaren.UI.Desktop.Window
             var Contexto = (this.DataContext as PessoaCredito_ViewModel);
 
             // Habilita ver devolução deste crédito
-            MenuDevolucao.IsEnabled = ((PessoaCredito)Contexto.CreditoSelecionado)?.Devolucao?.Id > 0;
+            MenuDevolucao.IsEnabled = Contexto.CreditoSelecionado?.Devolucao?.Id > 0;
         }
 
         private void BtnDevolucao_Click(object sender, RoutedEventArgs e)
