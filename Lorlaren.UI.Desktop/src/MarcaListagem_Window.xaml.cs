@@ -191,11 +191,11 @@ namespace Lorlaren.UI.Desktop.Window
 
             Marca_ViewModel vm = DataContext as Marca_ViewModel;
 
-            Core.Model.Marca CategoriaAlterar = null;
+            Core.Model.Marca marcaAlterar = null;
             if (sender == BtnAlterar)
             {
-                CategoriaAlterar = vm.MarcaSelecionada;
-                if (CategoriaAlterar == null || CategoriaAlterar.Id == 0)
+                marcaAlterar = vm.MarcaSelecionada;
+                if (marcaAlterar == null || marcaAlterar.Id == 0)
                 {
                     LorlarenBox.Show("Selecione um registro para continuar", "Nenhum registro selecionada",
                                           MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -203,7 +203,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
             }
 
-            string Uuid = PantherTabs.Instancia.AbrirAba(typeof(MarcaCadastro_Window), null, CategoriaAlterar, null);
+            string Uuid = PantherTabs.Instancia.AbrirAba(typeof(MarcaCadastro_Window), null, marcaAlterar, null);
             // Recorded so that closing the editor tab refreshes this list.
             AbasAguardando.Add(Uuid);
         }
@@ -241,9 +241,9 @@ namespace Lorlaren.UI.Desktop.Window
         private void BtnSelecionar_Click(object sender, RoutedEventArgs e)
         {
             Marca_ViewModel vm = DataContext as Marca_ViewModel;
-            Core.Model.Marca CategoriaSelecionada = vm.MarcaSelecionada;
+            Core.Model.Marca marcaSelecionada = vm.MarcaSelecionada;
             // Id 0 is treated the same as no selection.
-            if (CategoriaSelecionada == null || CategoriaSelecionada.Id == 0)
+            if (marcaSelecionada == null || marcaSelecionada.Id == 0)
             {
                 LorlarenBox.Show("Selecione um registro para continuar", "Nenhum registro selecionada",
                                       MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -251,7 +251,7 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             // The caller reads the chosen brand from Tag after the window closes.
-            Tag = CategoriaSelecionada;
+            Tag = marcaSelecionada;
             Close();
         }
 
