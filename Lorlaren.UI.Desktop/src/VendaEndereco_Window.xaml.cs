@@ -284,9 +284,9 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void CmbEnderecoEntrega_Changed(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            var FieldFilter = DataContext;
+            var dataContext = DataContext;
 
-            if (FieldFilter is VendaEndereco_ViewModel contexto)
+            if (dataContext is VendaEndereco_ViewModel contexto)
             {
                 if (contexto.IsBusy)
                 {
