@@ -90,14 +90,14 @@ namespace Lorlaren.UI.Desktop.Window
                     // Index 0 fills the date pair and index 1 the forecast and validity pairs; the
                     // unused pairs are set to null so an earlier choice does not linger. An
                     // empty picker leaves its filter null.
-                    contexto.DataInicialFiltro = CmbPeriodo.SelectedIndex == 0 ? (DateTime?)TxtDataI.SelectedDate : null;
-                    contexto.DataFinalFiltro = CmbPeriodo.SelectedIndex == 0 ? (DateTime?)TxtDataF.SelectedDate : null;
+                    contexto.DataInicialFiltro = CmbPeriodo.SelectedIndex == 0 ? TxtDataI.SelectedDate : null;
+                    contexto.DataFinalFiltro = CmbPeriodo.SelectedIndex == 0 ? TxtDataF.SelectedDate : null;
 
-                    contexto.PrevisaoInicialFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataI.SelectedDate : null;
-                    contexto.PrevisaoFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataF.SelectedDate : null;
+                    contexto.PrevisaoInicialFiltro = CmbPeriodo.SelectedIndex == 1 ? TxtDataI.SelectedDate : null;
+                    contexto.PrevisaoFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? TxtDataF.SelectedDate : null;
 
-                    contexto.ValidadeIncialFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataI.SelectedDate : null;
-                    contexto.ValidadeFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? (DateTime?)TxtDataF.SelectedDate : null;
+                    contexto.ValidadeIncialFiltro = CmbPeriodo.SelectedIndex == 1 ? TxtDataI.SelectedDate : null;
+                    contexto.ValidadeFinalFiltro = CmbPeriodo.SelectedIndex == 1 ? TxtDataF.SelectedDate : null;
                 }));
             }
 
