@@ -522,7 +522,7 @@ namespace Lorlaren.UI.Desktop.Window
                 else
                 {
                     // MarkupMargem
-                    produto.VendaValor = Funcoes.Arredondar(100 * (produto.CustoFinal / ((1 - (decimal)(produto.MargemMarkup / 100)) * 100)), 2);
+                    produto.VendaValor = Funcoes.Arredondar(100 * (produto.CustoFinal / ((1 - (produto.MargemMarkup / 100)) * 100)), 2);
                     // This runs after VendaValor is taken from markup. With CustoFinal 80 and
                     // markup 20, 100 * (80 / 80) gives VendaValor 100.00, so bruta becomes 25.
                     produto.MargemBruta = Funcoes.Arredondar((( produto.VendaValor / produto.CustoFinal) - 1) * 100, 4);
@@ -554,7 +554,7 @@ namespace Lorlaren.UI.Desktop.Window
                 }
                 else if (sender == TxtMultiploDescontoMargemMarkup)
                 {
-                    produto.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (produto.MultiploDescontoCustoFinal / ((1 - (decimal)(produto.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
+                    produto.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (produto.MultiploDescontoCustoFinal / ((1 - (produto.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
                     produto.MultiploDescontoMargemBruta = Funcoes.Arredondar(((produto.MultiploDescontoVendaValor / produto.MultiploDescontoCustoFinal) - 1) * 100, 4);
                 }
                 else if (sender == TxtMultiploDescontoValorVenda && produto.MultiploDescontoVendaValor != 0)
@@ -567,7 +567,7 @@ namespace Lorlaren.UI.Desktop.Window
                 {
                     // Example: cost 40 with markup 20 gives 100 * (40 / 80) = 50.00, and bruta
                     // becomes 25.
-                    produto.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (produto.MultiploDescontoCustoFinal / ((1 - (decimal)(produto.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
+                    produto.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (produto.MultiploDescontoCustoFinal / ((1 - (produto.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
                     produto.MultiploDescontoMargemBruta = Funcoes.Arredondar(((produto.MultiploDescontoVendaValor / produto.MultiploDescontoCustoFinal) - 1) * 100, 4);
                 }
             }
