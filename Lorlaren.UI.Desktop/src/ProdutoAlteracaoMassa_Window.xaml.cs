@@ -1045,7 +1045,7 @@ namespace Lorlaren.UI.Desktop.Window
                                         // MargemBruta 25 gives VendaValor 80 × 1.25 = 100.00, then
                                         // MargemMarkup (100 − 80) / 100 × 100 = 20.0000.
                                         massa.Depois.VendaValor = Funcoes.Arredondar(massa.Depois.CustoFinal * (Decimal.One + (massa.Depois.MargemBruta / 100)), 2);
-                                        massa.Depois.MargemMarkup = Funcoes.Arredondar((Decimal)(((massa.Depois.VendaValor - massa.Depois.CustoFinal) / massa.Depois.VendaValor) * 100), 4);
+                                        massa.Depois.MargemMarkup = Funcoes.Arredondar(((massa.Depois.VendaValor - massa.Depois.CustoFinal) / massa.Depois.VendaValor) * 100, 4);
                                     }
                                     else
                                     {
@@ -1054,8 +1054,8 @@ namespace Lorlaren.UI.Desktop.Window
                                         // then MargemBruta (100 / 80 − 1) × 100 = 25.0000. A
                                         // markup of 100 makes the divisor zero, and decimal
                                         // division then throws.
-                                        massa.Depois.VendaValor = Funcoes.Arredondar((Decimal)(100 * (massa.Depois.CustoFinal / ((1 - (massa.Depois.MargemMarkup / 100)) * 100))), 2);
-                                        massa.Depois.MargemBruta = Funcoes.Arredondar((Decimal)(((massa.Depois.VendaValor / massa.Depois.CustoFinal) - 1) * 100), 4);
+                                        massa.Depois.VendaValor = Funcoes.Arredondar(100 * (massa.Depois.CustoFinal / ((1 - (massa.Depois.MargemMarkup / 100)) * 100)), 2);
+                                        massa.Depois.MargemBruta = Funcoes.Arredondar(((massa.Depois.VendaValor / massa.Depois.CustoFinal) - 1) * 100, 4);
                                     }
                                 }
                                 else if (ChbVendaValor.IsChecked.Value)
@@ -1063,8 +1063,8 @@ namespace Lorlaren.UI.Desktop.Window
                                     // The price was set directly, so both margins are derived from
                                     // it. Price 100 and cost 80 give markup 20 and gross 25. A
                                     // price of zero makes the markup division throw.
-                                    massa.Depois.MargemMarkup = Funcoes.Arredondar((Decimal)(((massa.Depois.VendaValor - massa.Depois.CustoFinal) / massa.Depois.VendaValor) * 100), 4);
-                                    massa.Depois.MargemBruta = Funcoes.Arredondar((Decimal)(((massa.Depois.VendaValor / massa.Depois.CustoFinal) - 1) * 100), 4);
+                                    massa.Depois.MargemMarkup = Funcoes.Arredondar(((massa.Depois.VendaValor - massa.Depois.CustoFinal) / massa.Depois.VendaValor) * 100, 4);
+                                    massa.Depois.MargemBruta = Funcoes.Arredondar(((massa.Depois.VendaValor / massa.Depois.CustoFinal) - 1) * 100, 4);
                                 }
                                 else
                                 {
@@ -1072,8 +1072,8 @@ namespace Lorlaren.UI.Desktop.Window
                                     // is kept and the price follows the new cost. Cost 90 with
                                     // markup 20 gives 100 × (90 / 80) = 112.50 and gross (112.5 /
                                     // 90 − 1) × 100 = 25.0000.
-                                    massa.Depois.VendaValor = Funcoes.Arredondar((Decimal)(100 * (massa.Depois.CustoFinal / ((1 - (massa.Depois.MargemMarkup / new Decimal(100))) * 100))), 2);
-                                    massa.Depois.MargemBruta = Funcoes.Arredondar((Decimal)(((massa.Depois.VendaValor / massa.Depois.CustoFinal) - 1) * 100), 4);
+                                    massa.Depois.VendaValor = Funcoes.Arredondar(100 * (massa.Depois.CustoFinal / ((1 - (massa.Depois.MargemMarkup / new Decimal(100))) * 100)), 2);
+                                    massa.Depois.MargemBruta = Funcoes.Arredondar(((massa.Depois.VendaValor / massa.Depois.CustoFinal) - 1) * 100, 4);
                                 }
 
                                 if (ChbMultiploDesconto_Quantidade.IsChecked.Value)
@@ -1121,26 +1121,26 @@ namespace Lorlaren.UI.Desktop.Window
                                     if (RdbMultiploDescontoMargem_Bruta.IsChecked.Value)
                                     {
                                         massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar(massa.Depois.MultiploDescontoCustoFinal * (Decimal.One + (massa.Depois.MultiploDescontoMargemBruta / 100)), 2);
-                                        massa.Depois.MultiploDescontoMargemMarkup = Funcoes.Arredondar((Decimal)(((massa.Depois.MultiploDescontoVendaValor - massa.Depois.MultiploDescontoCustoFinal) / massa.Depois.MultiploDescontoVendaValor) * 100), 4);
+                                        massa.Depois.MultiploDescontoMargemMarkup = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor - massa.Depois.MultiploDescontoCustoFinal) / massa.Depois.MultiploDescontoVendaValor) * 100, 4);
                                     }
                                     else
                                     {
-                                        massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar((Decimal)(100 * (massa.Depois.MultiploDescontoCustoFinal / ((1 - (massa.Depois.MultiploDescontoMargemMarkup / 100)) * 100))), 2);
-                                        massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar((Decimal)(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100), 4);
+                                        massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (massa.Depois.MultiploDescontoCustoFinal / ((1 - (massa.Depois.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
+                                        massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100, 4);
                                     }
                                 }
                                 else if (ChbMultiploDesconto_ValorVenda.IsChecked.Value)
                                 {
-                                    massa.Depois.MultiploDescontoMargemMarkup = Funcoes.Arredondar((Decimal)(((massa.Depois.MultiploDescontoVendaValor - massa.Depois.MultiploDescontoCustoFinal) / massa.Depois.MultiploDescontoVendaValor) * 100), 4);
-                                    massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar((Decimal)(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100), 4);
+                                    massa.Depois.MultiploDescontoMargemMarkup = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor - massa.Depois.MultiploDescontoCustoFinal) / massa.Depois.MultiploDescontoVendaValor) * 100, 4);
+                                    massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100, 4);
                                 }
                                 else if (massa.Depois.ContemDescontoMultiplo)
                                 {
                                     // Only products that have a multiple discount get their
                                     // multiple price recomputed. The others keep whatever they
                                     // had.
-                                    massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar((Decimal)(100 * (massa.Depois.MultiploDescontoCustoFinal / ((1 - (massa.Depois.MultiploDescontoMargemMarkup / 100)) * 100))), 2);
-                                    massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar((Decimal)(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100), 4);
+                                    massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (massa.Depois.MultiploDescontoCustoFinal / ((1 - (massa.Depois.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
+                                    massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100, 4);
                                 }
 
                                 if (ChbFornecedorIncluir.IsChecked.Value)
