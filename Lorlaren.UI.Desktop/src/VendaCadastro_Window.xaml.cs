@@ -37,9 +37,9 @@ namespace Lorlaren.UI.Desktop.Window
         public void OnInitialized(object sender, RoutedEventArgs e)
         {
             this.DataContext = new Lorlaren.UI.ViewModel.Venda_ViewModel();
-            ((Lorlaren.UI.ViewModel.Base_ViewModel)(DataContext as Venda_ViewModel)).AntesExecutarComando += AntesExecutarComando;
-            ((Lorlaren.UI.ViewModel.Base_ViewModel)(DataContext as Venda_ViewModel)).DepoisExecutarComando += DepoisExecutarComando;
-            ((Lorlaren.UI.ViewModel.Base_ViewModel)(DataContext as Venda_ViewModel)).AoSolicitarPermissaoComando += AoSolicitarPermissaoComando;
+            (DataContext as Venda_ViewModel).AntesExecutarComando += AntesExecutarComando;
+            (DataContext as Venda_ViewModel).DepoisExecutarComando += DepoisExecutarComando;
+            (DataContext as Venda_ViewModel).AoSolicitarPermissaoComando += AoSolicitarPermissaoComando;
             (DataContext as Venda_ViewModel).AoTransformarOrcamentoEmVenda += AoTransformarOrcamentoEmVenda;
             // Context menus live outside the window's visual tree and do not inherit its
             // DataContext. Without these assignments the menu item command bindings find no view
