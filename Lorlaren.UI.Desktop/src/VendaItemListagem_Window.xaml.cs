@@ -437,7 +437,7 @@ namespace Lorlaren.UI.Desktop.Window
         private async void CarregarDetalhes()
         {
             Console.WriteLine("CarregarDetalhes()");
-            VendaItem_ViewModel contexto = ((FrameworkElement)this).DataContext as VendaItem_ViewModel;
+            VendaItem_ViewModel contexto = this.DataContext as VendaItem_ViewModel;
             if (contexto.VendaItemSelecionado == null)
             {
                 return;
@@ -521,7 +521,7 @@ namespace Lorlaren.UI.Desktop.Window
         }
         private void AtualizarLotes()
         {
-            VendaItem_ViewModel contexto = ((FrameworkElement)this).DataContext as VendaItem_ViewModel;
+            VendaItem_ViewModel contexto = this.DataContext as VendaItem_ViewModel;
             // Skipped while CarregarDetalhes is running. The finally there calls this again.
             if (contexto.IsBusy)
             {
