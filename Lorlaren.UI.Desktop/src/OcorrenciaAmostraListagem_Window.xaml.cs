@@ -69,7 +69,7 @@ namespace Lorlaren.UI.Desktop.Window
         {
             // Texto carries the uuid of the closed tab. Removing it after the refresh means each
             // tab triggers only one search.
-            string uuid = ((PantherEventArgs)((object)e)).Texto;
+            string uuid = ((PantherEventArgs)e).Texto;
             if (AbasAguardando.Contains(uuid))
             {
                 OcorrenciaAmostra_ViewModel contexto = (OcorrenciaAmostra_ViewModel)this.DataContext;
