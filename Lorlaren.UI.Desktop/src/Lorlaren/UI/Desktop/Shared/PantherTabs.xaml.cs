@@ -268,7 +268,7 @@ namespace Lorlaren.UI.Desktop.Shared
         {
             // The header Grid's parent is its TabItem, so a click anywhere on the header selects
             // that tab.
-            tabControl.SelectedItem = (object)(sender as Panel).Parent as System.Windows.Controls.TabItem;
+            tabControl.SelectedItem = (sender as Panel).Parent as System.Windows.Controls.TabItem;
         }
 
         private void _textBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
