@@ -67,7 +67,7 @@ namespace LorlarenMessageBox
             }
             else
             {
-                ((Button)(BtnSim.IsVisible ? BtnSim : BtnOk)).Focus();
+                (BtnSim.IsVisible ? BtnSim : BtnOk).Focus();
             }
         }
 
