@@ -46,7 +46,7 @@ namespace Lorlaren.UI.Desktop.Shared
             elemento.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
             {
                 elemento.Focus();
-                Keyboard.Focus(elemento as IInputElement);
+                Keyboard.Focus(elemento);
                 (elemento as TextBox)?.SelectAll();
             }));
         }
@@ -275,7 +275,7 @@ namespace Lorlaren.UI.Desktop.Shared
                 var cancelar = new Button { Content = "Cancelar", IsCancel = true, MinWidth = 200, Padding = new Thickness(5) };
                 painel.Children.Add(cancelar);
                 janela.Content = painel;
-                janela.Loaded += (s, e) => SetarFoco((UIElement)painel.Children[1]);
+                janela.Loaded += (s, e) => SetarFoco(painel.Children[1]);
                 janela.ShowDialog();
             }));
             return acao;
