@@ -42,8 +42,7 @@ namespace LorlarenMessageBox
             // closing gives None.
             if (dialogResult.HasValue && dialogResult == true)
             {
-                var result = messageBox.messageboxResult;
-                return result;
+                return messageBox.messageboxResult;
             }
             else
             {
