@@ -104,7 +104,7 @@ namespace Lorlaren.UI.Desktop.Window
                 System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                 {
                     (sender as TabelaNcm_ViewModel).NumeroBusca = (TabelaNcmListagem_Window.TipoFiltroNcm)CmbPesquisa.SelectedItem == TipoFiltroNcm.Numero ? TxtValor.Text : null;
-                    (sender as TabelaNcm_ViewModel).NomeBusca = ((Int32)(TabelaNcmListagem_Window.TipoFiltroNcm)CmbPesquisa.SelectedItem) == 0 ? TxtValor.Text : null;
+                    (sender as TabelaNcm_ViewModel).NomeBusca = ((Int32)(TabelaNcmListagem_Window.TipoFiltroNcm)CmbPesquisa.SelectedItem) == (Int32)TipoFiltroNcm.Nome ? TxtValor.Text : null;
                 }));
             }
         }
