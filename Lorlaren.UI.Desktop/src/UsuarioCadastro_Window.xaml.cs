@@ -127,70 +127,70 @@ namespace Lorlaren.UI.Desktop.Window
                     List<int> botoesDesktop = new List<int>();
 
                     if (BotaoDesktop1.IsChecked.Value)
-                        botoesDesktop.Add(1);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoPessoa);
 
                     if (BotaoDesktop2.IsChecked.Value)
-                        botoesDesktop.Add(2);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoProduto);
 
                     if (BotaoDesktop3.IsChecked.Value)
-                        botoesDesktop.Add(3);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoContaAReceber);
 
                     if (BotaoDesktop4.IsChecked.Value)
-                        botoesDesktop.Add(4);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoContaAPagar);
 
                     if (BotaoDesktop5.IsChecked.Value)
-                        botoesDesktop.Add(5);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoContaMovimentacaoBancaria);
 
                     if (BotaoDesktop6.IsChecked.Value)
-                        botoesDesktop.Add(6);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoAdquirenteMovimentacao);
 
                     if (BotaoDesktop7.IsChecked.Value)
-                        botoesDesktop.Add(7);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoContaChequeMovimentacao);
 
                     if (BotaoDesktop8.IsChecked.Value)
-                        botoesDesktop.Add(8);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoDfeGerenciar);
 
                     if (BotaoDesktop9.IsChecked.Value)
-                        botoesDesktop.Add(9);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoDfeAvulso);
 
                     if (BotaoDesktop10.IsChecked.Value)
-                        botoesDesktop.Add(10);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoCompraPedidoCompra);
 
                     if (BotaoDesktop11.IsChecked.Value)
-                        botoesDesktop.Add(11);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoDfeConsultarNSU);
 
                     if (BotaoDesktop12.IsChecked.Value)
-                        botoesDesktop.Add(12);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoDfeEntradaManual);
 
                     if (BotaoDesktop13.IsChecked.Value)
-                        botoesDesktop.Add(13);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoDfeEntradaEstoque);
 
                     if (BotaoDesktop14.IsChecked.Value)
-                        botoesDesktop.Add(14);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoVendaCadastro);
 
                     if (BotaoDesktop15.IsChecked.Value)
-                        botoesDesktop.Add(15);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoDevolucaoCadastro);
 
                     if (BotaoDesktop16.IsChecked.Value)
-                        botoesDesktop.Add(16);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoRomaneioEntregaListagem);
 
                     if (BotaoDesktop17.IsChecked.Value)
-                        botoesDesktop.Add(17);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoOcorrenciaListagem);
 
                     if (BotaoDesktop18.IsChecked.Value)
-                        botoesDesktop.Add(18);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoItensVolumeCadastro);
 
                     if (BotaoDesktop19.IsChecked.Value)
-                        botoesDesktop.Add(19);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoSacCadastro);
 
                     if (BotaoDesktop20.IsChecked.Value)
-                        botoesDesktop.Add(20);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoBonificacaoCadastro);
 
                     if (BotaoDesktop21.IsChecked.Value)
-                        botoesDesktop.Add(21);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoCrmAgenda);
 
                     if (BotaoDesktop22.IsChecked.Value)
-                        botoesDesktop.Add(22);
+                        botoesDesktop.Add((int)BotaoDesktop.BotaoAmostraControle);
 
                     // The result is in ascending order from 1 to 22, and is an empty array when no
                     // button is checked.
@@ -254,28 +254,28 @@ namespace Lorlaren.UI.Desktop.Window
                     // checked.
                     if (customButtons != null && customButtons.Any())
                     {
-                        BotaoDesktop1.IsChecked = customButtons.Contains(1);
-                        BotaoDesktop2.IsChecked = customButtons.Contains(2);
-                        BotaoDesktop3.IsChecked = customButtons.Contains(3);
-                        BotaoDesktop4.IsChecked = customButtons.Contains(4);
-                        BotaoDesktop5.IsChecked = customButtons.Contains(5);
-                        BotaoDesktop6.IsChecked = customButtons.Contains(6);
-                        BotaoDesktop7.IsChecked = customButtons.Contains(7);
-                        BotaoDesktop8.IsChecked = customButtons.Contains(8);
-                        BotaoDesktop9.IsChecked = customButtons.Contains(9);
-                        BotaoDesktop10.IsChecked = customButtons.Contains(10);
-                        BotaoDesktop11.IsChecked = customButtons.Contains(11);
-                        BotaoDesktop12.IsChecked = customButtons.Contains(12);
-                        BotaoDesktop13.IsChecked = customButtons.Contains(13);
-                        BotaoDesktop14.IsChecked = customButtons.Contains(14);
-                        BotaoDesktop15.IsChecked = customButtons.Contains(15);
-                        BotaoDesktop16.IsChecked = customButtons.Contains(16);
-                        BotaoDesktop17.IsChecked = customButtons.Contains(17);
-                        BotaoDesktop18.IsChecked = customButtons.Contains(18);
-                        BotaoDesktop19.IsChecked = customButtons.Contains(19);
-                        BotaoDesktop20.IsChecked = customButtons.Contains(20);
-                        BotaoDesktop21.IsChecked = customButtons.Contains(21);
-                        BotaoDesktop22.IsChecked = customButtons.Contains(22);
+                        BotaoDesktop1.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoPessoa);
+                        BotaoDesktop2.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoProduto);
+                        BotaoDesktop3.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoContaAReceber);
+                        BotaoDesktop4.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoContaAPagar);
+                        BotaoDesktop5.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoContaMovimentacaoBancaria);
+                        BotaoDesktop6.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoAdquirenteMovimentacao);
+                        BotaoDesktop7.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoContaChequeMovimentacao);
+                        BotaoDesktop8.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoDfeGerenciar);
+                        BotaoDesktop9.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoDfeAvulso);
+                        BotaoDesktop10.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoCompraPedidoCompra);
+                        BotaoDesktop11.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoDfeConsultarNSU);
+                        BotaoDesktop12.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoDfeEntradaManual);
+                        BotaoDesktop13.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoDfeEntradaEstoque);
+                        BotaoDesktop14.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoVendaCadastro);
+                        BotaoDesktop15.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoDevolucaoCadastro);
+                        BotaoDesktop16.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoRomaneioEntregaListagem);
+                        BotaoDesktop17.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoOcorrenciaListagem);
+                        BotaoDesktop18.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoItensVolumeCadastro);
+                        BotaoDesktop19.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoSacCadastro);
+                        BotaoDesktop20.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoBonificacaoCadastro);
+                        BotaoDesktop21.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoCrmAgenda);
+                        BotaoDesktop22.IsChecked = customButtons.Contains((int)BotaoDesktop.BotaoAmostraControle);
                     }
                     
                     Filtrar();
