@@ -243,8 +243,8 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void BtnSelecionar_Click(object sender, RoutedEventArgs e)
         {
-            UnidadeMedida departamento = (this.DataContext as UnidadeMedida_ViewModel).UnidadeMedidaSelecionada;
-            if (departamento == null || departamento.Id == 0)
+            UnidadeMedida unidadeMedida = (this.DataContext as UnidadeMedida_ViewModel).UnidadeMedidaSelecionada;
+            if (unidadeMedida == null || unidadeMedida.Id == 0)
             {
                 LorlarenBox.Show("Selecione um registro para continuar", "Nenhum registro selecionada", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
@@ -252,7 +252,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // The pick is returned through Tag; BtnSair leaves Tag null to mean nothing was
             // chosen.
-            this.Tag = departamento;
+            this.Tag = unidadeMedida;
             this.Close();
         }
 
