@@ -202,10 +202,10 @@ namespace Lorlaren.UI.Desktop.Window
             }
             // A new credit starts with the current company, the listed person and the type chosen
             // in the screen.
-            var Pessoa = Selecionado ?? new PessoaCredito() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Pessoa = (DataContext as PessoaCredito_ViewModel).PessoaSelecionada, Tipo = (DataContext as PessoaCredito_ViewModel).Tipo };
+            var credito = Selecionado ?? new PessoaCredito() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Pessoa = (DataContext as PessoaCredito_ViewModel).PessoaSelecionada, Tipo = (DataContext as PessoaCredito_ViewModel).Tipo };
 
             // Abre o cadastro em nova aba
-            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaCreditoCadastro_Window), null, Pessoa);
+            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaCreditoCadastro_Window), null, credito);
 
             // Grava Uuid na lista
             AbasAguardando.Add(uuid);
