@@ -1401,9 +1401,9 @@ namespace Lorlaren.UI.Desktop.Window
                 LorlarenMessageBox.LorlarenBox.Show("Nenhuma venda selecionada para análise", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            var uidNameBase = PantherTabs.Instancia.AbrirAba(typeof(VendaAnalise_Window), null, contexto.VendaSelecionada);
+            var uuid = PantherTabs.Instancia.AbrirAba(typeof(VendaAnalise_Window), null, contexto.VendaSelecionada);
             // The analysis tab's id is kept in AbasAguardando.
-            AbasAguardando.Add(uidNameBase);
+            AbasAguardando.Add(uuid);
         }
 
         /// <summary>
