@@ -215,21 +215,21 @@ namespace Lorlaren.UI.Desktop.Window
             }
 
             UnidadeMedida_ViewModel _Vm = this.DataContext as UnidadeMedida_ViewModel;
-            UnidadeMedida departamento = null;
+            UnidadeMedida unidadeMedida = null;
 
             // BtnAlterar shares this handler and passes the selected record. Any other sender
             // passes null.
             if (sender == BtnAlterar)
             {
-                departamento = _Vm.UnidadeMedidaSelecionada;
-                if (departamento == null || departamento.Id == 0)
+                unidadeMedida = _Vm.UnidadeMedidaSelecionada;
+                if (unidadeMedida == null || unidadeMedida.Id == 0)
                 {
                     LorlarenBox.Show("Selecione um registro para continuar", "Nenhum registro selecionada", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
                 }
             }
 
-            string novaAba = Shared.PantherTabs.Instancia.AbrirAba(typeof(UnidadeMedidaCadastro_Window), null, departamento);
+            string novaAba = Shared.PantherTabs.Instancia.AbrirAba(typeof(UnidadeMedidaCadastro_Window), null, unidadeMedida);
             // The new tab's uuid is recorded so that closing it refreshes this list.
             this.AbasAguardando.Add(novaAba);
         }
