@@ -567,7 +567,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         // The whole Telefone in the list is replaced by the confirmed copy,
                         // matched by reference to the selected row.
-                        int indexAlterado = (this.DataContext as Pessoa_ViewModel).PessoaSelecionada.Telefones.FindIndex((Telefone end) => { return end == (Telefone)GradeTelefones.SelectedItem; });
+                        int indexAlterado = (this.DataContext as Pessoa_ViewModel).PessoaSelecionada.Telefones.FindIndex((Telefone tel) => { return tel == (Telefone)GradeTelefones.SelectedItem; });
                         (this.DataContext as Pessoa_ViewModel).PessoaSelecionada.Telefones[indexAlterado] = contexto.TelefoneSelecionado;
                     }
                     else
