@@ -767,8 +767,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void GerarDfeButton_Click(object sender, RoutedEventArgs e)
         {
-            object DataContextObj = this.DataContext;
-            if (DataContextObj is RomaneioEntrega_ViewModel contexto)
+            if (this.DataContext is RomaneioEntrega_ViewModel contexto)
             {
                 if (contexto.IsBusy)
                     return;
@@ -827,8 +826,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void DoCalcularTotalRomaneioDfe()
         {
-            var DataContextObj = this.DataContext;
-            if (DataContextObj is RomaneioEntrega_ViewModel contexto)
+            if (this.DataContext is RomaneioEntrega_ViewModel contexto)
             {
                 // Totals are not recomputed while a command is busy.
                 if (contexto.IsBusy)
