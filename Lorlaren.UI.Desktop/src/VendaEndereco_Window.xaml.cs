@@ -284,9 +284,7 @@ namespace Lorlaren.UI.Desktop.Window
 
         private void CmbEnderecoEntrega_Changed(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            var dataContext = DataContext;
-
-            if (dataContext is VendaEndereco_ViewModel contexto)
+            if (DataContext is VendaEndereco_ViewModel contexto)
             {
                 if (contexto.IsBusy)
                 {
