@@ -106,13 +106,13 @@ namespace Lorlaren.UI.Desktop.Window
             FuncoesDesktop.ExecuteSafe(() =>
             {
                 Pessoa_ViewModel contexto = (Pessoa_ViewModel)sender;
-                LorlarenAcessoEventArgs tmpe = (LorlarenAcessoEventArgs)e;
-                for (int i = 0; i < tmpe.Notificacoes.Count; i++)
+                LorlarenAcessoEventArgs eventArgs = (LorlarenAcessoEventArgs)e;
+                for (int i = 0; i < eventArgs.Notificacoes.Count; i++)
                 {
                     // Reset for every notification; otherwise the flag left true by the previous
                     // one would end the wait at once.
                     FechouChildPermissao = false;
-                    Notificacao noti = tmpe.Notificacoes[i];
+                    Notificacao noti = eventArgs.Notificacoes[i];
                     using (Conexao cnx = new Conexao())
                     {
                         // Reloads the notification so that one already answered elsewhere (status
@@ -222,7 +222,7 @@ namespace Lorlaren.UI.Desktop.Window
                     // windows do here.
                     if (Funcoes.IsNull(AbaUuid))
                     {
-                        System.Windows.Window win = (System.Windows.Window)this;
+                        System.Windows.Window win = this;
                         win.Tag = contexto.PessoaSelecionada;
                         win.Close();
                     }
@@ -567,7 +567,7 @@ namespace Lorlaren.UI.Desktop.Window
                     {
                         // The whole Telefone in the list is replaced by the confirmed copy,
                         // matched by reference to the selected row.
-                        int indexAlterado = (this.DataContext as Pessoa_ViewModel).PessoaSelecionada.Telefones.FindIndex((Telefone end) => { return end == (Telefone)GradeTelefones.SelectedItem; });
+                        int indexAlterado = (this.DataContext as Pessoa_ViewModel).PessoaSelecionada.Telefones.FindIndex((Telefone tel) => { return tel == (Telefone)GradeTelefones.SelectedItem; });
                         (this.DataContext as Pessoa_ViewModel).PessoaSelecionada.Telefones[indexAlterado] = contexto.TelefoneSelecionado;
                     }
                     else

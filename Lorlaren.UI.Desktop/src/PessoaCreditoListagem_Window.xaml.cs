@@ -122,7 +122,7 @@ namespace Lorlaren.UI.Desktop.Window
 
                 // Confirma a exclusão.
                 Contexto.ComandoCancelado = (Contexto.ComandoCancelado) ? true
-                                           : MessageBoxResult.Yes != LorlarenBox.Show("Você realmente deseja excluir este registro \"" + ((PessoaCredito)Contexto.CreditoSelecionado).Descricao + "\"?", "Excluir", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                                           : MessageBoxResult.Yes != LorlarenBox.Show("Você realmente deseja excluir este registro \"" + Contexto.CreditoSelecionado.Descricao + "\"?", "Excluir", MessageBoxButton.YesNo, MessageBoxImage.Question);
             }
             else if (Contexto.ComandoExecutado == Contexto.DevolverCommand)
             {
@@ -202,10 +202,10 @@ namespace Lorlaren.UI.Desktop.Window
             }
             // A new credit starts with the current company, the listed person and the type chosen
             // in the screen.
-            var Pessoa = Selecionado ?? new PessoaCredito() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Pessoa = (DataContext as PessoaCredito_ViewModel).PessoaSelecionada, Tipo = (DataContext as PessoaCredito_ViewModel).Tipo };
+            var credito = Selecionado ?? new PessoaCredito() { IdEmpresa = Sessao.Current.Acesso.Empresa.Id, Pessoa = (DataContext as PessoaCredito_ViewModel).PessoaSelecionada, Tipo = (DataContext as PessoaCredito_ViewModel).Tipo };
 
             // Abre o cadastro em nova aba
-            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaCreditoCadastro_Window), null, Pessoa);
+            var uuid = PantherTabs.Instancia.AbrirAba(typeof(PessoaCreditoCadastro_Window), null, credito);
 
             // Grava Uuid na lista
             AbasAguardando.Add(uuid);
@@ -260,10 +260,10 @@ namespace Lorlaren.UI.Desktop.Window
                     if (Acao == AcaoRelatorio.ExportarPdf)
                         Relatorio.PathExportar = FuncoesDesktop.SalvarArquivo("PDF");
                     else if (Acao == AcaoRelatorio.EnviarEmail)
-                        Relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("Devolucao_{0}", ((PessoaCredito)Contexto.CreditoSelecionado).Devolucao.Id));
+                        Relatorio.PathExportar = FuncoesDesktop.GetNovoPathPdfEmail(string.Format("Devolucao_{0}", Contexto.CreditoSelecionado.Devolucao.Id));
                     if (Acao == AcaoRelatorio.ExportarPdf && Funcoes.IsNull(Relatorio.PathExportar)) return;
                     Relatorio.Acao = Acao;
-                    Relatorio.Imprimir((Devolucao)Contexto.CreditoSelecionado.Devolucao);
+                    Relatorio.Imprimir(Contexto.CreditoSelecionado.Devolucao);
 
                     if (Relatorio.Acao == AcaoRelatorio.Visualizar)
                         PantherTabs.Instancia.AbrirAba(typeof(VisualizadorRelatorio_Window), "Créditos - Relatório", Relatorio.PathPrepared);
@@ -286,15 +286,15 @@ namespace Lorlaren.UI.Desktop.Window
             var Contexto = (this.DataContext as PessoaCredito_ViewModel);
 
             // Habilita ver devolução deste crédito
-            MenuDevolucao.IsEnabled = ((PessoaCredito)Contexto.CreditoSelecionado)?.Devolucao?.Id > 0;
+            MenuDevolucao.IsEnabled = Contexto.CreditoSelecionado?.Devolucao?.Id > 0;
         }
 
         private void BtnDevolucao_Click(object sender, RoutedEventArgs e)
         {
             var contexto = (PessoaCredito_ViewModel)DataContext;
-            var girar = contexto.CreditoSelecionado?.Devolucao;
+            var devolucaoSelecionada = contexto.CreditoSelecionado?.Devolucao;
             // Rows without a return, or whose return has Id 0, do nothing.
-            if (girar == null || girar.Id == 0)
+            if (devolucaoSelecionada == null || devolucaoSelecionada.Id == 0)
                 return;
 
             // Abre o panel para devolução somente visualização.
