@@ -52,7 +52,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Without permission 50002 but with 50003, the Alterar button is relabelled as a view
             // action. It still opens the same edit screen.
-            if (!Sessao.Current.PermiteAcesso(50002) && Sessao.Current.PermiteAcesso(50003))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNaturezaOperacaoAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivNaturezaOperacaoVisualizar))
             {
                 BtnAlterar_Icone.Kind = PackIconKind.OpenInBrowser;
                 BtnAlterar_Texto.Text = "Visualizar";

@@ -33,7 +33,7 @@ public partial class SimilaridadeListagem_Window : MetroWindow, IPantherWindow
 
         // When permission 54 is denied but 55 is granted, the edit button is relabelled
         // "Visualizar" with an eye icon.
-        if (!Sessao.Current.PermiteAcesso(54) && Sessao.Current.PermiteAcesso(55))
+        if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSimilaridadeAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivSimilaridadeVisualizar))
         {
             BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.Eye;
             BtnAlterar_Texto.Text = "Visualizar";

@@ -44,7 +44,7 @@ namespace Lorlaren.UI.Desktop.Window
             BtnSair.Visibility = Funcoes.IsNull(this.AbaUuid) ? Visibility.Visible : Visibility.Collapsed;
 
             // Verificando a permissão para alterar
-            if (!Sessao.Current.PermiteAcesso(50022) && Sessao.Current.PermiteAcesso(50023))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaCfopAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaCfopVisualizar))
             {
                 // Lacking 50022 but holding 50023 only relabels Alterar; the click still runs
                 // BtnCadastrar_Click with the selected record.

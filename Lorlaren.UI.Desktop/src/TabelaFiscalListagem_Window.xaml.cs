@@ -49,7 +49,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Without permission 50006 but with 50007, the edit button is relabelled to only view
             // the record.
-            if (!Sessao.Current.PermiteAcesso(50006) && Sessao.Current.PermiteAcesso(50007))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaFiscalAlterar) && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivTabelaFiscalVisualizar))
             {
                 BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.EyeRemove;
                 BtnAlterar_Texto.Text = "Visualizar";

@@ -36,7 +36,7 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Without permission 20006 but with 20005, the edit button is relabelled as a view
             // action.
-            if (!Business.Sessao.Current.PermiteAcesso(20006) && Business.Sessao.Current.PermiteAcesso(20005))
+            if (!Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivUsuarioVisualizar) && Business.Sessao.Current.PermiteAcesso(Business.NivelAcessoBll.NivUsuarioAlterar))
             {
                 this.BtnAlterar_Icone.Kind = PackIconKind.ViewRead;
                 this.BtnAlterar_Texto.Text = "Visualizar";

@@ -50,9 +50,9 @@ namespace Lorlaren.UI.Desktop.Window
 
             // Users without access 60 but with access 61 see the edit button relabelled as a view
             // button. The button still opens the same registration tab.
-            if (!Lorlaren.Business.Sessao.Current.PermiteAcesso(60))
+            if (!Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivVeiculoAlterar))
             {                
-                if (Lorlaren.Business.Sessao.Current.PermiteAcesso(61))
+                if (Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivVeiculoVisualizar))
                 {
                     BtnAlterar_Icone.Kind = MaterialDesignThemes.Wpf.PackIconKind.FileSearch;
                     BtnAlterar_Texto.Text = "Visualizar";

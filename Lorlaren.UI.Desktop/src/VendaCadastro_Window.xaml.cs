@@ -763,7 +763,7 @@ namespace Lorlaren.UI.Desktop.Window
                     FuncoesDesktop.SetarFoco(TxtClienteId);
                     // The client register opens for correction only when the session grants access
                     // 6.
-                    if (Lorlaren.Business.Sessao.Current.PermiteAcesso(6))
+                    if (Lorlaren.Business.Sessao.Current.PermiteAcesso(Lorlaren.Business.NivelAcessoBll.NivPessoaAlterar))
                     {
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                         {

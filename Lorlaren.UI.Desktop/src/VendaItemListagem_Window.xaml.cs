@@ -451,8 +451,8 @@ namespace Lorlaren.UI.Desktop.Window
                     GradePedidoCompra.ItemsSource = null;
                     // Each history tab is shown, and its grid filled, only when PermiteAcesso
                     // allows it.
-                    bool permitevenda = Sessao.Current.PermiteAcesso(57);
-                    bool permitedevolucao = Sessao.Current.PermiteAcesso(67);
+                    bool permitevenda = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoHistoricoVendas);
+                    bool permitedevolucao = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivProdutoHistoricoDevolucao);
                     TabVendas.Visibility = (permitevenda ? Visibility.Visible : Visibility.Collapsed);
                     TabDevolucao.Visibility = (permitedevolucao ? Visibility.Visible : Visibility.Collapsed);
                     //Task.Run foi colocado para sincronizar as informações de pedido de compras/historico/lotes
@@ -924,7 +924,7 @@ namespace Lorlaren.UI.Desktop.Window
             {
                 return;
             }
-            if (!Sessao.Current.PermiteAcesso(30017))
+            if (!Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaItemAlterarItemForaDaVenda))
             {
                 return;
             }
