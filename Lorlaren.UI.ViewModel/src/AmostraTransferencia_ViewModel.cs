@@ -68,7 +68,7 @@ namespace Lorlaren.UI.ViewModel
         {
             // Rights are read once from the session when the view model is built. Later changes to
             // the session are not picked up.
-            NivelVisualizar = Sessao.Current.PermiteAcessos(new Int32[] { 2026, 2025 });
+            NivelVisualizar = Sessao.Current.PermiteAcessos(new Int32[] { NivelAcessoBll.NivAmostraTransferenciaVisualizar, NivelAcessoBll.NivAmostraTransferir });
             NivelVisualizarOutrasEmpresas = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivControleAmostraVisualizarOutrasEmpresas);
             NivelTransferir = Sessao.Current.PermiteAcesso(NivelAcessoBll.NivAmostraTransferir);
 

@@ -69,8 +69,8 @@ namespace Lorlaren.UI.ViewModel
         public FaturaBaixa_ViewModel(FaturaTipo tipo)
         {
             FaturaTipo = tipo;
-            NivelSalvar = Sessao.Current.PermiteAcesso(IsContasReceber ? 61900 : 61902);
-            NivelExcluir = Sessao.Current.PermiteAcesso(IsContasReceber ? 61901 : 61903);
+            NivelSalvar = Sessao.Current.PermiteAcesso(IsContasReceber ? NivelAcessoBll.NivFaturaBaixa_ContasReceber_Salvar : NivelAcessoBll.NivFaturaBaixa_ContasPagar_Salvar);
+            NivelExcluir = Sessao.Current.PermiteAcesso(IsContasReceber ? NivelAcessoBll.NivFaturaBaixa_ContasReceber_Excluir : NivelAcessoBll.NivFaturaBaixa_ContasPagar_Excluir);
             Faturas = new List<Fatura>();
             Baixas = new List<FaturaBaixa>();
             CentrosCusto = new List<ContaMovimentacaoCentroCusto>();

@@ -448,19 +448,19 @@ namespace Lorlaren.UI.ViewModel
             // NÍVEIS DE ACESSOS DO USUÁRIO LOGADO //
 
             // CADASTRAR //
-            this.NivelCadastrar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61000 : 61008);
+            this.NivelCadastrar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberCadastrar : NivelAcessoBll.NivContasPagarCadastrar);
 
             //ALTERAR //
-            this.NivelAlterar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61001 : 61009);
+            this.NivelAlterar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberAlterar : NivelAcessoBll.NivContasPagarAlterar);
 
             // CANCELAR //
-            this.NivelCancelar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61002 : 61010);
+            this.NivelCancelar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberCancelar : NivelAcessoBll.NivContasPagarCancelar);
 
             // RECEBER //
-            this.NivelReceber = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61003 : 61011);
+            this.NivelReceber = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberReceber : NivelAcessoBll.NivContasPagarPagar);
 
             // NEGOCIAR //
-            this.NivelNegociar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61004 : 61012);
+            this.NivelNegociar = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberNegociar : NivelAcessoBll.NivContasPagarNegociar);
 
             this.NivelEmitirBoletoRemessa = (this.IsContasReceber && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberEmitirBoleto));
 
@@ -473,13 +473,13 @@ namespace Lorlaren.UI.ViewModel
             this.NivelEstornarDescontar = this.IsContasReceber && Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberEstornarDescontar);
 
             // IMPRIMIR //
-            this.NivelImprimir = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? 61013 : 61014);
+            this.NivelImprimir = Sessao.Current.PermiteAcesso(_faturaTipo == FaturaTipo.ContasReceber ? NivelAcessoBll.NivContasReceberImprimir : NivelAcessoBll.NivContasPagarImprimir);
 
             // OUTRAS EMPRESA //
             this.NivelOutrasEmpresas = _faturaTipo == FaturaTipo.ContasReceber ? Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberOutrasEmpresas) : true;
 
             // EXCLUIR BAIXA //
-            this.NivelExcluirBaixa = Sessao.Current.PermiteAcesso(this.IsContasReceber ? 61901 : 61903);
+            this.NivelExcluirBaixa = Sessao.Current.PermiteAcesso(this.IsContasReceber ? NivelAcessoBll.NivFaturaBaixa_ContasReceber_Excluir : NivelAcessoBll.NivFaturaBaixa_ContasPagar_Excluir);
 
             this.FaturaSelecionada = new Fatura() { Tipo = this.TipoFatura };
 
