@@ -229,7 +229,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.SalvarCommand);
             vm.NomeFiltro = vm.PromocaoSelecionada.Nome;
             Comando.Ok(vm, vm.PesquisarCommand);
-            var promocao = Assert.Single(vm.Promocoes);
+            Assert.Single(vm.Promocoes);
             using (var cx = new Conexao())
                 Assert.Equal(8m, new PromocaoItemDal(cx).Carregar(new ProdutoDal(cx).Carregar(produto.Id)).Valor);
         }

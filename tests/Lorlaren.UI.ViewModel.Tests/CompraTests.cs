@@ -20,7 +20,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var cliente = _f.NovoCliente();
             var produto = _f.NovoProduto(estoque: 5);
-            var venda = VendaTests.Vender(_f, cliente, produto, 2);
+            VendaTests.Vender(_f, cliente, produto, 2);
             var vm = new VendaItem_ViewModel { FiltroCliente = cliente, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today, FiltroEmpresa = _f.Empresa.Id };
             Comando.Ok(vm, vm.PesquisarCommand);
             var item = Assert.Single(vm.VendaItens);

@@ -366,7 +366,7 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.InicializarCommand);
             vm.FaturaSelecionada.Pessoa = fornecedor;
             Comando.Falha(vm, vm.SalvarCommand, "A forma de cobrança não foi selecionada");
-            var fatura = NovaFatura(FaturaTipo.ContasPagar, fornecedor, 35m);
+            NovaFatura(FaturaTipo.ContasPagar, fornecedor, 35m);
             vm.FiltroPessoa = fornecedor;
             vm.FiltroFaturaStatus = FaturaStatus.Ativo;
             Comando.Ok(vm, vm.PesquisarCommand);

@@ -113,7 +113,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var cliente = _f.NovoCliente();
             var produto = _f.NovoProduto(estoque: 10);
-            var venda = Vender(_f, cliente, produto, 3);
+            Vender(_f, cliente, produto, 3);
             Assert.Equal(7m, Estoque(produto));
 
             var vm = new Devolucao_ViewModel();
