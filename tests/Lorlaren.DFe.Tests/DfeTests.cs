@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DFe.Classes.Flags;
 using DFe.Utils;
 using Lorlaren.Business;
 using Lorlaren.Core.Dal;
@@ -158,7 +159,7 @@ namespace Lorlaren.DFe.Tests
                 var lida = new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples);
                 Assert.Equal(DfeStatus.Emitido, lida.Status);
                 var proc = new DfeXmlDal(cx).Carregar(lida.ChaveAcesso).XmlContent.XmlStringParaClasse<nfeProc>();
-                Assert.Equal(65, (int)proc.NFe.infNFe.ide.mod);
+                Assert.Equal(ModeloDocumento.NFCe, proc.NFe.infNFe.ide.mod);
                 Assert.StartsWith($"{_f.Sefaz.Url}nfce/qrcode?p={lida.ChaveAcesso}|2|2|1|", proc.NFe.infNFeSupl.qrCode);
             }
         }
