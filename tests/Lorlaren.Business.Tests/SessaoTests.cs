@@ -26,7 +26,7 @@ namespace Lorlaren.Business.Tests
                 new UsuarioDal(cx).Salvar(usuario);
                 new UsuarioEmpresaDal(cx).Salvar(usuario, _db.Empresa.Id);
                 new UsuarioModuloDal(cx).Salvar(usuario, Modulo.ComercialVenda);
-                new NivelAcessoDal(cx).Salvar(usuario, NivelAcessoBll.Niveis.Find(n => n.Id == 30001));
+                new NivelAcessoDal(cx).Salvar(usuario, NivelAcessoBll.Niveis.Find(n => n.Id == NivelAcessoBll.NivVendaVender));
                 cx.Commit();
             }
 
@@ -41,19 +41,19 @@ namespace Lorlaren.Business.Tests
                 Sessao.Login(acesso);
 
                 Assert.True(Sessao.Current.IsLogado);
-                Assert.True(Sessao.Current.PermiteAcesso(30001));
-                Assert.False(Sessao.Current.PermiteAcesso(30002));
-                Assert.True(Sessao.Current.PermiteAcessos(new[] { 30002, 30001 }));
+                Assert.True(Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVender));
+                Assert.False(Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaAlterar));
+                Assert.True(Sessao.Current.PermiteAcessos(new[] { NivelAcessoBll.NivVendaAlterar, NivelAcessoBll.NivVendaVender }));
                 Assert.True(Sessao.Current.PermiteModulo(Modulo.ComercialVenda));
                 Assert.False(Sessao.Current.PermiteModulo(Modulo.Financeiro));
 
                 // The same user in a company not among his own has no level at all.
                 acesso.Empresa = new Empresa { Id = _db.Empresa.Id + 1000 };
-                Assert.False(Sessao.Current.PermiteAcesso(30001));
+                Assert.False(Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVender));
 
                 Sessao.Logoff();
                 Assert.False(Sessao.Current.IsLogado);
-                Assert.False(Sessao.Current.PermiteAcesso(30001));
+                Assert.False(Sessao.Current.PermiteAcesso(NivelAcessoBll.NivVendaVender));
             }
             finally
             {
@@ -73,7 +73,7 @@ namespace Lorlaren.Business.Tests
                 Sessao.Login(acesso);
 
                 Assert.True(Sessao.Current.IsLogado);
-                Assert.True(Sessao.Current.PermiteAcesso(61006));
+                Assert.True(Sessao.Current.PermiteAcesso(NivelAcessoBll.NivContasReceberDescontar));
                 Assert.True(Sessao.Current.PermiteAcessos(new[] { 1, 2 }));
                 Assert.True(Sessao.Current.PermiteModulo(Modulo.Financeiro));
             }
