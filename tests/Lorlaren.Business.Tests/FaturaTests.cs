@@ -113,7 +113,7 @@ namespace Lorlaren.Business.Tests
             Assert.Equal("Usuário sem permissão para descontar boletos", semPermissao.Message);
 
             var niveis = Sessao.Current.Acesso.Usuario.NiveisAcesso;
-            niveis.Add(NivelAcessoBll.Niveis.Find(n => n.Id == 61006));
+            niveis.Add(NivelAcessoBll.Niveis.Find(n => n.Id == NivelAcessoBll.NivContasReceberDescontar));
             try
             {
                 cx.StartTransaction();
@@ -135,7 +135,7 @@ namespace Lorlaren.Business.Tests
             }
             finally
             {
-                niveis.RemoveAll(n => n.Id == 61006);
+                niveis.RemoveAll(n => n.Id == NivelAcessoBll.NivContasReceberDescontar);
             }
         }
 
