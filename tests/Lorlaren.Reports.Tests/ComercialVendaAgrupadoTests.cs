@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Lorlaren.Business;
 using Lorlaren.Core.Dal;
 using Lorlaren.Core.Model;
 using Lorlaren.Reports.ReportClass;
@@ -82,7 +83,7 @@ namespace Lorlaren.Reports.Tests
         {
             var c = Vendas();
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, 39002);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, NivelAcessoBll.NivRelVenda_VendaSaldoVendedor);
 
             Assert.Equal("Report rptVendaAgrupado_A4", linhas[0]);
             Assert.Contains("Parameter Titulo = Vendas - Saldo por Vendedor", linhas);
@@ -99,7 +100,7 @@ namespace Lorlaren.Reports.Tests
         {
             var c = Vendas();
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, 39011);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente }, NivelAcessoBll.NivRelVenda_DevolucaoSaldoProduto);
 
             Assert.Equal("Report rptDevolucaoAgrupado_A4", linhas[0]);
             Assert.Contains("DataSource RelatorioVendaAgrupada (1 rows)", linhas);
@@ -130,7 +131,7 @@ namespace Lorlaren.Reports.Tests
         {
             var c = Vendas();
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente, FiltroComissionado = c.Vendedor }, 39008);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente, FiltroComissionado = c.Vendedor }, NivelAcessoBll.NivRelVenda_DevolucaoListagemAnalitica);
 
             Assert.Contains("Parameter Titulo = Devolução - Listagem Analítica", linhas);
             Assert.Contains("DataSource Devolucoes (1 rows)", linhas);
@@ -141,7 +142,7 @@ namespace Lorlaren.Reports.Tests
         [Fact]
         public void ProdutosNaoVendidos_ImprimeOsFiltrosDaTela()
         {
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroDias = 5 }, 39006);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroDias = 5 }, NivelAcessoBll.NivRelVenda_VendaProdutosNaoVendidosXdias);
 
             Assert.Equal("Report rptProdutoListagem_A4", linhas[0]);
             Assert.Contains("Dias: 5 |", Assert.Single(linhas, l => l.StartsWith("Parameter Filtros = ")));
@@ -156,8 +157,8 @@ namespace Lorlaren.Reports.Tests
                 new BonificacaoDal(cx).Salvar(new Bonificacao { IdEmpresa = f.Empresa.Id, Cliente = cliente, DataHora = DateTimeOffset.Now, Status = StatusBonificacao.Pendente });
             var vm = new RelatorioComercialVenda_ViewModel { FiltroCliente = cliente };
 
-            Assert.Contains("DataSource VendaItem (1 rows)", Imprimir(vm, 39013));
-            Assert.Contains("DataSource Bonificacao (1 rows)", Imprimir(vm, 39019));
+            Assert.Contains("DataSource VendaItem (1 rows)", Imprimir(vm, NivelAcessoBll.NivRelVenda_EntregaPendente));
+            Assert.Contains("DataSource Bonificacao (1 rows)", Imprimir(vm, NivelAcessoBll.NivRelVenda_BonificacaoListagemSintetica));
         }
 
         [Fact]
@@ -165,7 +166,7 @@ namespace Lorlaren.Reports.Tests
         {
             var c = Vendas();
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel(), 39031);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel(), NivelAcessoBll.NivRelVenda_VendaParceirosNaoCompraramXdias);
 
             Assert.Equal("Report rptVenda_ParceirosXDias", linhas[0]);
             var linha = Linha(linhas, $"  NomeParceiro = {c.Parceiro.RazaoSocial}");
@@ -186,7 +187,7 @@ namespace Lorlaren.Reports.Tests
             }
             var antes = DateTime.Today.AddDays(-200);
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroMarca = c.Marca, FiltroDataInicialP2 = antes, FiltroDataFinalP2 = antes }, 39025);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroMarca = c.Marca, FiltroDataInicialP2 = antes, FiltroDataFinalP2 = antes }, NivelAcessoBll.NivRelVenda_AnaliseSortimento);
 
             Assert.Equal("Report rptVendaAnalise_A4", linhas[0]);
             Assert.Contains("DataSource VendaAnaliseDoisPeriodos (2 rows)", linhas);
@@ -197,7 +198,7 @@ namespace Lorlaren.Reports.Tests
             Assert.Contains("  TotalP2 = 20", p1);
             Assert.Contains("  TotalP1 = 20", Linha(linhas, $"  Produto.Nome = {c.P2.Nome}"));
 
-            linhas = Imprimir(new RelatorioComercialVenda_ViewModel(), 39026);
+            linhas = Imprimir(new RelatorioComercialVenda_ViewModel(), NivelAcessoBll.NivRelVenda_AnaliseContribuicao);
             Assert.Contains("  TotalP1 = 40.00", Linha(linhas, $"  Departamento.Nome = {departamento.Nome}"));
         }
 
@@ -206,7 +207,7 @@ namespace Lorlaren.Reports.Tests
         {
             var c = Vendas();
 
-            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente, FiltroMarca = c.Marca }, 39034);
+            var linhas = Imprimir(new RelatorioComercialVenda_ViewModel { FiltroCliente = c.Cliente, FiltroMarca = c.Marca }, NivelAcessoBll.NivRelVenda_EstatisticaEstoqueProdutosVendidosMeses);
 
             Assert.Equal("Report rptEstatisticaEstoqueProdutosXMeses_A4", linhas[0]);
             Assert.Contains("DataSource Itens (2 rows)", linhas);
@@ -221,7 +222,7 @@ namespace Lorlaren.Reports.Tests
         public void BotaoExcel_GeraORelatorioSemErro()
         {
             var vm = new RelatorioComercialVenda_ViewModel();
-            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == 39000);
+            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == NivelAcessoBll.NivRelVenda_VendaListagemSintetica);
             // The window's context: what the async command throws is posted here.
             var contexto = new Contexto();
             var anterior = SynchronizationContext.Current;
