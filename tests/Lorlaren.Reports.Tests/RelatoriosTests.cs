@@ -198,7 +198,7 @@ namespace Lorlaren.Reports.Tests
             var venda = f.NovaVenda(cliente, f.NovoProduto(), 4);
             // The sale screen's Print, as RelatorioComercialVenda_Window runs it.
             var vm = new RelatorioComercialVenda_ViewModel { FiltroCliente = cliente, FiltroStatusVenda = null, Tag = AcaoRelatorio.Visualizar };
-            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == 39001);
+            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == NivelAcessoBll.NivRelVenda_VendaListagemAnalitica);
 
             Executar(vm, vm.ImprimirCommand);
 
@@ -253,7 +253,7 @@ namespace Lorlaren.Reports.Tests
             var produto = f.NovoProduto();
             f.NovaVenda(cliente, produto, 2, 3);
             var vm = new RelatorioGerencial_ViewModel { FiltroCliente = cliente, FiltroIgnorarDevolucao = false };
-            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == 79000);
+            vm.RelatorioSelecionado = vm.Relatorios.Single(r => r.Id == NivelAcessoBll.NivRelGerencial_ResultadoVendaProduto);
             vm.Tag = AcaoRelatorio.Visualizar;
 
             Executar(vm, vm.ImprimirCommand);
@@ -406,10 +406,10 @@ namespace Lorlaren.Reports.Tests
             var telas = new (Relatorio_ViewModel vm, int id)[]
             {
                 (new RelatorioFinanceiro_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim, FiltroFaturaData = FaturaFiltroData.Vencimento }, (int)TipoRelatorio.ContaPagar),
-                (new RelatorioFiscal_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 59000),
-                (new RelatorioComercialCompra_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 49001),
-                (new RelatorioComercialVenda_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 39000),
-                (new RelatorioGerencial_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, 79000),
+                (new RelatorioFiscal_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, NivelAcessoBll.NivRelDfe_DocumentoEmitidosSintetico),
+                (new RelatorioComercialCompra_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, NivelAcessoBll.NivRelCompra_PedidoCompraSintetico),
+                (new RelatorioComercialVenda_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, NivelAcessoBll.NivRelVenda_VendaListagemSintetica),
+                (new RelatorioGerencial_ViewModel { FiltroEmpresa = f.Empresa.Id, FiltroDataInicial = ini, FiltroDataFinal = fim }, NivelAcessoBll.NivRelGerencial_ResultadoVendaProduto),
             };
             foreach (var (vm, id) in telas)
             {
@@ -424,10 +424,10 @@ namespace Lorlaren.Reports.Tests
         {
             var pares = new (Relatorio_ViewModel vm, int sintetico, int analitico)[]
             {
-                (new RelatorioComercialCompra_ViewModel(), 49001, 49002),
-                (new RelatorioComercialCompra_ViewModel(), 49003, 49004),
-                (new RelatorioFiscal_ViewModel(), 59000, 59001),
-                (new RelatorioComercialVenda_ViewModel(), 39019, 39020),
+                (new RelatorioComercialCompra_ViewModel(), NivelAcessoBll.NivRelCompra_PedidoCompraSintetico, NivelAcessoBll.NivRelCompra_PedidoCompraAnalitico),
+                (new RelatorioComercialCompra_ViewModel(), NivelAcessoBll.NivRelCompra_EntradaNotaFiscalSintetico, NivelAcessoBll.NivRelCompra_EntradaNotaFiscalAnalitico),
+                (new RelatorioFiscal_ViewModel(), NivelAcessoBll.NivRelDfe_DocumentoEmitidosSintetico, NivelAcessoBll.NivRelDfe_DocumentoEmitidosAnalitico),
+                (new RelatorioComercialVenda_ViewModel(), NivelAcessoBll.NivRelVenda_BonificacaoListagemSintetica, NivelAcessoBll.NivRelVenda_BonificacaoListagemAnalitica),
             };
             foreach (var (vm, sintetico, analitico) in pares)
             {
