@@ -147,7 +147,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var cliente = _f.NovoCliente();
             Vender(_f, cliente, _f.NovoProduto(estoque: 10), 3);
-            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev789", 30012);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev789", NivelAcessoBll.NivDevolucaoCadastrar);
             var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "dev789" };
             Comando.Ok(login, login.LoginCommand);
             try
