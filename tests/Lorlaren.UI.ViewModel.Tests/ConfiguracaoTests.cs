@@ -211,11 +211,11 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var notificacao = new Notificacao
             {
-                Empresa = _f.Empresa, Usuario = Sessao.Current.Acesso.Usuario, Tipo = NotificacaoTipo.Liberacao, Permissao = 1010,
+                Empresa = _f.Empresa, Usuario = Sessao.Current.Acesso.Usuario, Tipo = NotificacaoTipo.Liberacao, Permissao = NivelAcessoBll.NivNotificacaoVendaDescontoAcimaLimite,
                 Origem = "Teste", Titulo = Unico("Desconto acima do limite"), Descricao = "Pedido de liberação",
             };
             using (var cx = new Conexao()) new NotificacaoDal(cx).Salvar(notificacao);
-            var aprovador = ConfiguracaoTests.NovoUsuario(_f.Empresa, "lib123", 1010);
+            var aprovador = ConfiguracaoTests.NovoUsuario(_f.Empresa, "lib123", NivelAcessoBll.NivNotificacaoVendaDescontoAcimaLimite);
 
             var vm = new Notificacao_ViewModel { FiltroTitulo = notificacao.Titulo, FiltroDataI = DateTime.Today, FiltroDataF = DateTime.Today, FiltroStatus = StatusNotificacao.Pendente };
             Comando.Ok(vm, vm.PesquisarCommand);
