@@ -113,7 +113,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var cliente = _f.NovoCliente();
             var produto = _f.NovoProduto(estoque: 10);
-            var venda = Vender(_f, cliente, produto, 3);
+            Vender(_f, cliente, produto, 3);
             Assert.Equal(7m, Estoque(produto));
 
             var vm = new Devolucao_ViewModel();
@@ -147,7 +147,7 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var cliente = _f.NovoCliente();
             Vender(_f, cliente, _f.NovoProduto(estoque: 10), 3);
-            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev789", 30012);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "dev789", NivelAcessoBll.NivDevolucaoCadastrar);
             var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "dev789" };
             Comando.Ok(login, login.LoginCommand);
             try
