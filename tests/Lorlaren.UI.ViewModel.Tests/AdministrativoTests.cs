@@ -109,7 +109,8 @@ namespace Lorlaren.UI.ViewModel.Tests
         {
             var vm = new Pessoa_ViewModel();
             Comando.Ok(vm, vm.InicializarCommand);
-            vm.PessoaSelecionada.RazaoSocial = Unico("Pessoa");
+            // A digit in the name is also searched as a pessoa_id, so the unique part is kept to letters.
+            vm.PessoaSelecionada.RazaoSocial = string.Concat(Unico("Pessoa").Select(c => char.IsDigit(c) ? (char)('g' + c - '0') : c));
             vm.PessoaSelecionada.NomeFantasia = vm.PessoaSelecionada.RazaoSocial;
             Comando.Falha(vm, vm.SalvarCommand, "Selecione ao menos um \"tipo\" de pessoa");
             vm.PessoaSelecionada.IsCliente = true;
@@ -159,8 +160,10 @@ namespace Lorlaren.UI.ViewModel.Tests
             {
                 if (vm.ComandoExecutado == vm.PesquisarVendaCommand) { aberta.Wait(); vm.DataInicialFiltro = inicio; vm.DataFinalFiltro = inicio; }
             };
-            // The search the opening starts is held until the opening has reported.
-            Comando.Ok(vm, vm.InicializarCommand, parceiro);
+            // The search the opening starts is held until the opening has reported. It clears Sucesso
+            // when it starts, which may be after the opening set it, so the opening is checked by the partner it loaded.
+            Comando.Executar(vm, vm.InicializarCommand, parceiro);
+            Assert.Equal(parceiro.Id, vm.ParceiroSelecionado.Id);
             Comando.Ok(vm, new Tools.CommandHandler(() => aberta.Set()));
             Assert.Empty(vm.Vendas);
             inicio = DateTime.Today;
