@@ -264,6 +264,17 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void DfeNfeNsu_ListaSoASituacaoPedida()
+        {
+            using var cn = _db.Abrir();
+            var dal = new DfeNfeNsuDal(cn);
+            string chave = Chave();
+            dal.Salvar(new DfeNfeNsu { IdEmpresa = BaseAD.Empresa2.Id, Nsu = (dal.Ultimo(BaseAD.Empresa2)?.Nsu ?? 0) + 1, DataHoraConsulta = DateTimeOffset.Now, IsNfe = true, NfeChave = chave, NfeSituacao = DfeNsuSituacao.Transmitido });
+            Assert.Single(dal.Listar(chave, situacao: DfeNsuSituacao.Transmitido));
+            Assert.Empty(dal.Listar(chave, situacao: DfeNsuSituacao.Cancelado));
+        }
+
+        [Fact]
         public void DfeNumeracao_GuardaONumeroAtualPorModeloESerie()
         {
             using var cn = _db.Abrir();

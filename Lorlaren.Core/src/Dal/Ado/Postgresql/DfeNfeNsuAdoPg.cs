@@ -115,7 +115,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 sql.AppendLine("and dfenfensu_nfeemissao <= @datanfef");
 
             if (situacao.HasValue)
-                sql.AppendLine("and dfenfensu_nfesituacao <= @dfenfensu_nfesituacao");
+                sql.AppendLine("and dfenfensu_nfesituacao = @dfenfensu_nfesituacao");
 
             var retorno = new List<DfeNfeNsu>();
 
