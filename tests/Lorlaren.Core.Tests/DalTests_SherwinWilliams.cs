@@ -30,6 +30,18 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void SherwinWilliamsDal_ListarCorantesStrDaOsNomesDosCorantes()
+        {
+            CenarioEz.Obter(_db);
+            using var cx = _db.Abrir();
+            var dal = new SherwinWilliamsDal(cx);
+            dal.Salvar(new SherwinWilliams { Colecao = "Cores", CodCor = CenarioEz.Unico("COR"), NomeCor = "Azul", Produto = "Metalatex", Base = "A", Embalagem = "GL", Capacidade = 3.6m, Corante = "KX", Oncas = "1Y", Mls = 4.5m, MarcaTinta = MarcaTinta.Maestria });
+
+            Assert.Contains("KX", dal.ListarCorantesStr());
+            dal.ExcluirTodos(MarcaTinta.Maestria);
+        }
+
+        [Fact]
         public void SherwinWilliamsFormulaDal_SalvaCarregaLista()
         {
             var b = CenarioEz.Obter(_db);

@@ -114,7 +114,7 @@ namespace Lorlaren.Core.Dal
         {
             var corantes = _ISherwinWilliamsAdo.ListarCorantes();
             List<string> strcorantes = new List<string>();
-            corantes.ForEach(x => { strcorantes.Add(x.Embalagem); });
+            corantes.ForEach(x => { strcorantes.Add(x.Corante); });
             return strcorantes;
         }
 
