@@ -342,6 +342,18 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void DfeTotal_IssqnSemRegimeVoltaSemRegime()
+        {
+            using var cn = _db.Abrir();
+            var dfe = BaseAD.NovaDfe(cn);
+            var dal = new DfeTotalDal(cn);
+            dal.Salvar(new DfeTotal { Dfe = dfe, IcmsTotal = new DfeTotalIcms(), IbsCbsTotal = new DfeTotalIbsCbs(), IssqnTotal = new DfeTotalIssqn { ServicoValor = 30 } });
+            var lido = dal.Carregar(dfe).IssqnTotal;
+            Assert.Equal(30, lido.ServicoValor);
+            Assert.Null(lido.CodigoRegimeEspecial);
+        }
+
+        [Fact]
         public void DfeTransporte_ComVolume_SalvaCarregaListaEExclui()
         {
             using var cn = _db.Abrir();

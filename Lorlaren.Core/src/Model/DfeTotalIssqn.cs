@@ -193,9 +193,8 @@ namespace Lorlaren.Core.Model
         public Core.Model.DfeTotal DfeTotal => Dfe?.Totais;
 
         /// <summary>
-        /// Uses != 0, so negative amounts count as filled. A new instance reports true, because the
-        /// constructor sets CodigoRegimeEspecial. Only when the code and date are null and all
-        /// amounts are zero is the result false.
+        /// Uses != 0, so negative amounts count as filled. A new instance reports false. Only when
+        /// the code and date are null and all amounts are zero is the result false.
         /// </summary>
         public bool IsPreenchido => CodigoRegimeEspecial != null || DataCompetencia != null || ServicoValor != 0 || DescontoIncondicionadoValor != 0 || DescontoCondicionadoValor != 0 || RetencoesOutroValor != 0 || DeducaoBaseCalculoValor != 0 || IssqnBaseCalculo != 0 || IssRetencaoValor != 0 || IssValor != 0 || PisValor != 0 || CofinsValor != 0;
         #endregion
@@ -205,9 +204,8 @@ namespace Lorlaren.Core.Model
             // Dfe is already null, so this raises nothing.
             Dfe = null;
 
-            // The field starts null, so this assignment does change it and raises both notices.
-            // After it, IsPreenchido is true.
-            CodigoRegimeEspecial = DfeRegTribIssqn.ISSCooperativa;
+            // Already null; no notice.
+            CodigoRegimeEspecial = null;
             // Already null; no notice.
             DataCompetencia = null;
             ServicoValor = 0m;

@@ -215,7 +215,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                              ? null :
                              new DfeTotalIssqn()
                              {
-                                 CodigoRegimeEspecial = (DfeRegTribIssqn?)Convert.ToInt32(reader["dfetotal_issqntot_codigoregimeespecial"].ToString()),
+                                 CodigoRegimeEspecial = Funcoes.IsNotNull(reader["dfetotal_issqntot_codigoregimeespecial"].ToString()) ? (DfeRegTribIssqn?)Convert.ToInt32(reader["dfetotal_issqntot_codigoregimeespecial"].ToString()) : null,
                                  DataCompetencia = Funcoes.StrToDateNull(reader["dfetotal_issqntot_datacompetencia"].ToString()),
                                  ServicoValor = Funcoes.StrToDecimalDef(reader["dfetotal_issqntot_servicovalor"].ToString(), 0),
                                  DescontoCondicionadoValor = decimal.Parse(reader["dfetotal_issqntot_descontocondicionado"].ToString()),
