@@ -264,6 +264,17 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void DfeNfeNsu_ListaSoASituacaoPedida()
+        {
+            using var cn = _db.Abrir();
+            var dal = new DfeNfeNsuDal(cn);
+            string chave = Chave();
+            dal.Salvar(new DfeNfeNsu { IdEmpresa = BaseAD.Empresa2.Id, Nsu = (dal.Ultimo(BaseAD.Empresa2)?.Nsu ?? 0) + 1, DataHoraConsulta = DateTimeOffset.Now, IsNfe = true, NfeChave = chave, NfeSituacao = DfeNsuSituacao.Transmitido });
+            Assert.Single(dal.Listar(chave, situacao: DfeNsuSituacao.Transmitido));
+            Assert.Empty(dal.Listar(chave, situacao: DfeNsuSituacao.Cancelado));
+        }
+
+        [Fact]
         public void DfeNumeracao_GuardaONumeroAtualPorModeloESerie()
         {
             using var cn = _db.Abrir();
@@ -328,6 +339,18 @@ namespace Lorlaren.Core.Tests
 
             dal.Excluir(dfe);
             Assert.Null(dal.Carregar(dfe));
+        }
+
+        [Fact]
+        public void DfeTotal_IssqnSemRegimeVoltaSemRegime()
+        {
+            using var cn = _db.Abrir();
+            var dfe = BaseAD.NovaDfe(cn);
+            var dal = new DfeTotalDal(cn);
+            dal.Salvar(new DfeTotal { Dfe = dfe, IcmsTotal = new DfeTotalIcms(), IbsCbsTotal = new DfeTotalIbsCbs(), IssqnTotal = new DfeTotalIssqn { ServicoValor = 30 } });
+            var lido = dal.Carregar(dfe).IssqnTotal;
+            Assert.Equal(30, lido.ServicoValor);
+            Assert.Null(lido.CodigoRegimeEspecial);
         }
 
         [Fact]
