@@ -401,7 +401,7 @@ namespace Lorlaren.UI.ViewModel
                     for (int i = 0; i < movs.Count; i++)
                     {
                         var mov = movs[i];
-                        ex.Escrever(linha, 1, mov.Produto.Id);
+                        ex.Escrever(linha, 1, mov.Id);
                         ex.Escrever(linha, 2, mov.Inclusao);
                         ex.Escrever(linha, 3, mov.Usuario.Nome);
                         ex.Escrever(linha, 4, mov.Produto.Nome);

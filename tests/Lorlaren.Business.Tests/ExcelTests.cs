@@ -41,7 +41,7 @@ namespace Lorlaren.Business.Tests
                     var linha = 2;
                     foreach (var m in movs)
                     {
-                        ex.Escrever(linha, 1, m.Produto.Id);
+                        ex.Escrever(linha, 1, m.Id);
                         ex.Escrever(linha, 2, m.Inclusao);
                         ex.Escrever(linha, 3, m.Usuario.Nome);
                         ex.Escrever(linha, 4, m.Produto.Nome);
@@ -61,7 +61,7 @@ namespace Lorlaren.Business.Tests
                 Assert.Equal(2, leitura.TotalLinhas);
                 Assert.Equal(9, leitura.TotalColunas);
                 Assert.Equal("Depósito", leitura.Ler(0, 4));
-                Assert.Equal(produto.Id.ToString(), leitura.Ler(1, 0));
+                Assert.Equal(mov.Id.ToString(), leitura.Ler(1, 0));
                 var dataHora = DateTime.Parse((string)leitura.Ler(1, 1), System.Globalization.CultureInfo.CurrentCulture);
                 Assert.True(Math.Abs((dataHora - mov.Inclusao.DateTime).TotalSeconds) < 1);
                 Assert.Equal(_db.Usuario.Nome, leitura.Ler(1, 2));

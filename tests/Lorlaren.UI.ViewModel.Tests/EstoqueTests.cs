@@ -192,6 +192,24 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Contains(System.IO.File.ReadAllLines(arquivo), l => l.StartsWith($"|H010|{produto.Id}|"));
         }
 
+        /// <summary>EstoqueMovimentacaoListagem_Window, Exportar Excel: the "# ID" column holds each movement's Id.</summary>
+        [Fact]
+        public void ExportarMovimentacoesGravaOIdDeCadaMovimentacao()
+        {
+            var produto = _f.NovoProduto(estoque: 3);
+            var vm = new EstoqueMovimentacao_ViewModel { FiltroProduto = produto, FiltroEmpresa = _f.Empresa.Id };
+            vm.MovimentacaoSelecionada.Produto = produto;
+            vm.MovimentacaoSelecionada.Deposito = _f.Deposito;
+            vm.MovimentacaoSelecionada.Estoque = 2;
+            Comando.Ok(vm, vm.SalvarCommand);
+            Comando.Ok(vm, vm.PesquisarCommand);
+            var arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            vm.Tag = vm.Movimentacoes;
+            Comando.Ok(vm, vm.ExportarExcelCommand, arquivo);
+            using var planilha = new Lorlaren.Excel.Leitura(arquivo);
+            Assert.Equal(vm.Movimentacoes.Select(m => m.Id.ToString()), new[] { 1, 2 }.Select(l => (string)planilha.Ler(l, 0)));
+        }
+
         /// <summary>EstoqueMovimentacaoCadastro_Window: a manual entry of 5 raises stock by 5.</summary>
         [Fact]
         public void MovimentacaoManualAlteraOEstoque()
