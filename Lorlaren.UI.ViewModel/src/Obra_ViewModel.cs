@@ -322,6 +322,10 @@ namespace Lorlaren.UI.ViewModel
                         // to choose between change and create rights.
                         Editando = obra1.Id > 0;
                     }
+                    else
+                    {
+                        Editando = false;
+                    }
                     ObraSelecionada = obra1 ?? new Obra { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };
                     Sucesso = true;
                 }

@@ -227,6 +227,35 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal("Rua da Obra", Assert.Single(vm.Obras).Endereco.Logradouro);
         }
 
+        /// <summary>
+        /// A user who may change sites but not register them opens a stored site and then starts a
+        /// new one on the same screen model: saving the new one is refused.
+        /// </summary>
+        [Fact]
+        public void ObraNovaDepoisDeUmaAbertaPedeNivelDeCadastro()
+        {
+            var vm = new Obra_ViewModel();
+            Comando.Ok(vm, vm.InicializarCommand);
+            var o = vm.ObraSelecionada;
+            o.Nome = Unico("Obra"); o.Pessoa = _f.NovoCliente(); o.IsEnderecoValidado = true;
+            o.Endereco = new Endereco { Logradouro = "Rua da Obra", Numero = "10", Bairro = "Centro", Cep = "01001000", Cidade = _f.Cidade };
+            Comando.Ok(vm, vm.SalvarCommand);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "obra1", NivelAcessoBll.NivObraAlterar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "obra1" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var edicao = new Obra_ViewModel();
+                Comando.Ok(edicao, edicao.InicializarCommand, o);
+                Comando.Ok(edicao, edicao.InicializarCommand);
+                Comando.Falha(edicao, edicao.SalvarCommand, "Usuário sem permissão");
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
+        }
+
         [Fact]
         public void Ocorrencias()
         {
