@@ -243,8 +243,8 @@ namespace Lorlaren.UI.ViewModel
                     // The command parameter must be a PessoaCredito or null. Any other type throws
                     // here, and the exception is logged.
                     PessoaCredito credito = (PessoaCredito)_credito;
-                    // A null credit or one with Id 0 is not loaded, and Editando keeps its
-                    // previous value.
+                    // A null credit or one with Id 0 is not loaded, and is saved as a new
+                    // credit.
                     if (credito?.Id > 0)
                     {
                         using (Conexao c = new Conexao())
@@ -254,6 +254,8 @@ namespace Lorlaren.UI.ViewModel
 
                         Editando = credito.Id > 0;
                     }
+                    else
+                        Editando = false;
 
                     // A null parameter starts a new credit for the selected person with the
                     // current Tipo.

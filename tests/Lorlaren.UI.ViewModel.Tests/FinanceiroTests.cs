@@ -259,6 +259,37 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
+        /// A user who may change credits but not register them edits a stored credit and then
+        /// starts a new one on the same screen model: saving the new one is refused.
+        /// </summary>
+        [Fact]
+        public void CreditoNovoDepoisDeUmEditadoPedeNivelDeCadastro()
+        {
+            var cliente = _f.NovaPessoa();
+            var credito = new PessoaCredito_ViewModel { PessoaSelecionada = cliente, Tipo = FaturaTipo.ContasReceber };
+            Comando.Ok(credito, credito.InicializarCommand);
+            credito.CreditoSelecionado.Valor = 30m;
+            credito.CreditoSelecionado.Descricao = "Crédito";
+            Comando.Ok(credito, credito.SalvarCommand);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "cred1", Lorlaren.Business.NivelAcessoBll.NivPessoaCreditoAlterar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "cred1" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var edicao = new PessoaCredito_ViewModel { PessoaSelecionada = cliente, Tipo = FaturaTipo.ContasReceber };
+                Comando.Ok(edicao, edicao.InicializarCommand, credito.CreditoSelecionado);
+                Comando.Ok(edicao, edicao.InicializarCommand);
+                edicao.CreditoSelecionado.Valor = 10m;
+                edicao.CreditoSelecionado.Descricao = "Outro crédito";
+                Comando.Falha(edicao, edicao.SalvarCommand, "Usuário sem permissão");
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
+        }
+
+        /// <summary>
         /// Detalhes → Excluir Baixa reverses a settlement paid in cash, by card and with the
         /// customer's credit, each leaving its invoice open with its amount.
         /// </summary>
