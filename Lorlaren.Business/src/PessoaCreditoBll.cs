@@ -57,8 +57,10 @@ namespace Lorlaren.Business
             }
 
             // Refuses any save that would leave this person's balance for the credit type below
-            // zero, e.g. balance 50 plus a value of -80 gives -30.
-            if (new PessoaCreditoDal(conexao).Saldo(credito.Pessoa, credito.Tipo) + credito.Valor < 0)
+            // zero, e.g. balance 50 plus a value of -80 gives -30. A stored credit's own value is
+            // already in the balance, so it is taken out before the new value is added.
+            var valorSalvo = credito.Id > 0 ? new PessoaCreditoDal(conexao).Carregar(credito.Id, CargaBusca.Simples)?.Valor ?? 0 : 0;
+            if (new PessoaCreditoDal(conexao).Saldo(credito.Pessoa, credito.Tipo) - valorSalvo + credito.Valor < 0)
             {
                 throw new ArgumentException("O saldo dos créditos deve ser igual ou maior que zero");
             }

@@ -140,6 +140,27 @@ namespace Lorlaren.Business.Tests
         }
 
         [Fact]
+        public void PessoaCreditoBll_Salvar_AlterarODebitoNaoContaSeuValorDuasVezes()
+        {
+            using var cx = new Conexao();
+            var pessoa = new Pessoa { RazaoSocial = DatabaseFixture.Unico("Cliente"), NomeFantasia = DatabaseFixture.Unico("Cliente"), IsCliente = true };
+            new PessoaDal(cx).Salvar(pessoa);
+            var credito = new PessoaCredito { IdEmpresa = _db.Empresa.Id, Pessoa = pessoa, Descricao = "Crédito", Valor = 50 };
+            var debito = new PessoaCredito { IdEmpresa = _db.Empresa.Id, Pessoa = pessoa, Descricao = "Débito", Valor = -50 };
+            cx.StartTransaction();
+            PessoaCreditoBll.Salvar(credito, cx);
+            PessoaCreditoBll.Salvar(debito, cx);
+            cx.Commit();
+
+            // The balance is 0 with the debit in it; changing only the description keeps it at 0.
+            debito.Descricao = "Débito corrigido";
+            cx.StartTransaction();
+            PessoaCreditoBll.Salvar(debito, cx);
+            cx.Commit();
+            Assert.Equal("Débito corrigido", new PessoaCreditoDal(cx).Carregar(debito.Id).Descricao);
+        }
+
+        [Fact]
         public void FaturaECondicao_Validar_ListamCadaRegraQuebrada()
         {
             var fatura = new Fatura { Valor = -1, Desconto = 0, Juros = -2, Parcela = 0 };
