@@ -132,16 +132,16 @@ namespace Lorlaren.Business
             foreach (var id in itens.Select(i => i.VendaItem.Deposito.Id).Distinct())
                 depositos.Add(new DepositoDal(conexao).Carregar(id));
 
-            // One transfer invoice is built per source deposit. Numbering is read for the
-            // deposit's company, while the invoice is created for the run's company and addressed
-            // to that company's own person record.
+            // One transfer invoice is built per source deposit. It is issued by the deposit's
+            // company, with that company's numbering, and addressed to the run's company's own
+            // person record.
             foreach (var deposito in depositos)
             {
                 var numero = DfeNumeracaoBll.Carregar(deposito.IdEmpresa, DfeModelo.NFe, conexao);
                 var empresa = new EmpresaDal(conexao).Carregar(romaneio.IdEmpresa);
                 var destinatario = new PessoaDal(conexao).Carregar(empresa.PessoaEmpresa.Id, CargaBusca.Completa | CargaBusca.Completa);
 
-                var dfe = DfeBll.Novo(romaneio.IdEmpresa, propria: true);
+                var dfe = DfeBll.Novo(deposito.IdEmpresa, propria: true);
                 dfe.Modelo = DfeModelo.NFe;
                 dfe.Serie = numero.Serie;
                 dfe.NaturezaOperacao =  Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoTransferencia;

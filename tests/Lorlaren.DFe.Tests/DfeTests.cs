@@ -199,6 +199,32 @@ namespace Lorlaren.DFe.Tests
             }
         }
 
+        [Fact]
+        public void RomaneioComItemEmDepositoDeOutraEmpresa_TransferenciaEmitidaPelaEmpresaDoDeposito()
+        {
+            using (var cx = new Conexao())
+            {
+                // The run belongs to the customer's company; its item is stocked in a deposit of the issuing company.
+                var loja = new Empresa { RazaoSocial = DfeFixture.Unico("Empresa"), NomeFantasia = DfeFixture.Unico("Loja"), EnderecoCidade = _f.Emitente.EnderecoCidade, PessoaEmpresa = _f.Cliente };
+                new EmpresaDal(cx).Salvar(loja);
+                Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoTransferencia = Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda;
+                var venda = _f.NovaVenda(cx);
+                new VendaDal(cx).AtualizarIsFiscal(venda.Id, true);
+                var produto = new ProdutoDal(cx).Carregar(_f.Produto.Id, CargaBusca.Completa);
+                produto.CustoFinal = 12.5m;
+                var romaneio = new RomaneioEntrega { IdEmpresa = loja.Id };
+                romaneio.Itens.Add(new RomaneioEntregaItem { VendaItem = new VendaItem { Venda = venda, Produto = produto, Deposito = _f.Deposito }, Quantidade = 2 });
+                var numeracao = DfeNumeracaoBll.Carregar(_f.Emitente.Id, DfeModelo.NFe, cx);
+
+                cx.StartTransaction();
+                RomaneioEntregaBll.GerarDfesTransferencia(romaneio, cx);
+                cx.Commit();
+
+                var dfe = Assert.Single(new DfeDal(cx).Listar(true, _f.Emitente, modelos: new[] { DfeModelo.NFe }, serie: numeracao.Serie, numero: numeracao.Numero + 1));
+                Assert.Equal(_f.Cliente.Id, dfe.Destinatario.Id);
+            }
+        }
+
         #region Auxiliares
 
         /// <summary>The NF-e of a stored sale, made and saved as the sales screen does.</summary>
