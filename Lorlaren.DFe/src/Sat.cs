@@ -138,7 +138,7 @@ namespace Lorlaren.DFe
             _OpenACSat.Configuracoes.IdeNumeroCaixa = ConfiguracaoLocal.Current.ConfiguracaoDfe.NumeroCaixa;
             _OpenACSat.Configuracoes.InfCFeVersaoDadosEnt = ConfiguracaoLocal.Current.ConfiguracaoDfe.VersaoSat;
             _OpenACSat.Configuracoes.IdeCNPJ = Configuracao.Current.ConfiguracaoDesenvolvedor.Cnpj.OnlyNumber();
-            _OpenACSat.Configuracoes.IdeTpAmb = DFeTipoAmbiente.Homologacao;
+            _OpenACSat.Configuracoes.IdeTpAmb = ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao ? DFeTipoAmbiente.Producao : DFeTipoAmbiente.Homologacao;
 
             // The emitter's stored signature is used only in production. Otherwise a fixed test
             // value is used.

@@ -184,6 +184,25 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void Sat_EmProducao_CupomEmitidoNoAmbienteDeProducao()
+        {
+            ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao = true;
+            try
+            {
+                var dfe = CupomDaVenda(DfeModelo.Sat);
+
+                Assert.Equal("Documento emitido com sucesso", Emitir(dfe));
+
+                using (var cx = new Conexao())
+                    Assert.Contains("<tpAmb>1</tpAmb>", new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent);
+            }
+            finally
+            {
+                ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao = false;
+            }
+        }
+
+        [Fact]
         public void Emitir_ItemSemCstDePis_RecusadoSemEnviarNemGuardar()
         {
             var dfe = NfeDaVenda();
