@@ -872,7 +872,7 @@ namespace Lorlaren.Business
 			if (attPisSomenteQuantidadeValor.Contains(_attr))
 			{
 				bool calcular = new[] { 3, 49, 50, 51, 52, 53, 54, 55, 56, 60, 61, 62, 63, 64, 65, 66, 67, 70, 71, 72, 73, 74, 75, 98, 99 }.Contains(item.Pis.Cst.StrToIntDef(-1));
-				item.Pis.AliquotaEmReais = !calcular || item.Pis.Aliquota <= 0 ? 0 : item.Pis.AliquotaEmReais;
+				item.Pis.AliquotaEmReais = !calcular || item.Pis.Aliquota > 0 ? 0 : item.Pis.AliquotaEmReais;
 				if (item.Pis.AliquotaEmReais == 0)
 				{
 					item.Pis.QuantidadeVendida = 0;
@@ -893,7 +893,7 @@ namespace Lorlaren.Business
 					}
 					else if (item.Pis.Aliquota == 0)
 					{
-						item.Pis.Valor = (item.Pis.QuantidadeVendida * item.Pis.AliquotaEmReais / 100).Arredondar(2);
+						item.Pis.Valor = (item.Pis.QuantidadeVendida * item.Pis.AliquotaEmReais).Arredondar(2);
 					}
 				}
 			}
@@ -922,7 +922,7 @@ namespace Lorlaren.Business
 			if (attCofinsSomenteQuantidadeValor.Contains(_attr))
 			{
 				bool calcular = new[] { 3, 49, 50, 51, 52, 53, 54, 55, 56, 60, 61, 62, 63, 64, 65, 66, 67, 70, 71, 72, 73, 74, 75, 98, 99 }.Contains(item.Cofins.Cst.StrToIntDef(-1));
-				item.Cofins.AliquotaEmReais = !calcular || item.Cofins.Aliquota <= 0 ? 0 : item.Cofins.AliquotaEmReais;
+				item.Cofins.AliquotaEmReais = !calcular || item.Cofins.Aliquota > 0 ? 0 : item.Cofins.AliquotaEmReais;
 				if (item.Cofins.AliquotaEmReais == 0)
 				{
 					item.Cofins.QuantidadeVendida = 0;
@@ -943,7 +943,7 @@ namespace Lorlaren.Business
 					}
 					else if (item.Cofins.Aliquota == 0)
 					{
-						item.Cofins.Valor = (item.Cofins.QuantidadeVendida * item.Cofins.AliquotaEmReais / 100).Arredondar(2);
+						item.Cofins.Valor = (item.Cofins.QuantidadeVendida * item.Cofins.AliquotaEmReais).Arredondar(2);
 					}
 				}
 			}

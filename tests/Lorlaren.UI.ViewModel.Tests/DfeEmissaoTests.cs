@@ -112,6 +112,22 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         [Fact]
+        public void Pis_e_Cofins_por_quantidade_valem_a_quantidade_vezes_o_valor_por_unidade()
+        {
+            var item = DfeItemBll.Novo(DfeBll.Novo(_emitente.Id, true), _f.NovoProduto());
+            item.Quantidade = 10;
+            item.Pis.Cst = "03";
+            item.Pis.AliquotaEmReais = 0.50m;
+            item.Cofins.Cst = "03";
+            item.Cofins.AliquotaEmReais = 2.30m;
+
+            DfeItemBll.CalcularImpostosItem(item, "Quantidade", new TabelaFiscalItem());
+
+            Assert.Equal(5.00m, item.Pis.Valor);
+            Assert.Equal(23.00m, item.Cofins.Valor);
+        }
+
+        [Fact]
         public void Entrada_manual_salva_com_chave_valida_e_recusa_digito_errado()
         {
             var vm = new DfeTerceiro_ViewModel();
