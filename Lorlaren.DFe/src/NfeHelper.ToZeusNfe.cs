@@ -115,12 +115,12 @@ namespace Lorlaren.DFe
                     }
                     else if (nfref.IsCupomFiscal)
                     {
-                        // A missing COO number throws ArgumentException and aborts the conversion.
+                        // A missing COO or ECF number throws ArgumentException and aborts the conversion.
                         referencia.refECF = new NFe.Classes.Informacoes.Identificacao.refECF()
                         {
                             mod = nfref.DadosEcf.Modelo.Trim(),
                             nCOO = nfref.DadosEcf.NumeroCoo ?? throw new ArgumentException("Número da COO não informado"),
-                            nECF = nfref.DadosEcf.NumeroCoo ?? throw new ArgumentException("Número da ECF não informada"),
+                            nECF = nfref.DadosEcf.NumeroEcf ?? throw new ArgumentException("Número da ECF não informada"),
                         };
                     }
                     else if (nfref.IsNotaFiscal)

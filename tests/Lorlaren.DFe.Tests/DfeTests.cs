@@ -203,6 +203,26 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void NfeReferenciandoCupomFiscal_LevaONumeroDaEcfEODoCoo()
+        {
+            var dfe = NfeDaVenda();
+
+            Assert.Equal("Documento emitido com sucesso", Emitir(dfe, d => d.DocumentosReferenciados.Add(new DfeDoctoReferenciado
+            {
+                ModeloReferenciado = DfeModeloDoctoReferenciado.CupomFiscalECF,
+                DadosEcf = new DfeDoctoReferenciadoEcf { Modelo = "2D", NumeroEcf = 3, NumeroCoo = 1234 }
+            })));
+
+            using (var cx = new Conexao())
+            {
+                var chave = new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso;
+                var ecf = Assert.Single(new DfeXmlDal(cx).Carregar(chave).XmlContent.XmlStringParaClasse<nfeProc>().NFe.infNFe.ide.NFref).refECF;
+                Assert.Equal(3, ecf.nECF);
+                Assert.Equal(1234, ecf.nCOO);
+            }
+        }
+
+        [Fact]
         public void Emitir_ItemSemCstDePis_RecusadoSemEnviarNemGuardar()
         {
             var dfe = NfeDaVenda();
