@@ -113,7 +113,7 @@ namespace Lorlaren.DFe
                 Configuracoes = {
                     EmitCNPJ = ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao ? Emitente.Cnpj.OnlyNumber() : "11111111111111",
                     EmitIE = ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao ? Emitente.InscricaoEstadual.OnlyNumber() : "111111111111",
-                    EmitCRegTrib = Emitente.RegimeTributario == RegimeTributario.SimplesNacional ? RegTrib.RegimeNormal : RegTrib.SimplesNacional,
+                    EmitCRegTrib = Emitente.RegimeTributario == RegimeTributario.SimplesNacional ? RegTrib.SimplesNacional : RegTrib.RegimeNormal,
                     EmitCRegTribISSQN = RegTribIssqn.MicroempresaMunicipal,
                     EmitIndRatISSQN = RatIssqn.NaoRatear,
                     RemoverAcentos = true,
@@ -460,7 +460,7 @@ namespace Lorlaren.DFe
 
                 // The branch follows EmitCRegTrib as set in Inicializar, not
                 // Emitente.RegimeTributario directly.
-                if (_OpenACSat.Configuracoes.EmitCRegTrib == RegTrib.RegimeNormal)
+                if (_OpenACSat.Configuracoes.EmitCRegTrib == RegTrib.SimplesNacional)
                 {
                     // CSOSN 102, 300 and 500 carry no rate or value. Other codes, including
                     // non-numeric ones read as -1, go to Sn900 with rate and value.

@@ -203,6 +203,18 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void Sat_CupomLevaORegimeTributarioDoEmitente()
+        {
+            var dfe = CupomDaVenda(DfeModelo.Sat);
+
+            Assert.Equal("Documento emitido com sucesso", Emitir(dfe));
+
+            using (var cx = new Conexao())
+                Assert.Contains(_f.Emitente.RegimeTributario == RegimeTributario.SimplesNacional ? "<cRegTrib>1</cRegTrib>" : "<cRegTrib>3</cRegTrib>",
+                    new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent);
+        }
+
+        [Fact]
         public void NfeReferenciandoCupomFiscal_LevaONumeroDaEcfEODoCoo()
         {
             var dfe = NfeDaVenda();
