@@ -52,7 +52,8 @@ namespace Lorlaren.Boleto {
         /// <summary>
         /// Generates and persists a remittance inside the caller's transaction and marks each
         /// invoice's slip as emitted. Any throw leaves the rollback to the caller. It rejects an
-        /// empty list and any invoice already emitted or discounted, so a slip is not issued twice.
+        /// empty list and any invoice already emitted or discounted as reloaded from the database,
+        /// so a slip is not issued twice.
         /// </summary>
         public static ContaRemessa GerarRemessa(Conta conta, List<Fatura> faturas, Conexao conexao) {
             if (conexao is null || !conexao.InTransaction)
@@ -60,9 +61,6 @@ namespace Lorlaren.Boleto {
 
             if (!faturas.Any())
                 throw new ArgumentException("Nenhuma fatura informada para geração da remessa");
-
-            if (faturas.Exists(b => b.BoletoEmitido || b.IsDescontado))
-                throw new ArgumentException("Existem faturas com boleto já emitido entre os selecionados para a nova emissão. Desmarque a emissão manualmente para que possa fazer novamente");
 
             ContaRemessa contaRemessa = null;
 
@@ -78,6 +76,9 @@ namespace Lorlaren.Boleto {
                 faturas[itemIndex].Pessoa = new PessoaDal(conexao).Carregar(faturas[itemIndex].Pessoa.Id);
                 faturas[itemIndex].Pessoa.Enderecos = new PessoaEnderecoDal(conexao).Listar(faturas[itemIndex].Pessoa);
             }
+
+            if (faturas.Exists(b => b.BoletoEmitido || b.IsDescontado))
+                throw new ArgumentException("Existem faturas com boleto já emitido entre os selecionados para a nova emissão. Desmarque a emissão manualmente para que possa fazer novamente");
 
             Boleto boleto = new Boleto(conta);
 

@@ -117,6 +117,20 @@ namespace Lorlaren.Boleto.Tests
             Assert.Equal(101.50m, movimento.Valor);
         }
 
+        /// <summary>
+        /// The caller's copy of the invoice still reads "not emitted" after its first remittance;
+        /// the stored flag refuses a second slip.
+        /// </summary>
+        [Fact]
+        public void FaturaJaEmitidaNoBancoNaoEntraEmOutraRemessa()
+        {
+            var conta = _db.NovaConta(237, c => { c.AgenciaNumero = "1234"; c.ContaNumero = "0012345"; c.ContaDigito = "6"; c.Carteira = "09"; c.Cedente = "4567890"; c.LayoutBoleto = LayoutRemessa.Cnab400; });
+            var fatura = _db.NovaFatura(100);
+            GerarRemessa(conta, fatura);
+
+            Assert.StartsWith("Existem faturas com boleto já emitido", Assert.Throws<ArgumentException>(() => GerarRemessa(conta, fatura)).Message);
+        }
+
         [Fact]
         public void Sicredi240_RemessaComSegmentosPQRENossoNumeroDeCincoDigitosERetornoQueLiquida()
         {
