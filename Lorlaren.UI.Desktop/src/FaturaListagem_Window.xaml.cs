@@ -369,10 +369,11 @@ namespace Lorlaren.UI.Desktop.Window
                     pasta = FuncoesDesktop.SelecionarDiretorio();
                 }));
 
-                // If no existing folder is chosen, no file is written.
-                if (!System.IO.Directory.Exists(pasta)) { return; }
                 try
                 {
+                    // If no existing folder is chosen, no file is written. The finally below still
+                    // clears IsBusy and re-runs the search.
+                    if (!System.IO.Directory.Exists(pasta)) { return; }
                     // Remittance path: HTML slips are generated from the remittance, converted to
                     // PDF, and the remittance report is written to the same folder. API path: each
                     // PDF is rendered from the slip data and stored in the database before it is
