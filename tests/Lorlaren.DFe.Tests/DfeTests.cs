@@ -184,6 +184,57 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void Sat_EmProducao_CupomEmitidoNoAmbienteDeProducao()
+        {
+            ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao = true;
+            try
+            {
+                var dfe = CupomDaVenda(DfeModelo.Sat);
+
+                Assert.Equal("Documento emitido com sucesso", Emitir(dfe));
+
+                using (var cx = new Conexao())
+                    Assert.Contains("<tpAmb>1</tpAmb>", new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent);
+            }
+            finally
+            {
+                ConfiguracaoLocal.Current.ConfiguracaoDfe.AmbienteProducao = false;
+            }
+        }
+
+        [Fact]
+        public void Sat_CupomLevaORegimeTributarioDoEmitente()
+        {
+            var dfe = CupomDaVenda(DfeModelo.Sat);
+
+            Assert.Equal("Documento emitido com sucesso", Emitir(dfe));
+
+            using (var cx = new Conexao())
+                Assert.Contains(_f.Emitente.RegimeTributario == RegimeTributario.SimplesNacional ? "<cRegTrib>1</cRegTrib>" : "<cRegTrib>3</cRegTrib>",
+                    new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent);
+        }
+
+        [Fact]
+        public void NfeReferenciandoCupomFiscal_LevaONumeroDaEcfEODoCoo()
+        {
+            var dfe = NfeDaVenda();
+
+            Assert.Equal("Documento emitido com sucesso", Emitir(dfe, d => d.DocumentosReferenciados.Add(new DfeDoctoReferenciado
+            {
+                ModeloReferenciado = DfeModeloDoctoReferenciado.CupomFiscalECF,
+                DadosEcf = new DfeDoctoReferenciadoEcf { Modelo = "2D", NumeroEcf = 3, NumeroCoo = 1234 }
+            })));
+
+            using (var cx = new Conexao())
+            {
+                var chave = new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso;
+                var ecf = Assert.Single(new DfeXmlDal(cx).Carregar(chave).XmlContent.XmlStringParaClasse<nfeProc>().NFe.infNFe.ide.NFref).refECF;
+                Assert.Equal(3, ecf.nECF);
+                Assert.Equal(1234, ecf.nCOO);
+            }
+        }
+
+        [Fact]
         public void Emitir_ItemSemCstDePis_RecusadoSemEnviarNemGuardar()
         {
             var dfe = NfeDaVenda();
@@ -196,6 +247,32 @@ namespace Lorlaren.DFe.Tests
                 var lida = new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples);
                 Assert.Equal(DfeStatus.Pendente, lida.Status);
                 Assert.True(string.IsNullOrEmpty(lida.ChaveAcesso));
+            }
+        }
+
+        [Fact]
+        public void RomaneioComItemEmDepositoDeOutraEmpresa_TransferenciaEmitidaPelaEmpresaDoDeposito()
+        {
+            using (var cx = new Conexao())
+            {
+                // The run belongs to the customer's company; its item is stocked in a deposit of the issuing company.
+                var loja = new Empresa { RazaoSocial = DfeFixture.Unico("Empresa"), NomeFantasia = DfeFixture.Unico("Loja"), EnderecoCidade = _f.Emitente.EnderecoCidade, PessoaEmpresa = _f.Cliente };
+                new EmpresaDal(cx).Salvar(loja);
+                Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoTransferencia = Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda;
+                var venda = _f.NovaVenda(cx);
+                new VendaDal(cx).AtualizarIsFiscal(venda.Id, true);
+                var produto = new ProdutoDal(cx).Carregar(_f.Produto.Id, CargaBusca.Completa);
+                produto.CustoFinal = 12.5m;
+                var romaneio = new RomaneioEntrega { IdEmpresa = loja.Id };
+                romaneio.Itens.Add(new RomaneioEntregaItem { VendaItem = new VendaItem { Venda = venda, Produto = produto, Deposito = _f.Deposito }, Quantidade = 2 });
+                var numeracao = DfeNumeracaoBll.Carregar(_f.Emitente.Id, DfeModelo.NFe, cx);
+
+                cx.StartTransaction();
+                RomaneioEntregaBll.GerarDfesTransferencia(romaneio, cx);
+                cx.Commit();
+
+                var dfe = Assert.Single(new DfeDal(cx).Listar(true, _f.Emitente, modelos: new[] { DfeModelo.NFe }, serie: numeracao.Serie, numero: numeracao.Numero + 1));
+                Assert.Equal(_f.Cliente.Id, dfe.Destinatario.Id);
             }
         }
 
