@@ -161,9 +161,8 @@ namespace Lorlaren.Business
             EstoqueMovimentacaoBll.Salvar(movimentacao, conexao);
 
             // quantidade entregue
-            item.QuantidadeEntregue = movimentacao.Estoque.ForcaPositivo();
-            // The delivered quantity is set from the posted movement, replacing the stored value
-            // rather than adding to it.
+            item.QuantidadeEntregue += movimentacao.Estoque.ForcaPositivo();
+            // The quantity of the posted movement is added to what was already delivered.
             new VendaItemDal(conexao).AlterarQuantidadeEntregue(item);
         }
 

@@ -81,6 +81,28 @@ namespace Lorlaren.Business.Tests
         }
 
         [Fact]
+        public void VendaItemBll_Retirar_SomaOPendenteAoJaEntregue()
+        {
+            using var cx = new Conexao();
+            var produto = _db.NovoProduto(cx);
+            _db.Entrada(cx, produto, 10);
+            var venda = NovaVenda(cx, _db.NovaCondicao(cx, "0"));
+            var item = NovoItem(venda, produto, 3);
+            venda.Itens.Add(item);
+            VendaBll.CalcularFaturas(venda, cx);
+            VendaBll.Salvar(venda);
+
+            // One unit goes on a delivery run, and the rest is picked up.
+            cx.StartTransaction();
+            RomaneioEntregaItemBll.Entregar(new RomaneioEntregaItem { Romaneio = new RomaneioEntrega { IdEmpresa = venda.IdEmpresa }, VendaItem = item, Quantidade = 1 }, item, cx);
+            item.IsRetirada = true;
+            VendaItemBll.Retirar(item, cx);
+            cx.Commit();
+            Assert.Equal(3m, new VendaItemDal(cx).Carregar(item.Id, CargaBusca.Simples).QuantidadeEntregue);
+            Assert.Equal(7m, new EstoqueDal(cx).Carregar(produto, _db.Deposito, null).Quantidade);
+        }
+
+        [Fact]
         public void VendaItem_EmPromocao_UsaOPrecoDaPromocaoSoComEstoqueQuandoPedido()
         {
             using var cx = new Conexao();
