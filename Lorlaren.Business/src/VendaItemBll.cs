@@ -616,7 +616,7 @@ namespace Lorlaren.Business
                     IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                     Usuario = Sessao.Current.Acesso.Usuario,
                     Deposito = vendaitem.Deposito,
-                    Produto = vendaitem.Produto,
+                    Produto = vendaitem.IsTinta ? vendaitem.BaseTinta : vendaitem.Produto,
                     Lote = vendaitem.Lote,
                     Origem = "Venda-Itens",
                     Operacao = "Reservar estoque - Entrada de NFe",

@@ -28,7 +28,7 @@ namespace Lorlaren.Business.Tests
         }
 
         /// <summary>The item as the sale window adds it: priced from the product, its promotion and the payment condition.</summary>
-        VendaItem NovoItem(Venda venda, Produto produto, decimal quantidade)
+        VendaItem NovoItem(Venda venda, Produto produto, decimal quantidade, Produto baseTinta = null)
         {
             VendaItem item;
             PromocaoItem promocao;
@@ -36,7 +36,7 @@ namespace Lorlaren.Business.Tests
             {
                 var p = new ProdutoDal(cx).Carregar(produto.Id);
                 promocao = new PromocaoItemDal(cx).Carregar(p);
-                item = new VendaItem { Venda = venda, Produto = p, UnidadeMedida = new UnidadeMedidaDal(cx).Carregar(p.UnidadeMedida.Id) };
+                item = new VendaItem { Venda = venda, Produto = p, UnidadeMedida = new UnidadeMedidaDal(cx).Carregar(p.UnidadeMedida.Id), BaseTinta = baseTinta };
             }
             VendaItemBll.CalcularSemCarregar(item, promocao);
             item.Quantidade = quantidade;
@@ -100,6 +100,35 @@ namespace Lorlaren.Business.Tests
             cx.Commit();
             Assert.Equal(3m, new VendaItemDal(cx).Carregar(item.Id, CargaBusca.Simples).QuantidadeEntregue);
             Assert.Equal(7m, new EstoqueDal(cx).Carregar(produto, _db.Deposito, null).Quantidade);
+        }
+
+        [Fact]
+        public void VendaItemBll_AtenderEncomendaDeTinta_ReservaABaseQueAExclusaoLibera()
+        {
+            using var cx = new Conexao();
+            var baseTinta = _db.NovoProduto(cx);
+            _db.Entrada(cx, baseTinta, 5);
+            var tinta = _db.NovoProduto(cx);
+            tinta.SherwinTipo = ProdutoTipoSherwinWilliams.SimTinta;
+            new ProdutoDal(cx).Salvar(tinta);
+            var venda = NovaVenda(cx, _db.NovaCondicao(cx, "0"));
+            var item = NovoItem(venda, tinta, 2, baseTinta);
+            item.Encomenda = true;
+            item.Deposito = null;
+            venda.Itens.Add(item);
+            VendaBll.CalcularFaturas(venda, cx);
+            VendaBll.Salvar(venda);
+
+            cx.StartTransaction();
+            VendaItemBll.AtenderEncomenda(item, new DfeItemCompraAtendimento { Deposito = _db.Deposito, QuantidadeAtendimento = 2 }, cx);
+            cx.Commit();
+            Assert.Equal(2m, Reservado(cx, baseTinta));
+
+            cx.StartTransaction();
+            VendaItemBll.Excluir(item, cx);
+            cx.Commit();
+            Assert.Equal(0m, Reservado(cx, baseTinta));
+            Assert.Equal(0m, Reservado(cx, tinta));
         }
 
         [Fact]
