@@ -458,7 +458,7 @@ namespace Lorlaren.Business
         public const int NivDfeNumeracaoCadastrar = 50009;
         public const int NivDfeNumeracaoAlterar = 50010;
 
-        public const int NivFiscalTabelaNcm = 50010;
+        public const int NivFiscalTabelaNcm = 50025;
         public const int NivFiscalTabelaCest = 50011;
 
         /// <summary>

@@ -107,6 +107,9 @@ namespace Lorlaren.Business.Tests
 
             foreach (var nivel in new[] { 30001, 30007, 10006, 10013, 10015, 61000, 61006, 60005 })
                 Assert.Contains(nivel, ids);
+
+            // Each level has a code of its own, so granting one grants no other.
+            Assert.Empty(ids.GroupBy(id => id).Where(g => g.Count() > 1).Select(g => g.Key));
         }
 
         [Fact]
