@@ -1190,11 +1190,11 @@ namespace Lorlaren.Business
                             sbItem.AppendLine(equivalenciaIpi.MensagemFalhaInterestadual);
                         }
                     }
-                    if (sbItem.Length > 0)
-                    {
-                        sb.AppendLine($"Item #{item.Id} Produto #{item.Produto.Id} [{item.ProdutoDescricao}]");
-                        sb.AppendLine(sbItem.ToString());
-                    }
+                }
+                if (sbItem.Length > 0)
+                {
+                    sb.AppendLine($"Item #{item.Id} Produto #{item.Produto.Id} [{item.ProdutoDescricao}]");
+                    sb.AppendLine(sbItem.ToString());
                 }
             }
             retorno = sb.ToString().Trim();

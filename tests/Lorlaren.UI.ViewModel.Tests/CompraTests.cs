@@ -271,6 +271,32 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
+        /// Validar Equivalências (DfeCadastro_Window): an item whose product's tax table has no sale
+        /// taxation for the company's state is reported, and the check fails.
+        /// </summary>
+        [Fact]
+        public void ValidarEquivalenciasApontaItemSemTributacao()
+        {
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            using (var cx = new Conexao())
+                new PessoaEnderecoDal(cx).Salvar(new PessoaEndereco { IdPessoa = fornecedor.Id, Tipo = TipoEndereco.Padrao, Endereco = new Endereco { Logradouro = "Rua B", Numero = "2", Bairro = "Centro", Cep = "01001000", Cidade = _f.Cidade } });
+            var vm = new DfeTerceiro_ViewModel { Tag = NovaEntrada(fornecedor, _f.NovoProduto(), 5) };
+            Comando.Ok(vm, vm.CarregarDfeCommand);
+            var venda = Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda;
+            try
+            {
+                // The taxation is looked up under the sale nature of the DF-e settings.
+                Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda = new NaturezaOperacao { Id = 1, Nome = "Venda" };
+                Comando.Falha(vm, vm.ValidarEquivalenciasCommand, "não foi encontrada");
+                Assert.False(vm.Sucesso);
+            }
+            finally
+            {
+                Configuracao.Current.ConfiguracaoDfe.NaturezaOperacaoVenda = venda;
+            }
+        }
+
+        /// <summary>
         /// Devolução ao Fornecedor and Pesquisar Devoluções: goods received on an invoice go back
         /// to the supplier, and the invoice's balance left to return follows.
         /// </summary>
