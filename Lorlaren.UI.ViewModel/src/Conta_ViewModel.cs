@@ -361,6 +361,10 @@ namespace Lorlaren.UI.ViewModel
                         // demand: altering for a stored account, registering for a new one.
                         Editando = (conta as Conta).Id > 0;
                     }
+                    else
+                    {
+                        Editando = false;
+                    }
                     
                     // A null argument opens a new account bound to the current company.
                     ContaSelecionada = (conta as Conta) ?? new Conta { IdEmpresa = Sessao.Current.Acesso.Empresa.Id };  

@@ -105,6 +105,36 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
+        /// A user who may register accounts but not change them opens a stored account and then
+        /// starts a new one on the same screen model: saving the new one is allowed.
+        /// </summary>
+        [Fact]
+        public void ContaNovaDepoisDeUmaAbertaPedeNivelDeCadastro()
+        {
+            var caixa = NovoCaixa(_f);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "conta1", Lorlaren.Business.NivelAcessoBll.NivContaCadastrar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "conta1" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var vm = new Conta_ViewModel();
+                Comando.Ok(vm, vm.InicializarCommand, caixa);
+                Comando.Ok(vm, vm.InicializarCommand);
+                vm.ContaSelecionada.Nome = Unico("Caixa");
+                vm.ContaSelecionada.Tipo = TipoConta.Caixa;
+                vm.ContaSelecionada.Status = AtivoInativo.Ativo;
+                // A refusal comes before the before-event, so Sucesso would still hold the
+                // initialising's: the saved Id tells.
+                Comando.Executar(vm, vm.SalvarCommand);
+                Assert.True(vm.ContaSelecionada.Id > 0, vm.RespostaComando);
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
+        }
+
+        /// <summary>
         /// Movimentação de Contas: movements in a cash account, then its closing
         /// (ContaFechamento_ViewModel); after the closing a movement dated before it is refused.
         /// </summary>
