@@ -585,6 +585,7 @@ namespace Lorlaren.UI.ViewModel
 
                 try
                 {
+                    ComandoExecutado = _GerarPdfPendentesCommand;
                     // Verifica se as contas são todas iguais
                     var contas = faturas.Select(x => x.ContaBoletoProxy).Distinct().Select(s => s.Id).ToList();
                     // An empty selection skips everything. IsBusy is never set, no before-event is

@@ -135,6 +135,19 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         /// <summary>
+        /// Gerar PDFs pendentes run after a search reports itself, not the search, to the
+        /// listeners of its events.
+        /// </summary>
+        [Fact]
+        public void GerarPdfPendentesInformaOComandoExecutado()
+        {
+            var vm = new Conta_ViewModel();
+            Comando.Ok(vm, vm.PesquisarCommand);
+            Comando.Ok(vm, vm.GerarPdfPendentesCommand);
+            Assert.Same(vm.GerarPdfPendentesCommand, vm.ComandoExecutado);
+        }
+
+        /// <summary>
         /// Movimentação de Contas: movements in a cash account, then its closing
         /// (ContaFechamento_ViewModel); after the closing a movement dated before it is refused.
         /// </summary>
