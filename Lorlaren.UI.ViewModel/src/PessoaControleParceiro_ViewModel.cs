@@ -429,8 +429,9 @@ namespace Lorlaren.UI.ViewModel
                                          orderby x.Data descending
                                          select x.Data).Take(1);
 
-                            // If there are no contacts, this falls back to DateTime.MinValue.
-                            DateTime dataContato = dates.Count() > 0 ? dates.First() : DateTime.MinValue;
+                            // If there are no contacts, this falls back to now, so the span below is
+                            // zero and the 'never' message is shown.
+                            DateTime dataContato = dates.Count() > 0 ? dates.First() : DateTime.Now;
 
                             // Montando data do ultimo contato
                             var agora = DateTime.Now;
@@ -547,8 +548,9 @@ namespace Lorlaren.UI.ViewModel
                                              orderby x.DataHora descending
                                              select x.DataHora.DateTime).Take(1);
 
-                                // If there are no sales, this falls back to DateTime.MinValue.
-                                DateTime dataVenda = dates.Count() > 0 ? dates.First() : DateTime.MinValue;
+                                // If there are no sales, this falls back to now, so the span below is
+                                // zero and the 'never' message is shown.
+                                DateTime dataVenda = dates.Count() > 0 ? dates.First() : DateTime.Now;
 
                                 // Montando data da ultima venda
                                 var agora = DateTime.Now;

@@ -171,6 +171,19 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(venda.Id, Assert.Single(vm.Vendas).Id);
         }
 
+        /// <summary>Controle de parceiro: a partner with no sales and no contacts reads 'never' for both.</summary>
+        [Fact]
+        public void ControleDeParceiroSemVendasNemContatos()
+        {
+            var vm = new PessoaControleParceiro_ViewModel();
+            using var aberta = new System.Threading.ManualResetEventSlim();
+            vm.AntesExecutarComando += (s, e) => { if (vm.ComandoExecutado == vm.PesquisarVendaCommand) aberta.Wait(); };
+            Comando.Executar(vm, vm.InicializarCommand, _f.NovoCliente());
+            Assert.Equal("Nunca atualizado!", vm.DataUltimaComissao);
+            Comando.Ok(vm, new Tools.CommandHandler(() => aberta.Set()));
+            Assert.Equal("Nunca comprou!", vm.DataUltimaVenda);
+        }
+
         [Fact]
         public void Produtos()
         {
