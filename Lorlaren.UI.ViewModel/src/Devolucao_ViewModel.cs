@@ -1313,12 +1313,15 @@ namespace Lorlaren.UI.ViewModel
                         // descriptions below also read its Id.
                         new DevolucaoDal(connection).Salvar(DevolucaoSelecionada);
 
-                        // The cost entry below is posted for every item on every save, including
-                        // items that were saved in an earlier save of the same return.
+                        // The cost entry below is posted only for items not stored yet; items
+                        // saved in an earlier save of the same return already have theirs.
                         foreach (DevolucaoItem item in DevolucaoSelecionada.Itens)
                         {
                             item.Devolucao = DevolucaoSelecionada;
+                            bool itemGravado = item.Id > 0;
                             new DevolucaoItemDal(connection).Salvar(item);
+                            if (itemGravado)
+                                continue;
 
                             //Calcula o Custo Médio do produto devolvido
                             ProdutoCustoMedio custoMedio = new ProdutoCustoMedio();
