@@ -80,5 +80,17 @@ namespace Lorlaren.Core.Tests
             dal.Excluir(centro);
             Assert.Null(dal.Carregar(centro));
         }
+
+        [Fact]
+        public void AdquirenteMovimentacao_CopiaEditaSeusRateiosSemMexerNoOriginal()
+        {
+            using var cn = _db.Abrir();
+            var mov = NovaMovimentacao(cn, NovoAdquirente(cn));
+            mov.CentrosCusto.Add(new AdquirenteMovimentacaoCentroCusto { Movimentacao = mov, CentroCusto = BaseAD.Centro, Porcentagem = 100 });
+            var copia = new AdquirenteMovimentacao(mov);
+            copia.CentrosCusto.Clear();
+            copia.CentrosCusto.Add(new AdquirenteMovimentacaoCentroCusto { Movimentacao = copia, CentroCusto = BaseAD.Centro, Porcentagem = 40 });
+            Assert.Equal(100, Assert.Single(mov.CentrosCusto).Porcentagem);
+        }
     }
 }

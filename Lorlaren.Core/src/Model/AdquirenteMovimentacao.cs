@@ -231,9 +231,9 @@ namespace Lorlaren.Core.Model
         /// </summary>
         public AdquirenteMovimentacao(AdquirenteMovimentacao mov)
         {
-            // Shallow copy: Adquirente, Movimentacao and the CentrosCusto list itself are shared
-            // with mov, so adding a rateio through the copy also adds it to the original. A null
-            // mov throws NullReferenceException.
+            // Adquirente and Movimentacao are shared with mov; the CentrosCusto list is a new one
+            // holding the same items, so adding or removing a rateio through the copy leaves the
+            // original's list alone. A null mov throws NullReferenceException.
             Id = mov.Id;
             IdEmpresa = mov.IdEmpresa;
             Adquirente = mov.Adquirente;
@@ -243,7 +243,7 @@ namespace Lorlaren.Core.Model
             DataHora = mov.DataHora;
             Valor = mov.Valor;
             Movimentacao = mov.Movimentacao;
-            CentrosCusto = mov.CentrosCusto;
+            CentrosCusto = mov.CentrosCusto == null ? null : new List<AdquirenteMovimentacaoCentroCusto>(mov.CentrosCusto);
         }
     }
 }
