@@ -109,6 +109,22 @@ namespace Lorlaren.Core.Tests
         }
 
         [Fact]
+        public void FaturaBoletoDal_ListarSomenteEmAbertoFalse_TrazOBoletoLiquidado()
+        {
+            var b = CenarioEz.Obter(_db);
+            using var cx = _db.Abrir();
+            var f = NovaFatura(cx, b);
+            var conta = new Conta { IdEmpresa = b.Empresa.Id, Nome = CenarioEz.Unico("Banco"), BancoNumero = 341 };
+            new ContaDal(cx).Salvar(conta);
+            var dal = new FaturaBoletoDal(cx);
+            dal.Salvar(new FaturaBoleto { Fatura = f, ContaApi = conta, Sacado = "Cliente", Documento = f.Documento, Vencimento = f.Vencimento, Valor = 100, LinhaDigitavel = "123" });
+            new FaturaDal(cx).AlterarStatusBoleto(f.Id, BoletoStatus.Liquidado);
+
+            Assert.Empty(dal.Listar(documento: f.Documento, somenteEmAberto: true));
+            Assert.Single(dal.Listar(documento: f.Documento, somenteEmAberto: false));
+        }
+
+        [Fact]
         public void FaturaCentroCustoDal_SalvaListaExclui()
         {
             var b = CenarioEz.Obter(_db);

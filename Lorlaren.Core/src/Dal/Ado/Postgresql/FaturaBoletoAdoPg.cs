@@ -233,7 +233,7 @@ namespace Lorlaren.Core.Dal.Ado.Postgresql
                 }
             }
 
-            if(somenteEmAberto.HasValue)
+            if(somenteEmAberto == true)
             {
                 // Statuses 1 and 2 always pass; 3 is added only when emitidoSemArquivo is true.
                 // The subquery's f hides the outer alias but is tied to the same slip.
