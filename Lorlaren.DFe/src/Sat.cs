@@ -462,9 +462,9 @@ namespace Lorlaren.DFe
                 // Emitente.RegimeTributario directly.
                 if (_OpenACSat.Configuracoes.EmitCRegTrib == RegTrib.SimplesNacional)
                 {
-                    // CSOSN 102, 300 and 500 carry no rate or value. Other codes, including
+                    // CSOSN 102, 300, 400 and 500 carry no rate or value. Other codes, including
                     // non-numeric ones read as -1, go to Sn900 with rate and value.
-                    if (new[] { 102, 300, 500 }.Contains((it.Icms.IcmsCstCsonsn).StrToIntDef(-1)))
+                    if (new[] { 102, 300, 400, 500 }.Contains((it.Icms.IcmsCstCsonsn).StrToIntDef(-1)))
                         detalhe.Imposto.Imposto = new ImpostoIcms
                         {
                             Icms = new ImpostoIcmsSn102

@@ -215,6 +215,27 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void Sat_EmitenteDoSimplesComItemCsosn400_ItemVaiNoGrupoSemAliquota()
+        {
+            var regime = _f.Emitente.RegimeTributario;
+            MudarRegimeDoEmitente(RegimeTributario.SimplesNacional);
+            try
+            {
+                var dfe = CupomDaVenda(DfeModelo.Sat);
+
+                Assert.Equal("Documento emitido com sucesso", Emitir(dfe, d => d.Itens.First().Icms.IcmsCstCsonsn = "400"));
+
+                using (var cx = new Conexao())
+                    Assert.Contains("<ICMSSN102><Orig>0</Orig><CSOSN>400</CSOSN></ICMSSN102>",
+                        new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent);
+            }
+            finally
+            {
+                MudarRegimeDoEmitente(regime);
+            }
+        }
+
+        [Fact]
         public void NfeReferenciandoCupomFiscal_LevaONumeroDaEcfEODoCoo()
         {
             var dfe = NfeDaVenda();
@@ -346,6 +367,15 @@ namespace Lorlaren.DFe.Tests
             using (IDfe idfe = dfe.Modelo == DfeModelo.Sat ? new Sat(emitente) : (IDfe)new Nfe(dfe.Modelo, emitente))
                 idfe.Emitir(lista, ref avisos);
             return avisos;
+        }
+
+        /// <summary>Changes the issuer's tax regime and saves it, as the company screen does.</summary>
+        private void MudarRegimeDoEmitente(RegimeTributario regime)
+        {
+            var emitente = CarregarEmpresa(_f.Emitente.Id);
+            emitente.RegimeTributario = regime;
+            using (var cx = new Conexao())
+                new EmpresaDal(cx).Salvar(emitente);
         }
 
         private static Empresa CarregarEmpresa(int id)
