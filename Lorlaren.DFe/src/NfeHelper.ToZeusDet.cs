@@ -317,7 +317,7 @@ namespace Lorlaren.DFe
                                 pCredSN = dfeitem.Icms.IcmsCreditoSnAliquota,
                                 vCredICMSSN = dfeitem.Icms.IcmsCreditoSnValor,
                                 modBCST = ToZeusDeterminacaoBaseIcmsSt(dfeitem.Icms.IcmsStModalidadeBc.Value),
-                                pMVAST = dfeitem.Icms.IcmsStAliquota.MaiorQueZeroOrNull(),
+                                pMVAST = dfeitem.Icms.IcmsStIva.MaiorQueZeroOrNull(),
                                 pRedBCST = dfeitem.Icms.IcmsStReducao,
                                 vBCST = dfeitem.Icms.IcmsStBaseCalculo,
                                 pICMSST = dfeitem.Icms.IcmsStAliquota,
@@ -342,7 +342,7 @@ namespace Lorlaren.DFe
                                 orig = ToZeusOrigemMercadoriaNF(dfeitem.Icms.OrigemMercadoria),
                                 CSOSN = ToZeusIcmsCsosn(dfeitem.Icms.IcmsCstCsonsn),
                                 modBCST = ToZeusDeterminacaoBaseIcmsSt(dfeitem.Icms.IcmsStModalidadeBc.Value),
-                                pMVAST = dfeitem.Icms.IcmsStAliquota.MaiorQueZeroOrNull(),
+                                pMVAST = dfeitem.Icms.IcmsStIva.MaiorQueZeroOrNull(),
                                 pRedBCST = dfeitem.Icms.IcmsStReducao.MaiorQueZeroOrNull(),
                                 vBCST = dfeitem.Icms.IcmsStBaseCalculo,
                                 pICMSST = dfeitem.Icms.IcmsStAliquota,
@@ -484,7 +484,7 @@ namespace Lorlaren.DFe
                                 pICMS = dfeitem.Icms.IcmsAliquota,
                                 vICMS = dfeitem.Icms.IcmsValor,
                                 modBCST = ToZeusDeterminacaoBaseIcmsSt(dfeitem.Icms.IcmsStModalidadeBc.Value),
-                                pMVAST = dfeitem.Icms.IcmsStAliquota.MaiorQueZeroOrNull(),
+                                pMVAST = dfeitem.Icms.IcmsStIva.MaiorQueZeroOrNull(),
                                 pRedBCST = dfeitem.Icms.IcmsStReducao.MaiorQueZeroOrNull(),
                                 vBCST = dfeitem.Icms.IcmsStBaseCalculo,
                                 pICMSST = dfeitem.Icms.IcmsStAliquota,
@@ -545,7 +545,7 @@ namespace Lorlaren.DFe
                                 orig = ToZeusOrigemMercadoriaNF(dfeitem.Icms.OrigemMercadoria),
                                 CST = ToToZeusIcmsCst(dfeitem.Icms.IcmsCstCsonsn),
                                 modBCST = ToZeusDeterminacaoBaseIcmsSt(dfeitem.Icms.IcmsStModalidadeBc.Value),
-                                pMVAST = dfeitem.Icms.IcmsStAliquota.MaiorQueZeroOrNull(),
+                                pMVAST = dfeitem.Icms.IcmsStIva.MaiorQueZeroOrNull(),
                                 pRedBCST = dfeitem.Icms.IcmsStReducao.MaiorQueZeroOrNull(),
                                 vBCST = dfeitem.Icms.IcmsStBaseCalculo,
                                 pICMSST = dfeitem.Icms.IcmsStAliquota,
@@ -663,7 +663,7 @@ namespace Lorlaren.DFe
                                 pICMS = dfeitem.Icms.IcmsAliquota,
                                 vICMS = dfeitem.Icms.IcmsValor,
                                 modBCST = ToZeusDeterminacaoBaseIcmsSt(dfeitem.Icms.IcmsStModalidadeBc.Value),
-                                pMVAST = dfeitem.Icms.IcmsStAliquota,
+                                pMVAST = dfeitem.Icms.IcmsStIva,
                                 pRedBCST = dfeitem.Icms.IcmsStReducao,
                                 vBCST = dfeitem.Icms.IcmsStBaseCalculo,
                                 pICMSST = dfeitem.Icms.IcmsStAliquota,
@@ -714,7 +714,7 @@ namespace Lorlaren.DFe
                             if (dfeitem.Icms.IcmsStAliquota > 0)
                             {
                                 icmsN09.modBCST = ToZeusDeterminacaoBaseIcmsSt(dfeitem.Icms.IcmsStModalidadeBc.Value);
-                                icmsN09.pMVAST = dfeitem.Icms.IcmsStAliquota;
+                                icmsN09.pMVAST = dfeitem.Icms.IcmsStIva;
                                 icmsN09.pRedBCST = dfeitem.Icms.IcmsStReducao;
                                 icmsN09.vBCST = dfeitem.Icms.IcmsStBaseCalculo;
                                 icmsN09.pICMSST = dfeitem.Icms.IcmsStAliquota;

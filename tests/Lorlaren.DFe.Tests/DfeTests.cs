@@ -235,6 +235,40 @@ namespace Lorlaren.DFe.Tests
             }
         }
 
+        [Theory]
+        [InlineData(RegimeTributario.LucroPresumido, "10")]
+        [InlineData(RegimeTributario.LucroPresumido, "30")]
+        [InlineData(RegimeTributario.LucroPresumido, "70")]
+        [InlineData(RegimeTributario.LucroPresumido, "90")]
+        [InlineData(RegimeTributario.SimplesNacional, "201")]
+        [InlineData(RegimeTributario.SimplesNacional, "202")]
+        public void NfeComItemComSubstituicaoTributaria_LevaAMvaDoItemNoPercentualDeMva(RegimeTributario regime, string cst)
+        {
+            var anterior = _f.Emitente.RegimeTributario;
+            MudarRegimeDoEmitente(regime);
+            try
+            {
+                var dfe = NfeDaVenda();
+
+                Assert.Equal("Documento emitido com sucesso", Emitir(dfe, d =>
+                {
+                    var icms = d.Itens.First().Icms;
+                    icms.IcmsCstCsonsn = cst;
+                    icms.IcmsModalidadeBc = DfeDeterminacaoBaseIcms.ValorOperacao;
+                    icms.IcmsStModalidadeBc = DfeDeterminacaoBaseIcmsSt.MargemValorAgregado;
+                    icms.IcmsStIva = 40m;
+                    icms.IcmsStAliquota = 18m;
+                }));
+
+                using (var cx = new Conexao())
+                    Assert.Contains("<pMVAST>40", new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent);
+            }
+            finally
+            {
+                MudarRegimeDoEmitente(anterior);
+            }
+        }
+
         [Fact]
         public void NfeReferenciandoCupomFiscal_LevaONumeroDaEcfEODoCoo()
         {
