@@ -1312,7 +1312,7 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.Value = "Entradas no período";
                                     var entrada1 = wsCurrCell;
                                     wsCurrCell = wsCurrCell.CellRight();
-                                    wsCurrCell.FormulaA1 = "=SUM(F6:F" + lastRow.RowNumber().ToString() + ")";
+                                    wsCurrCell.FormulaA1 = "=SUM(E6:E" + lastRow.RowNumber().ToString() + ")";
                                     wsCurrCell = wsCurrCell.CellBelow();
 
                                     wsCurrCell.FormulaA1 = "=F" + (wsCurrCell.Address.RowNumber - 1).ToString() + "/" + "COUNTA(A6:A" + lastrowqtd.Address.RowNumber.ToString() + ")-1";
@@ -1325,7 +1325,7 @@ namespace Lorlaren.Reports.ViewModel
                                     // into "1234.50", the dot form a formula expects. "0.00" adds
                                     // no thousands separator, so the decimal comma is the only
                                     // character that needs swapping.
-                                    lastRow.Cell(3).FormulaA1 = "=SUM(F6:F" + lastrowqtd.Address.RowNumber.ToString() + ")" + "+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
+                                    lastRow.Cell(3).FormulaA1 = "=SUM(E6:E" + lastrowqtd.Address.RowNumber.ToString() + ")" + "+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
 
                                     lastRow.FirstCell().Style.Font.Bold = true;
                                     lastRow.FirstCell().Style.Font.FontColor = XLColor.FromArgb(0x000080);
@@ -1454,7 +1454,7 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.Value = "Saídas no período";
                                     wsCurrCell.Style.Font.Bold = true;
                                     wsCurrCell = wsCurrCell.CellRight();
-                                    wsCurrCell.FormulaA1 = "=SUM(F" + (Divisao.RowNumber() + 1) + ":F" + (valorSaidas.RowNumber()) + ")";
+                                    wsCurrCell.FormulaA1 = "=SUM(E" + (Divisao.RowNumber() + 1) + ":E" + (valorSaidas.RowNumber()) + ")";
 
                                     // Linha Saldo Final
                                     wsCurrCell = wsCurrCell.CellBelow();
