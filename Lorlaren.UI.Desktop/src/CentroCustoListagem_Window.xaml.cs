@@ -92,8 +92,12 @@ namespace Lorlaren.UI.Desktop.Window
             }
             else if (e.Key == System.Windows.Input.Key.Escape)
             {
-                // Escape closes with a null Tag, which callers read as no pick.
-                this.BtnSair_Click(this.BtnSair, e);
+                // In picker mode Escape closes with a null Tag, which callers read as no pick.
+                // Inside a tab Sair is hidden, so Escape does nothing there.
+                if (this.BtnSair.IsEnabled == true && this.BtnSair.IsVisible == true)
+                {
+                    this.BtnSair_Click(this.BtnSair, e);
+                }
             }
             else
             {
