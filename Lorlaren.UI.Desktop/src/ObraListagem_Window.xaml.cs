@@ -56,13 +56,12 @@ namespace Lorlaren.UI.Desktop.Window
             AbasAguardando = new List<string>();
             PantherTabs.Instancia.AoFecharUmaAba += AoFecharUmaAba;
             (DataContext as Obra_ViewModel).FiltroNome = TextoPesquisa;
-            // The initial search runs before the client filter is assigned, so it filters by name
-            // only.
-            if (!Funcoes.IsNull(TextoPesquisa))
-                (DataContext as Obra_ViewModel).PesquisarCommand.Execute(null);
-            // A client filter is applied only when its Id is positive.
+            // A client filter is applied only when its Id is positive. It is set before the
+            // initial search, so that search lists only that client's jobs.
             if (_FiltroPessoa?.Id > 0)
                 (DataContext as Obra_ViewModel).FiltroPessoa = _FiltroPessoa;
+            if (!Funcoes.IsNull(TextoPesquisa))
+                (DataContext as Obra_ViewModel).PesquisarCommand.Execute(null);
         }
 
         public void PantherPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
