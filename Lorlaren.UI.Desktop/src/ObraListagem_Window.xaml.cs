@@ -66,12 +66,16 @@ namespace Lorlaren.UI.Desktop.Window
 
         public void PantherPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // F5 and Esc are consumed here; any other key is passed on.
+            // F5 and Esc are consumed here; any other key is passed on. Esc closes only in picker
+            // mode, where Sair is shown.
             e.Handled = true;
             if (e.Key == Key.F5)
                 BtnCadastrar_Click(BtnCadastrar, e);
             else if (e.Key == Key.Escape)
-                BtnSair_Click(BtnSair, e);
+            {
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
+            }
             else
                 e.Handled = false;
         }
