@@ -1120,17 +1120,20 @@ namespace Lorlaren.UI.Desktop.Window
                                 {
                                     if (RdbMultiploDescontoMargem_Bruta.IsChecked.Value)
                                     {
+                                        massa.Depois.MultiploDescontoMargemBruta = (Decimal)TxtMultiploDesconto_Margem.Value.Value;
                                         massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar(massa.Depois.MultiploDescontoCustoFinal * (Decimal.One + (massa.Depois.MultiploDescontoMargemBruta / 100)), 2);
                                         massa.Depois.MultiploDescontoMargemMarkup = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor - massa.Depois.MultiploDescontoCustoFinal) / massa.Depois.MultiploDescontoVendaValor) * 100, 4);
                                     }
                                     else
                                     {
+                                        massa.Depois.MultiploDescontoMargemMarkup = (Decimal)TxtMultiploDesconto_Margem.Value.Value;
                                         massa.Depois.MultiploDescontoVendaValor = Funcoes.Arredondar(100 * (massa.Depois.MultiploDescontoCustoFinal / ((1 - (massa.Depois.MultiploDescontoMargemMarkup / 100)) * 100)), 2);
                                         massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100, 4);
                                     }
                                 }
                                 else if (ChbMultiploDesconto_ValorVenda.IsChecked.Value)
                                 {
+                                    massa.Depois.MultiploDescontoVendaValor = (Decimal)TxtMultiploDesconto_ValorVenda.Value.Value;
                                     massa.Depois.MultiploDescontoMargemMarkup = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor - massa.Depois.MultiploDescontoCustoFinal) / massa.Depois.MultiploDescontoVendaValor) * 100, 4);
                                     massa.Depois.MultiploDescontoMargemBruta = Funcoes.Arredondar(((massa.Depois.MultiploDescontoVendaValor / massa.Depois.MultiploDescontoCustoFinal) - 1) * 100, 4);
                                 }
