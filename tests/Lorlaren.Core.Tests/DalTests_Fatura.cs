@@ -101,27 +101,15 @@ namespace Lorlaren.Core.Tests
             var item = Assert.Single(dal.Listar(documento: f.Documento, carga: CargaBusca.Grade));
             Assert.Equal(b.Cliente.NomeFantasia, item.Fatura.Pessoa.NomeFantasia);
             Assert.Equal(341, Assert.Single(dal.Listar(contaApi: conta, carga: CargaBusca.Grade)).ContaApi.BancoNumero);
+            // A settled slip is left out only when the open-only flag is true.
+            new FaturaDal(cx).AlterarStatusBoleto(f.Id, BoletoStatus.Liquidado);
+            Assert.Empty(dal.Listar(documento: f.Documento, somenteEmAberto: true));
+            Assert.Single(dal.Listar(documento: f.Documento, somenteEmAberto: false));
 
             // With logs on, Excluir expects a remittance slip (ContaRemessa); this one came from the API.
             cx.DesativarLogs = true;
             dal.Excluir(f);
             Assert.Null(dal.Carregar(f));
-        }
-
-        [Fact]
-        public void FaturaBoletoDal_ListarSomenteEmAbertoFalse_TrazOBoletoLiquidado()
-        {
-            var b = CenarioEz.Obter(_db);
-            using var cx = _db.Abrir();
-            var f = NovaFatura(cx, b);
-            var conta = new Conta { IdEmpresa = b.Empresa.Id, Nome = CenarioEz.Unico("Banco"), BancoNumero = 341 };
-            new ContaDal(cx).Salvar(conta);
-            var dal = new FaturaBoletoDal(cx);
-            dal.Salvar(new FaturaBoleto { Fatura = f, ContaApi = conta, Sacado = "Cliente", Documento = f.Documento, Vencimento = f.Vencimento, Valor = 100, LinhaDigitavel = "123" });
-            new FaturaDal(cx).AlterarStatusBoleto(f.Id, BoletoStatus.Liquidado);
-
-            Assert.Empty(dal.Listar(documento: f.Documento, somenteEmAberto: true));
-            Assert.Single(dal.Listar(documento: f.Documento, somenteEmAberto: false));
         }
 
         [Fact]

@@ -130,6 +130,11 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(3m, item.Quantidade);
             Assert.Equal(TipoDevolucaoItem.Devolucao, item.Tipo);
             Comando.Ok(vm, vm.SalvarCommand);
+            // Altered and saved again, the pending return posts its item's cost entry once.
+            Comando.Ok(vm, vm.AlteraDevolucaoCommand);
+            Comando.Ok(vm, vm.SalvarCommand);
+            using (var cx = new Conexao())
+                Assert.Single(new ProdutoCustoMedioDal(cx).Listar(produto), c => c.Descricao.StartsWith("Devoluçao"));
             Comando.Ok(vm, vm.FinalizarDevolucaoCommand);
             Assert.Equal(10m, Estoque(produto));
 
@@ -139,30 +144,6 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.DataFinalFiltro = DateTime.Today;
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Equal(StatusDevolucao.Finalizado, Assert.Single(vm.ListaDevolucoes).Status);
-        }
-
-        /// <summary>A pending return saved, altered and saved again posts its item's cost entry once.</summary>
-        [Fact]
-        public void DevolucaoSalvaDuasVezesLancaOCustoUmaVez()
-        {
-            var cliente = _f.NovoCliente();
-            var produto = _f.NovoProduto(estoque: 10);
-            Vender(_f, cliente, produto, 3);
-
-            var vm = new Devolucao_ViewModel();
-            Comando.Ok(vm, vm.NovaDevolucaoCommand);
-            vm.DevolucaoSelecionada.Cliente = cliente;
-            vm.DataInicialFiltro = vm.DataFinalFiltro = DateTime.Today;
-            Comando.Ok(vm, vm.PesquisarVendasCommand);
-            vm.VendaItemSelecionado = Assert.Single(vm.VendaItens);
-            Comando.Ok(vm, vm.IncluirItensCommand);
-            Comando.Ok(vm, vm.SalvarCommand);
-            Comando.Ok(vm, vm.AlteraDevolucaoCommand);
-            vm.DevolucaoSelecionada.Observacao = "Alterada";
-            Comando.Ok(vm, vm.SalvarCommand);
-
-            using (var cx = new Conexao())
-                Assert.Single(new ProdutoCustoMedioDal(cx).Listar(produto), c => c.Descricao.StartsWith("Devoluçao"));
         }
 
         /// <summary>A user who may register returns, but not alter them, saves a new return.</summary>
