@@ -161,9 +161,8 @@ namespace Lorlaren.Business
             EstoqueMovimentacaoBll.Salvar(movimentacao, conexao);
 
             // quantidade entregue
-            item.QuantidadeEntregue = movimentacao.Estoque.ForcaPositivo();
-            // The delivered quantity is set from the posted movement, replacing the stored value
-            // rather than adding to it.
+            item.QuantidadeEntregue += movimentacao.Estoque.ForcaPositivo();
+            // The quantity of the posted movement is added to what was already delivered.
             new VendaItemDal(conexao).AlterarQuantidadeEntregue(item);
         }
 
@@ -617,7 +616,7 @@ namespace Lorlaren.Business
                     IdEmpresa = Sessao.Current.Acesso.Empresa.Id,
                     Usuario = Sessao.Current.Acesso.Usuario,
                     Deposito = vendaitem.Deposito,
-                    Produto = vendaitem.Produto,
+                    Produto = vendaitem.IsTinta ? vendaitem.BaseTinta : vendaitem.Produto,
                     Lote = vendaitem.Lote,
                     Origem = "Venda-Itens",
                     Operacao = "Reservar estoque - Entrada de NFe",

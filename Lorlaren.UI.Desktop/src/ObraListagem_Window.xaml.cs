@@ -56,23 +56,26 @@ namespace Lorlaren.UI.Desktop.Window
             AbasAguardando = new List<string>();
             PantherTabs.Instancia.AoFecharUmaAba += AoFecharUmaAba;
             (DataContext as Obra_ViewModel).FiltroNome = TextoPesquisa;
-            // The initial search runs before the client filter is assigned, so it filters by name
-            // only.
-            if (!Funcoes.IsNull(TextoPesquisa))
-                (DataContext as Obra_ViewModel).PesquisarCommand.Execute(null);
-            // A client filter is applied only when its Id is positive.
+            // A client filter is applied only when its Id is positive. It is set before the
+            // initial search, so that search lists only that client's jobs.
             if (_FiltroPessoa?.Id > 0)
                 (DataContext as Obra_ViewModel).FiltroPessoa = _FiltroPessoa;
+            if (!Funcoes.IsNull(TextoPesquisa))
+                (DataContext as Obra_ViewModel).PesquisarCommand.Execute(null);
         }
 
         public void PantherPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // F5 and Esc are consumed here; any other key is passed on.
+            // F5 and Esc are consumed here; any other key is passed on. Esc closes only in picker
+            // mode, where Sair is shown.
             e.Handled = true;
             if (e.Key == Key.F5)
                 BtnCadastrar_Click(BtnCadastrar, e);
             else if (e.Key == Key.Escape)
-                BtnSair_Click(BtnSair, e);
+            {
+                if (BtnSair.IsEnabled && BtnSair.IsVisible)
+                    BtnSair_Click(BtnSair, e);
+            }
             else
                 e.Handled = false;
         }

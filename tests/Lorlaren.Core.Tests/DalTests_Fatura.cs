@@ -101,6 +101,10 @@ namespace Lorlaren.Core.Tests
             var item = Assert.Single(dal.Listar(documento: f.Documento, carga: CargaBusca.Grade));
             Assert.Equal(b.Cliente.NomeFantasia, item.Fatura.Pessoa.NomeFantasia);
             Assert.Equal(341, Assert.Single(dal.Listar(contaApi: conta, carga: CargaBusca.Grade)).ContaApi.BancoNumero);
+            // A settled slip is left out only when the open-only flag is true.
+            new FaturaDal(cx).AlterarStatusBoleto(f.Id, BoletoStatus.Liquidado);
+            Assert.Empty(dal.Listar(documento: f.Documento, somenteEmAberto: true));
+            Assert.Single(dal.Listar(documento: f.Documento, somenteEmAberto: false));
 
             // With logs on, Excluir expects a remittance slip (ContaRemessa); this one came from the API.
             cx.DesativarLogs = true;

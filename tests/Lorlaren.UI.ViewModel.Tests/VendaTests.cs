@@ -130,6 +130,11 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal(3m, item.Quantidade);
             Assert.Equal(TipoDevolucaoItem.Devolucao, item.Tipo);
             Comando.Ok(vm, vm.SalvarCommand);
+            // Altered and saved again, the pending return posts its item's cost entry once.
+            Comando.Ok(vm, vm.AlteraDevolucaoCommand);
+            Comando.Ok(vm, vm.SalvarCommand);
+            using (var cx = new Conexao())
+                Assert.Single(new ProdutoCustoMedioDal(cx).Listar(produto), c => c.Descricao.StartsWith("Devoluçao"));
             Comando.Ok(vm, vm.FinalizarDevolucaoCommand);
             Assert.Equal(10m, Estoque(produto));
 
