@@ -19,11 +19,11 @@ namespace Lorlaren.Boleto.Tests
         readonly DatabaseFixture _db;
         public BoletoApiTests(DatabaseFixture db) { _db = db; }
 
-        Conta ContaApi(int banco) => _db.NovaConta(banco, c =>
+        Conta ContaApi(int banco, string carteira = "09") => _db.NovaConta(banco, c =>
         {
             c.FormaEmissaoBoleto = FormaEmissaoBoleto.Api;
             c.ApiAmbiente = AmbienteAPI.Producao;
-            c.Carteira = "09";
+            c.Carteira = carteira;
             switch (banco)
             {
                 case ServidorBancos.Sicredi:
@@ -73,6 +73,20 @@ namespace Lorlaren.Boleto.Tests
             Assert.True(baixada.Baixado);
             Assert.Equal(BoletoStatus.Liquidado, baixada.BoletoStatus);
             Assert.Equal(150.75m, Assert.Single(new ContaMovimentacaoDal(cx).Listar(conta: conta)).Valor);
+        }
+
+        /// <summary>A Bradesco carteira typed with a trailing space cannot go into the barcode: the issue fails and no slip is stored.</summary>
+        [Fact]
+        public async Task Bradesco_CarteiraComEspaco_NaoGravaBoletoSemCodigoDeBarras()
+        {
+            var conta = ContaApi(ServidorBancos.Bradesco, "09 ");
+            var fatura = _db.NovaFatura(150.75m);
+
+            await Assert.ThrowsAsync<Exception>(() => conta.GerarBoletoApiAsync(new List<Fatura> { fatura }));
+
+            using var cx = new Conexao();
+            Assert.Null(new FaturaBoletoDal(cx).Carregar(fatura));
+            Assert.Equal(BoletoStatus.SemBoleto, new FaturaDal(cx).Carregar(fatura.Id).BoletoStatus);
         }
 
         /// <summary>A late payment: the amount the bank reports as paid is posted, its excess booked as interest.</summary>

@@ -468,7 +468,7 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
             var codBarras = string.Empty;
 
             // Any exception while building the code, such as a null Carteira or a non-digit
-            // character, is swallowed and an empty string is returned.
+            // character, is rethrown so that no slip is taken with an empty barcode.
             try
             {
                 //Algoritmo mascara 25 - Proximo fator do vencimento se inicia em 22/02/2025
@@ -511,7 +511,10 @@ namespace Lorlaren.Boleto.BancosApi.Bancos
 
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                throw new Exception("Não foi possível gerar o código de barras do boleto: " + ex.Message, ex);
+            }
 
             return codBarras;
         }
