@@ -458,9 +458,9 @@ namespace Lorlaren.DFe
                     Troco = nfeproc.NFe.infNFe.pag.Sum(x => x.vTroco.GetValueOrDefault(0))
                 };
 
-                // The payment method (tPag) is read from the pag group and copied onto every
-                // detail inside it. Without tPag it becomes SemPagamento, and without indPag the
-                // detail is recorded as Avista.
+                // The payment method (tPag) is read from the pag group, as older layouts carry it,
+                // and copied onto every detail inside it. Without it each detail's own tPag (layout
+                // 4.00) is used, and without indPag the detail is recorded as Avista.
                 foreach (var pag in nfeproc.NFe.infNFe.pag)
                 {
                     // detPag is iterated without a check, so every pag group must carry it.
@@ -469,7 +469,7 @@ namespace Lorlaren.DFe
                         var detalhe = new DfePagamentoDetalhe
                         {
                             Dfe = dfe,
-                            FormaPagamento = pag.tPag.HasValue ? ToPatheraFormaPagamento(pag.tPag.Value) : DfeFormaPagamento.SemPagamento,
+                            FormaPagamento = pag.tPag.HasValue ? ToPatheraFormaPagamento(pag.tPag.Value) : ToPatheraFormaPagamento(det.tPag),
                             TipoPagamento = det.indPag.HasValue ? ToLorlarenIndicadorPagamentoDetalhePagamento(det.indPag.Value) : DfeIndicadorPagamentoDetalhePagamento.Vista,
                             ValorPagamento = det.vPag,
                         };

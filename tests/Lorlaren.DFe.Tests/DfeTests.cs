@@ -148,6 +148,26 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void CarregarDeXml_NfeProcessada_TrazAFormaDoDetalheEOStatusDoProtocolo()
+        {
+            var dfe = NfeDaVenda();
+            Emitir(dfe, d => d.DadosPagamento = new DfePagamento
+            {
+                Detalhes = new List<DfePagamentoDetalhe> { new DfePagamentoDetalhe { FormaPagamento = DfeFormaPagamento.Dinheiro, ValorPagamento = 50m } }
+            });
+            string xml;
+            using (var cx = new Conexao())
+                xml = new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent;
+
+            using (var nfe = new Nfe(DfeModelo.NFe, CarregarEmpresa(_f.Emitente.Id)))
+            {
+                var importada = nfe.CarregarDeXml(xml);
+                Assert.Equal(DfeStatus.Emitido, importada.Status);
+                Assert.Equal(DfeFormaPagamento.Dinheiro, Assert.Single(importada.DadosPagamento.Detalhes).FormaPagamento);
+            }
+        }
+
+        [Fact]
         public void Nfce_EmitidaComQrCode()
         {
             var dfe = CupomDaVenda(DfeModelo.NFCe);
