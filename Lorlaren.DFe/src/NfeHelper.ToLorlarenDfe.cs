@@ -27,8 +27,9 @@ namespace Lorlaren.DFe
             //Cabeçalho
             dfe.Modelo = ToLorlarenModelo(nfeproc.NFe.infNFe.ide.mod);
 
-            // Authorized is the default. Only cStat 101 turns it into Cancelada and only 110 into
-            // Denegada. Any other code, or a file with no protocol at all, keeps Autorizada.
+            // Authorized is the default. Only cStat 101 turns it into Cancelada, and the denial
+            // codes 110, 205, 301 and 303 into Denegada. Any other code, or a file with no protocol
+            // at all, keeps Autorizada.
             dfe.Status = DfeStatus.Emitido;
             if (nfeproc.protNFe?.infProt?.cStat != null)
             {
@@ -38,6 +39,9 @@ namespace Lorlaren.DFe
                         dfe.Status = DfeStatus.Cancelado;
                         break;
                     case 110:
+                    case 205:
+                    case 301:
+                    case 303:
                         dfe.Status = DfeStatus.Denegado;
                         break;
                 }

@@ -164,6 +164,14 @@ namespace Lorlaren.DFe.Tests
                 var importada = nfe.CarregarDeXml(xml);
                 Assert.Equal(DfeStatus.Emitido, importada.Status);
                 Assert.Equal(DfeFormaPagamento.Dinheiro, Assert.Single(importada.DadosPagamento.Detalhes).FormaPagamento);
+
+                // The same document as the SEFAZ returns it when it denies the use.
+                foreach (var cStat in new[] { 110, 205, 301, 303 })
+                {
+                    var proc = xml.XmlStringParaClasse<nfeProc>();
+                    proc.protNFe.infProt.cStat = cStat;
+                    Assert.Equal(DfeStatus.Denegado, nfe.CarregarDeXml(FuncoesXml.ClasseParaXmlString(proc)).Status);
+                }
             }
         }
 
