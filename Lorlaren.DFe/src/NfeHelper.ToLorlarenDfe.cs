@@ -27,8 +27,9 @@ namespace Lorlaren.DFe
             //Cabeçalho
             dfe.Modelo = ToLorlarenModelo(nfeproc.NFe.infNFe.ide.mod);
 
-            // Authorized is the default. Only cStat 101 turns it into Cancelada and only 110 into
-            // Denegada. Any other code, or a file with no protocol at all, keeps Autorizada.
+            // Authorized is the default. Only cStat 101 turns it into Cancelada, and the denial
+            // codes 110, 205, 301 and 303 into Denegada. Any other code, or a file with no protocol
+            // at all, keeps Autorizada.
             dfe.Status = DfeStatus.Emitido;
             if (nfeproc.protNFe?.infProt?.cStat != null)
             {
@@ -38,6 +39,9 @@ namespace Lorlaren.DFe
                         dfe.Status = DfeStatus.Cancelado;
                         break;
                     case 110:
+                    case 205:
+                    case 301:
+                    case 303:
                         dfe.Status = DfeStatus.Denegado;
                         break;
                 }
@@ -458,9 +462,9 @@ namespace Lorlaren.DFe
                     Troco = nfeproc.NFe.infNFe.pag.Sum(x => x.vTroco.GetValueOrDefault(0))
                 };
 
-                // The payment method (tPag) is read from the pag group and copied onto every
-                // detail inside it. Without tPag it becomes SemPagamento, and without indPag the
-                // detail is recorded as Avista.
+                // The payment method (tPag) is read from the pag group, as older layouts carry it,
+                // and copied onto every detail inside it. Without it each detail's own tPag (layout
+                // 4.00) is used, and without indPag the detail is recorded as Avista.
                 foreach (var pag in nfeproc.NFe.infNFe.pag)
                 {
                     // detPag is iterated without a check, so every pag group must carry it.
@@ -469,7 +473,7 @@ namespace Lorlaren.DFe
                         var detalhe = new DfePagamentoDetalhe
                         {
                             Dfe = dfe,
-                            FormaPagamento = pag.tPag.HasValue ? ToPatheraFormaPagamento(pag.tPag.Value) : DfeFormaPagamento.SemPagamento,
+                            FormaPagamento = pag.tPag.HasValue ? ToPatheraFormaPagamento(pag.tPag.Value) : ToPatheraFormaPagamento(det.tPag),
                             TipoPagamento = det.indPag.HasValue ? ToLorlarenIndicadorPagamentoDetalhePagamento(det.indPag.Value) : DfeIndicadorPagamentoDetalhePagamento.Vista,
                             ValorPagamento = det.vPag,
                         };
