@@ -1006,7 +1006,7 @@ namespace Lorlaren.Business
 				if (item.IbsCbs.IbsUfDiferimentoAliquota > 0)
 				{
 					if (item.IbsCbs.IbsUfReducaoAliquota > 0)
-						item.IbsCbs.IbsUfDiferimentoValor = (item.IbsCbs.BaseCalculo * item.IbsCbs.IbsUfEfetivaAliquota).Arredondar(2);
+						item.IbsCbs.IbsUfDiferimentoValor = (item.IbsCbs.BaseCalculo * (item.IbsCbs.IbsUfEfetivaAliquota / 100) * (item.IbsCbs.IbsUfDiferimentoAliquota / 100)).Arredondar(2);
 					else
 						item.IbsCbs.IbsUfDiferimentoValor = (item.IbsCbs.BaseCalculo * (item.IbsCbs.IbsUfAliquota / 100) * (item.IbsCbs.IbsUfDiferimentoAliquota / 100)).Arredondar(2);
 				}
@@ -1025,7 +1025,7 @@ namespace Lorlaren.Business
 				if (item.IbsCbs.IbsMunDiferimentoAliquota > 0)
 				{
 					if (item.IbsCbs.IbsMunReducaoAliquota > 0)
-						item.IbsCbs.IbsMunDiferimentoValor = (item.IbsCbs.BaseCalculo * item.IbsCbs.IbsMunEfetivaAliquota).Arredondar(2);
+						item.IbsCbs.IbsMunDiferimentoValor = (item.IbsCbs.BaseCalculo * (item.IbsCbs.IbsMunEfetivaAliquota / 100) * (item.IbsCbs.IbsMunDiferimentoAliquota / 100)).Arredondar(2);
 					else
 						item.IbsCbs.IbsMunDiferimentoValor = (item.IbsCbs.BaseCalculo * (item.IbsCbs.IbsMunAliquota / 100) * (item.IbsCbs.IbsMunDiferimentoAliquota / 100)).Arredondar(2);
 				}

@@ -128,6 +128,26 @@ namespace Lorlaren.UI.ViewModel.Tests
         }
 
         [Fact]
+        public void Diferimento_do_Ibs_com_reducao_vale_a_base_vezes_a_aliquota_efetiva_e_o_percentual_diferido()
+        {
+            var item = DfeItemBll.Novo(DfeBll.Novo(_emitente.Id, true), _f.NovoProduto());
+            item.Quantidade = 10;
+            item.ValorUnitario = 100;
+
+            DfeItemBll.CalcularImpostosItem(item, "Produto", new TabelaFiscalItem
+            {
+                IcmsCst = "40", PisCst = "07", CofinsCst = "07", IbsCbsCst = 510,
+                IbsUfAliquota = 0.10m, IbsUfReducaoAliquota = 50, IbsUfEfetivaAliquota = 0.05m, IbsUfDiferimentoAliquota = 40,
+                IbsMunAliquota = 0.10m, IbsMunReducaoAliquota = 50, IbsMunEfetivaAliquota = 0.05m, IbsMunDiferimentoAliquota = 40,
+            });
+
+            // 1000.00 × 0.05% × 40% = 0.20.
+            Assert.Equal(1000.00m, item.IbsCbs.BaseCalculo);
+            Assert.Equal(0.20m, item.IbsCbs.IbsUfDiferimentoValor);
+            Assert.Equal(0.20m, item.IbsCbs.IbsMunDiferimentoValor);
+        }
+
+        [Fact]
         public void Entrada_manual_salva_com_chave_valida_e_recusa_digito_errado()
         {
             var vm = new DfeTerceiro_ViewModel();
