@@ -382,18 +382,18 @@ namespace Lorlaren.Business
 
                 if (isVendendoOrcando)
                 {
-                    if (item.Produto.Status == StatusProduto.Suspenso) sb.AppendLine("O produto está suspenso, ou seja, não pode ser vendido ou orçado");
+                    if (item.Produto != null && item.Produto.Status == StatusProduto.Suspenso) sb.AppendLine("O produto está suspenso, ou seja, não pode ser vendido ou orçado");
                 }
 
-                if (item.Produto.PossuiLote && item.Lote.IsNull() && !item.Encomenda) sb.AppendLine("O produto usa lote, não teve o lote preenchido e não é encomenda");
+                if (item.Produto != null && item.Produto.PossuiLote && item.Lote.IsNull() && !item.Encomenda) sb.AppendLine("O produto usa lote, não teve o lote preenchido e não é encomenda");
 
                 if (!item.Encomenda)
                 {
                     if (item.Deposito == null || item.Deposito.Id == 0) sb.AppendLine("O produto não é de encomenda, mas o depósito não foi selecionado");
                 }
 
-                if (venda.IsVenda && item.Encomenda && item.Produto.Status != StatusProduto.Ativo) sb.AppendLine("O produto é encomenda e o status, mas o status é \"" + item.Produto.Status.GetEnumDescription() + "\"");
-                if (venda.IsVenda && item.Encomenda && item.Produto.Status != StatusProduto.Ativo) sb.AppendLine("O produto está com status diferente de \"Ativo\", logo não pode receber encomenda");
+                if (venda.IsVenda && item.Encomenda && item.Produto != null && item.Produto.Status != StatusProduto.Ativo) sb.AppendLine("O produto é encomenda e o status, mas o status é \"" + item.Produto.Status.GetEnumDescription() + "\"");
+                if (venda.IsVenda && item.Encomenda && item.Produto != null && item.Produto.Status != StatusProduto.Ativo) sb.AppendLine("O produto está com status diferente de \"Ativo\", logo não pode receber encomenda");
 
                 if (venda.IsOrcamento && !item.Encomenda) sb.AppendLine("O produto não está como encomenda e se trata de um orçamento");
                 if (venda.IsVenda && item.Encomenda && item.IsRetirada) sb.AppendLine("O produto não pode ser retirada e encomenda ao mesmo tempo");
@@ -402,7 +402,7 @@ namespace Lorlaren.Business
                 // The quantity must be a whole multiple of the sale multiple. For example, with a
                 // multiple of 0.5, 2.5 passes and 2.3 fails. A multiple of zero makes % throw
                 // DivideByZeroException.
-                if (item.Quantidade % item.Produto.MultiploVenda != 0) sb.AppendLine($"O multiplo da quantidade deve ser {item.Produto.MultiploVenda:N4}");
+                if (item.Produto != null && item.Quantidade % item.Produto.MultiploVenda != 0) sb.AppendLine($"O multiplo da quantidade deve ser {item.Produto.MultiploVenda:N4}");
 
                 // promocao
                 if (item.EmPromocao)

@@ -182,6 +182,12 @@ namespace Lorlaren.Business.Tests
             item = new VendaItem { Venda = venda, Produto = new ProdutoDal(cx).Carregar(_db.NovoProduto(cx).Id), Quantidade = 1, ValorUnitario = 10, Deposito = _db.Deposito };
             Assert.False(item.Validar(venda, cx, true, ref resposta));
             Assert.Equal("O produto não está como encomenda e se trata de um orçamento", resposta);
+
+            // A sale line saved before a product was chosen.
+            venda.Tipo = TipoVenda.Venda;
+            item = new VendaItem { Venda = venda, Produto = null, Quantidade = 1, ValorUnitario = 10, Deposito = _db.Deposito, Encomenda = true };
+            Assert.False(item.Validar(venda, cx, true, ref resposta));
+            Assert.Equal("O produto não foi selecionado", resposta);
         }
 
         [Fact]
