@@ -1310,7 +1310,7 @@ namespace Lorlaren.Reports.ViewModel
 
                                     wsCurrCell = wsCurrCell.CellRight();
                                     wsCurrCell.Value = "Entradas no período";
-                                    var entrada1 = wsCurrCell;
+                                    var entrada1 = wsCurrCell.CellRight();
                                     wsCurrCell = wsCurrCell.CellRight();
                                     wsCurrCell.FormulaA1 = "=SUM(E6:E" + lastRow.RowNumber().ToString() + ")";
                                     wsCurrCell = wsCurrCell.CellBelow();
@@ -1341,9 +1341,9 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell = wsCurrCell.CellBelow().CellBelow();
 
 
-                                    wsCurrCell.FormulaA1 = "=Quantidade de Movimentações";
+                                    wsCurrCell.Value = "Quantidade de Movimentações";
                                     wsCurrCell = wsCurrCell.CellRight();
-                                    wsCurrCell.FormulaA1 = "=E13/E12";
+                                    wsCurrCell.FormulaA1 = "=" + lastrowqtd.Address.ToString();
                                     wsCurrCell = wsCurrCell.CellBelow();
 
                                 }
