@@ -1459,8 +1459,8 @@ namespace Lorlaren.Reports.ViewModel
                                     // Linha Saldo Final
                                     wsCurrCell = wsCurrCell.CellBelow();
                                     var saldoFinal = wsCurrCell.WorksheetRow();
-                                    wsCurrCell.FormulaA1 = "=" + wsCurrCell.CellAbove().Address.ColumnLetter + saldoFinal.RowNumber() + "-" + wsCurrCell.CellAbove().Address.ColumnLetter + valorSaidas.RowNumber();
-                                    wsCurrCell.Value = "Saldo Final do Período";
+                                    saldoFinal.Cell("D").FormulaA1 = "=SUM(E6:E" + (Divisao.RowNumber() - 1) + ")-" + wsCurrCell.CellAbove().Address + "+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
+                                    saldoFinal.Cell("A").Value = "Saldo Final do Período";
                                     var SaldoSaida = wsCurrCell;
                                     saldoFinal.Cell("A").Style.Font.Bold = true;
                                     saldoFinal.Cell("A").Style.Font.FontColor = XLColor.FromArgb(0x000080);
@@ -1484,7 +1484,7 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.Value = "Saldo Final no Período";
 
                                     wsCurrCell = wsCurrCell.CellRight();
-                                    wsCurrCell.FormulaA1 = "=F" + SaldoSaida.CellAbove().Address.RowNumber + "-" + "D"+(SaldoSaida.CellAbove().Address.RowNumber-5)+ "+"+ SaldoAnterior.ToString("0.00").Replace(',','.') + "";
+                                    wsCurrCell.FormulaA1 = "=SUM(E6:E" + (Divisao.RowNumber() - 1) + ")-" + SaldoSaida.CellAbove().Address + "+"+ SaldoAnterior.ToString("0.00").Replace(',','.') + "";
 
                                     // Estilo
 
