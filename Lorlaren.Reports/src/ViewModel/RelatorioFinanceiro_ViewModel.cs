@@ -1349,9 +1349,9 @@ namespace Lorlaren.Reports.ViewModel
                                 }
                                 else
                                 {
-                                    // The row bound is the entry count plus 5, so three entries
-                                    // give SUM(F6:F8).
-                                    wsCurrCell.FormulaA1 = "=" + SaldoAnterior.ToString("0.00").Replace(',', '.') + "+SUM(F6:F" + (dadosEntradas.Count + 5) + ")";
+                                    // No entry rows are written in this layout, so the entry
+                                    // total goes into the formula as literal text, as the balance.
+                                    wsCurrCell.FormulaA1 = "=" + SaldoAnterior.ToString("0.00").Replace(',', '.') + "+" + dadosEntradas.Sum(x => x.Valor).ToString("0.00").Replace(',', '.');
                                 }
 
                                 // Pagamentos - Pagamentos de titulos de despesas ou fornecedores
@@ -1513,10 +1513,9 @@ namespace Lorlaren.Reports.ViewModel
                                 }
                                 else
                                 {
-                                    // The bounds follow the counts again. With 3 entries and 2
-                                    // exits this becomes SUM(F6:F8) - SUM(F8:F10) plus the opening
-                                    // balance.
-                                    wsCurrCell.FormulaA1 = "=SUM(F6:F" + (dadosEntradas.Count + 5) + ") - SUM(F" + (dadosEntradas.Count + 5) + ":F" + (dadosSaidas.Count + dadosEntradas.Count + 5) + ")+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
+                                    // The totals are literal text again: entries minus exits plus
+                                    // the opening balance.
+                                    wsCurrCell.FormulaA1 = "=" + dadosEntradas.Sum(x => x.Valor).ToString("0.00").Replace(',', '.') + " - " + dadosSaidas.Sum(x => x.Valor).ToString("0.00").Replace(',', '.') + "+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
                                 }
 
 
