@@ -1302,10 +1302,10 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.Value = "Quantidade de Movimentações";
                                     wsCurrCell = wsCurrCell.CellBelow().CellBelow();
 
-                                    wsCurrCell.FormulaA1 = "=COUNTA(A6:A" + wsCurrCell.Address.RowNumber.ToString() + ")-1";
+                                    wsCurrCell.FormulaA1 = "=COUNTA(A" + wsEntradas.CellBelow().Address.RowNumber + ":A" + (lastRow.RowNumber() - 1) + ")-1";
                                     var lastrowqtd = wsCurrCell;
                                     var qtdmov = wsCurrCell.CellBelow();
-                                    qtdmov.FormulaA1 = "=$F$" + (wsCurrCell.Address.RowNumber - 1) + "/" + "COUNTA(A6:A" + wsCurrCell.Address.RowNumber.ToString() + ")-1";
+                                    qtdmov.FormulaA1 = "=SUM(E6:E" + lastRow.RowNumber().ToString() + ")/" + wsCurrCell.Address.ToString();
 
 
                                     wsCurrCell = wsCurrCell.CellRight();
@@ -1315,7 +1315,7 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.FormulaA1 = "=SUM(E6:E" + lastRow.RowNumber().ToString() + ")";
                                     wsCurrCell = wsCurrCell.CellBelow();
 
-                                    wsCurrCell.FormulaA1 = "=F" + (wsCurrCell.Address.RowNumber - 1).ToString() + "/" + "COUNTA(A6:A" + lastrowqtd.Address.RowNumber.ToString() + ")-1";
+                                    wsCurrCell.FormulaA1 = "=" + wsCurrCell.CellAbove().Address.ToString() + "/" + lastrowqtd.Address.ToString();
 
 
                                     lastRow.Cell("A").Value = "Saldo Final";
@@ -1469,7 +1469,7 @@ namespace Lorlaren.Reports.ViewModel
                                     // Linha da Divisão do Saldo Final
                                     wsCurrCell = wsCurrCell.CellLeft().CellLeft();
 
-                                    wsCurrCell.FormulaA1 = "=F" + (wsCurrCell.Address.RowNumber + 2).ToString() + "/" + "COUNTA(A" + (Divisao.RowNumber() + 1) + ":A" + wsCurrCell.Address.RowNumber + ")-1";
+                                    wsCurrCell.FormulaA1 = "=" + SaldoSaida.CellAbove().Address.ToString() + "/" + "COUNTA(A" + (Divisao.RowNumber() + 1) + ":A" + (wsCurrCell.Address.RowNumber - 1) + ")";
                                     wsCurrCell = wsCurrCell.CellRight();
                                     wsCurrCell.Value = "Média Gastos";
                                     wsCurrCell = wsCurrCell.CellRight();
