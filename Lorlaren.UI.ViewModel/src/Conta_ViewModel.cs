@@ -260,6 +260,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = $"Aguarde, processando...";
                     CanExecuteAllCommands();
                     ComandoExecutado = _SalvarCommand;
@@ -307,6 +308,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     ComandoExecutado = _ExcluirCommand;
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = $"Aguarde, processando...";
                     CanExecuteAllCommands();
 
@@ -398,6 +400,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     ComandoExecutado = _ConsultarBoletosLiquidadosUltimos7DiasCommand;
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = $"Aguarde, processando...";
                     CanExecuteAllCommands();
                     
@@ -461,6 +464,7 @@ namespace Lorlaren.UI.ViewModel
                 {
                     ComandoExecutado = _ConsultarBoletosLiquidadosCommand;
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = $"Aguarde, processando...";
                     CanExecuteAllCommands();
 
@@ -586,6 +590,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     ComandoExecutado = _GerarPdfPendentesCommand;
+                    Sucesso = false;
                     // Verifica se as contas são todas iguais
                     var contas = faturas.Select(x => x.ContaBoletoProxy).Distinct().Select(s => s.Id).ToList();
                     // An empty selection skips everything. IsBusy is never set, no before-event is

@@ -106,7 +106,9 @@ namespace Lorlaren.UI.ViewModel.Tests
 
         /// <summary>
         /// A user who may register accounts but not change them opens a stored account and then
-        /// starts a new one on the same screen model: saving the new one is allowed.
+        /// starts a new one on the same screen model: saving the new one is allowed. Saving the
+        /// stored one and deleting it are refused, and reported as refused although the command
+        /// before them succeeded.
         /// </summary>
         [Fact]
         public void ContaNovaDepoisDeUmaAbertaPedeNivelDeCadastro()
@@ -123,10 +125,16 @@ namespace Lorlaren.UI.ViewModel.Tests
                 vm.ContaSelecionada.Nome = Unico("Caixa");
                 vm.ContaSelecionada.Tipo = TipoConta.Caixa;
                 vm.ContaSelecionada.Status = AtivoInativo.Ativo;
-                // A refusal comes before the before-event, so Sucesso would still hold the
-                // initialising's: the saved Id tells.
-                Comando.Executar(vm, vm.SalvarCommand);
+                Comando.Ok(vm, vm.SalvarCommand);
                 Assert.True(vm.ContaSelecionada.Id > 0, vm.RespostaComando);
+                Comando.Ok(vm, vm.InicializarCommand, caixa);
+                Comando.Executar(vm, vm.SalvarCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                Comando.Ok(vm, vm.PesquisarCommand);
+                Comando.Executar(vm, vm.ExcluirCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
             }
             finally
             {
@@ -145,6 +153,30 @@ namespace Lorlaren.UI.ViewModel.Tests
             Comando.Ok(vm, vm.PesquisarCommand);
             Comando.Ok(vm, vm.GerarPdfPendentesCommand);
             Assert.Same(vm.GerarPdfPendentesCommand, vm.ComandoExecutado);
+        }
+
+        /// <summary>
+        /// The settled-slip queries refuse an account that does not issue through the API, and
+        /// Gerar PDFs pendentes refuses slips with no account to search: each refusal is reported
+        /// as such after a search that succeeded.
+        /// </summary>
+        [Fact]
+        public void ConsultasDeBoletosRecusadasDepoisDeUmaPesquisa()
+        {
+            var vm = new Conta_ViewModel();
+            vm.ContaSelecionada = NovoCaixa(_f);
+            foreach (var comando in new[] { vm.ConsultarBoletosLiquidadosCommand, vm.ConsultarBoletosLiquidadosUltimos7DiasCommand })
+            {
+                Comando.Ok(vm, vm.PesquisarCommand);
+                Comando.Executar(vm, comando);
+                Assert.False(vm.Sucesso);
+                Assert.Equal("Forma de emissão de boleto não é via API", vm.RespostaComando);
+            }
+            Comando.Ok(vm, vm.PesquisarCommand);
+            vm.Emitidos = new List<FaturaBoleto> { new FaturaBoleto { ContaApi = vm.ContaSelecionada, IsDestacadoProxy = true } };
+            Comando.Executar(vm, vm.GerarPdfPendentesCommand);
+            Assert.False(vm.Sucesso);
+            Assert.Equal("Selecione uma conta para a busca", vm.RespostaComando);
         }
 
         /// <summary>
