@@ -782,6 +782,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = "Aguarde, salvando...";
 
                     CanExecuteAllCommands();
@@ -909,6 +910,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = "Aguarde, excluindo...";
 
                     CanExecuteAllCommands();
@@ -969,6 +971,7 @@ namespace Lorlaren.UI.ViewModel
                     // below.
                     TintaSelecionada = null;
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = "Aguarde, processando...";
 
                     CanExecuteAllCommands();

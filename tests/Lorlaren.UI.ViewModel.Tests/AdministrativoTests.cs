@@ -207,6 +207,41 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Empty(vm.Produtos);
         }
 
+        /// <summary>
+        /// A user who may register products but not change or delete them, nor use the paint
+        /// machine: saving a stored product, deleting it and the paint machine are refused, and
+        /// each refusal is reported as such although the command before it succeeded.
+        /// </summary>
+        [Fact]
+        public void ProdutoComNivelDeCadastroApenas()
+        {
+            var produto = _f.NovoProduto();
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "produto1", Lorlaren.Business.NivelAcessoBll.NivProdutoCadastrar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "produto1" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var vm = new Produto_ViewModel();
+                Comando.Ok(vm, vm.InicializarCommand, produto);
+                Comando.Executar(vm, vm.SalvarCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                vm.NomeFiltro = produto.Nome;
+                Comando.Ok(vm, vm.PesquisarCommand);
+                Comando.Executar(vm, vm.ExcluirCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                Comando.Ok(vm, vm.PesquisarCommand);
+                Comando.Executar(vm, vm.MaquinaTintasCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
+        }
+
         /// <summary>Alteração em Massa: ProdutoAlteracaoMassa_Window lists with Produto_ViewModel and saves each product changed.</summary>
         [Fact]
         public void AlteracaoEmMassa()
