@@ -1223,7 +1223,7 @@ namespace Lorlaren.UI.ViewModel
                     if (ComandoCancelado)
                         return;
 
-                    // A null argument leaves Editando unchanged and selects a new, empty product.
+                    // A null argument selects a new, empty product, which is saved as a new one.
                     if (produto != null)
                     {
                         // Only a stored product is reloaded in full from the database; one with Id
@@ -1267,6 +1267,10 @@ namespace Lorlaren.UI.ViewModel
                         // Editando follows the Id of the product as reloaded, and that decides
                         // which permission saving needs.
                         Editando = (produto as Produto).Id > 0;
+                    }
+                    else
+                    {
+                        Editando = false;
                     }
 
 

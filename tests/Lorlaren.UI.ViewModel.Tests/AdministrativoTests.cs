@@ -210,12 +210,14 @@ namespace Lorlaren.UI.ViewModel.Tests
         /// <summary>
         /// A user who may register products but not change or delete them, nor use the paint
         /// machine: saving a stored product, deleting it and the paint machine are refused, and
-        /// each refusal is reported as such although the command before it succeeded.
+        /// each refusal is reported as such although the command before it succeeded. A new
+        /// product started on the same screen model after the stored one is saved.
         /// </summary>
         [Fact]
         public void ProdutoComNivelDeCadastroApenas()
         {
             var produto = _f.NovoProduto();
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
             var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "produto1", Lorlaren.Business.NivelAcessoBll.NivProdutoCadastrar);
             var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "produto1" };
             Comando.Ok(login, login.LoginCommand);
@@ -235,6 +237,13 @@ namespace Lorlaren.UI.ViewModel.Tests
                 Comando.Executar(vm, vm.MaquinaTintasCommand);
                 Assert.False(vm.Sucesso);
                 Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                Comando.Ok(vm, vm.InicializarCommand);
+                var p = vm.ProdutoSelecionado;
+                p.Nome = Unico("Tinta"); p.UnidadeMedida = _f.Unidade; p.Departamento = _f.Departamento; p.GrupoProduto = _f.Grupo; p.TabelaFiscal = _f.TabelaFiscal;
+                p.MultiploVenda = 1; p.VendaValor = 25m; p.CustoFinal = 15m; p.Status = StatusProduto.Ativo; p.Ncm = "32081010";
+                p.Fornecedores = new List<ProdutoFornecedor> { new ProdutoFornecedor { Fornecedor = fornecedor, CodigoFornecedor = "F-1", UnidadeMedida = _f.Unidade, MultiploCompra = 1, ConversaoUnidade = 1 } };
+                Comando.Ok(vm, vm.SalvarCommand);
+                Assert.True(vm.ProdutoSelecionado.Id > 0);
             }
             finally
             {
