@@ -721,6 +721,7 @@ namespace Lorlaren.UI.ViewModel
                 try
                 {
                     IsBusy = true;
+                    Sucesso = false;
                     TextoAguardar = "Aguarde, processando...";
 
                     CanExecuteAllCommands();

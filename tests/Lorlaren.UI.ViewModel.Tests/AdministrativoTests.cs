@@ -184,6 +184,31 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal("Nunca comprou!", vm.DataUltimaVenda);
         }
 
+        /// <summary>
+        /// Controle de parceiro: a user without the remove level is refused the removal of a
+        /// contact, and it is reported as refused after the contact's save succeeded.
+        /// </summary>
+        [Fact]
+        public void ControleDeParceiroRecusaARemocaoSemNivel()
+        {
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "parceiro1", Lorlaren.Business.NivelAcessoBll.NivPessoaContatoAdicionar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "parceiro1" };
+            Comando.Ok(login, login.LoginCommand);
+            PessoaControleParceiro_ViewModel vm;
+            try { vm = new PessoaControleParceiro_ViewModel(); }
+            finally { Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso); }
+            using var aberta = new System.Threading.ManualResetEventSlim();
+            vm.AntesExecutarComando += (s, e) => { if (vm.ComandoExecutado == vm.PesquisarVendaCommand) aberta.Wait(); };
+            Comando.Executar(vm, vm.InicializarCommand, _f.NovoCliente());
+            Comando.Ok(vm, new Tools.CommandHandler(() => aberta.Set()));
+            vm.ContatoSelecionado = new PessoaContato { Tipo = TipoPessoaContato.Visita, Data = DateTime.Now, Observacao = "Visita" };
+            Comando.Ok(vm, vm.SalvarContatoCommand);
+            Comando.Executar(vm, vm.RemoverContatoCommand);
+            Assert.False(vm.Sucesso);
+            Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+            Assert.Single(vm.Contatos);
+        }
+
         [Fact]
         public void Produtos()
         {
