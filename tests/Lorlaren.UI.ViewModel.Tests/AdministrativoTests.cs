@@ -184,6 +184,31 @@ namespace Lorlaren.UI.ViewModel.Tests
             Assert.Equal("Nunca comprou!", vm.DataUltimaVenda);
         }
 
+        /// <summary>
+        /// Controle de parceiro: a user without the remove level is refused the removal of a
+        /// contact, and it is reported as refused after the contact's save succeeded.
+        /// </summary>
+        [Fact]
+        public void ControleDeParceiroRecusaARemocaoSemNivel()
+        {
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "parceiro1", Lorlaren.Business.NivelAcessoBll.NivPessoaContatoAdicionar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "parceiro1" };
+            Comando.Ok(login, login.LoginCommand);
+            PessoaControleParceiro_ViewModel vm;
+            try { vm = new PessoaControleParceiro_ViewModel(); }
+            finally { Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso); }
+            using var aberta = new System.Threading.ManualResetEventSlim();
+            vm.AntesExecutarComando += (s, e) => { if (vm.ComandoExecutado == vm.PesquisarVendaCommand) aberta.Wait(); };
+            Comando.Executar(vm, vm.InicializarCommand, _f.NovoCliente());
+            Comando.Ok(vm, new Tools.CommandHandler(() => aberta.Set()));
+            vm.ContatoSelecionado = new PessoaContato { Tipo = TipoPessoaContato.Visita, Data = DateTime.Now, Observacao = "Visita" };
+            Comando.Ok(vm, vm.SalvarContatoCommand);
+            Comando.Executar(vm, vm.RemoverContatoCommand);
+            Assert.False(vm.Sucesso);
+            Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+            Assert.Single(vm.Contatos);
+        }
+
         [Fact]
         public void Produtos()
         {
@@ -205,6 +230,50 @@ namespace Lorlaren.UI.ViewModel.Tests
             vm.FiltroNcm = "3209";
             Comando.Ok(vm, vm.PesquisarCommand);
             Assert.Empty(vm.Produtos);
+        }
+
+        /// <summary>
+        /// A user who may register products but not change or delete them, nor use the paint
+        /// machine: saving a stored product, deleting it and the paint machine are refused, and
+        /// each refusal is reported as such although the command before it succeeded. A new
+        /// product started on the same screen model after the stored one is saved.
+        /// </summary>
+        [Fact]
+        public void ProdutoComNivelDeCadastroApenas()
+        {
+            var produto = _f.NovoProduto();
+            var fornecedor = _f.NovaPessoa(fornecedor: true);
+            var usuario = ConfiguracaoTests.NovoUsuario(_f.Empresa, "produto1", Lorlaren.Business.NivelAcessoBll.NivProdutoCadastrar);
+            var login = new Login_ViewModel { EmpresaSelecionada = _f.Empresa, UsuarioSelecionado = new Usuario { Nome = usuario.Nome }, SenhaInformada = "produto1" };
+            Comando.Ok(login, login.LoginCommand);
+            try
+            {
+                var vm = new Produto_ViewModel();
+                Comando.Ok(vm, vm.InicializarCommand, produto);
+                Comando.Executar(vm, vm.SalvarCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                vm.NomeFiltro = produto.Nome;
+                Comando.Ok(vm, vm.PesquisarCommand);
+                Comando.Executar(vm, vm.ExcluirCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                Comando.Ok(vm, vm.PesquisarCommand);
+                Comando.Executar(vm, vm.MaquinaTintasCommand);
+                Assert.False(vm.Sucesso);
+                Assert.Contains("Usuário sem permissão", vm.RespostaComando);
+                Comando.Ok(vm, vm.InicializarCommand);
+                var p = vm.ProdutoSelecionado;
+                p.Nome = Unico("Tinta"); p.UnidadeMedida = _f.Unidade; p.Departamento = _f.Departamento; p.GrupoProduto = _f.Grupo; p.TabelaFiscal = _f.TabelaFiscal;
+                p.MultiploVenda = 1; p.VendaValor = 25m; p.CustoFinal = 15m; p.Status = StatusProduto.Ativo; p.Ncm = "32081010";
+                p.Fornecedores = new List<ProdutoFornecedor> { new ProdutoFornecedor { Fornecedor = fornecedor, CodigoFornecedor = "F-1", UnidadeMedida = _f.Unidade, MultiploCompra = 1, ConversaoUnidade = 1 } };
+                Comando.Ok(vm, vm.SalvarCommand);
+                Assert.True(vm.ProdutoSelecionado.Id > 0);
+            }
+            finally
+            {
+                Assert.True(ViewModelFixture.Login(_f.Empresa).Sucesso);
+            }
         }
 
         /// <summary>Alteração em Massa: ProdutoAlteracaoMassa_Window lists with Produto_ViewModel and saves each product changed.</summary>
