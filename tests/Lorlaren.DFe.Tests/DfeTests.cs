@@ -148,6 +148,34 @@ namespace Lorlaren.DFe.Tests
         }
 
         [Fact]
+        public void CarregarDeXml_NfeProcessada_TrazAFormaDoDetalheEOStatusDoProtocolo()
+        {
+            var dfe = NfeDaVenda();
+            Emitir(dfe, d => d.DadosPagamento = new DfePagamento
+            {
+                Detalhes = new List<DfePagamentoDetalhe> { new DfePagamentoDetalhe { FormaPagamento = DfeFormaPagamento.Dinheiro, ValorPagamento = 50m } }
+            });
+            string xml;
+            using (var cx = new Conexao())
+                xml = new DfeXmlDal(cx).Carregar(new DfeDal(cx).Carregar(dfe.Id, CargaBusca.Simples).ChaveAcesso).XmlContent;
+
+            using (var nfe = new Nfe(DfeModelo.NFe, CarregarEmpresa(_f.Emitente.Id)))
+            {
+                var importada = nfe.CarregarDeXml(xml);
+                Assert.Equal(DfeStatus.Emitido, importada.Status);
+                Assert.Equal(DfeFormaPagamento.Dinheiro, Assert.Single(importada.DadosPagamento.Detalhes).FormaPagamento);
+
+                // The same document as the SEFAZ returns it when it denies the use.
+                foreach (var cStat in new[] { 110, 205, 301, 303 })
+                {
+                    var proc = xml.XmlStringParaClasse<nfeProc>();
+                    proc.protNFe.infProt.cStat = cStat;
+                    Assert.Equal(DfeStatus.Denegado, nfe.CarregarDeXml(FuncoesXml.ClasseParaXmlString(proc)).Status);
+                }
+            }
+        }
+
+        [Fact]
         public void Nfce_EmitidaComQrCode()
         {
             var dfe = CupomDaVenda(DfeModelo.NFCe);

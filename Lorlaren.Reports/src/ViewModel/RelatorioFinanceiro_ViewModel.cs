@@ -1302,20 +1302,20 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.Value = "Quantidade de Movimentações";
                                     wsCurrCell = wsCurrCell.CellBelow().CellBelow();
 
-                                    wsCurrCell.FormulaA1 = "=COUNTA(A6:A" + wsCurrCell.Address.RowNumber.ToString() + ")-1";
+                                    wsCurrCell.FormulaA1 = "=COUNTA(A" + wsEntradas.CellBelow().Address.RowNumber + ":A" + (lastRow.RowNumber() - 1) + ")-1";
                                     var lastrowqtd = wsCurrCell;
                                     var qtdmov = wsCurrCell.CellBelow();
-                                    qtdmov.FormulaA1 = "=$F$" + (wsCurrCell.Address.RowNumber - 1) + "/" + "COUNTA(A6:A" + wsCurrCell.Address.RowNumber.ToString() + ")-1";
+                                    qtdmov.FormulaA1 = "=SUM(E6:E" + lastRow.RowNumber().ToString() + ")/" + wsCurrCell.Address.ToString();
 
 
                                     wsCurrCell = wsCurrCell.CellRight();
                                     wsCurrCell.Value = "Entradas no período";
-                                    var entrada1 = wsCurrCell;
+                                    var entrada1 = wsCurrCell.CellRight();
                                     wsCurrCell = wsCurrCell.CellRight();
                                     wsCurrCell.FormulaA1 = "=SUM(E6:E" + lastRow.RowNumber().ToString() + ")";
                                     wsCurrCell = wsCurrCell.CellBelow();
 
-                                    wsCurrCell.FormulaA1 = "=F" + (wsCurrCell.Address.RowNumber - 1).ToString() + "/" + "COUNTA(A6:A" + lastrowqtd.Address.RowNumber.ToString() + ")-1";
+                                    wsCurrCell.FormulaA1 = "=" + wsCurrCell.CellAbove().Address.ToString() + "/" + lastrowqtd.Address.ToString();
 
 
                                     lastRow.Cell("A").Value = "Saldo Final";
@@ -1341,17 +1341,17 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell = wsCurrCell.CellBelow().CellBelow();
 
 
-                                    wsCurrCell.FormulaA1 = "=Quantidade de Movimentações";
+                                    wsCurrCell.Value = "Quantidade de Movimentações";
                                     wsCurrCell = wsCurrCell.CellRight();
-                                    wsCurrCell.FormulaA1 = "=E13/E12";
+                                    wsCurrCell.FormulaA1 = "=" + lastrowqtd.Address.ToString();
                                     wsCurrCell = wsCurrCell.CellBelow();
 
                                 }
                                 else
                                 {
-                                    // The row bound is the entry count plus 5, so three entries
-                                    // give SUM(F6:F8).
-                                    wsCurrCell.FormulaA1 = "=" + SaldoAnterior.ToString("0.00").Replace(',', '.') + "+SUM(F6:F" + (dadosEntradas.Count + 5) + ")";
+                                    // No entry rows are written in this layout, so the entry
+                                    // total goes into the formula as literal text, as the balance.
+                                    wsCurrCell.FormulaA1 = "=" + SaldoAnterior.ToString("0.00").Replace(',', '.') + "+" + dadosEntradas.Sum(x => x.Valor).ToString("0.00").Replace(',', '.');
                                 }
 
                                 // Pagamentos - Pagamentos de titulos de despesas ou fornecedores
@@ -1459,8 +1459,8 @@ namespace Lorlaren.Reports.ViewModel
                                     // Linha Saldo Final
                                     wsCurrCell = wsCurrCell.CellBelow();
                                     var saldoFinal = wsCurrCell.WorksheetRow();
-                                    wsCurrCell.FormulaA1 = "=" + wsCurrCell.CellAbove().Address.ColumnLetter + saldoFinal.RowNumber() + "-" + wsCurrCell.CellAbove().Address.ColumnLetter + valorSaidas.RowNumber();
-                                    wsCurrCell.Value = "Saldo Final do Período";
+                                    saldoFinal.Cell("D").FormulaA1 = "=SUM(E6:E" + (Divisao.RowNumber() - 1) + ")-" + wsCurrCell.CellAbove().Address + "+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
+                                    saldoFinal.Cell("A").Value = "Saldo Final do Período";
                                     var SaldoSaida = wsCurrCell;
                                     saldoFinal.Cell("A").Style.Font.Bold = true;
                                     saldoFinal.Cell("A").Style.Font.FontColor = XLColor.FromArgb(0x000080);
@@ -1469,7 +1469,7 @@ namespace Lorlaren.Reports.ViewModel
                                     // Linha da Divisão do Saldo Final
                                     wsCurrCell = wsCurrCell.CellLeft().CellLeft();
 
-                                    wsCurrCell.FormulaA1 = "=F" + (wsCurrCell.Address.RowNumber + 2).ToString() + "/" + "COUNTA(A" + (Divisao.RowNumber() + 1) + ":A" + wsCurrCell.Address.RowNumber + ")-1";
+                                    wsCurrCell.FormulaA1 = "=" + SaldoSaida.CellAbove().Address.ToString() + "/" + "COUNTA(A" + (Divisao.RowNumber() + 1) + ":A" + (wsCurrCell.Address.RowNumber - 1) + ")";
                                     wsCurrCell = wsCurrCell.CellRight();
                                     wsCurrCell.Value = "Média Gastos";
                                     wsCurrCell = wsCurrCell.CellRight();
@@ -1484,7 +1484,7 @@ namespace Lorlaren.Reports.ViewModel
                                     wsCurrCell.Value = "Saldo Final no Período";
 
                                     wsCurrCell = wsCurrCell.CellRight();
-                                    wsCurrCell.FormulaA1 = "=F" + SaldoSaida.CellAbove().Address.RowNumber + "-" + "D"+(SaldoSaida.CellAbove().Address.RowNumber-5)+ "+"+ SaldoAnterior.ToString("0.00").Replace(',','.') + "";
+                                    wsCurrCell.FormulaA1 = "=SUM(E6:E" + (Divisao.RowNumber() - 1) + ")-" + SaldoSaida.CellAbove().Address + "+"+ SaldoAnterior.ToString("0.00").Replace(',','.') + "";
 
                                     // Estilo
 
@@ -1513,10 +1513,9 @@ namespace Lorlaren.Reports.ViewModel
                                 }
                                 else
                                 {
-                                    // The bounds follow the counts again. With 3 entries and 2
-                                    // exits this becomes SUM(F6:F8) - SUM(F8:F10) plus the opening
-                                    // balance.
-                                    wsCurrCell.FormulaA1 = "=SUM(F6:F" + (dadosEntradas.Count + 5) + ") - SUM(F" + (dadosEntradas.Count + 5) + ":F" + (dadosSaidas.Count + dadosEntradas.Count + 5) + ")+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
+                                    // The totals are literal text again: entries minus exits plus
+                                    // the opening balance.
+                                    wsCurrCell.FormulaA1 = "=" + dadosEntradas.Sum(x => x.Valor).ToString("0.00").Replace(',', '.') + " - " + dadosSaidas.Sum(x => x.Valor).ToString("0.00").Replace(',', '.') + "+" + SaldoAnterior.ToString("0.00").Replace(',', '.');
                                 }
 
 
